@@ -1,0 +1,9 @@
+namespace LANTAVO.Desktop.Update.V2
+{
+    public enum EnumStartupMode
+    {
+        Default,
+        Install,
+        Unknown,
+    }
+}

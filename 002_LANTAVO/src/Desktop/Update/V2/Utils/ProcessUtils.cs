@@ -1,0 +1,6 @@
+namespace LANTAVO.Desktop.Update.V2.Utils
+{
+    class ProcessUtils
+    {
+    }
+}

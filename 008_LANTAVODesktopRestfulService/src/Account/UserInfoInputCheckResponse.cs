@@ -1,0 +1,10 @@
+namespace LANTAVO.Desktop.RestfulService.Account
+{
+    /// <summary>
+    /// No extra fields; the check result comes only from ResponseBase.
+    /// </summary>
+    public class UserInfoInputCheckResponse:ResponseBase
+    {
+	
+    }
+}

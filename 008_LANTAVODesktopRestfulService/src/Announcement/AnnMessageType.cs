@@ -1,0 +1,17 @@
+namespace LANTAVO.Desktop.RestfulService.Announcement
+{
+    /// <summary>
+    /// None = 0 is the value of any unset field of this type.
+    /// </summary>
+    public enum AnnMessageType
+    {
+        None = 0,
+        System = 1,
+        Product = 2,
+        TopPush = 3,
+        Internal = 4,
+        RobotGreeting = 5,
+        Ad = 6,
+        Security = 7,
+    }
+}

@@ -1,0 +1,11 @@
+namespace LANTAVO.Desktop.Components.Core
+{
+    /// <summary>
+    /// Which knowledge source an item comes from.
+    /// </summary>
+    public enum KnowledgeSourceType
+    {
+        SCP = 0,
+        SIM = 1
+    }
+}

@@ -1,0 +1,162 @@
+using LANTAVO.Common;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Security;
+using System.Text;
+using Org.BouncyCastle.Crypto.Tls;
+
+namespace LANTAVO.Desktop.MessageCenter
+{
+    public class ZentelixTlsClient : DefaultTlsClient
+    {
+        public override TlsAuthentication GetAuthentication()
+        {
+            return new ZentelixTlsAuthentication();
+        }
+    }
+
+    class ZentelixTlsAuthentication : TlsAuthentication
+    {
+        public TlsCredentials GetClientCredentials(CertificateRequest certificateRequest)
+        {
+            return null;
+        }
+
+        public void NotifyServerCertificate(Certificate serverCertificate)
+        {
+            Org.BouncyCastle.Asn1.X509.X509CertificateStructure[] certificates = serverCertificate == null ? null : serverCertificate.GetCertificateList();
+            if (certificates == null || certificates.Length == 0)
+            {
+                throw new TlsFatalAlert(AlertDescription.bad_certificate);
+            }
+
+            var chain = new System.Security.Cryptography.X509Certificates.X509Chain();
+            chain.ChainPolicy.RevocationMode = System.Security.Cryptography.X509Certificates.X509RevocationMode.NoCheck;
+            for (int i = 1; i < certificates.Length; i++)
+            {
+                chain.ChainPolicy.ExtraStore.Add(new System.Security.Cryptography.X509Certificates.X509Certificate2(certificates[i].GetEncoded()));
+            }
+
+            var serverCert = new System.Security.Cryptography.X509Certificates.X509Certificate2(certificates[0].GetEncoded());
+            if (!chain.Build(serverCert))
+            {
+                throw new TlsFatalAlert(AlertDescription.bad_certificate);
+            }
+        }
+    }
+
+    public class ZentelixHttp
+    {
+        public static ZentelixHttpResponse HTTP(string type, string url, string auth = "", string postdata = "", string cookie = "")
+        {
+            Encoding encoding = Encoding.UTF8;
+            int port = 80;
+            try
+            {
+                if (url.StartsWith("https", System.StringComparison.OrdinalIgnoreCase))
+                {
+                    port = 443;
+                }
+                else
+                {
+                    throw new NotSupportedException();
+                }
+
+                Uri uri = new Uri(url);
+                TcpClient socket = new TcpClient(uri.Host, port);
+                TlsClientProtocol protocol = new TlsClientProtocol(socket.GetStream(), new Org.BouncyCastle.Security.SecureRandom());
+                ZentelixTlsClient client = new ZentelixTlsClient();
+                protocol.Connect(client);
+
+                var data = System.Text.Encoding.UTF8.GetBytes(postdata);
+                StringBuilder request = new StringBuilder();
+                request.Append(type + " " + uri.PathAndQuery + " " + "HTTP/1.1\r\n");
+                request.Append("Host: " + uri.Host + "\r\n");
+                request.Append("Content-Length: " + data.Length + "\r\n");
+                if (!string.IsNullOrEmpty(auth))
+                {
+                    request.Append("Authorization: Basic " + auth + "\r\n");
+                }
+                request.Append("\r\n");
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(request.ToString() + postdata);
+
+                protocol.Stream.Write(bytes, 0, bytes.Length);
+                protocol.Stream.Flush();
+                MemoryStream memoryStream = new MemoryStream();
+                byte[] buffer = new byte[1024000];
+                int readCount = 0;
+                try
+                {
+                    readCount = protocol.Stream.Read(buffer, 0, 1024000);
+                    if (readCount > 0)
+                    {
+                        memoryStream.Write(buffer, 0, readCount);
+                    }
+                }
+                catch
+                {
+
+                }
+                memoryStream.Position = 0;
+                byte[] responseDatas = memoryStream.ToArray();
+                string response = System.Text.Encoding.UTF8.GetString(responseDatas);
+                int headerIndex = response.IndexOf("\r\n\r\n");
+                var headers = response.Substring(0, headerIndex).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                Dictionary<string, string> HTTPResponseHeader = new Dictionary<string, string>();
+                for (int i = 0; i < headers.Length; i++)
+                {
+                    var keyValue = headers[i].Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries);
+                    if (keyValue.Length == 2)
+                    {
+                        if (HTTPResponseHeader.ContainsKey(keyValue[0]))
+                        {
+                            HTTPResponseHeader[keyValue[0]] = keyValue[1];
+                        }
+                        else
+                        {
+                            HTTPResponseHeader.Add(keyValue[0], keyValue[1]);
+                        }
+                    }
+                }
+
+                var responseInfo = new ZentelixHttpResponse();
+                responseInfo.HTTPResponseHeader = HTTPResponseHeader;
+                var stip = headers[0].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                if (stip.Length > 2)
+                {
+                    responseInfo.HTTPStatusCode = stip[1];
+                }
+                else
+                {
+                    responseInfo.HTTPStatusCode = "400";
+                }
+                string data2 = encoding.GetString(Encoding.UTF8.GetBytes(response.Substring(headerIndex + 4)));
+                int index = data2.IndexOf("\r\n") + 2;
+                if (index > 2)
+                {
+                    int index2 = data2.LastIndexOf("\r\n0\r\n\r\n");
+                    if (index2 >= 0)
+                    {
+                        responseInfo.HTTPResponseText = data2.Substring(index, index2 - index);
+                    }
+                    else
+                    {
+                        responseInfo.HTTPResponseText = data2.Substring(index);
+                    }
+                }
+                else
+                {
+                    responseInfo.HTTPResponseText = data2;
+                }
+                return responseInfo;
+            }
+            catch (Exception ex)
+            {
+                LogHelper.ExceptionLog("ZentelixTlsClient", url, ex);
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace LANTAVO.Desktop.Core.Enums
+{
+    /// <summary>
+    /// E10 is 0, so an unset product field reads as E10.
+    /// </summary>
+    public enum EnumProductType
+    {
+        E10,
+        YiFei
+    }
+}

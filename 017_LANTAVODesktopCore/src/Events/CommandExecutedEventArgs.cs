@@ -1,0 +1,9 @@
+using System;
+
+namespace LANTAVO.Desktop.Core.Events
+{
+    public class CommandExecutedEventArgs : EventArgs
+    {
+        public bool NeedRefresh { get; set; }
+    }
+}

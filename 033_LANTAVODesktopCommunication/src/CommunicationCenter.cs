@@ -1,0 +1,359 @@
+namespace LANTAVO.Desktop.Communication
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Timers;
+
+    using LANTAVO.Common;
+    using LANTAVO.Desktop.Communication.MessageProcessor;
+    using LANTAVO.Desktop.Core;
+    using LANTAVO.Desktop.Core.Communication.Websocket;
+
+    /// <summary>
+    /// Represents a center that manages the communication.
+    /// </summary>
+    public class CommunicationCenter : ICommunicationCenter
+    {
+		#region Private Fields
+
+        /// <summary>
+        /// Cleared by CloseCommunicationCenter, so a later read of Instance builds a fresh center
+        /// with its own client.
+        /// </summary>
+        private static volatile CommunicationCenter _instance = null;
+        private static readonly object lockHelper = new object();
+
+        /// <summary>
+        /// Per-user topics are this prefix plus a user id; every prefix here has the same length,
+        /// which the userId header extraction relies on.
+        /// </summary>
+        private string destinationTopic = "/rcmessages/";
+        private string destinationTopic2 = "/acmessages/";
+        private string destinationTopic3 = "/ccmessages/";
+        private string destinationTopic4 = "/docmessages/";
+        private string targetTopic = "/websocket/";
+        private string logTitle = "CommunicationCenter";
+
+        private StompClient _stompClient;
+        private Timer _taskTimer;
+        private Dictionary<string, IMessageProcesser> processorDic;
+        private int _times;
+        private bool _isClosed;
+		#endregion
+
+		#region Construct
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CommunicationCenter"/> class.
+        /// </summary>
+        private CommunicationCenter()
+        {
+            // The callback only logs status frames from the client; it never changes connection
+            // state.
+            _stompClient = new StompClient(ApplicationParameter.WebSocketURL, (frame) =>
+            {
+                if (frame.Code == EnumStatusCode.ERROR)
+                {
+                    LoggerUtils.Error(logTitle, frame.Code.ToString() + frame.Content);
+                }
+                else
+                {
+                    LoggerUtils.Info(logTitle, frame.Code + frame.Content);
+                }
+            });
+        }
+
+
+        /// <summary>
+        /// get the instance of CommunicationCenter.
+        /// </summary>
+        public static CommunicationCenter Instance
+        {
+            get
+            {
+                // Double-checked locking: the outer test skips the lock once built, the inner test
+                // stops two threads that both saw null from each creating an instance.
+                if (_instance == null)
+                {
+                    lock (lockHelper)
+                    {
+                        if (_instance == null)
+                        {
+                            _instance = new CommunicationCenter();
+                        }
+                    }
+                }
+                return _instance;
+            }
+        }
+
+        /// <summary>
+        /// Closes this instance.
+        /// </summary>
+        public static void CloseCommunicationCenter()
+        {
+            // Read into a local so the instance being closed is the one that was cleared, even if
+            // another thread recreates the singleton meanwhile.
+            var instance = _instance;
+            if (instance == null)
+            {
+                return;
+            }
+
+            _instance = null;
+            instance.Close();
+        }
+		#endregion
+
+		#region Public methods
+
+        /// <summary>
+        /// Initializes this instance.
+        /// </summary>
+        public void Init()
+        {
+            // Must run before Listen, Subscribe, StopListen or Close, which all use this
+            // dictionary and throw on null.
+            processorDic = new Dictionary<string, IMessageProcesser>();
+        }
+
+        /// <summary>
+        /// Listens the specified user id.
+        /// </summary>
+        /// <param name="userId">The user id.</param>
+        /// <param name="processsor">The processsor.</param>
+        public void Listen(string userId, IMessageProcesser processsor)
+        {
+            string topic = GetPersonalTopic(userId);
+            this.Subscribe(topic, processsor);
+        }
+
+        /// <summary>
+        /// Listens the user with the specified processsor.
+        /// </summary>
+        /// <param name="processsor"></param>
+        public void Listen(IMessageProcesser processsor)
+        {
+            string topic = destinationTopic2;
+            this.Subscribe(topic, processsor);
+        }
+
+        /// <summary>
+        /// Stops the listen.
+        /// </summary>
+        public void StopListen()
+        {
+            this._stompClient.UnSubscribeAll();
+            // Unsubscribing alone would let the timer resubscribe every kept topic on its next
+            // tick; clearing the map stops that.
+            processorDic.Clear();
+        }
+
+        /// <summary>
+        /// Closes this instance.
+        /// </summary>
+        public void Close()
+        {
+            // Only sets the flag and drops processors; the timer handler checks the flag and
+            // returns without restarting the timer.
+            this._isClosed = true;
+            this.processorDic.Clear();
+        }
+
+        /// <summary>
+        /// Subscribes the specified topic.
+        /// </summary>
+        /// <param name="topic">The topic.</param>
+        /// <param name="processsor">The processsor.</param>
+        public void Subscribe(string topic, IMessageProcesser processsor)
+        {
+            // Replaces any earlier processor for the topic, so each topic has at most one handler.
+            if (processorDic.ContainsKey(topic))
+            {
+                processorDic.Remove(topic);
+            }
+            // Only records the pairing; the actual STOMP subscription is made later by the timer
+            // handler.
+            processorDic.Add(topic, processsor);
+        }
+
+        #endregion
+
+        #region ICommunicationCenter Members
+
+        #region Send
+
+        /// <summary>
+        /// Sends the specified message.
+        /// </summary>
+        /// <param name="message">The message.</param>
+        /// <param name="headers">The headers.</param>
+        /// <param name="destination">The destination.</param>
+        public void Send(string message, Dictionary<string, string> headers, string destination)
+        {
+        }
+
+        /// <summary>
+        /// Sends to user.
+        /// </summary>
+        /// <param name="message">The message.</param>
+        /// <param name="headers">The headers.</param>
+        /// <param name="userId">The user id.</param>
+        public void SendToUser(string message, Dictionary<string, string> headers, string userId)
+        {
+        }
+
+        /// <summary>
+        /// Sends to user.
+        /// </summary>
+        /// <param name="destination">The destination.</param>
+        /// <param name="message">The message.</param>
+        /// <param name="headers">The headers.</param>
+        /// <param name="userId">The user id.</param>
+        public void SendToUser(string destination, string message, Dictionary<string, string> headers, string userId)
+        {
+        }
+
+        #endregion
+        #endregion
+        /// <summary>
+        /// Reconnect and resubscribe pass. It restarts the timer itself in finally, so the timer is
+        /// expected to run one-shot.
+        /// </summary>
+        private void _taskTimer_Elapsed(object sender, ElapsedEventArgs e)
+        {
+            if (this._isClosed)
+            {
+                return;
+            }
+            try
+            {
+                if (!_stompClient.IsConnected)
+                {
+                    try
+                    {
+                        // Counts consecutive failed attempts; reset to zero only when a CONNECTED
+                        // frame arrives.
+                        _times++;
+                        // Close then Init gives each attempt a fresh client state before
+                        // heartbeats and headers are set.
+                        _stompClient.Close();
+                        _stompClient.Init();
+                        _stompClient.HeartBeatOut = 10000;////必须
+                        _stompClient.HeartBeatIn = 10000;////可选
+
+                        Dictionary<string, string> customHeaders = new Dictionary<string, string>();
+                        customHeaders.Add("uniqueId", ApplicationContext.Current.UniqueId);
+                        _stompClient.Connect(customHeaders, (frame) =>
+                        {////必须
+                            if (frame.Code == EnumStatusCode.CONNECTED)
+                            {
+                                _times = 0;
+                                LoggerUtils.Info("Remote StompServer is connected！", frame.Content);
+                            }
+                            else
+                            {
+                                LoggerUtils.Error("Failed to connect Remote StompServer", frame.Code + frame.Content);
+                            }
+                        });
+
+                        // After a reconnect no old subscription is treated as live, so the loop
+                        // below subscribes every topic again.
+                        _stompClient.UnSubscribeAll();
+                    }
+                    catch (Exception)
+                    {
+                        // Returning still runs the finally block, so the timer is restarted and
+                        // the attempt repeats.
+                        return;
+                    }
+                }
+
+                foreach (var kv in processorDic)
+                {
+                    if (!_stompClient.IsSubscribed(kv.Key))
+                    {
+                        Dictionary<string, string> headers = new Dictionary<string, string>();
+                        if ((kv.Key.Contains("rcmessages") || kv.Key.Contains("acmessages") || kv.Key.Contains("ccmessages") || kv.Key.Contains("docmessages")))
+                        {
+                            // Strips the prefix length, e.g. "/rcmessages/42" yields "42"; correct
+                            // for all four prefixes only because each is 12 characters long.
+                            headers.Add("userId", kv.Key.Substring(destinationTopic.Length));
+                        }
+                        // The lambda looks the processor up at delivery time, so a later Subscribe
+                        // replacing it takes effect without resubscribing.
+                        _stompClient.Subscribe(kv.Key, headers, (frame) =>
+                        {
+                            processorDic[kv.Key].Handle(frame);
+                        });
+                    }
+                }
+            }
+            finally
+            {
+                // After more than 10 failed attempts retries slow to one per minute; the interval
+                // is never set back here on success.
+                if (_times > 10)
+                {
+                    _taskTimer.Interval = 60000;
+                }
+                _taskTimer.Start();
+            }
+        }
+
+        #region Private Methods
+
+        /// <summary>
+        /// Gets the personal topic.
+        /// </summary>
+        /// <param name="destinationId">The destination id.</param>
+        /// <returns></returns>
+        private string GetPersonalTopic(string destinationId)
+        {
+            return destinationTopic + destinationId;
+        }
+
+        /// <summary>
+        /// Builds the /ccmessages/ topic for a user, e.g. "/ccmessages/" + "42".
+        /// </summary>
+        public string GetPersonalTopic3(string destinationId)
+        {
+            return destinationTopic3 + destinationId;
+        }
+
+        public string GetPersonalTopic4(string destinationId)
+        {
+            return destinationTopic4 + destinationId;
+        }
+        #endregion
+
+    }
+
+    /// <summary>
+    /// Payload handed to an open chat window; IsDocMessage and Extra mark document transfer
+    /// notices.
+    /// </summary>
+    public class SendTextArgs : EventArgs
+    {
+        public string Msg { get; set; }
+
+        public bool IsDocMessage { get; set; }
+
+        public Extra Extra { get; set; }
+
+        public string SendUser { get; set; }
+
+        public DateTime SendTime { get; set; }
+    }
+
+    public class Extra
+    {
+        /// <summary>
+        /// Marker such as "StartUpload" or "StartDownload"; Data carries the matching value from
+        /// the message.
+        /// </summary>
+        public string Type { get; set; }
+
+        public object Data { get; set; }
+    }
+}

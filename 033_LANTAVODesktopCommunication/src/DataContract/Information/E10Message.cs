@@ -1,0 +1,6 @@
+namespace LANTAVO.Desktop.Communication.DataContract.Information
+{
+    public class E10Message : MessageBase
+    {
+    }
+}
