@@ -41,9 +41,9 @@ namespace LANTAVO.Desktop.Core
                         {
                             var isRunningLocally = LANTAVO.Common.NativeMethods.WTSApi32.GetIsRunningLocally();
                             int startupMode = (isRunningLocally ? (int)EnumStartupMode.Local : (int)EnumStartupMode.Remote);
-                            var machineName = NativeMethods.WTSApi32.GetClientNameBySessionId(-1);
-                            var userName = NativeMethods.WTSApi32.GetClientNameBySessionId(-1);
-                            var sessionId = NativeMethods.WTSApi32.GetSessionId();
+                            var machineName = LANTAVO.Common.NativeMethods.WTSApi32.GetClientNameBySessionId(-1);
+                            var userName = LANTAVO.Common.NativeMethods.WTSApi32.GetClientNameBySessionId(-1);
+                            var sessionId = LANTAVO.Common.NativeMethods.WTSApi32.GetSessionId();
                             var userId = string.Empty;
 
                             _instance = new ApplicationContext((EnumStartupMode)startupMode, machineName, userName, sessionId.ToString(), userId);

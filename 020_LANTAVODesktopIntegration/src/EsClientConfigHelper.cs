@@ -1,5 +1,5 @@
-using Digiwin.EsClient.Appilication;
-using Digiwin.EsClient.Encryption;
+using Zentelix.EsClient.Appilication;
+using Zentelix.EsClient.Encryption;
 using LANTAVO.Common;
 using LANTAVO.Common.Model;
 using LANTAVO.Desktop.RestfulService;
@@ -147,9 +147,9 @@ namespace LANTAVO.Desktop.Integration
                 esclientCfg.ProxyAddress = uri.Host;
                 esclientCfg.ProxyPort = uri.Port.ToString(CultureInfo.InvariantCulture);
                 esclientCfg.ProxyUser = proxyInfo.UserName;
-                // The stored proxy password is decrypted with one scheme and encrypted again with
-                // the one the client config expects.
-                esclientCfg.ProxyPwd = DESHelper.Encrypt(DESEncrypt.Decrypt(proxyInfo.Password)); //SCP记录当前默认是加密状态（大概存在前端选择加密不加密的情况），故先解密，然后重新加密
+                // ProxyHelper has already decrypted the stored proxy password; it is encrypted
+                // again with the scheme the client config expects.
+                esclientCfg.ProxyPwd = DESHelper.Encrypt(proxyInfo.Password);
                 esclientCfg.ProxyDomain = proxyInfo.Domain;
             }
 

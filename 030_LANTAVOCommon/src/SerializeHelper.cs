@@ -7,12 +7,12 @@ namespace LANTAVO.Common
     /// Despite the method names, this is UTF-8 JSON through Newtonsoft, not binary serialization,
     /// so types need no Serializable attribute.
     /// </summary>
-    public class SerializeHelper
+    public static class SerializeHelper
     {
         /// <summary>
         /// 序列化对象T=>Bytes
         /// </summary>
-        public static byte[] BinarySerializeObject<T>(T obj)
+        public static byte[] BinarySerializeObject<T>(this T obj)
         {
             // A null object becomes a null array, not the JSON text "null".
             if (obj == null)

@@ -54,13 +54,18 @@ namespace LANTAVO.Desktop.Communication
             {
                 if (frame.Code == EnumStatusCode.ERROR)
                 {
-                    LoggerUtils.Error(logTitle, frame.Code.ToString() + frame.Content);
+                    LoggerUtils.Error(logTitle, frame.Code.ToString() + frame.Content, null);
                 }
                 else
                 {
                     LoggerUtils.Info(logTitle, frame.Code + frame.Content);
                 }
             });
+            // One-shot timer: the handler connects, subscribes and restarts it.
+            _taskTimer = new Timer(3000) { AutoReset = false };
+            _taskTimer.Elapsed += _taskTimer_Elapsed;
+            // Nothing else calls Init, and Listen/Subscribe need it: each instance starts ready.
+            Init();
         }
 
 
@@ -115,6 +120,7 @@ namespace LANTAVO.Desktop.Communication
             // Must run before Listen, Subscribe, StopListen or Close, which all use this
             // dictionary and throw on null.
             processorDic = new Dictionary<string, IMessageProcesser>();
+            _taskTimer.Start();
         }
 
         /// <summary>
@@ -154,10 +160,11 @@ namespace LANTAVO.Desktop.Communication
         /// </summary>
         public void Close()
         {
-            // Only sets the flag and drops processors; the timer handler checks the flag and
-            // returns without restarting the timer.
+            // Sets the flag, drops processors and closes the connection; the timer handler checks
+            // the flag and returns without restarting the timer.
             this._isClosed = true;
             this.processorDic.Clear();
+            this._stompClient.Close();
         }
 
         /// <summary>
@@ -173,7 +180,7 @@ namespace LANTAVO.Desktop.Communication
                 processorDic.Remove(topic);
             }
             // Only records the pairing; the actual STOMP subscription is made later by the timer
-            // handler.
+            // handler started in Init.
             processorDic.Add(topic, processsor);
         }
 
@@ -191,6 +198,7 @@ namespace LANTAVO.Desktop.Communication
         /// <param name="destination">The destination.</param>
         public void Send(string message, Dictionary<string, string> headers, string destination)
         {
+            _stompClient.Send(destination, headers, message);
         }
 
         /// <summary>
@@ -201,6 +209,7 @@ namespace LANTAVO.Desktop.Communication
         /// <param name="userId">The user id.</param>
         public void SendToUser(string message, Dictionary<string, string> headers, string userId)
         {
+            this.SendToUser(targetTopic, message, headers, userId);
         }
 
         /// <summary>
@@ -212,6 +221,8 @@ namespace LANTAVO.Desktop.Communication
         /// <param name="userId">The user id.</param>
         public void SendToUser(string destination, string message, Dictionary<string, string> headers, string userId)
         {
+            // Per-user destinations are a prefix plus the user id, like the topics above.
+            this.Send(message, headers, destination + userId);
         }
 
         #endregion
@@ -253,7 +264,7 @@ namespace LANTAVO.Desktop.Communication
                             }
                             else
                             {
-                                LoggerUtils.Error("Failed to connect Remote StompServer", frame.Code + frame.Content);
+                                LoggerUtils.Error("Failed to connect Remote StompServer", frame.Code + frame.Content, null);
                             }
                         });
 

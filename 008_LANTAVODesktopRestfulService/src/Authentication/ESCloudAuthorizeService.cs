@@ -32,7 +32,7 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
             var esCloudPasswordNew = esCloudPassword;
             if (needEncryption)
             {
-                esCloudPasswordNew = MD5Extension.GetHashString(esCloudPassword);
+                esCloudPasswordNew = MD5Helper.GetMD5HashFromString(esCloudPassword);
             }
             var authorizeRequest = new AuthorizeRequest();
             authorizeRequest.Add("accessToken", accessToken);
@@ -63,7 +63,7 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
             var esCloudPasswordNew = esCloudPassword;
             if (needEncryption)
             {
-                esCloudPasswordNew = MD5Extension.GetHashString(esCloudPassword);
+                esCloudPasswordNew = MD5Helper.GetMD5HashFromString(esCloudPassword);
             }
             var authorizeRequest = new AuthorizeRequest();
             authorizeRequest.Add("accessToken", accessToken);
@@ -103,7 +103,7 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
             var esCloudPasswordNew = esCloudPassword;
             if (needEncryption)
             {
-                esCloudPasswordNew = MD5Extension.GetHashString(esCloudPassword);
+                esCloudPasswordNew = MD5Helper.GetMD5HashFromString(esCloudPassword);
             }
 
             System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();

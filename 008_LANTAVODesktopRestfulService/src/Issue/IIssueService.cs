@@ -1,9 +1,6 @@
 using System.ComponentModel;
 using System.Threading.Tasks;
 
-using ISC.SCP.Service.Contract.ChoiceQuestionBag;
-using ISC.SCP.Service.Contract.SatisfyEvaluation;
-using ISC.SystemFrameWork.Response.SatisfyEvaluation;
 
 using RestSharp;
 using LANTAVO.Desktop.RestfulService.Account;

@@ -17,7 +17,7 @@ namespace LANTAVO.Desktop.RestfulService.Issue
 
         private const string LOG_NAME = "IssueService";
 
-        public Task<IRestResponse<SubmitResponse>> SubmitIssue(Model.Issue issue, string userId, string accessToken)
+        public Task<IRestResponse<SubmitResponse>> SubmitIssue(Issue issue, string userId, string accessToken)
         {
             // Posts the case to the case service with the way tag set to SCP. The user and the
             // token travel in the query string, and the case itself travels as the request body.
@@ -252,11 +252,11 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// 获取用户同一姓名下事件订单号
         /// </summary>
         /// <returns></returns>
-        public Task<IRestResponse<Model.Issue>> GetIssueOrderNum(string userId, string accessToken)
+        public Task<IRestResponse<Issue>> GetIssueOrderNum(string userId, string accessToken)
         {
             // This uses the general cloud API base, not the case API base. The reply is read as a
             // single Issue model that holds the order number.
-            var ras = new RestAsyncExecuter<Model.Issue>(
+            var ras = new RestAsyncExecuter<Issue>(
                 ApplicationParameter.EsCloudApi + "/scp/Issue/GetIssueOrderNumByUserid?userId=" + userId + "&accessToken=" + accessToken, false, false, true, LOG_NAME, true);
             return ras.ExecuteGetTask();
         }
@@ -280,12 +280,12 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// <summary>
         /// 提交更新请求事件
         /// </summary>
-        public Task<IRestResponse<Model.SubmitResponse>> SubmitUpdateRequestIssue(Model.Issue issue, string userId,
+        public Task<IRestResponse<SubmitResponse>> SubmitUpdateRequestIssue(Issue issue, string userId,
             string accessToken)
         {
             // Update requests have their own resource path. The way tag used by normal case
             // submission is not sent here.
-            var ras = new RestAsyncExecuter<Model.SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/updaterequestissues?userId=" + userId + "&token=" + accessToken);
+            var ras = new RestAsyncExecuter<SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/updaterequestissues?userId=" + userId + "&token=" + accessToken);
             return ras.ExecutePostTask(issue);
         }
 
@@ -305,7 +305,7 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// 審核驳回分派更新請求事件
         /// </summary>
         /// <returns></returns>
-        public Task<IRestResponse<Model.SimpleResponse>> SendBackUpdateRequestIssue(string issueId, string accessToken, string desc)
+        public Task<IRestResponse<SimpleResponse>> SendBackUpdateRequestIssue(string issueId, string accessToken, string desc)
         {
             // The desc parameter is sent empty, so rejecting an update request never carries a
             // reason from this client.
@@ -656,17 +656,17 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         {
             // Unlike confirm and send back, this call places the caller's desc text in the URL.
             var ras =
-               new RestAsyncExecuter<Model.SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/issues/" + issueId + "/evaluate?desc=" + desc + "&token=" + accessToken);
+               new RestAsyncExecuter<SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/issues/" + issueId + "/evaluate?desc=" + desc + "&token=" + accessToken);
             return ras.ExecutePutTask();
         }
 
         /// <summary>
         /// Adds an explanation to an existing case. The case model carries the text.
         /// </summary>
-        public Task<IRestResponse<Model.SubmitResponse>> IssueAdditionalExplanation(Model.Issue issue,
+        public Task<IRestResponse<SubmitResponse>> IssueAdditionalExplanation(Issue issue,
             string accessToken)
         {
-            var ras = new RestAsyncExecuter<Model.SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/issues/AdditionalExplanation?token=" + accessToken);
+            var ras = new RestAsyncExecuter<SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/issues/AdditionalExplanation?token=" + accessToken);
             return ras.ExecutePostTask(issue);
         }
         /// <summary>
@@ -675,19 +675,19 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// <param name="issue"></param>
         /// <param name="accessToken"></param>
         /// <returns></returns>
-        public Task<IRestResponse<Model.SubmitResponse>> IssueAdditionalExplanation_new(Model.Issue issue,
+        public Task<IRestResponse<SubmitResponse>> IssueAdditionalExplanation_new(Issue issue,
            string accessToken)
         {
             // The acting user ID is read from the case model itself, so issue.userId must be set
             // before this call.
-            var ras = new RestAsyncExecuter<Model.SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/issues/AdditionalExplanation_new?authuserid="+issue.userId+"&token=" + accessToken);
+            var ras = new RestAsyncExecuter<SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/issues/AdditionalExplanation_new?authuserid="+issue.userId+"&token=" + accessToken);
             return ras.ExecutePostTask(issue);
         }
 
         /// <summary>
         /// This reads the follow-up status of one case with a GET.
         /// </summary>
-        public Task<IRestResponse<Model.SimpleResponse>> FollowUpIssueStatus(string issueId, string accessToken)
+        public Task<IRestResponse<SimpleResponse>> FollowUpIssueStatus(string issueId, string accessToken)
         {
             var ras =
                  new RestAsyncExecuter<SimpleResponse>(ApplicationParameter.EsCloudIssueApi + "/api/issues/" + issueId
@@ -703,7 +703,7 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// <param name="issue"></param>
         /// <param name="accessToken"></param>
         /// <returns></returns>
-        public Task<IRestResponse<Model.SimpleResponse>> FollowUpIssue(string userId, string desc, Model.Issue issue,
+        public Task<IRestResponse<SimpleResponse>> FollowUpIssue(string userId, string desc, Issue issue,
             string accessToken)
         {
             // The follow-up text goes in the query string as desc, while the case goes in the
@@ -720,7 +720,7 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// <param name="userId"></param>
         /// <param name="accessToken"></param>
         /// <returns></returns>
-        public Task<IRestResponse<SubmitResponse>> SubmitCallMeIssue(Model.Issue issue, string userId, string accessToken)
+        public Task<IRestResponse<SubmitResponse>> SubmitCallMeIssue(Issue issue, string userId, string accessToken)
         {
             // This is the call-back request submission. It uses the same way tag and the same
             // parameters as a normal submission, on its own path.
@@ -736,7 +736,7 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// <param name="userId"></param>
         /// <param name="accessToken"></param>
         /// <returns></returns>
-        public Task<IRestResponse<SubmitResponse>> SubmitCouponIssue(Model.Issue issue, string userId, string accessToken)
+        public Task<IRestResponse<SubmitResponse>> SubmitCouponIssue(Issue issue, string userId, string accessToken)
         {
             // This is the coupon case submission. It has the same shape as the call-back
             // submission.
@@ -945,11 +945,11 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// 提交事件(为内销)
         /// </summary>
         /// <returns></returns>
-        public Task<IRestResponse<Model.SubmitResponse>> SubmitIssueForDNYT(Model.Issue issue, string userId, string accessToken)
+        public Task<IRestResponse<SubmitResponse>> SubmitIssueForDNYT(Issue issue, string userId, string accessToken)
         {
             // This is the domestic-market submission path. Apart from the path, it takes the same
             // arguments as SubmitIssue.
-            var ras = new RestAsyncExecuter<Model.SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/issuesForDNYT?way=SCP&userId=" + userId + "&token=" + accessToken, false, false, true, LOG_NAME, false);
+            var ras = new RestAsyncExecuter<SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/issuesForDNYT?way=SCP&userId=" + userId + "&token=" + accessToken, false, false, true, LOG_NAME, false);
             return ras.ExecutePostTask(issue);
         }
 
@@ -1044,11 +1044,11 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// <param name="userId"></param>
         /// <param name="accessToken"></param>
         /// <returns></returns>
-        public Task<IRestResponse<Model.SubmitResponse>> SubmitRelateIssue(Model.Issue issue, string userId, string accessToken)
+        public Task<IRestResponse<SubmitResponse>> SubmitRelateIssue(Issue issue, string userId, string accessToken)
         {
             // This links a case by updating its progress and files. The userId argument is not
             // sent.
-            var ras = new RestAsyncExecuter<Model.SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/issues/UpdateIssueProgressAndFile?token=" + accessToken
+            var ras = new RestAsyncExecuter<SubmitResponse>(ApplicationParameter.EsCloudIssueApi + "/api/issues/UpdateIssueProgressAndFile?token=" + accessToken
                     , false, false, true, LOG_NAME, false);
             return ras.ExecutePostTask(issue);
         }
@@ -1056,7 +1056,7 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// <summary>
         /// 通过通告服务获取通告是否显示时限
         /// </summary>
-        public Task<IRestResponse<Model.SimpleResponse>> GetIssueOverTimeShowLimitTime()
+        public Task<IRestResponse<SimpleResponse>> GetIssueOverTimeShowLimitTime()
         {
             // This asks the announcement service whether the over-time notice for cases should
             // show. The type key is fixed.
@@ -1070,7 +1070,7 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// <summary>
         /// 获取事件绿色按钮是否显示
         /// </summary>
-        public Task<IRestResponse<Model.SimpleResponse>> GetShowCsRequestOverTime()
+        public Task<IRestResponse<SimpleResponse>> GetShowCsRequestOverTime()
         {
             // This is the same endpoint as above with a different fixed type. It controls the
             // green button.
@@ -1415,7 +1415,7 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// <summary>
         /// This bookmarks a case for the user with a POST that has no body on the collect path.
         /// </summary>
-        public Task<IRestResponse<Model.SimpleResponse>> CollectIssue(string userId,string issueId, string accessToken)
+        public Task<IRestResponse<SimpleResponse>> CollectIssue(string userId,string issueId, string accessToken)
         {
             var ras =
                  new RestAsyncExecuter<SimpleResponse>(ApplicationParameter.EsCloudIssueApi + "/issue/" + issueId
@@ -1427,7 +1427,7 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// This uses the same path as CollectIssue, but the DELETE verb removes the bookmark
         /// instead of adding it.
         /// </summary>
-        public Task<IRestResponse<Model.SimpleResponse>> CancelCollectIssue(string userId, string issueId, string accessToken)
+        public Task<IRestResponse<SimpleResponse>> CancelCollectIssue(string userId, string issueId, string accessToken)
         {
             var ras =
                  new RestAsyncExecuter<SimpleResponse>(ApplicationParameter.EsCloudIssueApi + "/issue/" + issueId

@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using LANTAVO.Common.Extension;
-using LANTAVO.Common.Utility;
 
 namespace LANTAVO.Desktop.RestfulService.Issue
 {

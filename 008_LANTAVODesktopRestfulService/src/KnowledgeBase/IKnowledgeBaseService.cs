@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using RestSharp;
 using System.Collections.Generic;
 using LANTAVO.Desktop.RestfulService.MutiServiceCode;
-using LANTAVO.Desktop.RestfulService.UserProduct.Model;
-using LANTAVO.Desktop.RestfulService.OperationLog;
 
 namespace LANTAVO.Desktop.RestfulService.KnowledgeBase
 {

@@ -316,8 +316,8 @@ namespace LANTAVO.Desktop.RestfulService.Record
             UserSession currentUserSession = UserSession.Current;
             string serviceRegion = currentUserSession.ServiceRegion;
             string connectArea = currentUserSession.ConnectArea;
-            string sid = currentUserSession.Sid;
-            string eid = currentUserSession.Eid;
+            long sid = currentUserSession.Sid;
+            long eid = currentUserSession.Eid;
             // Every area that is not CN is reported as "TW".
             string dataSource = currentUserSession.IsCNArea ? "CN" : "TW";
             var operateLog = new OperateLog()
@@ -537,7 +537,7 @@ namespace LANTAVO.Desktop.RestfulService.Record
             UserSession currentUserSession = UserSession.Current;
             string area = currentUserSession.ConnectArea;
             string language = currentUserSession.Language;
-            string sid = currentUserSession.Sid;
+            long sid = currentUserSession.Sid;
 
             var operateLog = new KbOperateLog()
             {
@@ -731,7 +731,7 @@ namespace LANTAVO.Desktop.RestfulService.Record
             }
 
             UserSession currentUserSession = UserSession.Current;
-            string sid = currentUserSession.Sid;
+            long sid = currentUserSession.Sid;
 
             var operateLog = new IssueSubmitOperateLog()
             {

@@ -1,7 +1,5 @@
-using Digiwin.EsClient.Appilication.OAuth2.Implements;
 using RestSharp;
 using LANTAVO.Common;
-using LANTAVO.Desktop.RestfulService.Model;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;

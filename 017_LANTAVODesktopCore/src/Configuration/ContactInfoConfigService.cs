@@ -33,12 +33,4 @@ namespace LANTAVO.Desktop.Core.Configuration
             }
         }
     }
-
-    /// <summary>
-    /// Has no fields; only the root element "ContactInfoConfig" is written.
-    /// </summary>
-    [XmlRoot("ContactInfoConfig")]
-    public class ContactInfoConfig : ConfigFile<ContactInfoConfig>
-    {
-    }
 }

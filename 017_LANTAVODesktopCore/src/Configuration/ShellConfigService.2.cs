@@ -1,4 +1,3 @@
-using Zentelix.Common;
 using System;
 using System.Collections.Concurrent;
 using System.IO;

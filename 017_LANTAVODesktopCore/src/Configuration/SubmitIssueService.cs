@@ -33,13 +33,4 @@ namespace LANTAVO.Desktop.Core.Configuration
             }
         }
     }
-
-    /// <summary>
-    /// Has no fields; only the root element "SubmitIssue" is written.
-    /// </summary>
-    [XmlRoot("SubmitIssue")]
-    public class SubmitIssueConfig : ConfigFile<SubmitIssueConfig>
-    {
-
-    }
 }

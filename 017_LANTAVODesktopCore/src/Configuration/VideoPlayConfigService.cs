@@ -1,4 +1,3 @@
-using Zentelix.Common;
 using LANTAVO.Desktop.Core.Services.File;
 
 namespace LANTAVO.Desktop.Core.Configuration

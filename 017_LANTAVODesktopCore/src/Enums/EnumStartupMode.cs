@@ -1,11 +1,11 @@
 namespace LANTAVO.Desktop.Core.Enums
 {
     /// <summary>
-    /// Normal is 0, so an unset startup mode reads as Normal.
+    /// Local is 0, so an unset startup mode reads as Local.
     /// </summary>
     public enum EnumStartupMode
     {
-        Normal,
+        Local,
         Remote
     }
 }

@@ -19,7 +19,7 @@ namespace LANTAVO.Desktop.Core.Log
 
             RollingFileAppender roller = new RollingFileAppender();
             roller.AppendToFile = false;
-            if (ApplicationContext.Current.StartupMode == SystemStartupMode.Standard)
+            if (ApplicationContext.Current.StartupMode == Enums.EnumStartupMode.Local)
             {
                 roller.File = @"Logs\Eventlog.txt";
             }

@@ -11,7 +11,7 @@ using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.CloudDrive;
 using LANTAVO.Desktop.RestfulService.Record;
 using LANTAVO.Desktop.WPF.Utility;
-using LANTAVO.Encryption;
+using SCP.Encryption;
 using System.ComponentModel;
 
 namespace LANTAVO.Desktop.Document.Implement

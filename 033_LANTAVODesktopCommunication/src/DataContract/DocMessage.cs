@@ -19,7 +19,15 @@ namespace LANTAVO.Desktop.Communication.DataContract
         /// <summary>
         /// 接收文件请求回复
         /// </summary>
-        ReceiveReply=3
+        ReceiveReply=3,
+        /// <summary>
+        /// 文件传送：上传完成或取消后通知对方接收（即 Receive）
+        /// </summary>
+        文件传送=Receive,
+        /// <summary>
+        /// 元数据上传成功：下载完成或取消后回复发送方（即 ReceiveReply）
+        /// </summary>
+        元数据上传成功=ReceiveReply
     }
     public class DocMessage : MessageBase
     {

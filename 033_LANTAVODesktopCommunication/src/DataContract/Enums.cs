@@ -21,6 +21,8 @@ namespace LANTAVO.Desktop.Communication.DataContract
         [XmlEnum("LANTAVO")]
         LANTAVO,
         [XmlEnum("System")]
-        System
+        System,
+        [XmlEnum("User")]
+        User
     }
 }

@@ -55,7 +55,7 @@ namespace LANTAVO.Desktop.RestfulService.Account.Implement
             // Password carries the AES-encrypted hash of the trimmed input, while PasswordNew
             // carries the AES-encrypted Base64 of the same trimmed input, so the server receives
             // two forms of one secret. A null Password throws here before any request is sent.
-            erpUserRegisterRequest.Password = AESHelper.Encryption_AES(erpUserRegisterRequest.Password.Trim().GetHashString());
+            erpUserRegisterRequest.Password = AESHelper.Encryption_AES(LANTAVO.Common.MD5Helper.GetMD5HashFromString(erpUserRegisterRequest.Password.Trim()));
             return apiExecuter.ExecutePostFormTask<ERPUserRegisterRequest>(erpUserRegisterRequest);
         }
 
@@ -102,7 +102,7 @@ namespace LANTAVO.Desktop.RestfulService.Account.Implement
             // plain text first, then Password is replaced, and both use the trimmed value. Unlike
             // the ERP call, Language is not set here.
             wechatUserRegisterRequest.PasswordNew = AESHelper.Encryption_AES(LANTAVO.Common.Base64Helper.EncodeBase64(wechatUserRegisterRequest.Password.Trim()));
-            wechatUserRegisterRequest.Password = AESHelper.Encryption_AES(wechatUserRegisterRequest.Password.Trim().GetHashString());
+            wechatUserRegisterRequest.Password = AESHelper.Encryption_AES(LANTAVO.Common.MD5Helper.GetMD5HashFromString(wechatUserRegisterRequest.Password.Trim()));
             return apiExecuter.ExecutePostFormTask<WechatUserRegisterRequest>(wechatUserRegisterRequest);
         }
         /// <summary>
@@ -120,7 +120,7 @@ namespace LANTAVO.Desktop.RestfulService.Account.Implement
             esCloudUserRegisterRequest.PasswordNew = AESHelper.Encryption_AES(LANTAVO.Common.Base64Helper.EncodeBase64(esCloudUserRegisterRequest.Password));
             // This must stay after the PasswordNew line, since it replaces the plain text that
             // line reads.
-            esCloudUserRegisterRequest.Password =AESHelper. Encryption_AES(esCloudUserRegisterRequest.Password.GetHashString());
+            esCloudUserRegisterRequest.Password =AESHelper. Encryption_AES(LANTAVO.Common.MD5Helper.GetMD5HashFromString(esCloudUserRegisterRequest.Password));
             return apiExecuter.ExecutePostJsonTask(esCloudUserRegisterRequest);
         }
 

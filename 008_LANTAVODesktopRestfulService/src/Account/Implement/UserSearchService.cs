@@ -54,7 +54,7 @@ namespace LANTAVO.Desktop.RestfulService.Account.Implement
 
             // The parameters travel in the query string of a GET, so the access token appears in
             // the request URL.
-            return apiExecuter.ExecuteGetQueryParamTask<Dictionary<string, string>>(dic);
+            return apiExecuter.ExecuteGetQueryParamTask(dic);
         }
         /// <summary>
         /// this method is to get user list ......
@@ -107,7 +107,7 @@ namespace LANTAVO.Desktop.RestfulService.Account.Implement
             }
             var apiExecuter = new RestAsyncExecuter<List<UserSearchInfo>>(strBilder.ToString());
 
-            return apiExecuter.ExecuteGetQueryParamTask<Dictionary<string, string>>(dic);
+            return apiExecuter.ExecuteGetQueryParamTask(dic);
         }
     }
 

@@ -7,7 +7,6 @@ namespace LANTAVO.Desktop.RestfulService.Account.Implement
     using System.Collections.Generic;
     using System.Text;
     using System.Threading.Tasks;
-    using Utils.Common;
 
     /// <summary>
     /// User Service

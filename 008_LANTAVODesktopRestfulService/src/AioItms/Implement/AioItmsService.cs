@@ -1,5 +1,5 @@
 using RestSharp;
-using RestSharp.Extensions.MonoHttp;
+using System.Web;
 using LANTAVO.Common;
 using LANTAVO.Desktop.RestfulService.Generic;
 using System.Collections.Generic;

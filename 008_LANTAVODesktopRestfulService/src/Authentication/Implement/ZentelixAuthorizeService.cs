@@ -50,7 +50,7 @@ namespace LANTAVO.Desktop.RestfulService.Authentication.Implement
             var namevaluecollection = new Dictionary<string, object>();
             // The plain password never goes on the wire from here; only the AESHelper output is
             // posted.
-            namevaluecollection.Add("password_encrypt", LANTAVO.Encryption.AESHelper.Encryption_AES(password));
+            namevaluecollection.Add("password_encrypt", SCP.Encryption.AESHelper.Encryption_AES(password));
             var restAsyncExecuter = new RestAsyncExecuter<Model.ZentelixAuthorizeResponse>( url );
             return restAsyncExecuter.ExecutePostTask( namevaluecollection);
         }

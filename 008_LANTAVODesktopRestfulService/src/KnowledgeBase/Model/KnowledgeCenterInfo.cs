@@ -1,7 +1,6 @@
 namespace LANTAVO.Desktop.RestfulService.KnowledgeBase.Model
 {
     using System.Collections.Generic;
-    using Infrastructure.Services;
 
     /// <summary>
     /// A search or robot hit. Property names follow the service's snake_case JSON so they bind

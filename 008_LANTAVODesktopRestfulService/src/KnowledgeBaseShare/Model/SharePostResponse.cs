@@ -1,5 +1,4 @@
 using RestSharp;
-using LANTAVO.Desktop.RestfulService.Model;
 
 namespace LANTAVO.Desktop.RestfulService.KnowledgeBaseShare.Model        
 {

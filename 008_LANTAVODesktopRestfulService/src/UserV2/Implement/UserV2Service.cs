@@ -1,4 +1,3 @@
-using Digiwin.EsClient.Appilication.OAuth2.Implements;
 using RestSharp;
 using LANTAVO.Common;
 using LANTAVO.Desktop.RestfulService.UserV2.Model;

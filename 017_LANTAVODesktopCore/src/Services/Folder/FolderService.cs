@@ -1,7 +1,6 @@
 using System.IO;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core.Enums;
-using LANTAVO.Desktop.Core.ProcessFile;
 
 namespace LANTAVO.Desktop.Core.Services.Folder
 {

@@ -77,7 +77,7 @@ namespace LANTAVO.Desktop.Core.Services.Process
         /// <summary>
         /// key picks one child process. On false, the process out value is not to be used.
         /// </summary>
-        bool TryGetSubProcessByKey(string key, out Process process);
+        bool TryGetSubProcessByKey(string key, out System.Diagnostics.Process process);
 
     }
 }

@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.Reflection;
+using LANTAVO.Common;
+using LANTAVO.Desktop.Core;
+using LANTAVO.Desktop.Core.Communication.SharedMemory;
+using LANTAVO.Desktop.Core.Configuration;
+using LANTAVO.Desktop.Core.Enums;
+using LANTAVO.Desktop.Core.Session;
+using LANTAVO.Desktop.Domain.Model;
+using Xunit;
+
+namespace LANTAVO.Tests
+{
+    /// <summary>
+    /// Config files go under a temporary ApplicationParameter.ProfilePath (the Documents\Zentelix\SCP root);
+    /// the signed-in user is "u1".
+    /// </summary>
+    public class CoreTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "CoreTests_" + Guid.NewGuid().ToString("N"));
+        private readonly string _savedProfilePath = ApplicationParameter.ProfilePath;
+        private readonly ApplicationContext _context = Context();
+
+        public CoreTests()
+        {
+            ApplicationParameter.ProfilePath = _root;
+            _context.UserId = "u1";
+        }
+
+        public void Dispose()
+        {
+            _context.ClearSession();
+            ApplicationParameter.ProfilePath = _savedProfilePath;
+            if (Directory.Exists(_root))
+                Directory.Delete(_root, true);
+        }
+
+        /// <summary>
+        /// Mono has no wtsapi32.dll, so ApplicationContext.Current's session lookup throws there; the
+        /// singleton is then made through the constructor Current uses, in local mode.
+        /// </summary>
+        private static ApplicationContext Context()
+        {
+            try
+            {
+                return ApplicationContext.Current;
+            }
+            catch (DllNotFoundException)
+            {
+                var context = (ApplicationContext)Activator.CreateInstance(typeof(ApplicationContext), BindingFlags.NonPublic | BindingFlags.Instance, null,
+                    new object[] { EnumStartupMode.Local, @"host\user", @"host\user", "1", string.Empty }, null);
+                typeof(ApplicationContext).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, context);
+                return ApplicationContext.Current;
+            }
+        }
+
+        [Fact]
+        public void ShellConfigService_DefaultsWhenMissing_SavesUnderTheUser_AndReloads()
+        {
+            var config = new ShellConfigService().Read();
+            Assert.Equal(34865, config.CommunicationPort);
+            Assert.Equal(34866, config.IssuePort);
+            Assert.True(config.IsAutoStart);
+            Assert.Equal(@"C:\ZentelixDownload", config.DownloadPath);
+
+            config.UserName = "alice";
+            config.CommunicationPort = 40000;
+            config.IsAutoStart = false;
+            new ShellConfigService().Write(config);
+
+            Assert.True(File.Exists(Path.Combine(_root, "Config", "u1", "SCP.desktop.shell.xml")));
+            Assert.Equal("u1", new LastLoginConfigService().Read().LastLoginUserId);
+            var reloaded = new ShellConfigService().Read();
+            Assert.Equal("alice", reloaded.UserName);
+            Assert.Equal(40000, reloaded.CommunicationPort);
+            Assert.False(reloaded.IsAutoStart);
+        }
+
+        [Fact]
+        public void ContactInfoConfigService_KeepsEachUsersFile_AndMovesTheOldNamedFileIntoPlace()
+        {
+            var defaults = new ContactInfoConfigService("u2").Read();
+            Assert.Equal("0", defaults.ChatTransmission);
+            Assert.Single(defaults.ContactInfos);
+
+            defaults.ChatTransmission = "1";
+            defaults.ContactInfos[0].ContactName = "Bob";
+            new ContactInfoConfigService("u2").Write(defaults);
+            var reloaded = new ContactInfoConfigService("u2").Read();
+            Assert.Equal("1", reloaded.ChatTransmission);
+            Assert.Equal("Bob", reloaded.ContactInfos[0].ContactName);
+            Assert.Equal("0", new ContactInfoConfigService("u3").Read().ChatTransmission);
+
+            // Files of the old layout were named Config\contactInfo.<userId>.xml.
+            var oldFile = Path.Combine(_root, "Config", "contactInfo.u4.xml");
+            File.WriteAllText(oldFile, "<ExcuteRecords><ChatTransmission>2</ChatTransmission></ExcuteRecords>");
+            Assert.Equal("2", new ContactInfoConfigService("u4").Read().ChatTransmission);
+            Assert.False(File.Exists(oldFile));
+            Assert.True(File.Exists(Path.Combine(_root, "Config", "u4", "contactInfo.xml")));
+
+            File.WriteAllText(Path.Combine(_root, "Config", "u4", "contactInfo.xml"), "not xml");
+            Assert.Equal("0", new ContactInfoConfigService("u4").Read().ChatTransmission);
+        }
+
+        [Fact]
+        public void PersistUserSession_IsReadBackByUserSessionCurrent()
+        {
+            _context.AccessToken = "token-1";
+            _context.Language = "zh-TW";
+            _context.ServiceRegion = "TW";
+            _context.Eid = 7;
+            _context.UserBasicInfo = new UserBasicInfo { UserName = "alice", NickName = "Al", Mail = "a@example.org" };
+            _context.CustomerBasicInfo = new CustomerBasicInfo { CustomerServiceCode = "S100", IsOutOfDate = true };
+            // The shell holds the named map open for its child programs (under Mono the map is seen
+            // within this process only).
+            _context.MemoryMappedFile = MappedFileServer.CreateMappedFile("scp_session");
+            try
+            {
+                _context.PersistUserSession();
+
+                var session = UserSession.Current;
+                Assert.Equal("u1", session.UserId);
+                Assert.Equal("u1", session.LastLoginUserId);
+                Assert.Equal("token-1", session.AccessToken);
+                Assert.Equal("zh-TW", session.Language);
+                Assert.True(session.IsTWArea);
+                Assert.Equal(7, session.Eid);
+                Assert.Equal("Al", session.UserNickName);
+                Assert.Equal("a@example.org", session.UserMail);
+                Assert.Equal("S100", session.ServiceCode);
+                Assert.True(session.IsOutOfDate);
+                Assert.Equal("S100", session.CustomerBasicInfo.CustomerServiceCode);
+            }
+            finally
+            {
+                _context.MemoryMappedFile.Dispose();
+                _context.MemoryMappedFile = null;
+            }
+        }
+    }
+}
