@@ -1,3 +1,4 @@
+using LANTAVO.Desktop.Core;
 using RestSharp;
 using System;
 using System.Net;

@@ -1,3 +1,4 @@
+using LANTAVO.Desktop.Core;
 using System;
 using System.Collections.Concurrent;
 using System.Threading;

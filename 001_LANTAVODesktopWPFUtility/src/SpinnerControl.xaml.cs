@@ -1,3 +1,4 @@
+using LANTAVO.Desktop.Core;
 using System;
 using System.Windows;
 using System.Windows.Controls;
