@@ -21,7 +21,7 @@ namespace LANTAVO.Desktop.RestfulService
         /// <param name="response"></param>
         /// <param name="errorMsg"></param>
         /// <param name="source"></param>
-        public static bool TryAnalysisGeneralError<T>(IRestResponse<T> response, out string errorMsg, string source = null)
+        public static bool TryAnalysisGeneralError<T>(this IRestResponse<T> response, out string errorMsg, string source = null)
         {
             if (response == null)
             {

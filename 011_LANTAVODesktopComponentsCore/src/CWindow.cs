@@ -1,4 +1,4 @@
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using System.Windows;
 using System.Windows.Interop;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-using LANTAVO.Desktop.Domain.Model.SecurityCheckup;
-using LANTAVO.Desktop.Domain.Model.PotentialTransaction;
 using System.Globalization;
 
 namespace LANTAVO.Desktop.Components.Core

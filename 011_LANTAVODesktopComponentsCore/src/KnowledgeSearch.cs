@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using RestSharp.Extensions.MonoHttp;
+using System.Web;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Services.Process;

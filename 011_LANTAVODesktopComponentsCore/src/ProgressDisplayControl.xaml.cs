@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using LANTAVO.Desktop.Domain;
-using LANTAVO.Desktop.PPC;
 
 namespace LANTAVO.Desktop.Components.Core
 {
@@ -64,7 +63,7 @@ namespace LANTAVO.Desktop.Components.Core
                 //设置步骤完成时间
                 pstep.StepCompletionTime = GetProgressStepCompletionTime(i);
                 //设置当前步骤的样式
-                pstep.StepStyle = (i < _currentStepNum) ? ((i < _currentStepNum - 1 || (_stepCount == _currentStepNum && !_isLastProgressingStep)) ? StepStyle.Completion : StepStyle.Ongoing) : StepStyle.Ready;
+                pstep.StepStyle = (i < _currentStepNum) ? ((i < _currentStepNum - 1 || (_stepCount == _currentStepNum && !_isLastProgressingStep)) ? StepStyle.CompletedStyle : StepStyle.ProcessingStyle) : StepStyle.WaitingStyle;
                 //设置水平居中
                 pstep.HorizontalAlignment = HorizontalAlignment.Center;
                 //添加该步骤到单元格

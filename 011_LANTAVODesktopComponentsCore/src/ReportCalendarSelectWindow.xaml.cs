@@ -220,7 +220,7 @@ namespace LANTAVO.Desktop.Components.Core
                 // An empty start or end stops the search before anything is logged, saved or
                 // opened.
                 LogHelper.ExceptionLog(LOG_NAME, "select date error.", "date not finish");
-                LantavoMessageBox.Show(this.TryFindResource("ShowDateError").ToString(), MessageBoxImage.Information);
+                ScpMessageBox.Show(this.TryFindResource("ShowDateError").ToString(), MessageBoxImage.Information);
                 return;
             }
             String endDate = dpSearchEndDate.Text.ToString();
@@ -232,7 +232,7 @@ namespace LANTAVO.Desktop.Components.Core
             else
             {
                 LogHelper.ExceptionLog(LOG_NAME, "select date error.", "date not finish");
-                LantavoMessageBox.Show(this.TryFindResource("ShowDateError").ToString(), MessageBoxImage.Information);
+                ScpMessageBox.Show(this.TryFindResource("ShowDateError").ToString(), MessageBoxImage.Information);
                 return;
             }
             // The log text looks like "search nearly three months:yyyy-MM-dd~yyyy-MM-dd".
@@ -315,7 +315,7 @@ namespace LANTAVO.Desktop.Components.Core
                         infoMessage.Append(this.TryFindResource("NotInstallSupportBorwser2") as string);
                     }
 
-                    LantavoMessageBox.Show(infoMessage.ToString(), MessageBoxImage.Information);
+                    ScpMessageBox.Show(infoMessage.ToString(), MessageBoxImage.Information);
                 }
             }
             catch (Exception ex)

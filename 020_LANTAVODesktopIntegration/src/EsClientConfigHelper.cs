@@ -442,8 +442,9 @@ namespace LANTAVO.Desktop.Integration
                                                      string settingCenterIpAddress, string language, string placementPoint)
         {
             bool isSuccess = false;
-            // canRetry is set only on the first 401 response. The retry handler then sends one
-            // more request with a freshly forced token.
+            // canRetry is set when the first response is a 401, as it arrives: the executer asks
+            // the retry handler before the error handler. The retry handler then sends one more
+            // request with a freshly forced token.
             bool canRetry = false;
             bool retried = false;
 
@@ -451,7 +452,8 @@ namespace LANTAVO.Desktop.Integration
             .ConfigureRequest(EsclientServiceBaseSrv.ActivateEsCloudUser(token, customerId, serviceCode, registerCode,
                               state.Actived, state.AgreeToUxImproving,
                               state.AgreeToE10Examination, state.AgreeToTMS,
-                              settingCenterIpAddress, language, ""))
+                              settingCenterIpAddress, language, "")
+                              .ContinueWith(t => { retried = canRetry = t.Result.StatusCode == HttpStatusCode.Unauthorized; return t.Result; }))
             .UseResponseHander((res) =>
             {
                 if (res == null)

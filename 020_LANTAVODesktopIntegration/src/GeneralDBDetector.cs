@@ -121,9 +121,9 @@ namespace LANTAVO.Desktop.Integration
             {
                 using (RegistryKey subKey = registryKey.OpenSubKey(item))
                 {
-                    // Name matching is exact and case-sensitive, although registry names
-                    // themselves are not case-sensitive.
-                    if (item == findSubKeyName)
+                    // Registry names are not case-sensitive, and some registries hand them back
+                    // in another case, so the name is matched ignoring case.
+                    if (string.Equals(item, findSubKeyName, System.StringComparison.OrdinalIgnoreCase))
                     {
                         if ((value = subKey.GetValue(findKeyName)) != null && !string.IsNullOrWhiteSpace(value.ToString()))
                         {

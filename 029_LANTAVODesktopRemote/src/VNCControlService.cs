@@ -1,7 +1,4 @@
-using Zentelix.ESP.WFC.Desktop.Core.Framework;
-using Zentelix.EsClient.Appilication.Utility;
 using LANTAVO.Common;
-using LANTAVO.Desktop.Common;
 using LANTAVO.Desktop.Common.Helpers;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Configuration.VNC;
@@ -894,10 +891,10 @@ namespace LANTAVO.Desktop.Remote
                     _winVNCIsRunByWindowService = true;
                     // The service host's own pid is excluded, so this waits up to 30 seconds for
                     // the winvnc child in this session.
-                    var result = GetCurrentWinVNCApp(pid, Core.Configuration.VNC.VNCStartedMode.WinService, WAIT_WINVNC_START_TIMES, true, false, false, callback);
+                    var result = GetCurrentWinVNCApp(pid, Core.Configuration.VNC.VNCStartedMode.Service, WAIT_WINVNC_START_TIMES, true, false, false, callback);
                     if (result > 0)
                     {
-                        VNCStartedConfigManager.TryAddStartedInfo(VNCStartedMode.WinService, currentSessionId, result, WinVNCApplicationFullPath);
+                        VNCStartedConfigManager.TryAddStartedInfo(VNCStartedMode.Service, currentSessionId, result, WinVNCApplicationFullPath);
                         CheckAndWaitCurrentWinVNC(result, isFirstStart, callback);
                         return result;
                     }
@@ -986,7 +983,7 @@ namespace LANTAVO.Desktop.Remote
             // later can tell it owns the service.
             if (isFirstStart && isStarted)
             {
-                VNCStartedConfigManager.TryAddStartedInfo(VNCStartedMode.WinService, CurrentSessionId, servicePid, WinVNCApplicationFullPath);
+                VNCStartedConfigManager.TryAddStartedInfo(VNCStartedMode.Service, CurrentSessionId, servicePid, WinVNCApplicationFullPath);
             }
 
             // A service that is running but has no resolvable pid counts as not found.
@@ -1268,7 +1265,7 @@ namespace LANTAVO.Desktop.Remote
 
             // This polls only twice, so the stop gives up quickly when there is no child in this
             // session.
-            vncPid = GetCurrentWinVNCApp(servicePid, VNCStartedMode.WinService, 2, true, checkPath, true);
+            vncPid = GetCurrentWinVNCApp(servicePid, VNCStartedMode.Service, 2, true, checkPath, true);
 
             if (vncPid <= 0)
             {
@@ -1303,7 +1300,7 @@ namespace LANTAVO.Desktop.Remote
             }
             if (checkPath)
             {
-                return VNCStartedConfigManager.ContainsVNCStartedInfo(CurrentSessionId, servicePid, VNCStartedMode.WinService) && isStarted;
+                return VNCStartedConfigManager.ContainsVNCStartedInfo(CurrentSessionId, servicePid, VNCStartedMode.Service) && isStarted;
             }
 
             return isStarted;

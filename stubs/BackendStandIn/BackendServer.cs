@@ -26,6 +26,12 @@ namespace BackendStandIn
 
         public BackendStore Store { get; private set; }
 
+        /// <summary>Replaces the store with an empty one (routes and tunnel handlers stay), so a test starts from nothing.</summary>
+        public void Reset()
+        {
+            Store = new BackendStore();
+        }
+
         /// <summary>Every request seen, as "METHOD target -> status", for diagnosing a test.</summary>
         public ConcurrentQueue<string> RequestLog { get; private set; }
 

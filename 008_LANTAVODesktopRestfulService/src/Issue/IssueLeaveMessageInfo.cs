@@ -2,7 +2,6 @@ using RestSharp.Deserializers;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Domain.Issue;
 using Newtonsoft.Json;
 
 namespace LANTAVO.Desktop.RestfulService.Issue

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using LANTAVO.Desktop.Components.Core.Resources;
 
 namespace LANTAVO.Desktop.Components.Core.Control
 {

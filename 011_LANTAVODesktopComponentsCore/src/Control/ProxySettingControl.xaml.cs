@@ -60,8 +60,8 @@ namespace LANTAVO.Desktop.Components.Core.Control
             _oldProxyType = p;
             switch (p)
             {
-                case ProxySetHelper.ProxyType.IE: cmbProxySetting.SelectedItem = cbiProxyBrowser; break;
-                case ProxySetHelper.ProxyType.Manual: cmbProxySetting.SelectedItem = cbiManualProxy; break;
+                case ProxySetHelper.ProxyType.ByBrowser: cmbProxySetting.SelectedItem = cbiProxyBrowser; break;
+                case ProxySetHelper.ProxyType.ByManual: cmbProxySetting.SelectedItem = cbiManualProxy; break;
                 case ProxySetHelper.ProxyType.None: default: cmbProxySetting.SelectedItem = cbiProxyNone; break;
             }
             
@@ -215,7 +215,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 return;
             }
 
-            if ((ProxySetHelper.ProxyType)selectItem.Tag == ProxySetHelper.ProxyType.Manual)
+            if ((ProxySetHelper.ProxyType)selectItem.Tag == ProxySetHelper.ProxyType.ByManual)
             {
                 txtProxyIP.IsEnabled = txtProxyPort.IsEnabled = true;
                 txtUsername.IsEnabled = pwbPassword.IsEnabled = true;

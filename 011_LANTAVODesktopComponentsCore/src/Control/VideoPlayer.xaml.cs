@@ -1,4 +1,3 @@
-using LANTAVO.Desktop.Components.Core.FrmMessageBox;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
