@@ -25,15 +25,31 @@ namespace Zentelix.Mars.AutoUpdate
             _checkMd5 = checkMd5;
         }
 
+        public bool Overwrite { get; set; } = true;
+        public int RetryCount { get; set; }
+        public int RetryInterval { get; set; }
+
         public void Start()
         {
+            if (!Overwrite && File.Exists(_targetPath)) return;
             var dir = Path.GetDirectoryName(Path.GetFullPath(_targetPath));
             if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
             var part = _tempPath + ".download";
-            using (var client = new WebClient())
+            for (int attempt = 0; ; attempt++)
             {
-                if (!string.IsNullOrEmpty(_proxy)) client.Proxy = new WebProxy(_proxy);
-                client.DownloadFile(_url, part);
+                try
+                {
+                    using (var client = new WebClient())
+                    {
+                        if (!string.IsNullOrEmpty(_proxy)) client.Proxy = new WebProxy(_proxy);
+                        client.DownloadFile(_url, part);
+                    }
+                    break;
+                }
+                catch (WebException) when (attempt < RetryCount)
+                {
+                    System.Threading.Thread.Sleep(RetryInterval);
+                }
             }
             if (_checkMd5 && !string.Equals(Md5Of(part), _md5, StringComparison.OrdinalIgnoreCase))
             {
