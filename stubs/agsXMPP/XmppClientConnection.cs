@@ -347,7 +347,14 @@ namespace agsXMPP
                     }
                 }, null, period, period);
             }
-            OnLogin?.Invoke(this, new ConnectSessionArgs(connection.StreamId, connection.UserId));
+            try
+            {
+                OnLogin?.Invoke(this, new ConnectSessionArgs(connection.StreamId, connection.UserId));
+            }
+            catch (Exception ex)
+            {
+                OnError?.Invoke(this, ex);
+            }
             return parser;
         }
 
@@ -405,24 +412,32 @@ namespace agsXMPP
             return null;
         }
 
+        /// <summary>Raises the event for a received element; a handler's exception goes to OnError and the connection stays.</summary>
         private void Dispatch(Element e)
         {
-            OnReadXml?.Invoke(this, e.ToString());
-            if (e is Message)
+            try
             {
-                OnMessage?.Invoke(this, (Message)e);
+                OnReadXml?.Invoke(this, e.ToString());
+                if (e is Message)
+                {
+                    OnMessage?.Invoke(this, (Message)e);
+                }
+                else if (e is Presence)
+                {
+                    OnPresence?.Invoke(this, (Presence)e);
+                }
+                else if (e is IQ)
+                {
+                    OnIq?.Invoke(this, (IQ)e);
+                }
+                else if (e.TagName == "error" && e.Namespace == StreamsNamespace)
+                {
+                    OnStreamError?.Invoke(this, e);
+                }
             }
-            else if (e is Presence)
+            catch (Exception ex)
             {
-                OnPresence?.Invoke(this, (Presence)e);
-            }
-            else if (e is IQ)
-            {
-                OnIq?.Invoke(this, (IQ)e);
-            }
-            else if (e.TagName == "error" && e.Namespace == StreamsNamespace)
-            {
-                OnStreamError?.Invoke(this, e);
+                OnError?.Invoke(this, ex);
             }
         }
 
