@@ -16,7 +16,7 @@ namespace LANTAVO.Desktop.RestfulService.CloudDrive
     [JsonConverter(typeof(StringEnumConverter))]
     public enum FileType { File, Image, All };
     [JsonConverter(typeof(StringEnumConverter))]
-    public enum FileStatus { Unfinished, Finished, GetTokenFailed };
+    public enum FileStatus { Unfinished, Finished, GetTokenFailed, Saved, Complete, Error };
     /// <summary>
     /// Cloud drive contract. Every call except GetUserConf carries the access token last.
     /// </summary>

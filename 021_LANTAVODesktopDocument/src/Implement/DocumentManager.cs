@@ -771,7 +771,7 @@ namespace LANTAVO.Desktop.Document.Implement
                 // getter of DriveConfiguration has already loaded it, which TryGetDocumentUploader
                 // does before any uploader can raise Canceled.
                 string token = TokenProvider.GetInstance().GetDriveToken(_driveConfiguration);
-                WebRequest request = WebRequest.Create(_driveConfiguration.FilesResourceUrl + "/" + fileId);
+                WebRequest request = WebRequest.Create(_driveConfiguration.FilesResourceUrl + "/" + _driveConfiguration.Bucket + "/files/" + fileId);
                 request.Method = "DELETE";
                 request.ContentType = "application/json";
                 request.Headers.Add(HttpConstants.HttpHeaderUserTokenKey, token);

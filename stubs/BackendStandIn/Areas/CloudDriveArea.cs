@@ -8,6 +8,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 using SCP.Encryption;
 
@@ -22,8 +23,13 @@ namespace BackendStandIn.Areas
         /// <summary>Seconds a document-server login stays valid in the client's cache.</summary>
         private const int TokenDueTime = 3600;
 
-        /// <summary>The bytes of each stored document, by file id.</summary>
-        private readonly ConcurrentDictionary<string, MemoryStream> _contents = new ConcurrentDictionary<string, MemoryStream>();
+        /// <summary>The bytes of each stored document, by file id, kept with the store they belong to.</summary>
+        private readonly ConditionalWeakTable<BackendStore, ConcurrentDictionary<string, MemoryStream>> _contents = new ConditionalWeakTable<BackendStore, ConcurrentDictionary<string, MemoryStream>>();
+
+        private ConcurrentDictionary<string, MemoryStream> Contents(BackendStore store)
+        {
+            return _contents.GetValue(store, s => new ConcurrentDictionary<string, MemoryStream>());
+        }
 
         public void Register(BackendServer server)
         {
@@ -48,7 +54,7 @@ namespace BackendStandIn.Areas
             server.Delete(Dmc + "/buckets/{bucket}/files/{fileId}", r => Stored(r, (row, data) =>
             {
                 MemoryStream removed;
-                _contents.TryRemove(r.Route("fileId"), out removed);
+                Contents(r.Store).TryRemove(r.Route("fileId"), out removed);
                 r.Store.Table("docFiles").Remove(row);
                 return BackendResponse.Json(true);
             }));
@@ -178,7 +184,7 @@ namespace BackendStandIn.Areas
         {
             MemoryStream data;
             var row = string.IsNullOrEmpty(fileId) ? null : store.Table("docFiles").Find(fileId, "fileId");
-            return row != null && _contents.TryGetValue(fileId, out data) && data.Length == (long)row["size"];
+            return row != null && Contents(store).TryGetValue(fileId, out data) && data.Length == (long)row["size"];
         }
         #endregion
 
@@ -214,7 +220,7 @@ namespace BackendStandIn.Areas
             var arg = r.Header(ApiArgHeader);
             var info = string.IsNullOrEmpty(arg) ? new JObject() : JObject.Parse(Uri.UnescapeDataString(arg.Replace('+', ' ')));
             var row = NewStoredFile(r, info, r.Body.LongLength);
-            _contents[RecordTable.Text(row, "fileId")] = new MemoryStream(r.Body);
+            Contents(r.Store)[RecordTable.Text(row, "fileId")] = new MemoryStream(r.Body, 0, r.Body.Length, true, true);
             return BackendResponse.Json(Describe(row));
         }
 
@@ -225,7 +231,7 @@ namespace BackendStandIn.Areas
             if (refusal != null) return refusal;
             var info = r.Json as JObject ?? new JObject();
             var row = NewStoredFile(r, info, info["size"] == null ? 0 : (long)info["size"]);
-            _contents[RecordTable.Text(row, "fileId")] = new MemoryStream();
+            Contents(r.Store)[RecordTable.Text(row, "fileId")] = new MemoryStream();
             return BackendResponse.Json(Describe(row));
         }
 
@@ -284,7 +290,7 @@ namespace BackendStandIn.Areas
             var fileId = r.Route("fileId");
             var row = r.Store.Table("docFiles").Find(fileId, "fileId");
             MemoryStream data;
-            if (row == null || RecordTable.Text(row, "bucket") != r.Route("bucket") || !_contents.TryGetValue(fileId, out data))
+            if (row == null || RecordTable.Text(row, "bucket") != r.Route("bucket") || !Contents(r.Store).TryGetValue(fileId, out data))
                 return BackendResponse.Status(404, "no such file");
             return action(row, data);
         }

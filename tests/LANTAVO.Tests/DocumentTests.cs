@@ -126,6 +126,24 @@ namespace LANTAVO.Tests
         }
 
         [Fact]
+        public void UploadCancelledAfterItsFirstSegment_RemovesTheStoredBytesAndTheRecord()
+        {
+            var file = NewFile("cancel.bin", 2 * PackageSize + 1);
+            IDocumentUploader uploader;
+            Assert.True(_manager.TryGetDocumentUploader(file, out uploader));
+            using (var canceled = new ManualResetEventSlim())
+            {
+                uploader.Canceled += (s, e) => canceled.Set();
+                uploader.ProgressChanged += (s, e) => { if (uploader.ProcessState == ProcessState.Processing) uploader.CancelUpload(); };
+                uploader.AsynMultiPartUpload();
+                Assert.True(canceled.Wait(60000), "the upload was not cancelled");
+            }
+
+            Assert.Equal(0, _backend.Store.Table("docFiles").Count);
+            Assert.Empty(_manager.ListDocument(_user.UserId, 10, 1));
+        }
+
+        [Fact]
         public void LoginRefusedByTheDocumentServer_RaisesGetTokenFailed_AndMarksTheRecordError()
         {
             var file = NewFile("refused.txt", 5000);
