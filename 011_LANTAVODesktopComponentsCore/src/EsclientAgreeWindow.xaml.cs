@@ -87,7 +87,7 @@ namespace LANTAVO.Desktop.Components.Core
                 if (mri != null)
                 {
                     var roleType = mri.MachineRoleType;
-                    if (roleType == MachineRoleType.AP)
+                    if (roleType == MachineRoleType.APServer)
                     {
                         if (sbRoleContent.Length > 0)
                         {
@@ -96,7 +96,7 @@ namespace LANTAVO.Desktop.Components.Core
                         sbRoleContent.Append(this.TryFindResource("APRoleName"));
                     }
 
-                    else if (roleType == MachineRoleType.DB)
+                    else if (roleType == MachineRoleType.DBServer)
                     {
                         // The presence of any DB role decides which warning sentence is shown
                         // below.

@@ -754,7 +754,8 @@ namespace LANTAVO.Desktop.Components.Core
                 {
                     element.SetAttributeValue("FontStyle", "Italic");
                 }
-                string decoration = Get(style, "text-decoration") ?? string.Empty;
+                // A Section has no text decorations of its own.
+                string decoration = element.Name.LocalName == "Section" ? string.Empty : Get(style, "text-decoration") ?? string.Empty;
                 if (decoration.Contains("underline"))
                 {
                     element.SetAttributeValue("TextDecorations", "Underline");
@@ -892,11 +893,20 @@ namespace LANTAVO.Desktop.Components.Core
 
             private static string XmlSafe(string text)
             {
-                if (text.All(XmlConvert.IsXmlChar))
+                var sb = new StringBuilder(text.Length);
+                for (int i = 0; i < text.Length; i++)
                 {
-                    return text;
+                    if (XmlConvert.IsXmlChar(text[i]))
+                    {
+                        sb.Append(text[i]);
+                    }
+                    else if (i + 1 < text.Length && XmlConvert.IsXmlSurrogatePair(text[i + 1], text[i]))
+                    {
+                        sb.Append(text, i, 2);
+                        i++;
+                    }
                 }
-                return new string(text.Where(XmlConvert.IsXmlChar).ToArray());
+                return sb.ToString();
             }
         }
 

@@ -227,7 +227,7 @@ namespace LANTAVO.Desktop.Components.Core
                     if (machineRoleInfo != null)
                     {
                         var currentRoleType = machineRoleInfo.MachineRoleType;
-                        if (currentRoleType == MachineRoleType.AP)
+                        if (currentRoleType == MachineRoleType.APServer)
                         {
                             if (sb.Length > 0)
                             {
@@ -235,7 +235,7 @@ namespace LANTAVO.Desktop.Components.Core
                             }
                             sb.Append(this.TryFindResource("APRoleName"));
                         }
-                        else if (currentRoleType == MachineRoleType.DB)
+                        else if (currentRoleType == MachineRoleType.DBServer)
                         {
                             if (sb.Length > 0)
                             {
@@ -360,7 +360,7 @@ namespace LANTAVO.Desktop.Components.Core
             DBMachineInfo dbMachineInfo = null;
             foreach (var machineRoleInfo in machineRoleInfoList)
             {
-                if (machineRoleInfo.MachineRoleType == MachineRoleType.DB)
+                if (machineRoleInfo.MachineRoleType == MachineRoleType.DBServer)
                 {
                     dbMachineInfo = machineRoleInfo as DBMachineInfo;
                     if (dbMachineInfo != null)

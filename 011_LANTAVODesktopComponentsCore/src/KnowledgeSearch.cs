@@ -373,7 +373,7 @@ namespace LANTAVO.Desktop.Components.Core
                 string error;
                 if (!SubProcessSrv.OpenWithParams(Path.Combine(downLoadeEXEPath, DOWNLOAD_EXE), args.ToString(), baseDir, out error))
                 {
-                    LogHelper.ExceptionLog(LOG_NAME, error);
+                    LogHelper.ExceptionLog(LOG_NAME, DOWNLOAD_EXE, error);
                     return false;
                 }
                 return true;
@@ -418,7 +418,7 @@ namespace LANTAVO.Desktop.Components.Core
             }
             catch (Exception ex)
             {
-                Common.LogHelper.ExceptionLog(SERVICECLOUDBUTLER, "KnowledgeSearchError", ex);
+                LANTAVO.Common.LogHelper.ExceptionLog(SERVICECLOUDBUTLER, "KnowledgeSearchError", ex);
                 return false;
             }
         }
@@ -455,7 +455,7 @@ namespace LANTAVO.Desktop.Components.Core
 
             if (!String.IsNullOrWhiteSpace(op) && op.Equals("kbshare"))
             {
-                openType = KnowledgeSearch.OpenType.KBSHARE;
+                openType = KnowledgeSearch.OpenType.kbshare;
             }
             // A false result here covers old mode, a missing downloader and a failed launch, and
             // each of them falls back to the simpler search executable in the application folder.

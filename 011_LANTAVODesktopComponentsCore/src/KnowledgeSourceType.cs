@@ -6,6 +6,7 @@ namespace LANTAVO.Desktop.Components.Core
     public enum KnowledgeSourceType
     {
         SCP = 0,
-        SIM = 1
+        SIM = 1,
+        PAD = 2
     }
 }

@@ -143,7 +143,7 @@ namespace LANTAVO.Desktop.Components.Core
             runTimeFile = Path.Combine(scpPath, "Runtime", "FileManifest.xml");
             updateFile = Path.Combine(scpPath, "Update", "FileManifest.xml");
 
-            string kbFilePath = "pack://application:,,,/SCP.Desktop.Shell;component/Resources/kbFileManifest.xml";
+            string kbFilePath = "pack://application:,,,/LANTAVO.Desktop.Shell;component/Resources/kbFileManifest.xml";
             kbFile = new Uri(kbFilePath, UriKind.RelativeOrAbsolute);
             bugFile1 = Path.Combine(scpPath, "ServiceCloudButler", "wwlib.dll");
             bugFile2 = Path.Combine(scpPath, "ServiceCloudButler", "povqvk.en");

@@ -96,7 +96,7 @@ namespace LANTAVO.Desktop.Components.Core
 
         private static void OnCaptionHeightChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var chrome = WindowChrome.GetWindowChrome(d);
+            var chrome = WindowChrome.GetWindowChrome((Window)d);
             if (chrome != null)
             {
                 chrome.CaptionHeight = (double)e.NewValue;

@@ -39,6 +39,10 @@ namespace LANTAVO.Desktop.Integration
         /// </summary>
         public string CommonDBName { get; set; }
         /// <summary>
+        /// 新版流程定义数据库名称
+        /// </summary>
+        public string NewEsProcDefDbName { get; set; }
+        /// <summary>
         /// 基准库表名称
         /// </summary>
         public string CommonTableName { get; set; }

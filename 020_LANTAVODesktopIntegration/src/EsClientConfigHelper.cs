@@ -53,6 +53,15 @@ namespace LANTAVO.Desktop.Integration
         }
 
         /// <summary>
+        /// The process-definition database name kept for the database server, as the install
+        /// setting page last set it.
+        /// </summary>
+        public static string GetNewEsProcDefDbName(DBMachineInfo dbMachineInfo)
+        {
+            return dbMachineInfo.NewEsProcDefDbName;
+        }
+
+        /// <summary>
         /// 真实连接数据库检查数据库连接。
         /// </summary>
         /// <param name="dbMachineInfo">dbMachineInfo</param>

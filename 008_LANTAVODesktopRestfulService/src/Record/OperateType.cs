@@ -224,5 +224,12 @@ namespace LANTAVO.Desktop.RestfulService.Record
         /// 机器人智能留言
         /// </summary>
         LeaveMessageFromRobotW,
+        DownloadAndRun,
+        Download,
+        Search,
+        Click,
+        SwitchProductPrinter,
+        Repair,
+        RemoteDesktopService,
     }
 }

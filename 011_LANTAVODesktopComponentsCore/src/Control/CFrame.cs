@@ -51,6 +51,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
             this.Navigating += CFrame_Navigating;
             this.Navigated += CFrame_Navigated;
             this.LoadCompleted += CFrame_LoadCompleted;
+            this.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/LANTAVO.Desktop.Components.Core;component/Themes/CFrame.xaml", UriKind.Relative) });
         }
 
         /// <summary>

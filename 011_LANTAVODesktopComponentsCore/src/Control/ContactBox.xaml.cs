@@ -21,7 +21,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
         if ( _checkedImage == null )
         {
           // Each image is loaded once, on first use, and cached per box.
-          _checkedImage = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.Core;component/Resources/chooseContact.png", UriKind.Absolute));
+          _checkedImage = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.Core;component/Resources/chooseContact.png", UriKind.Absolute));
         }
         return _checkedImage;
       }
@@ -34,7 +34,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
       {
         if ( _unCheckedImage == null )
         {
-          _unCheckedImage = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.Core;component/Resources/unchoose.png", UriKind.Absolute));
+          _unCheckedImage = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.Core;component/Resources/unchoose.png", UriKind.Absolute));
         }
         return _unCheckedImage;
       }

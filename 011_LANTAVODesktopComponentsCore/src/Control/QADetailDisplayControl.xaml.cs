@@ -135,7 +135,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 }
                 catch (Exception ex)
                 {
-                    Common.LogHelper.ExceptionLog("QADetailDisplayControl", "Load file fail:" + value, ex);
+                    LANTAVO.Common.LogHelper.ExceptionLog("QADetailDisplayControl", "Load file fail:" + value, ex);
                 }
             }
         }

@@ -172,19 +172,19 @@ namespace LANTAVO.Desktop.Components.Core.Control
                         break;
                     case MessageBoxImage.Asterisk:
                         imgMessage.Visibility = Visibility.Visible;
-                        imgMessage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.Core;component/Resources/success.png", UriKind.Absolute));
+                        imgMessage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.Core;component/Resources/success.png", UriKind.Absolute));
                         break;
                     case MessageBoxImage.Exclamation:
                         imgMessage.Visibility = Visibility.Visible;
-                        imgMessage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.Core;component/Resources/Exclamation.png", UriKind.Absolute));
+                        imgMessage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.Core;component/Resources/Exclamation.png", UriKind.Absolute));
                         break;
                     case MessageBoxImage.Question:
                         imgMessage.Visibility = Visibility.Visible;
-                        imgMessage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.Core;component/Resources/question.png", UriKind.Absolute));
+                        imgMessage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.Core;component/Resources/question.png", UriKind.Absolute));
                         break;
                     case MessageBoxImage.Hand:
                         imgMessage.Visibility = Visibility.Visible;
-                        imgMessage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.Core;component/Resources/error.png", UriKind.Absolute));
+                        imgMessage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.Core;component/Resources/error.png", UriKind.Absolute));
                         break;
                     default:
                         imgMessage.Visibility = Visibility.Collapsed;
