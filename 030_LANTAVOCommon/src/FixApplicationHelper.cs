@@ -6,7 +6,7 @@ namespace LANTAVO.Common
     public class FixApplicationHelper
     {
         private const string MINIUMFOLDERNAME = "ZentelixSCP";
-        private const string UPDATEAPPLICATIONNAME = "SCP.Desktop.Update.exe";
+        private const string UPDATEAPPLICATIONNAME = "LANTAVO.Desktop.Update.exe";
 
         private const string UPDATEFOLDERNAME = "Update";
         private const string DONWLOADSFOLDERNAME = "Downloads";

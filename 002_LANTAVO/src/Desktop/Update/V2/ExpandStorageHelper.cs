@@ -2,7 +2,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using System.Xaml;
 using System.IO;
 using System.Xml.Serialization;
-using Digiwin.Mars.AutoUpdate;
+using Zentelix.Mars.AutoUpdate;
 using LANTAVO.Common;
 
 namespace LANTAVO.Desktop.Update.V2

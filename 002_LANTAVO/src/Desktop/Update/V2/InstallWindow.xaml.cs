@@ -1,10 +1,8 @@
 using Zentelix.Mars.AutoUpdate;
-using LANTAVO.Common.FndDefine;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Core.FileData;
 using LANTAVO.Desktop.Core.Services.File;
 using ICSharpCode.SharpZipLib.Zip;
 using System;

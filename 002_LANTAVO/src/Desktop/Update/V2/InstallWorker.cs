@@ -1,4 +1,3 @@
-using LANTAVO.Common.FndDefine;
 using ICSharpCode.SharpZipLib.Zip;
 using System;
 using System.Collections.Generic;
@@ -137,7 +136,7 @@ namespace LANTAVO.Desktop.Update.V2
                     // another install.
                     ProcessStartInfo startInfo = new ProcessStartInfo()
                     {
-                        FileName = Path.Combine(_oldFolderPath, "SCP.Desktop.Update.exe"),
+                        FileName = Path.Combine(_oldFolderPath, "LANTAVO.Desktop.Update.exe"),
                         Arguments = string.Concat("--", ArgumentConst.IGNORESELF_ARG, " true ",_startModule),
                         WorkingDirectory = _oldFolderPath,
                     };
@@ -151,10 +150,10 @@ namespace LANTAVO.Desktop.Update.V2
                         string updatePath = _betaUpdatePath.EndsWith("\\") ? _betaUpdatePath + "\\" : _betaUpdatePath;
                         startInfo.Arguments = startInfo.Arguments + " --updatepath \"" + updatePath + "\"";
                     }
-                    Process.Start(startInfo);
+                    System.Diagnostics.Process.Start(startInfo);
                     // Kill ends this process without normal shutdown, so nothing after this line
                     // runs.
-                    Process.GetCurrentProcess().Kill();
+                    System.Diagnostics.Process.GetCurrentProcess().Kill();
                 }
                 catch (Exception)
                 {
@@ -171,7 +170,7 @@ namespace LANTAVO.Desktop.Update.V2
                     ExceptionHappened(this, args);
                 }
 
-                App.Current.Shutdown();
+                Application.Current.Shutdown();
             }, TaskContinuationOptions.OnlyOnFaulted);
         }
 

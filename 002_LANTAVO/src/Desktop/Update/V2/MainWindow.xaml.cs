@@ -12,15 +12,9 @@ using LANTAVO.Desktop.Components.Core;
 using System.Resources;
 using System.Threading;
 using LANTAVO.Destop.Update.V2.Views;
-using Zentelix.Mars.AutoUpdate.Core.Http;
-using Zentelix.Mars.AutoUpdate.Core.FileIO;
-using Zentelix.Mars.AutoUpdate.Common.Objects.General;
 using System.IO;
-using LANTAVO.Desktop.Update.Utils;
 using System.Security.Cryptography;
 using System.Windows.Threading;
-using Zentelix.Mars.AutoUpdate.Core;
-using Zentelix.Mars.AutoUpdate.Core.Http.Impls;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Update.V2.Utils;
@@ -58,7 +52,7 @@ namespace LANTAVO.Desktop.Update.V2
         {
             // Folder of the running executable. ProductConfig.xml is looked up in its parent
             // folder.
-            var curDirectory = new FileInfo(Process.GetCurrentProcess().MainModule.FileName).DirectoryName;
+            var curDirectory = new FileInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName).DirectoryName;
             // A "SIM" key passed by the caller wins, and the product config is read only when that
             // key is absent. A null dictionary is replaced, and a caller's dictionary receives the
             // added key.

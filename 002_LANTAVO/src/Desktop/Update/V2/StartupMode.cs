@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using LANTAVO.Desktop.Common;
 using LANTAVO.Desktop.Update.V2.Command;
 
 namespace LANTAVO.Desktop.Update.V2

@@ -3,7 +3,7 @@ using Microsoft.Win32;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Services.File;
-using LANTAVO.Desktop.Update.Properties;
+using LANTAVO.Desktop.Update.V2.Properties;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -61,7 +61,7 @@ namespace LANTAVO.Desktop.Update.V2
             {
                 if (_simUpdate == false)
                 {
-                    return "SCP.Desktop.Shell.exe";
+                    return "LANTAVO.Desktop.Shell.exe";
                 }
                 else
                 {
@@ -321,7 +321,7 @@ namespace LANTAVO.Desktop.Update.V2
                                     , Path.Combine(_workingFolder, "..", "Backups", "Update"));
                                 var startInfo = new ProcessStartInfo()
                                 {
-                                    FileName = Path.Combine(new String[] { _workingFolder, "..", "Installers", "Update", "SCP.Desktop.Update.exe" }),
+                                    FileName = Path.Combine(new String[] { _workingFolder, "..", "Installers", "Update", "LANTAVO.Desktop.Update.exe" }),
                                     WorkingDirectory = Path.Combine(_workingFolder, "..", "Installers", "Update"),
                                     Arguments = arguments
                                 };
