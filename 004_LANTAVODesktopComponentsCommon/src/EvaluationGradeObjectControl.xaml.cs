@@ -176,7 +176,7 @@ namespace LANTAVO.Desktop.Components.Common
             {
                 StartNum = _startCount,
                 StarSize = LANTAVO.Desktop.Components.Core.Control.StarSize.Medium,
-                Theme = LANTAVO.Desktop.Components.Core.Control.StarTheme.Orange,
+                Theme = LANTAVO.Desktop.Components.Core.Control.StarTheme.Classic,
                 IsEnabled = !IsReadOnly,
                 HorizontalAlignment = HorizontalAlignment.Center,
                 Grade = 0

@@ -270,7 +270,7 @@ namespace LANTAVO.Desktop.Components.Common
                         {
                             // TryFindResource returns an object. If "DontEva" is missing, the
                             // concatenation yields only the item name.
-                            LantavoMessageBox.Show(this, item.Evaluation_item_name + this.TryFindResource("DontEva"), System.Windows.MessageBoxImage.Warning);
+                            ScpMessageBox.Show(this, item.Evaluation_item_name + this.TryFindResource("DontEva"), System.Windows.MessageBoxImage.Warning);
 
                             return false;
                         }
@@ -286,13 +286,13 @@ namespace LANTAVO.Desktop.Components.Common
                         {
                             if (item.Evaluation_grade_value < 0)
                             {
-                                LantavoMessageBox.Show(this, item.Evaluation_item_name + this.TryFindResource("DontEva"), System.Windows.MessageBoxImage.Warning);
+                                ScpMessageBox.Show(this, item.Evaluation_item_name + this.TryFindResource("DontEva"), System.Windows.MessageBoxImage.Warning);
                                 return false;
                             }
                         }
                         else if (item.Evaluation_grade_value <= 0)
                         {
-                            LantavoMessageBox.Show(this, item.Evaluation_item_name + this.TryFindResource("DontEva"), System.Windows.MessageBoxImage.Warning);
+                            ScpMessageBox.Show(this, item.Evaluation_item_name + this.TryFindResource("DontEva"), System.Windows.MessageBoxImage.Warning);
                             return false;
                         }
                     }
@@ -354,7 +354,7 @@ namespace LANTAVO.Desktop.Components.Common
                 if (response == null)
                 {
                     LogHelper.ExceptionLog(LOG_NAME, "submit evaluation fail, response is empty.", new StackTrace().ToString());
-                    LantavoMessageBox.Show(this, this.TryFindResource("SubmitFailed") as string, System.Windows.MessageBoxImage.Error);
+                    ScpMessageBox.Show(this, this.TryFindResource("SubmitFailed") as string, System.Windows.MessageBoxImage.Error);
                     return;
                 }
 
@@ -363,7 +363,7 @@ namespace LANTAVO.Desktop.Components.Common
                 if (code != "0")
                 {
                     LogHelper.ExceptionLog(LOG_NAME, "submit evaluation fail, code is " + code, response.ErrMsg);
-                    LantavoMessageBox.Show(this, this.TryFindResource("SubmitFailed") as string, System.Windows.MessageBoxImage.Error);
+                    ScpMessageBox.Show(this, this.TryFindResource("SubmitFailed") as string, System.Windows.MessageBoxImage.Error);
                     return;
                 }
 
@@ -395,7 +395,7 @@ namespace LANTAVO.Desktop.Components.Common
                 }
                 // Set before Close so the Closing handler skips the cancel confirmation.
                 this._submitSuccessed = true;
-                LantavoMessageBox.Show(this, this.TryFindResource("Submitsuccess") as string, System.Windows.MessageBoxImage.Information);
+                ScpMessageBox.Show(this, this.TryFindResource("Submitsuccess") as string, System.Windows.MessageBoxImage.Information);
                 this.DialogResult = true;
                 this.Close();
             }));
@@ -457,7 +457,7 @@ namespace LANTAVO.Desktop.Components.Common
             if (session.IsCNArea)
                 return;
 
-            RecordLogWriteHelper.AddOperationLog(session.UserId, uriToLaunch, OperateType.Jump.ToString(), LOG_NAME, false);
+            RecordLogWriteHelper.AddOperationLog(uriToLaunch, "Jump", LOG_NAME, session.UserId, false);
         }
 
         private void WindowBase_Closing(object sender, CancelEventArgs e)
@@ -466,7 +466,7 @@ namespace LANTAVO.Desktop.Components.Common
             // answer other than OK cancels the close.
             if (this.SubmitButtonIsReadOnly == false && _submitSuccessed == false)
             {
-                if (LantavoMessageBox.Show(this, this.TryFindResource("ConfirmCancel") as string, this.TryFindResource("CancelTitle") as string, LantavoMessageButtonType.OKCancel, System.Windows.MessageBoxImage.Question) != System.Windows.MessageBoxResult.OK)
+                if (ScpMessageBox.Show(this, this.TryFindResource("ConfirmCancel") as string, this.TryFindResource("CancelTitle") as string, ScpMessageButtonType.OKCancel, System.Windows.MessageBoxImage.Question) != System.Windows.MessageBoxResult.OK)
                 {
                     this.DialogResult = false;
                     e.Cancel = true;

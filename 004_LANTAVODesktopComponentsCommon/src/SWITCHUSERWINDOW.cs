@@ -297,7 +297,7 @@ namespace LANTAVO.Desktop.Components.Common
                 // Short-circuit: the confirmation box appears only when tasks are running.
                 // Otherwise the switch goes ahead without asking.
                 if (!hasSubProcess ||
-                    LantavoMessageBox.Show(this, msgBuilder.ToString(), this.TryFindResource("SelectUserInfoTitle") as String, LantavoMessageButtonType.OKCancel, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                    ScpMessageBox.Show(this, msgBuilder.ToString(), this.TryFindResource("SelectUserInfoTitle") as String, ScpMessageButtonType.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                 {
                     try
                     {
@@ -309,7 +309,7 @@ namespace LANTAVO.Desktop.Components.Common
                     catch (Exception exception)
                     {
                         string msg = this.TryFindResource("SelectUserInfoError") as String;
-                        LantavoMessageBox.Show(this, msg, MessageBoxImage.Error);
+                        ScpMessageBox.Show(this, msg, MessageBoxImage.Error);
                         LogHelper.ExceptionLog(LOG_NAME, msg, exception);
                         return;
                     }
