@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Document;
-using LANTAVO.Desktop.Domain.UIDomain;
 using ProcessState = LANTAVO.Desktop.Document.ProcessState;
 using FormsMessageBox = System.Windows.Forms.MessageBox;
 using FormsMessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
@@ -85,7 +84,7 @@ namespace LANTAVO.Desktop.Components.Remote
                 // Reset runs before the message box, so the downloader is back in its start state
                 // while the error is shown and the Receive button is visible again.
                 this._documentDownloader.Reset();
-                LantavoMessageBox.Show(this.TryFindResource("DownloadFailedMSG") as string + error, System.Windows.MessageBoxImage.Error);
+                ScpMessageBox.Show(this.TryFindResource("DownloadFailedMSG") as string + error, System.Windows.MessageBoxImage.Error);
             }), new object[] { });
         }
 

@@ -32,7 +32,7 @@ namespace LANTAVO.Desktop.Components.Remote
         public TransmissionPanel()
         {
             ResourceDictionary rd = new ResourceDictionary();
-            rd.Source = new Uri("/SCP.Desktop.Components.Remote;component/Resources/Language/zh_CN.xaml", UriKind.Relative);
+            rd.Source = new Uri("/LANTAVO.Desktop.Components.Remote;component/Resources/Language/zh_CN.xaml", UriKind.Relative);
             // Replaces the first merged dictionary of the whole application, not just this panel,
             // so every window that looked up resources from that slot now sees these strings; it
             // assumes at least one merged dictionary already exists.
@@ -41,7 +41,7 @@ namespace LANTAVO.Desktop.Components.Remote
             this.Loaded += new RoutedEventHandler(TransmissionPanel_Loaded);          
             // The manager is bound to the user and token current at construction; a later change
             // of login is not seen by this panel.
-            docManager = new Document.Implement.DocumentManager(ApplicationContext.Current.UserId, ApplicationContext.Current.AccessToken);
+            docManager = new Document.Implement.DocumentManager(ApplicationContext.Current.UserId, ApplicationContext.Current.AccessToken, ApplicationContext.Current.ServiceRegion);
             _cacheUploadControl = new Dictionary<string, UserControl>();
             _cacheDownloadControl = new Dictionary<int, UserControl>();
         }
@@ -115,7 +115,7 @@ namespace LANTAVO.Desktop.Components.Remote
                 LocalUploaderFile localFile = new LocalUploaderFile(localPath);
                 localFile.CloudFileMetadata.ToUserId = toUserId;
                 localFile.CloudFileMetadata.FromUserId = ApplicationContext.Current.UserId;
-                localFile.CloudFileMetadata.FileSource = RestfulService.CloudDrive.FileSource.ChatWindow;
+                localFile.CloudFileMetadata.FileSource = RestfulService.CloudDrive.FileSource.Chat;
                 localFile.CloudFileMetadata.FileType = fileType;
 
                 // The MD5 is computed from the file content when the local file is built, so the

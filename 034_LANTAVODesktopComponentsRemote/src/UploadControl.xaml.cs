@@ -93,9 +93,9 @@ namespace LANTAVO.Desktop.Components.Remote
 
         public void ContinueUpload()
         {
-            // Asks the server how far the earlier upload got; null means the upload id is no
-            // longer known there, and the row is left with only cancel.
-            var uploadStatus = _documentUploader.GetUploadStatus(_localFile.UploadId, _localFile.CloudFileMetadata.FileId);
+            // Asks the server how far the earlier upload got; null means the file is no longer
+            // known there, and the row is left with only cancel.
+            var uploadStatus = _documentUploader.GetUploadStatus(_localFile.CloudFileMetadata.FileId);
 
             if (uploadStatus == null)
             {

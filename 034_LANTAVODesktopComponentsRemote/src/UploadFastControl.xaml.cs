@@ -130,7 +130,7 @@ namespace LANTAVO.Desktop.Components.Remote
                     catch (Exception ex)
                     {
                         speedText.Text = TryFindResource(LanguageRes.Resource.UploadFailed.ToString()) as String;
-                        LantavoMessageBox.Show(TryFindResource(LanguageRes.Resource.UploadERRORMSG.ToString()) as String + ex.Message, MessageBoxImage.Error);
+                        ScpMessageBox.Show(TryFindResource(LanguageRes.Resource.UploadERRORMSG.ToString()) as String + ex.Message, MessageBoxImage.Error);
                     }
                 }));
         }

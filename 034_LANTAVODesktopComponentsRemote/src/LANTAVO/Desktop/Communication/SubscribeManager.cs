@@ -1,8 +1,6 @@
 using System;
 using log4net;
-using LANTAVO.Common.i18n;
 using System.Windows.Threading;
-using LANTAVO.Common.Exceptions;
 using LANTAVO.Desktop.Communication.MessageProcessor;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Events;
@@ -16,8 +14,6 @@ using LANTAVO.Desktop.Communication.DataContract;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Document;
 using System.Windows.Media.Animation;
-
-using LANTAVO.Desktop.Domain.Interface;
 
 namespace LANTAVO.Desktop.Communication
 {
@@ -46,6 +42,7 @@ namespace LANTAVO.Desktop.Communication
         /// <param name="control">当前对象</param>
         public void SubscribeChat(String userId, IRemoteService remoteService, DispatcherObject control)
         {
+            System.Windows.Application.Current.Properties["remoteService"] = remoteService;
             //公告消息
             IMessageProcesser announcementMessageProcess = new AnnouncementMessageProcessor(CommunicationCenter.Instance, ApplicationContext.Current);
            
@@ -55,7 +52,7 @@ namespace LANTAVO.Desktop.Communication
                 // through the dispatcher of the given control.
                 control.Dispatcher.Invoke(new Action<AnnouncementMessageEventArgs>(ev =>
                 {
-                    this._messageNotificationWindowService.Show(ee.Title, ee.Content, MessageType.ApplicationCall.ToString(), "");
+                    this._messageNotificationWindowService.Show(ee.Title, ee.Content, MessageType.Announcement.ToString(), "");
                 }), ee);
             };
             CommunicationCenter.Instance.Listen(announcementMessageProcess);
@@ -69,7 +66,7 @@ namespace LANTAVO.Desktop.Communication
                 {
                     // The dialog title is read from the merged resources and is null if the key
                     // "RemoteRequest" is missing.
-                    if (LantavoMessageBox.Show(ev.Message, System.Windows.Application.Current.TryFindResource("RemoteRequest") as String, LantavoMessageButtonType.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                    if (ScpMessageBox.Show(ev.Message, System.Windows.Application.Current.TryFindResource("RemoteRequest") as String, ScpMessageButtonType.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
                         ee.Confirmed = true;
                     }
@@ -108,7 +105,7 @@ namespace LANTAVO.Desktop.Communication
             {
                 control.Dispatcher.Invoke(new Action<ConfirmRequestEventArgs>(ev =>
                 {
-                    if (LantavoMessageBox.Show(ev.Message, System.Windows.Application.Current.TryFindResource("DocumentRequest") as String, LantavoMessageButtonType.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                    if (ScpMessageBox.Show(ev.Message, System.Windows.Application.Current.TryFindResource("DocumentRequest") as String, ScpMessageButtonType.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
                         // CurrentUserId is set in both branches so the processor knows the
                         // recipient whether the transfer is accepted or refused.
