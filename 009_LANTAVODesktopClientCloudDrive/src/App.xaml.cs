@@ -117,12 +117,12 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
         /// </summary>
         private void App_OnDispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e) {
             try {
-                this.Dispatcher.Invoke(new Action(() => LantavoMessageBox.Show(MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string, LantavoMessageButtonType.OK, MessageBoxImage.Warning)));
+                this.Dispatcher.Invoke(new Action(() => ScpMessageBox.Show(MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string, ScpMessageButtonType.OK, MessageBoxImage.Warning)));
                 LANTAVO.Common.LogHelper.ExceptionLog("App_CloudDrive", this.TryFindResource("AppLog_Error1") as string, e.Exception.Message + e.Exception.StackTrace);
                 Process.GetCurrentProcess().Kill();
             }
             catch (Exception) {
-                this.Dispatcher.Invoke(new Action(() => LantavoMessageBox.Show(MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string, LantavoMessageButtonType.OK, MessageBoxImage.Warning)));
+                this.Dispatcher.Invoke(new Action(() => ScpMessageBox.Show(MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string, ScpMessageButtonType.OK, MessageBoxImage.Warning)));
                 Process.GetCurrentProcess().Kill();
             }
         }
@@ -134,13 +134,13 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
                 Exception ex = e.ExceptionObject as Exception;
 
                 if (ex != null) {
-                    this.Dispatcher.Invoke(new Action(() => LantavoMessageBox.Show(MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string, LantavoMessageButtonType.OK, MessageBoxImage.Warning)));
+                    this.Dispatcher.Invoke(new Action(() => ScpMessageBox.Show(MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string, ScpMessageButtonType.OK, MessageBoxImage.Warning)));
                     LANTAVO.Common.LogHelper.ExceptionLog("App_CloudDrive",this.TryFindResource("AppLog_Error2") as string, ex.Message + ex.StackTrace);
                 }
                 Process.GetCurrentProcess().Kill();
             }
             catch (Exception) {
-                this.Dispatcher.Invoke(new Action(() => LantavoMessageBox.Show(MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string, LantavoMessageButtonType.OK, MessageBoxImage.Warning)));
+                this.Dispatcher.Invoke(new Action(() => ScpMessageBox.Show(MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string, ScpMessageButtonType.OK, MessageBoxImage.Warning)));
                 Process.GetCurrentProcess().Kill();
             }
         }

@@ -50,7 +50,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
                 startButton.Visibility = Visibility.Visible;
                 // Resetting lets the start button begin a new download after a failure.
                 _documentDownloader.Reset();
-                LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(Window.GetWindow(this),
+                LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(Window.GetWindow(this),
                     this.TryFindResource("DownloadFailedMSG") as string + error, MessageBoxImage.Error);
             }));
         }
@@ -148,9 +148,9 @@ namespace LANTAVO.Desktop.Client.CloudDrive
         /// </summary>
         public void Pause()
         {
-            // The downloader reports the active state as ProcessState.Uploading; any other state
+            // The downloader reports the active state as ProcessState.Processing; any other state
             // leaves both the download and the buttons as they are.
-            if (_documentDownloader.ProcessState == ProcessState.Uploading)
+            if (_documentDownloader.ProcessState == ProcessState.Processing)
             {
                 _documentDownloader.PauseDownload();
                 pauseButton.Visibility = Visibility.Collapsed;
@@ -171,7 +171,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
         {
             // A download can be cancelled while running or paused; the upload control accepts only
             // the running state.
-            if (_documentDownloader.ProcessState == ProcessState.Uploading ||
+            if (_documentDownloader.ProcessState == ProcessState.Processing ||
                 _documentDownloader.ProcessState == ProcessState.Paused)
             {
                 _documentDownloader.CancelDownload(true);

@@ -90,7 +90,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             // second request for a file already downloading is refused here.
             if(_cacheControl.Keys.Contains(fileMetadata.Id))
             {
-                LantavoMessageBox.Show(TryFindResource("DownloadFileERROR1") as string, MessageBoxImage.Asterisk);
+                ScpMessageBox.Show(TryFindResource("DownloadFileERROR1") as string, MessageBoxImage.Asterisk);
                 return;
             }
 
@@ -115,11 +115,11 @@ namespace LANTAVO.Desktop.Client.CloudDrive
                 LogHelper.ExceptionLog("Document", TryFindResource("DownloadFileERROR2") as string, ex);
                 if (ex is LANTAVO.Desktop.Document.DriveException)
                 {
-                    LantavoMessageBox.Show("下载错误:无法获取到文档服务器地址，可能当前自动登录已经失效，请重新登录", MessageBoxImage.Error);
+                    ScpMessageBox.Show("下载错误:无法获取到文档服务器地址，可能当前自动登录已经失效，请重新登录", MessageBoxImage.Error);
                 }
                 else
                 {
-                    LantavoMessageBox.Show(TryFindResource("DownloadFileERROR3") as string, MessageBoxImage.Error);
+                    ScpMessageBox.Show(TryFindResource("DownloadFileERROR3") as string, MessageBoxImage.Error);
                 }
             }
         }
@@ -155,7 +155,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             // thread, so UI work is marshalled to the dispatcher.
             this.Dispatcher.Invoke(new Action(() =>
             {
-                LantavoMessageBox.Show(this.ParentWindow, TryFindResource("Completed") as string, MessageBoxImage.Asterisk);
+                ScpMessageBox.Show(this.ParentWindow, TryFindResource("Completed") as string, MessageBoxImage.Asterisk);
             }));
         }
 

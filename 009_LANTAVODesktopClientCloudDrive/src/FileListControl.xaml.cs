@@ -62,7 +62,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             }
             else
             {
-                LantavoMessageBox.Show(TryFindResource("GetFileTotalERROR") as string, MessageBoxImage.Hand);
+                ScpMessageBox.Show(TryFindResource("GetFileTotalERROR") as string, MessageBoxImage.Hand);
             }
         }
         #region 外部可调用
@@ -126,7 +126,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             }
             catch (Exception ex)
             {
-                LantavoMessageBox.Show(TryFindResource("GetFileListERROR") as string + ex.Message, MessageBoxImage.Hand);
+                ScpMessageBox.Show(TryFindResource("GetFileListERROR") as string + ex.Message, MessageBoxImage.Hand);
             }
         }
 
@@ -169,7 +169,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             }
             else
             {
-                LantavoMessageBox.Show(TryFindResource("GetFileTotalERROR") as string, MessageBoxImage.Hand);
+                ScpMessageBox.Show(TryFindResource("GetFileTotalERROR") as string, MessageBoxImage.Hand);
             }
         }
 
@@ -200,8 +200,8 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             List<DataGridEntity> deleteList = fileList.FindAll(p => p.IsSelect);
             if (deleteList.Count > 0)
             {
-                if (LantavoMessageBox.Show(Window.GetWindow(this),
-                    TryFindResource("DeleteWarning") as string, "提示", LantavoMessageButtonType.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK)
+                if (ScpMessageBox.Show(Window.GetWindow(this),
+                    TryFindResource("DeleteWarning") as string, "提示", ScpMessageButtonType.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK)
                 {
                     foreach (DataGridEntity item in deleteList)
                     {
@@ -223,7 +223,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
                     }
                     else
                     {
-                        LantavoMessageBox.Show(TryFindResource("GetFileTotalERROR") as string, MessageBoxImage.Hand);
+                        ScpMessageBox.Show(TryFindResource("GetFileTotalERROR") as string, MessageBoxImage.Hand);
                     }
                 }
             }
@@ -328,8 +328,8 @@ namespace LANTAVO.Desktop.Client.CloudDrive
                 return;
             }
 
-            if (LantavoMessageBox.Show(Window.GetWindow(this),
-                    TryFindResource("DeleteWarning") as string, "提示", LantavoMessageButtonType.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK)
+            if (ScpMessageBox.Show(Window.GetWindow(this),
+                    TryFindResource("DeleteWarning") as string, "提示", ScpMessageButtonType.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK)
             {
                 var item = this.dgFileList.SelectedItem as DataGridEntity;
                 foreach (var i in item.ListFile)
@@ -346,7 +346,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
                 }
                 else
                 {
-                    LantavoMessageBox.Show(Window.GetWindow(this), this.TryFindResource("GetFileTotalERROR") as string, MessageBoxImage.Hand);
+                    ScpMessageBox.Show(Window.GetWindow(this), this.TryFindResource("GetFileTotalERROR") as string, MessageBoxImage.Hand);
                 }
             }
         }

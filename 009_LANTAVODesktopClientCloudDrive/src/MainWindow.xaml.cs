@@ -15,10 +15,8 @@ using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core.Services;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.Client.CloudDrive.UploadServices;
 using LANTAVO.Common.NativeMethods;
 using LANTAVO.Common;
-using LANTAVO.Common.Helper;
 
 namespace LANTAVO.Desktop.Client.CloudDrive {
     /// <summary>
@@ -100,6 +98,38 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
                 }
             }
             return "";
+        }
+
+        /// <summary>
+        /// A second launch (App) forwards its command line here as WM_COPYDATA. When its session
+        /// holds another user than the one shown (or none was), that user is loaded and the lists
+        /// are rebuilt for it.
+        /// </summary>
+        protected override void OnSourceInitialized(EventArgs e) {
+            base.OnSourceInitialized(e);
+            var source = System.Windows.Interop.HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(this).Handle);
+            if (source != null) {
+                source.AddHook(WndProc);
+            }
+        }
+
+        private IntPtr WndProc(IntPtr hWnd, int msg, IntPtr wideParam, IntPtr longParam, ref bool handled) {
+            if (msg == User32.WM_COPYDATA) {
+                User32.CopyDataStruc cds = (User32.CopyDataStruc)System.Runtime.InteropServices.Marshal.PtrToStructure(longParam, typeof(User32.CopyDataStruc));
+                if (!string.IsNullOrEmpty(cds.lpData)) {
+                    App.My_CommandArg = LANTAVO.Common.Command.CommandLine.Parse(cds.lpData.Split(' '));
+                    var newSessionKey = GetArgs();
+                    var user = newSessionKey == "" ? null : UserSession.GetCurrent(newSessionKey);
+                    if (user != null && user.UserId != DriveUtils.CurrentUser.UserId) {
+                        sessionKey = newSessionKey;
+                        DriveUtils.CurrentUser = user;
+                        this.welcome.Visibility = Visibility.Visible;
+                        WindowBase_Loaded(this, null);
+                    }
+                }
+                handled = true;
+            }
+            return IntPtr.Zero;
         }
 
         void _uploadFileListControl_CountChanged(object sender, EventArgs e) {

@@ -59,14 +59,14 @@ namespace LANTAVO.Desktop.Client.CloudDrive
                 LocalUploaderFile localFile = new LocalUploaderFile(localPath);
                 localFile.CloudFileMetadata.ToUserId = toUserId;
                 localFile.CloudFileMetadata.FromUserId = DriveUtils.CurrentUser.UserId;
-                localFile.CloudFileMetadata.FileSource = FileSource.客户端;
+                localFile.CloudFileMetadata.FileSource = FileSource.Personal;
                 localFile.CloudFileMetadata.FileType = fileType;
 
                 // Duplicate check by content hash: the same file queued twice is refused with a
                 // message instead of starting a second upload.
                 if (_cacheControl.Keys.Contains(localFile.CloudFileMetadata.Md5))
                 {
-                    LantavoMessageBox.Show(this.TryFindResource("UploadFileERROR1") as string, MessageBoxImage.Information);
+                    ScpMessageBox.Show(this.TryFindResource("UploadFileERROR1") as string, MessageBoxImage.Information);
                     return;
                 }
                 // The cast yields null when AddUploadControl returns an UploaderFastControl, which
@@ -80,7 +80,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             catch (Exception ex)
             {
                 LogHelper.ExceptionLog("Document", this.TryFindResource("UploadFileERROR2") as string, ex);
-                LantavoMessageBox.Show(Window.GetWindow(this), this.TryFindResource("UploadFileERROR3") as string + ex.Message, MessageBoxImage.Error);
+                ScpMessageBox.Show(Window.GetWindow(this), this.TryFindResource("UploadFileERROR3") as string + ex.Message, MessageBoxImage.Error);
             }
         }
 
@@ -188,7 +188,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             // through the Dispatcher.
             Dispatcher.Invoke(new Action(() =>
             {
-                LantavoMessageBox.Show(Window.GetWindow(this), this.TryFindResource("UploadSuccess") as string, MessageBoxImage.Information);
+                ScpMessageBox.Show(Window.GetWindow(this), this.TryFindResource("UploadSuccess") as string, MessageBoxImage.Information);
             }));
         }
 

@@ -69,7 +69,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
                 startButton.Visibility = Visibility.Visible;
                 pauseButton.Visibility = Visibility.Collapsed;
                 _documentUploader.Reset();
-                LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(Window.GetWindow(this),
+                LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(Window.GetWindow(this),
                     this.TryFindResource("UploadFailedMSG") as string + error, MessageBoxImage.Error);
             }));
         }
@@ -181,7 +181,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
         {
             // Only an upload in progress can be cancelled; a paused or finished upload ignores the
             // call.
-            if (_documentUploader.ProcessState == ProcessState.Uploading)
+            if (_documentUploader.ProcessState == ProcessState.Processing)
             {
                 _documentUploader.CancelUpload(true);
             }

@@ -89,7 +89,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
                 }
                 catch (Exception ex) {
                     speedText.Text = this.TryFindResource("UploadFailed") as string;
-                    LantavoMessageBox.Show(Window.GetWindow(this), (this.TryFindResource("UploadERROR") as string)+ ex.Message, MessageBoxImage.Error);
+                    ScpMessageBox.Show(Window.GetWindow(this), (this.TryFindResource("UploadERROR") as string)+ ex.Message, MessageBoxImage.Error);
                 }
             }));
         }
