@@ -79,10 +79,10 @@ namespace LANTAVO.Desktop.Client.Operation
             detectionCtrl.FrameNavigatedEvent += new EventHandler<NavigationEventArgs>(DetectionCtrl_FrameNavigatedEvent);
             detectionCtrl.NavPages = new System.Collections.Generic.List<string>()
             {
-                "SCP.Desktop.Client.Operation;component/Detection/VersionCheckStartPage.xaml",
-                "SCP.Desktop.Client.Operation;component/VersionCheckingPage.xaml",
+                "LANTAVO.Desktop.Client.Operation;component/Detection/VersionCheckStartPage.xaml",
+                "LANTAVO.Desktop.Client.Operation;component/VersionCheckingPage.xaml",
             };
-            detectionCtrl.NavPageSource = new Uri("pack://application:,,,/SCP.Desktop.Client.Operation;component/Detection/VersionCheckStartPage.xaml", UriKind.RelativeOrAbsolute);
+            detectionCtrl.NavPageSource = new Uri("pack://application:,,,/LANTAVO.Desktop.Client.Operation;component/Detection/VersionCheckStartPage.xaml", UriKind.RelativeOrAbsolute);
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace LANTAVO.Desktop.Client.Operation
                     detectionCtrl.CheckStated();
                     detectionCtrl.ProgressMsg = TryFindResource("CheckStated") as string;
 
-                    detectionCtrl.DetectionFram.Navigate(new Uri("pack://application:,,,/SCP.Desktop.Client.Operation;component/Detection/VersionCheckingPage.xaml", UriKind.RelativeOrAbsolute));
+                    detectionCtrl.DetectionFram.Navigate(new Uri("pack://application:,,,/LANTAVO.Desktop.Client.Operation;component/Detection/VersionCheckingPage.xaml", UriKind.RelativeOrAbsolute));
                 };
             }
             else if (e.Content is VersionCheckingPage)
@@ -193,9 +193,9 @@ namespace LANTAVO.Desktop.Client.Operation
                 detectionCtrl.CheckStated();
                 detectionCtrl.ProgressMsg = TryFindResource("CheckStated") as string;
 
-                detectionCtrl.DetectionFram.Navigate(new Uri("pack://application:,,,/SCP.Desktop.Client.Operation;component/Detection/VersionCheckingPage.xaml", UriKind.RelativeOrAbsolute));
+                detectionCtrl.DetectionFram.Navigate(new Uri("pack://application:,,,/LANTAVO.Desktop.Client.Operation;component/Detection/VersionCheckingPage.xaml", UriKind.RelativeOrAbsolute));
             }
-            else if (detectionCtrl.DetectionFram.Content is VersionCheckingPage && detectionCtrl.DetectionStatus == DetectionStatus.Completed)
+            else if (detectionCtrl.DetectionFram.Content is VersionCheckingPage && detectionCtrl.DetectionStatus == DetectionStatus.Compeleted)
             {
                 VersionCheckingPage page = detectionCtrl.DetectionFram.Content as VersionCheckingPage;
                 page.SubmitSelectedUpdateRequest();
@@ -223,7 +223,7 @@ namespace LANTAVO.Desktop.Client.Operation
                 detectionCtrl.CheckStated();
                 detectionCtrl.ProgressMsg = TryFindResource("CheckStated") as string;
 
-                detectionCtrl.DetectionFram.Navigate(new Uri("pack://application:,,,/SCP.Desktop.Client.Operation;component/Detection/VersionCheckingPage.xaml", UriKind.RelativeOrAbsolute));
+                detectionCtrl.DetectionFram.Navigate(new Uri("pack://application:,,,/LANTAVO.Desktop.Client.Operation;component/Detection/VersionCheckingPage.xaml", UriKind.RelativeOrAbsolute));
             }
             else if (detectionCtrl.DetectionFram.Content is VersionCheckingPage && detectionCtrl.DetectionStatus == DetectionStatus.Checking)
             {

@@ -6,8 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Media;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.RestfulService.Permission;
-using LANTAVO.Desktop.Domain.Request;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService.ErpPatch;

@@ -16,17 +16,11 @@ using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Services.File;
-using LANTAVO.Desktop.Core.ViewModel;
-using LANTAVO.Desktop.Core.ViewModel.ProductFunction;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.ErpPatch;
 using LANTAVO.Desktop.RestfulService.ErpPatch.Implement;
 using LANTAVO.Desktop.RestfulService.ErpPatch.Model;
 using LANTAVO.Desktop.RestfulService.Issue;
-using LANTAVO.Desktop.RestfulService.Product;
-using LANTAVO.Desktop.RestfulService.Product.Implement;
-using LANTAVO.Desktop.RestfulService.Product.Model.Request;
-using LANTAVO.Desktop.RestfulService.Product.Model.Response;
 using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Common.Command;
 using static LANTAVO.Common.NativeMethods.User32;
@@ -34,8 +28,6 @@ using LANTAVO.Desktop.Core.Session;
 using System.Diagnostics;
 using System.Xml;
 using System.Windows.Threading;
-using LANTAVO.Desktop.Core.Error.Ces;
-using Zentelix.EsClient.Appilication.ODS.Implement.Utilitys;
 using Model = LANTAVO.Desktop.RestfulService.Issue.Model;
 
 namespace LANTAVO.Desktop.Client.Operation
