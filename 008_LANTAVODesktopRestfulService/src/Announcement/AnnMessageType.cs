@@ -13,5 +13,14 @@ namespace LANTAVO.Desktop.RestfulService.Announcement
         RobotGreeting = 5,
         Ad = 6,
         Security = 7,
+        ProdInfo = 8,
+        Ann = 9,
+        Normal = 10,
+        Notify = 11,
+        NotifyListReadAgain = 12,
+        PopupInterruption = 13,
+        StartUpNoRead = 14,
+        PopupBlockingListReadAgain = 15,
+        GoogleAnalytics = 16,
     }
 }

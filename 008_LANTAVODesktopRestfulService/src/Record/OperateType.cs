@@ -231,5 +231,6 @@ namespace LANTAVO.Desktop.RestfulService.Record
         SwitchProductPrinter,
         Repair,
         RemoteDesktopService,
+        Exit,
     }
 }
