@@ -165,7 +165,7 @@ namespace LANTAVO.Desktop.Client.Downloader
             try
             {
                 Dispatcher.Invoke(new Action(()=>{
-                    LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string,TryFindResource("App_Error2") as string, LantavoMessageButtonType.OK, System.Windows.MessageBoxImage.Exclamation);
+                    ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string,TryFindResource("App_Error2") as string, ScpMessageButtonType.OK, System.Windows.MessageBoxImage.Exclamation);
                 }));
                 LogHelper.ExceptionLog("App_Downloader", TryFindResource("AppLog_Error1") as string, e.Exception.Message + e.Exception.StackTrace);
                 e.Handled = true;
@@ -178,7 +178,7 @@ namespace LANTAVO.Desktop.Client.Downloader
                 // killed.
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string,TryFindResource("App_Error2") as string, LantavoMessageButtonType.OK, System.Windows.MessageBoxImage.Exclamation);
+                    ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string,TryFindResource("App_Error2") as string, ScpMessageButtonType.OK, System.Windows.MessageBoxImage.Exclamation);
                 }));
                 Process.GetCurrentProcess().Kill();
             }
@@ -197,7 +197,7 @@ namespace LANTAVO.Desktop.Client.Downloader
                     // this event can be raised on a worker thread.
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string,TryFindResource("App_Error2") as string, LantavoMessageButtonType.OK, System.Windows.MessageBoxImage.Exclamation);
+                        ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string,TryFindResource("App_Error2") as string, ScpMessageButtonType.OK, System.Windows.MessageBoxImage.Exclamation);
                     }));
                     LogHelper.ExceptionLog("App_Downloader", TryFindResource("AppLog_Error2") as string, ex.Message + ex.StackTrace);
                 }
@@ -207,7 +207,7 @@ namespace LANTAVO.Desktop.Client.Downloader
             {
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string,TryFindResource("App_Error2") as string, LantavoMessageButtonType.OK, System.Windows.MessageBoxImage.Exclamation);
+                    ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string,TryFindResource("App_Error2") as string, ScpMessageButtonType.OK, System.Windows.MessageBoxImage.Exclamation);
                 }));
                 Process.GetCurrentProcess().Kill();
             }

@@ -1,7 +1,7 @@
 using ICSharpCode.SharpZipLib.Zip;
 using LANTAVO.Common;
 using LANTAVO.Common.Command;
-using LANTAVO.Common.NativeMethods.User32;
+using static LANTAVO.Common.NativeMethods.User32;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core;
@@ -164,8 +164,8 @@ namespace LANTAVO.Desktop.Client.Downloader
                     }
                 }
 
-                LoadLanguageHelper.TryLoadCurrentLanguage(GetConfigLanguage(_args), "SCP.Desktop.WPF.Utility",
-                                               "SCP.Desktop.Core", "SCP.Desktop.Client.Downloader", "SCP.Desktop.Components.Core");
+                LoadLanguageHelper.TryLoadCurrentLanguage(GetConfigLanguage(_args), "LANTAVO.Desktop.WPF.Utility",
+                                               "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Client.Downloader", "LANTAVO.Desktop.Components.Core");
 
                 if ((!_isImmediateExecute && !string.IsNullOrWhiteSpace(_downloadUrl) && !string.IsNullOrWhiteSpace(_downloadDir) && !string.IsNullOrWhiteSpace(_unZipFile))
                     || (_isImmediateExecute && !string.IsNullOrWhiteSpace(_downloadUrl) && !string.IsNullOrWhiteSpace(_downloadDir) && !string.IsNullOrWhiteSpace(_unZipFile) && !string.IsNullOrWhiteSpace(_startExe)))
