@@ -8,7 +8,6 @@ using LANTAVO.Common.Command;
 using LANTAVO.Common.NativeMethods;
 using System.Text;
 using System.Runtime.InteropServices;
-using LANTAVO.Desktop.Components.Core.Bussiness;
 using System.Windows.Threading;
 
 namespace LANTAVO.Desktop.Client.TelbeRa

@@ -99,6 +99,8 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                             // delete handlers never see a null _cartList.
                             if (response.CartList != null && response.CartList.Count > 0)
                             {
+                                // Line totals are client-side (never sent): quantity times the goods' price.
+                                response.CartList.ForEach(p => p.TotalPrice = p.Goods == null ? 0 : p.Quantity * p.Goods.Price);
                                 listCart.ItemsSource = response.CartList;
                                 _cartList = response.CartList;
                             }
@@ -262,7 +264,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             if (pw.WResult)
             {
                 //日志,初次购买记录
-                RecordLogWriteHelper.AddOperationLog("SalesOrder", OperateType.新增订单.ToString(), LOG_NAME, null, false);
+                RecordLogWriteHelper.AddOperationLog("SalesOrder", OperateType.GoodsPurchase.ToString(), LOG_NAME, null, false);
 
                 // After a successful order the page moves to the order list instead of reloading
                 // the cart.

@@ -90,11 +90,11 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             }
 
             CourseStatus chapterStatus = CourseDetailData.GetChapterStatus();
-            if (chapterStatus == CourseStatus.Living)
+            if (chapterStatus == CourseStatus.Processing)
             {
                 return this.TryFindResource("Living") as string;
             }
-            else if (chapterStatus == CourseStatus.UnStart)
+            else if (chapterStatus == CourseStatus.Unstarted)
             {
                 return this.TryFindResource("Start") as string;
             }

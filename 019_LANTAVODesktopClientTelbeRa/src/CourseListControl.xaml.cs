@@ -70,7 +70,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         /// </summary>
         private void InitStatus()
         {
-            if (status == CourseStatus.Live)
+            if (status == CourseStatus.Processing)
             {
                 Color background = (Color)ColorConverter.ConvertFromString("#3a8fdc");   
                 statusBorder.Background = new SolidColorBrush(background);
@@ -81,14 +81,14 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 statusBorder.MouseLeftButtonDown -= StatusBorder_MouseLeftButtonDown;
                 statusBorder.MouseLeftButtonDown += StatusBorder_MouseLeftButtonDown;
             }
-            else if (status == CourseStatus.Coming)
+            else if (status == CourseStatus.Unstarted)
             {
                 Color background = (Color)ColorConverter.ConvertFromString("#43e1a4");
                 statusBorder.Background = new SolidColorBrush(background);
                 cStatus1.Text = this.TryFindResource("Coming") as string;
                 cStatus2.Text = this.TryFindResource("Start1") as string;
             }
-            else if (status == CourseStatus.Finished)
+            else if (status == CourseStatus.End)
             {
                 Color background = (Color)ColorConverter.ConvertFromString("#d2d2d2");
                 statusBorder.Background = new SolidColorBrush(background);
@@ -123,12 +123,12 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         /// </summary>
         private void StatusBorder_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (status == CourseStatus.Live)
+            if (status == CourseStatus.Processing)
             {
                 Clipboard.SetDataObject(detailData.LiveAddress);
                 ScpMessageBox.Show(this.TryFindResource("AddrCopySuccess") as string, System.Windows.MessageBoxImage.Asterisk);
             }
-            else if (status == CourseStatus.Finished)
+            else if (status == CourseStatus.End)
             {
                 if (string.IsNullOrWhiteSpace(detailData.VideoAddress))
                 {

@@ -79,9 +79,9 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 }
                 else if (task.Result.Data.Code != "404")
                 {
-                    // Only the PAID_PROCESSING state counts as bought; any other order state
+                    // Only the Paid state counts as bought; any other order state
                     // returns false.
-                    if (Convert.ToInt32(task.Result.Data.Data) == (int)OrderState.PAID_PROCESSING)
+                    if (Convert.ToInt32(task.Result.Data.Data) == (int)OrderStatus.Paid)
                     {
                         return true;
                     }
@@ -114,7 +114,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             var page = ServiceFactory.PageManager.RetrievePage(Goods.org_RTK);            
             if (page != null)
             {
-                RecordLogWriteHelper.AddOperationLog("SalesOrder", OperateType.ViewDetail.ToString(), LOG_NAME, null, false);
+                RecordLogWriteHelper.AddOperationLog("SalesOrder", OperateType.GoodsClicked.ToString(), LOG_NAME, null, false);
                 // The page gets the goods as DataContext and the type-specific data in Tag.
                 page.DataContext = Goods;
                 page.Tag = data;

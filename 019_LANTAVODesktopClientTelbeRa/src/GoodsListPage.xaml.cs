@@ -12,7 +12,6 @@ using LANTAVO.Desktop.WPF.Utility;
 using System.Collections.Generic;
 using System.Windows;
 using RestSharp;
-using PD = LANTAVO.Desktop.WPF.Utility.Popup;
 
 namespace LANTAVO.Desktop.Client.TelbeRa
 {

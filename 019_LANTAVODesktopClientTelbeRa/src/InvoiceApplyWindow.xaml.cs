@@ -97,7 +97,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             invoice.BankName = bankNameTex.Text;
             invoice.BankNo = bankNoTex.Text;
             invoice.TaxNo = taxNoTex.Text;
-            invoice.InvoiceStatus = InvoiceStatus.Waiting;
+            invoice.InvoiceStatus = InvoiceStatus.Applying;
             invoice.IsVat = isVat.IsChecked.Value == true ? isVat.IsChecked.Value : isVat1.IsChecked.Value;
 
         }

@@ -6,9 +6,7 @@ using System.Windows.Controls;
 using LANTAVO.Common;
 using System.Windows.Markup;
 using LANTAVO.Desktop.WPF.Utility;
-using PD = LANTAVO.Desktop.WPF.Utility.Popup;
 using LANTAVO.Desktop.Domain;
-using LANTAVO.Desktop.RestfulService.Device;
 using LANTAVO.Desktop.Components.Core.Control;
 using System.Windows.Threading;
 
@@ -24,11 +22,11 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             // Assemblies whose language resources are loaded, which must happen before
             // InitializeComponent so resource lookups in the window resolve.
             var langs = new[] { 
-                "SCP.Desktop.RestfulService",
-                "SCP.Desktop.WPF.Utility",
-                "SCP.Desktop.Core",
-                "SCP.Desktop.Components.Core",
-                "SCP.Desktop.Client.TelbeRa",
+                "LANTAVO.Desktop.RestfulService",
+                "LANTAVO.Desktop.WPF.Utility",
+                "LANTAVO.Desktop.Core",
+                "LANTAVO.Desktop.Components.Core",
+                "LANTAVO.Desktop.Client.TelbeRa",
             };
             LANTAVO.Desktop.Core.LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, langs);
             InitializeComponent();

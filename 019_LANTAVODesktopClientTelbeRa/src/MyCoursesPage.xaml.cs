@@ -7,7 +7,6 @@ using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Mall;
 using LANTAVO.Desktop.WPF.Utility;
-using PD = LANTAVO.Desktop.WPF.Utility.Popup;
 using System.Windows.Controls;
 
 namespace LANTAVO.Desktop.Client.TelbeRa

@@ -1,8 +1,6 @@
 namespace LANTAVO.Desktop.Client.TelbeRa
 {
-    using LANTAVO.Desktop.Client.TelbeRa.Properties;
     using LANTAVO.Desktop.Components.Core.Control;
-    using LANTAVO.Desktop.Core.Service;
     using LANTAVO.Desktop.Core.Session;
     using LANTAVO.Desktop.RestfulService;
     using LANTAVO.Desktop.RestfulService.Mall;

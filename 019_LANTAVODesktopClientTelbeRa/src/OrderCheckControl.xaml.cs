@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using LANTAVO.Desktop.RestfulService.Mall;
-using LANTAVO.Desktop.RestfulService.Core;
 
 namespace LANTAVO.Desktop.Client.TelbeRa
 {

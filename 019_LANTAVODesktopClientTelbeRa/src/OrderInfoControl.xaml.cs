@@ -64,7 +64,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             this.PayPrice.Text = OrderData.PayPrice.ToString();
             // Both images share the same grid cell, so exactly one is made visible. Quotation
             // orders show imageAddress and every other type shows imageAddress1.
-            if (orderData.OrderTpye == OrderTpye.quotation)
+            if (orderData.OrderTpye == OrderTpye.ServiceOrder)
             {
                 this.imageAddress.Visibility = Visibility.Visible;
                 this.imageAddress1.Visibility = Visibility.Collapsed;
@@ -140,11 +140,11 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         {
             if (orderData.InvoiceInfo != null)
             {
-                if (orderData.InvoiceInfo.InvoiceStatus == InvoiceStatus.NotApplied)
+                if (orderData.InvoiceInfo.InvoiceStatus == InvoiceStatus.Unapplied)
                 {
                     this.invoiceStatus.Text = this.TryFindResource("NotApplied") as string;
                     //发票恢复申请操作
-                    if (orderData.OrderState != null && orderData.OrderState.OrderStatus == OrderStatus.TransactionSuccess)
+                    if (orderData.OrderState != null && orderData.OrderState.OrderStatus == OrderStatus.Paid)
                     {
                         Color mycolor = (Color)ColorConverter.ConvertFromString("#fd9324");
                         this.invoiceBor.Background = new SolidColorBrush(mycolor);
@@ -166,7 +166,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                     Color mycolor = (Color)ColorConverter.ConvertFromString("#3a8fdc");
                     this.invoiceBor.Background = new SolidColorBrush(mycolor);
                 }
-                else if (orderData.InvoiceInfo.InvoiceStatus == InvoiceStatus.BeingApplied)
+                else if (orderData.InvoiceInfo.InvoiceStatus == InvoiceStatus.applyed)
                 {
                     this.invoiceStatus.Text = this.TryFindResource("Applied") as string;
                     Color mycolor = (Color)ColorConverter.ConvertFromString("#43e1a4");
@@ -177,7 +177,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             {
                 this.invoiceStatus.Text = this.TryFindResource("NotApplied") as string;
                 //发票恢复申请操作
-                if (orderData.OrderState != null && orderData.OrderState.OrderStatus == OrderStatus.TransactionSuccess)
+                if (orderData.OrderState != null && orderData.OrderState.OrderStatus == OrderStatus.Paid)
                 {
                     Color mycolor = (Color)ColorConverter.ConvertFromString("#fd9324");
                     this.invoiceBor.Background = new SolidColorBrush(mycolor);
@@ -197,9 +197,9 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         {
             if (orderData.OrderState != null)
             {
-                // Every status other than TransactionSuccess shows as unpaid. Clicking it starts
+                // Every status other than Paid shows as unpaid. Clicking it starts
                 // the payment check and makes the cancel link visible.
-                if (orderData.OrderState.OrderStatus != OrderStatus.TransactionSuccess)
+                if (orderData.OrderState.OrderStatus != OrderStatus.Paid)
                 {
                     this.orderStatus.Text = this.TryFindResource("Unpaid") as string;
                     Color mycolor = (Color)ColorConverter.ConvertFromString("#F96754");
@@ -407,7 +407,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         {
             // This repeats the condition used when the handler was attached, because the order
             // data held here may have changed since then.
-            if (OrderData.OrderState != null && OrderData.OrderState.OrderStatus == OrderStatus.TransactionSuccess)
+            if (OrderData.OrderState != null && OrderData.OrderState.OrderStatus == OrderStatus.Paid)
             {
                 InvoiceApplyWindow win = new InvoiceApplyWindow(this.OrderData.Id.ToString());
                 // ShowDialog returns a nullable bool, and .Value reads it directly. Completed is
@@ -431,7 +431,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         {
             // The contract can be downloaded only after a successful transaction. For any other
             // state the click does nothing.
-            if (OrderData.OrderState != null && OrderData.OrderState.OrderStatus == OrderStatus.TransactionSuccess)
+            if (OrderData.OrderState != null && OrderData.OrderState.OrderStatus == OrderStatus.Paid)
             {
                 //调用合同下载接口
                 var t = orderService.DownloadContract(OrderData.ContractInfo.Id.ToString(), UserSession.Current.AccessToken);

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using LANTAVO.Desktop.Client.TelbeRa.Pages;
-using LANTAVO.Desktop.Client.TelbeRa.Pages.Mall;
-using LANTAVO.Desktop.Client.TelbeRa.Pages.Mall.ServiceCenter;
-using LANTAVO.Desktop.Client.TelbeRa.Pages.Mall.PublicTrainingManagement;
 
 namespace LANTAVO.Desktop.Client.TelbeRa
 {

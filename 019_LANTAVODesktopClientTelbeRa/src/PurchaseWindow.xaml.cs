@@ -4,11 +4,8 @@ using System.Diagnostics;
 using System.Windows;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core;
-using LANTAVO.Desktop.Components.Core.Attributes;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.RestfulService.Mall;
-using LANTAVO.Desktop.Components.Core.Session;
-using LANTAVO.Desktop.WPF.Utility.Events;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.RestfulService;
@@ -154,7 +151,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                                     {"OrderId",this.OrderData.Id}                                   
                                 };
                                 string content = JsonHelper.SerializeObject(parameters, true, false, "yyyy-MM-dd HH:mm:ss");
-                                RecordLogWriteHelper.AddOperationLog(content, OperateType.订单付款.ToString(),LOG_NAME);
+                                RecordLogWriteHelper.AddOperationLog(content, OperateType.GoodsPayCompleted.ToString(),LOG_NAME);
                              }
                          }
                          else
@@ -253,7 +250,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                                     {"OrderId",this.OrderData.Id}                                   
                                 };
                                     string content = JsonHelper.SerializeObject(parameters, true, false, "yyyy-MM-dd HH:mm:ss");
-                                    RecordLogWriteHelper.AddOperationLog(content, OperateType.提交订单.ToString(),LOG_NAME);
+                                    RecordLogWriteHelper.AddOperationLog(content, OperateType.GoodsSubmitOrder.ToString(),LOG_NAME);
                                 }
                                 return;
                             }

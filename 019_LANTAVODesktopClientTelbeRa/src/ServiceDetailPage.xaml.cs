@@ -2,9 +2,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
 {
     using LANTAVO.Desktop.Components.Core;
     using LANTAVO.Desktop.Components.Core.Control;
-    using LANTAVO.Desktop.Core.Service;
     using LANTAVO.Desktop.Core.Session;
-    using LANTAVO.Desktop.Domain.Mall;
     using LANTAVO.Desktop.RestfulService;
     using LANTAVO.Desktop.RestfulService.Evaluation;
     using LANTAVO.Desktop.RestfulService.Mall;
@@ -21,7 +19,6 @@ namespace LANTAVO.Desktop.Client.TelbeRa
     using System.Windows.Navigation;
     using RestSharp;
     using LANTAVO.Common;
-    using LANTAVO.Desktop.Client.TelbeRa.Properties;
 
     /// <summary>
     /// ServiceDetailPage.xaml 的交互逻辑
@@ -123,7 +120,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                     {
                         {"GoodsId", this.GoodsData.GoodsId}
                     }, true, false, "yyyy-MM-dd HH:mm:ss");
-                RecordLogWriteHelper.AddOperationLog(logParam, OperateType.GoodsDetails.ToString(), ServiceDetailPage.LOG_NAME, null, true);
+                RecordLogWriteHelper.AddOperationLog(logParam, OperateType.MallServiceDetail.ToString(), ServiceDetailPage.LOG_NAME, null, true);
 
                 // The purchase check can block for up to five seconds, so it runs off the UI
                 // thread. InitData waits for it because the comment control needs the purchase
@@ -238,8 +235,8 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("CheckIsPurchaseGoodsERROR") as string, new Exception(response.Result.Data != null ? response.Result.Data.ErrMsg : response.Result.ErrorMessage));
                 return false;
             }
-            // Only the Received state counts as purchased; any other state returns false.
-            if (Convert.ToInt32(response.Result.Data.Data) == (int)PurchaseOrderState.Received)
+            // Only the Paid state counts as purchased; any other state returns false.
+            if (Convert.ToInt32(response.Result.Data.Data) == (int)OrderStatus.Paid)
             {
                 return true;
             }
@@ -280,7 +277,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             pw.Close();
             if (pw.WResult)
             {
-                RecordLogWriteHelper.AddOperationLog("SalesOrder", OperateType.Purchase.ToString(), LOG_NAME, null, false);
+                RecordLogWriteHelper.AddOperationLog("SalesOrder", OperateType.GoodsPurchase.ToString(), LOG_NAME, null, false);
                 var page = ServiceFactory.PageManager.RetrievePage("myOrderList");
                 if (page != null)
                 {

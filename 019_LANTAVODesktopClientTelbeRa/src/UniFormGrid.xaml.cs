@@ -1,9 +1,7 @@
 using RestSharp;
 using LANTAVO.Common;
-using LANTAVO.Desktop.Client.TelbeRa.HttpService;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.Domain.Mall;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Mall;
 using LANTAVO.Desktop.WPF.Utility;

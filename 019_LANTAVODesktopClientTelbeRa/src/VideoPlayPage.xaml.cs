@@ -85,7 +85,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         {
             // The course id is formatted with the invariant culture, so the log key does not
             // depend on the user's locale.
-            OperateLogDetailManager.BeginOperator(CourseData.CourseId.ToString(CultureInfo.InvariantCulture), OperateType.MALL_PLAY_VIDEO);
+            OperateLogDetailManager.BeginOperator(CourseData.CourseId.ToString(CultureInfo.InvariantCulture), OperateType.MallVideoView);
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         private void VideoPlayer_VideoPauseEvent(object sender, EventArgs e)
         {
             // Pause ends the play operation with "Pause" as its reason, while stop passes null.
-            OperateLogDetailManager.EndOperator(OperateType.MALL_PLAY_VIDEO, "Pause");
+            OperateLogDetailManager.EndOperator(OperateType.MallVideoView, "Pause");
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 // position is still stored against the previous chapter.
                 this.SaveVideoPostion(this.currentDetailData.Id, mediaElement.VideoPosition);
 
-                OperateLogDetailManager.EndOperator(OperateType.MALL_PLAY_VIDEO, null);
+                OperateLogDetailManager.EndOperator(OperateType.MallVideoView, null);
             }
         }
 
@@ -324,10 +324,10 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                     true, false, "yyyy-MM-dd HH:mm:ss");
 
                 // Each chapter selection, including the initial one, is written as a
-                // MALL_CLICK_CLASS record carrying the chapter id.
+                // MallVideoClicked record carrying the chapter id.
                 RecordLogWriteHelper.AddOperationLog(
                     content,
-                    Desktop.RestfulService.Record.OperateType.MALL_CLICK_CLASS.ToString(),
+                    Desktop.RestfulService.Record.OperateType.MallVideoClicked.ToString(),
                     LOG_NAME,
                     null,
                     true);

@@ -138,7 +138,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 {
                     GoodsData.GoodsId
                 }, true);
-                RecordLogWriteHelper.AddOperationLog(paramJson, OperateType.View.ToString(), LOG_NAME);
+                RecordLogWriteHelper.AddOperationLog(paramJson, OperateType.MallCourseDetail.ToString(), LOG_NAME);
 
                 // 异步获取当前Goods是否已购买
                 Task.Factory.StartNew(() =>
@@ -484,8 +484,8 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 return false;
             }
 
-            // Only a completed order counts as bought; pending or other order states return false.
-            if (Convert.ToInt32(response.Result.Data.Data) == (int)OrderStatus.Complete)
+            // Only a paid order counts as bought; pending or other order states return false.
+            if (Convert.ToInt32(response.Result.Data.Data) == (int)OrderStatus.Paid)
             {
                 return true;
             }
@@ -570,7 +570,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             // closes the dialog.
             if (pw.WResult)
             {
-                RecordLogWriteHelper.AddOperationLog("SalesOrder", OperateType.Add.ToString(), LOG_NAME, null, false);
+                RecordLogWriteHelper.AddOperationLog("SalesOrder", OperateType.GoodsPurchase.ToString(), LOG_NAME, null, false);
                 Page page = ServiceFactory.PageManager.RetrievePage("myOrderList");
                 if (page != null)
                 {
@@ -684,7 +684,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             this.coursePackage = coursePackageCache;
 
             // The link is shown only while the bundle's goods are on sale.
-            if (coursePackageCache.Goods.Status == GoodsStatus.OnSale)
+            if (coursePackageCache.Goods.Status == GoodsStatus.Shelf)
             {
                 return true;
             }
