@@ -172,7 +172,7 @@ namespace LANTAVO.Desktop.Client.Announcement
                 // ends only after the user closes it.
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, LantavoMessageButtonType.Ok, MessageBoxImage.Exclamation);
+                    ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, ScpMessageButtonType.Ok, MessageBoxImage.Exclamation);
                 }));
 
                 LogHelper.ExceptionLog("App_Announcement", TryFindResource("AppLog_Error1") as string, e.Exception.Message + e.Exception.StackTrace);
@@ -187,7 +187,7 @@ namespace LANTAVO.Desktop.Client.Announcement
             {
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, LantavoMessageButtonType.Ok, MessageBoxImage.Exclamation);
+                    ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, ScpMessageButtonType.Ok, MessageBoxImage.Exclamation);
                 }));
 
                 Process.GetCurrentProcess().Kill();
@@ -203,7 +203,7 @@ namespace LANTAVO.Desktop.Client.Announcement
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, LantavoMessageButtonType.Ok, MessageBoxImage.Exclamation);
+                        ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, ScpMessageButtonType.Ok, MessageBoxImage.Exclamation);
                     }));
 
                     LogHelper.ExceptionLog("App_Announcement", TryFindResource("AppLog_Error2") as string, exception.Message + exception.StackTrace);
@@ -217,7 +217,7 @@ namespace LANTAVO.Desktop.Client.Announcement
             {
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, LantavoMessageButtonType.Ok, MessageBoxImage.Exclamation);
+                    ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, ScpMessageButtonType.Ok, MessageBoxImage.Exclamation);
                 }));
 
                 Process.GetCurrentProcess().Kill();

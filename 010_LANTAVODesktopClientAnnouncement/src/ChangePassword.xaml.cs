@@ -74,7 +74,7 @@ namespace LANTAVO.Desktop.Client.Announcement
                 flag = false;
             }
 
-            if (!Common.RegexUtil.IsPasswordLimit(newPwd) || !Common.RegexUtil.IsPasswordLimit(newPwdAgain))
+            if (!RegexUtil.IsPasswordLimit(newPwd) || !RegexUtil.IsPasswordLimit(newPwdAgain))
             {
                 strResult.Append(this.TryFindResource("PasswordError6") + "\n");
                 flag = false;

@@ -115,14 +115,14 @@ namespace LANTAVO.Desktop.Client.Announcement
                     {
                         if (result.Exception != null)
                         {
-                            LantavoMessageBox.Show(result.Exception.Message, System.Windows.MessageBoxImage.Error);
+                            ScpMessageBox.Show(result.Exception.Message, System.Windows.MessageBoxImage.Error);
                         }
                         // The window closes whether or not an error message was shown.
                         this.Close();
                     }
                     catch (Exception exception)
                     {
-                        LantavoMessageBox.Show(exception.Message, MessageBoxImage.Error);
+                        ScpMessageBox.Show(exception.Message, MessageBoxImage.Error);
                     }
                 }));
             }

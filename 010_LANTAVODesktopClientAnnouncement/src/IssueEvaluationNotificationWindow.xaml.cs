@@ -46,7 +46,7 @@ namespace LANTAVO.Desktop.Client.Announcement
 
         private IAnnouncementService _announcementSrv;
         private const string LOG_NAME = "IssueEvaluationNotificationLog";
-        private const string ISSUE_VIEW_EXE = "SCP.Desktop.Client.IssueView.exe";
+        private const string ISSUE_VIEW_EXE = "LANTAVO.Desktop.Client.IssueView.exe";
         private ISubProcessService _subProcessSrv;
         public double TopFrom { get; set; }
 
@@ -69,11 +69,11 @@ namespace LANTAVO.Desktop.Client.Announcement
         public IssueEvaluationNotificationWindow()
         {
             LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language,
-                   "SCP.Desktop.RestfulService",
-                   "SCP.Desktop.WPF.Utility",
-                   "SCP.Desktop.Core",
-                   "SCP.Desktop.Components.Core",
-            "SCP.Desktop.Client.Announcement");
+                   "LANTAVO.Desktop.RestfulService",
+                   "LANTAVO.Desktop.WPF.Utility",
+                   "LANTAVO.Desktop.Core",
+                   "LANTAVO.Desktop.Components.Core",
+            "LANTAVO.Desktop.Client.Announcement");
             InitializeComponent();
              _accessToken = UserSession.Current.AccessToken;
              _userId = UserSession.Current.UserId;

@@ -12,12 +12,10 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.Utility;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService.Announcement;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Common;
-using LANTAVO.Desktop.Core.Common;
 using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.Core;
@@ -90,7 +88,7 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// <summary>
         /// 优惠券应用工具
         /// </summary>
-        private const string COUPONISSUE_EXE = "SCP.Desktop.Client.CouponIssue.exe";
+        private const string COUPONISSUE_EXE = "LANTAVO.Desktop.Client.CouponIssue.exe";
 
         public enum CouponQryType
         {
@@ -183,8 +181,8 @@ namespace LANTAVO.Desktop.Client.Announcement
             // Language dictionaries are loaded before InitializeComponent so that DynamicResource
             // lookups in the XAML find the strings.
             LoadLanguageHelper.TryLoadCurrentLanguage(LANTAVO.Desktop.Core.Session.UserSession.Current.Language, new string[] { 
-                "SCP.Desktop.RestfulService", "SCP.Desktop.WPF.Utility",
-                "SCP.Desktop.Core", "SCP.Desktop.Components.Core", "SCP.Desktop.Client.Announcement" });
+                "LANTAVO.Desktop.RestfulService", "LANTAVO.Desktop.WPF.Utility",
+                "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Components.Core", "LANTAVO.Desktop.Client.Announcement" });
 
             InitializeComponent();
 
@@ -1237,6 +1235,7 @@ namespace LANTAVO.Desktop.Client.Announcement
                     annItem.CoverUrl = info.CoverUrl;
                     annItem.AnnMessageType = info.AnnMessageType;
                     annItem.IsTWArea = !UserSession.Current.IsCNArea;
+                    annItem.DetailMouseLeftButtonDownEvent += Listbox_DetailMouseLeftButtonDownEvent;
                     listBoxRow.Content = annItem;
 
                     listBoxRow.BorderThickness = new Thickness(0, 0, 0, 1);
@@ -1353,15 +1352,15 @@ namespace LANTAVO.Desktop.Client.Announcement
                 txtMyCoupon.Foreground = txtOtherCoupon.Foreground = Brushes.Black;
 
                 imgAnnouncement.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/announcementSelected.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/announcementSelected.png", UriKind.Absolute));
                 imgMyInformation.Source = new BitmapImage(
-                       new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/Myinformation.png", UriKind.Absolute));
+                       new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/Myinformation.png", UriKind.Absolute));
                 imgAuthorization.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/authorization.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/authorization.png", UriKind.Absolute));
                 imgMyCoupon.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/MyCoupon.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/MyCoupon.png", UriKind.Absolute));
                 imgOtherCoupon.Source = new BitmapImage(
-                       new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/OtherCoupon.png", UriKind.Absolute));
+                       new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/OtherCoupon.png", UriKind.Absolute));
             }
             else if (category == "2")
             {
@@ -1373,16 +1372,16 @@ namespace LANTAVO.Desktop.Client.Announcement
                 txtMyCoupon.Foreground = txtOtherCoupon.Foreground = Brushes.Black;
 
                 imgAnnouncement.Source = new BitmapImage(
-                     new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/announcement.png", UriKind.Absolute));
+                     new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/announcement.png", UriKind.Absolute));
                 imgMyInformation.Source = new BitmapImage(
-                       new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/MyinformationSelected.png", UriKind.Absolute));
+                       new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/MyinformationSelected.png", UriKind.Absolute));
                 imgAuthorization.Source = new BitmapImage(
-                     new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/authorization.png", UriKind.Absolute));
+                     new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/authorization.png", UriKind.Absolute));
 
                 imgMyCoupon.Source = new BitmapImage(
-                     new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/MyCoupon.png", UriKind.Absolute));
+                     new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/MyCoupon.png", UriKind.Absolute));
                 imgOtherCoupon.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/OtherCoupon.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/OtherCoupon.png", UriKind.Absolute));
             }
             else if (category == "3")
             {
@@ -1394,15 +1393,15 @@ namespace LANTAVO.Desktop.Client.Announcement
                 txtMyCoupon.Foreground = txtOtherCoupon.Foreground = Brushes.Black;
 
                 imgAnnouncement.Source = new BitmapImage(
-                    new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/announcement.png", UriKind.Absolute));
+                    new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/announcement.png", UriKind.Absolute));
                 imgMyInformation.Source = new BitmapImage(
-                       new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/Myinformation.png", UriKind.Absolute));
+                       new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/Myinformation.png", UriKind.Absolute));
                 imgAuthorization.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/authorizationSelected.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/authorizationSelected.png", UriKind.Absolute));
                 imgMyCoupon.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/MyCoupon.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/MyCoupon.png", UriKind.Absolute));
                 imgOtherCoupon.Source = new BitmapImage(
-                       new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/OtherCoupon.png", UriKind.Absolute));
+                       new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/OtherCoupon.png", UriKind.Absolute));
 
             }
             else if (category == "4")
@@ -1415,15 +1414,15 @@ namespace LANTAVO.Desktop.Client.Announcement
                 txtMyInformation.Foreground = txtAdjustment.Foreground = Brushes.Black;
 
                 imgAnnouncement.Source = new BitmapImage(
-                    new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/announcement.png", UriKind.Absolute));
+                    new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/announcement.png", UriKind.Absolute));
                 imgMyInformation.Source = new BitmapImage(
-                       new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/Myinformation.png", UriKind.Absolute));
+                       new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/Myinformation.png", UriKind.Absolute));
                 imgAuthorization.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/authorization.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/authorization.png", UriKind.Absolute));
                 imgMyCoupon.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/MyCouponSelected.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/MyCouponSelected.png", UriKind.Absolute));
                 imgOtherCoupon.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/OtherCoupon.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/OtherCoupon.png", UriKind.Absolute));
             }
             else if (category == "5")
             {
@@ -1435,15 +1434,15 @@ namespace LANTAVO.Desktop.Client.Announcement
                 txtMyInformation.Foreground = txtAdjustment.Foreground = Brushes.Black;
 
                 imgAnnouncement.Source = new BitmapImage(
-                    new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/announcement.png", UriKind.Absolute));
+                    new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/announcement.png", UriKind.Absolute));
                 imgMyInformation.Source = new BitmapImage(
-                       new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/Myinformation.png", UriKind.Absolute));
+                       new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/Myinformation.png", UriKind.Absolute));
                 imgAuthorization.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/authorization.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/authorization.png", UriKind.Absolute));
                 imgMyCoupon.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/MyCoupon.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/MyCoupon.png", UriKind.Absolute));
                 imgOtherCoupon.Source = new BitmapImage(
-                      new Uri(@"pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/OtherCouponSelected.png", UriKind.Absolute));
+                      new Uri(@"pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/OtherCouponSelected.png", UriKind.Absolute));
 
             }
         }

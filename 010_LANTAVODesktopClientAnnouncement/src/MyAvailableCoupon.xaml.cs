@@ -46,10 +46,10 @@ namespace LANTAVO.Desktop.Client.Announcement
 
             switch (this._couponType)
             {
-                case CouponType.Amount:
+                case CouponType.CASH_MINUS:
                     this.tbUnit.Text = this.TryFindResource("Yuan") as string;
                     break;
-                case CouponType.Discount:
+                case CouponType.DISCOUNT:
                     if (maCouponInfo.Subject.Equals("0"))
                     {
                         this.tbSubject.Text = this.TryFindResource("Free") as string;

@@ -41,10 +41,10 @@ namespace LANTAVO.Desktop.Client.Announcement
 
             switch (this._couponType)
             {
-                case CouponType.Amount:
+                case CouponType.CASH_MINUS:
                     this.tbUnit.Text = this.TryFindResource("Yuan") as string;
                     break;
-                case CouponType.Discount:
+                case CouponType.DISCOUNT:
                     if (naCouponInfo.Subject.Equals("0"))
                     {
                         this.tbSubject.Text = this.TryFindResource("Free") as string;
@@ -71,11 +71,11 @@ namespace LANTAVO.Desktop.Client.Announcement
             //状态提示图标
             if (naCouponInfo.UseDate == null)
             {
-                this.imgStatus.Source = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/Expired.png", UriKind.Absolute));
+                this.imgStatus.Source = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/Expired.png", UriKind.Absolute));
             }
             else
             {
-                this.imgStatus.Source = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Client.Announcement;component/Resources/Used.png", UriKind.Absolute));
+                this.imgStatus.Source = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Client.Announcement;component/Resources/Used.png", UriKind.Absolute));
             }
         }
 

@@ -68,11 +68,11 @@ namespace LANTAVO.Desktop.Client.Announcement
         public NotificationWindow()
         {
             LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language,
-                "SCP.Desktop.RestfulService",
-                "SCP.Desktop.WPF.Utility",
-                "SCP.Desktop.Core",
-                "SCP.Desktop.Components.Core",
-             "SCP.Desktop.Client.Announcement");
+                "LANTAVO.Desktop.RestfulService",
+                "LANTAVO.Desktop.WPF.Utility",
+                "LANTAVO.Desktop.Core",
+                "LANTAVO.Desktop.Components.Core",
+             "LANTAVO.Desktop.Client.Announcement");
             InitializeComponent();
             _accessToken = UserSession.Current.AccessToken;
             _userId = UserSession.Current.UserId;

@@ -63,7 +63,7 @@ namespace LANTAVO.Desktop.Client.Announcement
             // Blank or placeholder text is rejected; only a non-empty trimmed code is saved.
             if (tbxServiceCode.Text.Trim() == "" || tbxServiceCode.Text.Trim() == this.TryFindResource("EnterServiceCodeTrim") as string)
             {
-                LantavoMessageBox.Show(this.TryFindResource("ServiceCodeNotNull") as string, MessageBoxImage.Error);
+                ScpMessageBox.Show(this.TryFindResource("ServiceCodeNotNull") as string, MessageBoxImage.Error);
                 return;
             }
             var shellConfigService = new ShellConfigService();

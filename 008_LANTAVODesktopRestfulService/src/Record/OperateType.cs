@@ -232,5 +232,8 @@ namespace LANTAVO.Desktop.RestfulService.Record
         Repair,
         RemoteDesktopService,
         Exit,
+        OpenModule,
+        视图,
+        下载,
     }
 }
