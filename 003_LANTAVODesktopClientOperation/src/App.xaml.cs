@@ -155,7 +155,7 @@ namespace LANTAVO.Desktop.Client.Operation
 
             LoadLanguageHelper.TryLoadCurrentLanguage(language, new string[] 
             {
-                "SCP.Desktop.Client.Operation",
+                "LANTAVO.Desktop.Client.Operation",
             });
         }
 

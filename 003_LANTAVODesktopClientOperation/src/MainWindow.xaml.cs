@@ -33,11 +33,11 @@ namespace LANTAVO.Desktop.Client.Operation
             InitializeComponent();
             LoadLanguageHelper.TryLoadCurrentLanguage(LANTAVO.Desktop.Core.Session.UserSession.Current.Language, new string[]
             {
-                "SCP.Desktop.RestfulService", 
-                "SCP.Desktop.WPF.Utility",  
-                "SCP.Desktop.Core",  
-                "SCP.Desktop.Components.Core",  
-                "SCP.Desktop.Client.Operation",  
+                "LANTAVO.Desktop.RestfulService", 
+                "LANTAVO.Desktop.WPF.Utility",  
+                "LANTAVO.Desktop.Core",  
+                "LANTAVO.Desktop.Components.Core",  
+                "LANTAVO.Desktop.Client.Operation",  
             });
         }
 

@@ -80,11 +80,11 @@ namespace LANTAVO.Desktop.Client.Operation
         public VersionViewWindow()
         {
             LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language,
-                "SCP.Desktop.RestfulService",
-                "SCP.Desktop.WPF.Utility",
-                "SCP.Desktop.Core",
-                "SCP.Desktop.Components.Core",
-                "SCP.Desktop.Client.Operation");
+                "LANTAVO.Desktop.RestfulService",
+                "LANTAVO.Desktop.WPF.Utility",
+                "LANTAVO.Desktop.Core",
+                "LANTAVO.Desktop.Components.Core",
+                "LANTAVO.Desktop.Client.Operation");
             this.InitializeComponent();
 
             //設置啟動參數

@@ -29,7 +29,7 @@ namespace LANTAVO.Desktop.Components.Core
         private const string SHARED_FOLDER_NAME = "Shared";
 
         private const string LOG_NAME = "InstallPage";
-        private const string DOWNLOAD_EXE = "SCP.Desktop.Client.Downloader.exe";
+        private const string DOWNLOAD_EXE = "LANTAVO.Desktop.Client.Downloader.exe";
         private const string ESCLIENT = "EsClient";
         private const string ZERO_VERSION = "0.0.0.0";
         private const string QUICK_INSTALL_ZIP = "QuickInstall.zip";

@@ -22,11 +22,11 @@ namespace LANTAVO.Desktop.Components.Core
     public class KnowledgeSearchCore
     {
         private const string LOG_NAME = "ServiceCloudButler";
-        private const string DOWNLOAD_EXE = "SCP.Desktop.Client.Downloader.exe";
+        private const string DOWNLOAD_EXE = "LANTAVO.Desktop.Client.Downloader.exe";
         private const string SERVICECLOUDBUTLER_EXE = "ServiceCloudButler.exe";
         private const string SERVICECLOUDBUTLER = "ServiceCloudButler";
-        private const string DOWNLOADER = "SCP.Desktop.Client.Downloader";
-        private const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
+        private const string DOWNLOADER = "LANTAVO.Desktop.Client.Downloader";
+        private const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
         private const string SHARED = "Shared";
         private const string APP = "app-";
 

@@ -103,7 +103,7 @@ namespace LANTAVO.Desktop.Components.Notify
 
         public IssueAgreeDateNotificationWindow()
         {
-            LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, new[] { "SCP.Desktop.Components.Notify" });
+            LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, new[] { "LANTAVO.Desktop.Components.Notify" });
             InitializeComponent();
             //访问公告服务需要的参数
             _accessToken = UserSession.Current.AccessToken;

@@ -26,7 +26,7 @@ namespace LANTAVO.Desktop.Components.Notify
 
         public IssueOverTimeNotificationWindow()
         {
-            LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, new[] { "SCP.Desktop.Components.Notify" });
+            LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, new[] { "LANTAVO.Desktop.Components.Notify" });
             InitializeComponent();
             this.Left = SystemParameters.WorkArea.Right;
             this.Top = SystemParameters.WorkArea.Bottom - 10 - this.Height;

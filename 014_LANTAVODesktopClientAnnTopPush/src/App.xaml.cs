@@ -139,8 +139,8 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
                 Dispatcher.Invoke(
                     new Action(
                         () =>
-                        LantavoMessageBox.Show(this.MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string,
-                                           LantavoMessageButtonType.OK, MessageBoxImage.Exclamation)), null);
+                        ScpMessageBox.Show(this.MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string,
+                                           ScpMessageButtonType.OK, MessageBoxImage.Exclamation)), null);
 
                 LogHelper.ExceptionLog("App_AnnTopPush", TryFindResource("AppLog_Error1") as string, e.Exception.Message + e.Exception.StackTrace);
                 //处理完成后，自己结束自己。
@@ -153,8 +153,8 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
                 Dispatcher.Invoke(
                     new Action(
                         () =>
-                        LantavoMessageBox.Show(this.MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string,
-                                           LantavoMessageButtonType.OK, MessageBoxImage.Exclamation)), null);
+                        ScpMessageBox.Show(this.MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string,
+                                           ScpMessageButtonType.OK, MessageBoxImage.Exclamation)), null);
                 System.Diagnostics.Process.GetCurrentProcess().Kill();
             }
         }
@@ -177,8 +177,8 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
                     Dispatcher.Invoke(
                         new Action(
                             () =>
-                            LantavoMessageBox.Show(this.MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string,
-                                               LantavoMessageButtonType.OK, MessageBoxImage.Exclamation)), null);
+                            ScpMessageBox.Show(this.MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string,
+                                               ScpMessageButtonType.OK, MessageBoxImage.Exclamation)), null);
                     LogHelper.ExceptionLog("App_AnnTopPush", TryFindResource("AppLog_Error2") as string, ex.Message + ex.StackTrace);
                 }
                 System.Diagnostics.Process.GetCurrentProcess().Kill();
@@ -188,8 +188,8 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
                 Dispatcher.Invoke(
                     new Action(
                         () =>
-                        LantavoMessageBox.Show(this.MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string,
-                                           LantavoMessageButtonType.OK, MessageBoxImage.Exclamation)), null);
+                        ScpMessageBox.Show(this.MainWindow, this.TryFindResource("App_Error1") as string, this.TryFindResource("App_Error2") as string,
+                                           ScpMessageButtonType.OK, MessageBoxImage.Exclamation)), null);
                 System.Diagnostics.Process.GetCurrentProcess().Kill();
             }
         }

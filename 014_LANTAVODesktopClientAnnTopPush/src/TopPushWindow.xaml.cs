@@ -126,7 +126,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             if (dicCmdArg != null)
             {
                 // If -loginId is missing or there are no arguments, _loginId stays null.
-                dicCmdArg.TryGetValue("-loginId", out _loginId);
+                dicCmdArg.TryGetValue("loginId", out _loginId);
             }
 
             // Outside the CN area the second row shows Messages. Only the TW area also shows the
@@ -543,7 +543,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             var current = CurrentUserSession;
             if (!current.IsLogin)
             {
-                LantavoMessageBox.Show(this.TryFindResource("NotLoginFail") as string, MessageBoxImage.Error);
+                ScpMessageBox.Show(this.TryFindResource("NotLoginFail") as string, MessageBoxImage.Error);
                 return;
             }
 
@@ -568,7 +568,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             var isSucceed = this.SubProcessSrv.OpenWithParams(exePath, sbArg.ToString(), dic, out msg);
             if (!isSucceed)
             {
-                LantavoMessageBox.Show(msg, MessageBoxImage.Error);
+                ScpMessageBox.Show(msg, MessageBoxImage.Error);
             }
         }
 
@@ -626,7 +626,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             // user is not signed in.
             if (!current.IsLogin)
             {
-                LantavoMessageBox.Show(this.TryFindResource("NotLoginFail") as string, MessageBoxImage.Error);
+                ScpMessageBox.Show(this.TryFindResource("NotLoginFail") as string, MessageBoxImage.Error);
                 return;
             }
 
@@ -656,7 +656,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             var isSucceed = this.SubProcessSrv.OpenWithParams(exePath, sbArg.ToString(), dic, out msg);
             if (!isSucceed)
             {
-                LantavoMessageBox.Show(msg, MessageBoxImage.Error);
+                ScpMessageBox.Show(msg, MessageBoxImage.Error);
             }
         }
 

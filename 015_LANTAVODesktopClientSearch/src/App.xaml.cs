@@ -112,7 +112,7 @@ namespace LANTAVO.Desktop.Client.Search
                 // The language must be loaded before FindWindow, because the window title is
                 // looked up from the "SearchTitle" resource in that language; a different language
                 // would give a title that matches no window.
-                LoadLanguageHelper.TryLoadCurrentLanguage(language, "SCP.Desktop.Client.Search");
+                LoadLanguageHelper.TryLoadCurrentLanguage(language, "LANTAVO.Desktop.Client.Search");
                 wa = User32.FindWindow(null, TryFindResource("SearchTitle") as string);
                 String str = "";
                 foreach (String s in e.Args)

@@ -1,6 +1,7 @@
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
+using LANTAVO.Desktop.Components.Notify;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Services.File;
 using LANTAVO.Desktop.Core.Services.Process;
@@ -24,8 +25,8 @@ namespace LANTAVO.Desktop.MessageCenter
     {
         private const string LOG_NAME = "AnnouncementLog";//log name
         private const string SHARED_FOLDER_NAME = "Shared";//shared文件夾名稱
-        private const string ANNOUNCEMENT_TOPPUSH_EXE = @"SCP.Desktop.Client.AnnTopPush.exe";//announcement top push exe
-        private const string ANNOUNCEMENT_EXE = @"SCP.Desktop.Client.Announcement.exe";//announcement exe
+        private const string ANNOUNCEMENT_TOPPUSH_EXE = @"LANTAVO.Desktop.Client.AnnTopPush.exe";//announcement top push exe
+        private const string ANNOUNCEMENT_EXE = @"LANTAVO.Desktop.Client.Announcement.exe";//announcement exe
 
         private bool _parentWindowIsHidden = false;
 

@@ -28,7 +28,7 @@ namespace LANTAVO.Desktop.MessageCenter
         /// <summary>
         /// 聊天窗体
         /// </summary>
-        private const string CLIENT_IM_EXE_NAME = "SCP.Desktop.Client.IM.exe";
+        private const string CLIENT_IM_EXE_NAME = "LANTAVO.Desktop.Client.IM.exe";
         /// <summary>
         /// 用于日志
         /// </summary>
@@ -178,7 +178,7 @@ namespace LANTAVO.Desktop.MessageCenter
                         }
                     }
                 }
-                else if (subProgramObjStr == "SCP.Desktop.Client.Issue.exe")
+                else if (subProgramObjStr == "LANTAVO.Desktop.Client.Issue.exe")
                 {
                     // The issue program is only logged here and not started.
                     RecordLogWriteHelper.AddOperationLogV2(webUrlStr, OperateType.DOWNLOAD_MESSAGE_FROM_SERVER.ToString(), "CreateIssue", LOG_NAME, webUrlUserSession.UserId, true, true);
@@ -198,7 +198,7 @@ namespace LANTAVO.Desktop.MessageCenter
         private Boolean isOpenChatWindow()
                         {
             // Process name without ".exe", as Process.ProcessName reports it.
-            string imProcessKey = "SCP.Desktop.Client.IM";
+            string imProcessKey = "LANTAVO.Desktop.Client.IM";
             // Starts as open, so if the tracked-process check throws, the window still counts as
             // open.
             Boolean isOpen = true;
@@ -379,7 +379,7 @@ namespace LANTAVO.Desktop.MessageCenter
                         {
                         }
                     }
-                    else if (TimingType.ONCE.ToString().Equals(dmpPlanInfo.dmpPlanTimingSetting.timingType, StringComparison.CurrentCultureIgnoreCase))
+                    else if (TimingType.SINGLE.ToString().Equals(dmpPlanInfo.dmpPlanTimingSetting.timingType, StringComparison.CurrentCultureIgnoreCase))
                     {
                         // executionDateTime has to match "yyyy-MM-dd HH:mm:ss" exactly, or
                         // ParseExact throws.

@@ -6,7 +6,7 @@ namespace LANTAVO.Desktop.MessageCenter
         public DocMessage(string sessionId)
             : base(sessionId)
         {
-            this.SourceType = MessageCenter.SourceType.SCP;
+            this.SourceType = MessageCenter.SourceType.LANTAVO;
         }
 
         public DocMessageType DocMessageType { get; set; }

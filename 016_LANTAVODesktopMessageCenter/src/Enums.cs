@@ -20,7 +20,11 @@ namespace LANTAVO.Desktop.MessageCenter
         /// <summary>
         /// 消息提示输入
         /// </summary>
-        Status = 2
+        Status = 2,
+        /// <summary>
+        /// 普通消息，需要消息回执
+        /// </summary>
+        None = 3
 
     }
 

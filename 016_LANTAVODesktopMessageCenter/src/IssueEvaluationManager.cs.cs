@@ -31,7 +31,7 @@ namespace LANTAVO.Desktop.MessageCenter
         /// <summary>
         /// 公告exe
         /// </summary>
-        private const string ANNOUNCEMENT_EXE = "SCP.Desktop.Client.Announcement.exe";
+        private const string ANNOUNCEMENT_EXE = "LANTAVO.Desktop.Client.Announcement.exe";
         #endregion
         /// <summary> 
         /// 锁对象 

@@ -9,9 +9,11 @@ using LANTAVO.Desktop.WPF.Utility;
 using RestSharp;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Services.Folder;
+using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
 using System.Collections.Concurrent;
+using Zentelix.EsClient.Appilication;
 
 namespace LANTAVO.Desktop.MessageCenter
 {

@@ -22,7 +22,8 @@ namespace LANTAVO.Desktop.MessageCenter
         RequestRefused,
         SendSuccess,
         SendCancel,
-        ReceiveReply
+        ReceiveReply,
+        Upload
     }
 
     /// <summary>

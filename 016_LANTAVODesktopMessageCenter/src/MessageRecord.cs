@@ -1,6 +1,7 @@
 using System;
 using LANTAVO.Common;
 using LANTAVO.Desktop.RestfulService;
+using LANTAVO.Desktop.Core;
 using Newtonsoft.Json;
 
 namespace LANTAVO.Desktop.MessageCenter

@@ -235,8 +235,8 @@ namespace LANTAVO.Desktop.MessageCenter
                         // The timer is started before the blocking dialog. Started after it, it
                         // would only run once the user had already answered.
                         StartChatFromStaffTimer();
-                        if (LantavoMessageBox.Show4(GetMultiLanguage("IsChatWithStaff_CrmId") + messageContent.IssueId + GetMultiLanguage("IsChatWithStaff_CrmId2") + GetMultiLanguage("IsChatWithStaff"),
-                            GetMultiLanguage("StaffChatRequest"), LantavoMessageButtonType.CustomerNameButton, MessageBoxImage.Asterisk, null, true, true) == MessageBoxResult.Yes)
+                        if (ScpMessageBox.Show4(GetMultiLanguage("IsChatWithStaff_CrmId") + messageContent.IssueId + GetMultiLanguage("IsChatWithStaff_CrmId2") + GetMultiLanguage("IsChatWithStaff"),
+                            GetMultiLanguage("StaffChatRequest"), ScpMessageButtonType.CustomerNameButton, MessageBoxImage.Asterisk, null, true, true) == MessageBoxResult.Yes)
                         {
                             chatStartFromStaffTimer.Enabled = false;
                             // The status is checked again after the user accepts, because staff
@@ -247,22 +247,22 @@ namespace LANTAVO.Desktop.MessageCenter
                             {
                                 if ("E_CANCEL".Equals(isTakeOverInfoNew))
                                 {
-                                    LantavoMessageBox.Show(GetMultiLanguage("StaffCancelChatRequest"), MessageBoxImage.Asterisk);
+                                    ScpMessageBox.Show(GetMultiLanguage("StaffCancelChatRequest"), MessageBoxImage.Asterisk);
                                     return;
                                 }
                                 else if ("E_TAKING_OVER".Equals(isTakeOverInfoNew))
                                 {
-                                    LantavoMessageBox.Show(GetMultiLanguage("StaffChatRequestIsTaking"), MessageBoxImage.Asterisk);
+                                    ScpMessageBox.Show(GetMultiLanguage("StaffChatRequestIsTaking"), MessageBoxImage.Asterisk);
                                     return;
                                 }
                                 else if ("E_TAKE_OVER_DONE".Equals(isTakeOverInfoNew))
                                 {
-                                    LantavoMessageBox.Show(GetMultiLanguage("StaffChatRequestIsEnd"), MessageBoxImage.Asterisk);
+                                    ScpMessageBox.Show(GetMultiLanguage("StaffChatRequestIsEnd"), MessageBoxImage.Asterisk);
                                     return;
                                 }
                                 else
                                 {
-                                    LantavoMessageBox.Show(GetMultiLanguage("StaffChatRequestError"), MessageBoxImage.Asterisk);
+                                    ScpMessageBox.Show(GetMultiLanguage("StaffChatRequestError"), MessageBoxImage.Asterisk);
                                     return;
                                 }
                             }
@@ -332,7 +332,7 @@ namespace LANTAVO.Desktop.MessageCenter
 
                     if (false == String.IsNullOrWhiteSpace(data))
                     {
-                        ImOperationRecord record = SerializationUtils.JsonDeserialize<ImOperationRecord>(data);
+                        ImOperationRecord record = JsonHelper.DeserializeJsonToObject<ImOperationRecord>(data);
                        
                         status = record.Status;
 
@@ -904,7 +904,7 @@ namespace LANTAVO.Desktop.MessageCenter
                     // prompt is closed after 60 seconds. The dialog then returns something other
                     // than Yes, which counts as declined.
                     StartAudioTimer();
-                    if (LantavoMessageBox.Show(e.Message, e.Title, LantavoMessageButtonType.YesNoButton,
+                    if (ScpMessageBox.Show(e.Message, e.Title, ScpMessageButtonType.YesNoButton,
                         MessageBoxImage.Asterisk, ctrl, true) == MessageBoxResult.Yes)
                     {
                         e.Confirmed = true;
@@ -958,7 +958,7 @@ namespace LANTAVO.Desktop.MessageCenter
                         ctrl = creater();
 
                     StartTimer();
-                    if (LantavoMessageBox.Show(e.Message, e.Title, LantavoMessageButtonType.YesNoButton,
+                    if (ScpMessageBox.Show(e.Message, e.Title, ScpMessageButtonType.YesNoButton,
                         MessageBoxImage.Asterisk, ctrl, true) == MessageBoxResult.Yes)
                     {
                         e.Confirmed = true;
@@ -1064,7 +1064,7 @@ namespace LANTAVO.Desktop.MessageCenter
             // directory and is started with that folder as its working directory.
             string sharedPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"shared");
             StringBuilder paramsBuilder = new StringBuilder("-sessionKey ");
-            paramsBuilder.Append("lantavo_session");
+            paramsBuilder.Append("scp_session");
 
             string clientIMPath = Path.Combine(sharedPath, CLIENT_IM_EXE_NAME);
 
@@ -1079,7 +1079,7 @@ namespace LANTAVO.Desktop.MessageCenter
             string warningMsg;
             if (!SubprocessSrv.OpenWithParams(clientIMPath, paramsBuilder.ToString(), sharedPath, out warningMsg))
             {
-                LantavoMessageBox.Show(warningMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show(warningMsg, MessageBoxImage.Error);
             }
 
         }
@@ -1088,7 +1088,7 @@ namespace LANTAVO.Desktop.MessageCenter
         {
             string sharedPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"shared");
             StringBuilder paramsBuilder = new StringBuilder("-sessionKey ");
-            paramsBuilder.Append("lantavo_session");
+            paramsBuilder.Append("scp_session");
 
             string clientIMPath = Path.Combine(sharedPath, CLIENT_IM_EXE_NAME);
 
@@ -1107,7 +1107,7 @@ namespace LANTAVO.Desktop.MessageCenter
             string warningMsg;
             if (!SubprocessSrv.OpenWithParams(clientIMPath, paramsBuilder.ToString(), sharedPath, out warningMsg))
             {
-                LantavoMessageBox.Show(warningMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show(warningMsg, MessageBoxImage.Error);
             }
 
         }
@@ -1116,7 +1116,7 @@ namespace LANTAVO.Desktop.MessageCenter
         {
             string sharedPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"shared");
             StringBuilder paramsBuilder = new StringBuilder("-sessionKey ");
-            paramsBuilder.Append("lantavo_session");
+            paramsBuilder.Append("scp_session");
 
             string clientIMPath = Path.Combine(sharedPath, CLIENT_IM_EXE_NAME);
 
@@ -1154,7 +1154,7 @@ namespace LANTAVO.Desktop.MessageCenter
             string warningMsg;
             if (!SubprocessSrv.OpenWithParams(clientIMPath, paramsBuilder.ToString(), sharedPath, out warningMsg))
             {
-                LantavoMessageBox.Show(warningMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show(warningMsg, MessageBoxImage.Error);
             }
 
         }
@@ -1166,7 +1166,7 @@ namespace LANTAVO.Desktop.MessageCenter
         {
             string sharedPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"shared");
             StringBuilder paramsBuilder = new StringBuilder("-sessionKey ");
-            paramsBuilder.Append("lantavo_session");
+            paramsBuilder.Append("scp_session");
 
             string clientIMPath = Path.Combine(sharedPath, CLIENT_IM_EXE_NAME);
 
@@ -1198,7 +1198,7 @@ namespace LANTAVO.Desktop.MessageCenter
             string warningMsg;
             if (!SubprocessSrv.OpenWithParams(clientIMPath, paramsBuilder.ToString(), sharedPath, out warningMsg))
             {
-                LantavoMessageBox.Show(warningMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show(warningMsg, MessageBoxImage.Error);
             }
 
         }
@@ -1213,12 +1213,12 @@ namespace LANTAVO.Desktop.MessageCenter
             // the value.
             paramsBuilder.Append(isShowRobot.ToString());
             paramsBuilder.Append(" -sessionKey ");
-            paramsBuilder.Append("lantavo_session");
+            paramsBuilder.Append("scp_session");
 
             string warningMsg;
             if (!SubprocessSrv.OpenWithParams(clientIMPath, paramsBuilder.ToString(), sharedPath, out warningMsg, closedHanlder))
             {
-                LantavoMessageBox.Show(warningMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show(warningMsg, MessageBoxImage.Error);
             }
 
         }
@@ -1238,12 +1238,12 @@ namespace LANTAVO.Desktop.MessageCenter
             }
 
             paramsBuilder.Append(" -sessionKey ");
-            paramsBuilder.Append("lantavo_session");
+            paramsBuilder.Append("scp_session");
 
             string warningMsg;
             if (!SubprocessSrv.OpenWithParams(clientIMPath, paramsBuilder.ToString(), sharedPath, out warningMsg, closedHanlder))
             {
-                LantavoMessageBox.Show(warningMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show(warningMsg, MessageBoxImage.Error);
             }
 
         }
@@ -1257,7 +1257,7 @@ namespace LANTAVO.Desktop.MessageCenter
             StringBuilder paramsBuilder = new StringBuilder("-chat ");
             paramsBuilder.Append(QuoteArgument(toUserId));
             paramsBuilder.Append(" -sessionKey ");
-            paramsBuilder.Append("lantavo_session");
+            paramsBuilder.Append("scp_session");
             paramsBuilder.Append(" -fileName ");
             paramsBuilder.Append(QuoteArgument(fileName));
             paramsBuilder.Append(" -md5 ");
@@ -1271,7 +1271,7 @@ namespace LANTAVO.Desktop.MessageCenter
             string warningMsg;
             if (!SubprocessSrv.OpenWithParams(clientIMPath, paramsBuilder.ToString(), sharedPath, out warningMsg))
             {
-                LantavoMessageBox.Show(warningMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show(warningMsg, MessageBoxImage.Error);
             }
 
         }
@@ -1293,7 +1293,7 @@ namespace LANTAVO.Desktop.MessageCenter
             paramsBuilder.Append(" -dmpPlanProductCode ");
             paramsBuilder.Append(QuoteArgument(dmpPlanProductCode.ToString()));
             paramsBuilder.Append(" -sessionKey ");
-            paramsBuilder.Append("lantavo_session");
+            paramsBuilder.Append("scp_session");
 
             string warningMsg;
             if (!SubprocessSrv.OpenWithParams(clientIMPath, paramsBuilder.ToString(), sharedPath, out warningMsg, closedHanlder))
@@ -1305,7 +1305,7 @@ namespace LANTAVO.Desktop.MessageCenter
                     var session = UserSession.Current;
                     RecordLogWriteHelper.AddOperationLogV2(dmpPlanwebUrlStr, OperateType.DmpV2OpenImWindowFail.ToString(), "It is open ChatWindow fail.", LOG_NAME, session.UserId, true, true);
                 }
-                LantavoMessageBox.Show(warningMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show(warningMsg, MessageBoxImage.Error);
             }
         }
     }

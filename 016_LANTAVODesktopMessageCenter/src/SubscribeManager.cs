@@ -46,7 +46,7 @@ namespace LANTAVO.Desktop.MessageCenter
                        LogHelper.ExceptionLog(
                            TextChatLogHead.Chat,
                            Application.Current.TryFindResource(StringConstants.SubscribeChatError) as string, ex);
-                       LantavoMessageBox.Show(Application.Current.TryFindResource(StringConstants.SubscribeChatError) as string,
+                       ScpMessageBox.Show(Application.Current.TryFindResource(StringConstants.SubscribeChatError) as string,
                            MessageBoxImage.Exclamation);
                    }
                }));

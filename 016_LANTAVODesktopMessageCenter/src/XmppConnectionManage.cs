@@ -554,7 +554,7 @@ namespace LANTAVO.Desktop.MessageCenter
                 msg.Id = message.MessageId;
                 msg.Type = agsXMPP.protocol.client.MessageType.chat;
                 msg.To = message.ToUserJid;
-                msg.Body = Common.JsonHelper.SerializeObject(message, true, false, "yyyy-MM-dd HH:mm:ss.fff");
+                msg.Body = LANTAVO.Common.JsonHelper.SerializeObject(message, true, false, "yyyy-MM-dd HH:mm:ss.fff");
                 _xmppClientConnection.Send(msg);
             }
             catch (Exception ex)
@@ -576,7 +576,7 @@ namespace LANTAVO.Desktop.MessageCenter
                 msg.Type = agsXMPP.protocol.client.MessageType.chat;
                 msg.Id = Guid.NewGuid().ToString();
                 msg.To = messageData.ToUserJid;
-                msg.Body = Common.JsonHelper.SerializeObject(messageData, true, false, "yyyy-MM-dd HH:mm:ss");
+                msg.Body = LANTAVO.Common.JsonHelper.SerializeObject(messageData, true, false, "yyyy-MM-dd HH:mm:ss");
                 _xmppClientConnection.Send(msg);
             }
             catch (Exception ex)

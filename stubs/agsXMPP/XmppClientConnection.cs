@@ -250,7 +250,7 @@ namespace agsXMPP
             {
                 CloseSocket(connection);
                 ChangeState(XmppConnectionState.Disconnected);
-                OnClose?.Invoke(this, new ConnectSessionArgs(connection.StreamId, connection.UserId));
+                OnClose?.Invoke(this, new ConnectSessionArgs(connection.StreamId ?? string.Empty, connection.UserId));
             }
         }
 

@@ -22,5 +22,7 @@ namespace LANTAVO.Desktop.RestfulService.Announcement
         StartUpNoRead = 14,
         PopupBlockingListReadAgain = 15,
         GoogleAnalytics = 16,
+        External = 17,
+        Client = 18,
     }
 }

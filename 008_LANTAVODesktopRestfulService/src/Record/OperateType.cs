@@ -235,5 +235,7 @@ namespace LANTAVO.Desktop.RestfulService.Record
         OpenModule,
         视图,
         下载,
+        DmpV2OpenImWindowFail,
+        DOWNLOAD_MESSAGE_FROM_SERVER,
     }
 }

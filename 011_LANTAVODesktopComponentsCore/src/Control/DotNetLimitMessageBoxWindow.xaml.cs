@@ -27,7 +27,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
 
         private const string SHARED = "Shared";
         private const string DOTNET = "DotNet";
-        private const string DOWNLOAD_EXE = "SCP.Desktop.Client.Downloader.exe";
+        private const string DOWNLOAD_EXE = "LANTAVO.Desktop.Client.Downloader.exe";
 
         private const string DotNetName = "NDP46-KB3045557-x86-x64-AllOS-ENU";
         private const string DotNet_ZIP = "NDP46-KB3045557-x86-x64-AllOS-ENU.zip";

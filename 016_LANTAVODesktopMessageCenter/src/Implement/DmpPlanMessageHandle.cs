@@ -1,6 +1,5 @@
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Notify;
-using LANTAVO.Desktop.WPF.Utility.Media;
 using System.Text;
 
 namespace LANTAVO.Desktop.MessageCenter.Implement

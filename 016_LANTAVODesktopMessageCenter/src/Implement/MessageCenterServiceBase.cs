@@ -9,14 +9,12 @@ using agsXMPP.protocol.client;
 using agsXMPP.Xml.Dom;
 using LANTAVO.Common;
 using LANTAVO.Desktop.WPF.Utility;
-using LANTAVO.Desktop.Severice.Contract;
 using LANTAVO.Desktop.Remote;
-using LANTAVO.Encryption;
+using SCP.Encryption;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.OpenfireRestApi;
 using System.Windows;
 using System.Threading.Tasks;
-using LANTAVO.Desktop.Core.Configuration.Service;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.MessageCenter.Implement.MessageHandle;
@@ -340,7 +338,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
             {
                 GetOpenfireServiceInfo(session.AccessToken, session.ServiceRegion);
             }
-            ProxyInfo proxyInfo;
+            LANTAVO.Common.Model.ProxyInfo proxyInfo;
             ProxyHelper.TryGetProxySetting(out proxyInfo);
             bool isSuccess = _xmppConnectionManage.Connect(_serverInfo, session, resourceKey, priority, isUsingSubPort, proxyInfo);
             _userInfo = session;
@@ -417,7 +415,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                             _isShowNotGetOpenfireServer = true;
                             app.Dispatcher.Invoke(new Action(() =>
                             {
-                                LantavoMessageBox.Show(errorMsg, MessageBoxImage.Error);
+                                ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
                             }));
                         }
                     }
@@ -518,7 +516,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                 {
                     return false;
                 }
-                if (LantavoMessageBox.Show(Application.Current.TryFindResource("OfflineMSG") as string, Application.Current.TryFindResource("Warning") as string, LantavoMessageButtonType.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+                if (ScpMessageBox.Show(Application.Current.TryFindResource("OfflineMSG") as string, Application.Current.TryFindResource("Warning") as string, ScpMessageButtonType.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {
                     _xmppConnectionManage.Connect(this._serverInfo, this._userInfo, this._resourceKey, this._priority, false, null);
                 }
@@ -1068,11 +1066,11 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
         }
 
         /// <summary>
-        /// Receipt sends an acknowledgement, Display only shows it locally, and All does both.
+        /// Send sends the reply to the peer, Display only shows it locally, and All does both.
         /// </summary>
         private void Handle_OnIqMessage(object sender, IqMessageEventArgs e)
         {
-            if (e.IqMessageStyle == IqMessageStyle.Receipt)
+            if (e.IqMessageStyle == IqMessageStyle.Send)
             {
                 SendMessage(e.Data, e.ESMessageType, RequestType.Receipt, true, false);
             }

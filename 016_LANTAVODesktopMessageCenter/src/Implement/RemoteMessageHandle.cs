@@ -333,7 +333,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
 
                             SaftyRemoveCache(remoteService, out msgData);
 
-                            LantavoMessageBox.Show(ex.Message, MessageBoxImage.Asterisk);
+                            ScpMessageBox.Show(ex.Message, MessageBoxImage.Asterisk);
                         }
                     }
                     finally
@@ -397,7 +397,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                             }
                             else
                             {
-                                LantavoMessageBox.Show(e.Message, MessageBoxImage.Asterisk);
+                                ScpMessageBox.Show(e.Message, MessageBoxImage.Asterisk);
                                 return;
                             }
                         }

@@ -6,7 +6,6 @@ using LANTAVO.Desktop.RestfulService;
 using Newtonsoft.Json;
 using RestSharp;
 using LANTAVO.Common;
-using Com.Zentelix.App.AIO.Gw.Serive;
 using SCP.Encryption;
 using Newtonsoft.Json.Linq;
 using LANTAVO.Desktop.RestfulService.Announcement;
@@ -18,7 +17,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
     /// <summary>
     /// 文字客服服务
     /// </summary>
-    public class TextCustomerService : Interface.ITextCustomerService
+    public class TextCustomerService : ITextCustomerService
     {
         #region Declaration
 

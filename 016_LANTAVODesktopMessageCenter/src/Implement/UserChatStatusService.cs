@@ -105,7 +105,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                     isSuccess = false;
                     #endregion
                 })
-                .ExecuteSynch();
+                .ExecuteSynch(true);
             // ExecuteSynch has returned, so the handlers have already set isSuccess.
             return isSuccess;
         }
@@ -161,7 +161,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                     isSuccess = false;
                     #endregion
                 })
-                .ExecuteSynch();
+                .ExecuteSynch(true);
             return isSuccess;
         }
 
@@ -240,7 +240,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                     LogHelper.ExceptionLog("Chat", errMsg, exMsg.ToString());
                     #endregion 错误回调
                 })
-                .ExecuteSynch();
+                .ExecuteSynch(true);
             // The out value is assigned after the request, so on any failure it is null.
             resultDic = result;
             return isSuccess;
@@ -288,7 +288,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                             LogHelper.ExceptionLog("Chat", "Check user is chat error", response.Content);
                             result = "error";
                         })
-                        .ExecuteSynch();
+                        .ExecuteSynch(true);
             return result;
         }
     }

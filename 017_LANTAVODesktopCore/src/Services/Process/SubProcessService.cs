@@ -344,7 +344,7 @@ namespace LANTAVO.Desktop.Core.Services.Process
                 System.Diagnostics.Process proc;
                 if(DicSubProcess.TryGetValue(appName, out proc))
                 {
-                    if(appName == "SCP.Desktop.Client.IM")
+                    if(appName == "LANTAVO.Desktop.Client.IM")
                     {
                         IntPtr hWnd = proc.MainWindowHandle;
                         if(hWnd != IntPtr.Zero)

@@ -59,15 +59,15 @@ namespace LANTAVO.Desktop.Update.V2
                 ZentelixShellConfig shellConfig = InitZentelixShellConfig();
                 language = shellConfig.Language;
                 region = shellConfig.ServiceRegion;
-                LoadLanguageHelper.TryLoadCurrentLanguage(language, new string[] { "SCP.Desktop.Core", "SCP.Desktop.Components.Core" });
-                LoadLanguageHelper.TryLoadCurrentLanguage(language + "_" + "SIM", new string[] { "SCP.Desktop.Update" });
+                LoadLanguageHelper.TryLoadCurrentLanguage(language, new string[] { "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Components.Core" });
+                LoadLanguageHelper.TryLoadCurrentLanguage(language + "_" + "SIM", new string[] { "LANTAVO.Desktop.Update" });
             }
             else
             {
                 ShellConfig shellConfig = InitShellConfig();
                 language = shellConfig.Language;
                 region = shellConfig.ServiceRegion;
-                LoadLanguageHelper.TryLoadCurrentLanguage(language, new string[] { "SCP.Desktop.Core", "SCP.Desktop.Components.Core", "SCP.Desktop.Update" });
+                LoadLanguageHelper.TryLoadCurrentLanguage(language, new string[] { "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Components.Core", "LANTAVO.Desktop.Update" });
             }
 
             InitializeComponent();

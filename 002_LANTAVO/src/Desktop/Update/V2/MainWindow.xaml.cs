@@ -87,17 +87,17 @@ namespace LANTAVO.Desktop.Update.V2
                 ZentelixShellConfig dc = this.InitZentelixShellConfig();
                 language = dc.Language;
                 serviceRegion = dc.ServiceRegion;
-                LoadLanguageHelper.TryLoadCurrentLanguage(language, new string[] { "SCP.Desktop.Core", "SCP.Desktop.Components.Core" });
+                LoadLanguageHelper.TryLoadCurrentLanguage(language, new string[] { "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Components.Core" });
                 // Update strings for this edition come from the language name plus "_SIM", for
                 // example "zh-CN_SIM".
-                LoadLanguageHelper.TryLoadCurrentLanguage(language + "_SIM", new string[] { "SCP.Desktop.Update" });
+                LoadLanguageHelper.TryLoadCurrentLanguage(language + "_SIM", new string[] { "LANTAVO.Desktop.Update" });
             }
             else
             {
                 ShellConfig shellConfig = this.InitShellConfig();
                 language = shellConfig.Language;
                 serviceRegion = shellConfig.ServiceRegion;
-                LoadLanguageHelper.TryLoadCurrentLanguage(language, new string[] { "SCP.Desktop.Core", "SCP.Desktop.Components.Core", "SCP.Desktop.Update" });
+                LoadLanguageHelper.TryLoadCurrentLanguage(language, new string[] { "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Components.Core", "LANTAVO.Desktop.Update" });
             }
             InitializeComponent();
             _worker = new UpdateWorker(additionalArgs);

@@ -174,7 +174,7 @@ namespace LANTAVO.Desktop.Update.V2
             {
                 cultureName += "_SIM";
             }
-            LANTAVO.Desktop.Core.LoadLanguageHelper.TryLoadCurrentLanguage(cultureName, new string[] { "SCP.Desktop.Update" });
+            LANTAVO.Desktop.Core.LoadLanguageHelper.TryLoadCurrentLanguage(cultureName, new string[] { "LANTAVO.Desktop.Update" });
         }
     }
 }
