@@ -324,7 +324,7 @@ namespace LANTAVO.Desktop.Module.Toolbox
             // is rejected. Five or more characters are required.
             if (this.tbxCommentInput.Text.Trim().Length < 5)
             {
-                LantavoMessageBox.Show(this.TryFindResource("Comment_MSG").ToString(), MessageBoxImage.Exclamation);
+                ScpMessageBox.Show(this.TryFindResource("Comment_MSG").ToString(), MessageBoxImage.Exclamation);
             }
             else
             {
@@ -368,7 +368,7 @@ namespace LANTAVO.Desktop.Module.Toolbox
 
             if (!string.IsNullOrWhiteSpace(checkErrorMsg))
             {
-                LantavoMessageBox.Show(checkErrorMsg, MessageBoxImage.Exclamation);
+                ScpMessageBox.Show(checkErrorMsg, MessageBoxImage.Exclamation);
 
                 return;
             }
@@ -393,14 +393,14 @@ namespace LANTAVO.Desktop.Module.Toolbox
 
                         if (ApplicationContext.Current.CustomerBasicInfo.IsOutOfDate)
                         {
-                            LantavoMessageBox.Show(this.TryFindResource("RenewMsg") as string, MessageBoxImage.Exclamation);
+                            ScpMessageBox.Show(this.TryFindResource("RenewMsg") as string, MessageBoxImage.Exclamation);
 
                             return;
                         }
                     }
                     else
                     {
-                        LantavoMessageBox.Show(this.TryFindResource("RenewMsg") as string, MessageBoxImage.Exclamation);
+                        ScpMessageBox.Show(this.TryFindResource("RenewMsg") as string, MessageBoxImage.Exclamation);
 
                         return;
                     }
@@ -411,7 +411,7 @@ namespace LANTAVO.Desktop.Module.Toolbox
                 }
                 catch (Exception)
                 {
-                    LantavoMessageBox.Show(this.TryFindResource("RenewMsg") as string, MessageBoxImage.Exclamation);
+                    ScpMessageBox.Show(this.TryFindResource("RenewMsg") as string, MessageBoxImage.Exclamation);
 
                     return;
                 }
@@ -422,7 +422,7 @@ namespace LANTAVO.Desktop.Module.Toolbox
             {
                 if (!this._app.IsFree)
                 {
-                    LantavoMessageBox.Show(this.TryFindResource("Download_MSG1").ToString(), MessageBoxImage.Exclamation);
+                    ScpMessageBox.Show(this.TryFindResource("Download_MSG1").ToString(), MessageBoxImage.Exclamation);
 
                     return;
                 }
@@ -432,7 +432,7 @@ namespace LANTAVO.Desktop.Module.Toolbox
             // the download.
             if (!this._app.IsFree)
             {
-                LantavoMessageBox.Show(this.TryFindResource("Download_MSG2").ToString(), MessageBoxImage.Exclamation);
+                ScpMessageBox.Show(this.TryFindResource("Download_MSG2").ToString(), MessageBoxImage.Exclamation);
 
                 return;
             }

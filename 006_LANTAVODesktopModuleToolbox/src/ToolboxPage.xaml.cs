@@ -3,7 +3,6 @@ using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.Core.ViewModel;
 using LANTAVO.Desktop.RestfulService.Tinyapp;
 using LANTAVO.Desktop.WPF.Utility;
 using System;
@@ -229,7 +228,7 @@ namespace LANTAVO.Desktop.Module.Toolbox
 						tinyApp.TinyappUrl = this.SubstitutionParameters(td_url);
 						LogHelper.OperationLog("ToolboxPage", td_url);
 						string text = "";
-						if (!this.OpenBrowser.OpenLinkByBrowser(tinyApp.TinyappUrl, ref text))
+						if (!this.OpenBrowser.OpenLinkByBrowser(tinyApp.TinyappUrl, out text))
 						{
 							StringBuilder stringBuilder = new StringBuilder(this.TryFindResource("NotInstallSupportBorwser1") as string);
 							stringBuilder.Append(text);

@@ -81,7 +81,7 @@ namespace LANTAVO.Desktop.ExportExcel {
                 // The export runs on the worker thread, so the message box is shown through the UI
                 // dispatcher.
                 Application.Current.Dispatcher.Invoke(new Action(() => {
-                    LantavoMessageBox.Show((Application.Current.TryFindResource("IssuePrintToExcelERROR01") as string), MessageBoxImage.Asterisk);
+                    ScpMessageBox.Show((Application.Current.TryFindResource("IssuePrintToExcelERROR01") as string), MessageBoxImage.Asterisk);
                 }));
                 return false;
             }
@@ -153,7 +153,7 @@ namespace LANTAVO.Desktop.ExportExcel {
                             LogHelper.ExceptionLog("IssuePrintToExcel", "IssuePrintToExcelERROR", ex);
                             SetWorkerProgress(100);
                             Application.Current.Dispatcher.Invoke(new Action(() => {
-                                LantavoMessageBox.Show((Application.Current.TryFindResource("IssuePrintToExcelERROR01") as string), MessageBoxImage.Asterisk);
+                                ScpMessageBox.Show((Application.Current.TryFindResource("IssuePrintToExcelERROR01") as string), MessageBoxImage.Asterisk);
                             }));
                             return false;
                         }
@@ -165,7 +165,7 @@ namespace LANTAVO.Desktop.ExportExcel {
                 LogHelper.ExceptionLog("IssuePrintToExcel", "IssuePrintToExcelERROR", ex);
                 SetWorkerProgress(100);
                 Application.Current.Dispatcher.Invoke(new Action(() => {
-                    LantavoMessageBox.Show(_excelFilePath + Application.Current.TryFindResource("IssuePrintToExcelERROR02"), MessageBoxImage.Asterisk);
+                    ScpMessageBox.Show(_excelFilePath + Application.Current.TryFindResource("IssuePrintToExcelERROR02"), MessageBoxImage.Asterisk);
                 }));
                 return false;
             }

@@ -123,11 +123,11 @@ namespace LANTAVO.Desktop.Components.IM
             promptForeground = (Brush)converter.ConvertFromString("#FF3484E6");
             promptBorderBrush = (Brush)converter.ConvertFromString("#FFC4D9E9");
             promptBackground = HexColorToBrush("#FFDCEFFE");
-            imgPromptSource = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/prompt.png", UriKind.Absolute));
+            imgPromptSource = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/prompt.png", UriKind.Absolute));
             promptForeground_overLimit = (Brush)converter.ConvertFromString("#FFE63445");
             promptBorderBrush_overLimit = (Brush)converter.ConvertFromString("#FFFDBDBD");
             promptBackground_overLimit = HexColorToBrush("#FFFEDCDC");
-            imgPromptSource_overLimit = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/prompt_overlimit.png", UriKind.Absolute));
+            imgPromptSource_overLimit = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/prompt_overlimit.png", UriKind.Absolute));
         }
 
         /// <summary>

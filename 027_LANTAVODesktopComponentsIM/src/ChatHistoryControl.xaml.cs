@@ -1,7 +1,6 @@
 using LANTAVO.Common;
 using LANTAVO.Desktop.RestfulService;
 using RestSharp;
-using LANTAVO.Desktop.Components.Core.Event;
 using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Desktop.MessageCenter.Implement;
 using LANTAVO.Desktop.RestfulService.Account;

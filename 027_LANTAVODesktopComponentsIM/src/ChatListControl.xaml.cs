@@ -20,7 +20,6 @@ using System.Windows.Threading;
 using RestSharp;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.ImageTool;
 using LANTAVO.Desktop.Components.IM.Utils;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Services.File;

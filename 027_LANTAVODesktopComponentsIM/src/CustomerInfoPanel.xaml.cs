@@ -9,7 +9,7 @@ using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.Record;
 using LANTAVO.Desktop.WPF.Utility;
-using RestSharp.Extensions.MonoHttp;
+using System.Web;
 
 using System;
 using System.Collections.Generic;

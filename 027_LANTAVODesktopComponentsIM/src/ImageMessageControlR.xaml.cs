@@ -202,7 +202,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 String text = this.TryFindResource("WithdrawFail") as string;
                 System.Windows.MessageBoxImage buttons = System.Windows.MessageBoxImage.Exclamation;
-                LantavoMessageBox.Show(text, buttons);
+                ScpMessageBox.Show(text, buttons);
                 return;
             }
             // The bubble is swapped for the withdrawn notice before listeners are told, whatever

@@ -402,18 +402,18 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 if ("T" == Like_unLike)
                 {
-                    imgLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/likeClick.png", UriKind.Absolute));
-                    imgUnLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/unlike.png", UriKind.Absolute));
+                    imgLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/likeClick.png", UriKind.Absolute));
+                    imgUnLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/unlike.png", UriKind.Absolute));
                 }
                 else if ("F" == Like_unLike)
                 {
-                    imgLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/like.png", UriKind.Absolute));
-                    imgUnLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/unlikeClick.png", UriKind.Absolute));
+                    imgLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/like.png", UriKind.Absolute));
+                    imgUnLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/unlikeClick.png", UriKind.Absolute));
                 }
                 else
                 {
-                    imgLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/like.png", UriKind.Absolute));
-                    imgUnLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/unlike.png", UriKind.Absolute));
+                    imgLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/like.png", UriKind.Absolute));
+                    imgUnLike.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/unlike.png", UriKind.Absolute));
                 }
             }));
         }

@@ -598,7 +598,7 @@ namespace LANTAVO.Desktop.Components.IM
                 return;
             }
             string msg = "";
-            if (!serviceCloudAdapter.OpenProductCenterConnectorExe(_issueProductCode, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."), param.ToString(), ref msg))
+            if (!serviceCloudAdapter.OpenProductCenterConnectorExe(_issueProductCode, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."), param.ToString(), out msg))
             {
                 if ("exe not exist".Equals(msg))
                 {

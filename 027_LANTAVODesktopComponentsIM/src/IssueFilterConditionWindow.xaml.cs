@@ -20,16 +20,10 @@ using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
-using LANTAVO.Desktop.RestfulService.Chat;
 using LANTAVO.Desktop.RestfulService.ServiceRegion;
-using LANTAVO.Desktop.RestfulService.SIAccount;
-using LANTAVO.Desktop.RestfulService.SIAccount.Implement;
-using LANTAVO.Desktop.WPF.Model;
 using LANTAVO.Desktop.WPF.Utility;
-using LANTAVO.Common.Constant;
 using DepartmentUser = LANTAVO.Desktop.RestfulService.Account.DepartmentUser;
 using LANTAVO.Desktop.RestfulService.Issue;
-using LANTAVO.Desktop.RestfulService.Issue.Implement;
 using LANTAVO.Desktop.Domain.Model;
 
 namespace LANTAVO.Desktop.Components.IM

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Common;
-using LANTAVO.Encryption;
 using LANTAVO.Desktop.Core.Session;
 using System.Windows.Controls.Primitives;
 

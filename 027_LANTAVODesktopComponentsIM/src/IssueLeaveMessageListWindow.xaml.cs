@@ -6,20 +6,14 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using RestSharp;
 using Zentelix.EsClient.Appilication;
-using Zentelix.EsClient.Appilication.TimerTaskMgr;
 using LANTAVO.Common;
-using LANTAVO.Desktop.Client;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService;
-using LANTAVO.Desktop.RestfulService.Attachment;
-using LANTAVO.Desktop.RestfulService.Interactive;
 using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.Core.Configuration;
 using System.Windows.Threading;
-using LANTAVO.Desktop.Client.Issue.Models;
 
 using LANTAVO.Desktop.RestfulService.Issue;
-using LANTAVO.Desktop.Components.Common.Controls;
 
 namespace LANTAVO.Desktop.Components.IM
 {

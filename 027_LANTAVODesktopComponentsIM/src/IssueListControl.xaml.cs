@@ -14,16 +14,12 @@ using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.Components.Core.Control;
 using RestSharp;
 using LANTAVO.Desktop.Domain.Model;
-using LANTAVO.Desktop.Themes;
 using System.Windows.Media;
 using System.Windows.Documents;
-using LANTAVO.Desktop.IM;
-using LANTAVO.Desktop.Remote.Utils;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Text;
 using System.Xml.Linq;
-using LANTAVO.Desktop.Components.Common.UISupport;
 using System.Windows.Media.Effects;
 using System.Globalization;
 namespace LANTAVO.Desktop.Components.IM

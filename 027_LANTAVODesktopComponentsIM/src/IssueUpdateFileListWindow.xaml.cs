@@ -11,7 +11,6 @@ using System.Windows.Input;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.Util;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.WPF.Utility;
@@ -318,7 +317,7 @@ namespace LANTAVO.Desktop.Components.IM
 
             ServiceCloudAdapter sca = new ServiceCloudAdapter();//init adapter
             // The connector is looked up relative to the parent of the base directory.
-            if (!sca.OpenProductCenterConnectorExe(_issue.productCode.ToString(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory,".."), par.ToString(), ref reInfo))
+            if (!sca.OpenProductCenterConnectorExe(_issue.productCode.ToString(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory,".."), par.ToString(), out reInfo))
             {
                 // The exact text "exe not exist" is the only thing that selects the
                 // missing-program message.

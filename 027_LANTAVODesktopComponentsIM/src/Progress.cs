@@ -9,10 +9,6 @@ using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Desktop.MessageCenter.im;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Issue;
-using LANTAVO.Desktop.RestfulService.Login;
-using LANTAVO.Desktop.RestfulService.Login.Model;
-using LANTAVO.Desktop.RestfulService.Model;
-using LANTAVO.Desktop.Utility.Helper;
 using LANTAVO.Desktop.WPF.Utility;
 using SCP.Encryption;
 

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.Resources;
 using LANTAVO.Desktop.WPF.Utility;
 
 namespace LANTAVO.Desktop.Components.IM

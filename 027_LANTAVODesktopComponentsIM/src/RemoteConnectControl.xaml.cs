@@ -5,7 +5,6 @@ using System.Windows.Media.Animation;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.Core.Util;
 
 
 namespace LANTAVO.Desktop.Components.IM

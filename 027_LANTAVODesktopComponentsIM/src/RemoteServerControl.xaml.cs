@@ -8,7 +8,6 @@ using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Core.Services.File;
-using LANTAVO.Desktop.Components.Common.Control;
 using LANTAVO.Desktop.RestfulService.Record;
 using SCP.Encryption;
 using LANTAVO.Common;

@@ -9,9 +9,7 @@ using System.Windows.Shapes;
 using miIM = LANTAVO.Desktop.Components.IM;
 using IMWPF = LANTAVO.Desktop.Components.Core.Control;
 
-using SIP = LANTAVO.Desktop.Components.Core.Utility;
 using CD = LANTAVO.Desktop.Core;
-using DWIO = LANTAVO.Desktop.Core.Services.IO;
 using SPS = LANTAVO.Desktop.Core.Services.Process;
 using Conf = LANTAVO.Desktop.Core.Configuration;
 using SFS= LANTAVO.Desktop.Core.Services.File;
@@ -20,13 +18,8 @@ using System.IO;
 using LANTAVO.Desktop.RestfulService.Record;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.Core.Agent;
-using LANTAVO.Desktop.RestfulService.User;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.RestfulService.Common.Constant;
-using LANTAVO.Desktop.Core.Services.Thread;
-using LANTAVO.Desktop.RestfulService.Common;
 using SCP.Encryption;
 
 

@@ -75,13 +75,13 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 // The bundled icon shows at once. GetPreviewImageFile swaps it for the cached file
                 // if one exists, or for the source URL if the download fails.
-                imgPreview.Source = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/item_tw.png", UriKind.Absolute));
+                imgPreview.Source = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/item_tw.png", UriKind.Absolute));
                 imgPreview.Visibility = Visibility.Visible;
                 this.GetPreviewImageFile(_kcContent.preview_image_path);
             }
             if (_kcContent.knowledge_type == "3")
             {
-                imgPreview.Source = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/item_video.png", UriKind.Absolute));
+                imgPreview.Source = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/item_video.png", UriKind.Absolute));
                 imgPreview.Visibility = Visibility.Visible;
                 this.GetPreviewImageFile(_kcContent.preview_image_path);
 

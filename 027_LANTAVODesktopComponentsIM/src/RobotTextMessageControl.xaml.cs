@@ -1,8 +1,6 @@
 using Markdig;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core;
-using LANTAVO.Desktop.Components.IM.Common;
-using LANTAVO.Desktop.Domain.Entity.Base;
 using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.Components.IM.Utils;
@@ -347,7 +345,7 @@ namespace LANTAVO.Desktop.Components.IM
                     tb.Text = TryFindResource("SearchKb2") as string;
 
                     Image image = new Image();
-                    image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/kbLink.png", UriKind.Absolute));
+                    image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/kbLink.png", UriKind.Absolute));
                     image.Width = 15;
                     image.Height = 15;
                     image.Margin = new System.Windows.Thickness(1, 10, 1, -4);

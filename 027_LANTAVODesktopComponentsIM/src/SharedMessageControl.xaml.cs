@@ -271,7 +271,7 @@ namespace LANTAVO.Desktop.Components.IM
                     SetAnnShareIdNotFound(flag);
                     return;
                 }
-                this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/SCP.Desktop.Components.Core;component/Resources/coverdefault.png"));
+                this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.Core;component/Resources/coverdefault.png"));
                 imgPreview.Visibility = Visibility.Visible;
                 CheckAndLoadCoverImage(announcement.CoverUrl);
                 var fullTitle = announcement.Title;
@@ -294,7 +294,7 @@ namespace LANTAVO.Desktop.Components.IM
                     SetAdShareIdNotFound(flag);
                     return;
                 }
-                this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/SCP.Desktop.Components.Core;component/Resources/coverdefault.png"));
+                this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.Core;component/Resources/coverdefault.png"));
                 imgPreview.Visibility = Visibility.Visible;
                 CheckAndLoadCoverImage(ad.AdImgUrl);
                 var fullTitle = ad.AdTitle;
@@ -331,20 +331,20 @@ namespace LANTAVO.Desktop.Components.IM
                 case "0":
                     imgPreview.Source =
                         new System.Windows.Media.Imaging.BitmapImage(
-                            new System.Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/item_qa.png"));
+                            new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/item_qa.png"));
                     imgPreview.Visibility = Visibility.Visible;
                     break;
                 case "1":
                     imgPreview.Source =
                         new System.Windows.Media.Imaging.BitmapImage(
                             new System.Uri(
-                                "pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/item_tw.png"));
+                                "pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/item_tw.png"));
                     imgPreview.Visibility = Visibility.Visible;
                     break;
                 case "3":
                     imgPreview.Source =
                         new System.Windows.Media.Imaging.BitmapImage(
-                            new System.Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/item_video.png"));
+                            new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/item_video.png"));
                     imgPreview.Visibility = Visibility.Visible;
                     // For "3" the icon stays until GetPreviewImageFile sets a cached or fallback
                     // image.
@@ -385,7 +385,7 @@ namespace LANTAVO.Desktop.Components.IM
             // imgPreview.
             if (string.IsNullOrWhiteSpace(imgUrl))
             {
-                this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/SCP.Desktop.Components.Core;component/Resources/coverdefault.png"));
+                this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.Core;component/Resources/coverdefault.png"));
                 return;
             }
             LANTAVO.Desktop.Core.LoadUIImageHelper.LoadImageByMemory(imgPreview, imgUrl, this.Dispatcher, () => { }, LOG_NAME);
@@ -400,7 +400,7 @@ namespace LANTAVO.Desktop.Components.IM
             LoggerUtils.Info(LOG_NAME, "Not found AnnId:" + shareId);
             this.GridDescription.Visibility = Visibility.Hidden;
             this.spNotFoundANN.Visibility = Visibility.Visible;
-            this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/sorry.png"));
+            this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/sorry.png"));
 
         }
         /// <summary>
@@ -412,7 +412,7 @@ namespace LANTAVO.Desktop.Components.IM
             LoggerUtils.Info(LOG_NAME, "Not found AdId:" + shareId);
             this.GridDescription.Visibility = Visibility.Hidden;
             this.spNotFoundAD.Visibility = Visibility.Visible;
-            this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/sorry.png"));
+            this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/sorry.png"));
 
         }
         /// <summary>
@@ -424,7 +424,7 @@ namespace LANTAVO.Desktop.Components.IM
             LoggerUtils.Info(LOG_NAME, "Not found knowledgebaseshareId:" + shareId);
             this.GridDescription.Visibility = Visibility.Hidden;
             this.spNotFoundKB.Visibility = Visibility.Visible;
-            this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/sorry.png"));
+            this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/sorry.png"));
         }
         #endregion
 

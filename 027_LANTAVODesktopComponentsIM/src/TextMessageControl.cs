@@ -13,12 +13,10 @@ using LANTAVO.Desktop.MessageCenter.im;
 using System.IO;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Issue;
-using LANTAVO.Desktop.RestfulService.Login;
 using RestSharp;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Common;
 using SCP.Encryption;
-using LANTAVO.Desktop.RestfulService.Login.Model;
 
 namespace LANTAVO.Desktop.Components.IM
 {
@@ -148,9 +146,9 @@ namespace LANTAVO.Desktop.Components.IM
                             image.Visibility = System.Windows.Visibility.Visible;
                             image.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
                             System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(Application.GetResourceStream(
-                                new Uri("/SCP.Desktop.Components.IM;component/sysface/" + name, UriKind.Relative)).Stream);
+                                new Uri("/LANTAVO.Desktop.Components.IM;component/sysface/" + name, UriKind.Relative)).Stream);
                             image.Image = bitmap;
-                            image.Location = "/SCP.Desktop.Components.IM;component/sysface/" + name;
+                            image.Location = "/LANTAVO.Desktop.Components.IM;component/sysface/" + name;
                             this.wrapPanel.Children.Add(image);
                         }
                         else

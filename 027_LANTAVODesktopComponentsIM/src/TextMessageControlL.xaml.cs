@@ -1,4 +1,3 @@
-using SCP.Client.WPFUtility.TextHelper;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Document;
@@ -23,10 +22,8 @@ using LANTAVO.Desktop.Components.Core.Control;
 using System.Drawing;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.KnowledgeSearch;
-using LANTAVO.Desktop.Components.Common.Control;
 using LANTAVO.Desktop.Components.IM.Chat.MessageControls;
 using LANTAVO.Desktop.MessageCenter;
-using LANTAVO.Desktop.Components.Core.Utilities;
 using System.Windows.Input;
 
 namespace LANTAVO.Desktop.Components.IM
@@ -345,9 +342,9 @@ namespace LANTAVO.Desktop.Components.IM
                      ie.VerticalAlignment = VerticalAlignment.Bottom;
                      // The file name must match an emoticon resource embedded under sysface in
                      // this assembly.
-                     Bitmap bitma = new Bitmap(Application.GetResourceStream(new Uri("/SCP.Desktop.Components.IM;component/sysface/" + path, UriKind.Relative)).Stream);
+                     Bitmap bitma = new Bitmap(Application.GetResourceStream(new Uri("/LANTAVO.Desktop.Components.IM;component/sysface/" + path, UriKind.Relative)).Stream);
                      ie.Image = bitma;
-                     ie.Location = "/SCP.Desktop.Components.IM;component/sysface/" + path;
+                     ie.Location = "/LANTAVO.Desktop.Components.IM;component/sysface/" + path;
                      uicc.Add(ie);
                 }
                 else

@@ -301,10 +301,10 @@ namespace LANTAVO.Desktop.Components.IM
                     imgCtrl.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
                     Bitmap tempImg1 = new Bitmap(
                                     Application.GetResourceStream
-                                        (new Uri("/SCP.Desktop.Components.IM;component/sysface/" + faceName
+                                        (new Uri("/LANTAVO.Desktop.Components.IM;component/sysface/" + faceName
                                             , UriKind.Relative)).Stream);
                     imgCtrl.Image = tempImg1;
-                    imgCtrl.Location = "/SCP.Desktop.Components.IM;component/sysface/" + faceName;
+                    imgCtrl.Location = "/LANTAVO.Desktop.Components.IM;component/sysface/" + faceName;
                     wpcchildren.Add(imgCtrl);
                 }
                 else

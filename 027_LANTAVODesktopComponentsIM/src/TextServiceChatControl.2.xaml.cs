@@ -1,64 +1,26 @@
 using agsXMPP;
 using Zentelix.EsClient.Appilication;
-using Zentelix.EsClient.Appilication.Log;
-using Zentelix.EsClient.Appilication.Localization;
-using Zentelix.EsClient.BusinessPresentationComponent.Chat.Msg.Domain.Aggregate;
-using Zentelix.EsClient.BusinessPresentationComponent.Chat.User.Domain.Aggregate;
-using Zentelix.EsClient.Infrastructure.Config.Util;
-using Zentelix.EsClient.Infrastructure.Language;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
-using RtfToHtml;
-using SCP.Component.Desktop.Components.IM;
-using SCP.Component.Desktop.Components.Models;
-using SCP.Component.Desktop.Components.ViewModels;
-using LANTAVO.Common.TcpHelper;
-using LANTAVO.Desktop.Client.Issue;
-using LANTAVO.Desktop.Client.Issue.Models;
-using LANTAVO.Desktop.Client.Issue.Service;
-using LANTAVO.Desktop.Client.Issue.ViewModels;
 using LANTAVO.Desktop.Components.AutoCompleteTextBox;
 using LANTAVO.Desktop.Components.Common;
-using LANTAVO.Desktop.Components.Components.Note.Utility;
-using LANTAVO.Desktop.Components.Content;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.Messages;
-using LANTAVO.Desktop.Components.IM.Model;
-using LANTAVO.Desktop.Components.Main;
-using LANTAVO.Desktop.Components.VncViewer;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Document;
-using LANTAVO.Desktop.Document.Track;
-using LANTAVO.Desktop.Document.Utility;
-using LANTAVO.Desktop.Domain.Configuration;
-using LANTAVO.Desktop.Domain.Metadata;
-using LANTAVO.Desktop.Domain.Metadata.Component;
-using LANTAVO.Desktop.Domain.Metadata.Document;
 using LANTAVO.Desktop.ExportExcel;
 using LANTAVO.Desktop.Integration;
 using LANTAVO.Desktop.MessageCenter;
-using Zentelix.EsClient.Wpf.Extensions;
 using LANTAVO.Desktop.Remote;
-using LANTAVO.Desktop.Remote.Client;
-using LANTAVO.Desktop.Remote.Event;
-using LANTAVO.Desktop.Remote.Simple;
 using LANTAVO.Desktop.RestfulService;
-using LANTAVO.Desktop.RestfulService.ActivityTrack;
 using LANTAVO.Desktop.RestfulService.Announcement;
-using LANTAVO.Desktop.RestfulService.DownProxy;
 using LANTAVO.Desktop.RestfulService.Issue;
-using LANTAVO.Desktop.RestfulService.Issue.AIModel;
 using LANTAVO.Desktop.RestfulService.Robot;
 using LANTAVO.Desktop.RestfulService.Robot.Model;
-using LANTAVO.Desktop.Upgrade.Client;
-using LANTAVO.Desktop.Upgrade.Model;
 using LANTAVO.Desktop.WPF.Utility;
-using SCP.Encryption.Config;
-using SCP.Encryption.Web;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -77,7 +39,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Markup;
-using WpfAnimatedGif;
 using Timer = System.Timers.Timer;
 
 namespace LANTAVO.Desktop.Components.IM
@@ -136,11 +97,11 @@ namespace LANTAVO.Desktop.Components.IM
                              {
                                  // Guards against stopping a chat that already ended while the
                                  // dialog was open.
-                                 if (this.TextServiceCommand != TextServiceStatus.EndChat)
+                                 if (this.TextServiceCommand != TextServiceStatus.End)
                                  {
                                      var senderId = this.TextChatRecord.ToUserId;
                                      this.StopChat(senderId, true);
-                                     this.TextServiceCommand = TextServiceStatus.EndChat;
+                                     this.TextServiceCommand = TextServiceStatus.End;
                                      this.DisplaySystemMessage((this.TryFindResource("IdleTimeout") as string) + this.TryFindResource("EndChat"));
                                  }
                              }));
@@ -182,19 +143,19 @@ namespace LANTAVO.Desktop.Components.IM
             messageBase.ToUserJid = this.TextChatRecord.ToUserJid;
             messageBase.ToUserName = this.TextChatRecord.ReceiverInfo.Name;
             messageBase.FromUserName = CurrentUserNickname;
-            messageBase.TextServiceCommand = TextServiceStatus.Chat;
+            messageBase.TextServiceCommand = TextServiceStatus.Takeover;
             messageBase.Code = "600";
-            messageBase.SourceType = SourceType.WPFChat;
-            messageBase.ChatSource = ChatSourceType.Agent;
+            messageBase.SourceType = SourceType.LANTAVO;
+            messageBase.ChatSource = ChatSourceType.GROUP_TEXT;
             // If either user id is empty, the message is only marked as Send and never goes
             // through MessageCenterService. The timer is still restarted.
             if (string.IsNullOrEmpty(messageBase.FromUserId) || string.IsNullOrEmpty(messageBase.ToUserId))
             {
-                messageBase.MessageStatus = MessageStatus.Send;
+                messageBase.MessageStatus = MessageStatus.Unread;
             }
             else
             {
-                MessageCenterService.SendMessage(messageBase, ESMessageType.TextServiceStatus, RequestType.Normal, true, false);
+                MessageCenterService.SendMessage(messageBase, ESMessageType.TextService, RequestType.Message, true, false);
             }
             StartCloseChatTimer();
         }
@@ -284,9 +245,9 @@ namespace LANTAVO.Desktop.Components.IM
             re.FromUserJid = this.TextChatRecord.ToUserJid;
             re.ToUserJid = this.TextChatRecord.FromUserJid;
             re.ToUserName = CurrentUserNickname;
-            re.ChatSource = ChatSourceType.Rebot;
+            re.ChatSource = ChatSourceType.ROBOT_TEXT;
             re.FromUserName = this.TextChatRecord.ReceiverInfo.Name;
-            re.SourceType = SourceType.WPFChat;
+            re.SourceType = SourceType.LANTAVO;
 
 
             var model = new DisplayMessageModel();
@@ -309,8 +270,8 @@ namespace LANTAVO.Desktop.Components.IM
                 }
             }
             model.Content = re.Content;
-            model.DisplayType = DisplayType.Text;
-            model.ESMessageType = ESMessageType.InstantMessengerSendMessage;
+            model.DisplayType = DisplayType.Received;
+            model.ESMessageType = ESMessageType.TextService;
             model.MessageDisplayType = MessageDisplayType.RobotText;
             model.SendData = re;
             DisplayMessage(model);
@@ -421,7 +382,7 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         // Customers see the robot watermark while Idle and the normal one
                         // otherwise. Staff get no watermark.
-                        if (this.TextServiceCommand == TextServiceStatus.Idle)
+                        if (this.TextServiceCommand == TextServiceStatus.Robot)
                         {
                             this.richTextInput.WatermarkText = this.TryFindResource("RobotInputWatermark") as string;
                         }

@@ -1,33 +1,24 @@
 using agsXMPP;
 using agsXMPP.protocol.client;
-using ZenteLix.Security.Utils;
 using Zentelix.EsClient.Appilication;
 using Markdig;
 using Microsoft.Win32;
 using RestSharp;
 using LANTAVO.Common;
-using LANTAVO.Common.XmppProvider;
 using LANTAVO.Desktop.Components.AutoCompleteTextBox;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Components.Core.KnowledgeSearch;
-using LANTAVO.Desktop.Components.IM.Control;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Domain;
 using LANTAVO.Desktop.ExportExcel;
-using LANTAVO.Desktop.Integration.Common;
 using LANTAVO.Desktop.MessageCenter;
-using LANTAVO.Desktop.MessageCenter.Message;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Model;
-using LANTAVO.Desktop.RestfulService.Common;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.Robot.Model;
-using LANTAVO.Desktop.RestfulService.Robot.Request;
-using LANTAVO.Desktop.RestfulService.ServiceRoute;
-using LANTAVO.Desktop.WPF.SCPControl.Window.ConfirmWindow;
 using LANTAVO.Desktop.WPF.Utility;
 using SCP.Encryption;
 using System;
@@ -172,7 +163,7 @@ namespace LANTAVO.Desktop.Components.IM
                 {
                     // The close-chat timer is started only for non-staff users, and only when the
                     // message was sent by them.
-                    if (!ChatConst.CurrentUserIsStaff && model.DisplayType == DisplayType.SendedByYou)
+                    if (!ChatConst.CurrentUserIsStaff && model.DisplayType == DisplayType.Sended)
                     {
                         //开始“连接后3分钟 未发送消息 关闭会话” 的定时器
                         StartCloseChatTimer();
@@ -292,10 +283,10 @@ namespace LANTAVO.Desktop.Components.IM
             UserSession userSession = ChatConst.CurrentUser;
             KnowledgeSearchCore core = new KnowledgeSearchCore();
             if (!core.Run(
-                        KnowledgeSourceType.Share, //知识来源 0：共享知识库 1:公司内部知识库
-                        ModuleType.AI_Search, //模块 0：普通搜索 1：QC 2:售前 3:AI搜索
+                        KnowledgeSourceType.SCP, //知识来源 0：共享知识库 1:公司内部知识库
+                        ModuleType.kb, //模块 0：普通搜索 1：QC 2:售前 3:AI搜索
                         userSession.AccessToken, //Access Token
-                        OpenType.QuestionQuide, //类型 0: 客户手动搜索 1：AI搜索 2:机器人问题引导
+                        OpenType.kbview, //类型 0: 客户手动搜索 1：AI搜索 2:机器人问题引导
                         "", //知识转移Id（仅当type=0时有效）
                         kbId, //KI 三十二位码（仅当type=1,2时有效）
                         "", //搜索关键字（仅当type=1时有效）
@@ -367,7 +358,7 @@ namespace LANTAVO.Desktop.Components.IM
             // knowledge link handler: waiting or queued, staff user, new robot service, default.
             if (CanSendMessage == false)
             {
-                if (TextServiceCommand == TextServiceStatus.WaitServiced || TextServiceCommand == TextServiceStatus.InQueue)
+                if (TextServiceCommand == TextServiceStatus.Apply || TextServiceCommand == TextServiceStatus.Waiting)
                 {
                     DisplaySystemMessage(this.TryFindResource("WaitingOrApply") as string);
                 }
@@ -429,7 +420,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // A handover is only attempted while the chat is in Conversation or Apologize. In any
             // other state the click does nothing.
-            if (TextServiceCommand == TextServiceStatus.Conversation || TextServiceCommand == TextServiceStatus.Apologize)
+            if (TextServiceCommand == TextServiceStatus.Robot || TextServiceCommand == TextServiceStatus.End)
             {
                 //检验工作时间
                 isSendRobotDescription = true;
@@ -767,7 +758,7 @@ namespace LANTAVO.Desktop.Components.IM
             // order: waiting or queued, staff user, new robot service, default.
             if (CanSendMessage == false)
             {
-                if (TextServiceCommand == TextServiceStatus.WaitServiced || TextServiceCommand == TextServiceStatus.InQueue)
+                if (TextServiceCommand == TextServiceStatus.Apply || TextServiceCommand == TextServiceStatus.Waiting)
                 {
                     DisplaySystemMessage(this.TryFindResource("WaitingOrApply") as string);
                 }

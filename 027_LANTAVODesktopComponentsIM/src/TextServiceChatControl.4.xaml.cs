@@ -1,29 +1,15 @@
 using LANTAVO.Common;
-using LANTAVO.Desktop.Client.DrillDown;
-using LANTAVO.Desktop.Client.Issue;
-using LANTAVO.Desktop.Client.Report;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.Core.Applet;
-using LANTAVO.Desktop.Core.Befor;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Core.Configuration.Version;
-using LANTAVO.Desktop.Core.Logging;
-using LANTAVO.Desktop.Core.Services.ApplicationConfig.AppConfiguration;
 using LANTAVO.Desktop.Core.Services.File;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.MessageCenter;
-using LANTAVO.Desktop.MessageCenter.MqttService;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.CloudDrive;
-using LANTAVO.Desktop.RestfulService.CloudDrive.Implement;
-using LANTAVO.Desktop.RestfulService.Drilldown;
-using LANTAVO.Desktop.RestfulService.IM;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Implement;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
 using LANTAVO.Desktop.RestfulService.Robot.Model;
-using LANTAVO.Desktop.RestfulService.Robot.Model.RobotPortal;
-using LANTAVO.Desktop.RestfulService.UserServiceCenter.Issue;
 using LANTAVO.Desktop.WPF.Utility;
 using System;
 using System.Collections.Generic;
@@ -327,8 +313,8 @@ namespace LANTAVO.Desktop.Components.IM
                     // The extension is compared in lower case. A file with no extension gets ""
                     // and is sent as a Document.
                     FileType fileType = imageFormats.Contains(Path.GetExtension(fileDialog.FileName).ToLowerInvariant())
-                        ? FileType.ButtChatImage
-                        : FileType.Document;
+                        ? FileType.Image
+                        : FileType.File;
                     TransmissionFile(file, fileType);
                 }
             }
@@ -368,14 +354,14 @@ namespace LANTAVO.Desktop.Components.IM
                     message.DataSource = resultMetadata;
                     message.ToUserName = TextChatRecord.ReceiverInfo.Name;
                     message.FromUserName = CurrentUserNickname;
-                    message.ChatSource = ChatSourceType.SCP;
-                    message.SourceType = SourceType.IM;
-                    message.DocMessageType = DocMessageType.Normal;
+                    message.ChatSource = ChatSourceType.GROUP_TEXT;
+                    message.SourceType = SourceType.LANTAVO;
+                    message.DocMessageType = DocMessageType.Upload;
                     message.Content = (this.TryFindResource("RequestSendFile") as string) + message.FileName;
 
                     bool sendFileResult = MessageCenterService.SendMessage(message,
-                                               eSMessageType: ESMessageType.Doc,
-                                               includeSubClient: true, requestType: RequestType.File);
+                                               eSMessageType: ESMessageType.Document,
+                                               includeSubClient: true, requestType: RequestType.Message);
                     // If the send fails, the panel closes without its own prompt, and a system
                     // notice explains why.
                     if (!sendFileResult)
@@ -459,7 +445,7 @@ namespace LANTAVO.Desktop.Components.IM
             if (!CanSendMessage)
             {
                 TextServiceStatus textServiceStatus = TextServiceCommand;
-                if (textServiceStatus == TextServiceStatus.Busy || textServiceStatus == TextServiceStatus.Wait)
+                if (textServiceStatus == TextServiceStatus.Apply || textServiceStatus == TextServiceStatus.Waiting)
                 {
                     DisplaySystemMessage(this.TryFindResource("WaitingOrApply") as string);
                 }
@@ -602,39 +588,39 @@ namespace LANTAVO.Desktop.Components.IM
             message.ToUserJid = model.ToUserJid;
             message.ToUserName = model.ReceiverInfo.Name;
             message.FromUserName = CurrentUserNickname;
-            message.ChatSource = ChatSourceType.SCP;
-            message.SourceType = SourceType.IM;
+            message.ChatSource = ChatSourceType.GROUP_TEXT;
+            message.SourceType = SourceType.LANTAVO;
             DisplayMessageModel displayMessage = new DisplayMessageModel();
             displayMessage.Content = content;
-            displayMessage.DisplayType = DisplayType.Send;
-            displayMessage.ESMessageType = ESMessageType.text_robot;
+            displayMessage.DisplayType = DisplayType.Sended;
+            displayMessage.ESMessageType = ESMessageType.TextService;
             displayMessage.MessageDisplayType = MessageDisplayType.PlainText;
             displayMessage.SendData = message;
 
-            if (ChatConst.CurrentUser.IsCNArea && TextServiceCommand != TextServiceStatus.NoRobot)
+            if (ChatConst.CurrentUser.IsCNArea && TextServiceCommand != TextServiceStatus.Robot)
             {
                 DisplayMessage(displayMessage);
                 if (string.IsNullOrEmpty(message.FromUserId) || string.IsNullOrEmpty(message.ToUserId))
                 {
-                    message.MessageStatus = MessageStatus.Failed;
+                    message.MessageStatus = MessageStatus.Unarrive;
                     return;
                 }
-                MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.text_robot,
-                    includeSubClient: true, requestType: RequestType.IM);
+                MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.TextService,
+                    includeSubClient: true, requestType: RequestType.Message);
             }
             else if (!ChatConst.CurrentUser.IsCNArea)
             {
                 DisplayMessage(displayMessage);
-                if (TextServiceCommand != TextServiceStatus.NoRobot)
+                if (TextServiceCommand != TextServiceStatus.Robot)
                 {
                     if (string.IsNullOrEmpty(message.FromUserId) || string.IsNullOrEmpty(message.ToUserId))
                     {
-                        message.MessageStatus = MessageStatus.Failed;
+                        message.MessageStatus = MessageStatus.Unarrive;
                     }
                     else
                     {
-                        MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.text_robot,
-                            includeSubClient: true, requestType: RequestType.IM);
+                        MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.TextService,
+                            includeSubClient: true, requestType: RequestType.Message);
                     }
                 }
                 else
@@ -654,7 +640,7 @@ namespace LANTAVO.Desktop.Components.IM
                 SaveMessage(message);
             }
             // 转人工客服
-            if (ChatConst.isNewRobotService && TextServiceCommand == TextServiceStatus.NoRobot
+            if (ChatConst.isNewRobotService && TextServiceCommand == TextServiceStatus.Robot
                 && checkWorkDay() && ChatConst.turnChatServiceKeyWords != null)
             {
                 _descriptionInput = content;
@@ -681,7 +667,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 return;
             }
-            if (TextServiceCommand != TextServiceStatus.NoRobot)
+            if (TextServiceCommand != TextServiceStatus.Robot)
             {
                 if (_instructionReplyToRobot)
                 {
@@ -796,27 +782,27 @@ namespace LANTAVO.Desktop.Components.IM
             message.ToUserJid = model.ToUserJid;
             message.ToUserName = model.ReceiverInfo.Name;
             message.FromUserName = CurrentUserNickname;
-            message.ChatSource = ChatSourceType.SCP;
-            message.SourceType = SourceType.IM;
+            message.ChatSource = ChatSourceType.GROUP_TEXT;
+            message.SourceType = SourceType.LANTAVO;
             DisplayMessageModel displayMessage = new DisplayMessageModel();
             displayMessage.topStartDate = topStartDate;
             displayMessage.topEndDate = topEndDate;
             displayMessage.Content = (this.TryFindResource("ShowQuestionList") as string) + ":" + content;
-            displayMessage.DisplayType = DisplayType.Send;
-            displayMessage.ESMessageType = ESMessageType.text_robot;
+            displayMessage.DisplayType = DisplayType.Sended;
+            displayMessage.ESMessageType = ESMessageType.TextService;
             displayMessage.MessageDisplayType = MessageDisplayType.PlainText;
             displayMessage.SendData = message;
 
-            if (ChatConst.CurrentUser.IsCNArea && TextServiceCommand != TextServiceStatus.NoRobot)
+            if (ChatConst.CurrentUser.IsCNArea && TextServiceCommand != TextServiceStatus.Robot)
             {
                 DisplayMessage(displayMessage);
                 if (string.IsNullOrEmpty(message.FromUserId) || string.IsNullOrEmpty(message.ToUserId))
                 {
-                    message.MessageStatus = MessageStatus.Failed;
+                    message.MessageStatus = MessageStatus.Unarrive;
                     return;
                 }
-                MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.text_robot,
-                    includeSubClient: true, requestType: RequestType.IM);
+                MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.TextService,
+                    includeSubClient: true, requestType: RequestType.Message);
             }
             else if (!ChatConst.CurrentUser.IsCNArea)
             {
@@ -824,16 +810,16 @@ namespace LANTAVO.Desktop.Components.IM
                 // which does so only for NoRobot.
                 message.IsNeedReceipt = false;
                 DisplayMessage(displayMessage);
-                if (TextServiceCommand != TextServiceStatus.NoRobot)
+                if (TextServiceCommand != TextServiceStatus.Robot)
                 {
                     if (string.IsNullOrEmpty(message.FromUserId) || string.IsNullOrEmpty(message.ToUserId))
                     {
-                        message.MessageStatus = MessageStatus.Failed;
+                        message.MessageStatus = MessageStatus.Unarrive;
                     }
                     else
                     {
-                        MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.text_robot,
-                            includeSubClient: true, requestType: RequestType.IM);
+                        MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.TextService,
+                            includeSubClient: true, requestType: RequestType.Message);
                     }
                 }
                 else

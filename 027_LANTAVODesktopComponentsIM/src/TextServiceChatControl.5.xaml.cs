@@ -1,25 +1,13 @@
-using LANTAVO.Desktop.Client.Issue;
 using LANTAVO.Desktop.Components.AutoCompleteTextBox;
-using LANTAVO.Desktop.Components.Common.Common;
-using LANTAVO.Desktop.Components.Common.Customer;
-using LANTAVO.Desktop.Components.Common.MarqueeText;
-using LANTAVO.Desktop.Components.Common.Product;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.Utils;
-using LANTAVO.Desktop.Components.IM.Enum;
-using LANTAVO.Desktop.Components.IM.Resources;
-using LANTAVO.Desktop.Components.IM.Selector;
 using LANTAVO.Desktop.Components.IM.Utils;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Document;
-using LANTAVO.Desktop.Document.Plugin;
 using LANTAVO.Desktop.ExportExcel;
 using LANTAVO.Desktop.Integration;
 using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Desktop.RestfulService;
-using LANTAVO.Desktop.RestfulService.Customer;
-using LANTAVO.Desktop.RestfulService.Customer.Model;
 using LANTAVO.Desktop.RestfulService.IndepthAi;
 using LANTAVO.Desktop.RestfulService.IndepthAi.Model;
 using LANTAVO.Desktop.RestfulService.Issue;
@@ -27,17 +15,8 @@ using LANTAVO.Desktop.RestfulService.Issue.Model;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Implement;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
-using LANTAVO.Desktop.RestfulService.Log;
-using LANTAVO.Desktop.RestfulService.Order;
 using LANTAVO.Desktop.RestfulService.Robot;
 using LANTAVO.Desktop.RestfulService.Robot.Model;
-using LANTAVO.Desktop.RestfulService.SCTConfig;
-using LANTAVO.Desktop.RestfulService.Task;
-using LANTAVO.Desktop.RestfulService.TechBase;
-using LANTAVO.Desktop.RestfulService.TechProduct;
-using LANTAVO.Desktop.RestfulService.Task.Model;
-using LANTAVO.Desktop.RestfulService.User;
-using LANTAVO.Desktop.Upgrade;
 using LANTAVO.Desktop.WPF.Utility;
 using SCP.Encryption;
 using System;
@@ -50,10 +29,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using LANTAVO.Desktop.Integration.Schema;
-using LANTAVO.Desktop.Components.IM.Component;
 using Zentelix.EsClient.Appilication;
-using LANTAVO.Desktop.Components.Core.Resource;
 using System.Diagnostics.CodeAnalysis;
 using LANTAVO.Common;
 using System.Linq;
@@ -68,16 +44,10 @@ using System.Windows.Interop;
 using System.Net.Sockets;
 using agsXMPP.protocol.extensions.chatstates;
 using System.Windows.Markup;
-using rtf2html.Rtf.Rtf;
-using rtf2html.Rtf.HtmlRenderer;
 using Markdig;
-using com.aliyun.api.idaas.common.param;
-using Aliyun.Acs.chatbot.Model.V20190606;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Aliyun.Acs.Core;
-using Aliyun.Acs.Core.Http;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Resources;
@@ -122,7 +92,7 @@ namespace LANTAVO.Desktop.Components.IM
                 // chat record.
                 if (!ChatConst.CurrentUser.IsCNArea)
                 {
-                    if (currentTextChatRecord.ChatStatus != MessageCenter.TextServiceStatus.NoService)
+                    if (currentTextChatRecord.ChatStatus != MessageCenter.TextServiceStatus.Robot)
                     {
                         displayMessageModelDefault.MessageEntity.SendData.FromUserJid = currentTextChatRecord.FromUserJid;
                         displayMessageModelDefault.MessageEntity.SendData.FromUserName = currentUser.UserNickName;
@@ -411,8 +381,8 @@ namespace LANTAVO.Desktop.Components.IM
             mes.ToUserJid = TextChatRecord.FromUserJid;
             mes.ToUserName = ChatConst.CurrentUser.UserNickName;
             mes.FromUserName = TextChatRecord.ReceiverInfo.Name;
-            mes.ChatSource = MessageCenter.ChatSourceType.Robot;
-            mes.SourceType = MessageCenter.SourceType.Robot;
+            mes.ChatSource = MessageCenter.ChatSourceType.ROBOT_TEXT;
+            mes.SourceType = MessageCenter.SourceType.LANTAVO;
             mes.IsNeedReceipt = false;
 
             DisplayMessageModel messageReal = new DisplayMessageModel(false, 0);
@@ -434,8 +404,8 @@ namespace LANTAVO.Desktop.Components.IM
                 messageReal.isShowTurnChatSerivce = RobotIssueType.N.ToString();  //不强制转真人
             }
             messageReal.Content = messageBody;
-            messageReal.DisplayType = DisplayType.Self;
-            messageReal.ESMessageType = ESMessageType.TextServiceMessage;
+            messageReal.DisplayType = DisplayType.Received;
+            messageReal.ESMessageType = ESMessageType.TextService;
             messageReal.IsInstruction = true;
             messageReal.InstructionList = message;
             messageReal.MessageDisplayType = MessageDisplayType.RobotText;
@@ -477,14 +447,14 @@ namespace LANTAVO.Desktop.Components.IM
             string messageBody = Utils.RobotQuestionQuideUtils.HandleContent(robotQuestionQuideInfo);
             var currentTextChatRecord = TextChatRecord;
             //生成发送消息对象
-            MessageBase mes = new MessageBase(currentTextChatRecord.ChatStatus == MessageCenter.TextServiceStatus.NoService ? TextChatRecord.RobotSessionId : currentTextChatRecord.ApplyId);
+            MessageBase mes = new MessageBase(currentTextChatRecord.ChatStatus == MessageCenter.TextServiceStatus.Robot ? TextChatRecord.RobotSessionId : currentTextChatRecord.ApplyId);
             mes.Content = messageBody;
             mes.FromUserJid = TextChatRecord.ToUserJid;
             mes.ToUserJid = TextChatRecord.FromUserJid;
             mes.ToUserName = ChatConst.CurrentUser.UserNickName;
             mes.FromUserName = TextChatRecord.ReceiverInfo.Name;
-            mes.ChatSource = MessageCenter.ChatSourceType.Robot;
-            mes.SourceType = MessageCenter.SourceType.Robot;
+            mes.ChatSource = MessageCenter.ChatSourceType.ROBOT_TEXT;
+            mes.SourceType = MessageCenter.SourceType.LANTAVO;
             mes.IsNeedReceipt = false;
 
             DisplayMessageModel messageReal = new DisplayMessageModel(false, 0);
@@ -493,8 +463,8 @@ namespace LANTAVO.Desktop.Components.IM
             messageReal.topEndDate = topEndDate;
             messageReal.RobotInputQuestion = robotQuestionQuideInfo.nameShow;
             messageReal.Content = messageBody;
-            messageReal.DisplayType = DisplayType.Self;
-            messageReal.ESMessageType = ESMessageType.TextServiceMessage;
+            messageReal.DisplayType = DisplayType.Received;
+            messageReal.ESMessageType = ESMessageType.TextService;
             messageReal.IsRobotQuestionQuide = true;
             messageReal.RobotQuestionQuideInfo = robotQuestionQuideInfo;
             messageReal.MessageDisplayType = MessageDisplayType.RobotText;
@@ -506,7 +476,7 @@ namespace LANTAVO.Desktop.Components.IM
             // robot as sender.
             if (!ChatConst.CurrentUser.IsCNArea)
             {
-                if (currentTextChatRecord.ChatStatus != MessageCenter.TextServiceStatus.NoService)
+                if (currentTextChatRecord.ChatStatus != MessageCenter.TextServiceStatus.Robot)
                 {
                     mes.FromUserJid = currentTextChatRecord.FromUserJid;
                     mes.FromUserName = ChatConst.CurrentUser.UserNickName;
@@ -575,14 +545,14 @@ namespace LANTAVO.Desktop.Components.IM
             // A full-width comma joins the two resource texts.
             string messageBody = Utils.RobotReCommendUtils.HandleContent(robotQuestionQuideInfo, kbInfoList, TryFindResource("ForYou") as string, "，" + TryFindResource("ClickViewInfo"));
             //生成发送消息对象
-            MessageBase mes = new MessageBase(currentTextChatRecord.ChatStatus == MessageCenter.TextServiceStatus.NoService ? TextChatRecord.RobotSessionId : currentTextChatRecord.ApplyId);
+            MessageBase mes = new MessageBase(currentTextChatRecord.ChatStatus == MessageCenter.TextServiceStatus.Robot ? TextChatRecord.RobotSessionId : currentTextChatRecord.ApplyId);
             mes.Content = messageBody;
             mes.FromUserJid = TextChatRecord.ToUserJid;
             mes.ToUserJid = TextChatRecord.FromUserJid;
             mes.ToUserName = ChatConst.CurrentUser.UserNickName;
             mes.FromUserName = TextChatRecord.ReceiverInfo.Name;
-            mes.ChatSource = MessageCenter.ChatSourceType.Robot;
-            mes.SourceType = MessageCenter.SourceType.Robot;
+            mes.ChatSource = MessageCenter.ChatSourceType.ROBOT_TEXT;
+            mes.SourceType = MessageCenter.SourceType.LANTAVO;
             mes.IsNeedReceipt = false;
 
             DisplayMessageModel messageReal = new DisplayMessageModel(false, 0);
@@ -591,8 +561,8 @@ namespace LANTAVO.Desktop.Components.IM
             messageReal.topEndDate = topEndDate;
             messageReal.RobotInputQuestion = robotQuestionQuideInfo.nameShow;
             messageReal.Content = messageBody;
-            messageReal.DisplayType = DisplayType.Self;
-            messageReal.ESMessageType = ESMessageType.TextServiceMessage;
+            messageReal.DisplayType = DisplayType.Received;
+            messageReal.ESMessageType = ESMessageType.TextService;
             messageReal.IsRobotRecommed = true;
             messageReal.RobotRecommedInfo = robotQuestionQuideInfo;
             messageReal.kbInfoList = kbInfoList;
@@ -603,7 +573,7 @@ namespace LANTAVO.Desktop.Components.IM
             // otherwise saved as a robot message.
             if (!ChatConst.CurrentUser.IsCNArea)
             {
-                if (currentTextChatRecord.ChatStatus != MessageCenter.TextServiceStatus.NoService)
+                if (currentTextChatRecord.ChatStatus != MessageCenter.TextServiceStatus.Robot)
                 {
                     mes.FromUserJid = currentTextChatRecord.FromUserJid;
                     mes.FromUserName = ChatConst.CurrentUser.UserNickName;
@@ -639,8 +609,8 @@ namespace LANTAVO.Desktop.Components.IM
             mes.ToUserJid = TextChatRecord.FromUserJid;
             mes.ToUserName = ChatConst.CurrentUser.UserNickName;
             mes.FromUserName = TextChatRecord.ReceiverInfo.Name;
-            mes.ChatSource = MessageCenter.ChatSourceType.Robot;
-            mes.SourceType = MessageCenter.SourceType.Robot;
+            mes.ChatSource = MessageCenter.ChatSourceType.ROBOT_TEXT;
+            mes.SourceType = MessageCenter.SourceType.LANTAVO;
             mes.IsNeedReceipt = false;
 
             DisplayMessageModel messageReal = new DisplayMessageModel(false, 0);
@@ -650,8 +620,8 @@ namespace LANTAVO.Desktop.Components.IM
             messageReal.showTurnChatSerivceKeyWord = turnChatServiceKeyword;  //显示转真人关键词
             messageReal.isClickTurnChatSerivce = RobotIssueType.Y.ToString();  //点击转真人
             messageReal.Content = message;
-            messageReal.DisplayType = DisplayType.Self;
-            messageReal.ESMessageType = ESMessageType.TextServiceMessage;
+            messageReal.DisplayType = DisplayType.Received;
+            messageReal.ESMessageType = ESMessageType.TextService;
             messageReal.MessageDisplayType = MessageDisplayType.RobotText;
             messageReal.SendData = mes;
 
@@ -751,7 +721,7 @@ namespace LANTAVO.Desktop.Components.IM
             var currentTextChatRecord = TextChatRecord;
             // On the first guide click while there is no service, robot service is applied for
             // once. The flag is set before the call, so later clicks skip it.
-            if (!currentTextChatRecord.HasChatWithRobot && TextServiceCommand == MessageCenter.TextServiceStatus.NoService)
+            if (!currentTextChatRecord.HasChatWithRobot && TextServiceCommand == MessageCenter.TextServiceStatus.Robot)
             {
                 currentTextChatRecord.HasChatWithRobot = true;
                 TextCustomerSrv.ApplyRobotService(currentUser.UserId, currentTextChatRecord.RobotSessionId, currentUser.CustomerBasicInfo.ProductInfo.ProductCode, currentUser.AccessToken, currentTextChatRecord.ServiceRegion, currentTextChatRecord.MachineRegion);
@@ -794,14 +764,14 @@ namespace LANTAVO.Desktop.Components.IM
             mr.Content = JsonHelper.SerializeObject(mes);
             mr.Length = mr.Content.Length;
             mr.MessageId = mes.MessageId;
-            mr.MessageType = ESMessageType.TextServiceMessage.ToString();//使用与图文同样的消息类型
+            mr.MessageType = ESMessageType.TextService.ToString();//使用与图文同样的消息类型
             mr.Receiver = mes.ToUserId;
             mr.Sender = mes.FromUserId;
             mr.SessionId = mes.SessionId;
             mr.SessionJid = mes.FromUserJid;//这么做是为了区分真人聊天与机器人聊天
             mr.ChatSource = mes.ChatSource;
             mr.ChatSourceId = mes.ChatSourceId;
-            mr.State = MessageCenter.MessageStatus.Sent;
+            mr.State = MessageCenter.MessageStatus.Arrived;
 
             // Unlike the undelivered-message save, this save shows a spinner and reports failures
             // to the user in a message box.
@@ -862,12 +832,12 @@ namespace LANTAVO.Desktop.Components.IM
             mr.Content = JsonHelper.SerializeObject(mes);
             mr.Length = mr.Content.Length;
             mr.MessageId = mes.MessageId;
-            mr.MessageType = ESMessageType.TextServiceMessage.ToString();//使用与图文同样的消息类型
+            mr.MessageType = ESMessageType.TextService.ToString();//使用与图文同样的消息类型
             mr.Receiver = mes.ToUserId;
             mr.Sender = mes.FromUserId;
             mr.SessionId = mes.SessionId;
             mr.SessionJid = mes.FromUserJid;//这么做是为了区分真人聊天与机器人聊天
-            mr.State = MessageCenter.MessageStatus.NotSent;
+            mr.State = MessageCenter.MessageStatus.Unarrive;
 
             new AsyncRequestExecuter<SimpleResponse>()
                 .ConfigureRequest(TextCustomerSrv.SaveChatRecord(mr, ChatConst.CurrentUser.AccessToken))
@@ -915,8 +885,8 @@ namespace LANTAVO.Desktop.Components.IM
             mes.ToUserJid = currentTextChatRecord.FromUserJid;
             mes.ToUserName = currentUser.UserNickName;
             mes.FromUserName = currentTextChatRecord.ReceiverInfo.Name;
-            mes.ChatSource = MessageCenter.ChatSourceType.Robot;
-            mes.SourceType = MessageCenter.SourceType.Robot;
+            mes.ChatSource = MessageCenter.ChatSourceType.ROBOT_TEXT;
+            mes.SourceType = MessageCenter.SourceType.LANTAVO;
             mes.IsNeedReceipt = false;
 
             DisplayMessageModel messageReal = new DisplayMessageModel(false, 0);
@@ -927,8 +897,8 @@ namespace LANTAVO.Desktop.Components.IM
             messageReal.Content = knowledgeBaseId;
             messageReal.KnowledgeBaseId = knowledgeBaseId;
             messageReal.KnowledgeBaseSearchText = knowledgeBaseSearchText + (string.IsNullOrEmpty(knowledgeSubjectText) ? "" : "_" + knowledgeSubjectText);
-            messageReal.DisplayType = DisplayType.Self;
-            messageReal.ESMessageType = ESMessageType.TextServiceMessage;
+            messageReal.DisplayType = DisplayType.Received;
+            messageReal.ESMessageType = ESMessageType.TextService;
             messageReal.MessageDisplayType = MessageDisplayType.RobotText;
             messageReal.SendData = mes;
             RobotChatRecordUtil.SaveRobotLogMessage(messageReal, RobotMessageLogType.kb.ToString(), null, "", "", "", ParentWindow);

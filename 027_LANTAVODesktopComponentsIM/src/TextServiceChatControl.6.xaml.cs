@@ -38,10 +38,10 @@ namespace LANTAVO.Desktop.Components.IM
             // Any region other than "CN", including null, is searched as "TW".
             string area = ChatConst.CurrentUser.ServiceRegion == "CN" ? "CN" : "TW";
             bool handled = knowledgeSearchCore.Run(
-                KnowledgeSourceType.TextService,
-                KnowledgeSearch.ModuleType.Search,
+                KnowledgeSourceType.SCP,
+                KnowledgeSearch.ModuleType.kb,
                 ChatConst.CurrentUser.AccessToken,
-                KnowledgeSearch.OpenType.Popup,
+                KnowledgeSearch.OpenType.kbview,
                 "",
                 knowledgeBaseId,
                 "",
@@ -253,7 +253,7 @@ namespace LANTAVO.Desktop.Components.IM
             audioMessage.FromUserJid = (string)record.FromUserJid;
             audioMessage.ToUserJid = (string)record.ToUserJid;
             audioMessage.Content = ChatConst.CurrentUser.UserNickName + this.TryFindResource("RequestAudio");
-            audioMessage.SourceType = SourceType.PC;
+            audioMessage.SourceType = SourceType.LANTAVO;
             audioMessage.ToUserName = record.ReceiverInfo.Name;
             audioMessage.FromUserName = ChatConst.CurrentUser.UserNickName;
             audioMessage.AudioMessageType = AudioMessageType.Request;
@@ -262,10 +262,10 @@ namespace LANTAVO.Desktop.Components.IM
             // Random.Next excludes its upper bound, so the room id is in 1..int.MaxValue-1 and is
             // never 0.
             audioMessage.RoomId = random.Next(1, int.MaxValue).ToString();
-            audioMessage.ChatSource = ChatSourceType.TextService;
+            audioMessage.ChatSource = ChatSourceType.GROUP_TEXT;
 
             // The start log and the audio tab appear only after the request was sent.
-            if (MessageCenterService.SendMessage(audioMessage, ESMessageType.Audio, RequestType.Send, true, false))
+            if (MessageCenterService.SendMessage(audioMessage, ESMessageType.Audio, RequestType.Message, true, false))
             {
                 DisplaySystemMessage(this.TryFindResource("RequestAudioSent") as string);
                 SaveAudioStartLog(audioMessage);
@@ -323,7 +323,7 @@ namespace LANTAVO.Desktop.Components.IM
             // response cannot use a URL from an earlier load.
             _headerImgUrl = "";
             new AsyncRequestExecuter<ImageSettingGetResponse>()
-                .ConfigureRequest(AnnouncementSrv.GetEscloudImage(serviceRegion, AdLaunchArea.TextService.ToString()))
+                .ConfigureRequest(AnnouncementSrv.GetEscloudImage(serviceRegion, AdLaunchArea.SimCustomer.ToString()))
                 .UseResponseHander(res =>
                 {
                     // The callback may arrive off the UI thread, and the handler touches controls,

@@ -7,7 +7,7 @@ namespace LANTAVO.Desktop.Components.IM
     /// <summary>
     /// IM 文本服务控件
     /// </summary>
-    public partial class TextServiceChatControl : UserControl, IComponentConnector, IStyleConnector
+    public partial class TextServiceChatControl : UserControl
     {
     }
 

@@ -10,23 +10,16 @@ using LANTAVO.Desktop.WPF.Utility;
 using SCP.Encryption;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Document;
-using LANTAVO.Desktop.Document.Issue;
 using LANTAVO.Desktop.Domain.Model;
 using LANTAVO.Desktop.ExportExcel;
-using LANTAVO.Desktop.RestfulService.Alert;
 using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Desktop.RestfulService.Record;
-using LANTAVO.Desktop.RestfulService.UserCenter;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Issue;
-using LANTAVO.Desktop.RestfulService.Knowledge;
-using LANTAVO.Desktop.RestfulService.Workload;
 using LANTAVO.Desktop.Remote;
-using LANTAVO.Desktop.RestfulService.Other;
 using LANTAVO.Desktop.Components.Common;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.RestfulService.ELearning;
 using System.Windows.Controls.Primitives;
 using LANTAVO.Desktop.Components.AutoCompleteTextBox;
 using System.Threading;
@@ -69,7 +62,7 @@ namespace LANTAVO.Desktop.Components.IM
                     return;
                 }
             }
-            RecordLogWriteHelper.AddOperationLog(LANTAVO.Desktop.RestfulService.Record.ModelType.Issue.ToString(), LANTAVO.Desktop.RestfulService.Record.OperateType.PopUpQuickSubmitWindow.ToString(), LANTAVO.Desktop.RestfulService.Record.PageCode.Chat.ToString());
+            RecordLogWriteHelper.AddOperationLog(LANTAVO.Desktop.RestfulService.Record.ModelType.Issue.ToString(), LANTAVO.Desktop.RestfulService.Record.OperateType.IssuecollectFromRobotW.ToString(), LANTAVO.Desktop.RestfulService.Record.PageCode.Chat.ToString());
             // Each flag starts with a space and is added only when its value is not blank, giving
             // for example " -u <id> -at <token> -phone <number>".
             StringBuilder paramStr = new StringBuilder();
@@ -158,15 +151,15 @@ namespace LANTAVO.Desktop.Components.IM
             // call can log more than one.
             if (otherParam.IndexOf("-uc") != -1)
             {
-                RecordLogWriteHelper.AddOperationLog(productCode, LANTAVO.Desktop.RestfulService.Record.OperateType.PopUpLatestUpdatedTask.ToString(), LANTAVO.Desktop.RestfulService.Record.PageCode.Chat.ToString());
+                RecordLogWriteHelper.AddOperationLog(productCode, LANTAVO.Desktop.RestfulService.Record.OperateType.IssuecollectFromRobotW.ToString(), LANTAVO.Desktop.RestfulService.Record.PageCode.Chat.ToString());
             }
             if (otherParam.IndexOf("-st") != -1)
             {
-                RecordLogWriteHelper.AddOperationLog(productCode, LANTAVO.Desktop.RestfulService.Record.OperateType.PopUpHotTask.ToString(), LANTAVO.Desktop.RestfulService.Record.PageCode.Chat.ToString());
+                RecordLogWriteHelper.AddOperationLog(productCode, LANTAVO.Desktop.RestfulService.Record.OperateType.IssueProcessingFromRobotW.ToString(), LANTAVO.Desktop.RestfulService.Record.PageCode.Chat.ToString());
             }
             if (otherParam.IndexOf("-lm") != -1)
             {
-                RecordLogWriteHelper.AddOperationLog(productCode, LANTAVO.Desktop.RestfulService.Record.OperateType.PopUpMyTask.ToString(), LANTAVO.Desktop.RestfulService.Record.PageCode.Chat.ToString());
+                RecordLogWriteHelper.AddOperationLog(productCode, LANTAVO.Desktop.RestfulService.Record.OperateType.LeaveMessageFromRobotW.ToString(), LANTAVO.Desktop.RestfulService.Record.PageCode.Chat.ToString());
             }
 
 
@@ -195,7 +188,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // In Chat, only staff have the request button hidden here. For customers it keeps its
             // current visibility. Every other state hides all of these buttons.
-            if (status == TextServiceStatus.Chat)
+            if (status == TextServiceStatus.Takeover)
             {
                 if (ChatConst.CurrentUserIsStaff)
                 {
@@ -230,15 +223,15 @@ namespace LANTAVO.Desktop.Components.IM
                 // visibility.
                 switch (status)
                 {
-                    case TextServiceStatus.Assigned:
-                    case TextServiceStatus.RobotSession:
-                    case TextServiceStatus.WaitCustomerQueue:
-                    case TextServiceStatus.InviteChat:
-                    case TextServiceStatus.None:
+                    case TextServiceStatus.Robot:
+                    case TextServiceStatus.WaitApply:
+                    case TextServiceStatus.Apply:
+                    case TextServiceStatus.ApplyByStaff:
+                    case TextServiceStatus.Info:
                         newSessionPanel.Visibility = System.Windows.Visibility.Collapsed;
                         vbAiAnnotation.Visibility = System.Windows.Visibility.Collapsed;
                         break;
-                    case TextServiceStatus.Queue:
+                    case TextServiceStatus.Waiting:
                         ignoreBor.Visibility = System.Windows.Visibility.Visible;
                         acceptBor.Visibility = System.Windows.Visibility.Visible;
                         transferBor.Visibility = System.Windows.Visibility.Collapsed;
@@ -302,7 +295,7 @@ namespace LANTAVO.Desktop.Components.IM
                             });
                         }
                         break;
-                    case TextServiceStatus.Chat:
+                    case TextServiceStatus.Takeover:
                         ignoreBor.Visibility = System.Windows.Visibility.Collapsed;
                         acceptBor.Visibility = System.Windows.Visibility.Collapsed;
                         transferBor.Visibility = System.Windows.Visibility.Visible;
@@ -318,7 +311,7 @@ namespace LANTAVO.Desktop.Components.IM
                         newSessionPanel.Visibility = System.Windows.Visibility.Collapsed;
                         vbAiAnnotation.Visibility = System.Windows.Visibility.Collapsed;
                         break;
-                    case TextServiceStatus.ChangeCustomerService:
+                    case TextServiceStatus.Transfer:
                         ignoreBor.Visibility = System.Windows.Visibility.Collapsed;
                         acceptBor.Visibility = System.Windows.Visibility.Collapsed;
                         transferBor.Visibility = System.Windows.Visibility.Collapsed;
@@ -327,7 +320,7 @@ namespace LANTAVO.Desktop.Components.IM
                         vbAiAnnotation.Visibility = System.Windows.Visibility.Collapsed;
                         break;
                     // Re-accepting offers ignore, accept and transfer, but not stop.
-                    case TextServiceStatus.ReAccepting:
+                    case TextServiceStatus.CancelTransfer:
                         ignoreBor.Visibility = System.Windows.Visibility.Visible;
                         acceptBor.Visibility = System.Windows.Visibility.Visible;
                         transferBor.Visibility = System.Windows.Visibility.Visible;
@@ -336,7 +329,7 @@ namespace LANTAVO.Desktop.Components.IM
                         newSessionPanel.Visibility = System.Windows.Visibility.Collapsed;
                         vbAiAnnotation.Visibility = System.Windows.Visibility.Collapsed;
                         break;
-                    case TextServiceStatus.Offline:
+                    case TextServiceStatus.Error:
                         ignoreBor.Visibility = System.Windows.Visibility.Collapsed;
                         acceptBor.Visibility = System.Windows.Visibility.Collapsed;
                         transferBor.Visibility = System.Windows.Visibility.Collapsed;
@@ -374,7 +367,7 @@ namespace LANTAVO.Desktop.Components.IM
                 // The customer layout follows TextServiceCommand, not the status argument.
                 switch (TextServiceCommand)
                 {
-                    case TextServiceStatus.Assigned:
+                    case TextServiceStatus.Robot:
                         changeBor.Visibility = System.Windows.Visibility.Visible;
                         SetELerningVisible();
                         // This runs after SetELerningVisible and overrides it, so with the new
@@ -398,7 +391,7 @@ namespace LANTAVO.Desktop.Components.IM
                         rdChatFunction.Height = new GridLength(30);
                         rdChatInput.Height = new GridLength(110);
                         break;
-                    case TextServiceStatus.RobotSession:
+                    case TextServiceStatus.WaitApply:
                         changeBor.Visibility = System.Windows.Visibility.Visible;
                         SetELerningVisible();
                         if (ChatConst.IsShowRobot && ChatConst.isNewRobotService)
@@ -415,7 +408,7 @@ namespace LANTAVO.Desktop.Components.IM
                         // set them, so only Assigned and WaitCustomerQueue restore 30 and 110.
                         rdChatInput.Height = rdChatFunction.Height = new GridLength(0);
                         break;
-                    case TextServiceStatus.WaitCustomerQueue:
+                    case TextServiceStatus.Apply:
                         changeBor.Visibility = System.Windows.Visibility.Collapsed;
                         changeBor_knowledge.Visibility = System.Windows.Visibility.Collapsed;
                         cancelBor.Visibility = System.Windows.Visibility.Visible;
@@ -425,7 +418,7 @@ namespace LANTAVO.Desktop.Components.IM
                         rdChatFunction.Height = new GridLength(30);
                         rdChatInput.Height = new GridLength(110);
                         break;
-                    case TextServiceStatus.Queue:
+                    case TextServiceStatus.Waiting:
                         changeBor.Visibility = System.Windows.Visibility.Collapsed;
                         changeBor_knowledge.Visibility = System.Windows.Visibility.Collapsed;
                         cancelBor.Visibility = System.Windows.Visibility.Visible;
@@ -433,7 +426,7 @@ namespace LANTAVO.Desktop.Components.IM
                         newSessionPanel.Visibility = System.Windows.Visibility.Collapsed;
                         vbAiAnnotation.Visibility = System.Windows.Visibility.Collapsed;
                         break;
-                    case TextServiceStatus.Chat:
+                    case TextServiceStatus.Takeover:
                         changeBor.Visibility = System.Windows.Visibility.Collapsed;
                         changeBor_knowledge.Visibility = System.Windows.Visibility.Collapsed;
                         cancelBor.Visibility = System.Windows.Visibility.Collapsed;
@@ -490,7 +483,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 newSessionPanel.Visibility = System.Windows.Visibility.Collapsed;
                 vbAiAnnotation.Visibility = System.Windows.Visibility.Collapsed;
-                if (this.TextChatRecord.ChatStatus == TextServiceStatus.Assigned)
+                if (this.TextChatRecord.ChatStatus == TextServiceStatus.Robot)
                 {
                     if (ChatConst.isIndepthAiRobot)
                     {
@@ -514,7 +507,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // All five conditions must hold before the CN customer's submit button and issue
             // border are hidden for an Assigned record.
-            if (ChatConst.isMergeSmartIssue && !isCallMe() && !ChatConst.CurrentUserIsStaff && ChatConst.CurrentUser.IsCNArea && this.TextChatRecord.ChatStatus == TextServiceStatus.Assigned)
+            if (ChatConst.isMergeSmartIssue && !isCallMe() && !ChatConst.CurrentUserIsStaff && ChatConst.CurrentUser.IsCNArea && this.TextChatRecord.ChatStatus == TextServiceStatus.Robot)
             {
                 btnSubmitIssue.Visibility = System.Windows.Visibility.Collapsed;
                 issueBor.Visibility = System.Windows.Visibility.Collapsed;
@@ -616,7 +609,7 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         // Outside the CN area the manual chat is rated only if it reached Chat or
                         // End. A robot rating is added only while hasRobotEvaluation is false.
-                        if (this.TextChatRecord.ChatStatus == TextServiceStatus.Chat || this.TextChatRecord.ChatStatus == TextServiceStatus.End)
+                        if (this.TextChatRecord.ChatStatus == TextServiceStatus.Takeover || this.TextChatRecord.ChatStatus == TextServiceStatus.End)
                         {
                             EvaluationGradeObject manaualEvaluationGrade = new EvaluationGradeObject();
                             manaualEvaluationGrade.Evaluation_category = 8;
@@ -673,13 +666,13 @@ namespace LANTAVO.Desktop.Components.IM
                 switch (TextServiceCommand)
                 {
 
-                    case TextServiceStatus.Chat:
+                    case TextServiceStatus.Takeover:
                         StopChat(str);
                         DisplaySystemMessage(this.TryFindResource("EndChat") as string);
                         TextServiceCommand = TextServiceStatus.End;
                         break;
-                    case TextServiceStatus.Queue:
-                    case TextServiceStatus.WaitCustomerQueue:
+                    case TextServiceStatus.Waiting:
+                    case TextServiceStatus.Apply:
                         var _applyId = this.TextChatRecord.ApplyId;
                         ReleaseOldVirtualHelper.RemoveReleaseOldVirtualChatData(_applyId);
                         TextCustomerSrv.CancelChat(str, _applyId, ChatConst.CurrentUser.AccessToken);
@@ -779,13 +772,13 @@ namespace LANTAVO.Desktop.Components.IM
             var status = TextServiceCommand;
             var textChatRecord = this.TextChatRecord;
             var userAccessToken = ChatConst.CurrentUser.AccessToken;
-            if (status == TextServiceStatus.Queue)
+            if (status == TextServiceStatus.Waiting)
             {
                 // Each ignore request gets a fresh 32-character hex GUID with no hyphens.
                 string text = System.Guid.NewGuid().ToString("N");
                 TextCustomerSrv.IgnoreChat(textChatRecord.ToUserId, textChatRecord.ProductCode, textChatRecord.FromUserId, textChatRecord.ImRecordId, text, userAccessToken);
             }
-            else if (status == TextServiceStatus.Chat || status == TextServiceStatus.ChangeCustomerService)
+            else if (status == TextServiceStatus.Takeover || status == TextServiceStatus.Transfer)
             {
                 // Staff pass FromUserId here, while the customer close path passes ToUserId.
                 StopChat(textChatRecord.FromUserId);

@@ -6,7 +6,6 @@ using LANTAVO.Common;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.ChatFile.Model;
-using LANTAVO.Desktop.RestfulService.ChatRobot;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Implement;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
@@ -306,7 +305,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // While in robot status, any non-empty image list is refused with a notice. An empty
             // list passes on and displays nothing.
-            if (imgList.Count > 0 && this.TextServiceCommand == MessageCenter.TextServiceStatus.RobotStatus)
+            if (imgList.Count > 0 && this.TextServiceCommand == MessageCenter.TextServiceStatus.Robot)
             {
                 DisplaySystemMessage(this.TryFindResource("RobotCantReceiveImage") as string);
                 return;
@@ -330,14 +329,14 @@ namespace LANTAVO.Desktop.Components.IM
                             ToUserJid = txr.ToUserJid,
                             ToUserName = txr.ReceiverInfo.Name,
                             FromUserName = CurrentUserNickname,
-                            ChatSource = MessageCenter.ChatSourceType.TextMessage,
-                            SourceType = MessageCenter.SourceType.BaseType,
+                            ChatSource = MessageCenter.ChatSourceType.GROUP_TEXT,
+                            SourceType = MessageCenter.SourceType.LANTAVO,
                             LocalFilePath = path,
                         };
 
                         var message = new DisplayMessageModel(false)
                         {
-                            DisplayType = MessageCenter.DisplayType.Message,
+                            DisplayType = MessageCenter.DisplayType.Sended,
                             ESMessageType = MessageCenter.ESMessageType.Image,
                             MessageDisplayType = MessageDisplayType.Image,
                             SendData = sendData,
@@ -719,7 +718,7 @@ namespace LANTAVO.Desktop.Components.IM
                     // so a failed first search still counts as the robot chat having started.
                     var rtxwithmachine = this.TextChatRecord;
                     var csId = rtxwithmachine.RobotSessionId;
-                    if (!this.TextChatRecord.HasChatWithRobot && this.TextServiceCommand == MessageCenter.TextServiceStatus.RobotStatus)
+                    if (!this.TextChatRecord.HasChatWithRobot && this.TextServiceCommand == MessageCenter.TextServiceStatus.Robot)
                     {
                         TextCustomerSrv.ApplyRobotService(currentUser.UserId, csId, currentUser.CustomerBasicInfo.ProductInfo.ProductCode, currentUser.AccessToken, rtxwithmachine.ServiceRegion, rtxwithmachine.MachineRegion);
                     }

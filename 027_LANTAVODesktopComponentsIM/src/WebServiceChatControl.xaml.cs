@@ -93,9 +93,9 @@ namespace LANTAVO.Desktop.Components.IM
 
         private SolidColorBrush _mouseOverFontBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(0x28, 0xB4, 0x86));
 
-        private ImageSource _mouseOverScreentPrintImgBrush = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/printScreenMouseOver.png"));
+        private ImageSource _mouseOverScreentPrintImgBrush = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/printScreenMouseOver.png"));
 
-        private ImageSource _mouseLeaveScreentPrintImgBrush = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/printScreen.png"));
+        private ImageSource _mouseLeaveScreentPrintImgBrush = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/printScreen.png"));
 
         private SolidColorBrush _mouseLeaveFontBrush = new SolidColorBrush(System.Windows.Media.Colors.Black);
 
@@ -295,7 +295,7 @@ namespace LANTAVO.Desktop.Components.IM
                 this.TextChatRecord.ChatStatus = value;
                 // Only Robot, Started and Transfering allow sending. All other states disable the
                 // send button and the mode menu.
-                if (_textServiceStatus == TextServiceStatus.Robot || _textServiceStatus == TextServiceStatus.Started || _textServiceStatus == TextServiceStatus.Transfering)
+                if (_textServiceStatus == TextServiceStatus.Robot || _textServiceStatus == TextServiceStatus.Takeover || _textServiceStatus == TextServiceStatus.Transfer)
                 {
                     CanSendMessage = true;
                 }
@@ -351,7 +351,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // Staff never get the remote request button back in Started. For customers it keeps
             // the visibility set elsewhere.
-            if (status == TextServiceStatus.Started)
+            if (status == TextServiceStatus.Takeover)
             {
                 if (ChatConst.CurrentUserIsStaff)
                 {
@@ -384,17 +384,17 @@ namespace LANTAVO.Desktop.Components.IM
                 {
                     case TextServiceStatus.Robot:
                     case TextServiceStatus.Waiting:
-                    case TextServiceStatus.Applying:
-                    case TextServiceStatus.Ignore:
-                    case TextServiceStatus.CustomerLeave:
+                    case TextServiceStatus.Apply:
+                    case TextServiceStatus.Info:
+                    case TextServiceStatus.Error:
                         break;
-                    case TextServiceStatus.Received:
+                    case TextServiceStatus.WaitApply:
                         ignoreBor.Visibility = Visibility.Visible;
                         acceptBor.Visibility = Visibility.Visible;
                         transferBor.Visibility = Visibility.Collapsed;
                         stopBor.Visibility = Visibility.Collapsed;
                         break;
-                    case TextServiceStatus.Started:
+                    case TextServiceStatus.Takeover:
                         ignoreBor.Visibility = Visibility.Collapsed;
                         acceptBor.Visibility = Visibility.Collapsed;
                         transferBor.Visibility = Visibility.Visible;
@@ -406,14 +406,14 @@ namespace LANTAVO.Desktop.Components.IM
                         transferBor.Visibility = Visibility.Collapsed;
                         stopBor.Visibility = Visibility.Collapsed;
                         break;
-                    case TextServiceStatus.Transfering:
-                    case TextServiceStatus.Transfered:
+                    case TextServiceStatus.Transfer:
+                    case TextServiceStatus.ApproveTransfer:
                         ignoreBor.Visibility = Visibility.Collapsed;
                         acceptBor.Visibility = Visibility.Collapsed;
                         transferBor.Visibility = Visibility.Collapsed;
                         stopBor.Visibility = Visibility.Collapsed;
                         break;
-                    case TextServiceStatus.TransferRestore:
+                    case TextServiceStatus.CancelTransfer:
                         ignoreBor.Visibility = Visibility.Collapsed;
                         acceptBor.Visibility = Visibility.Visible;
                         transferBor.Visibility = Visibility.Visible;
@@ -435,23 +435,23 @@ namespace LANTAVO.Desktop.Components.IM
                     case TextServiceStatus.Waiting:
                         stopBor.Visibility = Visibility.Collapsed;
                         break;
-                    case TextServiceStatus.Applying:
+                    case TextServiceStatus.Apply:
                         stopBor.Visibility = Visibility.Collapsed;
                         break;
-                    case TextServiceStatus.Received:
+                    case TextServiceStatus.WaitApply:
                         stopBor.Visibility = Visibility.Collapsed;
                         break;
-                    case TextServiceStatus.Started:
+                    case TextServiceStatus.Takeover:
                         stopBor.Visibility = Visibility.Visible;
                         break;
                     case TextServiceStatus.End:
                         stopBor.Visibility = Visibility.Collapsed;
                         break;
-                    case TextServiceStatus.Ignore:
-                    case TextServiceStatus.Transfering:
-                    case TextServiceStatus.Transfered:
-                    case TextServiceStatus.TransferRestore:
-                    case TextServiceStatus.CustomerLeave:
+                    case TextServiceStatus.Info:
+                    case TextServiceStatus.Transfer:
+                    case TextServiceStatus.ApproveTransfer:
+                    case TextServiceStatus.CancelTransfer:
+                    case TextServiceStatus.Error:
                         break;
                     default:
                         break;
@@ -512,12 +512,12 @@ namespace LANTAVO.Desktop.Components.IM
 
                 // A chat still in Received is ignored on the server. A started chat is stopped and
                 // its remote session cut. Other states only disconnect.
-                if (TextServiceCommand == TextServiceStatus.Received)
+                if (TextServiceCommand == TextServiceStatus.WaitApply)
                 {
                     string requestId = Guid.NewGuid().ToString("N");
                     TextCustomerService.IgnoreChat(this.TextChatRecord.ToUserId, this.TextChatRecord.ProductCode, this.TextChatRecord.FromUserId, this.TextChatRecord.ImRecordId, requestId, ChatConst.CurrentUser.AccessToken);
                 }
-                else if (TextServiceCommand == TextServiceStatus.Started)
+                else if (TextServiceCommand == TextServiceStatus.Takeover)
                 {
                     this.StopChat(this.TextChatRecord.FromUserId);
 
@@ -772,7 +772,7 @@ namespace LANTAVO.Desktop.Components.IM
                 ShowIntroduction();
                 // For staff, a chat that arrives in Transfering is taken over at once. That sets
                 // Started and sends the greeting, instead of adopting the stored status.
-                if (this.TextChatRecord.ChatStatus == TextServiceStatus.Transfering)
+                if (this.TextChatRecord.ChatStatus == TextServiceStatus.Transfer)
                 {
                     this.StartTakeOver();
                 }
@@ -942,7 +942,7 @@ namespace LANTAVO.Desktop.Components.IM
                             // _latetMsgTime forward. Live messages appended later compare against
                             // it, so history cannot cause a duplicate marker for a time the view
                             // already shows.
-                            if (isFirst && mesType != ESMessageType.Status)
+                            if (isFirst && mesType != ESMessageType.TextService)
                             {
                                 isFirst = false;
                                 if (lastSendTime < sendTime)//比当前时间早的，将会插入一个提示的时间角标
@@ -956,14 +956,14 @@ namespace LANTAVO.Desktop.Components.IM
                             }
 
                             DisplayRecordMessage(model, lastSendTime);
-                            if (mesType != ESMessageType.Status)
+                            if (mesType != ESMessageType.TextService)
                             {
                                 lastSendTime = sendTime;
                             }
 
                             if (model.DisplayType == DisplayType.Received)
                             {
-                                WriteMessageStatus(msg, MessageStatus.Recieved);
+                                WriteMessageStatus(msg, MessageStatus.Arrived);
                             }
                         }
                         // After the loop lastSendTime holds the oldest shown time. Its marker goes
@@ -1157,7 +1157,7 @@ namespace LANTAVO.Desktop.Components.IM
 
         private void ImageMessageSended(object sender, MessageSendedEventArgs e)
         {
-            this.MessageCenterService.SendMessage(e.MessageSendData, ESMessageType.Image, RequestType.NONE, true, false);
+            this.MessageCenterService.SendMessage(e.MessageSendData, ESMessageType.Image, RequestType.None, true, false);
         }
 
         private void MessageControl_Withdrawed(object sender, WithdrawedEventArgs e)
@@ -1273,9 +1273,9 @@ namespace LANTAVO.Desktop.Components.IM
             }
             switch (model.ESMessageType)
             {
-                case ESMessageType.Normal:
+                case ESMessageType.Chat:
                     break;
-                case ESMessageType.File:
+                case ESMessageType.Document:
                     // File models must carry a DocMessage, because its type is read without a null
                     // check.
                     MessageBase msg = model.SendData;
@@ -1283,20 +1283,20 @@ namespace LANTAVO.Desktop.Components.IM
                     DocMessageType operType = docMes.DocMessageType;
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        if (operType == DocMessageType.UploadFile)//接收
+                        if (operType == DocMessageType.Upload)//接收
                         {
                             this.ShowDoc();
                             CloudFileMetadata fileMetadata = JsonHelper.DeserializeJsonToObject<CloudFileMetadata>(docMes.DataSource.ToString());
                             TransmissionPanel docTestPanel = _cacheControl["Document"] as TransmissionPanel;
                             docTestPanel.DownloadFile(fileMetadata);
                         }
-                        else if (operType == DocMessageType.ApplyUpLoad)//发送
+                        else if (operType == DocMessageType.RequestAccepted)//发送
                         {
                             this.ShowDoc();
                             //开始上传
                             this.StartUpload(docMes.Identify);
                         }
-                        else if (operType == DocMessageType.ApplyDownLoad)
+                        else if (operType == DocMessageType.ReceiveReply)
                         {
                             if (docMes.DataSource != null)
                             {
@@ -1305,22 +1305,22 @@ namespace LANTAVO.Desktop.Components.IM
                                 this.DownloadFile(fileMetadata);
                             }
                         }
-                        else if (operType == DocMessageType.Over)
+                        else if (operType == DocMessageType.SendSuccess)
                         {
                             // Over and Cancel act only if a transfer panel was ever created.
                             // Neither one creates it.
                             if (_cacheControl.ContainsKey("Document"))
                             {
                                 TransmissionPanel docTestPanel = _cacheControl["Document"] as TransmissionPanel;
-                                docTestPanel.CloselFile(docMes.Identify, model.DisplayType == DisplayType.Send);
+                                docTestPanel.CloselFile(docMes.Identify, model.DisplayType == DisplayType.Sended);
                             }
                         }
-                        else if (operType == DocMessageType.Cancel)
+                        else if (operType == DocMessageType.SendCancel)
                         {
                             if (_cacheControl.ContainsKey("Document"))
                             {
                                 TransmissionPanel docTestPanel = _cacheControl["Document"] as TransmissionPanel;
-                                docTestPanel.CancelFile(docMes.Identify, model.DisplayType == DisplayType.Send);
+                                docTestPanel.CancelFile(docMes.Identify, model.DisplayType == DisplayType.Sended);
                             }
                         }
                     }));
@@ -1335,20 +1335,20 @@ namespace LANTAVO.Desktop.Components.IM
                         RemoteCommand remoteCommand = rMsg.RemoteCommand;
                         // Close and Disconnected both remove the remote tab. Confirmed opens it,
                         // or in non-CN areas registers the VNC service.
-                        if (remoteCommand == RemoteCommand.Close || remoteCommand == RemoteCommand.Disconnected)//对方断开死连接
+                        if (remoteCommand == RemoteCommand.RequestDisconnect || remoteCommand == RemoteCommand.RequestDisconnect)//对方断开死连接
                         {
                             this.Dispatcher.Invoke(new Action(() =>
                             {
                                 this.tabManager.RemoveTabItem("Remote");
                             }));
                         }
-                        else if (remoteCommand == RemoteCommand.Confirmed)
+                        else if (remoteCommand == RemoteCommand.RequestAccepted)
                         {
                             this.ShowRemote();
                         }
                     }
                     break;
-                case ESMessageType.Status:
+                case ESMessageType.TextService:
                     break;
                 default:
                     break;
@@ -1356,7 +1356,7 @@ namespace LANTAVO.Desktop.Components.IM
             // Every model is displayed and acknowledged after its type-specific handling,
             // including file and remote commands.
             this.DisplayMessage(model);
-            this.WriteMessageStatus(model.SendData, MessageStatus.Recieved);
+            this.WriteMessageStatus(model.SendData, MessageStatus.Arrived);
         }
 
         private void WriteMessageStatus(MessageBase sendData, MessageStatus writeStatus,bool isForceWrite=false)
@@ -1373,7 +1373,7 @@ namespace LANTAVO.Desktop.Components.IM
             // Without force, only messages still in the Send state get a receipt, so a message
             // already marked Recieved is not reported again. A withdrawal passes isForceWrite so
             // it is sent whatever the current state.
-            if (!isForceWrite && sendData.MessageStatus != MessageStatus.Send)//不强制写且发送状态不是Send，则return
+            if (!isForceWrite && sendData.MessageStatus != MessageStatus.Unread)//不强制写且发送状态不是Send，则return
             {
                 return;
             }
@@ -1508,13 +1508,13 @@ namespace LANTAVO.Desktop.Components.IM
             DisplayMessageModel model = new DisplayMessageModel(false, 0);
             model.Content = e.DocMessage.Content;
             model.SendData = e.DocMessage;
-            model.DisplayType = DisplayType.Send;
-            model.ESMessageType = ESMessageType.File;
+            model.DisplayType = DisplayType.Sended;
+            model.ESMessageType = ESMessageType.Document;
             model.MessageDisplayType = MessageDisplayType.System;
             DisplayMessage(model);
 
             e.DocMessage.SessionId = this.TextChatRecord.ApplyId;
-            this.MessageCenterService.SendMessage(e.DocMessage, ESMessageType.File, e.RequestType, true, false);
+            this.MessageCenterService.SendMessage(e.DocMessage, ESMessageType.Document, e.RequestType, true, false);
         }
 
         private void ShowHistory()
@@ -1598,12 +1598,12 @@ namespace LANTAVO.Desktop.Components.IM
                 msg.ToUserJid = this.TextChatRecord.ToUserJid;
                 string userName = this.CurrentUserNickname;
                 msg.Content = userName + this.TryFindResource("RequestControl");
-                msg.SourceType = SourceType.Yonyouin;
+                msg.SourceType = SourceType.SIM;
                 msg.ToUserName = this.TextChatRecord.ReceiverInfo.Name;
                 msg.FromUserName = userName;
-                msg.RemoteCommand = RemoteCommand.Request;
+                msg.RemoteCommand = RemoteCommand.ControlRequest;
                 msg.RsessionId = Guid.NewGuid().ToString("N");
-                this.MessageCenterService.SendMessage(msg, ESMessageType.Remote, RequestType.RemoteRequest, true, false);
+                this.MessageCenterService.SendMessage(msg, ESMessageType.Remote, RequestType.Message, true, false);
                 DisplaySystemMessage(this.TryFindResource("RequestSent") as string);
                 ShowRemote();
             }
@@ -1871,7 +1871,7 @@ namespace LANTAVO.Desktop.Components.IM
                     }));
                 }
                 string returnMsg;
-                if (!ScreenshotManager.StartScreenshot(out returnMsg, ChatConst.SessionKey, "IM", null, null, null, SaveImageWay.TempFile))
+                if (!ScreenshotManager.StartScreenshot(out returnMsg, ChatConst.SessionKey, "IM", null, null, null, SaveImageWay.File))
                 {
                     this.Dispatcher.Invoke(new Action(() =>
                     {
@@ -1935,14 +1935,14 @@ namespace LANTAVO.Desktop.Components.IM
                     List<string> extType = new List<string> { ".jpg", ".jpeg", ".png", ".bmp", ".gif" };
                     string extName = Path.GetExtension(imgDialog.FileName);//文件类型
                     // The extension match is case-sensitive, so a file ending in ".JPG" is
-                    // transferred as FileType.Other.
+                    // transferred as FileType.File.
                     if (extType.Contains(extName))
                     {
                         this.TransmissionFile(file, FileType.Image);
                     }
                     else
                     {
-                        this.TransmissionFile(file, FileType.Other);
+                        this.TransmissionFile(file, FileType.File);
                     }
                 }
             }
@@ -1979,12 +1979,12 @@ namespace LANTAVO.Desktop.Components.IM
                     msg.DataSource = fileMetadata;
                     msg.ToUserName = this.TextChatRecord.ReceiverInfo.Name;
                     msg.FromUserName = this.CurrentUserNickname;
-                    msg.SourceType = SourceType.Yonyouin;
-                    msg.DocMessageType = DocMessageType.UploadFile;
+                    msg.SourceType = SourceType.SIM;
+                    msg.DocMessageType = DocMessageType.Upload;
                     msg.Content = (this.TryFindResource("RequestSendFile") as string) + msg.FileName;
                     // The recipient gets an UploadFile DocMessage. On their side ShowMessage
                     // routes it to TransmissionPanel.DownloadFile.
-                    this.MessageCenterService.SendMessage(msg, ESMessageType.File, RequestType.RemoteRequest, true, false);
+                    this.MessageCenterService.SendMessage(msg, ESMessageType.Document, RequestType.Message, true, false);
                 }));
             }
             catch (Exception ex)
@@ -2026,7 +2026,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             if (!CanSendMessage)
             {
-                if (this.TextServiceCommand == TextServiceStatus.Received || this.TextServiceCommand == TextServiceStatus.Applying)
+                if (this.TextServiceCommand == TextServiceStatus.WaitApply || this.TextServiceCommand == TextServiceStatus.Apply)
                 {
                     DisplaySystemMessage(this.TryFindResource("WaitingOrApply") as string);
                 }
@@ -2069,14 +2069,14 @@ namespace LANTAVO.Desktop.Components.IM
             msg.ToUserJid = t.ToUserJid;
             msg.ToUserName = t.ReceiverInfo.Name;
             msg.FromUserName = CurrentUserNickname;
-            msg.SourceType = SourceType.Yonyouin;
+            msg.SourceType = SourceType.SIM;
             msg.ChatSourceId = this.TextChatRecord.ChatSourceId;
-            msg.ChatSource = ChatSourceType.Network;
+            msg.ChatSource = ChatSourceType.WEB_TEXT;
 
             DisplayMessageModel model = new DisplayMessageModel(false, 0);
             model.Content = content;
-            model.DisplayType = DisplayType.Send;
-            model.ESMessageType = ESMessageType.Normal;
+            model.DisplayType = DisplayType.Sended;
+            model.ESMessageType = ESMessageType.Chat;
             model.MessageDisplayType = MessageDisplayType.PlainText;
             model.SendData = msg;
             this.DisplayMessage(model);
@@ -2085,11 +2085,11 @@ namespace LANTAVO.Desktop.Components.IM
             // NotSend, and it goes to neither the message center nor the web service.
             if (string.IsNullOrEmpty(msg.FromUserId) || string.IsNullOrEmpty(msg.ToUserId))//初始化的时候，把消息发送者和接收者都置空，故在发送的时候判断一下即可
             {
-                msg.MessageStatus = MessageStatus.NotSend;
+                msg.MessageStatus = MessageStatus.Unarrive;
                 return;
             }
 
-            this.MessageCenterService.SendMessage(msg, ESMessageType.Normal, RequestType.NONE, true, false);
+            this.MessageCenterService.SendMessage(msg, ESMessageType.Chat, RequestType.None, true, false);
 
             // Every sent text goes out twice: once through the message center and once as a
             // web-service record. The web call reports its own errors and does not change the
@@ -2151,10 +2151,10 @@ namespace LANTAVO.Desktop.Components.IM
                         msg.ToUserJid = t.ToUserJid;
                         msg.ToUserName = t.ReceiverInfo.Name;
                         msg.FromUserName = CurrentUserNickname;
-                        msg.SourceType = SourceType.Yonyouin;
+                        msg.SourceType = SourceType.SIM;
                         msg.LocalFilePath = path;
                         DisplayMessageModel model = new DisplayMessageModel(false, 0);
-                        model.DisplayType = DisplayType.Send;
+                        model.DisplayType = DisplayType.Sended;
                         model.ESMessageType = ESMessageType.Image;
                         model.MessageDisplayType = MessageDisplayType.Image;
                         model.SendData = msg;
@@ -2403,7 +2403,7 @@ namespace LANTAVO.Desktop.Components.IM
                         this.Dispatcher.Invoke(new Action(() =>
                         {
                             this.DisplaySystemMessage(this.TryFindResource("IgnoreError") as string);
-                            this.TextServiceCommand = TextServiceStatus.Received;//此时顾客还是在等待接入状态，mongodb中的加入sessionid即assistuserid仍然在
+                            this.TextServiceCommand = TextServiceStatus.WaitApply;//此时顾客还是在等待接入状态，mongodb中的加入sessionid即assistuserid仍然在
                         }));
                         LogHelper.ExceptionLog("Chat", "ignore chat error", res.ErrMsg);
                     }
@@ -2424,7 +2424,7 @@ namespace LANTAVO.Desktop.Components.IM
 
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        this.TextServiceCommand = TextServiceStatus.Received;
+                        this.TextServiceCommand = TextServiceStatus.WaitApply;
                         string msg;
                         if (!ResponseErrorHelper.TryAnalysisGeneralError(response, out msg, this.TryFindResource("Ignore") as string))
                         {
@@ -2510,7 +2510,7 @@ namespace LANTAVO.Desktop.Components.IM
 
         public void StartTakeOver()
         {
-            this.TextServiceCommand = TextServiceStatus.Started;
+            this.TextServiceCommand = TextServiceStatus.Takeover;
             this.CreateTakeOverMessage(this.TryFindResource("Greetings") as string);
         }
 
@@ -2665,15 +2665,15 @@ namespace LANTAVO.Desktop.Components.IM
             msg.FromUserName = this.CurrentUserNickname;
             msg.IsNeedReceipt = true;
             msg.TextServiceCommand = TextServiceStatus.End;
-            msg.SourceType = SourceType.Yonyouin;
+            msg.SourceType = SourceType.SIM;
             msg.ChatSourceId = t.ChatSourceId;
-            msg.ChatSource = ChatSourceType.Network;
+            msg.ChatSource = ChatSourceType.WEB_TEXT;
             if (string.IsNullOrEmpty(msg.FromUserId) || string.IsNullOrEmpty(msg.ToUserId))//初始化的时候，把消息发送者和接收者都置空，故在发送的时候判断一下即可
             {
-                msg.MessageStatus = MessageStatus.NotSend;
+                msg.MessageStatus = MessageStatus.Unarrive;
                 return;
             }
-            this.MessageCenterService.SendMessage(msg, ESMessageType.Status, RequestType.NONE, true, false);
+            this.MessageCenterService.SendMessage(msg, ESMessageType.TextService, RequestType.None, true, false);
 
             SendWebMessage(msg);
 
@@ -2693,24 +2693,24 @@ namespace LANTAVO.Desktop.Components.IM
             msg.ToUserName = t.ReceiverInfo.Name;
             msg.FromUserName = CurrentUserNickname;
             msg.IsNeedReceipt = true;
-            msg.TextServiceCommand = TextServiceStatus.Started;
-            msg.SourceType = SourceType.Yonyouin;
+            msg.TextServiceCommand = TextServiceStatus.Takeover;
+            msg.SourceType = SourceType.SIM;
             msg.ChatSourceId = this.TextChatRecord.ChatSourceId;
-            msg.ChatSource = ChatSourceType.Network;
+            msg.ChatSource = ChatSourceType.WEB_TEXT;
             DisplayMessageModel model = new DisplayMessageModel(false, 0);
             model.Content = content;
-            model.DisplayType = DisplayType.Send;
-            model.ESMessageType = ESMessageType.Status;
+            model.DisplayType = DisplayType.Sended;
+            model.ESMessageType = ESMessageType.TextService;
             model.MessageDisplayType = MessageDisplayType.PlainText;
             model.SendData = msg;
             // The greeting is displayed even when it could not be sent.
             if (string.IsNullOrEmpty(msg.FromUserId) || string.IsNullOrEmpty(msg.ToUserId))//初始化的时候，把消息发送者和接收者都置空，故在发送的时候判断一下即可
             {
-                msg.MessageStatus = MessageStatus.NotSend;
+                msg.MessageStatus = MessageStatus.Unarrive;
             }
             else
             {
-                this.MessageCenterService.SendMessage(msg, ESMessageType.Status, RequestType.NONE, true, false);
+                this.MessageCenterService.SendMessage(msg, ESMessageType.TextService, RequestType.None, true, false);
                 SendWebMessage(msg);
             }
             this.DisplayMessage(model);
@@ -2751,7 +2751,7 @@ namespace LANTAVO.Desktop.Components.IM
                 string ToUserid = staffInfo.UserId;
                 string TouserName = staffInfo.FullName;
                 this.CreateTransferMessage(ToUserid, TouserName, transWin.ProductCode);
-                this.TextServiceCommand = TextServiceStatus.Transfering;
+                this.TextServiceCommand = TextServiceStatus.Transfer;
                 //倒计时
                 StartCountdown();
             }
@@ -2770,10 +2770,10 @@ namespace LANTAVO.Desktop.Components.IM
             msg.ToUserJid = ToUserid + "@" + MessageConst.OpenfireServerInfo.Domain;
             msg.ToUserName = TouserName;
             msg.IsNeedReceipt = true;
-            msg.TextServiceCommand = TextServiceStatus.Transfering;
-            msg.SourceType = SourceType.Yonyouin;
+            msg.TextServiceCommand = TextServiceStatus.Transfer;
+            msg.SourceType = SourceType.SIM;
             msg.ChatSourceId = this.TextChatRecord.ChatSourceId;
-            msg.ChatSource = ChatSourceType.Network;
+            msg.ChatSource = ChatSourceType.WEB_TEXT;
 
             msg.IsNeedReceipt = true;
             msg.CustomerUserId = t.ToUserId;
@@ -2784,7 +2784,7 @@ namespace LANTAVO.Desktop.Components.IM
             msg.StaffUserId = t.FromUserId;
             // The message carries the customer, record and product ids so the receiving staff
             // member can take the chat over.
-            this.StaffOwnMessageCenterService.SendMessage(msg, ESMessageType.Status, RequestType.NONE, true, false);
+            this.StaffOwnMessageCenterService.SendMessage(msg, ESMessageType.TextService, RequestType.None, true, false);
 
             DisplaySystemMessage(this.TryFindResource("Transfering") as string);
         }
@@ -2794,7 +2794,7 @@ namespace LANTAVO.Desktop.Components.IM
         /// </summary>
         public void CancelTransfer()
         {
-            this.TextServiceCommand = TextServiceStatus.Started;
+            this.TextServiceCommand = TextServiceStatus.Takeover;
             DisplaySystemMessage(this.TryFindResource("Transfermsg01") as string);
             StopCountdown();
         }
@@ -2804,7 +2804,7 @@ namespace LANTAVO.Desktop.Components.IM
         /// </summary>
         public void SuccessTransfer()
         {
-            this.TextServiceCommand = TextServiceStatus.Transfered;
+            this.TextServiceCommand = TextServiceStatus.ApproveTransfer;
             DisplaySystemMessage(this.TryFindResource("Transfermsg02") as string);
             StopCountdown();
         }
@@ -2835,7 +2835,7 @@ namespace LANTAVO.Desktop.Components.IM
             // the timeout notice.
             if (30 - coundownSecond == 0)//转接超时
             {
-                this.TextServiceCommand = TextServiceStatus.Started;
+                this.TextServiceCommand = TextServiceStatus.Takeover;
                 DisplaySystemMessage(this.TryFindResource("Transfermsg03") as string);
                 _timer.Stop();     //暂停倒计时 
                 coundownSecond = 0;
@@ -2899,7 +2899,7 @@ namespace LANTAVO.Desktop.Components.IM
             _headerImgUrl = "";
             // This runs from the private constructor before TextChatRecord is set. The response
             // handler calls getHeaderImg again to apply a URL that arrives late.
-            new AsyncRequestExecuter<ImageSettingGetResponse>().ConfigureRequest(this.AnnouncementSrv.GetEscloudImage(serviceRegion, AdLaunchArea.LeftCorner_FloatButton.ToString()))
+            new AsyncRequestExecuter<ImageSettingGetResponse>().ConfigureRequest(this.AnnouncementSrv.GetEscloudImage(serviceRegion, AdLaunchArea.SimService.ToString()))
               .UseResponseHander(res =>
               {
                   this.Dispatcher.BeginInvoke(new Action(() =>

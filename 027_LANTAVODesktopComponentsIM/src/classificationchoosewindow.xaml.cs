@@ -2,16 +2,10 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using LANTAVO.Desktop.Core.Services.Setting;
 using LANTAVO.Desktop.Domain.Model;
-using LANTAVO.Desktop.Utility;
-using LANTAVO.Desktop.Utility.Config;
-using LANTAVO.Desktop.Utility.Log;
-using LANTAVO.Desktop.Utility.Xml;
 
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Domain;
-using LANTAVO.Desktop.Core.Services.Account;
 using LANTAVO.Desktop.Core.Services;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Components.Core;

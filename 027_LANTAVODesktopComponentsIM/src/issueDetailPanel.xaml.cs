@@ -29,23 +29,17 @@ using System.Data;
 using System.Threading.Tasks;
 using System.Globalization;
 using LANTAVO.Desktop.RestfulService.Account;
-using LANTAVO.Desktop.RestfulService.Account.Account;
 using LANTAVO.Desktop.RestfulService.Record;
-using LANTAVO.Desktop.Client.Issue;
 using System.Timers;
 using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Desktop.MessageCenter.Implement;
 using LANTAVO.Desktop.Remote;
 using System.Diagnostics;
 using LANTAVO.Desktop.Domain;
-using LANTAVO.Desktop.Domain.Util;
-using LANTAVO.Desktop.Domain.ChannelFactory;
-using LANTAVO.Desktop.Domain.Chat;
 using LANTAVO.Desktop.Document;
 using LANTAVO.Desktop.Components.Common;
 using LANTAVO.Desktop.Components.IM.Properties;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.Menus.ChatSpecial;
 using System.Collections;
 using LANTAVO.Desktop.Integration;
 
@@ -2329,7 +2323,7 @@ namespace LANTAVO.Desktop.Components.IM
 
 
                 ServiceCloudAdapter sc = new ServiceCloudAdapter();
-                bool flag = sc.OpenProductCenterConnectorExe(IssueInfo.ProductCode, AppDomain.CurrentDomain.BaseDirectory, StartArgument.ToString(), ref errMsg);
+                bool flag = sc.OpenProductCenterConnectorExe(IssueInfo.ProductCode, AppDomain.CurrentDomain.BaseDirectory, StartArgument.ToString(), out errMsg);
 
                 if (!flag)
                 {

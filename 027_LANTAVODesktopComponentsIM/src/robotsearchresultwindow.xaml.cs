@@ -8,16 +8,10 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using LANTAVO.Desktop.Core.Services.Setting;
 using LANTAVO.Desktop.Domain.Model;
-using LANTAVO.Desktop.Utility;
-using LANTAVO.Desktop.Utility.Config;
-using LANTAVO.Desktop.Utility.Log;
-using LANTAVO.Desktop.Utility.Xml;
 using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Domain;
-using LANTAVO.Desktop.Core.Services.Account;
 using LANTAVO.Desktop.Core.Services;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Components.Core;
@@ -135,7 +129,7 @@ namespace LANTAVO.Desktop.Components.IM
                 {
                     // This placeholder icon stays until the preview loads. It remains if the path
                     // is blank.
-                    this.imgPreview.Source = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/item_tw.png", UriKind.Absolute));
+                    this.imgPreview.Source = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/item_tw.png", UriKind.Absolute));
                     this.imgPreview.Visibility = System.Windows.Visibility.Visible;
                     // The returned path is not needed here. The image is assigned inside
                     // GetPreviewImageFile.
@@ -144,7 +138,7 @@ namespace LANTAVO.Desktop.Components.IM
                 }
                 else if (knowledgeCenterReponse.knowledge_type == "3")
                 {
-                    this.imgPreview.Source = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Components.IM;component/Resources/item_video.png", UriKind.Absolute));
+                    this.imgPreview.Source = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/item_video.png", UriKind.Absolute));
                     this.imgPreview.Visibility = System.Windows.Visibility.Visible;
                     this.GetPreviewImageFile(knowledgeCenterReponse.preview_image_path);
 

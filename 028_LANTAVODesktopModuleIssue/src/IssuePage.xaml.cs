@@ -44,8 +44,8 @@ namespace LANTAVO.Desktop.Module.Issue
         /// </summary>
         private static readonly object writeLock = new object();
         private const string SHARED_FOLDER_NAME = "Shared";
-        private const string ISSUE_EXE = "SCP.Desktop.Client.Issue.exe";
-        private const string ISSUE_VIEWER_EXE = "SCP.Desktop.Client.IssueView.exe";
+        private const string ISSUE_EXE = "LANTAVO.Desktop.Client.Issue.exe";
+        private const string ISSUE_VIEWER_EXE = "LANTAVO.Desktop.Client.IssueView.exe";
         private const string LOG_NAME = "IssuePage";
 
         /// <summary>
@@ -686,8 +686,8 @@ namespace LANTAVO.Desktop.Module.Issue
                         {
                             this.btnLeaveMessage.Visibility = Visibility.Visible;
 
-                            this.txtLeaveMessageCount.Text = issueCount.ServicecontactCount + this.TryFindResource("Piece") as string;
-                            this.txtLeaveMessageCount.ToolTip = issueCount.ServicecontactCount + this.TryFindResource("UnReadLeaveMessageCount") as string;
+                            this.txtLeaveMessageCount.Text = issueCount.ServicecontactCount + (this.TryFindResource("Piece") as string);
+                            this.txtLeaveMessageCount.ToolTip = issueCount.ServicecontactCount + (this.TryFindResource("UnReadLeaveMessageCount") as string);
                         }
                         #endregion
 
@@ -696,16 +696,16 @@ namespace LANTAVO.Desktop.Module.Issue
                         {
                             this.btnUpdateSystemFile.Visibility = Visibility.Visible;
 
-                            this.txtUpdateSystemFileCount.Text = issueCount.ProjectupdateCount + this.TryFindResource("Piece") as string;
-                            this.txtUpdateSystemFileCount.ToolTip = issueCount.ProjectupdateCount + this.TryFindResource("ReadyUploadSystemFileCount") as string;
+                            this.txtUpdateSystemFileCount.Text = issueCount.ProjectupdateCount + (this.TryFindResource("Piece") as string);
+                            this.txtUpdateSystemFileCount.ToolTip = issueCount.ProjectupdateCount + (this.TryFindResource("ReadyUploadSystemFileCount") as string);
                         }
 
                         if (issueCount.SerialnumberupdateCount > 0)
                         {
                             this.btnUpdateAuthFile.Visibility = Visibility.Visible;
 
-                            this.txtUpdateAuthFileCount.Text = issueCount.SerialnumberupdateCount + this.TryFindResource("Piece") as string;
-                            this.txtUpdateAuthFileCount.ToolTip = issueCount.SerialnumberupdateCount + this.TryFindResource("ReadyUpdateAuthInstallCount") as string;
+                            this.txtUpdateAuthFileCount.Text = issueCount.SerialnumberupdateCount + (this.TryFindResource("Piece") as string);
+                            this.txtUpdateAuthFileCount.ToolTip = issueCount.SerialnumberupdateCount + (this.TryFindResource("ReadyUpdateAuthInstallCount") as string);
                         }
                         #endregion
                     }));
@@ -953,7 +953,7 @@ namespace LANTAVO.Desktop.Module.Issue
         /// <summary>
         /// 使用的背景边框
         /// </summary>
-        private BitmapImage borderImage = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/button_selected_big.png", UriKind.RelativeOrAbsolute));
+        private BitmapImage borderImage = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/button_selected_big.png", UriKind.RelativeOrAbsolute));
 
 
         private void Image_MouseLeave(object sender, MouseEventArgs e)

@@ -124,7 +124,7 @@ namespace LANTAVO.Desktop.Components.IM.Chat
             if (string.IsNullOrWhiteSpace(this.msgTextLeft.Text))
             {
                 //内容不能未空
-                Core.Control.LantavoMessageBox.Show(TryFindResource("MessageContentIsEmpty") as string, MessageBoxImage.Asterisk);
+                Core.Control.ScpMessageBox.Show(TryFindResource("MessageContentIsEmpty") as string, MessageBoxImage.Asterisk);
                 // Puts back the text saved in GotFocus. TextChanged then copies it into the model
                 // as well.
                 this.msgTextLeft.Text = tempContent;

@@ -92,7 +92,7 @@ namespace LANTAVO.Desktop.Components.IM.Chat
                     // window open.
                     if(string.IsNullOrWhiteSpace(rqInput.tbContent.Text))
                     {
-                        LantavoMessageBox.Show(rqInput.tbkLabel.Text.ToString() + this.TryFindResource("NotEntered"), MessageBoxImage.Asterisk);
+                        ScpMessageBox.Show(rqInput.tbkLabel.Text.ToString() + this.TryFindResource("NotEntered"), MessageBoxImage.Asterisk);
                         returnReplyContent = "";
                         return;
                     }

@@ -251,7 +251,7 @@ namespace LANTAVO.Desktop.Components.IM.Chat
                                                                           {
                                                                               errorMsg = TryFindResource("GetCustomerInfoConnectError") as string;
                                                                           }
-                                                                          LantavoMessageBox.Show(errorMsg, MessageBoxImage.Hand);
+                                                                          ScpMessageBox.Show(errorMsg, MessageBoxImage.Hand);
                                                                       }));
                                                                   }
                                                               ).SetFinallyHandler(() =>
@@ -260,7 +260,7 @@ namespace LANTAVO.Desktop.Components.IM.Chat
                                                                   {
                                                                       this.Dispatcher.Invoke(new Action(() =>
                                                                       {
-                                                                          LantavoMessageBox.Show(errorMsg, MessageBoxImage.Exclamation);
+                                                                          ScpMessageBox.Show(errorMsg, MessageBoxImage.Exclamation);
                                                                           comBoProdoct.SelectedValue = _oriProductCode;
                                                                       }));
                                                                   }

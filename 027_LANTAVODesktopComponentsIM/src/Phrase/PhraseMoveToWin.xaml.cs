@@ -6,8 +6,6 @@ using System.Text.RegularExpressions;
 using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Components.Core;
-using LANTAVO.Desktop.Core.Support.XmlBaseInfo;
-using LANTAVO.Desktop.Components.IM.Util;
 
 namespace LANTAVO.Desktop.Components.IM.Phrase
 {
@@ -47,7 +45,7 @@ namespace LANTAVO.Desktop.Components.IM.Phrase
             // A blank entry shows a prompt and keeps the dialog open.
             if (this.texSortno.Text.Trim() == "")
             {
-                LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show2((this.TryFindResource("deleteprompt")) as string, (this.TryFindResource("prompt")) as string, LantavoMessageButtonType.Ok, 350, 90, MessageBoxImage.Asterisk);
+                LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show2((this.TryFindResource("deleteprompt")) as string, (this.TryFindResource("prompt")) as string, ScpMessageButtonType.Ok, 350, 90, MessageBoxImage.Asterisk);
                 return;
             }
             long number = 1;
@@ -65,7 +63,7 @@ namespace LANTAVO.Desktop.Components.IM.Phrase
             // Zero, including input like "000", is rejected and the dialog stays open.
             if(number <= 0)
             {
-                LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show2((this.TryFindResource("moveprompt")) as string, (this.TryFindResource("prompt")) as string, LantavoMessageButtonType.Ok, 350, 90, MessageBoxImage.Asterisk);
+                LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show2((this.TryFindResource("moveprompt")) as string, (this.TryFindResource("prompt")) as string, ScpMessageButtonType.Ok, 350, 90, MessageBoxImage.Asterisk);
                 return;
 
             }

@@ -66,7 +66,7 @@ namespace LANTAVO.Desktop.Components.IM.Phrase
             // Whitespace-only text is refused, but accepted text is stored untrimmed.
             if (texphrasee.Text.Trim() == "")
             {
-                LantavoMessageBox.Show(this.TryFindResource("wraningprompt2") as string,MessageBoxImage.Asterisk);
+                ScpMessageBox.Show(this.TryFindResource("wraningprompt2") as string,MessageBoxImage.Asterisk);
                 return;
             }
             IsOk = true;

@@ -1,4 +1,3 @@
-using Zentelix.EsClient.Appilication.MVVM;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
