@@ -401,7 +401,7 @@ namespace LANTAVO.Desktop.Components.IM
                 DisplayMessageModel model = HistoryDisplayManager.Display(record, ChatRecord.ToUserId, false);
                 // Only text and robot-text messages can become case progress. All other kinds are
                 // skipped.
-                if (model.MessageDisplayType != MessageDisplayType.Text && model.MessageDisplayType != MessageDisplayType.RobotText)
+                if (model.MessageDisplayType != MessageDisplayType.PlainText && model.MessageDisplayType != MessageDisplayType.RobotText)
                 {
                     continue;
                 }
@@ -442,7 +442,7 @@ namespace LANTAVO.Desktop.Components.IM
                 string senderName = model.SendData.FromUserName;
                 // Robot messages from senders whose JID does not start with "smartrobot@" are
                 // labelled with the generic smart-service name.
-                if (model.SendData.ChatSource == ChatSourceType.Robot && !model.SendData.FromUserJid.StartsWith("smartrobot@"))
+                if (model.SendData.ChatSource == ChatSourceType.ROBOT_TEXT && !model.SendData.FromUserJid.StartsWith("smartrobot@"))
                 {
                     senderName = TryFindResource("SmartService") as string;
                 }
@@ -1381,7 +1381,7 @@ namespace LANTAVO.Desktop.Components.IM
             progress.processHours = (isCaseClosed && message.Equals(lastMessage)) ? processHour : 0.01;
             // Messages sent from this side are recorded as answers ("A"). Everything else is
             // recorded as a question ("Q").
-            progress.replyType = message.DisplayType == DisplayType.Send ? "A" : "Q";
+            progress.replyType = message.DisplayType == DisplayType.Sended ? "A" : "Q";
             return progress;
         }
 

@@ -16,7 +16,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             if (!string.IsNullOrEmpty((string)value[1]))
             {
-                if ((string)value[1] == IssueStatus.Complete.ToString())
+                if ((string)value[1] == IssueStatus.Y.ToString())
                 {
                     return Visibility.Collapsed;
                 }

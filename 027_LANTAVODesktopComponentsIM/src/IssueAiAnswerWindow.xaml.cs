@@ -5,6 +5,7 @@ using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.WPF.Utility;
+using Session = LANTAVO.Desktop.Core.Session;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

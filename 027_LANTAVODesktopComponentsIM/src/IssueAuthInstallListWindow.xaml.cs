@@ -40,8 +40,8 @@ namespace LANTAVO.Desktop.Components.IM
         private string _customerName = "";
 
         private const string LOG_NAME = "IssueUpdateFileListWindow";
-        private const string SHELL_EXE = "SCP.Desktop.Shell.exe";
-        private const string ISSUE_VIEWER_EXE = "SCP.Desktop.Client.IssueView.exe";
+        private const string SHELL_EXE = "LANTAVO.Desktop.Shell.exe";
+        private const string ISSUE_VIEWER_EXE = "LANTAVO.Desktop.Client.IssueView.exe";
         private const string INTEGRATE_FOLDER_NAME = "integrate";
         private const string RUNTIME_FOLDER_NAME = "Runtime";
         private const string DOWNLOAD = "download";
@@ -80,6 +80,7 @@ namespace LANTAVO.Desktop.Components.IM
 
         public IssueAuthInstallListWindow()
         {
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/LANTAVO.Desktop.Components.IM;component/IssueStyles.xaml", UriKind.Relative) });
             InitializeComponent();
             _issueService = new IssueService();
             _sftService = new SftService();
@@ -131,26 +132,26 @@ namespace LANTAVO.Desktop.Components.IM
             if (response.status == 200)
             {
                 List<IssueSelfUpdateSystemFile> systemFileList = response.response;
-                systemFileList = systemFileList.FindAll(x => IssueSelfUpdateSystemUpdateType.Service.ToString("G").Equals(x.updateType, StringComparison.InvariantCultureIgnoreCase)
-                                                          || IssueSelfUpdateSystemUpdateType.Authorization.ToString("G").Equals(x.updateType, StringComparison.InvariantCultureIgnoreCase)
-                                                          || IssueSelfUpdateSystemUpdateType.SFTAuthorization.ToString("G").Equals(x.updateType, StringComparison.InvariantCultureIgnoreCase));
+                systemFileList = systemFileList.FindAll(x => IssueSelfUpdateSystemUpdateType.AUTHINSTALL.ToString("G").Equals(x.updateType, StringComparison.InvariantCultureIgnoreCase)
+                                                          || IssueSelfUpdateSystemUpdateType.SFT_AUTHINSTALL.ToString("G").Equals(x.updateType, StringComparison.InvariantCultureIgnoreCase)
+                                                          || IssueSelfUpdateSystemUpdateType.SFT_RE_AUTHINSTALL.ToString("G").Equals(x.updateType, StringComparison.InvariantCultureIgnoreCase));
                 systemFileList.ForEach(row =>
                 {
                     row.issueStatus = _issueStatus;
-                    if (IssueSelfUpdateSystemUpdateType.Service.ToString("G").Equals(row.updateType, StringComparison.InvariantCultureIgnoreCase))
+                    if (IssueSelfUpdateSystemUpdateType.AUTHINSTALL.ToString("G").Equals(row.updateType, StringComparison.InvariantCultureIgnoreCase))
                     {
                         row.operationStatusDisplay = row.operationStatus == "S" ? TryFindResource("OperationStatusDisplay_success05") as string
                                                    : row.operationStatus == "F" ? TryFindResource("OperationStatusDisplay_fail03") as string
                                                    : row.operationStatus == "R" ? TryFindResource("OperationStatusDisplay_success04") as string
                                                    : row.operationStatus == "A" ? TryFindResource("OperationStatusDisplay_success03") as string : "";
                     }
-                    else if (IssueSelfUpdateSystemUpdateType.Authorization.ToString("G").Equals(row.updateType, StringComparison.InvariantCultureIgnoreCase))
+                    else if (IssueSelfUpdateSystemUpdateType.SFT_AUTHINSTALL.ToString("G").Equals(row.updateType, StringComparison.InvariantCultureIgnoreCase))
                     {
                         row.operationStatusDisplay = row.operationStatus == "S" ? TryFindResource("Update_Agree_Success02") as string
                                                    : row.operationStatus == "F" ? TryFindResource("OperationStatusDisplay_fail03") as string
                                                    : row.operationStatus == "A" ? TryFindResource("Update_Success_Must_Agree") as string : "";
                     }
-                    else if (IssueSelfUpdateSystemUpdateType.SFTAuthorization.ToString("G").Equals(row.updateType, StringComparison.InvariantCultureIgnoreCase))
+                    else if (IssueSelfUpdateSystemUpdateType.SFT_RE_AUTHINSTALL.ToString("G").Equals(row.updateType, StringComparison.InvariantCultureIgnoreCase))
                     {
                         switch (row.operationStatus)
                         {
@@ -187,8 +188,8 @@ namespace LANTAVO.Desktop.Components.IM
                                  if (systemFileList != null && systemFileList.Count > 0)
                                  {
                                      dgIssueAuthInstall.ItemsSource = systemFileList;
-                                     if (IssueSelfUpdateSystemUpdateType.Authorization.ToString("G").Equals(systemFileList[0].updateType, StringComparison.InvariantCultureIgnoreCase)
-                                        || IssueSelfUpdateSystemUpdateType.SFTAuthorization.ToString("G").Equals(systemFileList[0].updateType, StringComparison.InvariantCultureIgnoreCase))
+                                     if (IssueSelfUpdateSystemUpdateType.SFT_AUTHINSTALL.ToString("G").Equals(systemFileList[0].updateType, StringComparison.InvariantCultureIgnoreCase)
+                                        || IssueSelfUpdateSystemUpdateType.SFT_RE_AUTHINSTALL.ToString("G").Equals(systemFileList[0].updateType, StringComparison.InvariantCultureIgnoreCase))
                                      {
                                          dgAuthFileName.Visibility = Visibility.Collapsed;
                                      }
@@ -283,7 +284,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
             string result = "";
             string exeFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..");
-            if (!serviceCloudAdapter.DownloadFile(fileUrl, exeFolderPath, fileName, ref result))
+            if (!serviceCloudAdapter.DownloadFile(fileUrl, exeFolderPath, fileName, out result))
             {
                 LogHelper.ExceptionLog(LOG_NAME, TryFindResource("SFTFileDownload_fail") as string, result);
                 ScpMessageBox.Show(TryFindResource("SFTFileDownload_fail") as string, MessageBoxImage.Error);
@@ -342,7 +343,7 @@ namespace LANTAVO.Desktop.Components.IM
         private void UpdateSFTAuth(string updateType, IssueSelfUpdateSystemFile issue)
         {  
             CallSFT_API(updateType,
-                       IssueSelfUpdateSystemUpdateType.Authorization.ToString("G").Equals(issue.updateType, StringComparison.InvariantCultureIgnoreCase) ? "2" : "3",
+                       IssueSelfUpdateSystemUpdateType.SFT_AUTHINSTALL.ToString("G").Equals(issue.updateType, StringComparison.InvariantCultureIgnoreCase) ? "2" : "3",
                        issue);
         }
 
@@ -359,7 +360,7 @@ namespace LANTAVO.Desktop.Components.IM
             std_data.parameter.Type = SFTtype;
             downloadSFT_CMSIntegrate();
 
-            if (IssueSelfUpdateSystemUpdateType.Authorization.ToString("G").Equals(issue.updateType, StringComparison.InvariantCultureIgnoreCase))
+            if (IssueSelfUpdateSystemUpdateType.SFT_AUTHINSTALL.ToString("G").Equals(issue.updateType, StringComparison.InvariantCultureIgnoreCase))
             {
                 //授權檔(序號)
                 if ("2".Equals(SFTtype))
@@ -378,7 +379,7 @@ namespace LANTAVO.Desktop.Components.IM
                     }
                 }
             }
-            else if (IssueSelfUpdateSystemUpdateType.SFTAuthorization.ToString("G").Equals(issue.updateType, StringComparison.InvariantCultureIgnoreCase))
+            else if (IssueSelfUpdateSystemUpdateType.SFT_RE_AUTHINSTALL.ToString("G").Equals(issue.updateType, StringComparison.InvariantCultureIgnoreCase))
             {
                 //SFT授權檔
                 if ("1".Equals(SFTtype))
@@ -415,8 +416,8 @@ namespace LANTAVO.Desktop.Components.IM
                 machineCode = "";
                 if (res == null)
                 {
-                    LogHelper.ExceptionLog(LOG_NAME, IssueSelfUpdateSystemUpdateOperationResultDes.FAIL_SFT_NO_RESPONSE.ToString("G"), "");
-                    description = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL_SFT_NO_RESPONSE.ToString("G");
+                    LogHelper.ExceptionLog(LOG_NAME, IssueSelfUpdateSystemUpdateOperationResultDes.SFT_API_NO_RESPONSE.ToString("G"), "");
+                    description = IssueSelfUpdateSystemUpdateOperationResultDes.SFT_API_NO_RESPONSE.ToString("G");
                     return;
                 }
                 StdDataExecution execution = res.std_data.execution;
@@ -469,7 +470,7 @@ namespace LANTAVO.Desktop.Components.IM
                 LogHelper.ExceptionLog(LOG_NAME, "SFT Platform Error ", response.ErrorException);
                 if ("無法連接至遠端伺服器".Equals(response.ErrorMessage))
                 {
-                    description = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL_SFT_NO_RESPONSE.ToString("G");
+                    description = IssueSelfUpdateSystemUpdateOperationResultDes.SFT_API_NO_RESPONSE.ToString("G");
                     return;
                 }
                 string address = "http://127.0.0.1:8100/SFT_CMSIntegrate/Restful/SerialNumberRegist";
@@ -617,8 +618,8 @@ namespace LANTAVO.Desktop.Components.IM
                     LogHelper.ExceptionLog(LOG_NAME, "OpenServiceCloudAdapter error, isusfid is not long type", isusfId);
                 }
                 IssueSelfUpdateSystemLog systemLog = SetSelfUpdateSystemLog(_issue.crmId, _issue.issueId, typeId, userSession.UserId, userSession.UserNickName,
-                                                                            IssueSelfUpdateSystemUpdateOperationResultDes.NONE.ToString("G"), userSession.DeviceId,
-                                                                            IssueSelfUpdateSystemOperationStatus.Failure.ToString("G"), lIsusfId);
+                                                                            IssueSelfUpdateSystemUpdateOperationResultDes.OPEN_EXE_FAIL.ToString("G"), userSession.DeviceId,
+                                                                            IssueSelfUpdateSystemOperationStatus.F.ToString("G"), lIsusfId);
                 serviceCloudAdapter.SaveLog(systemLog, _issue.issueId.ToString(), userSession.UserId, userSession.AccessToken);
 
             }
@@ -650,8 +651,8 @@ namespace LANTAVO.Desktop.Components.IM
             }
             IssueSelfUpdateSystemFile systemFile = new IssueSelfUpdateSystemFile();
             systemFile = (((((Border)sender).Parent as StackPanel).DataContext)) as IssueSelfUpdateSystemFile;
-            if (IssueSelfUpdateSystemUpdateType.Authorization.ToString("G").Equals(systemFile.updateType, StringComparison.InvariantCultureIgnoreCase)
-                || IssueSelfUpdateSystemUpdateType.SFTAuthorization.ToString("G").Equals(systemFile.updateType, StringComparison.InvariantCultureIgnoreCase))
+            if (IssueSelfUpdateSystemUpdateType.SFT_AUTHINSTALL.ToString("G").Equals(systemFile.updateType, StringComparison.InvariantCultureIgnoreCase)
+                || IssueSelfUpdateSystemUpdateType.SFT_RE_AUTHINSTALL.ToString("G").Equals(systemFile.updateType, StringComparison.InvariantCultureIgnoreCase))
             {
                 //授權檔or SFT授權檔 更新序號檢查
                 UpdateSFTAuth(systemFile.updateType, systemFile);
@@ -797,48 +798,48 @@ namespace LANTAVO.Desktop.Components.IM
             systemLog.operationUserId = userSession.UserId;
             systemLog.deviceName = userSession.DeviceId;
             progress.processor = userId;
-            progress.replyType = IssueReplyType.User.ToString("G");
+            progress.replyType = IssueReplyType.Q.ToString("G");
             progress.syncStatus = "P";
             progress.description = ProgressDescription(updateType, runType, crmId, issueId, isusfId, token, userId, systemFile.operationTime,
                                                         result, errMsg, serialList, machineCode);
             if ("updateservice".Equals(runType, StringComparison.InvariantCultureIgnoreCase)
-                && IssueSelfUpdateSystemUpdateType.System.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))//系統更新(L0/L1)
+                && IssueSelfUpdateSystemUpdateType.UPDATESERVICE.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))//系統更新(L0/L1)
             {
-                systemFile.updateType = IssueSelfUpdateSystemUpdateType.System.ToString("G");
+                systemFile.updateType = IssueSelfUpdateSystemUpdateType.UPDATESERVICE.ToString("G");
                 systemLog.typeId = 2;
-                progress.processType = IssueProcessType.Download.ToString("G");
-                progress.currentStatus = IssueStatus.ToDo.ToString("G");
+                progress.processType = IssueProcessType.Process.ToString("G");
+                progress.currentStatus = IssueStatus.C.ToString("G");
                 if ("1".Equals(result))//成功
                 {
-                    systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Success.ToString("G");
+                    systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
                     systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SUCCESS.ToString("G");
                 }
                 else//失败
                 {
-                    systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failure.ToString("G");
-                    systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G");
-                    systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G") : errMsg;
+                    systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                    systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G");
+                    systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G") : errMsg;
                 }
             }
-            else if (IssueSelfUpdateSystemUpdateType.Service.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))//授權檔更新(L2)
+            else if (IssueSelfUpdateSystemUpdateType.AUTHINSTALL.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))//授權檔更新(L2)
             {
-                systemFile.updateType = IssueSelfUpdateSystemUpdateType.Service.ToString("G");
+                systemFile.updateType = IssueSelfUpdateSystemUpdateType.AUTHINSTALL.ToString("G");
                 if ("authinstall".Equals(runType, StringComparison.InvariantCultureIgnoreCase))//授權檔更新
                 {
                     systemLog.typeId = 4;
-                    progress.processType = IssueProcessType.Download.ToString("G");
-                    progress.currentStatus = IssueStatus.ToDo.ToString("G");
+                    progress.processType = IssueProcessType.Process.ToString("G");
+                    progress.currentStatus = IssueStatus.C.ToString("G");
                     if ("1".Equals(result))//成功
                     {
-                        systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.Restart.ToString("G");
-                        systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Success.ToString("G");
-                        systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SUCCESS_MUST_AGREE.ToString("G");
+                        systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.R.ToString("G");
+                        systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
+                        systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_SUCCESS_MUST_RESTART.ToString("G");
                     }
                     else
                     {
-                        systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failure.ToString("G");
-                        systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G");
-                        systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G") : errMsg;
+                        systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                        systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G");
+                        systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G") : errMsg;
                     }
                 }
                 else if ("restart".Equals(runType, StringComparison.InvariantCultureIgnoreCase))//授權檔-重新啓動授權文件控管程式
@@ -846,18 +847,18 @@ namespace LANTAVO.Desktop.Components.IM
                     systemLog.typeId = 5;
                     if ("1".Equals(result))//成功
                     {
-                        progress.processType = IssueProcessType.Download.ToString("G");
-                        progress.currentStatus = IssueStatus.ToDo.ToString("G");
-                        systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.Confirm.ToString("G");
-                        systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Success.ToString("G");
-                        systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.RESTART_SUCCESS.ToString("G");
+                        progress.processType = IssueProcessType.Process.ToString("G");
+                        progress.currentStatus = IssueStatus.C.ToString("G");
+                        systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.A.ToString("G");
+                        systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
+                        systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.RESTART_SUCCESS_MUST_AGREE.ToString("G");
                     }
                     else
                     {
-                        progress.processType = IssueProcessType.Download.ToString("G");
-                        progress.currentStatus = IssueStatus.ToDo.ToString("G");
-                        systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.Restart.ToString("G");
-                        systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failure.ToString("G");
+                        progress.processType = IssueProcessType.Process.ToString("G");
+                        progress.currentStatus = IssueStatus.C.ToString("G");
+                        systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.R.ToString("G");
+                        systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
                         systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.RESTART_FAIL.ToString("G");
                         systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.RESTART_FAIL.ToString("G") : errMsg;
                     }
@@ -865,132 +866,132 @@ namespace LANTAVO.Desktop.Components.IM
                 else if ("agree".Equals(runType, StringComparison.InvariantCultureIgnoreCase))//授權-啓用
                 {
                     systemLog.typeId = 7;
-                    progress.processType = IssueProcessType.Operation.ToString("G");
-                    progress.currentStatus = IssueStatus.Done.ToString("G");
-                    systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Success.ToString("G");
+                    progress.processType = IssueProcessType.Process.ToString("G");
+                    progress.currentStatus = IssueStatus.Y.ToString("G");
+                    systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
                     systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SUCCESS.ToString("G");
                 }
             }
-            else if (IssueSelfUpdateSystemUpdateType.Authorization.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))//授權檔(序號)
+            else if (IssueSelfUpdateSystemUpdateType.SFT_AUTHINSTALL.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))//授權檔(序號)
             {
-                systemFile.updateType = IssueSelfUpdateSystemUpdateType.Authorization.ToString("G");
+                systemFile.updateType = IssueSelfUpdateSystemUpdateType.SFT_AUTHINSTALL.ToString("G");
                 if ("authinstall".Equals(runType, StringComparison.InvariantCultureIgnoreCase))//授權檔更新
                 {
                     systemLog.typeId = 4;
-                    progress.processType = IssueProcessType.Download.ToString("G");
-                    progress.currentStatus = IssueStatus.ToDo.ToString("G");
+                    progress.processType = IssueProcessType.Process.ToString("G");
+                    progress.currentStatus = IssueStatus.C.ToString("G");
                     if ("0".Equals(result))//成功
                     {
                         if (serialList != null)
                         {
                             if (serialList.Find(x => "N".Equals(x.status)) != null)
                             {
-                                systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failure.ToString("G");
-                                systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G");
+                                systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                                systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G");
                                 systemLog.operationResultDes = TryFindResource("Update_AuthFile_Fail") as string + "：" + CombineSerialInfo(serialList);
                             }
                             else
                             {
-                                systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.Confirm.ToString("G");
-                                systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Success.ToString("G");
-                                systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SUCCESS_MUST_CHECK.ToString("G");
+                                systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.A.ToString("G");
+                                systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
+                                systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_SUCCESS_MUST_AGREE.ToString("G");
                             }
                         }
                         else
                         {
-                            systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failure.ToString("G");
-                            systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G");
+                            systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                            systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G");
                         }
                     }
                     else
                     {
-                        systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failure.ToString("G");
-                        systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G");
-                        systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G") : errMsg;
+                        systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                        systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G");
+                        systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G") : errMsg;
                     }
                 }
                 else if ("agree".Equals(runType, StringComparison.InvariantCultureIgnoreCase))//授權-啓用
                 {
                     systemLog.typeId = 7;
-                    progress.processType = IssueProcessType.Operation.ToString("G");
-                    progress.currentStatus = IssueStatus.Done.ToString("G");
-                    systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Success.ToString("G");
+                    progress.processType = IssueProcessType.Process.ToString("G");
+                    progress.currentStatus = IssueStatus.Y.ToString("G");
+                    systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
                     systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SUCCESS.ToString("G");
                 }
             }
-            else if (IssueSelfUpdateSystemUpdateType.SFTAuthorization.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))//SFT授權檔
+            else if (IssueSelfUpdateSystemUpdateType.SFT_RE_AUTHINSTALL.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))//SFT授權檔
             {
-                systemFile.updateType = IssueSelfUpdateSystemUpdateType.SFTAuthorization.ToString("G");
+                systemFile.updateType = IssueSelfUpdateSystemUpdateType.SFT_RE_AUTHINSTALL.ToString("G");
                 if ("authinstall".Equals(runType, StringComparison.InvariantCultureIgnoreCase))//授權檔更新
                 {
                     systemLog.typeId = 4;
-                    progress.processType = IssueProcessType.Download.ToString("G");
-                    progress.currentStatus = IssueStatus.ToDo.ToString("G");
+                    progress.processType = IssueProcessType.Process.ToString("G");
+                    progress.currentStatus = IssueStatus.C.ToString("G");
                     if ("0".Equals(result))//成功
                     {
                         if (serialList != null)
                         {
                             if (serialList.Find(x => "N".Equals(x.status)) != null)
                             {
-                                systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failure.ToString("G");
-                                systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G");
+                                systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                                systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G");
                                 systemLog.operationResultDes = TryFindResource("Update_AuthFile_Fail") as string + "：" + CombineSerialInfo(serialList);
                             }
                             else
                             {
-                                systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.Confirm.ToString("G");
-                                systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Success.ToString("G");
-                                systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SUCCESS_MUST_CHECK.ToString("G");
+                                systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.A.ToString("G");
+                                systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
+                                systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_SUCCESS_MUST_AGREE.ToString("G");
                             }
                         }
                         else
                         {
-                            systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failure.ToString("G");
-                            systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G");
+                            systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                            systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G");
                         }
                     }
                     else
                     {
-                        systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failure.ToString("G");
-                        systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G");
-                        systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.FAIL.ToString("G") : errMsg;
+                        systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                        systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G");
+                        systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G") : errMsg;
                     }
                 }
                 else if ("apply".Equals(runType, StringComparison.InvariantCultureIgnoreCase))
                 {
                     systemLog.typeId = 11;
-                    progress.processType = IssueProcessType.Download.ToString("G");
-                    progress.currentStatus = IssueStatus.ToDo.ToString("G");
+                    progress.processType = IssueProcessType.Process.ToString("G");
+                    progress.currentStatus = IssueStatus.C.ToString("G");
                     if ("0".Equals(result))
                     {
-                        systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.Checking.ToString("G");
-                        systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Success.ToString("G");
-                        systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.CHECKING.ToString("G");
+                        systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.CHECKING.ToString("G");
+                        systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
+                        systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SFT_CHECKING.ToString("G");
                         if (serialList != null)
                         {
                             if (serialList.Find(x => "N".Equals(x.status)) != null)//添加序號信息失敗
                             {
-                                systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.ApplyFail.ToString("G");
-                                systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failure.ToString("G");
-                                systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL_AP_ADD_SERIAL.ToString("G");
-                                systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.FAIL_AP_ADD_SERIAL.ToString("G") : errMsg;
+                                systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.APPLY_FAIL.ToString("G");
+                                systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                                systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SFT_APPLY_FAIL.ToString("G");
+                                systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.SFT_APPLY_FAIL.ToString("G") : errMsg;
                             }
                         }
                     }
                     else
                     {
-                        systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.ApplyFail.ToString("G");
-                        systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failure.ToString("G");
-                        systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.FAIL_AP_ADD_SERIAL.ToString("G");
-                        systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.FAIL_AP_ADD_SERIAL.ToString("G") : errMsg;
+                        systemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.APPLY_FAIL.ToString("G");
+                        systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                        systemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SFT_APPLY_FAIL.ToString("G");
+                        systemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.SFT_APPLY_FAIL.ToString("G") : errMsg;
                     }                    
                 }
                 else if ("agree".Equals(runType, StringComparison.InvariantCultureIgnoreCase))//授權-啓用
                 {
                     systemLog.typeId = 7;
-                    progress.processType = IssueProcessType.Operation.ToString("G");
-                    progress.currentStatus = IssueStatus.Done.ToString("G");
-                    systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Success.ToString("G");
+                    progress.processType = IssueProcessType.Process.ToString("G");
+                    progress.currentStatus = IssueStatus.Y.ToString("G");
+                    systemFile.operationStatus = systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
                     systemFile.operationResultDes = systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SUCCESS.ToString("G");
                 }
             }
@@ -1010,7 +1011,7 @@ namespace LANTAVO.Desktop.Components.IM
                 sb.Append(TryFindResource("ProgressUpdateAuthFileTitle") as string);
                 sb.Append(TryFindResource("ProgressUpdateAuthFileResult") as string);
                 sb.Append(TryFindResource("ProgressFinish") as string);
-                if (IssueSelfUpdateSystemUpdateType.Service.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))
+                if (IssueSelfUpdateSystemUpdateType.AUTHINSTALL.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))
                 {
                     //完成重啟
                     sb.Append(TryFindResource("ProgressRestartFinish") as string);
@@ -1198,8 +1199,8 @@ namespace LANTAVO.Desktop.Components.IM
                                  {
                                      // 訊息顯示成功失敗，刷新
                                      StringBuilder sb = new StringBuilder();
-                                     if (IssueSelfUpdateSystemUpdateType.Authorization.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase)
-                                        || IssueSelfUpdateSystemUpdateType.SFTAuthorization.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))
+                                     if (IssueSelfUpdateSystemUpdateType.SFT_AUTHINSTALL.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase)
+                                        || IssueSelfUpdateSystemUpdateType.SFT_RE_AUTHINSTALL.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase))
                                      {
                                          sb.Append(TryFindResource("ResultReport") as string); //【處理結果報告】
                                          if ("APPLY".Equals(runType, StringComparison.InvariantCultureIgnoreCase))//授權申請
@@ -1378,8 +1379,8 @@ namespace LANTAVO.Desktop.Components.IM
                     resultHander = TryFindResource("Update_AuthFile_Fail") as string;
                     break;
                 case "SUCCESS":
-                    resultHander = IssueSelfUpdateSystemUpdateType.Authorization.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase)
-                                   || IssueSelfUpdateSystemUpdateType.SFTAuthorization.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase)
+                    resultHander = IssueSelfUpdateSystemUpdateType.SFT_AUTHINSTALL.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase)
+                                   || IssueSelfUpdateSystemUpdateType.SFT_RE_AUTHINSTALL.ToString("G").Equals(updateType, StringComparison.InvariantCultureIgnoreCase)
                                       ? TryFindResource("Update_Agree_Success02") as string
                                       : TryFindResource("Update_Agree_Success") as string;
                     break;

@@ -85,28 +85,28 @@ namespace LANTAVO.Desktop.Components.IM
             BitmapImage logo = null;
             switch (IssueInfo.State)
             {
-                case IssueStatus.Register:
+                case IssueStatus.I:
                     logo = IssueUtils.EmbeddedResourceToBitmapImage("SCP.Desktop.Components.IM.Resources.incomplete.png");
                     break;
-                case IssueStatus.Submitted:
+                case IssueStatus.C:
                     logo = IssueUtils.EmbeddedResourceToBitmapImage("SCP.Desktop.Components.IM.Resources.submited.png");
                     break;
-                case IssueStatus.Distribution:
+                case IssueStatus.T:
                     logo = IssueUtils.EmbeddedResourceToBitmapImage("SCP.Desktop.Components.IM.Resources.confirming.png");
                     break;
-                case IssueStatus.Processing:
+                case IssueStatus.N:
                     logo = IssueUtils.EmbeddedResourceToBitmapImage("SCP.Desktop.Components.IM.Resources.processing.png");
                     break;
-                case IssueStatus.Complete:
+                case IssueStatus.Y:
                     logo = IssueUtils.EmbeddedResourceToBitmapImage("SCP.Desktop.Components.IM.Resources.closed.png");
                     break;
-                case IssueStatus.Reject:
+                case IssueStatus.D:
                     logo = IssueUtils.EmbeddedResourceToBitmapImage("SCP.Desktop.Components.IM.Resources.returned.png");
                     break;
-                case IssueStatus.Review:
+                case IssueStatus.P:
                     logo = IssueUtils.EmbeddedResourceToBitmapImage("SCP.Desktop.Components.IM.Resources.evaluated.png");
                     break;
-                case IssueStatus.Supersede:
+                case IssueStatus.V:
                     logo = IssueUtils.EmbeddedResourceToBitmapImage("SCP.Desktop.Components.IM.Resources.superseded.png");
                     break;
             }
@@ -114,7 +114,7 @@ namespace LANTAVO.Desktop.Components.IM
         
             // Age colouring applies only to Submitted and Processing tickets; other states keep
             // the default date background.
-            if (IssueInfo.State == IssueStatus.Processing|| IssueInfo.State == IssueStatus.Submitted)
+            if (IssueInfo.State == IssueStatus.N|| IssueInfo.State == IssueStatus.C)
             {
                 SetColor();
             }

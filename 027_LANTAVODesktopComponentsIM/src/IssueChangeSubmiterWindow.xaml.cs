@@ -108,7 +108,7 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             error = this.TryFindResource("ConnectError") as string;
                         }
-                        LantavoMessageBox.Show(error, MessageBoxImage.Error);
+                        ScpMessageBox.Show(error, MessageBoxImage.Error);
                     }));
                 }))
                 .Execute();
@@ -118,9 +118,9 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // Finished tickets are refused before anything else is checked, so no selection or
             // reason is asked for them.
-            if (this.issueInfo.State == IssueStatus.Finished)
+            if (this.issueInfo.State == IssueStatus.Y)
             {
-                LantavoMessageBox.Show((TryFindResource("ChangeSubmiterError1") as string), MessageBoxImage.Error);
+                ScpMessageBox.Show((TryFindResource("ChangeSubmiterError1") as string), MessageBoxImage.Error);
                 return;
             }
             // SelectedValue is the userId because of SelectedValuePath in InitData. A null value
@@ -129,13 +129,13 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 if (submiterComboBox.SelectedValue.ToString() == issueInfo.UserId)
                 {
-                    LantavoMessageBox.Show((TryFindResource("ChangeSubmiterError4") as string), MessageBoxImage.Error);
+                    ScpMessageBox.Show((TryFindResource("ChangeSubmiterError4") as string), MessageBoxImage.Error);
                     return;
                 }
             }
             else
             {
-                LantavoMessageBox.Show((TryFindResource("ChangeSubmiterError5") as string), MessageBoxImage.Error);
+                ScpMessageBox.Show((TryFindResource("ChangeSubmiterError5") as string), MessageBoxImage.Error);
                 return;
             }
 
@@ -153,7 +153,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
             if (string.IsNullOrEmpty(content))
             {
-                LantavoMessageBox.Show((TryFindResource("ChangeSubmiterError3") as string), MessageBoxImage.Error);
+                ScpMessageBox.Show((TryFindResource("ChangeSubmiterError3") as string), MessageBoxImage.Error);
                 return;
             }
 
@@ -195,12 +195,12 @@ namespace LANTAVO.Desktop.Components.IM
                 // the user can try again.
                 if (response.Status == "200")
                 {
-                    LantavoMessageBox.Show(this, TryFindResource("ChangeSubmiterSuccess") as string, MessageBoxImage.Information);
+                    ScpMessageBox.Show(this, TryFindResource("ChangeSubmiterSuccess") as string, MessageBoxImage.Information);
                     this.Close();
                 }
                 else
                 {
-                    LantavoMessageBox.Show(this, TryFindResource("ChangeSubmiterFail") as string, MessageBoxImage.Error);
+                    ScpMessageBox.Show(this, TryFindResource("ChangeSubmiterFail") as string, MessageBoxImage.Error);
                     LogHelper.ExceptionLog(LOG_NAME, (TryFindResource("ChangeSubmiterFail") as string), new Exception(response.ErrMsg));
                 }
             }));
@@ -218,7 +218,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
             this.Dispatcher.Invoke(new Action(() =>
             {
-                LantavoMessageBox.Show((this.TryFindResource("ChangeSubmiterFail") as string) + ":" + errorMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show((this.TryFindResource("ChangeSubmiterFail") as string) + ":" + errorMsg, MessageBoxImage.Error);
             }));
         }
         #endregion

@@ -143,6 +143,11 @@ namespace LANTAVO.Desktop.Components.IM
         /// </summary>
         public void rbtRelatedIssueCheck()
         {
+            if (!tbDescription.IsReadOnly && IssueInfo != null)
+            {
+                // Keeps the new-case text for when the user switches back.
+                IssueInfo.issueDescription = tbDescription.Text;
+            }
             dpRelateIssue.Visibility = Visibility.Visible;
             grIssueInfo.Visibility = Visibility.Collapsed;
             tbDescription.IsReadOnly = true;

@@ -285,7 +285,7 @@ namespace LANTAVO.Desktop.Components.IM
             // The progress processor is the userId passed to the constructor, while the log's
             // operationUserId comes from the current session.
             _issueProgress.processor = userId;
-            _issueProgress.replyType = IssueReplyType.Reply.ToString("G");
+            _issueProgress.replyType = IssueReplyType.A.ToString("G");
             _issueProgress.syncStatus = "P";
             _issueProgress.description = this.ProgressDescription(runType, crmId, issueId, isusfId, token, userId, _systemLog.operationTime, content);
 
@@ -294,12 +294,12 @@ namespace LANTAVO.Desktop.Components.IM
             // "updateservice".
             if ("updateservice".Equals(runType, StringComparison.InvariantCultureIgnoreCase))
             {
-                _systemFile.updateType = IssueSelfUpdateSystemUpdateType.SigleFileUpdate.ToString("G");
+                _systemFile.updateType = IssueSelfUpdateSystemUpdateType.UPDATESERVICE.ToString("G");
                 _systemLog.typeId = 2;
-                _issueProgress.processType = IssueProcessType.Invalidate.ToString("G");
-                _issueProgress.currentStatus = IssueStatus.FillInProgress.ToString("G");
-                _systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.InvalidInProgress.ToString("G");
-                _systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.Invalid.ToString("G");
+                _issueProgress.processType = IssueProcessType.Process.ToString("G");
+                _issueProgress.currentStatus = IssueStatus.N.ToString("G");
+                _systemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.I.ToString("G");
+                _systemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.INVALID.ToString("G");
             }
 
             _info.issueSelfUpdateSystemFile = _systemFile;
@@ -509,8 +509,8 @@ namespace LANTAVO.Desktop.Components.IM
                 //当粘贴后总数大于最大长度 的处理实现
                 e.CancelCommand();
 
-                // The text is cut to restMax, and includeTail: false drops the tail.
-                var newContent = TextLengthHelper.CutOffByBig5(content, restMax, includeTail: false);
+                // The text is cut to restMax, keeping its head.
+                var newContent = TextLengthHelper.CutOffByBig5(content, restMax, false);
 
                 // Unhooked so the re-issued paste below is not intercepted and cut again by this
                 // handler.

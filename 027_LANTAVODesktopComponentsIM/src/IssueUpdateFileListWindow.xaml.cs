@@ -33,8 +33,8 @@ namespace LANTAVO.Desktop.Components.IM
         /// title.
         /// </summary>
         private const string LOG_NAME = "IssueUpdateFileListWindow";
-        private const string SHELL_EXE = "SCP.Desktop.Shell.exe";
-        private const string ISSUE_VIEWER_EXE = "SCP.Desktop.Client.IssueView.exe";
+        private const string SHELL_EXE = "LANTAVO.Desktop.Shell.exe";
+        private const string ISSUE_VIEWER_EXE = "LANTAVO.Desktop.Client.IssueView.exe";
         private const string INTEGRATE_FOLDER_NAME = "integrate";
         private const string SERVICECLOUDADAPTER_EXE = "ServiceCloudAdapter.exe";
         private IssueInfo _issueInfo = null;
@@ -111,7 +111,7 @@ namespace LANTAVO.Desktop.Components.IM
                 List<IssueSelfUpdateSystemFile> systemFileList = response.response;
 
                 //只显示升级文件
-                systemFileList = systemFileList.FindAll(x=> IssueSelfUpdateSystemUpdateType.FILE.ToString("G").Equals(x.updateType,StringComparison.InvariantCultureIgnoreCase));
+                systemFileList = systemFileList.FindAll(x=> IssueSelfUpdateSystemUpdateType.UPDATESERVICE.ToString("G").Equals(x.updateType,StringComparison.InvariantCultureIgnoreCase));
 
                 // Every row gets the window's issue status so the void button's converter can hide
                 // it on FINISH issues.
@@ -337,7 +337,7 @@ namespace LANTAVO.Desktop.Components.IM
                 {
                     LogHelper.ExceptionLog(LOG_NAME, "OpenServiceCloudAdapter error. isusfid is not long type", isusfId);
                 }
-                IssueSelfUpdateSystemLog isuLog = SetSelfUpdateSystemLog(_issue.crmId, _issue.issueId, (int)UpdateDetailType.START, _userId, user.UserNickName, IssueSelfUpdateSystemUpdateOperationResultDes.OPEN_SERVICECLOUDADAPTER_INFORMATION_DES.ToString("G"), user.DeviceId, IssueSelfUpdateSystemOperationStatus.FAIL.ToString("G"), isusfIdLong);
+                IssueSelfUpdateSystemLog isuLog = SetSelfUpdateSystemLog(_issue.crmId, _issue.issueId, (int)UpdateDetailType.START, _userId, user.UserNickName, IssueSelfUpdateSystemUpdateOperationResultDes.OPEN_EXE_FAIL.ToString("G"), user.DeviceId, IssueSelfUpdateSystemOperationStatus.F.ToString("G"), isusfIdLong);
                 // The failure log uses the session's user id and token, not the ones this window
                 // was opened with.
                 sca.SaveLog(isuLog, _issue.issueId.ToString(), pcUserId, user.AccessToken);
@@ -432,7 +432,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // The value must name an IssueStatus member exactly. Enum.Parse is case-sensitive, and
             // null or an unknown name throws. Only FINISH hides the element.
-            return (IssueStatus)Enum.Parse(typeof(IssueStatus), (string)value) == IssueStatus.FINISH ? Visibility.Collapsed : Visibility.Visible;
+            return (IssueStatus)Enum.Parse(typeof(IssueStatus), (string)value) == IssueStatus.Y ? Visibility.Collapsed : Visibility.Visible;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -59,7 +59,7 @@ namespace LANTAVO.Desktop.Components.IM
 
         private static string GetDescription(Enum value)
         {
-            string[] texts = Utils.GetEnumDescription(value).Split(new[] { "||" }, StringSplitOptions.None);
+            string[] texts = LANTAVO.Common.Utils.GetEnumDescription(value).Split(new[] { "||" }, StringSplitOptions.None);
             string language = ChatConst.CurrentUser == null ? null : ChatConst.CurrentUser.Language;
             int index = Array.IndexOf(LANGUAGES, language);
             return index >= 0 && index < texts.Length ? texts[index] : texts[0];

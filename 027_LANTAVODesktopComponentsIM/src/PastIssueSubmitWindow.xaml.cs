@@ -227,7 +227,7 @@ namespace LANTAVO.Desktop.Components.IM
             if (isExclusive)
             {
                 this.Title = this.TryFindResource("PastIssueExclusiveTitle") as string;
-                this.CIconImage = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/exclusiveService.png", UriKind.RelativeOrAbsolute));
+                this.Icon = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.IM;component/Resources/exclusiveService.png", UriKind.RelativeOrAbsolute));
             }
         }
 
@@ -409,7 +409,7 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             msgContent = this.TryFindResource("GetRecentRecordConnectError") as string;
                         }
-                        LantavoMessageBox.Show(msgContent, MessageBoxImage.Error);
+                        ScpMessageBox.Show(msgContent, MessageBoxImage.Error);
                     }));
                 })
                 .SetFinallyHandler(() =>
@@ -541,7 +541,7 @@ namespace LANTAVO.Desktop.Components.IM
             string toUserId = record.ToUserId;
             if (string.IsNullOrEmpty(toUserId))
             {
-                LantavoMessageBox.Show(this.TryFindResource("DataError") as string, MessageBoxImage.Error);
+                ScpMessageBox.Show(this.TryFindResource("DataError") as string, MessageBoxImage.Error);
                 return;
             }
 
@@ -681,8 +681,8 @@ namespace LANTAVO.Desktop.Components.IM
             string userId = record.ToUserId;
 
             // 如果点击取消
-            if (LantavoMessageBox.Show(this.TryFindResource("CloseChatWarning") as string,
-               this.TryFindResource("wraning") as string, LantavoMessageButtonType.OKCancel, MessageBoxImage.Information, null, true) != MessageBoxResult.OK)
+            if (ScpMessageBox.Show(this.TryFindResource("CloseChatWarning") as string,
+               this.TryFindResource("wraning") as string, ScpMessageButtonType.OKCancel, MessageBoxImage.Information, null, true) != MessageBoxResult.OK)
             {
                 return;
             }

@@ -11,7 +11,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // The value must be a string naming an IssueStatus member exactly. An unknown name
             // makes Enum.Parse throw.
-            return RelateIssueUtils.GetEnumDescription((IssueStatus)Enum.Parse(typeof(IssueStatus), (string)value));
+            return IssueUtils.GetIssueStatus((IssueStatus)Enum.Parse(typeof(IssueStatus), (string)value));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -42,19 +42,19 @@ namespace LANTAVO.Desktop.Components.IM
             // The content is the sender's display name followed by the localized text.
             // DisplayMessageCode carries the same resource key.
             msg.Content = fromUserDisplayName + Application.Current.TryFindResource(displayMessageCode);
-            msg.SourceType = SourceType.User;
+            msg.SourceType = SourceType.LANTAVO;
             msg.ToUserName = userChatRecord.ReceiverInfo.Name;
             msg.FromUserName = fromUserDisplayName;
-            // In this mode a NobodyRemoteResponse is sent, carrying the code entered in the
+            // In this mode a NoBody request is sent, carrying the code entered in the
             // RemoteCode window.
             if (isNobody)
             {
-                msg.RemoteCommand = RemoteCommand.NobodyRemoteResponse;
+                msg.RemoteCommand = RemoteCommand.NoBody;
                 msg.RemoteCode = userChatRecord.RemoteCode;
             }
             else
             {
-                msg.RemoteCommand = RemoteCommand.Request;
+                msg.RemoteCommand = RemoteCommand.ControlRequest;
             }
 
             // Each call creates a new session id. Format "N" gives 32 hex digits with no hyphens.

@@ -145,7 +145,7 @@ namespace LANTAVO.Desktop.Components.IM
                             //创建指定目录失败
                             ScpMessageBox.Show(TryFindResource("RemoteServerContent8") as string, MessageBoxImage.Asterisk);
                             result = "Create directory path is fail.";
-                            saveLog(content, result, OperateType.RemoteServer.ToString());
+                            saveLog(content, result, OperateType.RemoteServerSplashtop.ToString());
                             return;
                         }
                         if (downloadFile(fileUrl, executingDir, out fileNamePath))
@@ -156,7 +156,7 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             ScpMessageBox.Show(TryFindResource("RemoteServerContent8") as string, MessageBoxImage.Asterisk);
                             result = "Download file is fail.";
-                            saveLog(content, result, OperateType.RemoteServer.ToString());
+                            saveLog(content, result, OperateType.RemoteServerSplashtop.ToString());
                             return;
                         }
                     }
@@ -174,7 +174,7 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             ScpMessageBox.Show(TryFindResource("RemoteServerContent8") as string, MessageBoxImage.Asterisk);
                             result = "Download file is fail.";
-                            saveLog(content, result, OperateType.RemoteServer.ToString());
+                            saveLog(content, result, OperateType.RemoteServerSplashtop.ToString());
                             return;
                         }
                     }
@@ -193,18 +193,18 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             ScpMessageBox.Show(TryFindResource("RemoteServerContent9") as string, MessageBoxImage.Asterisk);
                             result = "Open file is fail.";
-                            saveLog(content, result, OperateType.RemoteServer.ToString());
+                            saveLog(content, result, OperateType.RemoteServerSplashtop.ToString());
                             return;
                         }
                         result = "Open file is success.";
-                        saveLog(content, result, OperateType.RemoteServer.ToString());
+                        saveLog(content, result, OperateType.RemoteServerSplashtop.ToString());
                         return;
                     }
                     else
                     {
                         ScpMessageBox.Show(TryFindResource("RemoteServerContent8") as string, MessageBoxImage.Asterisk);
                         result = "Open file is fail.";
-                        saveLog(content, result, OperateType.RemoteServer.ToString());
+                        saveLog(content, result, OperateType.RemoteServerSplashtop.ToString());
                         return;
                     }
                 }
@@ -212,7 +212,7 @@ namespace LANTAVO.Desktop.Components.IM
             else
             {
                 ScpMessageBox.Show(TryFindResource("RemoteServerContent10") as string, MessageBoxImage.Asterisk);
-                saveLog("", "Not click from SCP.", OperateType.RemoteServer.ToString());
+                saveLog("", "Not click from SCP.", OperateType.RemoteServerSplashtop.ToString());
                 return;
             }
 
@@ -246,14 +246,14 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         ScpMessageBox.Show(TryFindResource("RemoteServerContent8") as string, MessageBoxImage.Asterisk);
                         result = "Directory path is not exist." + exefolder;
-                        saveLog(content, result, OperateType.RemoteServerNoBody.ToString());
+                        saveLog(content, result, OperateType.RemoteServerSplashtopUnattended.ToString());
                         return;
                     }
                     if (!File.Exists(executingDir))
                     {
                         ScpMessageBox.Show(TryFindResource("RemoteServerContent8") as string, MessageBoxImage.Asterisk);
                         result = "File is not exist." + executingDir;
-                        saveLog(content, result, OperateType.RemoteServerNoBody.ToString());
+                        saveLog(content, result, OperateType.RemoteServerSplashtopUnattended.ToString());
                         return;
                     }
                     isDownloadSuccess = true;
@@ -273,18 +273,18 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             ScpMessageBox.Show(TryFindResource("RemoteServerContent9") as string, MessageBoxImage.Asterisk);
                             result = "Open file is fail.";
-                            saveLog(content, result, OperateType.RemoteServerNoBody.ToString());
+                            saveLog(content, result, OperateType.RemoteServerSplashtopUnattended.ToString());
                             return;
                         }
                         result = "Open file is success." + executingDir;
-                        saveLog(content, result, OperateType.RemoteServerNoBody.ToString());
+                        saveLog(content, result, OperateType.RemoteServerSplashtopUnattended.ToString());
                         return;
                     }
                     else
                     {
                         ScpMessageBox.Show(TryFindResource("RemoteServerContent8") as string, MessageBoxImage.Asterisk);
                         result = "Open file is fail." + executingDir;
-                        saveLog(content, result, OperateType.RemoteServerNoBody.ToString());
+                        saveLog(content, result, OperateType.RemoteServerSplashtopUnattended.ToString());
                         return;
                     }
                 }
@@ -292,7 +292,7 @@ namespace LANTAVO.Desktop.Components.IM
             else
             {
                 ScpMessageBox.Show(TryFindResource("RemoteServerContent10") as string, MessageBoxImage.Asterisk);
-                saveLog("", "Not click from SCP.", OperateType.RemoteServerNoBody.ToString());
+                saveLog("", "Not click from SCP.", OperateType.RemoteServerSplashtopUnattended.ToString());
                 return;
             }
 
@@ -332,14 +332,14 @@ namespace LANTAVO.Desktop.Components.IM
             if (ret.HasValue && ret.Value)
             {
                 result = "Agree";
-                saveLog(content, result, OperateType.RemoteServerNoBody.ToString());
+                saveLog(content, result, OperateType.RemoteServerSplashtopUnattended.ToString());
                 getConnectNobodyExe();
                 return;
             }
             else
             {
                 result = "Cancel";
-                saveLog(content, result, OperateType.RemoteServerNoBody.ToString());
+                saveLog(content, result, OperateType.RemoteServerSplashtopUnattended.ToString());
                 return;
             }
         }

@@ -160,7 +160,7 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             ScpMessageBox.Show(this.TryFindResource("RemoteServerCNContent8") as String, MessageBoxImage.Asterisk);
                             logResult = "Create directory path is fail.";
-                            saveLog(logContent, logResult, OperateType.Remote.ToString());
+                            saveLog(logContent, logResult, OperateType.RemoteServerSplashtop.ToString());
                             return;
                         }
                         if (downloadFile(downloadUrl, filePath, out resultfilePath))
@@ -171,7 +171,7 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             ScpMessageBox.Show(this.TryFindResource("RemoteServerCNContent8") as String, MessageBoxImage.Asterisk);
                             logResult = "Download file is fail.";
-                            saveLog(logContent, logResult, OperateType.Remote.ToString());
+                            saveLog(logContent, logResult, OperateType.RemoteServerSplashtop.ToString());
                             return;
                         }
                     }
@@ -185,7 +185,7 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             ScpMessageBox.Show(this.TryFindResource("RemoteServerCNContent8") as String, MessageBoxImage.Asterisk);
                             logResult = "Download file is fail.";
-                            saveLog(logContent, logResult, OperateType.Remote.ToString());
+                            saveLog(logContent, logResult, OperateType.RemoteServerSplashtop.ToString());
                             return;
                         }
                     }
@@ -206,17 +206,17 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             ScpMessageBox.Show(this.TryFindResource("RemoteServerCNContent9") as String, MessageBoxImage.Asterisk);
                             logResult = "Open file is fail.";
-                            saveLog(logContent, logResult, OperateType.Remote.ToString());
+                            saveLog(logContent, logResult, OperateType.RemoteServerSplashtop.ToString());
                             return;
                         }
                         logResult = "Open file is success.";
-                        saveLog(logContent, logResult, OperateType.Remote.ToString());
+                        saveLog(logContent, logResult, OperateType.RemoteServerSplashtop.ToString());
                     }
                     else
                     {
                         ScpMessageBox.Show(this.TryFindResource("RemoteServerCNContent8") as String, MessageBoxImage.Asterisk);
                         logResult = "Open file is fail.";
-                        saveLog(logContent, logResult, OperateType.Remote.ToString());
+                        saveLog(logContent, logResult, OperateType.RemoteServerSplashtop.ToString());
                         return;
                     }
                 }
@@ -224,7 +224,7 @@ namespace LANTAVO.Desktop.Components.IM
             else
             {
                 ScpMessageBox.Show(this.TryFindResource("RemoteServerCNContent10") as String, MessageBoxImage.Asterisk);
-                saveLog("", "Not click from SCP.", OperateType.Remote.ToString());
+                saveLog("", "Not click from SCP.", OperateType.RemoteServerSplashtop.ToString());
                 return;
             }
         }
@@ -262,14 +262,14 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         ScpMessageBox.Show(this.TryFindResource("RemoteServerCNContent8") as String, MessageBoxImage.Asterisk);
                         logResult = "Directory path is not exist." + filePathNoName;
-                        saveLog(logContent, logResult, OperateType.NobodyRemote.ToString());
+                        saveLog(logContent, logResult, OperateType.RemoteServerSplashtopUnattended.ToString());
                         return;
                     }
                     if (!System.IO.File.Exists(filePath))
                     {
                         ScpMessageBox.Show(this.TryFindResource("RemoteServerCNContent8") as String, MessageBoxImage.Asterisk);
                         logResult = "File is not exist." + filePath;
-                        saveLog(logContent, logResult, OperateType.NobodyRemote.ToString());
+                        saveLog(logContent, logResult, OperateType.RemoteServerSplashtopUnattended.ToString());
                         return;
                     }
                     isFindFile = true;
@@ -286,17 +286,17 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             ScpMessageBox.Show(this.TryFindResource("RemoteServerCNContent9") as String, MessageBoxImage.Asterisk);
                             logResult = "Open file is fail.";
-                            saveLog(logContent, logResult, OperateType.NobodyRemote.ToString());
+                            saveLog(logContent, logResult, OperateType.RemoteServerSplashtopUnattended.ToString());
                             return;
                         }
                         logResult = "Open file is success." + filePath;
-                        saveLog(logContent, logResult, OperateType.NobodyRemote.ToString());
+                        saveLog(logContent, logResult, OperateType.RemoteServerSplashtopUnattended.ToString());
                     }
                     else
                     {
                         ScpMessageBox.Show(this.TryFindResource("RemoteServerCNContent8") as String, MessageBoxImage.Asterisk);
                         logResult = "Open file is fail." + filePath;
-                        saveLog(logContent, logResult, OperateType.NobodyRemote.ToString());
+                        saveLog(logContent, logResult, OperateType.RemoteServerSplashtopUnattended.ToString());
                         return;
                     }
                 }
@@ -304,7 +304,7 @@ namespace LANTAVO.Desktop.Components.IM
             else
             {
                 ScpMessageBox.Show(this.TryFindResource("RemoteServerCNContent10") as String, MessageBoxImage.Asterisk);
-                saveLog("", "Not click from SCP.", OperateType.NobodyRemote.ToString());
+                saveLog("", "Not click from SCP.", OperateType.RemoteServerSplashtopUnattended.ToString());
                 return;
             }
         }
@@ -356,13 +356,13 @@ namespace LANTAVO.Desktop.Components.IM
             if (result.GetValueOrDefault() == true && result.HasValue)
             {
                 logResult = "Agree";
-                saveLog(logContent, logResult, OperateType.NobodyRemote.ToString());
+                saveLog(logContent, logResult, OperateType.RemoteServerSplashtopUnattended.ToString());
                 getConnectNobodyExe();
             }
             else
             {
                 logResult = "Cancel";
-                saveLog(logContent, logResult, OperateType.NobodyRemote.ToString());
+                saveLog(logContent, logResult, OperateType.RemoteServerSplashtopUnattended.ToString());
             }
         }
 

@@ -126,7 +126,7 @@ namespace LANTAVO.Desktop.Components.IM
         private void InitData()
         {
             //根据当期问题状态判断是否显示关闭
-            if (IssueInfo.State == IssueStatus.PROCESSING)
+            if (IssueInfo.State == IssueStatus.N)
             {
                 // The Close button is offered only while the issue is PROCESSING. Otherwise Reply
                 // moves left into its place.
@@ -205,7 +205,7 @@ namespace LANTAVO.Desktop.Components.IM
             // This is the first of two chained requests. It checks whether this product and
             // service region use difficulty values. The finally handler decides whether the second
             // request, GetProductCoefficientInfo, runs.
-            IAsyncRequestConfiguration<ResBase> queryIssueSummaryService =
+            AsyncRequestExecuter<ResBase> queryIssueSummaryService =
                 new AsyncRequestExecuter<ResBase>().ConfigureRequest(issueService.GetCoefficientSettingProduct(sericeRegion, productCode, sid.ToString(), eid.ToString(), ChatConst.CurrentUser.Token))
                 .UseResponseHander(res =>
                 {
@@ -286,7 +286,7 @@ namespace LANTAVO.Desktop.Components.IM
 
             IIssueService issueService = new IssueService();
 
-            IAsyncRequestConfiguration<ResBase> queryIssueSummaryService =
+            AsyncRequestExecuter<ResBase> queryIssueSummaryService =
                 new AsyncRequestExecuter<ResBase>().ConfigureRequest(issueService.GetProductCoefficientInfo(sericeRegion, productCode, language, sid.ToString(), eid.ToString(), ChatConst.CurrentUser.Token))
                 .UseResponseHander(res =>
                 {
@@ -387,7 +387,7 @@ namespace LANTAVO.Desktop.Components.IM
 
             IIssueService issueService = new IssueService();
             Spinner spinner = new Spinner() { Owner = this };
-            IAsyncRequestConfiguration<IssueResponse<List<IssueClassificationData>>> getIssueClassificationService =
+            AsyncRequestExecuter<IssueResponse<List<IssueClassificationData>>> getIssueClassificationService =
                 new AsyncRequestExecuter<IssueResponse<List<IssueClassificationData>>>()
                 .UseSpinner(spinner)
                 .ConfigureRequest(issueService.GetIssueClassification(IssueInfo.ProductCode,ChatConst.CurrentUser.AccessToken))
@@ -468,7 +468,7 @@ namespace LANTAVO.Desktop.Components.IM
 
             IIssueService issueService = new IssueService();
             Spinner spinner = new Spinner() { Owner = this };
-            IAsyncRequestConfiguration<IssueResponse<List<ErpSystemCodeData>>> getIssueClassificationService =
+            AsyncRequestExecuter<IssueResponse<List<ErpSystemCodeData>>> getIssueClassificationService =
                 new AsyncRequestExecuter<IssueResponse<List<ErpSystemCodeData>>>()
                 .UseSpinner(spinner)
                 .ConfigureRequest(issueService.GetErpSystemCode(IssueInfo.ProductCode,ChatConst.CurrentUser.AccessToken,IssueInfo.ServiceRegion))
@@ -564,7 +564,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
 
             IIssueService issueService = new IssueService();
-            IAsyncRequestConfiguration<IssueResponse<List<ErpProgramData>>> getIssueClassificationService =
+            AsyncRequestExecuter<IssueResponse<List<ErpProgramData>>> getIssueClassificationService =
                 new AsyncRequestExecuter<IssueResponse<List<ErpProgramData>>>()
                 .ConfigureRequest(issueService.GetErpProgram(productCode, systemCode, ChatConst.CurrentUser.AccessToken))
                 .UseResponseHander(res =>
@@ -633,7 +633,7 @@ namespace LANTAVO.Desktop.Components.IM
         /// <param name="e"></param>
         private void confirm_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (!CheckSetData(IssueProcessType.CW))
+            if (!CheckSetData(IssueProcessType.Process))
             {
                 return;
             }
@@ -651,7 +651,7 @@ namespace LANTAVO.Desktop.Components.IM
             processButton = "reply";
             IIssueService issueService = new IssueService();
             Spinner spinner = new Spinner() { Owner = this };
-            IAsyncRequestConfiguration<SimpleResponse> updateIssueProgressService =
+            AsyncRequestExecuter<SimpleResponse> updateIssueProgressService =
                 new AsyncRequestExecuter<SimpleResponse>()
                 .UseSpinner(spinner)
                .ConfigureRequest(issueService.UpdateIssueProgress(infoTemp, ChatConst.CurrentUser.AccessToken))
@@ -744,11 +744,11 @@ namespace LANTAVO.Desktop.Components.IM
             IssueProgress.workno = ChatConst.StaffUserInfo.WorkNo;
 
             //关闭的标识
-            if (!IssueProcessType.GB.ToString().Equals(IssueProgress.processType))
+            if (!IssueProcessType.Close.ToString().Equals(IssueProgress.processType))
             {
-                IssueProgress.processType = IssueProcessType.CW.ToString();
+                IssueProgress.processType = IssueProcessType.Process.ToString();
             }
-            IssueProgress.replyType = IssueReplyType.RECALL.ToString();
+            IssueProgress.replyType = IssueReplyType.A.ToString();
             IssueProgress.processTime = EsCloudDateTimeService.Instence().Now.ToString("yyyy-MM-dd HH:mm:ss");
 
             //设置问题明细
@@ -764,7 +764,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 // For a close, the ERP system code is required only on the CN site. A reply, or a
                 // close elsewhere, sends an empty string.
-                if (type == IssueProcessType.GB)
+                if (type == IssueProcessType.Close)
                 {
                     if (ChatConst.CurrentUser.IsCNArea)
                     {
@@ -788,7 +788,7 @@ namespace LANTAVO.Desktop.Components.IM
             else
             {
                 // For a close, a category is always required.
-                if (type == IssueProcessType.GB)
+                if (type == IssueProcessType.Close)
                 {
                     ScpMessageBox.Show(TryFindResource("IssueClassificationIsEmpty") as String, MessageBoxImage.Error);
                     return false;
@@ -806,7 +806,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 // The program code follows the same rule as the system code: required only for a
                 // CN close.
-                if (type == IssueProcessType.GB)
+                if (type == IssueProcessType.Close)
                 {
                     if (ChatConst.CurrentUser.IsCNArea)
                     {
@@ -830,7 +830,7 @@ namespace LANTAVO.Desktop.Components.IM
                 //问题来源为空不允许保存
                 if (systemCodeComboBox.SelectedValue == null)
                 {
-                    if (type == IssueProcessType.GB)
+                    if (type == IssueProcessType.Close)
                     {
                         ScpMessageBox.Show(TryFindResource("ErpSystemCodeIsEmpty") as String, MessageBoxImage.Error);
                         return false;
@@ -843,7 +843,7 @@ namespace LANTAVO.Desktop.Components.IM
                     ErpSystemCodeData erpData = GetFilterErpSystemCodeSelection().Find(x => x.ErpSystemCode == systemCodeComboBox.SelectedValue.ToString());
                     if (erpData == null || erpData.level == null || erpData.level == "" || !int.TryParse(erpData.level,out int erpDataLevel))
                     {
-                        if (type == IssueProcessType.GB)
+                        if (type == IssueProcessType.Close)
                         {
                             ScpMessageBox.Show(TryFindResource("coefficientError01") as String, MessageBoxImage.Error);
                             return false;
@@ -857,7 +857,7 @@ namespace LANTAVO.Desktop.Components.IM
                 //困难值级别为空不允许进行保存.
                 if (coefficientComboBox.SelectedValue == null)
                 {
-                    if (type == IssueProcessType.GB)
+                    if (type == IssueProcessType.Close)
                     {
                         ScpMessageBox.Show(TryFindResource("coefficientRequire") as String, MessageBoxImage.Error);
                         return false;
@@ -870,7 +870,7 @@ namespace LANTAVO.Desktop.Components.IM
                         ProductCoefficientInfo proCoefficient = _productCoefficientInfoList.Find(x => x.id == coefficientSelect);
                         if(proCoefficient == null || proCoefficient.level == null)
                         {
-                            if (type == IssueProcessType.GB)
+                            if (type == IssueProcessType.Close)
                             {
                                 ScpMessageBox.Show(TryFindResource("coefficientError02") as String, MessageBoxImage.Error);
                                 return false;
@@ -891,7 +891,7 @@ namespace LANTAVO.Desktop.Components.IM
                                 }
                             }
                         }
-                    }else if (type == IssueProcessType.GB)
+                    }else if (type == IssueProcessType.Close)
                     {
                         ScpMessageBox.Show(TryFindResource("coefficientRequire") as String, MessageBoxImage.Error);
                         return false;
@@ -914,13 +914,13 @@ namespace LANTAVO.Desktop.Components.IM
                                 TryFindResource("ClosingCase") as String, ScpMessageButtonType.OKCancel, MessageBoxImage.Question, null, true) == MessageBoxResult.OK)
             {
                 //保存操作
-                if (!CheckSetData(IssueProcessType.GB))
+                if (!CheckSetData(IssueProcessType.Close))
                 {
                     return;
                 }
 
                 // The local issue is marked closed here, before the server has answered.
-                IssueInfo.State = IssueStatus.CLOSED;
+                IssueInfo.State = IssueStatus.Y;
                 IssueInfo infoTemp = new IssueInfo();
                 //问题号
                 infoTemp.CrmId = IssueInfo.CrmId;
@@ -934,7 +934,7 @@ namespace LANTAVO.Desktop.Components.IM
                 // When the reply progress is not itself a closing one, a second GB progress is
                 // appended. The server then gets the solution and the closing entry in one
                 // request. A passed-in CloseIssueProgress is reused for it.
-                if (!IssueProcessType.GB.ToString().Equals(IssueProgress.processType))
+                if (!IssueProcessType.Close.ToString().Equals(IssueProgress.processType))
                 {
                     //添加进度
                     IssueProgress progress = CloseIssueProgress ?? new IssueProgress();
@@ -943,8 +943,8 @@ namespace LANTAVO.Desktop.Components.IM
                     progress.description = TryFindResource("ClosingCaseDesc") as string;
                     progress.processor = ChatConst.StaffUserInfo.UserId;
                     progress.workno = ChatConst.StaffUserInfo.WorkNo;
-                    progress.processType = IssueProcessType.GB.ToString();
-                    progress.replyType = IssueReplyType.RECALL.ToString();
+                    progress.processType = IssueProcessType.Close.ToString();
+                    progress.replyType = IssueReplyType.A.ToString();
                     progress.processTime = EsCloudDateTimeService.Instence().Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                     infoTemp.IssueProgresses.Add(progress);
@@ -953,7 +953,7 @@ namespace LANTAVO.Desktop.Components.IM
                 processButton = "closed";
                 IIssueService issueService = new IssueService();
                 Spinner spinner = new Spinner() { Owner = Window.GetWindow(this) };
-                IAsyncRequestConfiguration<SimpleResponse> updateIssueProgressService =
+                AsyncRequestExecuter<SimpleResponse> updateIssueProgressService =
                     new AsyncRequestExecuter<SimpleResponse>().UseSpinner(spinner)
                     .ConfigureRequest(issueService.CloseIssue(infoTemp,ChatConst.StaffUserInfo.Department,ChatConst.StaffUserInfo.UserId,ChatConst.CurrentUser.AccessToken))
                     .UseResponseHander(ResponseHandler)
@@ -1020,7 +1020,7 @@ namespace LANTAVO.Desktop.Components.IM
                 }
                 string handleTime =EsCloudDateTimeService.Instence().Now.ToString("yyyy-MM-dd HH:mm:ss");
                 IIssueService issueService = new IssueService();
-                IAsyncRequestConfiguration<SimpleResponse> saveIssueSummaryService =
+                AsyncRequestExecuter<SimpleResponse> saveIssueSummaryService =
                     new AsyncRequestExecuter<SimpleResponse>()
                     .ConfigureRequest(issueService.SaveIssueSummary(IssueInfo.IssueId,operType,handleTime,ChatConst.CurrentUser.AccessToken))
                     .UseResponseHander(issueSummaryResponseHandler)
@@ -1034,7 +1034,7 @@ namespace LANTAVO.Desktop.Components.IM
                 {
                     //顯示成功
                     ScpMessageBox.Show(TryFindResource("ReplySuccess") as String, MessageBoxImage.Information);
-                    IssueInfo.State = IssueStatus.PROCESSING;
+                    IssueInfo.State = IssueStatus.N;
                     this.Close();
                 }));
             }
@@ -1071,7 +1071,7 @@ namespace LANTAVO.Desktop.Components.IM
                 successMsg = TryFindResource("ReplySuccess") as string;
                 // A reply moves the issue to PROCESSING. A close keeps the CLOSED state set before
                 // the request.
-                IssueInfo.State = IssueStatus.PROCESSING;
+                IssueInfo.State = IssueStatus.N;
             }
             else if (processButton == "closed")
             {

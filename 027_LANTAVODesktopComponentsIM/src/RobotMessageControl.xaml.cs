@@ -193,10 +193,10 @@ namespace LANTAVO.Desktop.Components.IM
             // The in-process search is tried first; the external program starts only if Run
             // returns false. The region is "CN" only for service region "CN"; every other value,
             // null included, becomes "TW".
-            if (!kcCore.Run(KnowledgeSourceType.IM,
-                            LANTAVO.Desktop.Components.Core.KnowledgeSearch.ModuleType.KnowledgeCenter,
+            if (!kcCore.Run(KnowledgeSourceType.SCP,
+                            LANTAVO.Desktop.Components.Core.KnowledgeSearch.ModuleType.kb,
                             ChatConst.CurrentUser.AccessToken,
-                            LANTAVO.Desktop.Components.Core.KnowledgeSearch.OpenType.ChatReply,
+                            LANTAVO.Desktop.Components.Core.KnowledgeSearch.OpenType.kbview,
                             "",
                             _kbId,
                             "",

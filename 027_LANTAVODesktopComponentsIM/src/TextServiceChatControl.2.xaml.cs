@@ -155,7 +155,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
             else
             {
-                MessageCenterService.SendMessage(messageBase, ESMessageType.TextService, RequestType.Message, true, false);
+                MessageCenterService.SendMessage(messageBase, ESMessageType.TextService, RequestType.None, true, false);
             }
             StartCloseChatTimer();
         }

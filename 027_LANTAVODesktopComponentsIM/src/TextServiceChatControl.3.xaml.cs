@@ -86,7 +86,7 @@ namespace LANTAVO.Desktop.Components.IM
                        error = serviceCode + " get team customer info error.";
                    }
                    LogHelper.ExceptionLog("Chat", error, content.ToString());
-               }).SetRequestTimeOut(5000).ExecuteSynch();
+               }).SetRequestTimeOut(5000).ExecuteSynch(true);
             return customerInfo;
         }
 
@@ -150,7 +150,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 StringBuilder builder = new StringBuilder("filter displayed message:");
                 builder.AppendLine(message_id);
-                builder.Append(JsonHelper.SerializeObject(model, isIndent: true, dateFormat: "yyyy-MM-dd HH:mm:ss"));
+                builder.Append(JsonHelper.SerializeObject(model, dateTimeFormat: "yyyy-MM-dd HH:mm:ss"));
                 LogHelper.OperationLog("FilteredMessage", builder.ToString());
                 return;
             }
@@ -293,8 +293,7 @@ namespace LANTAVO.Desktop.Components.IM
                         description,//问题描述（仅当type=1时有效）
                         userParameter, //足迹记录人信息   
                         userSession.ServiceRegion == "CN" ? "CN" : "TW", //设备所在区域，该字段由SIM提供，取值范围[CN, TW,EU,SEA,CA]
-                        "scp_session", //SCP所提供的中间key,用于获取当前用户scp信息
-                        ""
+                        "scp_session" //SCP所提供的中间key,用于获取当前用户scp信息
                         ))
             {
                 // This is the fallback when the in-process knowledge view fails: the search
@@ -672,7 +671,7 @@ namespace LANTAVO.Desktop.Components.IM
                        ScpMessageBox.Show(this.TryFindResource("CheckContactFail") as string, MessageBoxImage.Error);
                    }));
                })
-               .ExecuteSynch();
+               .ExecuteSynch(true);
         }
 
         private void CustomerContactExpiredResponseHandler(ServiceStaffContactResponse response)

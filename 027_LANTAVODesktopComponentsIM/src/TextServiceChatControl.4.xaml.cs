@@ -1,5 +1,6 @@
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core;
+using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Services.File;
@@ -233,7 +234,7 @@ namespace LANTAVO.Desktop.Components.IM
                 }
                 // On failure, returnMsg holds the text shown to the user. On success it holds the
                 // image path, which may be empty, and then nothing is inserted.
-                if (!ScreenshotManager.StartScreenshot(out returnMsg, ImageFileType: ChatConst.SessionKey, imageType: "IM"))
+                if (!ScreenshotManager.StartScreenshot(out returnMsg, sessionKey: ChatConst.SessionKey, sourceType: "IM", saveImageWay: SaveImageWay.File))
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
@@ -360,8 +361,8 @@ namespace LANTAVO.Desktop.Components.IM
                     message.Content = (this.TryFindResource("RequestSendFile") as string) + message.FileName;
 
                     bool sendFileResult = MessageCenterService.SendMessage(message,
-                                               eSMessageType: ESMessageType.Document,
-                                               includeSubClient: true, requestType: RequestType.Message);
+                                               type: ESMessageType.Document,
+                                               isBroadcast: true, requestType: RequestType.None);
                     // If the send fails, the panel closes without its own prompt, and a system
                     // notice explains why.
                     if (!sendFileResult)
@@ -605,8 +606,8 @@ namespace LANTAVO.Desktop.Components.IM
                     message.MessageStatus = MessageStatus.Unarrive;
                     return;
                 }
-                MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.TextService,
-                    includeSubClient: true, requestType: RequestType.Message);
+                MessageCenterService.SendMessage(message, type: ESMessageType.TextService,
+                    isBroadcast: true, requestType: RequestType.None);
             }
             else if (!ChatConst.CurrentUser.IsCNArea)
             {
@@ -619,8 +620,8 @@ namespace LANTAVO.Desktop.Components.IM
                     }
                     else
                     {
-                        MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.TextService,
-                            includeSubClient: true, requestType: RequestType.Message);
+                        MessageCenterService.SendMessage(message, type: ESMessageType.TextService,
+                            isBroadcast: true, requestType: RequestType.None);
                     }
                 }
                 else
@@ -801,8 +802,8 @@ namespace LANTAVO.Desktop.Components.IM
                     message.MessageStatus = MessageStatus.Unarrive;
                     return;
                 }
-                MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.TextService,
-                    includeSubClient: true, requestType: RequestType.Message);
+                MessageCenterService.SendMessage(message, type: ESMessageType.TextService,
+                    isBroadcast: true, requestType: RequestType.None);
             }
             else if (!ChatConst.CurrentUser.IsCNArea)
             {
@@ -818,8 +819,8 @@ namespace LANTAVO.Desktop.Components.IM
                     }
                     else
                     {
-                        MessageCenterService.SendMessage(message, eSMessageType: ESMessageType.TextService,
-                            includeSubClient: true, requestType: RequestType.Message);
+                        MessageCenterService.SendMessage(message, type: ESMessageType.TextService,
+                            isBroadcast: true, requestType: RequestType.None);
                     }
                 }
                 else
@@ -905,7 +906,7 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         try
                         {
-                            System.Windows.Media.Imaging.BitmapImage myImg = ImageHelper.GetImage(imagePathName);
+                            System.Windows.Media.Imaging.BitmapImage myImg = IconUtils.ReadImageFromFile(imagePathName);
 
                             ImageExpender expender = new ImageExpender();
 

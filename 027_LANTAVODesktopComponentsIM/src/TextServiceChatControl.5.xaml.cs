@@ -20,6 +20,7 @@ using LANTAVO.Desktop.RestfulService.Robot.Model;
 using LANTAVO.Desktop.WPF.Utility;
 using SCP.Encryption;
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
@@ -98,7 +99,7 @@ namespace LANTAVO.Desktop.Components.IM
                         displayMessageModelDefault.MessageEntity.SendData.FromUserName = currentUser.UserNickName;
                         displayMessageModelDefault.MessageEntity.SendData.ToUserJid = currentTextChatRecord.ToUserJid;
                         displayMessageModelDefault.MessageEntity.SendData.ToUserName = currentTextChatRecord.ReceiverInfo.Name;
-                        MessageCenterService.SendMessage(displayMessageModelDefault.MessageEntity.SendData);
+                        MessageCenterService.SendMessage(displayMessageModelDefault.MessageEntity.SendData, ESMessageType.TextService, RequestType.None);
                     }
                     else
                     {
@@ -220,8 +221,8 @@ namespace LANTAVO.Desktop.Components.IM
             // happens inside the Dispatcher.Invoke below.
             System.Threading.ThreadPool.QueueUserWorkItem(obj =>
             {
-                var searchSource = ConfigurationManager.GetAppSetting("ChatRobot_IndepthAISource");
-                var ability = ConfigurationManager.GetAppSetting("ChatRobot_IndepthAIAbility");
+                var searchSource = ConfigurationManager.AppSettings["ChatRobot_IndepthAISource"];
+                var ability = ConfigurationManager.AppSettings["ChatRobot_IndepthAIAbility"];
                 var result = ChatService.Instance.SmartQA(content, ability, "", currentUser.AccessToken, currentUser.UserId, "", searchSource);
                 string answerContent = "";
                 string searchContent = content;
@@ -237,7 +238,7 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         // ERR_MOD shows the configured out-of-service text instead of any text
                         // from the response.
-                        answerContent = ConfigurationManager.GetAppSetting("ChatRobot_RobotServiceStopDesc") as string;
+                        answerContent = ConfigurationManager.AppSettings["ChatRobot_RobotServiceStopDesc"] as string;
                     }
                     else if (result.feedResult.ContainsKey("NO_TASK_ERR"))
                     {
@@ -297,10 +298,8 @@ namespace LANTAVO.Desktop.Components.IM
                             return;
                         }
                     }
-                    // ShowResultCore gets the first chance at the answer. Only when it returns
-                    // false is the answer shown as a plain robot text reply. Both branches build
-                    // the same message, and the CN area passes one extra true to ShowResult.
-                    if (!ShowResultCore(searchContent, answerContent))
+                    // The answer is shown as a plain robot text reply. Both branches build the
+                    // same message, and the CN area passes one extra true to ShowResult.
                     {
                         if (currentUser.IsCNArea)
                         {
@@ -428,7 +427,7 @@ namespace LANTAVO.Desktop.Components.IM
         /// </summary>
         private void CreateRobotQuestionListMessage()
         {
-            Components.IM.Selector.RobotQuestionQuideMenu robotQuestionQuideMenu = new RobotQuestionQuideMenu(_smartQuestionQuideList, false);
+            RobotQuestionQuideMenu robotQuestionQuideMenu = new RobotQuestionQuideMenu(_smartQuestionQuideList, false);
             robotQuestionQuideMenu.RobotQuestionQuideTextClick += new EventHandler(RqqM_RobotQuestionQuideTextClick);
             UserControl timeDisUserControl;
             //显示发送时间
@@ -482,7 +481,7 @@ namespace LANTAVO.Desktop.Components.IM
                     mes.FromUserName = ChatConst.CurrentUser.UserNickName;
                     mes.ToUserJid = currentTextChatRecord.ToUserJid;
                     mes.ToUserName = currentTextChatRecord.ReceiverInfo.Name;
-                    MessageCenterService.SendMessage(mes);
+                    MessageCenterService.SendMessage(mes, ESMessageType.TextService, RequestType.None);
                 }
                 else
                 {
@@ -535,7 +534,7 @@ namespace LANTAVO.Desktop.Components.IM
                     LogHelper.ExceptionLog("Chat", errorBuilder.ToString(), response.ErrorException);
                     Dispatcher.Invoke(new Action(() => { CreateRobotReCommendMessage(robotQuestionQuideInfo, topStartDate, topEndDate, kbInfoList); }));
 
-                }).ExecuteSynch();
+                }).ExecuteSynch(true);
         }
 
         private void CreateRobotReCommendMessage(RobotQuestionQuideInfo robotQuestionQuideInfo, string topStartDate, string topEndDate,
@@ -579,7 +578,7 @@ namespace LANTAVO.Desktop.Components.IM
                     mes.FromUserName = ChatConst.CurrentUser.UserNickName;
                     mes.ToUserJid = currentTextChatRecord.ToUserJid;
                     mes.ToUserName = currentTextChatRecord.ReceiverInfo.Name;
-                    MessageCenterService.SendMessage(mes);
+                    MessageCenterService.SendMessage(mes, ESMessageType.TextService, RequestType.None);
                 }
                 else
                 {

@@ -18,6 +18,7 @@ using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Announcement;
 using LANTAVO.Desktop.RestfulService.Record;
 using LANTAVO.Desktop.WPF.Utility;
+using KnowledgeSearch = LANTAVO.Desktop.Components.Core.KnowledgeSearch;
 
 namespace LANTAVO.Desktop.Components.IM
 {

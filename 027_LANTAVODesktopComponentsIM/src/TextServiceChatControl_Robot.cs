@@ -465,11 +465,31 @@ namespace LANTAVO.Desktop.Components.IM
                 .ConfigureRequest(this._knowledgeBaseSrv.GetKnowledgeCenterRobotChat(content, productCode, UserSession.Current.Language, UserSession.Current.ServiceRegion, "robot"))
                 .UseResponseHander(res =>
                 {
-                    
+                    // The first reply of the chat starts the robot service (once).
+                    RobotServiceStarted(currentUser);
+                    KnowledgeCenterRobotReponse kcRobotRes = null;
+                    if (res != null && res.Code == "0")
+                    {
+                        this._kcReponse = kcRobotRes = JsonHelper.DeserializeJsonToObject<KnowledgeCenterRobotReponse>(JsonHelper.SerializeObject(res.Data, true), false);
+                    }
+                    else
+                    {
+                        LogHelper.ExceptionLog("Chat", "get robot fail, code is " + (res == null ? "" : res.Code), res == null ? "response is empty." : res.ErrMsg);
+                    }
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        this.RemoveRobotLoadingMessage();
+                        this.CreateKnowledgeCenterRobotMessage(kcRobotRes, content, isTurnToSearch);
+                    }));
                 })
                 .Error(response =>
                 {
-
+                    LogHelper.ExceptionLog("Chat", "get robot fail", response.ErrorException);
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        this.RemoveRobotLoadingMessage();
+                        this.CreateKnowledgeCenterRobotMessage(null, content, isTurnToSearch);
+                    }));
                 })
                 .Execute(false);
         }
@@ -547,11 +567,31 @@ namespace LANTAVO.Desktop.Components.IM
                 .ConfigureRequest(this._knowledgeBaseSrv.GetCNKnowledgeCenterRobotChat(content, productCode, UserSession.Current.Language, UserSession.Current.ServiceRegion))
                 .UseResponseHander(res =>
                 {
-
+                    // The first reply of the chat starts the robot service (once).
+                    RobotServiceStarted(currentUser);
+                    KnowledgeCenterRobotReponse kcRobotRes = null;
+                    if (res != null && res.Code == "0")
+                    {
+                        this._kcReponse = kcRobotRes = JsonHelper.DeserializeJsonToObject<KnowledgeCenterRobotReponse>(JsonHelper.SerializeObject(res.Data, true), false);
+                    }
+                    else
+                    {
+                        LogHelper.ExceptionLog("Chat", "get robot fail, code is " + (res == null ? "" : res.Code), res == null ? "response is empty." : res.ErrMsg);
+                    }
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        this.RemoveRobotLoadingMessage();
+                        this.CreateKnowledgeCenterRobotMessage(kcRobotRes, content, isTurnToSearch);
+                    }));
                 })
                 .Error(response =>
                 {
-
+                    LogHelper.ExceptionLog("Chat", "get robot fail", response.ErrorException);
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        this.RemoveRobotLoadingMessage();
+                        this.CreateKnowledgeCenterRobotMessage(null, content, isTurnToSearch);
+                    }));
                 })
                 .ExecuteSynch(false);
         }
@@ -651,13 +691,87 @@ namespace LANTAVO.Desktop.Components.IM
                 .ConfigureRequest(this._knowledgeBaseSrv.ChatfileSearch(currentUser.Sid.ToString(), content, productCode, UserSession.Current.Language, UserSession.Current.ServiceRegion, "CN".Equals(UserSession.Current.ServiceRegion) ? "CN" : "TW", "smartService", true, true))
                 .UseResponseHander(res =>
                 {
-
+                    RobotServiceStarted(currentUser);
+                    ChatFileReponse cfRobotRes = null;
+                    if (res != null && res.Code == "0")
+                    {
+                        this._cfReponse = cfRobotRes = JsonHelper.DeserializeJsonToObject<ChatFileReponse>(JsonHelper.SerializeObject(res.Data, true), false);
+                    }
+                    else
+                    {
+                        LogHelper.ExceptionLog("Chat", "get chatfile robot fail, code is " + (res == null ? "" : res.Code), res == null ? "response is empty." : res.ErrMsg);
+                    }
+                    // No answer, or (when invalid knowledge is checked) no titled knowledge: a
+                    // whitelisted customer is handed to the knowledge-center robot; the others see
+                    // the chat-file reply as it is.
+                    bool noAnswer = cfRobotRes == null || string.IsNullOrEmpty(cfRobotRes.answer);
+                    bool noKnowledge = !noAnswer && this.checkInvalidKnowledgeNo && !Utils.ChatFileRobotUtils.knowledgeListHasTitle(cfRobotRes.knowledgeList);
+                    if ((noAnswer || noKnowledge) && ChatConst.IsRobotWhitelist)
+                    {
+                        TurnToKnowledgeCenter(content);
+                        return;
+                    }
+                    if (cfRobotRes != null)
+                    {
+                        cfRobotRes.query_content = content;
+                        if (noKnowledge)
+                        {
+                            cfRobotRes.answer = "";
+                        }
+                    }
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        this.RemoveRobotLoadingMessage();
+                        this.CreateChatFileRobotMessage(cfRobotRes, content, isTurnToSearch);
+                    }));
                 })
                 .Error(response =>
                 {
-
+                    LogHelper.ExceptionLog("Chat", "get chatfile robot fail", response.ErrorException);
+                    if (ChatConst.IsRobotWhitelist)
+                    {
+                        TurnToKnowledgeCenter(content);
+                        return;
+                    }
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        this.RemoveRobotLoadingMessage();
+                        this.CreateChatFileRobotMessage(null, content, isTurnToSearch);
+                    }));
                 })
                 .Execute(false);
+        }
+
+        /// <summary>
+        /// The first robot reply of the chat starts the robot service on the service side.
+        /// </summary>
+        private void RobotServiceStarted(UserSession currentUser)
+        {
+            var record = this.TextChatRecord;
+            if (!record.HasChatWithRobot && this.TextServiceCommand == MessageCenter.TextServiceStatus.Robot)
+            {
+                TextCustomerSrv.ApplyRobotService(currentUser.UserId, record.RobotSessionId, currentUser.CustomerBasicInfo.ProductInfo.ProductCode, currentUser.AccessToken, record.ServiceRegion, record.MachineRegion);
+            }
+            record.HasChatWithRobot = true;
+        }
+
+        /// <summary>
+        /// The chat-file robot had no answer: the knowledge-center robot (CN or not) answers.
+        /// </summary>
+        private void TurnToKnowledgeCenter(string content)
+        {
+            this.Dispatcher.Invoke(new Action(() =>
+            {
+                this.RemoveRobotLoadingMessage();
+                if (!ChatConst.CurrentUser.IsCNArea)
+                {
+                    this.GetRobotMessage_KnowledgeCenter(content, true);
+                }
+                else
+                {
+                    this.GetCNRobotMessage_KnowledgeCenter(content, true);
+                }
+            }));
         }
 
         /// <summary>

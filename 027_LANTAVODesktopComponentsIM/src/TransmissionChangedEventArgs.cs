@@ -7,7 +7,7 @@ namespace LANTAVO.Desktop.Components.IM
 		public TransmissionChangedEventArgs(MessageCenter.DocMessage data)
 		{
 			this.DocMessage = data;
-			this.RequestType = MessageCenter.RequestType.Add;
+			this.RequestType = MessageCenter.RequestType.Message;
 		}
 
 		public MessageCenter.DocMessage DocMessage { get; set; }

@@ -136,7 +136,7 @@ namespace LANTAVO.Desktop.Components.IM
             //设置上传文件信息
             localFile.CloudFileMetadata.ToUserId = toUserId;
             localFile.CloudFileMetadata.FromUserId = ChatConst.CurrentUser.UserId;
-            localFile.CloudFileMetadata.FileSource = FileSource.AppKing;
+            localFile.CloudFileMetadata.FileSource = FileSource.Chat;
             localFile.CloudFileMetadata.FileType = fileType;
 
             //控制同一文件已经上传
@@ -205,7 +205,7 @@ namespace LANTAVO.Desktop.Components.IM
             //设置上传文件信息
             localFile.CloudFileMetadata.ToUserId = toUserId;
             localFile.CloudFileMetadata.FromUserId = ChatConst.CurrentUser.UserId;
-            localFile.CloudFileMetadata.FileSource = FileSource.AppKing;
+            localFile.CloudFileMetadata.FileSource = FileSource.Chat;
             localFile.CloudFileMetadata.FileType = fileType;
 
             //控制同一文件已经上传
@@ -421,7 +421,7 @@ namespace LANTAVO.Desktop.Components.IM
                 e.DocMessage.FromUserName = ChatConst.CurrentUser.UserNickName;
 
                 //拒绝下载
-                if (e.DocMessage.DocMessageType == DocMessageType.RefuseDownload
+                if (e.DocMessage.DocMessageType == DocMessageType.RequestRefused
                     && _cacheDownloadControl.ContainsKey(e.DocMessage.Identify))
                 {
                     var control = _cacheDownloadControl[e.DocMessage.Identify];
@@ -474,9 +474,10 @@ namespace LANTAVO.Desktop.Components.IM
                         message.Content = TryFindResource("Downloaded") as string + e.FileDownloadRecord.LocalPath;
                     }
                     message.FileName = e.FileDownloadRecord.FileName;
-                    message.SourceType = SourceType.SendTransmission;
+                    message.Identify = e.FileDownloadRecord.MD5;
+                    message.SourceType = SourceType.LANTAVO;
                     message.ChatSource = UserChatRecord.ChatSource;
-                    message.DocMessageType = DocMessageType.Downloaded;
+                    message.DocMessageType = DocMessageType.SendSuccess;
                     message.ToUserName = UserChatRecord.ReceiverInfo.Name;
                     message.FromUserName = ChatConst.CurrentUser.UserNickName;
                     if (TransmissionChanged != null)
@@ -501,19 +502,19 @@ namespace LANTAVO.Desktop.Components.IM
 
                         // AddDownloadControl only ever stores DownloadControl instances, so this
                         // cast yields the control that was just removed. IsStart separates
-                        // cancelling a running download (Undo) from declining one that never
-                        // started (RefuseDownload).
+                        // cancelling a running download (SendCancel) from declining one that never
+                        // started (RequestRefused).
                         DownloadControl dc = control as DownloadControl;
                         DocMessage message = new DocMessage("");
                         if (dc.IsStart)
                         {
                             message.Content = TryFindResource("Canceled") as string + e.FileDownloadRecord.FileName;
-                            message.DocMessageType = DocMessageType.Undo;
+                            message.DocMessageType = DocMessageType.SendCancel;
                         }
                         else
                         {
                             message.Content = TryFindResource("RefuseStart") as string + e.FileDownloadRecord.FileName;
-                            message.DocMessageType = DocMessageType.RefuseDownload;
+                            message.DocMessageType = DocMessageType.RequestRefused;
                         }
 
                         // By this point the control is already removed and the panel may have
@@ -522,13 +523,13 @@ namespace LANTAVO.Desktop.Components.IM
                         if (!e.NeedSendMsg) return;
 
                         // Identify carries the MD5, which is the cache key.
-                        // Control_TransmissionChanged later matches a RefuseDownload message by
+                        // Control_TransmissionChanged later matches a RequestRefused message by
                         // Identify to remove the matching control.
                         message.Identify = e.FileDownloadRecord.MD5;
                         message.FromUserJid = UserChatRecord.FromUserJid;
                         message.ToUserJid = UserChatRecord.ToUserJid;
                         message.FileName = e.FileDownloadRecord.FileName;
-                        message.SourceType = SourceType.SendTransmission;
+                        message.SourceType = SourceType.LANTAVO;
                         message.ChatSource = UserChatRecord.ChatSource;
                         message.ToUserName = UserChatRecord.ReceiverInfo.Name;
                         message.FromUserName = ChatConst.CurrentUser.UserNickName;
@@ -559,12 +560,12 @@ namespace LANTAVO.Desktop.Components.IM
                     // name.
                     message.Content = string.Format(TryFindResource("Success") as string, e.LocalUploaderFile.CloudFileMetadata.Name);
                     message.FileName = e.LocalUploaderFile.CloudFileMetadata.Name;
-                    // The full cloud metadata travels with the Uploaded message so the receiver
+                    // The full cloud metadata travels with the ReceiveReply message so the receiver
                     // can use it.
                     message.DataSource = e.LocalUploaderFile.CloudFileMetadata;
-                    message.SourceType = SourceType.SendTransmission;
+                    message.SourceType = SourceType.LANTAVO;
                     message.ChatSource = UserChatRecord.ChatSource;
-                    message.DocMessageType = DocMessageType.Uploaded;
+                    message.DocMessageType = DocMessageType.ReceiveReply;
                     message.ToUserName = UserChatRecord.ReceiverInfo.Name;
                     message.FromUserName = ChatConst.CurrentUser.UserNickName;
                     if (TransmissionChanged != null)
@@ -596,10 +597,10 @@ namespace LANTAVO.Desktop.Components.IM
                     message.ToUserJid = UserChatRecord.ToUserJid;
                     message.FileName = e.LocalUploaderFile.CloudFileMetadata.Name;
                     message.Content = string.Format(TryFindResource("Undo") as string, message.FileName);
-                    message.SourceType = SourceType.SendTransmission;
+                    message.SourceType = SourceType.LANTAVO;
                     message.ChatSource = UserChatRecord.ChatSource;
                     message.Identify = e.LocalUploaderFile.CloudFileMetadata.Md5;
-                    message.DocMessageType = DocMessageType.Undo;
+                    message.DocMessageType = DocMessageType.SendCancel;
                     message.ToUserName = UserChatRecord.ReceiverInfo.Name;
                     message.FromUserName = ChatConst.CurrentUser.UserNickName;
                     if (TransmissionChanged != null)

@@ -286,7 +286,7 @@ namespace LANTAVO.Desktop.Components.IM
             try
             {
                 //如果上传暂停，则继续上传，否则重新上传
-                if (this._documentUploader.ProcessState == ProcessState.Pause)
+                if (this._documentUploader.ProcessState == ProcessState.Paused)
                 {
                     this._documentUploader.ContinueUpload();
                 }

@@ -124,7 +124,7 @@ namespace LANTAVO.Desktop.Components.IM
         /// <summary>
         /// Whether ToUserId is a virtual desk.
         /// </summary>
-        public bool IsVirtualAccount { get; protected set; }
+        public bool IsVirtualAccount { get; set; }
 
         #endregion
 

@@ -2241,7 +2241,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             if (e.ClickCount == 2)
             {
-                ImageHelper.ViewImage((sender as System.Windows.Controls.Image).Tag.ToString());
+                System.Diagnostics.Process.Start((sender as System.Windows.Controls.Image).Tag.ToString());
             }
             e.Handled = true;
         }

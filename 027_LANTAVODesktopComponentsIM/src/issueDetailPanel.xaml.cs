@@ -54,7 +54,7 @@ namespace LANTAVO.Desktop.Components.IM
         ICustomerService _customerSrv = null;
         private IssueProgress _closeIssueProgress;
         private const string SHARED_FOLDER_NAME = "Shared";
-        private const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
+        private const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
         private const string INTEGRATE_FOLDER_NAME = "integrate";
         private const string SERVICECLOUDADAPTER_EXE = "ServiceCloudAdapter.exe";
         private const string SHELL_ZENTELIX_EXE = "SCP.Desktop.Shell.Zentelix.exe";
@@ -190,14 +190,14 @@ namespace LANTAVO.Desktop.Components.IM
                 // CN area rules: replying, editing the description and contact, accepting and
                 // changing the handler are offered only in Observed or WorkIn. Resolve and close
                 // are offered only in Observed, and cancel-close only in Closed.
-                if (IssueInfo.State == IssueStatus.Observed || IssueInfo.State == IssueStatus.WorkIn)
+                if (IssueInfo.State == IssueStatus.N || IssueInfo.State == IssueStatus.C)
                 {
                     replyBor.Visibility = Visibility.Visible;
                     editDescImg.Visibility = Visibility.Visible;
                     editContactInfo.Visibility = Visibility.Visible;
                     acceptIssueBor.Visibility = Visibility.Visible;
                     updateService.Visibility = Visibility.Visible;
-                    if (IssueInfo.State == IssueStatus.Observed)
+                    if (IssueInfo.State == IssueStatus.N)
                     {
                         //如果是升级到已处理状态
                         resolvedBor.Visibility = Visibility.Visible;
@@ -212,7 +212,7 @@ namespace LANTAVO.Desktop.Components.IM
                     editContactInfo.Visibility = Visibility.Collapsed;
                     updateService.Visibility = Visibility.Collapsed;
                 }
-                if (IssueInfo.State == IssueStatus.Observed)
+                if (IssueInfo.State == IssueStatus.N)
                 {
                     closeBor.Visibility = Visibility.Visible;
                 }
@@ -220,7 +220,7 @@ namespace LANTAVO.Desktop.Components.IM
                 {
                     closeBor.Visibility = Visibility.Collapsed;
                 }
-                if (IssueInfo.State == IssueStatus.Closed)
+                if (IssueInfo.State == IssueStatus.Y)
                 {
                     cancelClose.Visibility = Visibility.Visible;
                 }
@@ -246,7 +246,7 @@ namespace LANTAVO.Desktop.Components.IM
                 // "S", with the same state rules as the CN area.
                 if ("S".Equals(IssueInfo.syncStatus))
                 {
-                    if (IssueInfo.State == IssueStatus.Observed || IssueInfo.State == IssueStatus.WorkIn)
+                    if (IssueInfo.State == IssueStatus.N || IssueInfo.State == IssueStatus.C)
                     {
                         replyBor.Visibility = Visibility.Visible;
                     }
@@ -254,7 +254,7 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         replyBor.Visibility = Visibility.Collapsed;
                     }
-                    if (IssueInfo.State == IssueStatus.Observed)
+                    if (IssueInfo.State == IssueStatus.N)
                     {
                         closeBor.Visibility = Visibility.Visible;
                     }
@@ -281,9 +281,9 @@ namespace LANTAVO.Desktop.Components.IM
             issueStatus.Text = IssueUtils.GetIssueStatus(IssueInfo.State);
             if (ChatConst.CurrentUser.IsCNArea)
             {
-                // The customer's score is loaded and shown only for rejected tickets in the CN
+                // The customer's score is loaded and shown only for evaluated tickets in the CN
                 // area. Hidden rather than Collapsed keeps the header row from shifting.
-                if (IssueInfo.State == IssueStatus.Rejected)
+                if (IssueInfo.State == IssueStatus.P)
                 {
                     score.Visibility = Visibility.Visible;
                     txtGradeDesc.Visibility = Visibility.Visible;
@@ -821,7 +821,7 @@ namespace LANTAVO.Desktop.Components.IM
 
                         if (ChatConst.CurrentUser.IsCNArea)
                         {
-                            if (IssueInfo.State == IssueStatus.Observed || IssueInfo.State == IssueStatus.WorkIn)
+                            if (IssueInfo.State == IssueStatus.N || IssueInfo.State == IssueStatus.C)
                             {
                                 acceptIssueBor.Visibility = Visibility.Visible;
                                 // The accept button hides once the summary carries an accept time.
@@ -830,7 +830,7 @@ namespace LANTAVO.Desktop.Components.IM
                                 {
                                     acceptIssueBor.Visibility = Visibility.Collapsed;
                                 }
-                                if (IssueInfo.State == IssueStatus.Observed)
+                                if (IssueInfo.State == IssueStatus.N)
                                 {
                                     resolvedBor.Visibility = Visibility.Visible;
                                 }
@@ -1004,7 +1004,7 @@ namespace LANTAVO.Desktop.Components.IM
                 // Remembers the state before the change. issueSummaryResponseHandler compares it
                 // with IssueInfo.State to choose between raising IssueChanged and a local refresh.
                 processStatus = IssueInfo.State.ToString();
-                IssueInfo.State = IssueStatus.Closed;
+                IssueInfo.State = IssueStatus.Y;
 
                 // Reuses the last Close row found by GetIssueDetail, so closing a ticket that was
                 // closed and reopened before rewrites that row instead of adding a second one. The
@@ -1017,7 +1017,7 @@ namespace LANTAVO.Desktop.Components.IM
                 issueProgress.processor = ChatConst.StaffUserInfo.UserId;
                 issueProgress.workno = ChatConst.StaffUserInfo.WorkNo;
                 issueProgress.processType = IssueProcessType.Close.ToString();
-                issueProgress.replyType = IssueReplyType.Text.ToString();
+                issueProgress.replyType = IssueReplyType.A.ToString();
                 issueProgress.processTime = EsCloudDateTimeService.Instence().Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                 // Only the fields the close call needs are copied into a fresh IssueInfo with
@@ -1055,7 +1055,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 processStatus = IssueInfo.State.ToString();
                 // Accepting moves the ticket to Observed and adds a reply row with zero hours.
-                IssueInfo.State = IssueStatus.Observed;
+                IssueInfo.State = IssueStatus.N;
 
                 IssueProgress issueProgress = new IssueProgress();
 
@@ -1064,8 +1064,8 @@ namespace LANTAVO.Desktop.Components.IM
                 issueProgress.description = TryFindResource("AcceptCaseDesc") as string;
                 issueProgress.processor = ChatConst.StaffUserInfo.UserId;
                 issueProgress.workno = ChatConst.StaffUserInfo.WorkNo;
-                issueProgress.processType = IssueProcessType.Reply.ToString();
-                issueProgress.replyType = IssueReplyType.Text.ToString();
+                issueProgress.processType = IssueProcessType.Process.ToString();
+                issueProgress.replyType = IssueReplyType.A.ToString();
                 issueProgress.processHours = 0;
                 issueProgress.processTime = EsCloudDateTimeService.Instence().Now.ToString("yyyy-MM-dd HH:mm:ss");
 
@@ -1109,7 +1109,7 @@ namespace LANTAVO.Desktop.Components.IM
             // Resolving asks for no confirmation and also sets Observed. The button is shown only
             // for Observed tickets, so the state stays the same and the panel refreshes in place.
             processStatus = IssueInfo.State.ToString();
-            IssueInfo.State = IssueStatus.Observed;
+            IssueInfo.State = IssueStatus.N;
 
             IssueProgress issueProgress = new IssueProgress();
 
@@ -1118,8 +1118,8 @@ namespace LANTAVO.Desktop.Components.IM
             issueProgress.description = TryFindResource("ResolvedCaseDesc") as string;
             issueProgress.processor = ChatConst.StaffUserInfo.UserId;
             issueProgress.workno = ChatConst.StaffUserInfo.WorkNo;
-            issueProgress.processType = IssueProcessType.Reply.ToString();
-            issueProgress.replyType = IssueReplyType.Text.ToString();
+            issueProgress.processType = IssueProcessType.Process.ToString();
+            issueProgress.replyType = IssueReplyType.A.ToString();
             issueProgress.processHours = 0;
             issueProgress.processTime = EsCloudDateTimeService.Instence().Now.ToString("yyyy-MM-dd HH:mm:ss");
 
@@ -1310,7 +1310,7 @@ namespace LANTAVO.Desktop.Components.IM
             string sessionKey = string.IsNullOrWhiteSpace(ChatConst.SessionKey) ? "scp_session" : ChatConst.SessionKey;
             // When the in-process search does not start, the separate search executable is
             // launched with the same context passed as command-line flags.
-            if (!this.knowledgeSearchCore.Run(KnowledgeSourceType.IM, KnowledgeSearch.ModuleType.FilterFunction, ChatConst.CurrentUser.AccessToken, KnowledgeSearch.OpenType.Issue, "", "", "", issue.Issuedescription, userInfoParameter, serviceRegion, sessionKey))
+            if (!this.knowledgeSearchCore.Run(KnowledgeSourceType.SIM, Core.KnowledgeSearch.ModuleType.kb, ChatConst.CurrentUser.AccessToken, Core.KnowledgeSearch.OpenType.kbsearch, "", "", "", issue.Issuedescription, userInfoParameter, serviceRegion, sessionKey))
             {
                 // The description and nickname are Base64-encoded so spaces and quotes cannot
                 // split them into several arguments.
@@ -1533,10 +1533,10 @@ namespace LANTAVO.Desktop.Components.IM
         /// </summary>
         private void edit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (IssueInfo.State == IssueStatus.Observed || IssueInfo.State == IssueStatus.WorkIn)
+            if (IssueInfo.State == IssueStatus.N || IssueInfo.State == IssueStatus.C)
             {
                 IssueProgress progress = dgOperate.SelectedItem as IssueProgress;
-                if ((progress.processType == IssueProcessType.Reply.ToString() && (progress.description != "Accept Issue" && progress.description != "Resolved Issue"))
+                if ((progress.processType == IssueProcessType.Process.ToString() && (progress.description != "Accept Issue" && progress.description != "Resolved Issue"))
                     || progress.processType == IssueProcessType.Close.ToString())
                 {
                     if (progress != null)
@@ -1615,9 +1615,9 @@ namespace LANTAVO.Desktop.Components.IM
             }
             else
             {
-                // Other areas refuse chats on closed or rejected tickets and for customers whose
+                // Other areas refuse chats on closed or evaluated tickets and for customers whose
                 // app version check fails.
-                if (IssueInfo.State == IssueStatus.Closed || IssueInfo.State == IssueStatus.Rejected)
+                if (IssueInfo.State == IssueStatus.Y || IssueInfo.State == IssueStatus.P)
                 {
                     ScpMessageBox.Show(TryFindResource("SCPIssueEnd") as string, MessageBoxImage.Asterisk);
                     LogHelper.OperationLog("Chat", TryFindResource("SCPIssueEnd") as string);
@@ -1645,7 +1645,7 @@ namespace LANTAVO.Desktop.Components.IM
                     }
                     else
                     {
-                        ImOperationRecord imOperationRecord = SerializationUtils.JsonDeserialize<ImOperationRecord>(result);
+                        ImOperationRecord imOperationRecord = JsonHelper.DeserializeJsonToObject<ImOperationRecord>(result);
                         // After a cancelled, taken-over or ended chat, the current user is marked
                         // exclusive only if the customer record names them as service staff.
                         if (imOperationRecord.Status.Contains("CANCEL")
@@ -2230,7 +2230,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
 
             // Messages cannot be left on closed tickets.
-            if (IssueInfo.State != IssueStatus.Closed)
+            if (IssueInfo.State != IssueStatus.Y)
             {
                 Window window = new IssueLeaveMessageWindow(IssueInfo, IssueInfo.CrmId, IssueInfo.submitName);
                 window.Owner = Window.GetWindow(this);
@@ -2288,7 +2288,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 return;
             }
-            if (IssueInfo.State != IssueStatus.Closed)
+            if (IssueInfo.State != IssueStatus.Y)
             {
                 String errMsg = "";
                 //启动ServiceCloudAdapter  共计8个参数
@@ -2342,8 +2342,8 @@ namespace LANTAVO.Desktop.Components.IM
                     // A failed launch is recorded with type 1 and status FAILED. A successful
                     // launch is not recorded here.
                     IssueSelfUpdateSystemLog issueSelfUpdateSystemLog = SetSelfUpdateSystemLog(IssueInfo.CrmId, IssueInfo.IssueId, 1,
-                        userId, userSession.UserNickName, IssueSelfUpdateSystemUpdateOperationResultDes.RECEPTION.ToString(), userSession.DeviceId,
-                        IssueSelfUpdateSystemOperationStatus.FAILED.ToString(), null);
+                        userId, userSession.UserNickName, IssueSelfUpdateSystemUpdateOperationResultDes.OPEN_EXE_FAIL.ToString(), userSession.DeviceId,
+                        IssueSelfUpdateSystemOperationStatus.F.ToString(), null);
                     sc.SaveLog(issueSelfUpdateSystemLog, IssueInfo.IssueId, userId, ChatConst.CurrentUser.AccessToken);
                 }
             }
@@ -2472,7 +2472,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 return;
             }
-            if (IssueInfo.State != IssueStatus.Closed)
+            if (IssueInfo.State != IssueStatus.Y)
             {
                 IssueChangeSubmiterWindow window = new IssueChangeSubmiterWindow(IssueInfo);
                 window.ShowDialog();

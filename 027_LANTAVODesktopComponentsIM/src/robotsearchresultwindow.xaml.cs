@@ -252,7 +252,7 @@ namespace LANTAVO.Desktop.Components.IM
 
             // Any region other than "CN", including null, is sent as "TW".
             string clientDevice = (ChatConst.CurrentUser.ServiceRegion == "CN" ? "CN" : "TW");
-            if (!knowledgeSearchCore.Run(KnowledgeSourceType.Web, ModuleType.Chat, ChatConst.CurrentUser.AccessToken, isShowDetail ? OpenType.Detail : OpenType.List, "", isShowDetail ? _kbId : "", "", _descriptionInput, userInfoParameter, clientDevice, "scp_session"))
+            if (!knowledgeSearchCore.Run(KnowledgeSourceType.SCP, ModuleType.kb, ChatConst.CurrentUser.AccessToken, isShowDetail ? OpenType.kbview : OpenType.kbsearch, "", isShowDetail ? _kbId : "", "", _descriptionInput, userInfoParameter, clientDevice, "scp_session"))
             {
                 // -showdetail always comes first. Every other flag is appended only when its value
                 // is not blank, except -ki, which is sent even when _kbId is empty.

@@ -261,10 +261,10 @@ namespace LANTAVO.Desktop.Components.IM.Remote
                 {
                     if (this._isEditMode)
                     {
-                        if (LantavoMessageBox.Show(
+                        if (ScpMessageBox.Show(
                             this.TryFindResource("VNCHistoryEditNotSave") as string,
                             this.TryFindResource("VNCWarning") as string,
-                            LantavoMessageButtonType.OKCancel,
+                            ScpMessageButtonType.OKCancel,
                             MessageBoxImage.Asterisk, null, true) != MessageBoxResult.OK)
                         {
                             ee.Cancel = true;
