@@ -7,6 +7,10 @@ namespace LANTAVO.Desktop.Components.Core
     {
         SCP = 0,
         SIM = 1,
-        PAD = 2
+        PAD = 2,
+        KCCCommonKnowledgeSource,
+        Internal,
+        ExternalLinked,
+        Article,
     }
 }

@@ -11,7 +11,6 @@ using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Common;
 using LANTAVO.Desktop.Domain;
-using LANTAVO.Desktop.Core.CacheData;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Core.Services.File;
@@ -24,20 +23,14 @@ using LANTAVO.Desktop.RestfulService.Authentication;
 using LANTAVO.Desktop.RestfulService.Authentication.Implement;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Account;
-using LANTAVO.Desktop.RestfulService.Plugin;
 using LANTAVO.Desktop.MessageCenter;
-using LANTAVO.Desktop.MessageCenter.Module;
-using LANTAVO.Desktop.Module.Profile.Events;
-using LANTAVO.Desktop.Module.Profile.Helpers;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Implement;
 using System.Windows.Media.Animation;
 using System.Text;
 using LANTAVO.Desktop.WPF.Utility;
-using LANTAVO.Desktop.RestfulService.Vote;
 using RestSharp;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.Core.LoadProfileImage;
 using System.Security.Cryptography;
 #endregion
 
@@ -56,7 +49,7 @@ namespace LANTAVO.Desktop.Module.Profile
         private string _userName = "";
         private string _product = "";
         private string _serviceRegion = "";
-        BitmapImage borderImage = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/button_selected_big.png", UriKind.RelativeOrAbsolute));
+        BitmapImage borderImage = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/button_selected_big.png", UriKind.RelativeOrAbsolute));
         bool isContact = true;
         KnowledgeSearchCore knowledgeSearchCore = new KnowledgeSearchCore();
         UserInfoParameter userInfoParameter = new UserInfoParameter();
@@ -134,11 +127,11 @@ namespace LANTAVO.Desktop.Module.Profile
             // gets the CN image.
             if (!string.IsNullOrWhiteSpace(context.Language) && ("zh-TW".Equals(context.Language)))
             {
-                imgServiceRights.Source = new BitmapImage(new Uri("/SCP.Desktop.Resource;component/Images/profile_serviceRights_TW.png", UriKind.Relative));
+                imgServiceRights.Source = new BitmapImage(new Uri("/LANTAVO.Desktop.Resource;component/Images/profile_serviceRights_TW.png", UriKind.Relative));
             }
             else
             {
-                imgServiceRights.Source = new BitmapImage(new Uri("/SCP.Desktop.Resource;component/Images/profile_serviceRights_CN.png", UriKind.Relative));
+                imgServiceRights.Source = new BitmapImage(new Uri("/LANTAVO.Desktop.Resource;component/Images/profile_serviceRights_CN.png", UriKind.Relative));
             }
             GetProcessingIssueCountAsync();
 
@@ -427,7 +420,7 @@ namespace LANTAVO.Desktop.Module.Profile
             InitAdAnns();
             if (!isLoadImage)
             {
-                InitScpMain();
+                InitLantavoMain();
             }
             else
             {
@@ -444,7 +437,7 @@ namespace LANTAVO.Desktop.Module.Profile
                     this.StaticSign.Width = 200;
                     this.StaticSign.Height = 200;
                     this.StaticSign.Margin = new Thickness(107, 58, 586, 156);
-                    this.StaticSign.Source = new BitmapImage(new Uri("/SCP.Desktop.Resource;component/Images/profile_view.png", UriKind.Relative));
+                    this.StaticSign.Source = new BitmapImage(new Uri("/LANTAVO.Desktop.Resource;component/Images/profile_view.png", UriKind.Relative));
                 }
             }
             // Default layout for the CN area. Other areas narrow the grid column to 290 and widen

@@ -264,7 +264,7 @@ namespace LANTAVO.Desktop.Module.Profile
             string error = ApplicationContext.Current.CheckCustomerState(false);
             if (!string.IsNullOrWhiteSpace(error))
             {
-                LantavoMessageBox.Show(error, MessageBoxImage.Exclamation);
+                ScpMessageBox.Show(error, MessageBoxImage.Exclamation);
                 return;
             }
 
@@ -284,7 +284,7 @@ namespace LANTAVO.Desktop.Module.Profile
             string feedback;
             if (!SubProcessSrv.OpenWithParams(Path.Combine(subFolder, ANNOUNCEMENT_EXE), sbParams.ToString(),
                 subFolder, out feedback))
-                LantavoMessageBox.Show(feedback, MessageBoxImage.Error);
+                ScpMessageBox.Show(feedback, MessageBoxImage.Error);
         }
         private static string QuoteArgument(string value)
         {

@@ -10,23 +10,17 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using LANTAVO.Common;
-using LANTAVO.Desktop.Components.Control;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Components.FluidKit;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.Domain.Issue;
-using LANTAVO.Desktop.GlobalResources;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Account.Model;
 using LANTAVO.Desktop.RestfulService.Announcement;
-using LANTAVO.Desktop.RestfulService.Announcement.Implement;
 using LANTAVO.Desktop.RestfulService.Evaluation;
-using LANTAVO.Desktop.RestfulService.Evaluation.Implement;
 using LANTAVO.Desktop.RestfulService.Issue;
-using LANTAVO.Desktop.RestfulService.Issue.Implement;
 using LANTAVO.Desktop.RestfulService.Issue.Model;
 using LANTAVO.Desktop.WPF.Utility;
 
@@ -587,7 +581,7 @@ namespace LANTAVO.Desktop.Module.Profile
                             }
                             else
                             {
-                                this.imgVote.Source = new BitmapImage(new Uri("/SCP.Desktop.Resource;component/Images/vote_user.png", UriKind.Relative));
+                                this.imgVote.Source = new BitmapImage(new Uri("/LANTAVO.Desktop.Resource;component/Images/vote_user.png", UriKind.Relative));
                             }
                             this.bgVote.Visibility = Visibility.Visible;
                             // The vote id is kept in Tag so the click handler can pass it on.
@@ -627,48 +621,11 @@ namespace LANTAVO.Desktop.Module.Profile
         }
 
         /// <summary>
-        /// Unlike the list handler, every non-success case clears _voteInfo here.
+        /// The reply is handled by w.dv (ProfilePage.7.xaml.cs) on the UI thread.
         /// </summary>
         private void VoteDetailInfoResponseHandler(ResponseBaseV2<IList<VoteInfo>> response)
         {
-            this.Dispatcher.Invoke(new Action(() =>
-            {
-                if (response != null && response.Code == "0")
-                {
-                    if (response.Data != null)
-                    {
-                        var list = response.Data;
-                        if (list != null && list.Count > 0)
-                        {
-                            _voteInfo = list[0];
-
-                            // If the evaluation window is already visible no second one is opened,
-                            // though _voteInfo is still updated.
-                            if (ApplicationContext.Current.CurrentApplication.EvaluationWindow.IsVisible)
-                            {
-                                return;
-                            }
-
-                            Window window = new ProfileEvaluation(this._userId, this._accessToken, _voteInfo);
-                            window.Owner = ApplicationContext.Current.CurrentApplication.ProfilePage.Parent as Window;
-                            window.Show();
-                            ApplicationContext.Current.CurrentApplication.SetEvaluationPage(window);
-                        }
-                        else
-                        {
-                            this._voteInfo = null;
-                        }
-                    }
-                    else
-                    {
-                        this._voteInfo = null;
-                    }
-                }
-                else
-                {
-                    this._voteInfo = null;
-                }
-            }));
+            this.Dispatcher.Invoke(new Action(new w { du = this, response = response }.dv));
         }
 
         private void InitialVoteBtn()
@@ -679,7 +636,7 @@ namespace LANTAVO.Desktop.Module.Profile
                 this.bgVote.Tag = "";
                 this.bgVote.ToolTip = "";
                 this.tbVote.Text = "";
-                this.imgVote.Source = new BitmapImage(new Uri("/SCP.Desktop.Resource;component/Images/vote_user.png", UriKind.Relative));
+                this.imgVote.Source = new BitmapImage(new Uri("/LANTAVO.Desktop.Resource;component/Images/vote_user.png", UriKind.Relative));
             }));
         }
 

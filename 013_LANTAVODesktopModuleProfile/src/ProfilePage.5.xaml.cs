@@ -15,41 +15,24 @@ using System.Windows.Media.Imaging;
 using System.IO;
 using LANTAVO.Common;
 using System.Collections;
-using System.Web.Script.Serialization;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.RestfulService.AD;
-using LANTAVO.Desktop.RestfulService.RecommendArticle;
 using LANTAVO.Desktop.RestfulService.Record;
 using LANTAVO.Desktop.RestfulService.ServiceRegion;
-using LANTAVO.Desktop.RestfulService.ServiceTimeZone;
 using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.Domain;
-using LANTAVO.Desktop.ViewModel;
-using LANTAVO.Desktop.RestfulService.Knowledge;
-using LANTAVO.Desktop.RestfulService.CommonComponent;
-using LANTAVO.Desktop.RestfulService.CommonComponent.Model;
 using LANTAVO.Desktop.Module.Profile.Model;
 using LANTAVO.Desktop.RestfulService.Authentication;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.MessageCenter;
-using LANTAVO.Desktop.MessageCenter.ViewModel;
-using LANTAVO.Desktop.MessageCenter.TCP.RequestCommandConst;
 using System.Timers;
-using LANTAVO.Desktop.RestfulService.Alert;
-using LANTAVO.Desktop.RestfulService.Alert.Model;
 using LANTAVO.Desktop.Domain.Model;
 using RestSharp;
-using TLib.ContractServiceReference;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
-using LANTAVO.Desktop.AuthLib;
-using LANTAVO.Desktop.Module.Profile.Helper;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.MessageCenter.DataTimeSync;
-using LANTAVO.Desktop.Components.Core.Resources;
 
 #endregion
 
@@ -327,7 +310,7 @@ namespace LANTAVO.Desktop.Module.Profile
                 }
             }
             var shell = ShellMessageManager.GetInstance(ParentWindow, "scp_session");
-            shell.StartChatWindow(needSendSmartChatVistoryMsg: true, closeHandler: ChatWindowClosedHandler);
+            shell.StartChatWindow(true, ChatWindowClosedHandler);
         }
 
         private void SaveWindowContent(ProfilePage source, string fileName)
@@ -417,7 +400,7 @@ namespace LANTAVO.Desktop.Module.Profile
 
                     SaveGetSignOnTokenLog(userId, identityUrl, parameters, " error!", logWriteHelper.ToString());
                 })
-                .ExecuteSynch(forceMainThreadNotWaiting: true);
+                .ExecuteSynch(true);
             signOnToken = token;
             return isSuccess;
         }
@@ -462,7 +445,7 @@ namespace LANTAVO.Desktop.Module.Profile
 
                     LogHelper.ExceptionLog(LOG_NAME, "Get ZentelixMarket SignOn Token error. userId:" + userId, logWriteHelper.ToString());
                 })
-                .ExecuteSynch(forceMainThreadNotWaiting: true);
+                .ExecuteSynch(true);
             signOnToken = token;
             return isSuccess;
         }
@@ -516,7 +499,7 @@ namespace LANTAVO.Desktop.Module.Profile
 
                     LogHelper.ExceptionLog(LOG_NAME, "Get DigiKnow SignOn Token error. data:" + data, logWriteHelper.ToString());
                 })
-                .ExecuteSynch(forceMainThreadNotWaiting: true);
+                .ExecuteSynch(true);
             signOnToken = token;
             return isSuccess;
         }

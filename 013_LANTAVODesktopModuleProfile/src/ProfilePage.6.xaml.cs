@@ -18,21 +18,18 @@ using System.Threading;
 
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Components.Core;
+using KnowledgeSearch = LANTAVO.Desktop.Components.Core.KnowledgeSearch;
 
 using LANTAVO.Common;
 
 using LANTAVO.Desktop.RestfulService.Record;
-using LANTAVO.Desktop.Core.Message;
 using System.Threading.Tasks;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Core.Configuration;
 
-using LANTAVO.Desktop.RestfulService.PCHome;
-using LANTAVO.Desktop.RestfulService.SSO;
 using LANTAVO.Desktop.RestfulService.ServiceRegion;
 using System.Windows.Media.Animation;
-using WindowServerEvent = LANTAVO.Desktop.Core.WindowServerEvent;
 using LANTAVO.Desktop.Core.Services.File;
 using RestSharp;
 
@@ -149,7 +146,9 @@ namespace LANTAVO.Desktop.Module.Profile
 			appCurrent.ServiceRegion = selectedRegion;
 			appCurrent.PersistUserSession();
 
-			InitScpMain();
+			InitLantavoMain();
+			if (ServiceRegionChanged != null)
+				ServiceRegionChanged(this, EventArgs.Empty);
 		}
 
 		/// <summary>
@@ -692,7 +691,7 @@ namespace LANTAVO.Desktop.Module.Profile
 					var product = ApplicationContext.Current.CustomerBasicInfo.ProductInfo;
 					var serviceUrl = string.Concat(ApplicationParameter.EsYgjZentelixcloud, "/serviceRights");
 					string isNuller = "";
-					bool isOpenByBrowser = OpenBrowser.OpenLinkByBrowser(serviceUrl, ref isNuller);
+					bool isOpenByBrowser = OpenBrowser.OpenLinkByBrowser(serviceUrl, out isNuller);
 
 					if (!isOpenByBrowser)//(如果没有)弹出提示框:"没有安装支援HTML5,SVG,Canvas标准画图的浏览器!"
 					{

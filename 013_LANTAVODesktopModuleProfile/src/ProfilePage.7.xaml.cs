@@ -1,16 +1,11 @@
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.CustomMessageBox;
 using LANTAVO.Desktop.Components.Core.KnowledgeSearch;
 using LANTAVO.Desktop.Domain;
-using LANTAVO.Desktop.Domain.eRobot;
-using LANTAVO.Desktop.Domain.Evaluation;
 using LANTAVO.Desktop.Module.Profile.Model;
 using LANTAVO.Desktop.RestfulService;
-using LANTAVO.Desktop.RestfulService.eRobot;
 using LANTAVO.Desktop.RestfulService.Evaluation;
 using LANTAVO.Desktop.RestfulService.Record;
-using LANTAVO.Desktop.WPF.Utility.Extension;
 using System;
 using System.Collections.Generic;
 using System.Windows;

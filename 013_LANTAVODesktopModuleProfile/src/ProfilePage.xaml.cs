@@ -11,16 +11,10 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using RestSharp;
 using LANTAVO.Common;
-using LANTAVO.Common.Enums;
-using LANTAVO.Common.EventArgs;
-using LANTAVO.Common.UIActions;
-using LANTAVO.Common.Utilities;
 using LANTAVO.Desktop.Common;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Core.Infrastructure;
-using LANTAVO.Desktop.Core.Services.Logger;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Domain.Model;
 using LANTAVO.Desktop.MessageCenter;
@@ -32,7 +26,6 @@ using LANTAVO.Desktop.RestfulService.Authentication;
 using LANTAVO.Desktop.RestfulService.Evaluation;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase;
-using LANTAVO.Desktop.RestfulService.Vote;
 using LANTAVO.Desktop.Components.Core.Control;
 
 namespace LANTAVO.Desktop.Module.Profile
@@ -43,23 +36,23 @@ namespace LANTAVO.Desktop.Module.Profile
     public partial class ProfilePage : Page
     {
         private const string SHARED_FOLDER_NAME = "Shared";
-        private const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
-        private const string ANNOUNCEMENT_EXE = "SCP.Desktop.Client.Announcement.exe";
+        private const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
+        private const string ANNOUNCEMENT_EXE = "LANTAVO.Desktop.Client.Announcement.exe";
 
         /// <summary>
         ///     問題單介面名稱
         /// </summary>
-        private const string ISSUE_EXE = "SCP.Desktop.Client.Issue.exe";
+        private const string ISSUE_EXE = "LANTAVO.Desktop.Client.Issue.exe";
 
         /// <summary>
         ///     问题单进阶版
         /// </summary>
-        private const string TELBERA_EXE = "SCP.Desktop.Client.TelbeRa.exe";
+        private const string TELBERA_EXE = "LANTAVO.Desktop.Client.TelbeRa.exe";
 
         /// <summary>
         ///     問題單檢視版介面名稱
         /// </summary>
-        private const string ISSUE_VIEW_EXE = "SCP.Desktop.Client.IssueView.exe";
+        private const string ISSUE_VIEW_EXE = "LANTAVO.Desktop.Client.IssueView.exe";
 
         #region [SubProcessservice]
 
@@ -481,98 +474,6 @@ namespace LANTAVO.Desktop.Module.Profile
         /// </summary>
         private List<ProductInfo> _canSubmitIssueProductInfos;
         #endregion 滚动区域
-
-        #region 滚动功能块
-
-        /// <summary>
-        /// UserId
-        /// </summary>
-        private string _userId;
-        #endregion 滚动功能块
-
-        #region 界面控件
-
-        internal Border bdHorseRaceLamp;
-        internal Canvas canva1;
-        internal StackPanel spcanva1;
-        internal TextBlock labcanva1;
-        internal Grid gridAdGroup;
-        internal Grid gridAd;
-        internal StackPanel spAdRadioBtn;
-        internal Image StaticSign;
-        internal DynamicSign DynamicSign;
-        internal TextBlock txtHello;
-        internal TextBlock txtUnLogin;
-        internal TextBlock txtServiceRegion;
-        internal Image imgChooseServiceRegion;
-        internal Popup PopServiceRegion;
-        internal ListBox lstServiceRegion;
-        internal TextBlock txtUserName;
-        internal MenuItem MenuItem1;
-        internal TextBlock txtWelecome;
-        internal Border borServiceRights;
-        internal Image imgServiceRights;
-        internal TextBlock txtAnnouncementCount;
-        internal TextBlock txtIssueCount;
-        internal Border btnLeaveMessage;
-        internal TextBlock txtLeaveMessageCount;
-        internal Border btnUpdateSystemFile;
-        internal TextBlock txtUpdateSystemFileCount;
-        internal Border btnUpdateAuthFile;
-        internal TextBlock txtUpdateAuthFileCount;
-        internal Image imgIssueScoreCount;
-        internal TextBlock txtIssueScoreCount;
-        internal Image imgCaldatroView;
-        internal TextBlock txtCaldatroView;
-        internal TextBlock txtIntegralCount;
-        internal ColumnDefinition gridcol;
-        internal StackPanel customerStackPanel;
-        internal TextBlock lblNotLogin;
-        internal TextBlock txtDate;
-        internal TextBlock lblCustomerServiceName;
-        internal TextBlock txtCustomerServiceName;
-        internal TextBlock txbShortTermServiceTime;
-        internal Ellipse ellipseQrcode;
-        internal Image imgQrcode;
-        internal Image imgQrcode_Big;
-        internal TextBlock txtOutOfDateSoon;
-        internal StackPanel outOfDateStackPanel;
-        internal TextBlock txtOutOfDate;
-        internal StackPanel outOfMessageStackPanel;
-        internal Image imgOutMessage;
-        internal TextBlock txtOutOfCount;
-        internal Border bdOutMessage;
-        internal Canvas canvaMessage;
-        internal StackPanel spcanva3;
-        internal TextBlock txtOutOfMessage;
-        internal TextBlock txtWorkTime;
-        internal TextBlock txtDay;
-        internal TextBlock txtTime;
-        internal Border bgLeftScroll;
-        internal Image imgLeftScroll;
-        internal ScrollViewer sv1;
-        internal StackPanel sv2;
-        internal Border bgVote;
-        internal Image imgVote;
-        internal TextBlock tbVote;
-        internal Border bgDigiAsk;
-        internal Image imgDigiAsk;
-        internal Border bgDigiKnow;
-        internal Image imgDigiKnow;
-        internal Border bgShoppingMall;
-        internal Image imgShoppingMall;
-        internal Border bgRobotService;
-        internal Image imgRobotService;
-        internal Border bgIssueSubmit;
-        internal Image imgIssueSubmit;
-        internal TextBlock tbIssueSubmit;
-        internal Border bgTextService;
-        internal Image imgTextService;
-        internal Border bgSmartService;
-        internal Image imgSmartService;
-        internal Border bgRightScroll;
-        internal Image imgRightScroll;
-        #endregion 界面控件
 
     }
 }

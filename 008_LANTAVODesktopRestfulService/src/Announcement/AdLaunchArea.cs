@@ -10,5 +10,6 @@ namespace LANTAVO.Desktop.RestfulService.Announcement
         KbSearch = 2,
         SimCustomer = 3,
         SimService = 4,
+        MainFunctionAreaAllianceBanner = 5,
     }
 }

@@ -12,7 +12,13 @@ namespace LANTAVO.Desktop.Components.Core.KnowledgeSearch
         kbmylove,//我的收藏
         kcindex,//课程主页
         voteActivity,//投票项目
-        CCS//opened from a link in an ad or a message
+        CCS,//opened from a link in an ad or a message
+        分享,
+        查询,
+        CallWithTarget,
+        OpenNewWindow,
+        Home_AnnouncementMoreUrl,
+        ByBulletin,
     }
     /// <summary>
     /// The portal module that a page belongs to.
@@ -24,7 +30,12 @@ namespace LANTAVO.Desktop.Components.Core.KnowledgeSearch
         im,//行业情报
         kc,//课程
         vote,//投票
-        SCP//the client itself
+        SCP,//the client itself
+        Search,
+        BboardNews,
+        Home,
+        General,
+        Bulletin,
     }
 //            回退或者刷新时，打开类型Key值与传Value值对应说明：
 //            kbindex = 0，kbshare = 1，kbview = 2，kbsearch = 3，kbmylove = 4，kcindex = 5，voteActivity = 6.
