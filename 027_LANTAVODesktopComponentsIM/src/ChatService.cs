@@ -11,7 +11,7 @@ namespace LANTAVO.Desktop.Components.IM
     /// the answer (CONTENT), the knowledge list the stream sends as text replies outside the CN
     /// area (AI_KB), the question (query) or the failure (ERROR).
     /// </summary>
-    internal sealed class ChatService
+    public sealed class ChatService
     {
         public static readonly ChatService Instance = new ChatService();
 
@@ -66,7 +66,7 @@ namespace LANTAVO.Desktop.Components.IM
         }
     }
 
-    internal sealed class SmartQAResult
+    public sealed class SmartQAResult
     {
         public readonly Dictionary<string, string> feedResult = new Dictionary<string, string>();
     }

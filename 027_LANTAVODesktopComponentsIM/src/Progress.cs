@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.MessageCenter;
-using LANTAVO.Desktop.MessageCenter.im;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.WPF.Utility;

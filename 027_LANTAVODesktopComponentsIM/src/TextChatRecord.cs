@@ -1,5 +1,4 @@
 using LANTAVO.Common;
-using LANTAVO.Desktop.Components.Core.TranslateMessageCenter;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Desktop.MessageCenter.Implement;

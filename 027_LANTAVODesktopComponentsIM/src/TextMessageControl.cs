@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Web;
-using LANTAVO.Desktop.MessageCenter.im;
 using System.IO;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Issue;

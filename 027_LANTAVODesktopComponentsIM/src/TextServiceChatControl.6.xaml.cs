@@ -40,7 +40,7 @@ namespace LANTAVO.Desktop.Components.IM
             string area = ChatConst.CurrentUser.ServiceRegion == "CN" ? "CN" : "TW";
             bool handled = knowledgeSearchCore.Run(
                 KnowledgeSourceType.SCP,
-                KnowledgeSearch.ModuleType.kb,
+                KnowledgeSearch.ModuleType.Search,
                 ChatConst.CurrentUser.AccessToken,
                 KnowledgeSearch.OpenType.kbview,
                 "",

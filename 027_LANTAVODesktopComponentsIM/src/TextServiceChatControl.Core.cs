@@ -28,6 +28,7 @@ using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Announcement;
+using LANTAVO.Desktop.RestfulService.ChatFile;
 using LANTAVO.Desktop.RestfulService.ChatFile.Model;
 using LANTAVO.Desktop.RestfulService.CloudDrive;
 using LANTAVO.Desktop.RestfulService.DmpPlan;
@@ -130,6 +131,7 @@ namespace LANTAVO.Desktop.Components.IM
         private List<Greeting> listGreeting = new List<Greeting>();
         private List<IssueAttributes> listAttributes = new List<IssueAttributes>();
         private List<ProductSettingInfo> productSettingInfoList;
+        private ChatFileImage _chatFileImage;
         private List<string> _contractStateList;
         private List<string> _productCodeList;
         private KnowledgeBaseService _knowledgeBaseSrv;
@@ -1098,7 +1100,7 @@ namespace LANTAVO.Desktop.Components.IM
             return sb.ToString();
         }
 
-        internal void DisposeEvents()
+        public void DisposeEvents()
         {
             StopTimer();
             CancelTryApplyChatWorker();
@@ -1248,19 +1250,23 @@ namespace LANTAVO.Desktop.Components.IM
         }
 
         /// <summary>
-        /// The chat images of the customer's product, shown beside the ads.
+        /// The chat-file robot's picture of the customer's product, shown in the ad panel.
         /// </summary>
         private void GetChatFileImage()
         {
-            ISupportTabContent content;
-            if (_cacheControl.TryGetValue("AdInfo", out content))
-            {
-                ISupportRefreshContent refresh = content as ISupportRefreshContent;
-                if (refresh != null)
+            UserSession session = ChatConst.CurrentUser;
+            new AsyncRequestExecuter<ResponseBaseV2<ChatFileImage>>()
+                .SetRequestTimeOut(5000)
+                .ConfigureRequest(new ChatFileService().GetChatFileImageMsg(session.AccessToken, session.CustomerBasicInfo.ProductInfo.ProductCode, session.ServiceRegion))
+                .UseResponseHander(res =>
                 {
-                    refresh.Refresh(null);
-                }
-            }
+                    _chatFileImage = res != null && res.Code == "0" ? res.Data : null;
+                })
+                .Error(response =>
+                {
+                    LogHelper.ExceptionLog("Chat", "get chat file image error.", response.ErrorException == null ? response.Content : response.ErrorException.ToString());
+                })
+                .ExecuteSynch(true);
         }
 
         private void GetAdsPublishedInfo()
@@ -1284,7 +1290,7 @@ namespace LANTAVO.Desktop.Components.IM
                         ISupportTabContent content;
                         if (!_cacheControl.TryGetValue("AdInfo", out content))
                         {
-                            content = new AdInfoPanel(this.TextChatRecord, ads);
+                            content = new AdInfoPanel(this.TextChatRecord, ads, _chatFileImage, ChatConst.isChatFileRobot);
                             content.IsTextService = true;
                             _cacheControl.TryAdd("AdInfo", content);
                         }
@@ -1293,7 +1299,7 @@ namespace LANTAVO.Desktop.Components.IM
                             ISupportRefreshContent adInfo = content as ISupportRefreshContent;
                             if (adInfo != null)
                             {
-                                adInfo.Refresh(ads);
+                                adInfo.Refresh(ads, _chatFileImage);
                             }
                         }
                         if (!tabManager.IsExist("AdInfo"))

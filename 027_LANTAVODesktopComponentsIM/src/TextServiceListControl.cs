@@ -89,7 +89,7 @@ namespace LANTAVO.Desktop.Components.IM
                     chat.MachineRegion = mb.MachineRegion;
                 }
                 TextServiceMessage tsm = mb as TextServiceMessage;
-                if (tsm != null && tsm.TextServiceCommand == TextServiceStatus.Transfered)
+                if (tsm != null && tsm.TextServiceCommand == TextServiceStatus.Transfer)
                 {
                     chat.IsTransferChat = true;
                     var handler = GotTransfer;

@@ -134,7 +134,20 @@ namespace LANTAVO.Desktop.Components.IM
 
         public string ImRecordId { get; set; }
 
-        public string ProductCode { get; set; }
+        private string _productCode;
+
+        public string ProductCode
+        {
+            get { return _productCode; }
+            set
+            {
+                if (_productCode == value) return;
+                _productCode = value;
+                ProductCodeChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public event EventHandler ProductCodeChanged;
 
         public string ProductCategory { get; set; }
 
