@@ -12,5 +12,6 @@ namespace LANTAVO.Desktop.Components.Core
         Internal,
         ExternalLinked,
         Article,
+        kb,
     }
 }

@@ -5,7 +5,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.Client.Issue.CommonWSIssue;
 
 namespace LANTAVO.Desktop.Client.Issue
 {

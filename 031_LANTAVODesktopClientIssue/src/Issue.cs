@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Session;
 
-namespace LANTAVO.Desktop.Client.Issue
+namespace LANTAVO.Desktop.Domain
 {
     public class Issue
     {

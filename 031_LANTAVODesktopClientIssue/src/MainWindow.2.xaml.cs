@@ -1,19 +1,12 @@
-using LANTAVO.Desktop.Client.Issue.WPFAnt;
 using LANTAVO.Desktop.Components.AutoCompleteTextBox;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.MVVM;
-using LANTAVO.Desktop.Components.Core.Util;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.Integration.Util;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Announcement;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.Issue.Model;
-using LANTAVO.Desktop.RestfulService.Issue.Model.Request;
-using LANTAVO.Desktop.RestfulService.Knowledge;
-using LANTAVO.Desktop.RestfulService.User;
 using LANTAVO.Desktop.WPF.Utility;
 using Newtonsoft.Json;
 using System;
@@ -34,13 +27,8 @@ using System.Windows.Media.Animation;
 using System.Windows.Forms.Integration;
 using RestSharp;
 using LANTAVO.Desktop.Components.Common;
-using LANTAVO.Desktop.CommonIntegration;
-using LANTAVO.Desktop.RestfulService.Knowledge.Method;
-using LANTAVO.Desktop.RestfulService.Relay;
-using LANTAVO.Desktop.SCPContextService.http.client;
 using LANTAVO.Common;
 using System.Windows.Threading;
-using LANTAVO.Desktop.Components.Util;
 
 namespace LANTAVO.Desktop.Client.Issue
 {
@@ -58,7 +46,7 @@ namespace LANTAVO.Desktop.Client.Issue
             // response fills the list.
             _horseRaceLampAdList.Clear();
             new AsyncRequestExecuter<AdsPublishedGetResponse>()
-                .ConfigureRequest(_announcementService.GetEscloudAds(_serviceRegion, AdLaunchArea.hotline.ToString(), _accessToken, _userId, _serviceCode))
+                .ConfigureRequest(_announcementService.GetEscloudAds(_serviceRegion, AdLaunchArea.IssueLamp.ToString(), _accessToken, _userId, _serviceCode))
                 .UseResponseHander(
                   (res) =>
                   {

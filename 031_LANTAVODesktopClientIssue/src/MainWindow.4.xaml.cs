@@ -1,43 +1,27 @@
-using Digiwin.EsClient.Appilication;
-using Digiwin.EsClient.Appilication.Commands;
+using Zentelix.EsClient.Appilication;
 using Markdig;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 using LANTAVO.Common;
 using LANTAVO.Common.Command;
-using LANTAVO.Common.Helpers;
-using LANTAVO.Common.Plugin;
-using LANTAVO.Desktop.Client.Issue.ViewModels;
 using LANTAVO.Desktop.Components.AutoCompleteTextBox;
 using LANTAVO.Desktop.Components.Common;
-using LANTAVO.Desktop.Components.Common.Controls;
 using LANTAVO.Desktop.Components.Core;
-using LANTAVO.Desktop.Components.Core.Common;
-using LANTAVO.Desktop.Components.Core.Common.Validation;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.Win32;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Exceptions;
-using LANTAVO.Desktop.Core.Services.Application.SCP.Plugin;
 using LANTAVO.Desktop.Core.Services.File;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.Core.Utility;
 using LANTAVO.Desktop.Domain;
-using LANTAVO.Desktop.Integration.Domain;
 using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
-using LANTAVO.Desktop.RestfulService.ChatFile.Service;
-using LANTAVO.Desktop.RestfulService.ChatTicket.Service;
-using LANTAVO.Desktop.RestfulService.CustomerService.Model;
-using LANTAVO.Desktop.RestfulService.CustomerService.Service;
-using LANTAVO.Desktop.RestfulService.IndepthAi.Service;
 using LANTAVO.Desktop.RestfulService.Issue;
+using LANTAVO.Desktop.RestfulService.ChatFile.Model;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
 using LANTAVO.Desktop.WPF.Utility;
-using SCP.Plugin;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -391,7 +375,7 @@ namespace LANTAVO.Desktop.Client.Issue
                     return;
                 }
 
-                AttachmentFile _img = new AttachmentFile(fileName);
+                AttachmentImage _img = new AttachmentImage(fileName);
                 StringBuilder _filename = new StringBuilder(266);
                 _filename.Append(TryFindResource("AttachmentFilename"));
                 _filename.AppendLine(Path.GetFileName(fileName));
@@ -441,13 +425,13 @@ namespace LANTAVO.Desktop.Client.Issue
         {
             try
             {
-                if (sender as AttachmentFile != null)
+                if (sender as AttachmentImage != null)
                 {
-                    string _path = (sender as AttachmentFile).FilePath;
+                    string _path = (sender as AttachmentImage).ImgSource;
                     if (ScpMessageBox.Show(this, string.Format(this.TryFindResource("DeleteFile") as string, _path), TryFindResource("IssueSubmit") as string,
                         ScpMessageButtonType.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                     {
-                        imageStackPanel.Children.Remove(sender as AttachmentFile);
+                        imageStackPanel.Children.Remove(sender as AttachmentImage);
                         // When a single child remains, the panel goes back to the vertical,
                         // placeholder-visible layout used when there are no attachments.
                         if (imageStackPanel.Children.Count == 1)
@@ -581,7 +565,7 @@ namespace LANTAVO.Desktop.Client.Issue
                         isHelpful = chatfileAnswerWindow.isHelpful;
                         residenceTime = chatfileAnswerWindow.residenceTime;
                         logKbValidLog();
-                        combinOperateLog();
+                        combinOperateLog(null, null);
                         if (ScpMessageBox.Show(this, this.TryFindResource("TopKBTitle3") as string, this.TryFindResource("IssueTitle") as string
                            , ScpMessageButtonType.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                         {
@@ -683,7 +667,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 {
                     logKbValidLog();
                 }
-                combinOperateLog();
+                combinOperateLog(null, null);
                 if (ScpMessageBox.Show(this, this.TryFindResource("TopKBTitle3") as string, this.TryFindResource("IssueTitle") as string
                    , ScpMessageButtonType.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                 {

@@ -11,50 +11,29 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Forms;
 using System.Windows.Media.Animation;
-using Digiwin.EsClient.Appilication;
+using Zentelix.EsClient.Appilication;
 using Markdig;
 using Newtonsoft.Json;
 using LANTAVO.Common;
-using LANTAVO.Desktop.Client.Issue.KnowledgeBase.Enums;
-using LANTAVO.Desktop.Client.Issue.KnowledgeBase.Tools;
 using LANTAVO.Desktop.Components.AutoCompleteTextBox;
 using LANTAVO.Desktop.Components.Common;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.Control.KBSearchControl;
-using LANTAVO.Desktop.Components.Core.Control.Mentions;
-using LANTAVO.Desktop.Components.Core.Control.Models;
-using LANTAVO.Desktop.Components.Core.Enums;
-using LANTAVO.Desktop.RestfulService.Business;
-using LANTAVO.Desktop.RestfulService.Business.Model;
 using LANTAVO.Desktop.RestfulService.ChatFile;
 using LANTAVO.Desktop.RestfulService.ChatFile.Model;
-using LANTAVO.Desktop.RestfulService.Chatfile.Model;
-using LANTAVO.Desktop.RestfulService.EF;
 using LANTAVO.Desktop.RestfulService.IndepthAi;
 using LANTAVO.Desktop.RestfulService.IndepthAi.Model;
-using LANTAVO.Desktop.RestfulService.Installer;
 using LANTAVO.Desktop.RestfulService.Issue;
-using LANTAVO.Desktop.RestfulService.ItAssistant;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
 using LANTAVO.Desktop.WPF.Utility;
-using LANTAVO.Desktop.WPF.Util;
-using SCP.IssueApp;
-using SCP.Integration.SDK.Base.Common;
-using SCP.Integration.SDK.General.Common.Modularization.Domain;
-using SCP.ValidationKit;
-using SCP.ERP.Model;
-using LANTAVO.Desktop.Components.Core.Control.BridgeIssueSearchControl;
 using System.Windows.Controls.Primitives;
 using Button = System.Windows.Controls.Button;
 using ComboBox = System.Windows.Controls.ComboBox;
 using CheckBox = System.Windows.Controls.CheckBox;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 using System.Windows.Interop;
-using static LANTAVO.Desktop.Client.Issue.PortalInformationAsyncProxy;
 using ToolBar = System.Windows.Controls.ToolBar;
-using SCP.FAQ.API.Common;
 
 namespace LANTAVO.Desktop.Client.Issue
 {
@@ -658,7 +637,7 @@ namespace LANTAVO.Desktop.Client.Issue
             issue.crmId = "";
             issue.issueType = "P";
             issue.syncStatus = "N";
-            issue.issueSubmitMode = IssueSubmitMode.Common.ToString();
+            issue.issueSubmitMode = IssueSubmitMode.Normal.ToString();
             issue.machineRegion = _machineRegion;
             issue.serviceRegion = _serviceRegion;
             if (!_isCallMe)
@@ -678,7 +657,7 @@ namespace LANTAVO.Desktop.Client.Issue
             }
             if (_serviceRegion != "CN" && _isCallMe)
             {
-                issue.issueSubmitMode = IssueSubmitMode.OuterCall.ToString();
+                issue.issueSubmitMode = IssueSubmitMode.CallMe.ToString();
                 // The category name is taken from the enum by position. If an index has no
                 // matching member, GetName returns null.
                 issue.issueCategory = Enum.GetName(typeof(IssueCategory), cmbIssueCategory.SelectedIndex);

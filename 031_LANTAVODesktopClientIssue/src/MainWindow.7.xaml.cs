@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 
 using RestSharp;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.Core.Globalization;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Domain.Model;
 using LANTAVO.Desktop.RestfulService;
@@ -16,6 +15,7 @@ using LANTAVO.Desktop.RestfulService.KnowledgeBase;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
 using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.Components.Core;
+using KnowledgeSearch = LANTAVO.Desktop.Components.Core.KnowledgeSearch;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Common;
@@ -624,13 +624,13 @@ namespace LANTAVO.Desktop.Client.Issue
             if (null != application)
             {
                 var dic = application.Properties;
-                Record.LoginLog log = null;
+                RestfulService.Record.LoginLog log = null;
                 // The login record is optional. Without it, LoginId keeps its default, and a null
                 // record gives an empty string.
                 if (dic.Contains("loginLog"))
                 {
                     // 当前登录服务器，一律以主账号登陆，忽略账号类型（账号类型必须是：主账号）
-                    log = (Record.LoginLog)dic["loginLog"];
+                    log = (RestfulService.Record.LoginLog)dic["loginLog"];
                     userInfoParameter.LoginId = (object)log == null ? "" : log.LoginId;
                 }
             }

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Zentelix.EsClient.License;
 using Microsoft.Win32;
 using RestSharp;
 using LANTAVO.Common;
@@ -19,19 +18,15 @@ using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Core.Language;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.Domain.Model.Issue;
 using LANTAVO.Desktop.Integration;
 using LANTAVO.Desktop.RestfulService;
-using LANTAVO.Desktop.RestfulService.IssueCountry;
 using LANTAVO.Desktop.RestfulService.Record;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
 using LANTAVO.Desktop.WPF.Utility;
 using Dispatcher = System.Windows.Threading.Dispatcher;
 using Image = System.Windows.Controls.Image;
 using TextBox = System.Windows.Controls.TextBox;
-using ProductModule;
 
 namespace LANTAVO.Desktop.Client.Issue
 {
@@ -628,7 +623,7 @@ namespace LANTAVO.Desktop.Client.Issue
 				_searchResultLog = searchResult;
 				// The search log is written whether the request succeeded, failed by code or threw
 				// during handling.
-				RecordLogWriteHelper.AddOperationLogV2(JsonHelper.SerializeObject(_searchContentLog), OperateType.SearchCountAndAnalysis.ToString(), JsonHelper.SerializeObject(searchResult), LOG_NAME, kbSearch.userId, isSynn: true);
+				RecordLogWriteHelper.AddOperationLogV2(JsonHelper.SerializeObject(_searchContentLog), OperateType.SearchCountAndAnalysis.ToString(), JsonHelper.SerializeObject(searchResult), LOG_NAME, kbSearch.userId, isAsync: false);
 
 			}
 
@@ -645,7 +640,7 @@ namespace LANTAVO.Desktop.Client.Issue
 			_searchResultLog.SearchDuration = _end_time;
 			_searchResultLog.ResultCount = 0;
 			_searchResultLog.HaveSearchResult = false;
-			RecordLogWriteHelper.AddOperationLogV2(JsonHelper.SerializeObject(_searchContentLog), OperateType.SearchCountAndAnalysis.ToString(), JsonHelper.SerializeObject(_searchResultLog), LOG_NAME, kbSearch.userId, isSynn: true);
+			RecordLogWriteHelper.AddOperationLogV2(JsonHelper.SerializeObject(_searchContentLog), OperateType.SearchCountAndAnalysis.ToString(), JsonHelper.SerializeObject(_searchResultLog), LOG_NAME, kbSearch.userId, isAsync: false);
 
 			LogHelper.ExceptionLog(LOG_NAME, response.ErrorMessage, response.ErrorException);
 
@@ -819,7 +814,7 @@ namespace LANTAVO.Desktop.Client.Issue
 		}
 		private void Ctrl_TextMouseLeftButtonDownEvent1(object sender, EventArgs e)
 		{
-			var kb = sender as TopKBWindow;
+			var kb = sender as ChatfileAnswerWindow;
 			string happenSql = kbSearch.happenedEvent.Length > 200 ? kbSearch.happenedEvent.Substring(0, 200) : kbSearch.happenedEvent;
 			if (_searchInvalidLog.Program != kbSearch.programName || _searchInvalidLog.SearchText != happenSql || _searchInvalidLog.ErrorMessage != kbSearch.msg)
 			{
@@ -860,7 +855,7 @@ namespace LANTAVO.Desktop.Client.Issue
 				{
 					_searchText = textIssueDesc.Text.Trim();
 				}
-				ShowResultCore(_searchText, false);
+				ShowResultCore(_searchText, false, "");
 			}
 		}
 

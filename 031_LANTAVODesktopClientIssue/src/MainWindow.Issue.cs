@@ -10,35 +10,26 @@ using System.Globalization;
 using System.Security.Cryptography;
 
 using RestSharp;
-using LANTAVO.Desktop.Client.Issue.Service;
 using System.Windows.Threading;
 
 
 using LANTAVO.Desktop.RestfulService.Issue;
-using LANTAVO.Desktop.RestfulService.Customer;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
-using LANTAVO.Desktop.PublicModel;
 using LANTAVO.Desktop.WPF.Utility;
 
 using System.Xml.XPath;
 
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Domain.Model;
-using LANTAVO.Common.Security;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Components.Core.Config;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Issue.Model;
 using LANTAVO.Desktop.RestfulService.Account.Model;
-using MsgCenterBus = LANTAVO.Desktop.MessageCenter.MsgCenterBus;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.PublicModel.Hosting;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.Infomation;
 using System.Diagnostics;
-using LANTAVO.Desktop.Utility;
 
 namespace LANTAVO.Desktop.Client.Issue
 {
@@ -647,7 +638,7 @@ namespace LANTAVO.Desktop.Client.Issue
                     }
 
                     throw exception;
-                }).ExecuteSynch(throwException: true);
+                }).ExecuteSynch(true);
 
             return isShow;
         }

@@ -14,33 +14,21 @@ using Zentelix.EsClient.Appilication;
 using Markdig;
 using Newtonsoft.Json;
 using LANTAVO.Common.Command;
-using LANTAVO.Desktop.Client.Issue.KmChatfileControl;
-using LANTAVO.Desktop.Client.Issue.KmIndepthAiControl;
-using LANTAVO.Desktop.Client.Issue.ViewModel;
-using LANTAVO.Desktop.Client.Issue.ViewModel.ChatfileModel;
-using LANTAVO.Desktop.Client.Issue.ViewModel.IndepthAiModel;
-using LANTAVO.Desktop.Components.Common.Util;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.Converters;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Core.MessageCenter;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Domain.Model;
 using LANTAVO.Desktop.Integration;
 using LANTAVO.Desktop.MessageCenter;
-using LANTAVO.Desktop.MessageCenter.MessageModels.Search.Request;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Announcement;
-using LANTAVO.Desktop.RestfulService.AttachmentUploader;
 using LANTAVO.Desktop.RestfulService.ChatFile;
 using LANTAVO.Desktop.RestfulService.ChatFile.Model;
-using LANTAVO.Desktop.RestfulService.EsCloud;
-using LANTAVO.Desktop.RestfulService.FileService.Implement;
 using LANTAVO.Desktop.RestfulService.IndepthAi;
 using LANTAVO.Desktop.RestfulService.IndepthAi.Model;
 using LANTAVO.Desktop.RestfulService.Issue;
@@ -49,14 +37,8 @@ using LANTAVO.Desktop.RestfulService.KnowledgeBase.Implement;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
 using LANTAVO.Desktop.RestfulService.KnowledgeBaseShare;
 using LANTAVO.Desktop.RestfulService.KnowledgeBaseShare.Implement;
-using LANTAVO.Desktop.RestfulService.ModelFile;
 using LANTAVO.Desktop.RestfulService.Record;
-using LANTAVO.Desktop.RestfulService.ReportStructure;
-using LANTAVO.Desktop.RestfulService.Session;
 using LANTAVO.Desktop.RestfulService.StreamReply;
-using LANTAVO.Desktop.WPF.Utility.SettingHelper;
-using LANTAVO.Desktop.WPF.Utility.Util;
-using StackTraceLog = LANTAVO.Desktop.Core.StackTraceLog;
 
 namespace LANTAVO.Desktop.Client.Issue
 {
@@ -83,11 +65,11 @@ namespace LANTAVO.Desktop.Client.Issue
         /// <summary>
         /// 搜索工具文件名(x86:必须相同)
         /// </summary>
-        const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
+        const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
         /// <summary>
         /// 问题反馈工具文件名(x86:必须相同)
         /// </summary>
-        const string ISSUE_EXE = "SCP.Desktop.Client.Issue.exe";
+        const string ISSUE_EXE = "LANTAVO.Desktop.Client.Issue.exe";
         #region service obj
 
         /// <summary>
@@ -279,8 +261,6 @@ namespace LANTAVO.Desktop.Client.Issue
         private DispatcherTimer _timer;
         KnowledgeSearchCore knowledgeSearchCore = new KnowledgeSearchCore();
         private EsCloudDateTimeService _esCloudDateTimeSrv;
-        private decimal _sumPage = 1;
-        private int _page = 1;
         private List<ErpSystemCodeData> resultErpSystemCodeData;//程式代號數據
         Stopwatch stopWatch = new Stopwatch();
         /// <summary>
@@ -355,7 +335,6 @@ namespace LANTAVO.Desktop.Client.Issue
         private List<string> aiSearchOrderList = new List<string>();
         private bool _isScreenShot;
         private const int count = 4;
-        bool isMaxLength = false;
         private bool isShowIssueOptPlatform = true;
         private string showIssueOptPlatform = "";
         private string isHelpful = "";
@@ -377,7 +356,7 @@ namespace LANTAVO.Desktop.Client.Issue
             // The language resources must be loaded before InitializeComponent. Otherwise the XAML
             // resolves its resource keys against the wrong or an empty dictionary, and the
             // TryFindResource calls below return null.
-            LoadLanguageHelper.TryLoadCurrentLanguage(userInfo.Language, "SCP.Desktop.RestfulService", "SCP.Desktop.WPF.Utility", "SCP.Desktop.Core", "SCP.Desktop.Components.Core", "SCP.Desktop.Client.Issue");
+            LoadLanguageHelper.TryLoadCurrentLanguage(userInfo.Language, "LANTAVO.Desktop.RestfulService", "LANTAVO.Desktop.WPF.Utility", "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Components.Core", "LANTAVO.Desktop.Client.Issue");
             InitializeComponent();
             // Read after InitializeComponent. It may be null, and the callme check at the end of
             // the constructor guards for that.

@@ -3,7 +3,6 @@ using LANTAVO.Common;
 using LANTAVO.Desktop.Components.AutoCompleteTextBox.Editors;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Issue;
-using LANTAVO.Desktop.RestfulService.Issue.Response;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Implement;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;

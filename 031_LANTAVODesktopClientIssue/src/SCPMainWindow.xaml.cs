@@ -2,37 +2,20 @@ using Markdig;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 using LANTAVO.Common;
-using LANTAVO.Desktop.Client.Integration;
-using LANTAVO.Desktop.Components.AutoCompleteTextBox.ComponentModel;
 using LANTAVO.Desktop.Components.AutoCompleteTextBox.Editors;
 using LANTAVO.Desktop.Components.Common;
-using LANTAVO.Desktop.Components.Common.Behavior.Content;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.MarkDown;
-using LANTAVO.Desktop.Components.Core.Utility;
-using LANTAVO.Desktop.Components.Core.Utility.WaterMask;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.Core.Dialog;
-using LANTAVO.Desktop.Core.MessageBus;
-using LANTAVO.Desktop.Core.Network;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.Core.Utility;
 using LANTAVO.Desktop.Domain;
-using LANTAVO.Desktop.Domain.Security.Model;
 using LANTAVO.Desktop.Integration;
 using LANTAVO.Desktop.RestfulService;
-using LANTAVO.Desktop.RestfulService.Area.Model;
 using LANTAVO.Desktop.RestfulService.ChatFile;
 using LANTAVO.Desktop.RestfulService.ChatFile.Model;
-using LANTAVO.Desktop.RestfulService.Department;
-using LANTAVO.Desktop.RestfulService.Download;
-using LANTAVO.Desktop.RestfulService.Fileserver.Model;
 using LANTAVO.Desktop.RestfulService.IndepthAi.Model;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
-using LANTAVO.Desktop.RestfulService.Notify;
-using LANTAVO.Desktop.RestfulService.Notify.Model;
 using LANTAVO.Desktop.RestfulService.Record;
 using LANTAVO.Desktop.RestfulService.StreamReply;
 using LANTAVO.Desktop.RestfulService.StreamReply.Model;
@@ -53,8 +36,6 @@ using System.Windows.Input;
 using Control = System.Windows.Controls.Control;
 using DataObject = System.Windows.DataObject;
 using FlowDocument = System.Windows.Documents.FlowDocument;
-using HyperlinkBase = LANTAVO.Desktop.Components.Core.Control.HyperlinkBase;
-using ICommand = LANTAVO.Desktop.Core.Command.ICommand;
 using Image = System.Windows.Controls.Image;
 using ListBox = System.Windows.Controls.ListBox;
 using MessageBoxOptions = System.Windows.MessageBoxOptions;
@@ -159,7 +140,7 @@ namespace LANTAVO.Desktop.Client.Issue
                                     {
                                         try
                                         {
-                                            List<aiKbInfo> aiKbList = response.KbStr.DeserializeJsonToList<aiKbInfo>();
+                                            List<aiKbInfo> aiKbList = JsonHelper.DeserializeJsonToList<aiKbInfo>(response.KbStr);
                                             indepthAiInfo.aiKbList = aiKbList;
                                         }
                                         catch (Exception e)
@@ -209,7 +190,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 {
                     if (response.Data != null)
                     {
-                        ChatFileReponse chatFileReponse = JsonHelper.DeserializeJsonToObject<ChatFileReponse>(response.Data.SerializeObject());
+                        ChatFileReponse chatFileReponse = JsonHelper.DeserializeJsonToObject<ChatFileReponse>(JsonHelper.SerializeObject(response.Data));
                         // A non-empty answer is valid. An empty answer that has an original_answer
                         // is kept but marked invalid. With neither, only an error is recorded.
                         if (!string.IsNullOrEmpty(chatFileReponse.answer))
@@ -304,7 +285,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 string thinkContent = "";
                 try
                 {
-                    string content = new IndepthAiRequest()
+                    string content = JsonHelper.SerializeObject(new IndepthAiRequest()
                     {
                         searchContent = aiSearchText,
                         lang = _language,
@@ -312,7 +293,7 @@ namespace LANTAVO.Desktop.Client.Issue
                         serviceRegion = _serviceRegion,
                         aiSource = "indepthAI",
                         source = "issueOptimumSolution"
-                    }.SerializeObject();
+                    });
                     // Neither limit is ever reset, and each is set to -1 once its prefix has been
                     // checked.
                     int baseLength = 5;
@@ -717,7 +698,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 {
                     if (response.Data != null)
                     {
-                        ChatFileReponse chatFileReponse = JsonHelper.DeserializeJsonToObject<ChatFileReponse>(response.Data.SerializeObject());
+                        ChatFileReponse chatFileReponse = JsonHelper.DeserializeJsonToObject<ChatFileReponse>(JsonHelper.SerializeObject(response.Data));
                         if (!string.IsNullOrEmpty(chatFileReponse.answer))
                         {
                             chatfileInfo.answer = chatFileReponse.answer;

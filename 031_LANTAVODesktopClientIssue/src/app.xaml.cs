@@ -9,16 +9,11 @@ using System.Diagnostics;
 using System.Threading;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Common.PLM;
 using System.Windows;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Core.Models;
-using LANTAVO.Desktop.Core.Queries;
 using LANTAVO.Desktop.Core.Services.File;
 using LANTAVO.Desktop.Domain.Model;
-using LANTAVO.Desktop.Domain.Model.BasicData;
-using LANTAVO.Desktop.Domain.Model.TeamConfig;
 
 namespace LANTAVO.Desktop.Client.Issue
 {
@@ -33,7 +28,7 @@ namespace LANTAVO.Desktop.Client.Issue
         /// </summary>
         Mutex m;
 
-        public static Common.Command.CommandArgs My_CommandArg;
+        public static LANTAVO.Common.Command.CommandArgs My_CommandArg;
 
         public struct My_lParam
         {
@@ -87,7 +82,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 {
 
 
-                    My_CommandArg = Common.Command.CommandLine.Parse(e.Args);
+                    My_CommandArg = LANTAVO.Common.Command.CommandLine.Parse(e.Args);
 
 
 
@@ -99,7 +94,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 this.m.ReleaseMutex();
                 Current.DispatcherUnhandledException += App_OnDispatcherUnhandledException;
                 AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
-                Common.ProxySetHelper.SetGlobalProxy();
+                LANTAVO.Common.ProxySetHelper.SetGlobalProxy();
                 LogHelper.NeedLogsDelegate nlogs = new LogHelper.NeedLogsDelegate(LogHelper.NeedLogs);
                 nlogs(LANTAVO.Desktop.Core.Configuration.SystemConfigManager.Instance.SystemConfig.NeedDebugLog);
                 // Only the first copy gets a start window; a second copy just forwards its
@@ -115,7 +110,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 // Must run before FindWindow, because the window title it searches for is looked
                 // up from the language pack's "IssueTitle" resource.
                 LoadLanguagePackage();
-                IntPtr winptr = NativeMethods.User32.FindWindow(null, TryFindResource("IssueTitle") as string);
+                IntPtr winptr = LANTAVO.Common.NativeMethods.User32.FindWindow(null, TryFindResource("IssueTitle") as string);
                 // Joins the arguments with single spaces, so quoting is lost: "a" and "b c" become
                 // "a b c".
                 string startupargs = "";
@@ -132,7 +127,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 }
                 if (winptr != IntPtr.Zero)
                 {
-                    NativeMethods.User32.CopyDataStruc myDataStruct = new NativeMethods.User32.CopyDataStruc();
+                    LANTAVO.Common.NativeMethods.User32.CopyDataStruc myDataStruct = new LANTAVO.Common.NativeMethods.User32.CopyDataStruc();
                     myDataStruct.lpData = erpEasyCheck ? JsonHelper.SerializeObject(My_CommandArg) : string.Join(" ",startupargs);
                     myDataStruct.dwData = IntPtr.Zero;
                     // Byte count in the system ANSI code page plus one for the terminating null,
@@ -140,7 +135,7 @@ namespace LANTAVO.Desktop.Client.Issue
                     myDataStruct.cbData = System.Text.Encoding.Default.GetByteCount(myDataStruct.lpData) + 1;
                     // SendMessage blocks until the running window has handled WM_COPYDATA, so the
                     // data only has to stay valid for this call.
-                    NativeMethods.User32.SendMessage(winptr, NativeMethods.User32.WM_COPYDATA, 0, ref myDataStruct);
+                    LANTAVO.Common.NativeMethods.User32.SendMessage(winptr, LANTAVO.Common.NativeMethods.User32.WM_COPYDATA, 0, ref myDataStruct);
                 }
 
                 ShowWindow(winptr, SW_RESTORE);
@@ -163,7 +158,7 @@ namespace LANTAVO.Desktop.Client.Issue
             LoadLanguageHelper.TryLoadCurrentLanguage(langCode,
                 new[]
                 {
-                        "SCP.Desktop.Client.Issue"
+                        "LANTAVO.Desktop.Client.Issue"
                 });
         }
 

@@ -2,7 +2,8 @@
 // update server holds {SourceUrl}/VersionManifest.xml (LastVersion) and, for each version, the
 // folder {SourceUrl}/{version}/ with its files and their FileManifest.xml. Start fetches the
 // manifest of the newest version and lays the whole version out in GetTargetPath: files whose MD5
-// matches the local copy are copied from GetLocalConslutPath, the others are downloaded.
+// matches the local copy are copied from GetLocalConslutPath, the others are downloaded; a
+// cancelled context stops it between files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +13,12 @@ namespace Zentelix.Mars.AutoUpdate
 {
     public class AsyncTaskContext
     {
+        internal bool IsCanceled { get; private set; }
+
+        public void Cancel()
+        {
+            IsCanceled = true;
+        }
     }
 
     public class ProgramDownloadEventArgs : EventArgs
@@ -81,6 +88,8 @@ namespace Zentelix.Mars.AutoUpdate
             var targetRoot = Path.GetFullPath(targetPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             for (int i = 0; i < files.Count; i++)
             {
+                if (context != null && context.IsCanceled)
+                    return new ProgramDownloadResult();
                 var relative = files[i].Path.Replace('\\', Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar);
                 var target = Path.GetFullPath(Path.Combine(targetPath, relative));
                 if (!target.StartsWith(targetRoot, StringComparison.OrdinalIgnoreCase))

@@ -24,7 +24,8 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         /// 提问
         /// </summary>
         [Description("Q 提问")]
-        Q
+        Q,
+        Blank,
     }
 
     /// <summary>
@@ -69,7 +70,8 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         Synchro,
         Process,
         Close,
-        Evaluate
+        Evaluate,
+        TryItOut,
     }
 
     /// <summary>

@@ -251,5 +251,7 @@ namespace LANTAVO.Desktop.RestfulService.Record
         ClickMessageOpen,
         Announcement,
         AccessZentelixKnow,
+        ChatFileValidSearch,
+        SearchCountAndAnalysis,
     }
 }

@@ -19,6 +19,9 @@ namespace LANTAVO.Desktop.Components.Core.KnowledgeSearch
         OpenNewWindow,
         Home_AnnouncementMoreUrl,
         ByBulletin,
+        newWindow,
+        knowledgeDetail,
+        index,
     }
     /// <summary>
     /// The portal module that a page belongs to.
@@ -36,6 +39,7 @@ namespace LANTAVO.Desktop.Components.Core.KnowledgeSearch
         Home,
         General,
         Bulletin,
+        icdtask,
     }
 //            回退或者刷新时，打开类型Key值与传Value值对应说明：
 //            kbindex = 0，kbshare = 1，kbview = 2，kbsearch = 3，kbmylove = 4，kcindex = 5，voteActivity = 6.

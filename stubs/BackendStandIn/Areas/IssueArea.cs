@@ -18,6 +18,8 @@ namespace BackendStandIn.Areas
                 if (caller == null) return Reply.Unauthorized();
                 var issue = r.Json as JObject;
                 if (issue == null) return Reply.Fail("-400", "issue body missing");
+                // A trial issue past the customer's trial limit (IssueSubmitArea) is refused with code "2".
+                if (RecordTable.Text(issue, "isTrial") == "true" && IssueSubmitArea.TrialRemaining(r.Store, RecordTable.Text(issue, "serviceCode"), RecordTable.Text(issue, "productCode")) <= 0) return Reply.Fail("2", "trial issue limit reached");
                 var id = r.Store.NextId();
                 issue["id"] = id;
                 issue["issueId"] = id;
