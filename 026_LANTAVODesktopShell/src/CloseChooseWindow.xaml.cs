@@ -6,12 +6,7 @@ using System.Windows.Input;
 
 using LANTAVO.Desktop.Domain;
 using LANTAVO.Desktop.Components.Core;
-using LANTAVO.Common.Utility;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.Core.Shell1.component.flyout;
-using LANTAVO.Desktop.Core.Shell1.component.toolbar;
-using LANTAVO.Desktop.Core.Shell1.component.tray;
-using LANTAVO.Desktop.Core.Shell1.utility;
 
 
 namespace LANTAVO.Desktop.Shell

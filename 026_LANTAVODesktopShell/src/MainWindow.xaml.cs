@@ -44,9 +44,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using NativeMethods = LANTAVO.Common.NativeMethods;
 using LANTAVO.Desktop.Components.FluidKit.Helpers.Animation;
-using LANTAVO.Desktop.Components.Core.Extension;
-using LANTAVO.Desktop.Core.Non_Configuration;
-using LANTAVO.Desktop.Components.Core.Control.Notify;
 using LANTAVO.Desktop.RestfulService.Esclientservice;
 using LANTAVO.Desktop.RestfulService.Esclientservice.Implement;
 using LANTAVO.Desktop.RestfulService.Esclientservice.Model;
@@ -133,8 +130,8 @@ namespace LANTAVO.Desktop.Shell
         #endregion
 
         private const string SHARED_FOLDER_NAME = "Shared";
-        private const string TELBERA_EXE = "SCP.Desktop.Client.TelbeRa.exe";
-        private const string ANNOUNCEMENT_EXE = "SCP.Desktop.Client.Announcement.exe";
+        private const string TELBERA_EXE = "LANTAVO.Desktop.Client.TelbeRa.exe";
+        private const string ANNOUNCEMENT_EXE = "LANTAVO.Desktop.Client.Announcement.exe";
         private const string LOG_NAME = "Shell";
         private const string SCB_UPDATE_EXE = "Update.exe";
 
@@ -208,10 +205,10 @@ namespace LANTAVO.Desktop.Shell
         private void LoadMultiLanguage()
         {
             //加载资源
-            LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, new string[] { "SCP.Desktop.RestfulService", "SCP.Desktop.WPF.Utility", "SCP.Desktop.Core", "SCP.Desktop.Communication",
-                    "SCP.Desktop.Components.Core","SCP.Desktop.Components.Notify", "SCP.Desktop.Module.Toolbox","SCP.Desktop.Module.Issue", "SCP.Desktop.Module.RemoteAssist", "SCP.Desktop.Module.Training",
-                "SCP.Desktop.Module.Operation",
-                    "SCP.Desktop.Profile", "SCP.Desktop.Shell", "SCP.Desktop.MessageCenter","SCP.Desktop.Components.IM","SCP.Desktop.Remote","SCP.Desktop.Components.Common" });
+            LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, new string[] { "LANTAVO.Desktop.RestfulService", "LANTAVO.Desktop.WPF.Utility", "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Communication",
+                    "LANTAVO.Desktop.Components.Core","LANTAVO.Desktop.Components.Notify", "LANTAVO.Desktop.Module.Toolbox","LANTAVO.Desktop.Module.Issue", "LANTAVO.Desktop.Module.RemoteAssist",
+                "LANTAVO.Desktop.Module.Operation",
+                    "LANTAVO.Desktop.Module.Profile", "LANTAVO.Desktop.Shell", "LANTAVO.Desktop.MessageCenter","LANTAVO.Desktop.Components.IM","LANTAVO.Desktop.Remote","LANTAVO.Desktop.Components.Common" });
 
         }
 
@@ -306,7 +303,7 @@ namespace LANTAVO.Desktop.Shell
 
             if (!string.IsNullOrEmpty(App.My_Args.Trim()))
             {
-                ICommandParser ps = new CommandParser();
+                CommandParserBase ps = new CommandParser();
                 Command com = ps.Parse(App.My_Args);
                 if (com != null)
                 {
@@ -603,10 +600,10 @@ namespace LANTAVO.Desktop.Shell
                     psi.FileName = Path.Combine(Environment.CurrentDirectory, "..", "Update", "Task", "AddStartupTask.exe");
                     psi.Verb = "runas";
 
-                    FileInfo fileInfo = new FileInfo(Path.Combine(Environment.CurrentDirectory, "..", "Update", "SCP.Desktop.Update.exe"));
+                    FileInfo fileInfo = new FileInfo(Path.Combine(Environment.CurrentDirectory, "..", "Update", "LANTAVO.Desktop.Update.exe"));
                     // The path is quoted before Base64 encoding, so spaces in it survive the
                     // argument split.
-                    psi.Arguments = "scp " + TextUtils.Base64Encode("\"" + fileInfo.FullName + "\"");
+                    psi.Arguments = "scp " + Base64Helper.EncodeBase64("\"" + fileInfo.FullName + "\"");
 
                     // -u is passed while auto-start is currently on, so the task reverses the
                     // current state.
@@ -743,7 +740,7 @@ namespace LANTAVO.Desktop.Shell
                         NativeMethods.User32.CopyDataStruc cds = (NativeMethods.User32.CopyDataStruc)Marshal.PtrToStructure(lParam, typeof(NativeMethods.User32.CopyDataStruc));
                         if (!string.IsNullOrEmpty(cds.lpData))
                         {
-                            ICommandParser ps = new CommandParser();
+                            CommandParserBase ps = new CommandParser();
                             Command com = ps.Parse(cds.lpData);
                             if (com != null)
                             {
@@ -1229,17 +1226,17 @@ namespace LANTAVO.Desktop.Shell
             // icon always match.
             Grid.SetColumn(borderSelected, Grid.GetColumn(button));
 
-            imgProfile.Source = button == btnProfile ? new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/profile_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/profile.png", UriKind.RelativeOrAbsolute));
+            imgProfile.Source = button == btnProfile ? new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/profile_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/profile.png", UriKind.RelativeOrAbsolute));
 
-            imgRemoteAssist.Source = button == btnRemoteAssist ? new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/remoteassist_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/remoteassist.png", UriKind.RelativeOrAbsolute));
+            imgRemoteAssist.Source = button == btnRemoteAssist ? new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/remoteassist_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/remoteassist.png", UriKind.RelativeOrAbsolute));
 
-            imgIssue.Source = button == btnIssue ? new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/training_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/training.png", UriKind.RelativeOrAbsolute));
+            imgIssue.Source = button == btnIssue ? new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/training_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/training.png", UriKind.RelativeOrAbsolute));
 
-            imgTrainig.Source = button == btnTrainig ? new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/issue_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/issue.png", UriKind.RelativeOrAbsolute));
+            imgTrainig.Source = button == btnTrainig ? new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/issue_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/issue.png", UriKind.RelativeOrAbsolute));
 
-            imgOperation.Source = button == btnOperation ? new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/operation_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/operation.png", UriKind.RelativeOrAbsolute));
+            imgOperation.Source = button == btnOperation ? new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/operation_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/operation.png", UriKind.RelativeOrAbsolute));
 
-            imgToolbox.Source = button == btnToolbox ? new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/toolbox_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/toolbox.png", UriKind.RelativeOrAbsolute));
+            imgToolbox.Source = button == btnToolbox ? new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/toolbox_selected.png", UriKind.RelativeOrAbsolute)) : new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/toolbox.png", UriKind.RelativeOrAbsolute));
         }
 
         private Page RetrievePage(string pageName)
@@ -1515,7 +1512,7 @@ namespace LANTAVO.Desktop.Shell
                 LoadMultiLanguage();
                 // The login path depends on the stored user type. An unknown type skips login and
                 // just shows Profile.
-                if (shellConfig.UserType == LANTAVO.Desktop.Core.Enums.EnumUserType.Terminal.ToString())
+                if (shellConfig.UserType == LANTAVO.Desktop.Core.Enums.EnumUserType.WechatMP.ToString())
                 {
                     var weChatLoginWindow = new LANTAVO.Desktop.Shell.Account.Wechat.WechatLoginWindow();
                     weChatLoginWindow.Owner = Window.GetWindow(this);
@@ -1535,7 +1532,7 @@ namespace LANTAVO.Desktop.Shell
                     loginWindow.Show();
                     loginWindow.ERP_Login();
                 }
-                else if (shellConfig.UserType == LANTAVO.Desktop.Core.Enums.EnumUserType.MobileSupport.ToString())
+                else if (shellConfig.UserType == LANTAVO.Desktop.Core.Enums.EnumUserType.EService.ToString())
                 {
                     ESCloudLoginWindow loginWindow = new ESCloudLoginWindow(shellConfig);
                     loginWindow.Owner = Window.GetWindow(this);
@@ -1560,7 +1557,7 @@ namespace LANTAVO.Desktop.Shell
                         loginWindow.DoLogin();
                     }
                 }
-                else if (shellConfig.UserType == LANTAVO.Desktop.Core.Enums.EnumUserType.EsCloud.ToString())
+                else if (shellConfig.UserType == LANTAVO.Desktop.Core.Enums.EnumUserType.ESCloud.ToString())
                 {
                     ESCloudLoginWindow loginWindow = new ESCloudLoginWindow(shellConfig);
                     loginWindow.Owner = Window.GetWindow(this);
@@ -2324,16 +2321,16 @@ namespace LANTAVO.Desktop.Shell
                     return;
                 }
 
-                InstallDetectStatus detectStatus = InstallDetectStatus.NotDetect;
+                InstallDetectStatus detectStatus = InstallDetectStatus.Unknown;
                 try
                 {
                     InstallInfo installInfo = null;
-                    detectStatus = DetectInstallEntry.TryGetQuickInstallInfo(InstallProgramType.EsClient, ref installInfo);
+                    detectStatus = DetectInstallEntry.TryGetQuickInstallInfo(InstallProgramType.EsClient, out installInfo);
                     // The timestamp is set only after the probe returns. If the probe throws, the
-                    // time stays unchanged, and the finally block records NotDetect.
+                    // time stays unchanged, and the finally block records Unknown.
                     localInstallInfo.LastDetectTime = nowTimestamp;
 
-                    if (detectStatus != InstallDetectStatus.Match)
+                    if (detectStatus != InstallDetectStatus.Matched)
                     {
                         LogHelper.OperationLog("DetectEsClientInstall", "show quick install esclient stop! not match:" + detectStatus);
                         return;
@@ -2365,7 +2362,7 @@ namespace LANTAVO.Desktop.Shell
                             var installWindow = new EsclientInstallWindow(installInfo, localInstallInfo, parentWindow);
                             if (installWindow.ShowDialog() == true)
                             {
-                                detectStatus = InstallDetectStatus.InstallSucceed;
+                                detectStatus = InstallDetectStatus.Installed;
                             }
                         }
                         else

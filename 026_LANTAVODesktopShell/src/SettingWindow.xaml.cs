@@ -16,7 +16,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Xml;
 using LANTAVO.Common;
-using Digiwin.EsClient.Appilication;
+using Zentelix.EsClient.Appilication;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core;
@@ -26,19 +26,18 @@ using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Domain.Model;
 using LANTAVO.Desktop.MessageCenter;
-using LANTAVO.Desktop.Profile;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Account.Model;
 using LANTAVO.Desktop.RestfulService.Authentication.Implement;
 using LANTAVO.Desktop.RestfulService.ServiceLanguage;
+using ServiceLanguageInfo = LANTAVO.Desktop.RestfulService.ServiceLanguage.ServiceLanguageInfo;
 using LANTAVO.Desktop.Shell.Utils;
 using LANTAVO.Desktop.WPF.Utility;
 using Form = System.Windows.Forms;
 using SCP.Encryption;
 using Microsoft.Win32;
-using LANTAVO.Desktop.RestfulService.Language.Implement;
 using LANTAVO.Desktop.RestfulService.Language;
 using LANTAVO.Desktop.RestfulService.Record;
 
@@ -52,7 +51,7 @@ namespace LANTAVO.Desktop.Shell
         /// </summary>
         private const string _esClientWindowsServiceName = "Digiwin.EsCloud.EsClient";
         private const string UPDATEFOLDERNAME = "Update";
-        private const string UPDATE_EXE_NAME = "SCP.Desktop.Update.exe";
+        private const string UPDATE_EXE_NAME = "LANTAVO.Desktop.Update.exe";
         private const string LOG_NAME = "SettingWindow";
         private ShellConfig _config;
         private string strPath;
@@ -789,9 +788,9 @@ namespace LANTAVO.Desktop.Shell
                 arguments.Append(Path.GetFullPath(Path.Combine(baseDirectory, UPDATE_EXE_NAME)));
                 arguments.Append("\"");
                 // The command line is "scp <Base64 of the quoted full path of
-                // SCP.Desktop.Update.exe>", plus " -u" when the Run entry already exists. Encoding
+                // LANTAVO.Desktop.Update.exe>", plus " -u" when the Run entry already exists. Encoding
                 // the quoted path keeps spaces in it from splitting the argument.
-                string programPath = TextUtils.Base64Encode(arguments.ToString());
+                string programPath = Base64Helper.EncodeBase64(arguments.ToString());
                 arguments.Length = 0;
                 arguments.Append("scp ");
                 arguments.Append(programPath);
@@ -1282,11 +1281,11 @@ namespace LANTAVO.Desktop.Shell
         private void SwitchLanguage(string language)
         {
             LoadLanguageHelper.TryLoadCurrentLanguage(language,
-                "SCP.Desktop.RestfulService", "SCP.Desktop.WPF.Utility", "SCP.Desktop.Core", "SCP.Desktop.Communication",
-                "SCP.Desktop.Components.Core", "SCP.Desktop.Components.Notify", "SCP.Desktop.Module.Toolbox",
-                "SCP.Desktop.Module.Issue", "SCP.Desktop.Module.RemoteAssist", "SCP.Desktop.Module.Training",
-                "SCP.Desktop.Module.Operation", "SCP.Desktop.Profile", "SCP.Desktop.Shell", "SCP.Desktop.MessageCenter",
-                "SCP.Desktop.Components.IM", "SCP.Desktop.Remote");
+                "LANTAVO.Desktop.RestfulService", "LANTAVO.Desktop.WPF.Utility", "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Communication",
+                "LANTAVO.Desktop.Components.Core", "LANTAVO.Desktop.Components.Notify", "LANTAVO.Desktop.Module.Toolbox",
+                "LANTAVO.Desktop.Module.Issue", "LANTAVO.Desktop.Module.RemoteAssist",
+                "LANTAVO.Desktop.Module.Operation", "LANTAVO.Desktop.Module.Profile", "LANTAVO.Desktop.Shell", "LANTAVO.Desktop.MessageCenter",
+                "LANTAVO.Desktop.Components.IM", "LANTAVO.Desktop.Remote");
 
             ApplicationContext.Current.RaiseLanguageChanged();
 

@@ -18,7 +18,6 @@ using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Core.Services.Folder;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.KnowledgeSearch;
-using LANTAVO.Desktop.Core.Services.Setting;
 using LANTAVO.Desktop.Domain.Model;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
@@ -71,7 +70,7 @@ namespace LANTAVO.Desktop.Shell
         }
         private IFolderService _folderService;
         private const string SHARED_FOLDER_NAME = "Shared";
-        private const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
+        private const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
         private const string LOG_NAME = "ShareWindow";
 
         private static readonly object writeLock = new object();

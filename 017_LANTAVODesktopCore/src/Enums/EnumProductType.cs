@@ -6,6 +6,9 @@ namespace LANTAVO.Desktop.Core.Enums
     public enum EnumProductType
     {
         E10,
-        YiFei
+        YiFei,
+        ErpFramework,
+        Ezbs,
+        K3,
     }
 }

@@ -23,7 +23,7 @@ namespace LANTAVO.Desktop.Shell.Account
         /// null check, so a subscriber must be attached before ERP_Login runs.
         /// </summary>
         public EventHandler<EventArgs> ERPLogin;
-        BitmapImage borderImage = new BitmapImage(new Uri(@"pack://application:,,,/SCP.Desktop.Resource;component/Images/imgFrame.png", System.UriKind.RelativeOrAbsolute));
+        BitmapImage borderImage = new BitmapImage(new Uri(@"pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/imgFrame.png", System.UriKind.RelativeOrAbsolute));
 
         public LoginWindow()
         {

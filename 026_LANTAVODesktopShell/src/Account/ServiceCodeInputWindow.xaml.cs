@@ -8,9 +8,7 @@ using System.Windows.Media.Animation;
 
 using LANTAVO.Desktop.Domain.Model;
 using LANTAVO.Desktop.RestfulService.Authentication.Model;
-using LANTAVO.Desktop.Communication.MessageCenter;
 using LANTAVO.Desktop.RestfulService.Authentication.Implement;
-using LANTAVO.Desktop.Core.Services.Session;
 using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.RestfulService.Authentication;
 using LANTAVO.Desktop.Core.Services.File;

@@ -532,10 +532,10 @@ namespace LANTAVO.Desktop.Shell.Commands
                     long tempEid = response.Eid;
                     long tempSid = response.Sid;
                     //初始化登入使用者資料
-                    InitLoginUserInfo(EnumUserType.WeChat, response.AccessToken, userId, response.CustomerCode, tempEid, tempSid);
+                    InitLoginUserInfo(EnumUserType.WechatMP, response.AccessToken, userId, response.CustomerCode, tempEid, tempSid);
                     ApplicationContext context = ApplicationContext.Current;
                     //紀錄登入
-                    RecordLogWriteHelper.AddLoginLog(EnumUserType.WeChat, userId, LOG_NAME);
+                    RecordLogWriteHelper.AddLoginLog(EnumUserType.WechatMP, userId, LOG_NAME);
                     //寫入是否自動登入
                     IShellConfigService shellConfigService = ShellConfigSrv;
                     var shellConfig = shellConfigService.Read(userId);
@@ -655,12 +655,12 @@ namespace LANTAVO.Desktop.Shell.Commands
                     long tempEid = response.Eid;
                     long tempSid = response.Sid;
                     //初始化登入使用者資料
-                    InitLoginUserInfo(EnumUserType.WeChat, response.AccessToken, userId, response.CustomerCode, tempEid, tempSid);
+                    InitLoginUserInfo(EnumUserType.WechatMP, response.AccessToken, userId, response.CustomerCode, tempEid, tempSid);
                     ApplicationContext context = ApplicationContext.Current;
 
                     if (!isAutoLogin)
                     {
-                        RecordLogWriteHelper.AddRegisterLog(EnumUserType.WeChat, userId, LOG_NAME);
+                        RecordLogWriteHelper.AddRegisterLog(EnumUserType.WechatMP, userId, LOG_NAME);
                         //寫入是否自動登入
                         IShellConfigService shellConfigService = ShellConfigSrv;
                         var shellConfig = shellConfigService.Read(userId);
@@ -1567,7 +1567,7 @@ namespace LANTAVO.Desktop.Shell.Commands
                     context.PersistUserSession();
 
                     //初始化登入使用者資料
-                    InitLoginUserInfo(EnumUserType.WeChat, response.AccessToken, userId, response.CustomerCode, tempEid, tempSid);
+                    InitLoginUserInfo(EnumUserType.WechatMP, response.AccessToken, userId, response.CustomerCode, tempEid, tempSid);
 
                     context = ApplicationContext.Current;
                     //寫入是否自動登入

@@ -1,6 +1,5 @@
 using LANTAVO.Common.Command;
 using LANTAVO.Desktop.Core.Command;
-using LANTAVO.Desktop.Core.Platform;
 using LANTAVO.Desktop.Shell;
 
 namespace LANTAVO.Desktop.Shell.Commands

@@ -15,7 +15,7 @@ namespace LANTAVO.Desktop.Shell.Commands
     class IMCommand : CommandBase
     {
         private const string SHARED_FOLDER_NAME = "Shared";
-        private const string IM_EXE = "SCP.Desktop.Client.IM.exe";
+        private const string IM_EXE = "LANTAVO.Desktop.Client.IM.exe";
         private const string LOG_NAME = "Shell";
 
         private ISubProcessService _subProcessSrv;

@@ -17,7 +17,7 @@ namespace LANTAVO.Desktop.Shell.Commands
     class IssueCommand : CommandBase
     {
         private const string SHARED_FOLDER_NAME = "Shared";
-        private const string ISSUE_EXE = "SCP.Desktop.Client.Issue.exe";
+        private const string ISSUE_EXE = "LANTAVO.Desktop.Client.Issue.exe";
         private const string LOG_NAME = "Shell";
 
         private ISubProcessService _subProcessSrv;

@@ -41,7 +41,7 @@ namespace LANTAVO.Desktop.Shell.Commands
                 var config = new ShellConfigService().Read();
                 if (config.IsAutoLogin)
                 {
-                    if (config.UserType == EnumUserType.WX.ToString())
+                    if (config.UserType == EnumUserType.WechatMP.ToString())
                     {
                         if (string.IsNullOrEmpty(config.AccessToken) || string.IsNullOrEmpty(config.OpenId))
                         {
@@ -75,7 +75,7 @@ namespace LANTAVO.Desktop.Shell.Commands
                         ErpUserLogin(true, config.AccessToken, config.ERPUserName, accountSet,
                             config.LicenseKeySeed, config.LicenseCode, config.LicenseKey, config.ProductType, config.ServiceCode, owner);
                     }
-                    else if (config.UserType == EnumUserType.ESERVICE.ToString())
+                    else if (config.UserType == EnumUserType.EService.ToString())
                     {
 
                         if (string.IsNullOrEmpty(config.AccessToken) ||
@@ -98,7 +98,7 @@ namespace LANTAVO.Desktop.Shell.Commands
                         // token.
                         EServiceUserLogin(true, config.AccessToken, config.EServiceUserName, "", config.ServiceCode, owner);
                     }
-                    else if (config.UserType == EnumUserType.ESCLOUD.ToString())
+                    else if (config.UserType == EnumUserType.ESCloud.ToString())
                     {
 
                         if (string.IsNullOrEmpty(config.AccessToken) ||
@@ -168,7 +168,7 @@ namespace LANTAVO.Desktop.Shell.Commands
                 };
                 // Each branch returns, so at most one login path runs. A user type with missing
                 // fields returns without asking for a login window.
-                if (config.UserType == EnumUserType.WX.ToString())
+                if (config.UserType == EnumUserType.WechatMP.ToString())
                 {
                     if (string.IsNullOrEmpty(config.AccessToken) || string.IsNullOrEmpty(config.OpenId))
                     {
@@ -222,7 +222,7 @@ namespace LANTAVO.Desktop.Shell.Commands
 
 
 
-                if (config.UserType == EnumUserType.ESERVICE.ToString())
+                if (config.UserType == EnumUserType.EService.ToString())
                 {
 
                     if (string.IsNullOrEmpty(config.AccessToken) ||
@@ -249,7 +249,7 @@ namespace LANTAVO.Desktop.Shell.Commands
 
 
 
-                if (config.UserType == EnumUserType.ESCLOUD.ToString())
+                if (config.UserType == EnumUserType.ESCloud.ToString())
                 {
 
                     if (string.IsNullOrEmpty(config.AccessToken) ||
@@ -307,7 +307,7 @@ namespace LANTAVO.Desktop.Shell.Commands
                             config.LicenseKeySeed, config.LicenseCode, config.LicenseKey, config.ProductType, config.ServiceCode, owner);
                     }
 
-                    if (config.UserType == EnumUserType.ESCLOUD.ToString())
+                    if (config.UserType == EnumUserType.ESCloud.ToString())
                     {
                         // Stored passwords are held in Base64 and are decoded just before login.
                         string esCloudPassword = Base64Helper.DecodeBase64(config.EsCloudUserPwd);
@@ -316,14 +316,14 @@ namespace LANTAVO.Desktop.Shell.Commands
                     }
 
 
-                    if (config.UserType == EnumUserType.ESERVICE.ToString())
+                    if (config.UserType == EnumUserType.EService.ToString())
                     {
                         string eServicePassword = Base64Helper.DecodeBase64(config.EServiceUserPwd);
                         MessagePopupRequired(this, new MessagePopupEventArgs(Application.Current.TryFindResource("Login") as string, Application.Current.TryFindResource("Logining") as string));
                         EServiceUserLogin(config.ServiceRegion, "", config.EServiceUserName, eServicePassword, config.ServiceCode, owner);
                     }
 
-                    if (config.UserType == EnumUserType.WX.ToString())
+                    if (config.UserType == EnumUserType.WechatMP.ToString())
                     {
                         MessagePopupRequired(this, new MessagePopupEventArgs(Application.Current.TryFindResource("Login") as string, Application.Current.TryFindResource("Logining") as string));
                         WeChatManualAuthorize(config.OpenId, owner);
@@ -371,7 +371,7 @@ namespace LANTAVO.Desktop.Shell.Commands
                 ErpUserLogin(false, "", logBin.User, accountSet,
                     logBin.LicenseKeySeed, logBin.LicenseCode, logBin.LicenseKey, logBin.ProductCategory, config.ServiceCode, owner);
             }
-            else if (subRegisterMode == EnumUserType.ESCLOUD)
+            else if (subRegisterMode == EnumUserType.ESCloud)
             {
                 ESCloudAuthorizeService eSCloudAuthorizeService = new ESCloudAuthorizeService();
 
@@ -388,7 +388,7 @@ namespace LANTAVO.Desktop.Shell.Commands
                 EsCloudUserLogin(false, "", eSCloudUserRegisterRequest.UserName,
                     eSCloudUserRegisterRequest.Password, false, eSCloudUserRegisterRequest.ServiceCode, owner);
             }
-            else if (subRegisterMode == EnumUserType.ESERVICE)
+            else if (subRegisterMode == EnumUserType.EService)
             {
                 EServiceUserRegisterRequest eServiceUserRegisterRequest = Application.Current.Properties["eServiceUserRegisterRequest"] as EServiceUserRegisterRequest;
                 if (eServiceUserRegisterRequest != null)

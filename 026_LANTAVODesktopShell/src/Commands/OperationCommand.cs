@@ -29,7 +29,7 @@ namespace LANTAVO.Desktop.Shell.Commands
         /// <summary>
         /// 操作运维executable名称
         /// </summary>
-        private const string OPERATION_EXE = @"SCP.Desktop.Client.Operation.exe";
+        private const string OPERATION_EXE = @"LANTAVO.Desktop.Client.Operation.exe";
 
         /// <summary>
         /// 日志名称

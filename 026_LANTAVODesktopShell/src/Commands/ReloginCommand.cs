@@ -10,8 +10,6 @@ using LANTAVO.Desktop.RestfulService.Authentication.Implement;
 using LANTAVO.Desktop.Domain.Model;
 using LANTAVO.Desktop.RestfulService.Authentication.Model;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.Communication.MessageCenter;
-using LANTAVO.Desktop.Core.Services.User;
 using LANTAVO.Common;
 using System.Diagnostics;
 using LANTAVO.Desktop.RestfulService;

@@ -4,6 +4,7 @@ using System.Text;
 using System.Diagnostics;
 
 using LANTAVO.Desktop.Components.Core;
+using KnowledgeSearch = LANTAVO.Desktop.Components.Core.KnowledgeSearch;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Events;
 using LANTAVO.Common;
@@ -32,7 +33,7 @@ namespace LANTAVO.Desktop.Shell.Commands
         /// <summary>
         /// 搜索executable名称
         /// </summary>
-        private const string SEARCH_EXE = @"SCP.Desktop.Client.Search.exe";
+        private const string SEARCH_EXE = @"LANTAVO.Desktop.Client.Search.exe";
 
         /// <summary>
         /// 日志名称
@@ -133,7 +134,7 @@ namespace LANTAVO.Desktop.Shell.Commands
 
             // The external search is launched below only when Run returns false. "kbshare" opens
             // in share mode; any other op opens as a query.
-            if (!this.knowledgeSearchCore.Run(KnowledgeSourceType.KCCCommonKnowledgeSource, KnowledgeSearch.ModuleType.Search, appcontext.AccessToken, !string.IsNullOrWhiteSpace(op) && op.Equals("kbshare") ? KnowledgeSearch.OpenType.分享 : KnowledgeSearch.OpenType.查询, opid, kbid, parameter: pointArg, kcCurrentTab: sourceArg, ownerName: "scp_session"))
+            if (!this.knowledgeSearchCore.Run(KnowledgeSourceType.KCCCommonKnowledgeSource, KnowledgeSearch.ModuleType.Search, appcontext.AccessToken, !string.IsNullOrWhiteSpace(op) && op.Equals("kbshare") ? KnowledgeSearch.OpenType.分享 : KnowledgeSearch.OpenType.查询, opid, kbid, "", "", pointArg, sourceArg, "scp_session"))
             {
                 // 记录操作日志
                 string userName = string.Empty;

@@ -1,4 +1,4 @@
-using Digiwin.Mars.AutoUpdate;
+using Zentelix.Mars.AutoUpdate;
 using ICSharpCode.SharpZipLib.Zip;
 using System;
 using System.Collections.Generic;
@@ -53,7 +53,7 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
                 {
                     foreach (var process in Process.GetProcesses())
                     {
-                        if (process.ProcessName.StartsWith("SCP.Desktop.Update"))
+                        if (process.ProcessName.StartsWith("LANTAVO.Desktop.Update"))
                         {
                             process.Kill();
                         }
@@ -94,7 +94,7 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
                         File.Move(filePath, filePath + ".old");
                     }
 
-                    Process.Start("..\\Update\\SCP.Desktop.Update.exe","--ignoreSelf true");
+                    Process.Start("..\\Update\\LANTAVO.Desktop.Update.exe","--ignoreSelf true");
                     Process.GetCurrentProcess().Kill();
                 }
             }
@@ -119,12 +119,12 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
         /// </summary>
         private bool IsLowwerThanSpecificVersion()
         {
-            if (!File.Exists("..\\SCP.Desktop.Update.exe"))
+            if (!File.Exists("..\\LANTAVO.Desktop.Update.exe"))
             {
                 return false;
             }
 
-            System.Version currentVersion = new System.Version(FileVersionInfo.GetVersionInfo("..\\SCP.Desktop.Update.exe").FileVersion);
+            System.Version currentVersion = new System.Version(FileVersionInfo.GetVersionInfo("..\\LANTAVO.Desktop.Update.exe").FileVersion);
             System.Version updateVersion = new System.Version(MINIMUM_UPDATE_VERSION);
 
             return currentVersion < updateVersion;

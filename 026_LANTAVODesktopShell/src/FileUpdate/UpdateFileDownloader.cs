@@ -1,4 +1,4 @@
-using Digiwin.Mars.AutoUpdate;
+using Zentelix.Mars.AutoUpdate;
 using System.IO;
 
 namespace LANTAVO.Desktop.Shell.FileUpdate

@@ -7,8 +7,8 @@ using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Configuration.ServiceLanguage;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService;
-using LANTAVO.Desktop.RestfulService.Integration;
 using LANTAVO.Desktop.RestfulService.ServiceLanguage;
+using ServiceLanguageInfo = LANTAVO.Desktop.RestfulService.ServiceLanguage.ServiceLanguageInfo;
 using LANTAVO.Common;
 using System.Windows;
 using LANTAVO.Desktop.Components.Core.Control;
@@ -212,7 +212,7 @@ namespace LANTAVO.Desktop.Shell.Utils
                 foreach (ProductLanguageInfo plInfo in slInfo.ProductList)
                 {
                     string productCode = plInfo.ProductCode;
-                    if (mgr.TryGetSelectedProductLanguageInfo(serviceRegion, productCode, ref selected, false))
+                    if (mgr.TryGetSelectedProductLanguageInfo(serviceRegion, productCode, out selected, false))
                     {
                         plInfo.SelectedLanguage = selected.Language;
                     }

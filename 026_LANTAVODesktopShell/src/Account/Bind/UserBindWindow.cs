@@ -38,23 +38,23 @@ namespace LANTAVO.Desktop.Shell.Account.Bind
             {
                 frm.NavPages = new List<string>()
                 {
-                    "SCP.Desktop.Shell;component/account/Bind/VerifyCodeChannel/BindInformationPage.xaml",
-                    "SCP.Desktop.Shell;component/account/Bind/VerifyCodeChannel/BindUserVerifyPage.xaml",
-                    "SCP.Desktop.Shell;component/account/Share/Success.xaml"
+                    "LANTAVO.Desktop.Shell;component/account/Bind/VerifyCodeChannel/BindInformationPage.xaml",
+                    "LANTAVO.Desktop.Shell;component/account/Bind/VerifyCodeChannel/BindUserVerifyPage.xaml",
+                    "LANTAVO.Desktop.Shell;component/account/Share/Success.xaml"
                 };
 
                 // The initial source must match the first entry of the chosen page list.
-                frm.Source = new Uri("pack://application:,,,/SCP.Desktop.Shell;component/account/Bind/VerifyCodeChannel/BindInformationPage.xaml", UriKind.RelativeOrAbsolute);
+                frm.Source = new Uri("pack://application:,,,/LANTAVO.Desktop.Shell;component/account/Bind/VerifyCodeChannel/BindInformationPage.xaml", UriKind.RelativeOrAbsolute);
             }
             else
             {
                 frm.NavPages = new List<string>()
                 {
-                    "SCP.Desktop.Shell;component/account/Bind/VerifyCodeChannel/BindUserVerifyPage.xaml",
-                    "SCP.Desktop.Shell;component/account/Share/Success.xaml"
+                    "LANTAVO.Desktop.Shell;component/account/Bind/VerifyCodeChannel/BindUserVerifyPage.xaml",
+                    "LANTAVO.Desktop.Shell;component/account/Share/Success.xaml"
                 };
 
-                frm.Source = new Uri("pack://application:,,,/SCP.Desktop.Shell;component/account/Bind/VerifyCodeChannel/BindUserVerifyPage.xaml", UriKind.RelativeOrAbsolute);
+                frm.Source = new Uri("pack://application:,,,/LANTAVO.Desktop.Shell;component/account/Bind/VerifyCodeChannel/BindUserVerifyPage.xaml", UriKind.RelativeOrAbsolute);
             }
 
 

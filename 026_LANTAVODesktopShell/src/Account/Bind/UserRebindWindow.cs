@@ -35,13 +35,13 @@ namespace LANTAVO.Desktop.Shell.Account.Bind
             // These three pages make up the step sequence, and their order is the wizard's order.
             frm.NavPages = new List<string>()
             {
-                "SCP.Desktop.Shell;component/account/Bind/VerifyCodeChannel/RebindUserVerifyPage.xaml",
-                "SCP.Desktop.Shell;component/account/Bind/VerifyCodeChannel/RebindInformationPage.xaml",
-                "SCP.Desktop.Shell;component/account/Bind/VerifyCodeChannel/RebindSuccessPage.xaml"
+                "LANTAVO.Desktop.Shell;component/account/Bind/VerifyCodeChannel/RebindUserVerifyPage.xaml",
+                "LANTAVO.Desktop.Shell;component/account/Bind/VerifyCodeChannel/RebindInformationPage.xaml",
+                "LANTAVO.Desktop.Shell;component/account/Bind/VerifyCodeChannel/RebindSuccessPage.xaml"
             };
 
             // The initial source matches the first entry of NavPages.
-            frm.Source = new Uri("pack://application:,,,/SCP.Desktop.Shell;component/account/Bind/VerifyCodeChannel/RebindUserVerifyPage.xaml", UriKind.RelativeOrAbsolute);
+            frm.Source = new Uri("pack://application:,,,/LANTAVO.Desktop.Shell;component/account/Bind/VerifyCodeChannel/RebindUserVerifyPage.xaml", UriKind.RelativeOrAbsolute);
         }
 
         /// <summary>

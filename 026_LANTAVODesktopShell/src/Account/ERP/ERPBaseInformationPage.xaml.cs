@@ -982,7 +982,7 @@ namespace LANTAVO.Desktop.Shell.Account.ERP
         private void OpenUrl(string url)
         {
             string strError = "";
-            if (!OpenBrowser.OpenLinkByBrowser(url, ref strError))
+            if (!OpenBrowser.OpenLinkByBrowser(url, out strError))
             {
                 // The browser failure message is the text of the two resources with the returned
                 // error placed between them.

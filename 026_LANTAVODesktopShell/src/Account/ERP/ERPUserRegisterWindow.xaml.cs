@@ -34,7 +34,7 @@ namespace LANTAVO.Desktop.Shell.Account.ERP
             }
             // The mode is stored as the enum name string, not the enum value, so readers must
             // compare against ToString().
-            Application.Current.Properties.Add("registerMode", EnumUserType.ProtalUser.ToString());
+            Application.Current.Properties.Add("registerMode", EnumUserType.ERP.ToString());
             // The taller layout applies only when both keys are present; either one alone keeps
             // the default height.
             if (Application.Current.Properties.Contains("LicenseDuplicated") && Application.Current.Properties.Contains("CustomerLicenseInfo"))

@@ -24,10 +24,8 @@ using IUserService = LANTAVO.Desktop.RestfulService.Account.IUserService;
 using UserService = LANTAVO.Desktop.RestfulService.Account.Implement.UserService;
 using System.Windows.Controls.Primitives;
 using LANTAVO.Desktop.WPF.Utility;
-using LANTAVO.Desktop.RestfulService.Email;
 using LANTAVO.Desktop.RestfulService.JobCompetency;
 using LANTAVO.Desktop.Components.Common;
-using LANTAVO.Desktop.Components.Common.Enum;
 
 namespace LANTAVO.Desktop.Shell.Account.ESCloud
 {
@@ -716,7 +714,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                 {
                     Application.Current.Properties.Remove("registerMode");
                 }
-                Application.Current.Properties.Add("registerMode", EnumUserType.ServiceCode.ToString());
+                Application.Current.Properties.Add("registerMode", EnumUserType.EService.ToString());
                 if (Application.Current.Properties.Contains("eServiceUserRegisterRequest"))
                 {
                     Application.Current.Properties.Remove("eServiceUserRegisterRequest");
@@ -1193,7 +1191,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
             string msg = "";
             // If no supported browser opens, msg holds the text that is shown between the two
             // resource strings.
-            if (!OpenBrowser.OpenLinkByBrowser(url, ref msg))
+            if (!OpenBrowser.OpenLinkByBrowser(url, out msg))
             {
                 //在客户端显示提示："请先安装支援浏览器...。并显示系统安装了的浏览器名称"
                 StringBuilder sbMsg = new StringBuilder(TryFindResource("NotInstallSupportBorwser1") as string);

@@ -3,7 +3,6 @@ using RestSharp;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Communication.Session;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Enums;
@@ -202,7 +201,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                     if (shellConfig.EsCloudUserPwd != null)
                     {
                         txtPwdWatermark.Visibility = Visibility.Collapsed;
-                        txtPwd.Password = LANTAVO.Encryption.DESEncrypt.Decrypt(shellConfig.EsCloudUserPwd);
+                        txtPwd.Password = SCP.Encryption.DESEncrypt.Decrypt(shellConfig.EsCloudUserPwd);
                     }
                 }
                 else
@@ -210,7 +209,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                     if (shellConfig.EServiceUserPwd != null)
                     {
                         txtPwdWatermark.Visibility = Visibility.Collapsed;
-                        txtPwd.Password = LANTAVO.Encryption.DESEncrypt.Decrypt(shellConfig.EServiceUserPwd);
+                        txtPwd.Password = SCP.Encryption.DESEncrypt.Decrypt(shellConfig.EServiceUserPwd);
                     }
                 }
             }
@@ -632,17 +631,17 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                 var isHideWhenClosedOld = oldConfig.IsHideWhenClosed;
                 var isRememberOld = oldConfig.IsRemember;//取出記住密碼原始的設定
                 Commands.CommandBase commandBase = new Commands.CommandBase();
-                commandBase.InitLoginUserInfo(EnumUserType.TW, accessToken, userId, response.CustomerCode, eid, sid);
+                commandBase.InitLoginUserInfo(EnumUserType.EService, accessToken, userId, response.CustomerCode, eid, sid);
                 ShellConfig shellConfig = shellService.Read(userId);
                 shellConfig.EServiceUserName = loginId;
                 ApplicationContext context = ApplicationContext.Current;
                 shellConfig.AccessToken = context.AccessToken;
                 shellConfig.IsAutoLogin = _isAutoLogin;
-                shellConfig.UserType = EnumUserType.TW.ToString();
+                shellConfig.UserType = EnumUserType.EService.ToString();
                 shellConfig.IsRemember = _isRememberPwd;
                 if ((bool)shellConfig.IsRemember)
                 {
-                    shellConfig.EServiceUserPwd = LANTAVO.Encryption.DESEncrypt.Encrypt(txtPwd.Password);
+                    shellConfig.EServiceUserPwd = SCP.Encryption.DESEncrypt.Encrypt(txtPwd.Password);
                 }
                 else
                 {
@@ -962,13 +961,13 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                 var isHideWhenClosedOld = oldConfig.IsHideWhenClosed;
                 var isRememberOld = oldConfig.IsRemember;//取出記住密碼原始的設定
                 Commands.CommandBase commandBase = new Commands.CommandBase();
-                commandBase.InitLoginUserInfo(EnumUserType.CN, response.AccessToken, userId, response.CustomerCode, eid, sid);
+                commandBase.InitLoginUserInfo(EnumUserType.ESCloud, response.AccessToken, userId, response.CustomerCode, eid, sid);
                 ShellConfig shellConfig = shellService.Read(userId);
                 shellConfig.UserName = _esCloudUserName;
                 shellConfig.IsRemember = _isRememberPwd;
                 if ((bool)shellConfig.IsRemember)
                 {
-                    shellConfig.EsCloudUserPwd = LANTAVO.Encryption.DESEncrypt.Encrypt(txtPwd.Password);
+                    shellConfig.EsCloudUserPwd = SCP.Encryption.DESEncrypt.Encrypt(txtPwd.Password);
                 }
                 else
                 {
@@ -979,7 +978,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                 ApplicationContext context = ApplicationContext.Current;
                 shellConfig.AccessToken = context.AccessToken;
                 shellConfig.IsAutoLogin = _isAutoLogin;
-                shellConfig.UserType = EnumUserType.CN.ToString();
+                shellConfig.UserType = EnumUserType.ESCloud.ToString();
                 shellConfig.ServiceCode = response.ServiceCode;
                 UserBasicInfo userBasicInfo = context.UserBasicInfo;
                 if (userBasicInfo != null)

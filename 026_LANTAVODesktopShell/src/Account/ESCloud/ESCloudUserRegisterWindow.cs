@@ -39,7 +39,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                 Application.Current.Properties.Remove("registerMode");
             }
             this.Height = 710;
-            Application.Current.Properties.Add("registerMode", EnumUserType.Enterprise.ToString());
+            Application.Current.Properties.Add("registerMode", EnumUserType.ESCloud.ToString());
             // When both duplicate-licence entries are present, 690 replaces the default 710.
             if (Application.Current.Properties.Contains("LicenseDuplicated") && Application.Current.Properties.Contains("CustomerLicenseInfo"))
             {
@@ -79,22 +79,22 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
             {
                 frm.NavPages = new List<string>()
                 {
-                    "SCP.Desktop.Shell;component/account/ESCloud/ESCloudBaseInformationPage.xaml",
-                    "SCP.Desktop.Shell;component/account/Share/VerifyPage.xaml",
-                    "SCP.Desktop.Shell;component/account/Share/Success.xaml"
+                    "LANTAVO.Desktop.Shell;component/account/ESCloud/ESCloudBaseInformationPage.xaml",
+                    "LANTAVO.Desktop.Shell;component/account/Share/VerifyPage.xaml",
+                    "LANTAVO.Desktop.Shell;component/account/Share/Success.xaml"
                 };
             }
             else
             {
                 frm.NavPages = new List<string>()
                 {
-                    "SCP.Desktop.Shell;component/account/ESCloud/ESCloudBaseInformationPage.xaml",
-                    "SCP.Desktop.Shell;component/account/Share/VerifyPage.xaml",
-                    "SCP.Desktop.Shell;component/account/Share/Success.xaml"
+                    "LANTAVO.Desktop.Shell;component/account/ESCloud/ESCloudBaseInformationPage.xaml",
+                    "LANTAVO.Desktop.Shell;component/account/Share/VerifyPage.xaml",
+                    "LANTAVO.Desktop.Shell;component/account/Share/Success.xaml"
                 };
             }
             // The first page must also be the first entry of NavPages.
-            frm.Source = new Uri("pack://application:,,,/SCP.Desktop.Shell;component/account/ESCloud/ESCloudBaseInformationPage.xaml",UriKind.RelativeOrAbsolute);
+            frm.Source = new Uri("pack://application:,,,/LANTAVO.Desktop.Shell;component/account/ESCloud/ESCloudBaseInformationPage.xaml",UriKind.RelativeOrAbsolute);
         }
 
         /// <summary>

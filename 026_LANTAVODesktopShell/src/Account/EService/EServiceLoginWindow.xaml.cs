@@ -17,11 +17,9 @@ using LANTAVO.Desktop.Core.Configuration;
 using System.Threading;
 using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.RestfulService;
-using LANTAVO.Desktop.Shell.Connector;
 using RestSharp;
 using LANTAVO.Desktop.Components.Core.Control;
 using System.Collections.Concurrent;
-using LANTAVO.Desktop.Components.Core.DialogWindow;
 using Zentelix.EsClient.Appilication;
 
 namespace LANTAVO.Desktop.Shell.Account.EService
@@ -236,7 +234,7 @@ namespace LANTAVO.Desktop.Shell.Account.EService
                             var sid = authorizeData.Sid;
 
                             var commandbase = new LANTAVO.Desktop.Shell.Commands.CommandBase();
-                            commandbase.InitLoginUserInfo(EnumUserType.EServiceUser, accessToken, loginUserId, authorizeData.CustomerCode, eid, sid);
+                            commandbase.InitLoginUserInfo(EnumUserType.EService, accessToken, loginUserId, authorizeData.CustomerCode, eid, sid);
 
                             IConfigFileService<ShellConfig> shellConfigService = new ShellConfigService();
                             var config = shellConfigService.Read();
@@ -246,7 +244,7 @@ namespace LANTAVO.Desktop.Shell.Account.EService
                             var appContext = ApplicationContext.Current;
                             config.AccessToken = appContext.AccessToken;
                             config.IsAutoLogin = _isAutoLogin;
-                            config.UserType = EnumUserType.EServiceUser.ToString();
+                            config.UserType = EnumUserType.EService.ToString();
                             config.IsRemember = _isRememberPwd;
                             if (config.IsRemember.Value)
                             {

@@ -8,7 +8,6 @@ using LANTAVO.Desktop.Core.Enums;
 using LANTAVO.Desktop.Shell.Account.Bind;
 using LANTAVO.Desktop.Shell.Account.Share;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Shell.JustForView.ViewModel;
 using LANTAVO.Desktop.RestfulService.Authentication;
 
 namespace LANTAVO.Desktop.Shell.Account.EService
@@ -29,7 +28,7 @@ namespace LANTAVO.Desktop.Shell.Account.EService
             {
                 Application.Current.Properties.Remove("registerMode");
             }
-            Application.Current.Properties.Add("registerMode", EnumUserType.EServiceUser.ToString());
+            Application.Current.Properties.Add("registerMode", EnumUserType.EService.ToString());
 
             if (Application.Current.Properties.Contains("LicenseDuplicated")
                 && Application.Current.Properties.Contains("CustomerLicenseInfo"))
@@ -46,11 +45,11 @@ namespace LANTAVO.Desktop.Shell.Account.EService
             frm.SlideOrientation = Orientation.Horizontal;
 
             frm.NavPages = new List<string>() { 
-                "SCP.Desktop.Shell;component/account/EService/EServiceBaseInformationPage.xaml",
-                "SCP.Desktop.Shell;component/account/Share/Success.xaml", 
+                "LANTAVO.Desktop.Shell;component/account/EService/EServiceBaseInformationPage.xaml",
+                "LANTAVO.Desktop.Shell;component/account/Share/Success.xaml", 
             };
 
-            frm.Source = new Uri("pack://application:,,,/SCP.Desktop.Shell;component/account/EService/EServiceBaseInformationPage.xaml", UriKind.RelativeOrAbsolute);
+            frm.Source = new Uri("pack://application:,,,/LANTAVO.Desktop.Shell;component/account/EService/EServiceBaseInformationPage.xaml", UriKind.RelativeOrAbsolute);
         }
 
 

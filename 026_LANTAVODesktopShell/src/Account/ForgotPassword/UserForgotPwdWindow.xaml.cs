@@ -40,22 +40,22 @@ namespace LANTAVO.Desktop.Shell.Account.ForgotPassword
             {
                 frm.NavPages = new List<String>()
                 { 
-                    "SCP.Desktop.Shell;component/account/ForgotPassword/ForgotPwdVerifyPage.xaml",
-                    "SCP.Desktop.Shell;component/account/ForgotPassword/NewPasswordPage.xaml",
-                    "SCP.Desktop.Shell;component/account/ForgotPassword/ChangePasswordSuccess.xaml"
+                    "LANTAVO.Desktop.Shell;component/account/ForgotPassword/ForgotPwdVerifyPage.xaml",
+                    "LANTAVO.Desktop.Shell;component/account/ForgotPassword/NewPasswordPage.xaml",
+                    "LANTAVO.Desktop.Shell;component/account/ForgotPassword/ChangePasswordSuccess.xaml"
                 };
             }
             else
             {
                 frm.NavPages = new List<String>()
                 { 
-                    "SCP.Desktop.Shell;component/account/ForgotPassword/ForgotPwdVerifyPage.xaml",
-                    "SCP.Desktop.Shell;component/account/ForgotPassword/NewPasswordPage.xaml",
-                    "SCP.Desktop.Shell;component/account/ForgotPassword/ChangePasswordSuccess.xaml"
+                    "LANTAVO.Desktop.Shell;component/account/ForgotPassword/ForgotPwdVerifyPage.xaml",
+                    "LANTAVO.Desktop.Shell;component/account/ForgotPassword/NewPasswordPage.xaml",
+                    "LANTAVO.Desktop.Shell;component/account/ForgotPassword/ChangePasswordSuccess.xaml"
                 };
             }
             //导航起始页
-            frm.Source = new Uri("pack://application:,,,/SCP.Desktop.Shell;component/account/ForgotPassword/ForgotPwdVerifyPage.xaml",UriKind.RelativeOrAbsolute);
+            frm.Source = new Uri("pack://application:,,,/LANTAVO.Desktop.Shell;component/account/ForgotPassword/ForgotPwdVerifyPage.xaml",UriKind.RelativeOrAbsolute);
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace LANTAVO.Desktop.Shell.Account.Share
         }
 
         private const string SHARED_FOLDER_NAME = "Shared";
-        private const string ANNOUNCEMENT_EXE = "SCP.Desktop.Client.Announcement.exe";
+        private const string ANNOUNCEMENT_EXE = "LANTAVO.Desktop.Client.Announcement.exe";
         public Success()
         {
             InitializeComponent();

@@ -154,12 +154,12 @@ namespace LANTAVO.Desktop.Shell.Account.Share
                         .Execute();
                 }
             }
-            else if (rsType == EnumUserType.EServiceUser)
+            else if (rsType == EnumUserType.EService)
             {
 
                 RegisterEServiceUser();
             }
-            else if (rsType == EnumUserType.EsCloudUser)
+            else if (rsType == EnumUserType.ESCloud)
             {
                 _verifySuccess = false;
 
@@ -395,12 +395,12 @@ namespace LANTAVO.Desktop.Shell.Account.Share
                 phone = erpUserRegisterRequest.Cellphone;
                 mail = erpUserRegisterRequest.Mail;
             }
-            else if (rsType == EnumUserType.EsCloudUser)
+            else if (rsType == EnumUserType.ESCloud)
             {
                 phone = esCloudUserRegisterRequest.Cellphone;
                 mail = esCloudUserRegisterRequest.Mail;
             }
-            else if (rsType == EnumUserType.EServiceUser)
+            else if (rsType == EnumUserType.EService)
             {
 
                 phone = eServiceUserRegisterRequest.Cellphone;
@@ -1047,7 +1047,7 @@ namespace LANTAVO.Desktop.Shell.Account.Share
 
             if (!string.IsNullOrWhiteSpace(dateTimeString))
             {
-                if (dateTimeString.IsContaintTimeZone())
+                if (TimeZoneHelper.IsContaintTimeZone(dateTimeString))
                 {
                     DateTimeOffset.TryParse(dateTimeString, out dateTimeOffset);
                 }

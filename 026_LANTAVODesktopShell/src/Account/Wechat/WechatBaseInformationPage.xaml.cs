@@ -10,7 +10,6 @@ using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Authentication;
 using LANTAVO.Desktop.RestfulService.JobCompetency;
 using LANTAVO.Desktop.Shell;
-using LANTAVO.Desktop.Shell.EsCommon;
 using LANTAVO.Desktop.WPF.Utility;
 using System;
 using System.Collections.Generic;
@@ -19,7 +18,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Runtime.Serialization.Json;
-using LANTAVO.Desktop.RestfulService.Account.model;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -808,7 +806,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
             string message = "";
             // When no browser opens, the message returned by the helper is shown between two
             // resource texts.
-            bool isSuccess = OpenBrowser.OpenLinkByBrowser(url, ref message);
+            bool isSuccess = OpenBrowser.OpenLinkByBrowser(url, out message);
             if (!isSuccess)
             {
                 System.Text.StringBuilder sb = new System.Text.StringBuilder(TryFindResource("NotInstallSupportBorwser1") as string);

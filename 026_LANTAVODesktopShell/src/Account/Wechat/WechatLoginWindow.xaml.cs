@@ -37,8 +37,8 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
             frm.SlideOrientation = Orientation.Vertical;
             frm.NavPages = new List<string>
             {
-                "SCP.Desktop.Shell;component/account/wechat/QRCode.xaml",
-                "SCP.Desktop.Shell;component/account/wechat/WechatScanResult.xaml"
+                "LANTAVO.Desktop.Shell;component/account/wechat/QRCode.xaml",
+                "LANTAVO.Desktop.Shell;component/account/wechat/WechatScanResult.xaml"
             };
         }
 

@@ -148,7 +148,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                     // An empty Data means the phone has not confirmed yet, so polling goes on.
                     if (!string.IsNullOrEmpty(response.Data))
                     {
-                        var wechatUserInfo = response.Data.DeserializeJsonToObject<WechatUserInfo>();
+                        var wechatUserInfo = JsonHelper.DeserializeJsonToObject<WechatUserInfo>(response.Data);
                         // Remove first, because Properties.Add throws on a key that already
                         // exists. WechatScanResult reads both of these keys.
                         if (System.Windows.Application.Current.Properties.Contains("wechatUserInfo"))

@@ -206,7 +206,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                         }
 
                         //用户登录信息.
-                        var wechatUserInfo = response.Data.DeserializeJsonToObject<WechatUserInfo>();
+                        var wechatUserInfo = JsonHelper.DeserializeJsonToObject<WechatUserInfo>(response.Data);
 
                         //扫描成功用户信息.
                         var context = ApplicationContext.Current;
@@ -225,7 +225,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                         var isRemember = shellConfig.IsRemember;
 
                         var command = new CommandBase();
-                        command.InitLoginUserInfo(EnumUserType.WECHAT, accessToken, publicUserId, customerCode, eid, sid);
+                        command.InitLoginUserInfo(EnumUserType.WechatMP, accessToken, publicUserId, customerCode, eid, sid);
                         // Switches to this user's own settings, which are then filled in and
                         // saved.
                         shellConfig = shellConfigSerivce.Read(publicUserId);
@@ -246,7 +246,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                             shellConfig.OpenId = wechatUserInfo.Openid;
                             shellConfig.NickName = context.UserBasicInfo == null ? null : context.UserBasicInfo.NickName;
                             shellConfig.IsAutoLogin = true;
-                            shellConfig.UserType = EnumUserType.WECHAT.ToString();
+                            shellConfig.UserType = EnumUserType.WechatMP.ToString();
                             shellConfig.LastLoginUserId = publicUserId;
                             shellConfig.Eid = eid;
                             shellConfig.Sid = sid;
@@ -299,7 +299,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                     else if (response.Code == ResponseCode.User_Not_Bind.ToString())
                     {
                         ////获取解绑用户的原始信息
-                        var userInfo = response.Data.DeserializeJsonToObject<UserBasicInfo>();
+                        var userInfo = JsonHelper.DeserializeJsonToObject<UserBasicInfo>(response.Data);
                         if (System.Windows.Application.Current.Properties.Contains("oldUserBasicInfo"))
                         {
                             System.Windows.Application.Current.Properties.Remove("oldUserBasicInfo");

@@ -27,7 +27,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
             {
                 System.Windows.Application.Current.Properties.Remove("registerMode");
             }
-            System.Windows.Application.Current.Properties.Add("registerMode", EnumUserType.WECHAT.ToString());
+            System.Windows.Application.Current.Properties.Add("registerMode", EnumUserType.WechatMP.ToString());
             InitNavigationFrame();
             base.OnInitialized(e);
         }
@@ -43,13 +43,13 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
             // success.
             List<string> Pages = new List<string>()
             {                
-                "SCP.Desktop.Shell;component/account/Wechat/WechatBaseInformationPage.xaml",
-                "SCP.Desktop.Shell;component/account/Share/VerifyPage.xaml",
-                "SCP.Desktop.Shell;component/account/Share/Success.xaml"
+                "LANTAVO.Desktop.Shell;component/account/Wechat/WechatBaseInformationPage.xaml",
+                "LANTAVO.Desktop.Shell;component/account/Share/VerifyPage.xaml",
+                "LANTAVO.Desktop.Shell;component/account/Share/Success.xaml"
             };
 
             this.frm.NavPages = Pages;
-            this.frm.Source = new Uri("pack://application:,,,/SCP.Desktop.Shell;component/account/Wechat/WechatBaseInformationPage.xaml");           
+            this.frm.Source = new Uri("pack://application:,,,/LANTAVO.Desktop.Shell;component/account/Wechat/WechatBaseInformationPage.xaml");           
         }
 
 

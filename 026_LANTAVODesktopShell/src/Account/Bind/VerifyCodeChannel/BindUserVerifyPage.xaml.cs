@@ -6,12 +6,10 @@ using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Enums;
 using LANTAVO.Desktop.Core.Services.LogBin;
 using LANTAVO.Desktop.Domain.Model;
-using LANTAVO.Desktop.Resource;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Authentication;
-using LANTAVO.Desktop.Shell.Toolbox.Component.Search.Doc;
 using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.WPF.Utility.Implement;
 using System;
@@ -90,8 +88,8 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
             Enum.TryParse(Application.Current.Properties["registerMode"].ToString(), out userType);
 
             System.Threading.Tasks.Task<IRestResponse<UserBindResponse>> task = null;
-            // Any value other than Erp or EServiceUser falls through to the chat-account branch.
-            if (userType == EnumUserType.Erp)
+            // Any value other than ERP or EService falls through to the chat-account branch.
+            if (userType == EnumUserType.ERP)
             {
                 LogBin logBin = Application.Current.Properties["logBin"] as LogBin;
                 string productCode = string.Empty;
@@ -127,7 +125,7 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
                     Telephone = logBin.Telephone
                 });
             }
-            else if (userType == EnumUserType.EServiceUser)
+            else if (userType == EnumUserType.EService)
             {
                 string eServiceUser = string.Empty;
                 if (Application.Current.Properties.Contains("eServiceUserName"))

@@ -5,7 +5,6 @@ using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Domain.Model;
-using LANTAVO.Desktop.Localization;
 using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;

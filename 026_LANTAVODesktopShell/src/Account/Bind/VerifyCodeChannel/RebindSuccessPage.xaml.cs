@@ -4,8 +4,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using LANTAVO.Desktop.ApplicationCore.Download;
-using LANTAVO.Desktop.ApplicationCore.Update;
 using LANTAVO.Desktop.Communication;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
@@ -18,11 +16,9 @@ using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Authentication;
 using LANTAVO.Desktop.Shell.Commands;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.RestfulService.Account.Update;
 using LANTAVO.Common;
 using System.Windows.Threading;
 using LANTAVO.Desktop.RestfulService.Authentication.Implement;
-using LANTAVO.Desktop.Shell.MainFrameNavigation;
 
 namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
 {
@@ -86,7 +82,7 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
                                var sid = wechatUserInfo.Sid;
 
                                var command = new CommandBase();
-                               command.InitLoginUserInfo(EnumUserType.Wechat, wechatUserInfo.AccessToken, wechatUserInfo.UserId, wechatUserInfo.CustomerCode, eid, sid);
+                               command.InitLoginUserInfo(EnumUserType.WechatMP, wechatUserInfo.AccessToken, wechatUserInfo.UserId, wechatUserInfo.CustomerCode, eid, sid);
 
                                // The config file is written only when the context already holds
                                // customer info; ProductType is kept unchanged when ProductInfo is

@@ -12,10 +12,8 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
     using LANTAVO.Desktop.Components.Core;
     using LANTAVO.Desktop.Components.Core.Control;
     using LANTAVO.Desktop.RestfulService.Account.Implement;
-    using LANTAVO.Desktop.Components.Core.Event;
     using LANTAVO.Desktop.WPF.Utility;
     using LANTAVO.Desktop.RestfulService.Account;
-    using LANTAVO.Desktop.Components.Core.DataCache;
     using System.Windows.Threading;
     using LANTAVO.Desktop.Core;
     using LANTAVO.Common;
