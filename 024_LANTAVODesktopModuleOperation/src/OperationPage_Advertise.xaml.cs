@@ -115,7 +115,7 @@ namespace LANTAVO.Desktop.Module.Operation
 
         /// <summary>
         /// Returns true only when logged in and the EsClient entry in the detect-install config has
-        /// status Disallow; a missing entry hides the button.
+        /// status Matched; a missing entry hides the button.
         /// </summary>
         private bool CheckQuickInstallButtonVisible()
         {
@@ -124,7 +124,7 @@ namespace LANTAVO.Desktop.Module.Operation
                 return false;
             }
             DetectInstallConfig detectInstallConfig = this.DetectInstallConfigSrv.Read();
-            string progrmTypeKey = InstallProgramType.EsClientProgram.ToString();
+            string progrmTypeKey = InstallProgramType.EsClient.ToString();
             // ProgramType is compared with the enum name as a string, so it must match exactly,
             // case included.
             DetectInstallItem item = detectInstallConfig.DetectInstallItems.FirstOrDefault(x => progrmTypeKey.Equals(x.ProgramType));
@@ -132,7 +132,7 @@ namespace LANTAVO.Desktop.Module.Operation
             {
                 return false;
             }
-            return item.InstallDetectStatus == InstallDetectStatus.Disallow.ToString();
+            return item.InstallDetectStatus == InstallDetectStatus.Matched.ToString();
         }
 
         private void imgoo01_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

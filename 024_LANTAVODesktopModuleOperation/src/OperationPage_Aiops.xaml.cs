@@ -3,6 +3,7 @@ using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Aiopskit;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Domain.Model;
+using LANTAVO.Desktop.Module.Operation.Aiops;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
@@ -422,7 +423,7 @@ namespace LANTAVO.Desktop.Module.Operation
             border.Background = null;
         }
 
-        private static BitmapImage _borderImage = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/button_selected_big.png", UriKind.RelativeOrAbsolute));
+        private static BitmapImage _borderImage = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/button_selected_big.png", UriKind.RelativeOrAbsolute));
         private static ImageBrush _rightBottonBorderFocusBackground = new ImageBrush(_borderImage);
 
         private void txbDownloadTrial_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -39,9 +39,9 @@ namespace LANTAVO.Desktop.Module.Operation
                 this.spButton.Margin = new Thickness(0, 187, 0, 0);
                 this.spButton.Width = 284;
 
-                this.tcImg1.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/SCP.Desktop.Resource;component/Images/aiopsAdvertise01.png", UriKind.Relative));
-                this.tcImg2.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/SCP.Desktop.Resource;component/Images/aiopsAdvertise02.png", UriKind.Relative));
-                this.tcImg3.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/SCP.Desktop.Resource;component/Images/aiopsAdvertise03.png", UriKind.Relative));
+                this.tcImg1.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/LANTAVO.Desktop.Resource;component/Images/aiopsAdvertise01.png", UriKind.Relative));
+                this.tcImg2.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/LANTAVO.Desktop.Resource;component/Images/aiopsAdvertise02.png", UriKind.Relative));
+                this.tcImg3.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/LANTAVO.Desktop.Resource;component/Images/aiopsAdvertise03.png", UriKind.Relative));
             }
             else
             {
@@ -54,9 +54,9 @@ namespace LANTAVO.Desktop.Module.Operation
                 this.bdrTrialApply.Height = this.spButton.Height = 55;
                 this.bdrContactUs.Visibility = Visibility.Collapsed;
 
-                this.tcImg1.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/SCP.Desktop.Resource;component/Images/aiopsAdvertise04_TW.png", UriKind.Relative));
-                this.tcImg2.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/SCP.Desktop.Resource;component/Images/aiopsAdvertise05_TW.png", UriKind.Relative));
-                this.tcImg3.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/SCP.Desktop.Resource;component/Images/aiopsAdvertise06_TW.png", UriKind.Relative));
+                this.tcImg1.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/LANTAVO.Desktop.Resource;component/Images/aiopsAdvertise04_TW.png", UriKind.Relative));
+                this.tcImg2.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/LANTAVO.Desktop.Resource;component/Images/aiopsAdvertise05_TW.png", UriKind.Relative));
+                this.tcImg3.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/LANTAVO.Desktop.Resource;component/Images/aiopsAdvertise06_TW.png", UriKind.Relative));
             }
 
             // Syncs the dots after an automatic or clicked transition; a child without a Tag maps
@@ -133,8 +133,8 @@ namespace LANTAVO.Desktop.Module.Operation
             string message = this.TryFindResource("WantToKnowMore") as string;
             string title = this.TryFindResource("WantToKnowMoreTitle") as string;
             MessageBoxResult result = ScpMessageBox.Show2(message, title, ScpMessageButtonType.OKAndCancel);
-            // Anything but Yes, including closing the box, ends here without logging.
-            if (result != MessageBoxResult.Yes)
+            // Anything but OK, including closing the box, ends here without logging.
+            if (result != MessageBoxResult.OK)
             {
                 return;
             }

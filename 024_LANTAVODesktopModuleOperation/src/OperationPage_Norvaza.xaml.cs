@@ -61,7 +61,7 @@ namespace LANTAVO.Desktop.Module.Operation
         /// <summary>
         /// One image is shared by every border that uses the hover handlers below.
         /// </summary>
-        private BitmapImage borderImage = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Resource;component/Images/button_selected_big.png", UriKind.RelativeOrAbsolute));
+        private BitmapImage borderImage = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Resource;component/Images/button_selected_big.png", UriKind.RelativeOrAbsolute));
         //標記 使用者是否為一般使用者
         private bool isEndUser = true;
         public OperationPage_Norvaza()
@@ -120,7 +120,7 @@ namespace LANTAVO.Desktop.Module.Operation
             // The operations portal button stays hidden until LoadData confirms an admin role.
             bgITOperation.Visibility = Visibility.Hidden;
             // The quick install button is shown only to a logged-in user whose install-detection
-            // config marks the EsClient item as DetectInstall.
+            // config marks the EsClient item as Matched.
             if (CheckQuickInstallButtonVisible() == false)
             {
                 bgITInstall.Visibility = Visibility.Hidden;
@@ -183,7 +183,7 @@ namespace LANTAVO.Desktop.Module.Operation
             {
                 return false;
             }
-            return esClientItem.InstallDetectStatus == InstallDetectStatus.DetectInstall.ToString();
+            return esClientItem.InstallDetectStatus == InstallDetectStatus.Matched.ToString();
         }
         /// <summary>
         /// 取得使用者帳號相關資訊
@@ -752,7 +752,7 @@ namespace LANTAVO.Desktop.Module.Operation
             var url = new StringBuilder(ApplicationParameter.ITOperationURL);
             // The customer state is checked again at click time, because it may have changed since
             // the page loaded.
-            string issueMessage = ApplicationContext.Current.CheckCustomerState(isShowMessageBox: false);
+            string issueMessage = ApplicationContext.Current.CheckCustomerState(false);
             if (string.IsNullOrWhiteSpace(issueMessage))
             {
                 // The portal receives the session token, account name and service code as query
@@ -799,7 +799,7 @@ namespace LANTAVO.Desktop.Module.Operation
                 return;
             }
             var url = new StringBuilder(ApplicationParameter.ITOperationURL);
-            string issueMessage = ApplicationContext.Current.CheckCustomerState(isShowMessageBox: false);
+            string issueMessage = ApplicationContext.Current.CheckCustomerState(false);
             if (string.IsNullOrWhiteSpace(issueMessage))
             {
                 // This uses the portal's early-warning redirect route, with the warning id added

@@ -19,13 +19,15 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml;
-using Digiwin.EsClient.Appilication;
+using Zentelix.EsClient.Appilication;
 using RestSharp;
 using LANTAVO.Common;
 using LANTAVO.Common.Command;
 using LANTAVO.Common.NativeMethods;
+using LANTAVO.Desktop.Client.Issue;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
+using KnowledgeSearch = LANTAVO.Desktop.Components.Core.KnowledgeSearch;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Services.File;
@@ -68,7 +70,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
         /// </summary>
         private const int MAXDESCRIPTIONBYTESLENGTH = 252;
 
-        private const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
+        private const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
         private const string LOG_NAME = "CouponIssue";
         private ISubProcessService _subProcessSrv;
         private ISubProcessService SubProcessSrv
@@ -160,7 +162,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
         {
             // Language resources must be loaded before InitializeComponent so DynamicResource
             // lookups in the XAML resolve.
-            LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, "SCP.Desktop.RestfulService", "SCP.Desktop.WPF.Utility", "SCP.Desktop.Core", "SCP.Desktop.Components.Core", "SCP.Desktop.Client.CouponIssue");
+            LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, "LANTAVO.Desktop.RestfulService", "LANTAVO.Desktop.WPF.Utility", "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Components.Core", "LANTAVO.Desktop.Client.CouponIssue");
             InitializeComponent();
             _esCloudDateTimeSrv = EsCloudDateTimeService.Instence();
             this._args = App.My_CommandArg;
@@ -805,7 +807,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
         /// </summary>
         private void LoadHistoryContactInfo()
         {
-            List<ContactInfo> contactList = _contactInfoConfigService.Read().ContactInfos;
+            var contactList = _contactInfoConfigService.Read().ContactInfos;
             foreach (ContactInfo contact in contactList)
             {
                 string name = contact.ContactName;
@@ -1002,7 +1004,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
                 }
                 if (File.Exists(_issueFileName))
                 {
-                    Issue issueTemp = SerializationUtils.XmlDeserializeFromFile<Issue>(_issueFileName);
+                    Domain.Issue issueTemp = SerializationUtils.XmlDeserializeFromFile<Domain.Issue>(_issueFileName);
                     _baseInfo.Message = issueTemp.Message;
                     _baseInfo.StackTrace = issueTemp.StackTrace;
                     _baseInfo.AttachmentFileNames = issueTemp.Attachments;
@@ -1078,7 +1080,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
                     ScpMessageBox.Show(this, this.TryFindResource("AddAttachmentMsg1") as string + " " + MAXATTACHMENTSIZE.ToString() + " " + this.TryFindResource("AddAttachmentMsg2"), MessageBoxImage.Exclamation);
                     return;
                 }
-                AttachmentFile tempImg = new AttachmentFile(fileName);
+                AttachmentImage tempImg = new AttachmentImage(fileName);
                 StringBuilder attachmentInfo = new StringBuilder(MAXDESCRIPTIONBYTESLENGTH + 14);
                 attachmentInfo.Append(this.TryFindResource("AttachmentFilename"));
                 attachmentInfo.AppendLine(Path.GetFileName(fileName));
@@ -1120,10 +1122,10 @@ namespace LANTAVO.Desktop.Client.CouponIssue
         {
             try
             {
-                var selector = sender as AttachmentFile;
+                var selector = sender as AttachmentImage;
                 if (selector != null)
                 {
-                    string str = selector.FilePath;
+                    string str = selector.ImgSource;
                     if (ScpMessageBox.Show(this, string.Format(this.TryFindResource("DeleteFile") as string, str),
                         this.TryFindResource("IssueSubmit") as string,
                         ScpMessageButtonType.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
@@ -1317,7 +1319,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
             }
             if (!string.IsNullOrWhiteSpace(this._couponNo))
             {
-                issue.issueSubmitMode = IssueSubmitMode.Coupon.ToString();
+                issue.issueSubmitMode = IssueSubmitMode.CouponUse.ToString();
                 issue.issueCasedetail.issueClassification = "080F";
                 issue.issueDescription = "[" + this.TryFindResource("ExchangeCoupon") + "-" + this._couponRuleName + "]" + textRange.Text;
                 issue.couponNo = this._couponNo;
@@ -1869,9 +1871,9 @@ namespace LANTAVO.Desktop.Client.CouponIssue
         {
             UserInfoParameter userInfoParameter;
             this.SetUserInfoParameter(out userInfoParameter);
-            if (this.knowledgeSearchCore.Run(KnowledgeSourceType.eks, KnowledgeSearch.ModuleType.Issue,
-                this._accessToken, KnowledgeSearch.OpenType.SearchResultByString, tb_SearchText: this._searchText,
-                userInfoParm: userInfoParameter,applicationSearch:"CN"))
+            if (this.knowledgeSearchCore.Run(KnowledgeSourceType.kb, KnowledgeSearch.ModuleType.icdtask,
+                this._accessToken, KnowledgeSearch.OpenType.newWindow, "", "", "", this._searchText,
+                userInfoParameter,"CN"))
             {
                 return;
             }
@@ -1888,7 +1890,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
                 param.Append(" -username ");
                 // The user name and search text are Base64-encoded so spaces and symbols survive
                 // as single command-line values.
-                param.Append(userName.EncodeBase64());
+                param.Append(Base64Helper.EncodeBase64(userName));
             }
             string accessToken = this._accessToken;
             if (!string.IsNullOrWhiteSpace(accessToken))
@@ -1896,7 +1898,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
                 param.Append(" -at ");
                 param.Append(accessToken);
             }
-            string stackTrace = this._searchText.EncodeBase64();
+            string stackTrace = Base64Helper.EncodeBase64(this._searchText);
             if (!string.IsNullOrWhiteSpace(stackTrace))
             {
                 param.Append(" -st ");
@@ -2121,7 +2123,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
                 return;
             }
             var cus = UserSession.Current;
-            var isWorkTime = cus.CustomerBasicInfo.ProductInfo.ProductCode.IsWorkingDay(cus.AccessToken, cus.ServiceRegion);
+            var isWorkTime = WorkingTimeUtils.IsWorkingDay(cus.CustomerBasicInfo.ProductInfo.ProductCode, cus.AccessToken, cus.ServiceRegion);
             //当前时间是否工作日，工作日才会调用后执行代码
             if (isWorkTime == false)
             {
@@ -2189,9 +2191,9 @@ namespace LANTAVO.Desktop.Client.CouponIssue
                 return;
             }
             string name = cbox.Text;
-            int selectionLength = cbox.Selection == null ? 0 : cbox.Selection.Text.GetBig5Length();
+            int selectionLength = cbox.Selection == null ? 0 : TextLengthHelper.GetBig5Length(cbox.Selection.Text);
             string result = name + e.Text;
-            if (this.isMaxLength || result.GetBig5Length() - selectionLength > MAXDESCRIPTIONBYTESLENGTH)
+            if (this.isMaxLength || TextLengthHelper.GetBig5Length(result) - selectionLength > MAXDESCRIPTIONBYTESLENGTH)
             {
                 e.Handled = true;
             }
@@ -2215,7 +2217,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
                 this.isMaxLength = false;
                 return;
             }
-            int length = name.GetBig5Length();
+            int length = TextLengthHelper.GetBig5Length(name);
             // Example: with 252 allowed, a text of 240 bytes leaves 12.
             length = MAXDESCRIPTIONBYTESLENGTH - length;
             if (length <= 0)
@@ -2246,8 +2248,8 @@ namespace LANTAVO.Desktop.Client.CouponIssue
 
                 string dString = (string)e.DataObject.GetData(DataFormats.UnicodeText);
 
-                int selectionLength = tb.Selection == null ? 0 : tb.Selection.Text.GetBig5Length();
-                int tbLength = tb.Text.GetBig5Length();
+                int selectionLength = tb.Selection == null ? 0 : TextLengthHelper.GetBig5Length(tb.Selection.Text);
+                int tbLength = TextLengthHelper.GetBig5Length(tb.Text);
                 // Room left after the selection is replaced; example: 252 allowed, 200 in the box
                 // and 10 selected leaves 62.
                 int maxlength = MAXDESCRIPTIONBYTESLENGTH - (tbLength - selectionLength);
@@ -2256,7 +2258,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
                     e.CancelCommand();
                     return;
                 }
-                int length = dString.GetBig5Length();
+                int length = TextLengthHelper.GetBig5Length(dString);
                 int remainder = maxlength - length;
                 if (remainder >= 0)
                 {
@@ -2326,8 +2328,8 @@ namespace LANTAVO.Desktop.Client.CouponIssue
             TextSelection SelctedText = tb.Selection;
             int selectionLength;
             string selection = SelctedText.Text;
-            selectionLength = SelctedText == null ? 0 : selection.GetBig5Length();
-            if (isMaxLength || tbName.GetBig5Length() - 1 - selectionLength > MAXDESCRIPTIONBYTESLENGTH)
+            selectionLength = SelctedText == null ? 0 : TextLengthHelper.GetBig5Length(selection);
+            if (isMaxLength || TextLengthHelper.GetBig5Length(tbName) - 1 - selectionLength > MAXDESCRIPTIONBYTESLENGTH)
             {
                 e.Handled = true;
             }

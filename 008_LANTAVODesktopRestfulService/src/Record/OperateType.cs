@@ -253,5 +253,10 @@ namespace LANTAVO.Desktop.RestfulService.Record
         AccessZentelixKnow,
         ChatFileValidSearch,
         SearchCountAndAnalysis,
+        进入OPS,
+        ItmsClick,
+        AIOPSTrial,
+        ActiveClientAccess,
+        Check,
     }
 }

@@ -59,9 +59,9 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops {
                 return;
             }
 
-            var result = LantavoMessageBox.Show2(this.TryFindResource("RemoteControlWindowCloseTip") as string
+            var result = ScpMessageBox.Show2(this.TryFindResource("RemoteControlWindowCloseTip") as string
                 , this.TryFindResource("RemoteControlWindowCloseTipTitle") as string
-                , LantavoMessageButtonType.OkCancel);
+                , ScpMessageButtonType.OkCancel);
             if (result != MessageBoxResult.OK) {
                 e.Cancel = true;
             }

@@ -75,7 +75,7 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
             {
                 if (this._messageCenterSrv == null)
                 {
-                    var proxy = ShellMessageManager.GetInstance(this, "lantavo_session")
+                    var proxy = ShellMessageManager.GetInstance(this, "scp_session")
                         .MessageCenterService;
 
                     // Removing before adding keeps exactly one subscription even if the proxy
@@ -151,10 +151,10 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
         {
             //在远程连接中关闭窗口，需用户确认
             if (this.IsConnecting
-                && LantavoMessageBox.Show2(this.TryFindResource("RemoteControlWindowCloseTip") as string,
+                && ScpMessageBox.Show2(this.TryFindResource("RemoteControlWindowCloseTip") as string,
                     this.TryFindResource("RemoteControlWindowCloseTipTitle") as string,
-                    LantavoMessageButtonType.OkCancel,
-                    MessageBoxImage.Question) != MessageBoxResult.OK)
+                    ScpMessageButtonType.OkCancel,
+                    img: MessageBoxImage.Question) != MessageBoxResult.OK)
             {
                 e.Cancel = true;
             }
@@ -206,7 +206,7 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
                 if (string.IsNullOrEmpty(nonPassword))
                 {
                     this.ResetButtonStatus();
-                    LantavoMessageBox.Show(this.TryFindResource("PleaseInputPassword") as string,
+                    ScpMessageBox.Show(this.TryFindResource("PleaseInputPassword") as string,
                         MessageBoxImage.Exclamation);
                     return;
                 }
@@ -294,16 +294,16 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
             string error;
             if (!RemoteMessageHelper.TryCreateRequestRemoteMessage(
                     userChatRecord,
-                    myNickName, ChatSourceType.IMDuokonSyncRemote, out mes, out error,
+                    myNickName, ChatSourceType.MIS_REMOTE, out mes, out error,
                     this.IsNobody, true))
             {
-                LantavoMessageBox.Show(error, MessageBoxImage.Exclamation);
+                ScpMessageBox.Show(error, MessageBoxImage.Exclamation);
                 return false;
             }
 
-            if (!this.MessageCenterSrv.SendMessage(mes))
+            if (!this.MessageCenterSrv.SendMessage(mes, ESMessageType.Remote, RequestType.Message))
             {
-                LantavoMessageBox.Show(this.TryFindResource("NotConnectRemoteSendFail") as string,
+                ScpMessageBox.Show(this.TryFindResource("NotConnectRemoteSendFail") as string,
                     MessageBoxImage.Exclamation);
                 return false;
             }
@@ -395,9 +395,9 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
                             }
 
                             this.StopRemoteButtonControl();
-                            LantavoMessageBox.Show2(msg, this.Title,
-                                LantavoMessageButtonType.Ok,
-                                MessageBoxImage.Error);
+                            ScpMessageBox.Show2(msg, this.Title,
+                                ScpMessageButtonType.Ok,
+                                img: MessageBoxImage.Error);
                         }));
                     return;
 

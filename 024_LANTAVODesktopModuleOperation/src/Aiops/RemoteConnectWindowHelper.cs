@@ -38,7 +38,7 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
             // Refuses to control the device this client itself runs as.
             if (deviceId == masterDeviceId)
             {
-                LantavoMessageBox.Show(owner.TryFindResource("NotRemoteControlSelf") as string, System.Windows.MessageBoxImage.Error);
+                ScpMessageBox.Show(owner.TryFindResource("NotRemoteControlSelf") as string, System.Windows.MessageBoxImage.Error);
                 return;
             }
 

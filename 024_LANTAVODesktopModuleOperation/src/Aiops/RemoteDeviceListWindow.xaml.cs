@@ -105,8 +105,8 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
             new AsyncRequestExecuter<ResponseBaseV2<IList<UserAiopsDeviceMapping>>>()
                 .UseSpinnerControl(spinnerControl)
                 .SetRetryHandler(3,
-                    () => AioItmsSrv.GetDeviceLantavoUserMappingList(eid, serviceCode, searchText, ApplicationContext.Current.Token))
-                .ConfigureRequest(AioItmsSrv.GetDeviceLantavoUserMappingList(eid, serviceCode, searchText, ApplicationContext.Current.Token))
+                    () => AioItmsSrv.GetDeviceScpUserMappingList(eid, serviceCode, searchText, ApplicationContext.Current.Token))
+                .ConfigureRequest(AioItmsSrv.GetDeviceScpUserMappingList(eid, serviceCode, searchText, ApplicationContext.Current.Token))
                 .UseResponseHander((res) =>
                 {
                     if (null == res)
