@@ -259,7 +259,7 @@ namespace LANTAVO.Desktop.Components.IM
 
 
                 // Cancels filtered messages before the message center handles them. FilterMessage
-                // also marks them Removed on the server.
+                // also marks them FilterRead on the server.
                 _messageCenterService.BeforeHandle += (ss, ee) =>
                 {
                     if (FilterMessage(ee.Message))
@@ -685,7 +685,7 @@ namespace LANTAVO.Desktop.Components.IM
                     }
                     //消息类容获取类型
                     ESMessageType esMessageType = e.ESMessageType;
-                    if (msgTxt.TextServiceCommand == TextServiceStatus.PlayingCommand)
+                    if (msgTxt.TextServiceCommand == TextServiceStatus.ApproveTransfer)
                     {
                         string msgApplyId = mb.SessionId;
                         UserChatRecord chat = CreateOrGetChatRecord(_userSession.UserId, mb.FromUserId, msgApplyId, true, !isCNArea);
@@ -696,7 +696,7 @@ namespace LANTAVO.Desktop.Components.IM
                         chat.ProductCategory = mb.ProductCategory;
                         chat.ServiceRegion = mb.ServiceRegion;
                         chat.MachineRegion = mb.MachineRegion;
-                        chat.ChatStatus = TextServiceStatus.Chatting;
+                        chat.ChatStatus = TextServiceStatus.Takeover;
 
                         if (!isCNArea)
                         {
@@ -706,7 +706,7 @@ namespace LANTAVO.Desktop.Components.IM
                             Task.Factory.StartNew(() => { chat.CheckUserStatusCore(); });
                         }
                     }
-                    else if (msgTxt.TextServiceCommand == TextServiceStatus.RequsetChat)
+                    else if (msgTxt.TextServiceCommand == TextServiceStatus.Apply)
                     {
                         UserChatRecord chat = CreateOrGetChatRecord(_userSession.UserId, mb.FromUserId, mb.SessionId, true, !isCNArea);
 
@@ -731,7 +731,7 @@ namespace LANTAVO.Desktop.Components.IM
                         {
                             chat.MachineRegion = machineRegion;
                         }
-                        chat.ChatStatus = TextServiceStatus.RequsetChat;
+                        chat.ChatStatus = TextServiceStatus.Apply;
 
                         if (!isCNArea)
                         {
@@ -741,7 +741,7 @@ namespace LANTAVO.Desktop.Components.IM
                             Task.Factory.StartNew(() => { chat.CheckUserStatusCore(); });
                         }
                     }
-                    else if (msgTxt.TextServiceCommand == TextServiceStatus.Chatting)
+                    else if (msgTxt.TextServiceCommand == TextServiceStatus.Takeover)
                     {
                         // The ApplyId carried by the message is preferred over the session id when
                         // present.
@@ -751,7 +751,7 @@ namespace LANTAVO.Desktop.Components.IM
                         chat.ServiceRegion = mb.ServiceRegion;
                         chat.MachineRegion = mb.MachineRegion;
                         chat.IsChatByStaff = mb.IsChatStartFromStaff;
-                        chat.ChatStatus = TextServiceStatus.Chatting;
+                        chat.ChatStatus = TextServiceStatus.Takeover;
 
                         if (!isCNArea)
                         {
@@ -770,13 +770,13 @@ namespace LANTAVO.Desktop.Components.IM
                             }
                         }
                     }
-                    else if (msgTxt.TextServiceCommand == TextServiceStatus.WaittingTakeOver)
+                    else if (msgTxt.TextServiceCommand == TextServiceStatus.Waiting)
                     {
                         string msgApplyId = mb.SessionId;
                         UserChatRecord chat = CreateOrGetChatRecord(_userSession.UserId, mb.FromUserId, msgApplyId, true, !isCNArea);
                         // A chat that is already running ignores further waiting-for-takeover
                         // notices, so the takeover is not requested twice.
-                        if (chat.ChatStatus == TextServiceStatus.Chatting)
+                        if (chat.ChatStatus == TextServiceStatus.Takeover)
                         {
                             return;
                         }
@@ -786,7 +786,7 @@ namespace LANTAVO.Desktop.Components.IM
                         chat.ServiceRegion = mb.ServiceRegion;
                         chat.MachineRegion = mb.MachineRegion;
                         chat.IsChatByStaff = true;
-                        chat.ChatStatus = TextServiceStatus.Chatting;
+                        chat.ChatStatus = TextServiceStatus.Takeover;
                         
                         LogHelper.OperationLog("Chat", "checkCustomerHasExclusiveStaff:" + mb.ProductCode);
 
@@ -804,7 +804,7 @@ namespace LANTAVO.Desktop.Components.IM
                                 {
                                     _isSendTakeOver = true;
                                     UserSession userSession = ChatConst.CurrentUser;
-                                    MessageCenterService.Connect(userSession, "ChatWindow");
+                                    MessageCenterService.Connect(userSession, "ChatWindow", 10);
                                 }
                                 else
                                 {
@@ -840,9 +840,9 @@ namespace LANTAVO.Desktop.Components.IM
             sendData.ToUserJid = userChatRecord.ToUserJid;
             sendData.ToUserName = userChatRecord.ReceiverInfo.Name;
             sendData.FromUserName = user.UserNickName;
-            sendData.SourceType = SourceType.Mobile;
-            sendData.ChatSource = ChatSourceType.Staff;
-            sendData.TextServiceCommand = TextServiceStatus.Chatting;
+            sendData.SourceType = SourceType.SIM;
+            sendData.ChatSource = ChatSourceType.EXCLUSIVE_TEXT;
+            sendData.TextServiceCommand = TextServiceStatus.Takeover;
             sendData.IsChatStartFromStaff = true;
             //客户发
             if (!ChatConst.CurrentUserIsStaff)
@@ -857,8 +857,8 @@ namespace LANTAVO.Desktop.Components.IM
             var sendModel = new DisplayMessageModel(false, 0)
             {
                 Content = content,
-                DisplayType = DisplayType.Char,
-                ESMessageType = ESMessageType.Text,
+                DisplayType = DisplayType.Sended,
+                ESMessageType = ESMessageType.Chat,
                 MessageDisplayType = MessageDisplayType.System,
                 SendData = sendData,
             };
@@ -872,11 +872,11 @@ namespace LANTAVO.Desktop.Components.IM
             //消息基本信息判断
             if (string.IsNullOrEmpty(sendData.FromUserId) || string.IsNullOrEmpty(sendData.ToUserId))
             {
-                sendData.MessageStatus = MessageStatus.SendFailed;
+                sendData.MessageStatus = MessageStatus.Unarrive;
             }
             else
             {
-                MessageCenterService.SendMessage(sendData, ESMessageType.Chatting, isCNArea ? RequestType.Web : RequestType.Ignore, false, false);
+                MessageCenterService.SendMessage(sendData, ESMessageType.TextService, isCNArea ? RequestType.Message : RequestType.Message, false, false);
             }
         }
 
@@ -898,8 +898,8 @@ namespace LANTAVO.Desktop.Components.IM
             }
             UserSession user = ChatConst.CurrentUser;
             sendData.FromUserName = user.UserNickName;
-            sendData.ChatSource = ChatSourceType.Staff;
-            sendData.SourceType = SourceType.Mobile;
+            sendData.ChatSource = ChatSourceType.EXCLUSIVE_TEXT;
+            sendData.SourceType = SourceType.SIM;
             //客户发
             if (!ChatConst.CurrentUserIsStaff)
             {
@@ -913,8 +913,8 @@ namespace LANTAVO.Desktop.Components.IM
             var sendModel = new DisplayMessageModel(false, 0)
             {
                 Content = content,
-                DisplayType = DisplayType.Char,
-                ESMessageType = ESMessageType.Text,
+                DisplayType = DisplayType.Sended,
+                ESMessageType = ESMessageType.Chat,
                 MessageDisplayType = MessageDisplayType.PlainText,
                 SendData = sendData,
             };
@@ -923,11 +923,11 @@ namespace LANTAVO.Desktop.Components.IM
             //消息基本信息判断
             if (string.IsNullOrEmpty(sendData.FromUserId) || string.IsNullOrEmpty(sendData.ToUserId))
             {
-                sendData.MessageStatus = MessageStatus.SendFailed;
+                sendData.MessageStatus = MessageStatus.Unarrive;
             }
             else
             {
-                MessageCenterService.SendMessage(sendData, ESMessageType.Text, RequestType.Ignore, true, false);
+                MessageCenterService.SendMessage(sendData, ESMessageType.Chat, RequestType.Message, true, false);
             }
         }
 
@@ -941,7 +941,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 SendData = message,
                 Content = message.Content,
-                DisplayType = DisplayType.RTFContent,
+                DisplayType = DisplayType.Received,
                 MessageDisplayType = MessageDisplayType.System,
                 ESMessageType = esMessageType,
             };
@@ -1080,7 +1080,7 @@ namespace LANTAVO.Desktop.Components.IM
                     // In the CN area a row is created only for messages from staff. Elsewhere
                     // every sender gets a row.
                     chat = CreateOrGetChatRecord(_userSession.UserId, mb.FromUserId
-                    , mb.SessionId, ChatConst.CurrentUserIsStaff, mb.ChatSource == ChatSourceType.Staff);
+                    , mb.SessionId, ChatConst.CurrentUserIsStaff, mb.ChatSource == ChatSourceType.EXCLUSIVE_TEXT);
                 }
                 else
                 {
@@ -1097,7 +1097,7 @@ namespace LANTAVO.Desktop.Components.IM
                 {
                     SendData = mb,
                     Content = mb.Content,
-                    DisplayType = DisplayType.RTFContent,
+                    DisplayType = DisplayType.Received,
                     MessageDisplayType = MessageDisplayType.System,
                     ESMessageType = eSMessageType,
                 };
@@ -1153,7 +1153,7 @@ namespace LANTAVO.Desktop.Components.IM
                 if (ChatConst.CurrentUser.IsCNArea)
                 {
                     chat = CreateOrGetChatRecord(_userSession.UserId, mb.FromUserId
-                    , mb.SessionId, ChatConst.CurrentUserIsStaff, mb.ChatSource == ChatSourceType.Staff);
+                    , mb.SessionId, ChatConst.CurrentUserIsStaff, mb.ChatSource == ChatSourceType.EXCLUSIVE_TEXT);
                 }
                 else
                 {
@@ -1204,13 +1204,13 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 SendData = message,
                 Content = message.Content,
-                DisplayType = DisplayType.RTFContent,
+                DisplayType = DisplayType.Received,
             };
 
-            if (esMessageType == ESMessageType.Chatting)
+            if (esMessageType == ESMessageType.TextService)
             {
                 TextServiceMessage tSM = message as TextServiceMessage;
-                if (tSM != null && (tSM.TextServiceCommand == TextServiceStatus.RequsetChat || tSM.TextServiceCommand == TextServiceStatus.PlayingCommand || tSM.TextServiceCommand == TextServiceStatus.WaittingTakeOver))
+                if (tSM != null && (tSM.TextServiceCommand == TextServiceStatus.Apply || tSM.TextServiceCommand == TextServiceStatus.ApproveTransfer || tSM.TextServiceCommand == TextServiceStatus.Waiting))
                 {
                     dispayModel.MessageDisplayType = MessageDisplayType.System;
                 }
@@ -1219,7 +1219,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 dispayModel.MessageDisplayType = MessageDisplayType.Image;
             }
-            else if (!ChatConst.CurrentUser.IsCNArea && esMessageType == ESMessageType.Text && message.ChatSource == ChatSourceType.Robot)
+            else if (!ChatConst.CurrentUser.IsCNArea && esMessageType == ESMessageType.Chat && message.ChatSource == ChatSourceType.ROBOT_TEXT)
             {
                 dispayModel.MessageDisplayType = MessageDisplayType.RobotText;
             }
@@ -1277,7 +1277,7 @@ namespace LANTAVO.Desktop.Components.IM
             //如果消息不是发给工程师的消息，则不显示
             if (fromUserId != staffUserId)
             {
-                WriteMessageStatus(message, MessageStatus.Removed);
+                WriteMessageStatus(message, MessageStatus.FilterRead);
                 StringBuilder sbLog = new StringBuilder("current staffUserId is:");
                 sbLog.Append(staffUserId);
                 sbLog.Append(" message from userId is:");
@@ -1297,7 +1297,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             string sourceId = message.ChatSourceId;
             var chatSource = message.ChatSource;
-            var currentChatSource = ChatSourceType.Staff;
+            var currentChatSource = ChatSourceType.EXCLUSIVE_TEXT;
             //判断来源是不是会话来源消息
             if (!string.IsNullOrWhiteSpace(sourceId) && chatSource != currentChatSource)
             {
@@ -1308,7 +1308,7 @@ namespace LANTAVO.Desktop.Components.IM
                 sbLog.Append(" currentChatSource:");
                 sbLog.AppendLine(currentChatSource.ToString());
                 LogHelper.OperationLog("FilteredMessage", sbLog.ToString());
-                WriteMessageStatus(message, MessageStatus.Removed);
+                WriteMessageStatus(message, MessageStatus.FilterRead);
                 return true;
             }
             return false;
@@ -1331,7 +1331,7 @@ namespace LANTAVO.Desktop.Components.IM
             //不需要强制刷新
             if (!isForceWrite)
             {
-                if (sendData.MessageStatus != MessageStatus.None)
+                if (sendData.MessageStatus != MessageStatus.Unread)
                 {
                     return;
                 }
@@ -1415,11 +1415,11 @@ namespace LANTAVO.Desktop.Components.IM
             if (needCreateListItem)
             {
                 CreateChatListItem(chat, false);
-                chat.ChatSource = ChatSourceType.Staff;
+                chat.ChatSource = ChatSourceType.EXCLUSIVE_TEXT;
             }
             else
             {
-                chat.ChatSource = ChatSourceType.Customer;
+                chat.ChatSource = ChatSourceType.NONE;
             }
             return chat;
         }
@@ -2156,17 +2156,17 @@ namespace LANTAVO.Desktop.Components.IM
         }
 
         /// <summary>
-        /// Only "E_TAKING_OVER" maps to Chatting. Any other name, including null, means waiting
-        /// (RequsetChat).
+        /// Only "E_TAKING_OVER" maps to Takeover. Any other name, including null, means waiting
+        /// (Apply).
         /// </summary>
         private TextServiceStatus GetRecordStatusByName(string name)
         {
             switch (name)
             {
                 case "E_TAKING_OVER":
-                    return TextServiceStatus.Chatting;
+                    return TextServiceStatus.Takeover;
                 default:
-                    return TextServiceStatus.RequsetChat;
+                    return TextServiceStatus.Apply;
             }
         }
 
@@ -2313,7 +2313,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
             //不是发送chat命令的情况
             var cs = record2.ChatStatus;
-            if (cs == TextServiceStatus.UnKnownCommand || cs == TextServiceStatus.StopCommand)
+            if (cs == TextServiceStatus.Robot || cs == TextServiceStatus.End)
             {
                 return;
             }
@@ -2321,7 +2321,7 @@ namespace LANTAVO.Desktop.Components.IM
             //重置要转移的对象
             string fromUserId = record.ToUserId;
             //告知本地的服务工程师，更换不需要重新请求对象
-            if (cs == TextServiceStatus.Chatting || cs == TextServiceStatus.TakeOverCommand)
+            if (cs == TextServiceStatus.Takeover || cs == TextServiceStatus.Takeover)
             {
                 SingleChatControl cacheControl;
                 UserChatRecord staffRecord = _staffChatRecord;
@@ -2333,7 +2333,7 @@ namespace LANTAVO.Desktop.Components.IM
                 }
                 else
                 {
-                    record2.ChatStatus = TextServiceStatus.RequsetChat;
+                    record2.ChatStatus = TextServiceStatus.Apply;
                 }
 
             }
@@ -2704,10 +2704,10 @@ namespace LANTAVO.Desktop.Components.IM
             }
             //客户初次对话的情况
             TextServiceStatus curSt = record.ChatStatus;
-            if (curSt != TextServiceStatus.Chatting)
+            if (curSt != TextServiceStatus.Takeover)
             {
                 if (e.Message.IsChatStartFromStaff
-                    && curSt == TextServiceStatus.UnKnownCommand)
+                    && curSt == TextServiceStatus.Robot)
                 {
                     UserInfo info;
                     string token = ChatConst.CurrentUser.AccessToken;
@@ -2718,7 +2718,7 @@ namespace LANTAVO.Desktop.Components.IM
                     record.ChangeToUserId(e.Message.FromUserId);
                     record.ReceiverInfo = info;
                     ChatConst.IsShowRobot = false;
-                    TextCustomerSrv.StopRobotService(record.RobotSessionId, token);
+                    TextCustomerSrv.StopRobotService(record.RobotSessionId, token, "");
                     record.HasStopChatWithRobot = true;
 
                     //关闭机器人
@@ -2747,7 +2747,7 @@ namespace LANTAVO.Desktop.Components.IM
             else
             {
                 //消息内容显示
-                if (e.ESMessageType == ESMessageType.Chatting)
+                if (e.ESMessageType == ESMessageType.TextService)
                 {
                     this._messageCenterService_TextServiceMessageDisplayed(this._messageCenterService, e);
                 }

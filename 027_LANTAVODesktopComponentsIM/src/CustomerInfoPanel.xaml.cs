@@ -29,7 +29,7 @@ namespace LANTAVO.Desktop.Components.IM
     public partial class CustomerInfoPanel : UserControl, ISupportTabContent
     {
         private const string QRYISSUE_EXE = "SCP.Desktop.Web.exe";
-        private const string DOWNLOAD_EXE = "SCP.Desktop.Client.Downloader.exe";
+        private const string DOWNLOAD_EXE = "LANTAVO.Desktop.Client.Downloader.exe";
         private const string LOG_NAME = "CustomerInfoPanel";
 
         #region 界面使用字段
@@ -523,7 +523,7 @@ namespace LANTAVO.Desktop.Components.IM
             if (!File.Exists(Path.Combine(webPath, QRYISSUE_EXE)))
             {
                 // Any answer other than OK cancels the download and the launch.
-                if (ScpMessageBox.Show(this.TryFindResource("WebNotFound") as string, this.TryFindResource("wraning") as string, ScpMessageButtonType.OkAndCancel, MessageBoxImage.Warning, checkButtonStatus: true) != MessageBoxResult.OK)
+                if (ScpMessageBox.Show(this.TryFindResource("WebNotFound") as string, this.TryFindResource("wraning") as string, ScpMessageButtonType.OkAndCancel, MessageBoxImage.Warning) != MessageBoxResult.OK)
                 {
                     return;
                 }
@@ -590,7 +590,7 @@ namespace LANTAVO.Desktop.Components.IM
 
                         // The operation log is written even when the start reported an error.
                         // Exceptions from either step are only logged, never shown.
-                        RecordLogWriteHelper.AddOperationLog("StaffIssue", OperateType.Open.ToString(), LOG_NAME, ignoreException: false);
+                        RecordLogWriteHelper.AddOperationLog("StaffIssue", OperateType.Open.ToString(), LOG_NAME);
                     }
                 }
                 catch (Exception ex)

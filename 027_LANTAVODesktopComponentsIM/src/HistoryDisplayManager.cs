@@ -18,7 +18,7 @@ namespace LANTAVO.Desktop.Components.IM
             ESMessageType type;
             if (!Enum.TryParse(record.MessageType, out type))
             {
-                type = ESMessageType.Text;
+                type = ESMessageType.Chat;
             }
             MessageBase message = null;
             try
@@ -28,7 +28,7 @@ namespace LANTAVO.Desktop.Components.IM
                     case ESMessageType.Image:
                         message = JsonHelper.DeserializeJsonToObject<ImageMessage>(record.Content);
                         break;
-                    case ESMessageType.Chatting:
+                    case ESMessageType.TextService:
                         message = JsonHelper.DeserializeJsonToObject<TextServiceMessage>(record.Content);
                         break;
                     default:
@@ -56,15 +56,15 @@ namespace LANTAVO.Desktop.Components.IM
                 Content = message.Content,
                 ESMessageType = type,
                 Mark = record.Mark,
-                DisplayType = fromUser == userIsViewer ? DisplayType.Send : DisplayType.Received
+                DisplayType = fromUser == userIsViewer ? DisplayType.Sended : DisplayType.Received
             };
             switch (type)
             {
                 case ESMessageType.Image:
                     model.MessageDisplayType = MessageDisplayType.Image;
                     break;
-                case ESMessageType.Text:
-                    model.MessageDisplayType = record.ChatSource == ChatSourceType.Robot ? MessageDisplayType.RobotText : MessageDisplayType.PlainText;
+                case ESMessageType.Chat:
+                    model.MessageDisplayType = record.ChatSource == ChatSourceType.ROBOT_TEXT ? MessageDisplayType.RobotText : MessageDisplayType.PlainText;
                     break;
                 default:
                     model.MessageDisplayType = MessageDisplayType.System;

@@ -1,5 +1,6 @@
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core.Control;
+using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Services.Folder;
 using LANTAVO.Desktop.Document;
 using LANTAVO.Desktop.MessageCenter;
@@ -88,7 +89,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             this.image.Tag = filePath;
             this.loadGrid.Visibility = Visibility.Collapsed;
-            var img = ImageHelper.GetImage(filePath);
+            var img = IconUtils.ReadImageFromFile(filePath);
             if (img != null)
                 this.image.Source = img;
         }
@@ -101,7 +102,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             this.image.Tag = filePath;
             this.loadGrid.Visibility = Visibility.Collapsed;
-            var img = ImageHelper.GetImage(filePath);
+            var img = IconUtils.ReadImageFromFile(filePath);
             if (img != null)
                 this.image.Source = img;
             else
@@ -123,7 +124,7 @@ namespace LANTAVO.Desktop.Components.IM
                 uploadFile.CloudFileMetadata.ToUserId = this.MessageModel.SendData.ToUserId;
                 uploadFile.CloudFileMetadata.FromUserId = this.MessageModel.SendData.FromUserId;
                 uploadFile.CloudFileMetadata.FileSource = RestfulService.CloudDrive.FileSource.Chat;
-                uploadFile.CloudFileMetadata.FileType = RestfulService.CloudDrive.FileType.Picture;
+                uploadFile.CloudFileMetadata.FileType = RestfulService.CloudDrive.FileType.Image;
                 IDocumentUploader uploader;
                 // Without an uploader, the message is raised at once from the file's current
                 // metadata.
@@ -314,7 +315,7 @@ namespace LANTAVO.Desktop.Components.IM
                 Image image = sender as System.Windows.Controls.Image;
                 if (image.Tag != null)
                 {
-                    ImageHelper.ViewImage(image.Tag.ToString());
+                    System.Diagnostics.Process.Start(image.Tag.ToString());
                 }
             }
             e.Handled = true;

@@ -35,7 +35,7 @@ namespace LANTAVO.Desktop.Components.IM
         /// </summary>
         private void HistoryDis()
         {
-            if (_messageEntity.DisplayType == DisplayType.User)
+            if (_messageEntity.DisplayType == DisplayType.Sended)
             {
                 //用户姓名字体颜色
                 userText.Foreground = Brushes.Blue;

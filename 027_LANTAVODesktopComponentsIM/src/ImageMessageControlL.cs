@@ -104,10 +104,10 @@ namespace LANTAVO.Desktop.Components.IM
             // Invoke runs on the UI thread and blocks the raising thread until it finishes.
             this.Dispatcher.Invoke(new Action(() =>
             {
-                // Only SensitiveMessage changes the view, hiding the image area and showing
+                // Only FilterRead (filtered) changes the view, hiding the image area and showing
                 // sysBor. Other statuses leave the view as it is, and nothing here switches it
                 // back.
-                if (_messageEntity.SendData.MessageStatus == MessageStatus.SensitiveMessage)
+                if (_messageEntity.SendData.MessageStatus == MessageStatus.FilterRead)
                 {
                     this.textGrid.Visibility = System.Windows.Visibility.Collapsed;
                     this.sysBor.Visibility = System.Windows.Visibility.Visible;

@@ -125,7 +125,7 @@ namespace LANTAVO.Desktop.Components.IM
                 this.statusRight.Text = GetStatusDisplay(_messageEntity.SendData.MessageStatus);
 
                 // Withdraw is offered only while the message is not marked undelivered.
-                if (_messageEntity.SendData.MessageStatus == MessageStatus.UnDeliveried)
+                if (_messageEntity.SendData.MessageStatus == MessageStatus.Unarrive)
                 {
                     this.contextMenu.Visibility = System.Windows.Visibility.Collapsed;
                 }
@@ -145,7 +145,7 @@ namespace LANTAVO.Desktop.Components.IM
             UserSession u = ChatConst.CurrentUser;
             switch (status)
             {
-                case MessageStatus.UnRead:
+                case MessageStatus.Unread:
                     if (u.IsCNArea || ChatConst.CurrentUserIsStaff)
                     {
                         MediaColor c_ = (MediaColor)ColorConverter.ConvertFromString("#FF3333");
@@ -170,13 +170,13 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         return "";
                     }
-                case MessageStatus.Withdrawed:
+                case MessageStatus.Withdraw:
                     string withdrawed = this.TryFindResource("Withdraw") as string;
                     return withdrawed;
-                case MessageStatus.UnDeliveried:
+                case MessageStatus.Unarrive:
                     string Undelivered = this.TryFindResource("Undelivered") as string;
                     return Undelivered;
-                case MessageStatus.Deliveried:
+                case MessageStatus.Arrived:
                     string Delivered = this.TryFindResource("Delivered") as string;
                     return Delivered;
                 // Unknown statuses read as unread only in the CN area, and without the red colour.

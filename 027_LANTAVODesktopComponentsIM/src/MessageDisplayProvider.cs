@@ -19,7 +19,7 @@ namespace LANTAVO.Desktop.Components.IM
             switch (model.MessageDisplayType)
             {
                 case MessageDisplayType.PlainText:
-                    if (model.DisplayType == DisplayType.Right)
+                    if (model.DisplayType == DisplayType.Sended)
                     {
                         return new TextMessageControlR(model, userChat,isShowAiSearch);
                     }
@@ -30,7 +30,7 @@ namespace LANTAVO.Desktop.Components.IM
                 case MessageDisplayType.System:
                     return new SystemMessageControl(model);
                 case MessageDisplayType.Image:
-                    if (model.DisplayType == DisplayType.Right)
+                    if (model.DisplayType == DisplayType.Sended)
                     {
                         return new ImageMessageControlR(model, isRecord, userChat);
                     }

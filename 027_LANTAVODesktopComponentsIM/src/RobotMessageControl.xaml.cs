@@ -29,7 +29,7 @@ namespace LANTAVO.Desktop.Components.IM
         /// directory and started only when the in-process knowledge search does not open the
         /// article.
         /// </summary>
-        private const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
+        private const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
 
         private ISubProcessService _subProcessSrv = null;
 

@@ -194,7 +194,7 @@ namespace LANTAVO.Desktop.Components.IM
                             // An unknown message type name makes Enum.Parse throw, which the catch
                             // below turns into a failed export of the whole range.
                             ESMessageType messageType = (ESMessageType)Enum.Parse(typeof(ESMessageType), record.MessageType);
-                            if (messageType == ESMessageType.MessagePayload || messageType == ESMessageType.SmartCard) {
+                            if (messageType == ESMessageType.Chat || messageType == ESMessageType.TextService) {
                                 MessageBase messageBase = JsonHelper.DeserializeJsonToObject<MessageBase>(record.Content, false);
                                 if (messageBase.Content.Contains("<img>:")) {
                                     string content = RemoveFaceImage(messageBase.Content);
@@ -223,7 +223,7 @@ namespace LANTAVO.Desktop.Components.IM
                                 row[0] = messageBase.FromUserName;
                                 // Robot-sourced messages not sent from a "smartrobot@" account are
                                 // shown under the localized smart service name.
-                                if (messageBase.ChatSource == ChatSourceType.SmartRobot && !messageBase.FromUserJid.StartsWith("smartrobot@")) {                               
+                                if (messageBase.ChatSource == ChatSourceType.ROBOT_TEXT && !messageBase.FromUserJid.StartsWith("smartrobot@")) {                               
                                     row[0] = (TryFindResource("SmartService") as string);                                                          
                                 }
 

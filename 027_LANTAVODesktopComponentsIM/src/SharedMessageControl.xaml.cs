@@ -57,11 +57,11 @@ namespace LANTAVO.Desktop.Components.IM
         private const string SHARECODEREGEXSTRING = @"#kb([\s\S]*?)#|kbshare|annshare|adshare";
         private const string NEWSHATECODEREGEXSTRING = @"kbshare";
         private const string SHARED_FOLDER_NAME = "Shared";
-        private const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
+        private const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
         //公告 //廣告
         private const string ANNSHATECODEREGEXSTRING = @"annshare";
         private const string ADSHATECODEREGEXSTRING = @"adshare";
-        private const string ANNOUNCEMENT_EXE = "SCP.Desktop.Client.Announcement.exe";
+        private const string ANNOUNCEMENT_EXE = "LANTAVO.Desktop.Client.Announcement.exe";
         private string _adUrl;
 
         /// <summary>
@@ -354,17 +354,17 @@ namespace LANTAVO.Desktop.Components.IM
                     imgPreview.Visibility = Visibility.Hidden;
                     break;
             }
-            var fullTitle = knowledgeBaseInfo.Title;
+            var kbFullTitle = knowledgeBaseInfo.Title;
 
             // TryFindResource returns null when the key is absent, and concatenating null gives
             // the bare title.
             string titlePrefix = TryFindResource("TitlePrefix") as string;
-            var newTitle = titlePrefix + fullTitle;
+            var newTitle = titlePrefix + kbFullTitle;
             txbTitle.Text = newTitle;
             txbTitle.ToolTip = newTitle;
             // The unprefixed title is what the search tool gets, both through Run and as the -st
             // argument.
-            _fullTitle = fullTitle;
+            _fullTitle = kbFullTitle;
 
             var content = knowledgeBaseInfo.Content;
             txbContent.Text = content;
@@ -835,11 +835,11 @@ namespace LANTAVO.Desktop.Components.IM
             // SetUserInfoParameter reads the AccessToken property, which fills _accessToken; Run
             // below is passed the raw field, so this call has to come first.
             SetUserInfoParameter(out userInfoParameter);
-            var openType = OpenType.OpenById;
+            var openType = OpenType.CallWithTarget;
             // A blank dataSource becomes "CN" when the service region is CN and "TW" for any other
             // region; a blank session key becomes "scp_session".
-            if (!this.knowledgeSearchCore.Run(KnowledgeSourceType.KnowledgeSourceTypeLocal, 
-                ModuleType.ExclusiveModuleMode, _accessToken, 
+            if (!this.knowledgeSearchCore.Run(KnowledgeSourceType.Internal, 
+                ModuleType.kb, _accessToken, 
                 openType, _shareId.ToString(), _knowledgeBaseId.ToString(), _knowledgeCategory, _fullTitle, userInfoParameter,
                 string.IsNullOrWhiteSpace(dataSource) ? appContext.ServiceRegion == "CN" ? "CN" : "TW" : dataSource,
                 string.IsNullOrWhiteSpace(ChatConst.SessionKey) ? "scp_session" : ChatConst.SessionKey

@@ -124,7 +124,7 @@ namespace LANTAVO.Desktop.Components.IM
                 ScpMessageBox.Show(TryFindResource("StaffUserInfoIsEmpty") as string, MessageBoxImage.Information);
                 return;
             }
-            TextCustomerSrv.StopRobotService(UserChatRecord.RobotSessionId, ChatConst.CurrentUser.AccessToken, "TurnChat");
+            TextCustomerSrv.StopRobotService(UserChatRecord.RobotSessionId, ChatConst.CurrentUser.AccessToken, "b_changePCTalker");
             UserChatRecord.HasStopChatWithRobot = true;
             ChatConst.IsShowRobot = false;
             ChangeChatUser(staff.UserId, false);
@@ -202,6 +202,14 @@ namespace LANTAVO.Desktop.Components.IM
             }));
         }
 
+        /// <summary>
+        /// A status receipt (read, withdrawn, arrived) for a message of this chat.
+        /// </summary>
+        public void HandleStatusMessage(StatusMessage statusMessage)
+        {
+            ShowMessage(null, new List<StatusMessage> { statusMessage });
+        }
+
         private bool TryGetTimeDisControl(DateTime msgTime, out UserControl control)
         {
             DateTime retValue;
@@ -249,7 +257,7 @@ namespace LANTAVO.Desktop.Components.IM
 
         private void MessageControl_MessageSended(object sender, MessageSendedEventArgs e)
         {
-            MessageCenterService.SendMessage(e.MessageSendData, ESMessageType.Image, RequestType.NONE, true, false);
+            MessageCenterService.SendMessage(e.MessageSendData, ESMessageType.Image, RequestType.None, true, false);
         }
 
         /// <summary>
@@ -322,7 +330,7 @@ namespace LANTAVO.Desktop.Components.IM
             msg.ToUserJid = record.ToUserJid;
             msg.ToUserName = record.ReceiverInfo == null ? record.ToUserId : record.ReceiverInfo.Name;
             msg.FromUserName = ChatConst.CurrentUser.UserNickName;
-            msg.SourceType = SourceType.PC;
+            msg.SourceType = SourceType.LANTAVO;
             msg.ChatSource = record.ChatSource;
             if (!ChatConst.CurrentUserIsStaff)
             {
@@ -342,8 +350,8 @@ namespace LANTAVO.Desktop.Components.IM
             var model = new DisplayMessageModel(false, 0)
             {
                 Content = content,
-                DisplayType = DisplayType.Send,
-                ESMessageType = ESMessageType.Text,
+                DisplayType = DisplayType.Sended,
+                ESMessageType = ESMessageType.Chat,
                 MessageDisplayType = MessageDisplayType.PlainText,
                 SendData = msg
             };
@@ -351,10 +359,10 @@ namespace LANTAVO.Desktop.Components.IM
             // Shown but not sent when either end is unknown, as the other chats do.
             if (string.IsNullOrEmpty(msg.FromUserId) || string.IsNullOrEmpty(msg.ToUserId))
             {
-                msg.MessageStatus = MessageStatus.SendFailed;
+                msg.MessageStatus = MessageStatus.Unarrive;
                 return;
             }
-            MessageCenterService.SendMessage(msg, ESMessageType.Text, RequestType.NONE, true, false);
+            MessageCenterService.SendMessage(msg, ESMessageType.Chat, RequestType.None, true, false);
         }
 
         /// <summary>
@@ -366,7 +374,7 @@ namespace LANTAVO.Desktop.Components.IM
             msg.LocalFilePath = path;
             ShowMessage(new DisplayMessageModel(false, 0)
             {
-                DisplayType = DisplayType.Send,
+                DisplayType = DisplayType.Sended,
                 ESMessageType = ESMessageType.Image,
                 MessageDisplayType = MessageDisplayType.Image,
                 SendData = msg
@@ -406,7 +414,7 @@ namespace LANTAVO.Desktop.Components.IM
                     System.Threading.Thread.Sleep(300);
                 }));
                 string returnMsg;
-                if (!ScreenshotManager.StartScreenshot(out returnMsg, ChatConst.SessionKey, "IM", null, null, null, SaveImageWay.TempFile))
+                if (!ScreenshotManager.StartScreenshot(out returnMsg, ChatConst.SessionKey, "IM", null, null, null, SaveImageWay.File))
                 {
                     Dispatcher.Invoke(new Action(() => ScpMessageBox.Show(returnMsg.Trim(), MessageBoxImage.Asterisk)));
                 }
@@ -464,12 +472,12 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 Content = e.DocMessage.Content,
                 SendData = e.DocMessage,
-                DisplayType = DisplayType.Send,
-                ESMessageType = ESMessageType.File,
+                DisplayType = DisplayType.Sended,
+                ESMessageType = ESMessageType.Document,
                 MessageDisplayType = MessageDisplayType.System
             });
             e.DocMessage.SessionId = UserChatRecord.ApplyId;
-            MessageCenterService.SendMessage(e.DocMessage, ESMessageType.File, e.RequestType, true, false);
+            MessageCenterService.SendMessage(e.DocMessage, ESMessageType.Document, e.RequestType, true, false);
         }
 
         private void imgHistory_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -573,7 +581,7 @@ namespace LANTAVO.Desktop.Components.IM
                 TextCustomerSrv.StopExclusiveService(record.ApplyId, ChatConst.CurrentUser.AccessToken);
             }
             StopTransmission();
-            record.ChatStatus = TextServiceStatus.Finish;
+            record.ChatStatus = TextServiceStatus.End;
         }
 
         /// <summary>
@@ -584,7 +592,7 @@ namespace LANTAVO.Desktop.Components.IM
             UserChatRecord record = UserChatRecord;
             record.ChangeToUserId(toUserId, isVirtualAccount);
             record.ApplyId = Guid.NewGuid().ToString("N");
-            record.ChatStatus = TextServiceStatus.RequsetChat;
+            record.ChatStatus = TextServiceStatus.Apply;
             if (!isVirtualAccount)
             {
                 var task = new UserService().GetUserInfo(ChatConst.CurrentUser.AccessToken, toUserId);
@@ -623,7 +631,7 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         record.ImRecordId = res.Data;
                     }
-                    record.ChatStatus = TextServiceStatus.RequsetChat;
+                    record.ChatStatus = TextServiceStatus.Apply;
                     DisplaySystemMessage(TryFindResource("StaffApplySent") as string);
                 })
                 .Error(response =>

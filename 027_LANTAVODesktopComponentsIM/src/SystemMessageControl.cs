@@ -38,11 +38,11 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 this._sendTime = model.SendData.SendTime;
             }
-            // For file notices, the "You" text prefixes the content when DisplayType is Other;
+            // For file notices, the "You" text prefixes the content when DisplayType is Sended;
             // otherwise the "Other" text is used.
-            if (model.ESMessageType == ESMessageType.File)
+            if (model.ESMessageType == ESMessageType.Document)
             {
-                if(model.DisplayType== DisplayType.Other)
+                if(model.DisplayType== DisplayType.Sended)
                 {
                     msgText.Text = TryFindResource("You") as string + model.Content;
                 }

@@ -57,7 +57,7 @@ namespace LANTAVO.Desktop.Components.IM
             dateText.Text = DateUtils.GetHistoryTime(model.SendData.SendTime);
 
             //显示用户名称
-            if (model.SendData.ChatSource == ChatSourceType.SmartRobot && !model.SendData.FromUserJid.StartsWith("smartrobot@"))
+            if (model.SendData.ChatSource == ChatSourceType.ROBOT_TEXT && !model.SendData.FromUserJid.StartsWith("smartrobot@"))
             {
                 //用户来自智能机器人对话
                 userText.Text = TryFindResource("SmartService") as string; ;
@@ -81,7 +81,7 @@ namespace LANTAVO.Desktop.Components.IM
         private void HistoryDis()
         {
             #region 用户信息
-            if (_messageEntity.DisplayType == DisplayType.User)
+            if (_messageEntity.DisplayType == DisplayType.Sended)
             {
                 //用户姓名字体颜色
                 userText.Foreground = Brushes.Blue;

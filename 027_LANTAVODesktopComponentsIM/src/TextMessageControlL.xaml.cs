@@ -48,7 +48,7 @@ namespace LANTAVO.Desktop.Components.IM
 #pragma warning restore CS0169 // 从不使用字段“TextMessageControlL._content”
 
         private const string SHARED_FOLDER_NAME = "Shared";
-        private const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
+        private const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
 
         /// <summary>
         /// Used only through the public constructor, which needs the XAML loaded before InitData
@@ -137,7 +137,7 @@ namespace LANTAVO.Desktop.Components.IM
                     Padding = new Thickness(0, 0, 8, 5)
                 });               
             }
-            else if (!ChatConst.CurrentUser.IsCNArea && LANTAVO.Desktop.Components.IM.Chat.MessageControls.LinkMessageControl.HasLink(content))
+            else if (!ChatConst.CurrentUser.IsCNArea && LANTAVO.Desktop.Components.IM.LinkMessageControl.HasLink(content))
             {
                 // Reached only outside the CN area; there a link falls through to the issue or
                 // plain-text branch.
@@ -146,7 +146,7 @@ namespace LANTAVO.Desktop.Components.IM
                 // same context menu so search stays available.
                 this.msgTextLeft.Visibility = System.Windows.Visibility.Collapsed;
                 this.wrapPanel.Visibility = System.Windows.Visibility.Collapsed;
-                var linkControl = new LANTAVO.Desktop.Components.IM.Chat.MessageControls.LinkMessageControl(content, this)
+                var linkControl = new LANTAVO.Desktop.Components.IM.LinkMessageControl(content, this)
                 {
                     Margin = new Thickness(5, 0, 18, 0),
                     Padding = new Thickness(8, 0, 0, 5)
@@ -370,11 +370,11 @@ namespace LANTAVO.Desktop.Components.IM
         private void _esMessageEntity_MessageStatusChanged(object sender, EventArgs e)
         {
             // UI elements may only be touched on the dispatcher thread, so the status change is
-            // marshalled there. Only Withdrawn is handled, and nothing here restores the bubble
+            // marshalled there. Only Withdraw is handled, and nothing here restores the bubble
             // afterwards.
             this.Dispatcher.Invoke(new Action(() =>
             {
-                if (this._messageEntity.SendData.MessageStatus == MessageStatus.Withdrawn)
+                if (this._messageEntity.SendData.MessageStatus == MessageStatus.Withdraw)
                 {
                     this.textGrid.Visibility = Visibility.Collapsed;
                     this.Margin = new Thickness(0, 00, 0, 10);
@@ -443,8 +443,8 @@ namespace LANTAVO.Desktop.Components.IM
             }
 
             // Any service region other than "CN" is sent as "TW".
-            var isSuccess = kb.Run(KnowledgeSourceType.None, LANTAVO.Desktop.Components.Core.KnowledgeSearch.ModuleType.None,
-                ChatConst.CurrentUser.AccessToken, OpenType.SearchKeyWord, "", "", "", selText, 
+            var isSuccess = kb.Run(KnowledgeSourceType.SCP, LANTAVO.Desktop.Components.Core.KnowledgeSearch.ModuleType.kb,
+                ChatConst.CurrentUser.AccessToken, OpenType.kbsearch, "", "", "", selText, 
                 userInfoParameter,
                 ChatConst.CurrentUser.ServiceRegion == "CN" ? "CN" : "TW", "scp_session");
 

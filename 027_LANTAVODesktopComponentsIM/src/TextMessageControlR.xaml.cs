@@ -44,7 +44,7 @@ namespace LANTAVO.Desktop.Components.IM
         // 共享目录
         const string SHARED_FOLDER_NAME = "Shared";
         // 子程序
-        const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
+        const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
 
         // 子进程服务
         private ISubProcessService _subProcessSrv;
@@ -346,7 +346,7 @@ namespace LANTAVO.Desktop.Components.IM
                 () =>
                 {
                     statusRight.Text = GetStatusDisplay(messageStatus);
-                    if (messageStatus == MessageStatus.NotDelivered)
+                    if (messageStatus == MessageStatus.Unarrive)
                     {
                         // An undelivered message cannot be withdrawn from the bubble menu, because
                         // that menu is hidden.
@@ -367,16 +367,16 @@ namespace LANTAVO.Desktop.Components.IM
             bool _isCN = ChatConst.CurrentUser.IsCNArea;
             switch (status)
             {
-                case MessageStatus.Read:
+                case MessageStatus.Readed:
                     // This method also sets the status colour, but only for Read and the default
                     // case. Other statuses keep whatever brush was set last.
                     statusRight.Foreground = _readBrush;
                     return _isCN == true ? this.TryFindResource(@"IMMessageRead") as string : "";
-                case MessageStatus.Recall:
+                case MessageStatus.Withdraw:
                     return this.TryFindResource(@"Withdraw") as string;
-                case MessageStatus.NotDelivered:
+                case MessageStatus.Unarrive:
                     return this.TryFindResource(@"Undelivered") as string;
-                case MessageStatus.Delivered:
+                case MessageStatus.Arrived:
                     return this.TryFindResource(@"Delivered") as string;
                 default:
                     statusRight.Foreground = _unreadBrush;
@@ -509,10 +509,10 @@ namespace LANTAVO.Desktop.Components.IM
             }
 
             // 获取知识库嵌入环境
-            if (!core.Run(LANTAVO.Desktop.Components.Core.KnowledgeSourceType.CloudService,
-                ModuleType.SearchIndex,
+            if (!core.Run(LANTAVO.Desktop.Components.Core.KnowledgeSourceType.SCP,
+                ModuleType.kb,
                 ChatConst.CurrentUser.AccessToken,
-                OpenType.EmbedEnvironment,
+                OpenType.kbsearch,
                 "",
                 "",
                 "",

@@ -846,7 +846,7 @@ namespace LANTAVO.Desktop.Components.IM
             if (record.HasChatWithRobot && !record.HasStopChatWithRobot)
             {
                 record.HasStopChatWithRobot = true;
-                TextCustomerSrv.StopRobotService(record.RobotSessionId, current.AccessToken, "turnChat");
+                TextCustomerSrv.StopRobotService(record.RobotSessionId, current.AccessToken, "b_changePCTalker");
             }
             string applyId = Guid.NewGuid().ToString("N");
             record.ApplyId = applyId;

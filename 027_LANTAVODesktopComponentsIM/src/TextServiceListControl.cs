@@ -45,7 +45,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             TextChatRecord record = CreateOrGetChatRecord(userId, applyId);
             record.WaitTime = info == null ? null : info.waitTime;
-            record.ChatStatus = TextServiceStatus.WaittingTakeOver;
+            record.ChatStatus = TextServiceStatus.Waiting;
             TextServiceChatControl control = SelectChat(record);
             if (control != null)
             {
@@ -106,7 +106,7 @@ namespace LANTAVO.Desktop.Components.IM
                 {
                     SendData = mb,
                     Content = mb.Content,
-                    DisplayType = DisplayType.RTFContent,
+                    DisplayType = DisplayType.Received,
                     MessageDisplayType = MessageDisplayType.System,
                     ESMessageType = e.ESMessageType
                 });

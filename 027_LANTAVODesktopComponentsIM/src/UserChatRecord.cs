@@ -242,7 +242,7 @@ namespace LANTAVO.Desktop.Components.IM
 
         public string ServiceAtatar { get; set; }
 
-        public string FromAtatar { get; set; }
+        public System.Windows.Media.ImageSource FromAtatar { get; set; }
 
         /// <summary>
         /// Whether the receiver is online; a change raises UserStatusChanged.

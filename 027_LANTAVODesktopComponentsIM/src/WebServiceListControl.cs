@@ -42,7 +42,7 @@ namespace LANTAVO.Desktop.Components.IM
                 {
                     SendData = mb,
                     Content = mb.Content,
-                    DisplayType = DisplayType.RTFContent,
+                    DisplayType = DisplayType.Received,
                     MessageDisplayType = e.ESMessageType == ESMessageType.Image ? MessageDisplayType.Image : MessageDisplayType.PlainText,
                     ESMessageType = e.ESMessageType
                 });

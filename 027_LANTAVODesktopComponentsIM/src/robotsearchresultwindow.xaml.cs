@@ -39,7 +39,7 @@ namespace LANTAVO.Desktop.Components.IM
         /// This is resolved against the application base directory in openKnowledge, not the
         /// working directory.
         /// </summary>
-        const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
+        const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
         private ISubProcessService _subProcessSrv = null;
 
         /// <summary>

@@ -1,0 +1,80 @@
+using System;
+using LANTAVO.Desktop.Components.IM;
+using LANTAVO.Desktop.MessageCenter;
+using Xunit;
+
+namespace LANTAVO.Tests
+{
+    /// <summary>
+    /// 027's chat record, built and kept as the chat list controls do it (no WPF object is made).
+    /// A message asks the server time when made: the backend collection sends that to the stand-in.
+    /// </summary>
+    [Collection(BackendFixture.Collection)]
+    public class ComponentsIMTests
+    {
+        private static DisplayMessageModel Model(MessageBase message)
+        {
+            return new DisplayMessageModel(false, 0) { SendData = message, Content = message.Content, MessageDisplayType = MessageDisplayType.PlainText };
+        }
+
+        [Fact]
+        public void ChatRecord_AddressesBothEndsOnTheChatServer()
+        {
+            MessageConst.OpenfireServerInfo.Domain = "im.test";
+            var record = new UserChatRecord("customer1", "staff1");
+
+            Assert.Equal("customer1@im.test/ChatWindow", record.FromUserJid);
+            Assert.Equal("staff1@im.test", record.ToUserJid);
+        }
+
+        [Fact]
+        public void ChatRecord_KeepsAMessageOnceUntilTheChatShowsIt()
+        {
+            var record = new UserChatRecord("customer1", "staff1");
+            var message = new MessageBase("apply1") { Content = "hello" };
+
+            // ChatListControl.ShowMessageCore raises UnreadMessage only when the record took it.
+            Assert.True(record.PutUnreadMessage(Model(message)));
+            Assert.False(record.PutUnreadMessage(Model(message)));
+            Assert.True(record.PutUnreadMessage(Model(new MessageBase("apply1") { Content = "again" })));
+
+            var shown = record.OutUnreadMessage();
+            Assert.Equal(new[] { "hello", "again" }, shown.ConvertAll(m => m.Content));
+            Assert.Empty(record.OutUnreadMessage());
+        }
+
+        [Fact]
+        public void ChatRecord_NewReceiverIsAnnouncedWithTheFormerOne()
+        {
+            MessageConst.OpenfireServerInfo.Domain = "im.test";
+            var record = new UserChatRecord("customer1", "smartrobot", true);
+            string oldId = null, newId = null;
+            record.DataChanged += (s, e) =>
+            {
+                var r = (UserChatRecord)s;
+                oldId = r.OldToUserId;
+                newId = r.ToUserId;
+            };
+
+            // ChatListControl re-keys its list from OldToUserId to ToUserId in this handler.
+            record.ChangeToUserId("staff9", true);
+
+            Assert.Equal("smartrobot", oldId);
+            Assert.Equal("staff9", newId);
+            Assert.Equal("staff9@im.test", record.ToUserJid);
+        }
+
+        [Fact]
+        public void TextChatRecord_SavesTheChatBeforeTheStaffChanges()
+        {
+            var record = new TextChatRecord("customer1", "noRobot", true);
+            string seen = null;
+            record.DataChanged += (s, e) => seen = ((UserChatRecord)s).ToUserId;
+
+            record.ChangeToUserId("staff9", true);
+
+            Assert.Equal("noRobot", seen);
+            Assert.Equal("staff9", record.ToUserId);
+        }
+    }
+}
