@@ -165,8 +165,8 @@ namespace LANTAVO.Desktop.Client.IssueView
                 // raised from another thread.
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string,
-                        LantavoMessageButtonType.OK, MessageBoxImage.Warning);
+                    ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string,
+                        ScpMessageButtonType.OK, MessageBoxImage.Warning);
                 }));
                 LogHelper.ExceptionLog("App_IssueView", TryFindResource("AppLog_Error1") as string,
                     e.Exception.Message + e.Exception.StackTrace);
@@ -179,7 +179,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             {
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, LantavoMessageButtonType.OK,
+                    ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, ScpMessageButtonType.OK,
                         MessageBoxImage.Warning);
                 }));
                 Process.GetCurrentProcess().Kill();
@@ -197,8 +197,8 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string,
-                             LantavoMessageButtonType.OK, MessageBoxImage.Warning);
+                        ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string,
+                             ScpMessageButtonType.OK, MessageBoxImage.Warning);
                     }));
                     LogHelper.ExceptionLog("App_IssueView", TryFindResource("AppLog_Error2") as string, exception.Message + exception.StackTrace);
                 }
@@ -208,7 +208,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             {
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    LantavoMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, LantavoMessageButtonType.OK,
+                    ScpMessageBox.Show(MainWindow, TryFindResource("App_Error1") as string, TryFindResource("App_Error2") as string, ScpMessageButtonType.OK,
                         MessageBoxImage.Warning);
                 }));
                 Process.GetCurrentProcess().Kill();

@@ -90,12 +90,12 @@ namespace LANTAVO.Desktop.Client.IssueView
             var selectStr = selection.Text;
             if (selection != null)
             {
-                selectCount = (selection != null) ? selectStr.GetBig5Length() : 0;
+                selectCount = (selection != null) ? TextLengthHelper.GetBig5Length(selectStr) : 0;
             }
             // Keys not listed above, such as Enter, are blocked once the limit is reached. The
             // selection is discounted because typing replaces it. For example, 250 bytes with 4
             // selected gives 245, which is not over the limit.
-            if (isMaxLength || (text.GetBig5Length() - 1) - selectCount > MAXDESCRIPTIONBYTESLENGTH)
+            if (isMaxLength || (TextLengthHelper.GetBig5Length(text) - 1) - selectCount > MAXDESCRIPTIONBYTESLENGTH)
             {
                 e.Handled = true;
             }
@@ -109,14 +109,14 @@ namespace LANTAVO.Desktop.Client.IssueView
                 return;
             }
             var text = item.Text;
-            var selectCount = item.Selection != null ? item.Selection.Text.GetBig5Length() : 0;
+            var selectCount = item.Selection != null ? TextLengthHelper.GetBig5Length(item.Selection.Text) : 0;
             var inputStr = e.Text;
             var totalStr = text + inputStr;
 
             // The input is refused if the text after replacing the selection would go over the
             // limit. For example, 251 bytes plus a two-byte Big5 character with nothing selected
             // gives 253, which is refused.
-            if (isMaxLength || totalStr.GetBig5Length() - selectCount > MAXDESCRIPTIONBYTESLENGTH)
+            if (isMaxLength || TextLengthHelper.GetBig5Length(totalStr) - selectCount > MAXDESCRIPTIONBYTESLENGTH)
             {
                 // 作废后续操作
                 e.Handled = true;
@@ -140,7 +140,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 return;
             }
 
-            int left = text.GetBig5Length();
+            int left = TextLengthHelper.GetBig5Length(text);
             left = MAXDESCRIPTIONBYTESLENGTH - left;
             // The flag is also set at exactly 252 bytes, so at the limit any further typing is
             // refused by the preview handlers.
@@ -176,9 +176,9 @@ namespace LANTAVO.Desktop.Client.IssueView
                 string pasteText = (string)e.DataObject.GetData(DataFormats.UnicodeText);
 
                 // 计算剪切区域的字符数
-                int selectCount = (item.Selection != null) ? item.Selection.Text.GetBig5Length() : 0;
+                int selectCount = (item.Selection != null) ? TextLengthHelper.GetBig5Length(item.Selection.Text) : 0;
 
-                int count = item.Text.GetBig5Length();
+                int count = TextLengthHelper.GetBig5Length(item.Text);
                 // Selected bytes are given back because the paste replaces the selection. For
                 // example, with 240 bytes in the box and 10 selected, left is 252 - 230 = 22.
                 int left = MAXDESCRIPTIONBYTESLENGTH - (count - selectCount);
@@ -188,7 +188,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     return;
                 }
 
-                int strNum = pasteText.GetBig5Length();
+                int strNum = TextLengthHelper.GetBig5Length(pasteText);
                 // If the whole paste fits, the event is left alone and the normal paste goes
                 // ahead.
                 if ((left - strNum) >= 0)
@@ -199,7 +199,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 // 阻止数据对象被粘贴
                 e.CancelCommand();
                 // 获得被截断的字符串
-                string str = pasteText.CutOffByBig5(left, false);
+                string str = TextLengthHelper.CutOffByBig5(pasteText, left, false);
                 // 移除粘贴事件
                 DataObject.RemovePastingHandler(item, PastingHandler);
                 // 把字符串放入剪切板
@@ -240,13 +240,13 @@ namespace LANTAVO.Desktop.Client.IssueView
 
                 if (string.IsNullOrEmpty(followUpDesc) || string.IsNullOrEmpty(followUpDesc.Trim()))
                 {
-                    LantavoMessageBox.Show(this, TryFindResource("FollowUpDescValidMsg1") as string, MessageBoxImage.Warning);
+                    ScpMessageBox.Show(this, TryFindResource("FollowUpDescValidMsg1") as string, MessageBoxImage.Warning);
                     return false;
                 }
 
-                if (!followUpDesc.CheckBig5Length(MAXDESCRIPTIONBYTESLENGTH))
+                if (!TextLengthHelper.CheckBig5Length(followUpDesc, MAXDESCRIPTIONBYTESLENGTH))
                 {
-                    LantavoMessageBox.Show(this, TryFindResource("FollowUpDescValidMsg2") as string, MessageBoxImage.Warning);
+                    ScpMessageBox.Show(this, TryFindResource("FollowUpDescValidMsg2") as string, MessageBoxImage.Warning);
                     return false;
                 }
                 return true;
@@ -285,18 +285,18 @@ namespace LANTAVO.Desktop.Client.IssueView
                         {
                             // 跟进成功，将提示内容清空
                             this.textFollowUpDesc.Document.Blocks.Clear();
-                            LantavoMessageBox.Show(this, TryFindResource("FollowUpSuccess") as string, MessageBoxImage.Information);
+                            ScpMessageBox.Show(this, TryFindResource("FollowUpSuccess") as string, MessageBoxImage.Information);
                             // Setting DialogResult closes the dialog and reports success to the
                             // caller.
                             this.DialogResult = true;
                         }
                         else if (r.Code == "2")
                         {
-                            LantavoMessageBox.Show(this, TryFindResource("FollowUpFrequently") as string, MessageBoxImage.Information);
+                            ScpMessageBox.Show(this, TryFindResource("FollowUpFrequently") as string, MessageBoxImage.Information);
                         }
                         else
                         {
-                            LantavoMessageBox.Show(this, TryFindResource("FollowUpFail") as string, MessageBoxImage.Error);
+                            ScpMessageBox.Show(this, TryFindResource("FollowUpFail") as string, MessageBoxImage.Error);
                             LoggerUtils.ExceptionLog("FollowUpIssue", TryFindResource("FollowUpFail") as string, new Exception(r.ErrMsg));
                         }
                     }));
@@ -311,7 +311,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                         if (!existErrorResult)
                             errorMsg = res.ErrorMessage;
 
-                        this.Dispatcher.Invoke(new Action(() => LantavoMessageBox.Show(errorMsg, System.Windows.MessageBoxImage.Error)));
+                        this.Dispatcher.Invoke(new Action(() => ScpMessageBox.Show(errorMsg, System.Windows.MessageBoxImage.Error)));
                     }
                 )
                 .Execute();

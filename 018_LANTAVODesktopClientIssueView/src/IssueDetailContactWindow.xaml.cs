@@ -7,7 +7,6 @@ using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.WPF.Utility;
-using LANTAVO.Desktop.WPF.Utility.LanguageHelper;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -447,14 +446,14 @@ namespace LANTAVO.Desktop.Client.IssueView
         {
             try
             {
-                if (sender is AttachmentFile)
+                if (sender is AttachmentImage)
                 {
-                    var fileName = ((AttachmentFile)sender).FilePath;
+                    var fileName = ((AttachmentImage)sender).ImgSource;
                     if (ScpMessageBox.Show(this, String.Format(TryFindResource("DeleteFile") as string, fileName),
-                        TryFindResource("IssueLastSubmit") as string, button: ScpMessageButtonType.OKCancel,
-                        image: MessageBoxImage.Question) == MessageBoxResult.OK)
+                        TryFindResource("IssueLastSubmit") as string, scpMessageButtonType: ScpMessageButtonType.OKCancel,
+                        img: MessageBoxImage.Question) == MessageBoxResult.OK)
                     {
-                        imageStackPanel.Children.Remove((AttachmentFile) sender);
+                        imageStackPanel.Children.Remove((AttachmentImage) sender);
                         // One child left means only tempPanel remains. This restores the
                         // empty-drop-area layout.
                         if (imageStackPanel.Children.Count == 1)
@@ -496,7 +495,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 if (fileSize == 0)
                 {
                     ScpMessageBox.Show(this, TryFindResource("AddAttachmentMsg5") as string,
-                        image: MessageBoxImage.Exclamation);
+                        img: MessageBoxImage.Exclamation);
                     return;
                 }
                 if (fileSize > MAXATTACHMENTSIZE || _attachmentsSize + fileSize > MAXATTACHMENTSIZE)
@@ -504,11 +503,11 @@ namespace LANTAVO.Desktop.Client.IssueView
                     ScpMessageBox.Show(this,
                         TryFindResource("AddAttachmentMsg1") as string + ' ' + MAXATTACHMENTSIZE + ' '  
                         + TryFindResource("AddAttachmentMsg2"),
-                        image: MessageBoxImage.Exclamation);
+                        img: MessageBoxImage.Exclamation);
                     return;
                 }
 
-                var img = new AttachmentFile(fileName);
+                var img = new AttachmentImage(fileName);
                 var st = new StringBuilder(256 + 10);
                 st.Append(TryFindResource("AttachmentFilename"));
                 st.AppendLine(Path.GetFileName(fileName));
@@ -528,7 +527,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             {
                 ScpMessageBox.Show(this, TryFindResource("AddAttachmentMsg3") as string + ' '
                     + MAXATTACHEMENTSCOUNT + ' ' + TryFindResource("AddAttachmentMsg4"),
-                    image: MessageBoxImage.Exclamation);
+                    img: MessageBoxImage.Exclamation);
             }
         }
 
@@ -554,7 +553,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 }
                 if (results.BlockedFiles.Length != 0)
                 {
-                    ScpMessageBox.Show(string.Format(TryFindResource("BlockedExtensions") as string, results.BlockedExtensionsString), image: MessageBoxImage.Error);
+                    ScpMessageBox.Show(string.Format(TryFindResource("BlockedExtensions") as string, results.BlockedExtensionsString), img: MessageBoxImage.Error);
                 }
 
                 if (results.ValidFiles.Length != 0)
@@ -602,11 +601,11 @@ namespace LANTAVO.Desktop.Client.IssueView
 
                 // Runs on a worker thread. On success, returnMsg holds the saved file path. On
                 // failure, it holds the message shown to the user.
-                if (!ScreenshotManager.StartScreenshot(out returnMsg, "scp_session", "IssueView", note: TryFindResource("ScreenshotNote") as string))
+                if (!ScreenshotManager.StartScreenshot(out returnMsg, "scp_session", "IssueView", otherInfo: TryFindResource("ScreenshotNote") as string))
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        ScpMessageBox.Show(returnMsg.Trim(), image: MessageBoxImage.Asterisk);
+                        ScpMessageBox.Show(returnMsg.Trim(), img: MessageBoxImage.Asterisk);
                     }));
                 }
                 else
@@ -666,7 +665,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 if (string.IsNullOrEmpty(@strIssueDesc) || string.IsNullOrEmpty(strIssueDesc.Trim()))
                 {
                     ScpMessageBox.Show(this, TryFindResource("SumitFormValidMsg1") as string,
-                        image: MessageBoxImage.Exclamation);
+                        img: MessageBoxImage.Exclamation);
                     return false;
                 }
                 #endregion
@@ -678,7 +677,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 if (!TextLengthHelper.CheckBig5Length(strIssueDesc, MAXDESCRIPTIONBYTESLENGTH))
                 {
                     ScpMessageBox.Show(this, TryFindResource("SumitFormValidMsg3") as string,
-                        image: MessageBoxImage.Exclamation);
+                        img: MessageBoxImage.Exclamation);
                     return false;
                 }
                 #endregion
@@ -708,7 +707,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 if (isOccupation)
                 {
                     st.Append(TryFindResource("FileOccupation2") as string);
-                    ScpMessageBox.Show(this, st.ToString(), image: MessageBoxImage.Exclamation);
+                    ScpMessageBox.Show(this, st.ToString(), img: MessageBoxImage.Exclamation);
                     return false;
                 }
                 #endregion
@@ -838,7 +837,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 }
                 else
                 {
-                    ScpMessageBox.Show(this, TryFindResource("SubmitERROR") as string, image: MessageBoxImage.Error);
+                    ScpMessageBox.Show(this, TryFindResource("SubmitERROR") as string, img: MessageBoxImage.Error);
                     LogHelper.ExceptionLog(LOG_NAME, TryFindResource("0008SubmitERROR") as string, new Exception(response.ErrMsg));
                 }
             }));
@@ -858,7 +857,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 
             Dispatcher.Invoke(new Action(() =>
             {
-                ScpMessageBox.Show(errorMsg, image: MessageBoxImage.Error);
+                ScpMessageBox.Show(errorMsg, img: MessageBoxImage.Error);
             }));
         }
 

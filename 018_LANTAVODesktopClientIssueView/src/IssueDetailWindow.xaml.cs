@@ -3,7 +3,6 @@ using LANTAVO.Common;
 using LANTAVO.Desktop.Client.IssueView;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.WindowExtensions;
 using LANTAVO.Desktop.Components.IM;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService;
@@ -30,7 +29,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 namespace LANTAVO.Desktop.Client.IssueView
 {
-	public class IssueDetailWindow : WindowBase, IComponentConnector
+	public partial class IssueDetailWindow : WindowBase, IComponentConnector
 	{
 		private const string LOG_NAME = "IssueDetailWindow";
 		public Issue _evaluateIssue;
@@ -97,36 +96,6 @@ namespace LANTAVO.Desktop.Client.IssueView
 				"评价案件"
 			}
 		};
-		internal TabControl tabControl;
-		internal Grid gridProgress;
-		internal TextBlock tbIssueDetail;
-		internal Border btnUpdateAuthInstall;
-		internal Border btnUpdateSystemFile;
-		internal Border btnViewLeaveMessage;
-		internal Border btnEvaluateIssue;
-		internal Border btnCollectIssue;
-		internal Border btnCancelCollectIssue;
-		internal Border btnContactService;
-		internal Border btnPrintLog;
-		internal Border btnRequestClose;
-		internal ColumnDefinition gridcol1;
-		internal ColumnDefinition gridcol2;
-		internal TextBlock tbProgramCode;
-		internal TextBlock tbSystemCode;
-		internal TextBlock tbEnvironment;
-		internal TextBlock tbSite;
-		internal TextBlock tbkIssueAdditionalExplanation;
-		internal TextBlock txtProductVersion;
-		internal TextBlock txtIssuerEmail;
-		internal TextBlock txtProgramCode;
-		internal TextBlock txtSystemCode;
-		internal TextBlock txtEnvironment;
-		internal TextBlock txtSite;
-		internal RichTextBox txtIssueDesc;
-		internal TextBlock txbAttachment;
-		internal RichTextBox txtIssueProcessDesc;
-		internal RichTextBox txtIssueAdditionalExplanationDesc;
-		private bool _contentLoaded;
 		private static readonly object writeLock = new object();
 		public IssueDetailWindow()
 		{
@@ -802,7 +771,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 				}
 				else if ("restart".Equals(runType, StringComparison.InvariantCultureIgnoreCase))
 				{
-					this.issueAuthInstallListWindow.showAgreeWindow(IssueSelfUpdateSystemUpdateType.UPDATE.ToString("G"), isusfId);
+					this.issueAuthInstallListWindow.showAgreeWindow(IssueSelfUpdateSystemUpdateType.AUTHINSTALL.ToString("G"), isusfId);
 				}
 			}
 		}
@@ -897,123 +866,6 @@ namespace LANTAVO.Desktop.Client.IssueView
 			{
 				ScpMessageBox.Show(errorMessage, MessageBoxImage.Hand);
 			}), new object[0]);
-		}
-		[DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (this._contentLoaded)
-			{
-				return;
-			}
-			this._contentLoaded = true;
-			Uri resourceLocator = new Uri("/SCP.Desktop.Client.IssueView;component/issuedetailwindow.xaml", UriKind.Relative);
-			Application.LoadComponent(this, resourceLocator);
-		}
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never), DebuggerNonUserCode]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				this.tabControl = (TabControl)target;
-				return;
-			case 2:
-				this.gridProgress = (Grid)target;
-				return;
-			case 3:
-				this.tbIssueDetail = (TextBlock)target;
-				return;
-			case 4:
-				this.btnUpdateAuthInstall = (Border)target;
-				this.btnUpdateAuthInstall.MouseLeftButtonDown += new MouseButtonEventHandler(this.btnUpdateAuthInstall_MouseLeftButtonDown);
-				return;
-			case 5:
-				this.btnUpdateSystemFile = (Border)target;
-				this.btnUpdateSystemFile.MouseLeftButtonDown += new MouseButtonEventHandler(this.btnUpdateSystemFile_MouseLeftButtonDown);
-				return;
-			case 6:
-				this.btnViewLeaveMessage = (Border)target;
-				this.btnViewLeaveMessage.MouseLeftButtonDown += new MouseButtonEventHandler(this.btnViewLeaveMessage_MouseLeftButtonDown);
-				return;
-			case 7:
-				this.btnEvaluateIssue = (Border)target;
-				this.btnEvaluateIssue.MouseLeftButtonDown += new MouseButtonEventHandler(this.btnEvaluateIssue_MouseLeftButtonDown);
-				return;
-			case 8:
-				this.btnCollectIssue = (Border)target;
-				this.btnCollectIssue.MouseLeftButtonDown += new MouseButtonEventHandler(this.btnCollectIssue_MouseLeftButtonDown);
-				return;
-			case 9:
-				this.btnCancelCollectIssue = (Border)target;
-				this.btnCancelCollectIssue.MouseLeftButtonDown += new MouseButtonEventHandler(this.btnCancelCollectIssue_MouseLeftButtonDown);
-				return;
-			case 10:
-				this.btnContactService = (Border)target;
-				this.btnContactService.MouseLeftButtonDown += new MouseButtonEventHandler(this.btnContactService_MouseLeftButtonDown);
-				return;
-			case 11:
-				this.btnPrintLog = (Border)target;
-				this.btnPrintLog.MouseLeftButtonDown += new MouseButtonEventHandler(this.btnPrintLog_MouseLeftButtonDown);
-				return;
-			case 12:
-				this.btnRequestClose = (Border)target;
-				this.btnRequestClose.MouseLeftButtonDown += new MouseButtonEventHandler(this.btnRequestClose_MouseLeftButtonDown);
-				return;
-			case 13:
-				this.gridcol1 = (ColumnDefinition)target;
-				return;
-			case 14:
-				this.gridcol2 = (ColumnDefinition)target;
-				return;
-			case 15:
-				this.tbProgramCode = (TextBlock)target;
-				return;
-			case 16:
-				this.tbSystemCode = (TextBlock)target;
-				return;
-			case 17:
-				this.tbEnvironment = (TextBlock)target;
-				return;
-			case 18:
-				this.tbSite = (TextBlock)target;
-				return;
-			case 19:
-				this.tbkIssueAdditionalExplanation = (TextBlock)target;
-				return;
-			case 20:
-				this.txtProductVersion = (TextBlock)target;
-				return;
-			case 21:
-				this.txtIssuerEmail = (TextBlock)target;
-				return;
-			case 22:
-				this.txtProgramCode = (TextBlock)target;
-				return;
-			case 23:
-				this.txtSystemCode = (TextBlock)target;
-				return;
-			case 24:
-				this.txtEnvironment = (TextBlock)target;
-				return;
-			case 25:
-				this.txtSite = (TextBlock)target;
-				return;
-			case 26:
-				this.txtIssueDesc = (RichTextBox)target;
-				return;
-			case 27:
-				this.txbAttachment = (TextBlock)target;
-				return;
-			case 28:
-				this.txtIssueProcessDesc = (RichTextBox)target;
-				return;
-			case 29:
-				this.txtIssueAdditionalExplanationDesc = (RichTextBox)target;
-				return;
-			default:
-				this._contentLoaded = true;
-				return;
-			}
 		}
 	}
 }

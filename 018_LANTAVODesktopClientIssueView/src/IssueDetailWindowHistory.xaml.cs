@@ -3,7 +3,6 @@ using LANTAVO.Common;
 using LANTAVO.Desktop.Client.IssueView.Model;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.IM;
-using LANTAVO.Desktop.Core.Security;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Issue;
 using System;
@@ -23,7 +22,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 
         private IIssueService _issueService;
 
-        Issue _issue = new Issue();
+        Model.Issue _issue = new Model.Issue();
         private String _userId = "";
         private String _accessToken = "";
         public IssueDetailWindowHistory()
@@ -50,7 +49,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             this.txtIssueDesc.AppendText(this._issue.description);
             // The blocks are cleared first so the box holds only this issue's progress entries.
             this.txtIssueProcessDesc.Document.Blocks.Clear();
-            foreach (IssueProgress ipr in this._issue.issueProgresses)
+            foreach (Model.IssueProgress ipr in this._issue.issueProgresses)
             {
                 Paragraph paragraph1 = new Paragraph();
                 // Each progress entry becomes two paragraphs: a bulleted timestamp, then its
@@ -255,7 +254,7 @@ namespace LANTAVO.Desktop.Client.IssueView
         public Task<IRestResponse<Model.Issue>> GetIssueProgressTask(String issueId, String userId, String accessToken)
         {
             // The user id and access token are sent as query parameters along with the issue id.
-            RestAsyncExecuter<Model.Issue> reAsyncExecuter = new RestAsyncExecuter<Model.Issue>(ApplicationParameter.EsCloudApi + "/lantavo/Issue/issue-progress?issueId=" + issueId + "&userId=" + userId + "&accessToken=" + accessToken);
+            RestAsyncExecuter<Model.Issue> reAsyncExecuter = new RestAsyncExecuter<Model.Issue>(ApplicationParameter.EsCloudApi + "/scp/Issue/issue-progress?issueId=" + issueId + "&userId=" + userId + "&accessToken=" + accessToken);
             return reAsyncExecuter.ExecuteGetTask();
         }
     }

@@ -261,7 +261,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     try
                     {
-                        LantavoMessageBox.Show(this, TryFindResource("IssueCloseSuccess") as string, MessageBoxImage.Information);
+                        ScpMessageBox.Show(this, TryFindResource("IssueCloseSuccess") as string, MessageBoxImage.Information);
                     }
                     catch (Exception ex)
                     {
@@ -270,7 +270,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 }
                 else
                 {
-                    LantavoMessageBox.Show(this, TryFindResource("IssueCloseERROR") as string, MessageBoxImage.Error);
+                    ScpMessageBox.Show(this, TryFindResource("IssueCloseERROR") as string, MessageBoxImage.Error);
                     LogHelper.ExceptionLog(LOG_NAME, (TryFindResource("0012IssueCloseERROR") as string), new Exception(response.ErrMsg));
                 }
             }));
@@ -296,7 +296,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             // the dispatcher.
             Dispatcher.Invoke((Action)(() =>
             {
-                LantavoMessageBox.Show(errorMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
             }));
         }
 

@@ -4,9 +4,7 @@ using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService;
 using Newtonsoft.Json;
 using System.Windows;
-using LANTAVO.Desktop.WPF.Utility.Controls.Notification;
 using System.ServiceProcess;
-using LANTAVO.Desktop.WPF.Utility.Extensions;
 
 namespace LANTAVO.Desktop.Client.IssueView
 {

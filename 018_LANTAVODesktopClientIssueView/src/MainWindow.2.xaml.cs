@@ -51,7 +51,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 // the standard set of status badges.
                 switch (_issueType)
                 {
-                    case IssueType.UpdateRequest:
+                    case IssueType.U:
                         SetUpdateRequestIssueCount(issueCount);
                         break;
                     default:
@@ -85,7 +85,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                         _IssueCount = issueCount.IssuesCount;
                         _sumPage = CalculateSumPage(issueCount.IssuesCount);
                     }
-                    else if (_status == IssueStatus.Closed.ToString())
+                    else if (_status == IssueStatus.Y.ToString())
                     {
                         // Closed has two tabs. Outside the CN area, the waiting-evaluation flag
                         // switches the total to the waiting-evaluated count. In the CN area the
@@ -103,7 +103,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                             _sumPage = CalculateSumPage(issueCount.ClosedIssuesCount);
                         }
                     }
-                    else if (_status == IssueStatus.Processing.ToString())
+                    else if (_status == IssueStatus.N.ToString())
                     {
                         // The Processing tab counts both processing and waiting issues, so the
                         // total and the page count use the same sum that SetIssueCount shows on
@@ -111,17 +111,17 @@ namespace LANTAVO.Desktop.Client.IssueView
                         _IssueCount = issueCount.ProcessingIssuesCount + issueCount.WaitingIssuesCount;
                         _sumPage = CalculateSumPage(issueCount.ProcessingIssuesCount + issueCount.WaitingIssuesCount);
                     }
-                    else if (_status == IssueStatus.Returned.ToString())
+                    else if (_status == IssueStatus.D.ToString())
                     {
                         _IssueCount = issueCount.ReturnedIssuesCount;
                         _sumPage = CalculateSumPage(issueCount.ReturnedIssuesCount);
                     }
-                    else if (_status == IssueStatus.Approving.ToString())
+                    else if (_status == IssueStatus.T.ToString())
                     {
                         _IssueCount = issueCount.ApprovingIssuesCount;
                         _sumPage = CalculateSumPage(issueCount.ApprovingIssuesCount);
                     }
-                    else if (_status == IssueStatus.Evaluated.ToString())
+                    else if (_status == IssueStatus.P.ToString())
                     {
                         _IssueCount = issueCount.EvaluatedIssuesCount;
                         _sumPage = CalculateSumPage(issueCount.EvaluatedIssuesCount);
@@ -440,7 +440,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             // other types, the clicked image's StackPanel carries the issue as its DataContext.
             switch (_issueType)
             {
-                case IssueType.UpdateRequest:
+                case IssueType.U:
                     responseIssue = this.dgIssueUpdateRequest.SelectedItem as LANTAVO.Desktop.RestfulService.Issue.Issue;
 
                     // The request runs asynchronously behind a spinner owned by this window.
@@ -525,7 +525,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 
             switch (_issueType)
             {
-                case IssueType.UpdateRequest:
+                case IssueType.U:
                     _issue = this.dgIssueUpdateRequest.SelectedItem as LANTAVO.Desktop.RestfulService.Issue.Issue;
                     break;
                 default:
@@ -556,7 +556,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 
             switch (_issueType)
             {
-                case IssueType.UpdateRequest:
+                case IssueType.U:
                     _issue = this.dgIssueUpdateRequest.SelectedItem as LANTAVO.Desktop.RestfulService.Issue.Issue;
                     break;
                 default:
@@ -588,7 +588,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 
             switch (_issueType)
             {
-                case IssueType.UpdateRequest:
+                case IssueType.U:
                     _issue = this.dgIssueUpdateRequest.SelectedItem as LANTAVO.Desktop.RestfulService.Issue.Issue;
                     break;
                 default:

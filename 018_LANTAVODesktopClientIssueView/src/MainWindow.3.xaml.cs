@@ -13,14 +13,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using RestSharp;
 using LANTAVO.Common;
-using LANTAVO.Desktop.Components.Common.Event;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core.Services;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.Domain.Response;
-using LANTAVO.Desktop.Domain.View;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.Issue.Model;
@@ -39,13 +36,13 @@ namespace LANTAVO.Desktop.Client.IssueView
             Issue _issue = new Issue();
             switch (_issueType)
             {
-                case IssueType.UpdateRequest:
+                case IssueType.U:
                     // Update-request rows are selected on mouse enter, so SelectedItem is the row
                     // under the pointer.
                     _issue = dgIssueUpdateRequest.SelectedItem as Issue;
                     break;
 
-                case IssueType.IssueSubmit:
+                case IssueType.P:
                 default:
                     // In the issue-submit list, the clicked image sits inside a StackPanel whose
                     // DataContext is the row's Issue. That row is used instead of the grid
@@ -76,18 +73,18 @@ namespace LANTAVO.Desktop.Client.IssueView
                     }
                     else
                     {
-                        LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(this, TryFindResource("FollowUpFrequently") as string, MessageBoxImage.Warning);
+                        LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(this, TryFindResource("FollowUpFrequently") as string, MessageBoxImage.Warning);
                     }
                 }
                 else
                 {
-                    LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(this, TryFindResource("FollowUpFail") as string, MessageBoxImage.Error);
+                    LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(this, TryFindResource("FollowUpFail") as string, MessageBoxImage.Error);
                     LogHelper.ExceptionLog("FollowUpIssueStatus", TryFindResource("FollowUpFail") as string, new Exception(rsp.ErrMsg));
                 }
             }
             else
             {
-                LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(this, TryFindResource("FollowUpFail") as string, MessageBoxImage.Error);
+                LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(this, TryFindResource("FollowUpFail") as string, MessageBoxImage.Error);
                 LogHelper.ExceptionLog("FollowUpIssueStatus", "Error getting FollowUpIssueStatus", result.Result.Content);
                 LogHelper.ExceptionLog("FollowUpIssueStatus", "Error getting FollowUpIssueStatus", result.Result.ErrorException);
             }
@@ -115,7 +112,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 // Evaluation is offered only outside the CN area, and only for a closed issue that
                 // is waiting for evaluation and belongs to the current user. In that case the
                 // issue is also handed to the detail window for the evaluation.
-                if (false == UserSession.Current.IsCNArea && true == issue.waitingEvaluatedIssue && issue.issueStatus == IssueStatus.Closed.ToString() && issue.userId == _userId)
+                if (false == UserSession.Current.IsCNArea && true == issue.waitingEvaluatedIssue && issue.issueStatus == IssueStatus.Y.ToString() && issue.userId == _userId)
                 {
                     issueDetailWindow.btnEvaluateIssue.Visibility = Visibility.Visible;
                     issueDetailWindow._evaluateIssue = issue;
@@ -178,11 +175,11 @@ namespace LANTAVO.Desktop.Client.IssueView
             Issue _issue = new Issue();
             switch (_issueType)
             {
-                case IssueType.UpdateRequest:
+                case IssueType.U:
                     _issue = dgIssueUpdateRequest.SelectedItem as Issue;
                     break;
 
-                case IssueType.IssueSubmit:
+                case IssueType.P:
                 default:
                     _issue = (((sender as FrameworkElement).Parent) as StackPanel).DataContext as Issue;
                     break;
@@ -364,11 +361,11 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
 
 
-                    case IssueType.UpdateRequest:
+                    case IssueType.U:
                         this.SetUpdateRequestIssueCount(issueCount);
                         break;
 
-                    case IssueType.IssueSubmit:
+                    case IssueType.P:
                     default:
                         this.SetIssueCount(issueCount);
                         break;
@@ -380,23 +377,23 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     _sumPage = CalculateSumPage(issueCount.IssuesCount);
                 }
-                else if (_status == IssueStatus.Closed.ToString())
+                else if (_status == IssueStatus.Y.ToString())
                 {
                     _sumPage = CalculateSumPage(issueCount.ClosedIssuesCount);
                 }
-                else if (_status == IssueStatus.ProcessingIssues.ToString())
+                else if (_status == IssueStatus.N.ToString())
                 {
                     _sumPage = CalculateSumPage(issueCount.ProcessingIssuesCount + issueCount.WaitingIssuesCount);
                 }
-                else if (_status == IssueStatus.Returned.ToString())
+                else if (_status == IssueStatus.D.ToString())
                 {
                     _sumPage = CalculateSumPage(issueCount.ReturnedIssuesCount);
                 }
-                else if (_status == IssueStatus.Submit.ToString())
+                else if (_status == IssueStatus.T.ToString())
                 {
                     _sumPage = CalculateSumPage(issueCount.ApprovingIssuesCount);
                 }
-                else if (_status == IssueStatus.Evaluated.ToString())
+                else if (_status == IssueStatus.P.ToString())
                 {
                     _sumPage = CalculateSumPage(issueCount.EvaluatedIssuesCount);
                 }
@@ -554,7 +551,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             // directory of the process.
             if (!SubProcessSrv.OpenWithParams(Path.Combine(pathAssemb, OPERATION_EXE), sb.ToString(), pathAssemb, out errMsg))
             {
-                LantavoMessageBox.Show(errMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show(errMsg, MessageBoxImage.Error);
             }
         }
 
@@ -604,7 +601,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             spinner.Owner = this;
             switch (_issueType)
             {
-                case IssueType.UpdateRequest:
+                case IssueType.U:
                     _issue = dgIssueUpdateRequest.SelectedItem as Issue;
                     // Ignore and send back call the same service endpoint with an empty third
                     // argument. They differ only in their handlers and messages.
@@ -617,7 +614,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     break;
 
                 default:
-                case IssueType.IssueSubmit:
+                case IssueType.P:
                     // Here the sender is cast to Image, so these buttons must be Image elements
                     // whose parent is the row StackPanel.
                     _issue = (((sender as Image).Parent) as StackPanel).DataContext as Issue;
@@ -638,7 +635,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             spinner.Owner = this;
             switch (_issueType)
             {
-                case IssueType.UpdateRequest:
+                case IssueType.U:
                     _issue = dgIssueUpdateRequest.SelectedItem as Issue;
                     new AsyncRequestExecuter<SimpleResponse>()
                         .UseSpinner(spinner)
@@ -649,7 +646,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     break;
 
                 default:
-                case IssueType.IssueSubmit:
+                case IssueType.P:
                     _issue = (((sender as Image).Parent) as StackPanel).DataContext as Issue;
                     new AsyncRequestExecuter<SimpleResponse>()
                         .UseSpinner(spinner)
@@ -669,12 +666,12 @@ namespace LANTAVO.Desktop.Client.IssueView
                 // reloads the list. Otherwise the server's ErrMsg is shown.
                 if (response.Code == "0")
                 {
-                    LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(this, this.TryFindResource("IgnoreUpdate") as String, MessageBoxImage.Information);
+                    LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(this, this.TryFindResource("IgnoreUpdate") as String, MessageBoxImage.Information);
                     this.SetIssueStatusbySearch();
                 }
                 else
                 {
-                    LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(this, response.ErrMsg, MessageBoxImage.Error);
+                    LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(this, response.ErrMsg, MessageBoxImage.Error);
                     LoggerUtils.ExceptionLog("Issue", this.TryFindResource("0001IgnoreUpdateERROR") as String, new Exception(response.ErrMsg));
                 }
             }), new object[0]);
@@ -693,7 +690,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             }
             this.Dispatcher.Invoke(new Action(() =>
             {
-                LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(errorMsg, MessageBoxImage.Error);
+                LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
             }), new object[0]);
         }
 
@@ -703,12 +700,12 @@ namespace LANTAVO.Desktop.Client.IssueView
             {
                 if (response.Code == "0")
                 {
-                    LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(this, this.TryFindResource("SendBackSuccess") as string, MessageBoxImage.Information);
+                    LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(this, this.TryFindResource("SendBackSuccess") as string, MessageBoxImage.Information);
                     this.SetIssueStatusbySearch();
                 }
                 else
                 {
-                    LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(this, response.ErrMsg, MessageBoxImage.Error);
+                    LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(this, response.ErrMsg, MessageBoxImage.Error);
                     LoggerUtils.ExceptionLog("Issue", this.TryFindResource("0010SendBackERROR") as String, new Exception(response.ErrMsg));
                 }
             }), new object[0]);
@@ -725,7 +722,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             }
             this.Dispatcher.Invoke(new Action(() =>
             {
-                LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(errorMsg, MessageBoxImage.Error);
+                LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
             }), new object[0]);
         }
         #endregion UpdateRequest
@@ -741,7 +738,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 // node shows and checks its own filter, and only in the issue-submit view.
                 this.cbUnReadLeaveMessage.Visibility = System.Windows.Visibility.Collapsed;
                 this.cbUnUpdateSystemFile.Visibility = System.Windows.Visibility.Collapsed;
-                if (_issueType == IssueType.IssueSubmit)
+                if (_issueType == IssueType.P)
                 {
                     CTreeViewItem item = null;
                     item = this.treeView.SelectedItem as CTreeViewItem;

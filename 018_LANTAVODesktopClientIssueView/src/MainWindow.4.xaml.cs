@@ -20,22 +20,9 @@ using LANTAVO.Desktop.Domain;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.Issue.Model;
 using LANTAVO.Desktop.RestfulService;
-using LANTAVO.Desktop.RestfulService.ProductRegister;
-using LANTAVO.Desktop.RestfulService.Announce;
-using LANTAVO.Desktop.RestfulService.UpdatePackage;
-using LANTAVO.Desktop.RestfulService.IssueFileUpload;
-using LANTAVO.Desktop.RestfulService.IssueFileDownload;
-using LANTAVO.Desktop.RestfulService.ProcessHistory;
 using LANTAVO.Desktop.WPF.Utility;
-using LANTAVO.Desktop.Client.IssueView.ProcessTimelyView;
 using LANTAVO.Desktop.Components.IM;
-using LANTAVO.Desktop.IM;
-using LANTAVO.Desktop.Client.IssueView.IssueSearchView;
-using LANTAVO.Desktop.RestfulService.Report;
-using LANTAVO.Desktop.RestfulService.Interflow;
 using LANTAVO.Desktop.ExportExcel;
-using LANTAVO.Desktop.RestfulService.UpdateRequest;
-using LANTAVO.Desktop.Client.IssueView.ProcessView;
 
 namespace LANTAVO.Desktop.Client.IssueView
 {
@@ -58,11 +45,11 @@ namespace LANTAVO.Desktop.Client.IssueView
 
             _userCollect = "";
 
-            if (_issueType == IssueType.Issue)
+            if (_issueType == IssueType.P)
             {
                 treeViewItem = treeView.SelectedItem as CTreeViewItem;
             }
-            else if (_issueType == IssueType.UpdateRequest)
+            else if (_issueType == IssueType.U)
             {
                 treeViewItem = treeViewUpdateRequest.SelectedItem as CTreeViewItem;
             }
@@ -79,39 +66,39 @@ namespace LANTAVO.Desktop.Client.IssueView
                 else if (treeViewItem.Name == "itmClosedIssues" ||
                     treeViewItem.Name == "itmDownloadedUpdateRequest")
                 {
-                    _status = IssueStatus.Closed.ToString();
-                    LANTAVO.Desktop.RestfulService.Record.RecordLogWriteHelper.AddOperationLogV2("IssueView_Y", LANTAVO.Desktop.RestfulService.Record.OperateType.OverallClosedState.ToString(), "false",
+                    _status = IssueStatus.Y.ToString();
+                    LANTAVO.Desktop.RestfulService.Record.RecordLogWriteHelper.AddOperationLogV2("IssueView_Y", LANTAVO.Desktop.RestfulService.Record.OperateType.issueClosedClicked.ToString(), "false",
                         LOG_NAME, this._userId, true, false);
                 }
                 else if (treeViewItem.Name == "itmProcessingIssues" || treeViewItem.Name == "itmApprovedUpdateRequest")
                 {
-                    _status = IssueStatus.Processing.ToString();
+                    _status = IssueStatus.N.ToString();
                 }
                 else if (treeViewItem.Name == "itmReturnedIssues" ||
                     treeViewItem.Name == "itmReturnedIssuesUpdateRequest")
                 {
-                    _status = IssueStatus.Reback.ToString();
+                    _status = IssueStatus.D.ToString();
                 }
                 else if (treeViewItem.Name == "itmWaitingIssues" || treeViewItem.Name == "itmWaitingUpdateRequest")
                 {
-                    _status = IssueStatus.Waiting.ToString();
+                    _status = IssueStatus.T.ToString();
                 }
                 else if (treeViewItem.Name == "itmEvaluatedIssues")
                 {
-                    _status = IssueStatus.Evaluated.ToString();
+                    _status = IssueStatus.P.ToString();
                 }
                 else if (treeViewItem.Name == "itmSubmitedUpdateRequest")
                 {
                     // A submitted update request is queried with the Waiting status, the same as
                     // the waiting node.
-                    _status = IssueStatus.Waiting.ToString();
+                    _status = IssueStatus.T.ToString();
                 }
                 else if (treeViewItem.Name == "itmWaitEvaluatedIssues")
                 {
                     // The to-be-evaluated node is the closed list narrowed by the
                     // waiting-evaluated flag. The list query passes "Y" only when the status is
                     // Closed and this flag is set together.
-                    _status = IssueStatus.Closed.ToString();
+                    _status = IssueStatus.Y.ToString();
                     _waitingEvaluated = "Y";
                 }
                 else if (treeViewItem.Name == "itmLeaveMessage")
@@ -130,7 +117,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     // The authorization-file node queries under Processing, while the other TW
                     // condition nodes clear the status.
-                    _status = IssueStatus.Processing.ToString();
+                    _status = IssueStatus.N.ToString();
                     _updateAuthFile = "Y";
                 }
                 else if (treeViewItem.Name == "itmCollectIssues")
@@ -171,7 +158,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             {
                 Spinner spinner = new Spinner();
                 spinner.Owner = this;
-                if (_issueType == IssueType.Issue)
+                if (_issueType == IssueType.P)
                 {
                     string productCode = GetSelectedProduct();
                     string regionCode = GetSelectServiceRegion();
@@ -277,7 +264,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             {
                 Spinner spinner = new Spinner();
                 spinner.Owner = this;
-                if (_issueType == IssueType.Issue)
+                if (_issueType == IssueType.P)
                 {
                     string productCode = GetSelectedProduct();
                     string regionCode = GetSelectServiceRegion();
@@ -317,7 +304,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 Spinner spinner = new Spinner();
                 spinner.Owner = this;
 
-                if (_issueType == IssueType.Issue)
+                if (_issueType == IssueType.P)
                 {
                     string productCode = GetSelectedProduct();
                     string regionCode = GetSelectServiceRegion();
@@ -326,7 +313,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                         .UseSpinner(spinner)
                         .ConfigureRequest(_issueService.GetIssuesbydescription(this._userId, this._status,
                         this._page, this._size, this._accessToken, productCode, "P", SearchByItemList.ToArray(),
-                        OrderByItemList.ToArray(), regionCode, this._status == IssueStatus.Closed.ToString() && "Y" == _waitingEvaluated ? "Y" : "", this._serviceCode,
+                        OrderByItemList.ToArray(), regionCode, this._status == IssueStatus.Y.ToString() && "Y" == _waitingEvaluated ? "Y" : "", this._serviceCode,
                         agentCode, GetCondition_TW(), GetCondition_Check_TW(), "Y" == this._userCollect)
                         )
                         .UseResponseHander(GetIssuesHandler)
@@ -334,7 +321,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                         .Execute();
 
                 }
-                else if (_issueType == IssueType.UpdateRequest)
+                else if (_issueType == IssueType.U)
                 {
                     new AsyncRequestExecuter<IssuesGetResponse>()
                         .UseSpinner(spinner)
@@ -368,10 +355,10 @@ namespace LANTAVO.Desktop.Client.IssueView
                 }
                 switch (_issueType)
                 {
-                    case IssueType.Issue:
+                    case IssueType.P:
                         SetIssueCount(issueCount);
                         break;
-                    case IssueType.UpdateRequest:
+                    case IssueType.U:
                         SetUpdateRequestIssueCount(issueCount);
                         break;
                     default:
@@ -409,7 +396,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     return;
                 }
                 // Closed
-                if (_status == IssueStatus.Closed.ToString())
+                if (_status == IssueStatus.Y.ToString())
                 {
                     // Outside the CN area, the Closed status together with the waiting-evaluated
                     // flag means the to-be-evaluated node, so it uses that count. In the CN area,
@@ -427,7 +414,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     return;
                 }
                 // Processing
-                if (_status == IssueStatus.Processing.ToString())
+                if (_status == IssueStatus.N.ToString())
                 {
                     // The Processing total adds the waiting count, because this count handler has
                     // no separate Waiting branch. If the Waiting node's status comes through here,
@@ -438,21 +425,21 @@ namespace LANTAVO.Desktop.Client.IssueView
                     return;
                 }
                 // Return 
-                if (_status == IssueStatus.Reback.ToString())
+                if (_status == IssueStatus.D.ToString())
                 {
                     this._IssueCount = issueCount.ReturnedIssuesCount;
                     this._sumPage = CalculateSumPage(issueCount.ReturnedIssuesCount);
                     return;
                 }
                 // Approving
-                if (_status == IssueStatus.Approving.ToString())
+                if (_status == IssueStatus.T.ToString())
                 {
                     this._IssueCount = issueCount.ApprovingIssuesCount;
                     this._sumPage = CalculateSumPage(issueCount.ApprovingIssuesCount);
                     return;
                 }
                 // Evaluated
-                if (_status == IssueStatus.Evaluated.ToString())
+                if (_status == IssueStatus.P.ToString())
                 {
                     this._IssueCount = issueCount.EvaluatedIssuesCount;
                     this._sumPage = CalculateSumPage(issueCount.EvaluatedIssuesCount);
@@ -543,7 +530,7 @@ namespace LANTAVO.Desktop.Client.IssueView
         {
             switch (_issueType)
             {
-                case IssueType.Issue:
+                case IssueType.P:
                     this.txtPageIndex.Text = this._page.ToString();
                     // A _sumPage of 0 still shows as 1 total page. Next and Last stay enabled
                     // then, because _page (1) does not equal 0.
@@ -553,7 +540,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     this.btnNext.IsEnabled = !(this._page == this._sumPage);
                     this.btnLast.IsEnabled = !(this._page == this._sumPage);
                     break;
-                case IssueType.UpdateRequest:
+                case IssueType.U:
                     this.txtPageIndexUpdateRequest.Text = this._page.ToString();
                     this.txtPageSumUpdateRequest.Text = (this._sumPage == 0 ? 1 : this._sumPage).ToString();
                     this.btnFirstUpdateRequest.IsEnabled = !(this._page == 1);
@@ -757,7 +744,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             {
                 Spinner spinner = new Spinner();
                 spinner.Owner = this;
-                if (_issueType == IssueType.Issue)
+                if (_issueType == IssueType.P)
                 {
                     string productCode = GetSelectedProduct();
                     string regionCode = GetSelectServiceRegion();
@@ -766,7 +753,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                         .UseSpinner(spinner)
                         .ConfigureRequest(_issueService.GetIssuesbydescription(this._userId, this._status, this._page,
                         this._size, this._accessToken, productCode, "P", SearchByItemList.ToArray(),
-                        OrderByItemList.ToArray(), regionCode, this._status == IssueStatus.Closed.ToString() && "Y" == _waitingEvaluated ? "Y" : "",
+                        OrderByItemList.ToArray(), regionCode, this._status == IssueStatus.Y.ToString() && "Y" == _waitingEvaluated ? "Y" : "",
                         this._serviceCode, agentCode, GetCondition_TW(), GetCondition_Check_TW(), "Y" == this._userCollect)
                         )
                         .UseResponseHander(GetIssuesHandler)
@@ -774,7 +761,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                         .Execute();
 
                 }
-                else if (_issueType == IssueType.UpdateRequest)
+                else if (_issueType == IssueType.U)
                 {
                     new AsyncRequestExecuter<IssuesGetResponse>()
                         .UseSpinner(spinner)

@@ -14,9 +14,7 @@ using LANTAVO.Desktop.Components.IM;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Components.Core;
-using LANTAVO.Desktop.Components.Core.Loader;
 using LANTAVO.Desktop.Components.Common;
-using LANTAVO.Desktop.Components.Core.View;
 using LANTAVO.Desktop.Components.Core.Control;
 
 namespace LANTAVO.Desktop.Client.IssueView
@@ -187,7 +185,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                                 {
                                     // A successful restart leads to the agree step, using the AUTH
                                     // update type.
-                                    issueAuthInstallListWindow.showAgreeWindow(IssueSelfUpdateSystemUpdateType.AUTH.ToString("G"), isusfId);
+                                    issueAuthInstallListWindow.showAgreeWindow(IssueSelfUpdateSystemUpdateType.AUTHINSTALL.ToString("G"), isusfId);
                                 }
                             }
                         }
@@ -197,7 +195,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 
                             if ("1".Equals(result) && "1".Equals(showNextWindow))
                             {
-                                issueDetailWindow.AuthInstallShowNextWindow(result, isusfId);
+                                issueDetailWindow.AuthInstallShowNextWindow(runType, isusfId);
                             }
                         }
                     }
@@ -272,7 +270,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             issueProgress.processor = userId;
             // Every progress note written from here is marked COMPLETE with sync status "P",
             // whatever the run type or result.
-            issueProgress.replyType = IssueReplyType.COMPLETE.ToString("G");
+            issueProgress.replyType = IssueReplyType.Q.ToString("G");
             issueProgress.syncStatus = "P";
             // The description is built from the file record's operation time, so the note and the
             // records show the same timestamp.
@@ -281,60 +279,60 @@ namespace LANTAVO.Desktop.Client.IssueView
             // Log typeId by run type: updateservice is 2, authinstall is 4, restart is 5 and agree
             // is 7. For any other run type, typeId and the statuses keep their defaults.
             if ("updateservice".Equals(runType, StringComparison.InvariantCultureIgnoreCase)) {
-                serviceCloudAdapterSystemFile.updateType = IssueSelfUpdateSystemUpdateType.SERVICE.ToString("G");
+                serviceCloudAdapterSystemFile.updateType = IssueSelfUpdateSystemUpdateType.UPDATESERVICE.ToString("G");
                 serviceCloudAdapterSystemLog.typeId = 2;
-                issueProgress.processType = IssueProcessType.SYSTEMTASK.ToString("G");
-                issueProgress.currentStatus = IssueStatus.WAITSVC.ToString("G");
+                issueProgress.processType = IssueProcessType.Process.ToString("G");
+                issueProgress.currentStatus = IssueStatus.C.ToString("G");
                 if ("1".Equals(result))
                 {
                     serviceCloudAdapterSystemFile.operationStatus = serviceCloudAdapterSystemLog.operationStatus
-                        = IssueSelfUpdateSystemOperationStatus.SUCCESS.ToString("G");
+                        = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
 
-                    serviceCloudAdapterSystemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPSERVSUC.ToString("G");
+                    serviceCloudAdapterSystemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SUCCESS.ToString("G");
 
                     // A blank error message or the literal "成功" is turned into the UPSERVSUC code,
                     // and any other text is stored as the adapter sent it. For example, an errMsg
                     // of "成功" stores UPSERVSUC, while "partial copy" stores "partial copy".
                     serviceCloudAdapterSystemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? 
-                        IssueSelfUpdateSystemUpdateOperationResultDes.UPSERVSUC.ToString("G") :  
-                        "成功".Equals(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.UPSERVSUC.ToString("G") : errMsg;
+                        IssueSelfUpdateSystemUpdateOperationResultDes.SUCCESS.ToString("G") :  
+                        "成功".Equals(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.SUCCESS.ToString("G") : errMsg;
                     
                 }
                 else
                 {
                     serviceCloudAdapterSystemFile.operationStatus = serviceCloudAdapterSystemLog.operationStatus
-                        = IssueSelfUpdateSystemOperationStatus.FAIL.ToString("G");
-                    serviceCloudAdapterSystemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPSERVERR.ToString("G");
+                        = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                    serviceCloudAdapterSystemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G");
                     // On failure the adapter's message is kept when present. Otherwise the
                     // UPSERVERR code is stored.
                     serviceCloudAdapterSystemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? 
-                        IssueSelfUpdateSystemUpdateOperationResultDes.UPSERVERR.ToString("G") : errMsg;
+                        IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G") : errMsg;
                 }
             }
             else
             {
-                serviceCloudAdapterSystemFile.updateType = IssueSelfUpdateSystemUpdateType.AUTH.ToString("G");
+                serviceCloudAdapterSystemFile.updateType = IssueSelfUpdateSystemUpdateType.AUTHINSTALL.ToString("G");
                 if ("authinstall".Equals(runType, StringComparison.InvariantCultureIgnoreCase))
                 {
                     serviceCloudAdapterSystemLog.typeId = 4;
-                    issueProgress.processType = IssueProcessType.SYSTEMTASK.ToString("G");
-                    issueProgress.currentStatus = IssueStatus.WAITSVC.ToString("G");
+                    issueProgress.processType = IssueProcessType.Process.ToString("G");
+                    issueProgress.currentStatus = IssueStatus.C.ToString("G");
                     if ("1".Equals(result))
                     {
                         // After a successful install the file record waits (WAITSVC) for the
                         // restart step, while the log entry for this step records SUCCESS.
-                        serviceCloudAdapterSystemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.WAITSVC.ToString("G");
-                        serviceCloudAdapterSystemLog.operationStatus =  IssueSelfUpdateSystemOperationStatus.SUCCESS.ToString("G");
-                        serviceCloudAdapterSystemFile.operationResultDes = serviceCloudAdapterSystemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.STALONE.ToString("G");
+                        serviceCloudAdapterSystemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.R.ToString("G");
+                        serviceCloudAdapterSystemLog.operationStatus =  IssueSelfUpdateSystemOperationStatus.S.ToString("G");
+                        serviceCloudAdapterSystemFile.operationResultDes = serviceCloudAdapterSystemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_SUCCESS_MUST_RESTART.ToString("G");
                     }
                     else
                     {
                         serviceCloudAdapterSystemFile.operationStatus = serviceCloudAdapterSystemLog.operationStatus = 
-                            IssueSelfUpdateSystemOperationStatus.FAIL.ToString("G");
+                            IssueSelfUpdateSystemOperationStatus.F.ToString("G");
                         // A failed install reuses the service-update error code UPSERVERR for the
                         // file record.
-                        serviceCloudAdapterSystemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPSERVERR.ToString("G");
-                        serviceCloudAdapterSystemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.UPSERVERR.ToString("G") : errMsg;
+                        serviceCloudAdapterSystemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G");
+                        serviceCloudAdapterSystemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G") : errMsg;
                     }
                 }
                 else if ("restart".Equals(runType, StringComparison.InvariantCultureIgnoreCase))
@@ -342,27 +340,27 @@ namespace LANTAVO.Desktop.Client.IssueView
                     serviceCloudAdapterSystemLog.typeId = 5;
                     if ("1".Equals(result))
                     {
-                        issueProgress.processType = IssueProcessType.SYSTEMTASK.ToString("G");
-                        issueProgress.currentStatus = IssueStatus.WAITSVC.ToString("G");
+                        issueProgress.processType = IssueProcessType.Process.ToString("G");
+                        issueProgress.currentStatus = IssueStatus.C.ToString("G");
                         // After a successful restart the file record moves to AGREE, ready for the
                         // agree step.
-                        serviceCloudAdapterSystemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.AGREE.ToString("G");
-                        serviceCloudAdapterSystemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.SUCCESS.ToString("G");
+                        serviceCloudAdapterSystemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.A.ToString("G");
+                        serviceCloudAdapterSystemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
 
-                        serviceCloudAdapterSystemFile.operationResultDes = serviceCloudAdapterSystemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.STRESSUC.ToString("G");
+                        serviceCloudAdapterSystemFile.operationResultDes = serviceCloudAdapterSystemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.RESTART_SUCCESS_MUST_AGREE.ToString("G");
                     }
                     else
                     {
 
-                        issueProgress.processType = IssueProcessType.SYSTEMTASK.ToString("G");
-                        issueProgress.currentStatus = IssueStatus.WAITSVC.ToString("G");
+                        issueProgress.processType = IssueProcessType.Process.ToString("G");
+                        issueProgress.currentStatus = IssueStatus.C.ToString("G");
                         // A failed restart leaves the file record at WAITSVC so the step can be
                         // retried, while the log entry records FAIL.
-                        serviceCloudAdapterSystemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.WAITSVC.ToString("G");
-                        serviceCloudAdapterSystemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.FAIL.ToString("G");
-                        serviceCloudAdapterSystemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.STRESSERR.ToString("G");
+                        serviceCloudAdapterSystemFile.operationStatus = IssueSelfUpdateSystemOperationStatus.R.ToString("G");
+                        serviceCloudAdapterSystemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
+                        serviceCloudAdapterSystemFile.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.RESTART_FAIL.ToString("G");
                         serviceCloudAdapterSystemLog.operationResultDes = string.IsNullOrWhiteSpace(errMsg) ? 
-                            IssueSelfUpdateSystemUpdateOperationResultDes.STRESSERR.ToString("G") : errMsg;
+                            IssueSelfUpdateSystemUpdateOperationResultDes.RESTART_FAIL.ToString("G") : errMsg;
                     }
                 }
                 else if ("agree".Equals(runType, StringComparison.InvariantCultureIgnoreCase))
@@ -371,10 +369,10 @@ namespace LANTAVO.Desktop.Client.IssueView
 
                     // The agree step is the only branch that hands the issue to the customer and
                     // sets it to CLOSE.
-                    issueProgress.processType = IssueProcessType.CUSTOMER.ToString("G");
-                    issueProgress.currentStatus = IssueStatus.CLOSE.ToString("G");
-                    serviceCloudAdapterSystemFile.operationStatus = serviceCloudAdapterSystemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.SUCCESS.ToString("G");
-                    serviceCloudAdapterSystemFile.operationResultDes = serviceCloudAdapterSystemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPSERVSUC.ToString("G");
+                    issueProgress.processType = IssueProcessType.Process.ToString("G");
+                    issueProgress.currentStatus = IssueStatus.Y.ToString("G");
+                    serviceCloudAdapterSystemFile.operationStatus = serviceCloudAdapterSystemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.S.ToString("G");
+                    serviceCloudAdapterSystemFile.operationResultDes = serviceCloudAdapterSystemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.SUCCESS.ToString("G");
                 }
             }
 
@@ -551,7 +549,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     try
                     {
-                        LantavoMessageBox.Show(this, TryFindResource("CollectSuccess") as string, MessageBoxImage.Asterisk);
+                        ScpMessageBox.Show(this, TryFindResource("CollectSuccess") as string, MessageBoxImage.Asterisk);
                         // The list is searched again so the bookmark state shown comes from the
                         // server. If that refresh throws, the failure message is shown even though
                         // the server accepted the change.
@@ -559,12 +557,12 @@ namespace LANTAVO.Desktop.Client.IssueView
                     }
                     catch (Exception)
                     {
-                        LantavoMessageBox.Show(this, TryFindResource("CollectFail") as string, MessageBoxImage.Error);
+                        ScpMessageBox.Show(this, TryFindResource("CollectFail") as string, MessageBoxImage.Error);
                     }
                 }
                 else
                 {
-                    LantavoMessageBox.Show(this, TryFindResource("CollectFail") as string, MessageBoxImage.Error);
+                    ScpMessageBox.Show(this, TryFindResource("CollectFail") as string, MessageBoxImage.Error);
                 }
             }));
         }
@@ -578,19 +576,19 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     try
                     {
-                        LantavoMessageBox.Show(this, TryFindResource("CancelCollectSuccess") as string, MessageBoxImage.Asterisk);
+                        ScpMessageBox.Show(this, TryFindResource("CancelCollectSuccess") as string, MessageBoxImage.Asterisk);
                         // The list is refreshed the same way after removing the bookmark. A
                         // refresh exception is reported as a removal failure.
                         SetIssueStatusbySearch();
                     }
                     catch (Exception)
                     {
-                        LantavoMessageBox.Show(this, TryFindResource("CancelCollectFail") as string, MessageBoxImage.Error);
+                        ScpMessageBox.Show(this, TryFindResource("CancelCollectFail") as string, MessageBoxImage.Error);
                     }
                 }
                 else
                 {
-                    LantavoMessageBox.Show(this, TryFindResource("CancelCollectFail") as string, MessageBoxImage.Error);
+                    ScpMessageBox.Show(this, TryFindResource("CancelCollectFail") as string, MessageBoxImage.Error);
                 }
             }));
         }
@@ -612,7 +610,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             Dispatcher.Invoke(new Action(() =>
             {
                 // This message box is shown without an owner window, unlike the response handlers.
-                LantavoMessageBox.Show(errorMsg, MessageBoxImage.Error);
+                ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
             }));
         }
 
@@ -656,7 +654,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 .Error(response => {
                     LogHelper.ExceptionLog(LOG_NAME, TryFindResource("GetIssueProgressERROR") as string, response.ErrorMessage);
                 })
-                .ExecuteSynch();
+                .ExecuteSynch(true);
             }
             catch (Exception ex)
             {

@@ -4,18 +4,13 @@ using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Components.IM;
-using LANTAVO.Desktop.Core.Config;
 using LANTAVO.Desktop.Core.Session;
-using LANTAVO.Desktop.Core.Utils;
 using LANTAVO.Desktop.Domain;
 using LANTAVO.Desktop.Domain.Model;
 using LANTAVO.Desktop.ExportExcel;
 using LANTAVO.Desktop.RestfulService;
-using LANTAVO.Desktop.RestfulService.Basic;
-using LANTAVO.Desktop.RestfulService.Interface;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.Issue.Model;
-using LANTAVO.Desktop.Utility;
 using System;
 using System.Globalization;
 using System.Linq;
@@ -42,7 +37,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             // Follow-up is offered only for the two unresolved statuses and waiting assignment,
             // and only to users in the CN area.
             if (
-                (issueStatus == IssueStatus.NotResolveAccessories || issueStatus == IssueStatus.NotResolveFix || issueStatus == IssueStatus.WaitingAssignment) && UserSession.Current.IsCNArea
+                (issueStatus == IssueStatus.N || issueStatus == IssueStatus.N || issueStatus == IssueStatus.C) && UserSession.Current.IsCNArea
                 )
             {
                 return Visibility.Visible;
@@ -67,7 +62,7 @@ namespace LANTAVO.Desktop.Client.IssueView
         {
             // value[0] must be the status name and value[1] the contact user list, in the order
             // the MultiBinding supplies them.
-            bool isStatusConfirm = (IssueStatus)Enum.Parse(typeof(IssueStatus), (string)value[0]) == IssueStatus.Confirming;
+            bool isStatusConfirm = (IssueStatus)Enum.Parse(typeof(IssueStatus), (string)value[0]) == IssueStatus.T;
             bool isContactUser = false;
             // A null or empty contact list leaves isContactUser false, so the confirm action stays
             // hidden.
@@ -172,12 +167,12 @@ namespace LANTAVO.Desktop.Client.IssueView
         {
             // If the resource key is missing, TryFindResource returns null and the box shows no
             // text.
-            LantavoMessageBox.Show(this.TryFindResource("IssuePrintToExcelERROR") as string, System.Windows.MessageBoxImage.Asterisk);
+            ScpMessageBox.Show(this.TryFindResource("IssuePrintToExcelERROR") as string, System.Windows.MessageBoxImage.Asterisk);
         }
 
         private void ShowExportExcelFinish()
         {
-            LantavoMessageBox.Show(this.TryFindResource("PrintFinish") as string, System.Windows.MessageBoxImage.Asterisk);
+            ScpMessageBox.Show(this.TryFindResource("PrintFinish") as string, System.Windows.MessageBoxImage.Asterisk);
         }
 
         /// <summary>

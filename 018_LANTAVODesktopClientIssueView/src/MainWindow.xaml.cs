@@ -1,7 +1,6 @@
 using LANTAVO.Common;
 using LANTAVO.Common.Command;
 using LANTAVO.Common.NativeMethods;
-using LANTAVO.Desktop.Client.IssueView.Helper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -16,14 +15,11 @@ using WinForm = System.Windows.Forms;
 using System.Resources;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Core.ServiceEvent;
 using LANTAVO.Desktop.Domain.Model;
-using LANTAVO.Desktop.Client.IssueView.ViewModel;
 using LANTAVO.Desktop.ExportExcel;
 using System.Diagnostics;
 using LANTAVO.Desktop.Components.IM;
 using LANTAVO.Desktop.Components.Core;
-using LANTAVO.Desktop.Components.Core.Event;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService.Account;
@@ -34,8 +30,6 @@ using LANTAVO.Desktop.RestfulService.Issue.Model;
 using System.Net;
 using System.Linq.Expressions;
 using LANTAVO.Desktop.Components.Common;
-using LANTAVO.Desktop.RestfulService.OnLineTranslatios.Model;
-using LANTAVO.Desktop.RestfulService.OnLineTranslatios;
 using LANTAVO.Desktop.Core.Services.Process;
 using System.Security.Policy;
 using RestSharp;
@@ -232,7 +226,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 
             this._evaluationService = new EvaluationService();
 
-            if(this._issueType == IssueType.Issue)
+            if(this._issueType == IssueType.P)
             {
                 this.tabIssue.Visibility = Visibility.Visible;
 
@@ -375,7 +369,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             this._size = 7 + (int)(this.Height - 576) / 52;
             // The product, region and date filters, and their worker and change handlers, are set
             // up only for the issue list. The update-request list never gets them.
-            if (this._issueType == IssueType.Issue)
+            if (this._issueType == IssueType.P)
             {
                 this.InitializeComboboxItems();
             }
@@ -440,7 +434,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                                 // message, then update system file, then update auth file (each
                                 // only in the TW area), then closed or waiting-evaluation, then
                                 // processing, then all. "uc" is not read on this path.
-                                if (this._issueType == IssueType.Issue
+                                if (this._issueType == IssueType.P
                                     && args.TryGetValue("st", out status))
                                 {
                                     this._status = status;
@@ -497,7 +491,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                                         this.itmAllIssues.IsSelected = true;
                                     }
                                 }
-                                else if(this._issueType == IssueType.Issue)
+                                else if(this._issueType == IssueType.P)
                                 {
                                     String leaveMessage = "";
                                     this._isTurnToLeaveMessageByOtherPage = "";

@@ -91,7 +91,7 @@ namespace LANTAVO.Desktop.Client.IssueView
         {
             // The user id, token and service code are joined into the query string as they are,
             // with no escaping, so a value containing & or = changes the request.
-            return new RestAsyncExecuter<IssueCount>(ApplicationParameter.EsCloudApi + "/lantavo/Issue/issueCount"
+            return new RestAsyncExecuter<IssueCount>(ApplicationParameter.EsCloudApi + "/scp/Issue/issueCount"
                             + "?userId=" + userId + "&accessToken=" + accessToken + "&serviceCode=" + serviceCode).ExecuteGetTask();
         }        
 
@@ -116,19 +116,19 @@ namespace LANTAVO.Desktop.Client.IssueView
                     {
                         _sumPage = CalculateSumPage(issueCount.IssuesCount);
                     }
-                    else if (_status == IssueStatus.Closed.ToString())
+                    else if (_status == IssueStatus.Y.ToString())
                     {
                         _sumPage = CalculateSumPage(issueCount.ClosedIssuesCount);
                     }
-                    else if (_status == IssueStatus.Processing.ToString())
+                    else if (_status == IssueStatus.N.ToString())
                     {
                         _sumPage = CalculateSumPage(issueCount.ProcessingIssuesCount);
                     }
-                    else if (_status == IssueStatus.Returned.ToString())
+                    else if (_status == IssueStatus.D.ToString())
                     {
                         _sumPage = CalculateSumPage(issueCount.ReturnedIssuesCount);
                     }
-                    else if (_status == IssueStatus.Waiting.ToString())
+                    else if (_status == IssueStatus.T.ToString())
                     {
                         _sumPage = CalculateSumPage(issueCount.WaitingIssuesCount);
                     }
@@ -263,7 +263,7 @@ namespace LANTAVO.Desktop.Client.IssueView
         {
             // The page and size are passed through as given; page numbering starts at 1 on this
             // side.
-            return new RestAsyncExecuter<List<Model.Issue>>(ApplicationParameter.EsCloudApi + string.Format("/lantavo/Issue/issuesByStatus?userId={0}&status={1}&page={2}&size={3}&accessToken={4}&serviceCode={5}", userId, status, page, size, accessToken, serviceCode)).ExecuteGetTask();
+            return new RestAsyncExecuter<List<Model.Issue>>(ApplicationParameter.EsCloudApi + string.Format("/scp/Issue/issuesByStatus?userId={0}&status={1}&page={2}&size={3}&accessToken={4}&serviceCode={5}", userId, status, page, size, accessToken, serviceCode)).ExecuteGetTask();
         }
 
         /// <summary>
@@ -345,23 +345,23 @@ namespace LANTAVO.Desktop.Client.IssueView
                 }
                 else if (itm.Name == "itmClosedIssues" || itm.Name == "itmDownloadedUpdateRequest")
                 {
-                    _status = IssueStatus.Closed.ToString();
+                    _status = IssueStatus.Y.ToString();
                 }
                 else if (itm.Name == "itmProcessingIssues" || itm.Name == "itmApprovedUpdateRequest")
                 {
-                    _status = IssueStatus.Processing.ToString();
+                    _status = IssueStatus.N.ToString();
                 }
                 else if (itm.Name == "itmReturnedIssues" || itm.Name == "itmReturnedIssuesUpdateRequest")
                 {
-                    _status = IssueStatus.Returned.ToString();
+                    _status = IssueStatus.D.ToString();
                 }
                 else if (itm.Name == "itmWaitingIssues")
                 {
-                    _status = IssueStatus.Waiting.ToString();
+                    _status = IssueStatus.T.ToString();
                 }
                 else if (itm.Name == "itmSubmitedUpdateRequest")
                 {
-                    _status = IssueStatus.Submited.ToString();
+                    _status = IssueStatus.I.ToString();
                 }
             }
             // A change of filter always goes back to page 1.

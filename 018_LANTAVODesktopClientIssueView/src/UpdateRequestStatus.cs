@@ -1,5 +1,4 @@
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.WPF.Utility.Controls.Notification;
 
 namespace LANTAVO.Desktop.Client.IssueView
 {

@@ -90,13 +90,13 @@ namespace LANTAVO.Desktop.Client.IssueView
                 catch (Exception e)
                 {
                     LANTAVO.Common.LogHelper.ExceptionLog("IssuePrintToExcel", TryFindResource("IssuePrintToExcelERROR") as string, e);
-                    Components.Core.Control.LantavoMessageBox.Show(TryFindResource("IssuePrintToExcelERROR") as string, MessageBoxImage.Asterisk);
+                    Components.Core.Control.ScpMessageBox.Show(TryFindResource("IssuePrintToExcelERROR") as string, MessageBoxImage.Asterisk);
                 }
             }
             else
             {
                 LANTAVO.Common.LogHelper.OperationLog("IssuePrintToExcel", "Data is empty.");
-                Components.Core.Control.LantavoMessageBox.Show(TryFindResource("NoIssueData") as string, MessageBoxImage.Asterisk);
+                Components.Core.Control.ScpMessageBox.Show(TryFindResource("NoIssueData") as string, MessageBoxImage.Asterisk);
             }
         }
 
@@ -174,22 +174,22 @@ namespace LANTAVO.Desktop.Client.IssueView
             bool isSuccess = false;
             var requestExecuter = new WPF.Utility.AsyncRequestExecuter<IssuesGetResponse>();
             requestExecuter
-                .ConfigureRequest(_issueService.GetIssuesbydescription(UserId: _userId,
-                                                                    Status: _status,
-                                                                    PageIndex: 1,
-                                                                    PageSize: _IssueCount,
-                                                                    AccessToken: _accessToken,
-                                                                    Product: _product,
-                                                                    FromPage: "P",
-                                                                    SearchByItemList: tmpList.ToArray(),
-                                                                    OrderByItemList: OrderByItemList.ToArray(),
-                                                                    ServiceRegion: _serviceRegion,
-                                                                    WaitingEvaluated: (_status == IssueStatus.COMPLETED.ToString()) && (_waitingEvaluated == "Y") ? "Y" : "",
-                                                                    ServiceCode: _serviceCode,
-                                                                    Accounts: agent,
-                                                                    Condition: GetCondition_TW(),
-                                                                    ConditionAccounts: GetCondition_Check_TW(),
-                                                                    Collect: (_userCollect == "Y")
+                .ConfigureRequest(_issueService.GetIssuesbydescription(userId: _userId,
+                                                                    status: _status,
+                                                                    page: 1,
+                                                                    size: _IssueCount,
+                                                                    accessToken: _accessToken,
+                                                                    product: _product,
+                                                                    issueType: "P",
+                                                                    searchByItems: tmpList.ToArray(),
+                                                                    orderByItems: OrderByItemList.ToArray(),
+                                                                    serviceRegion: _serviceRegion,
+                                                                    waitingEvaluated: (_status == IssueStatus.Y.ToString()) && (_waitingEvaluated == "Y") ? "Y" : "",
+                                                                    serviceCode: _serviceCode,
+                                                                    agent: agent,
+                                                                    condition_TW: GetCondition_TW(),
+                                                                    condition_check_TW: GetCondition_Check_TW(),
+                                                                    userCollect: (_userCollect == "Y")
                         ))
                 .UseResponseHander(res =>
                 {
@@ -234,7 +234,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                         _backgroundWorker.ReportProgress(100);
                         Dispatcher.Invoke(new Action(() =>
                         {
-                            Components.Core.Control.LantavoMessageBox.Show(TryFindResource("IssuePrintToExcelERROR") as string, MessageBoxImage.Asterisk);
+                            Components.Core.Control.ScpMessageBox.Show(TryFindResource("IssuePrintToExcelERROR") as string, MessageBoxImage.Asterisk);
                         }));
                     }
                 })
@@ -386,7 +386,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             LogHelper.OperationLog("IssuePrintToExcel", TryFindResource("PrintFinish") as string);
             Dispatcher.Invoke(new Action(() =>
             {
-                Components.Core.Control.LantavoMessageBox.Show(TryFindResource("PrintFinish") as string, MessageBoxImage.Asterisk);
+                Components.Core.Control.ScpMessageBox.Show(TryFindResource("PrintFinish") as string, MessageBoxImage.Asterisk);
             }));
         }
 
@@ -689,7 +689,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     else
                     {
                         LANTAVO.Common.LogHelper.ExceptionLog(LOG_NAME, "select date error.", "date not finish");
-                        LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(TryFindResource("ShowDateError").ToString(), MessageBoxImage.Asterisk);
+                        LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(TryFindResource("ShowDateError").ToString(), MessageBoxImage.Asterisk);
                         return;
                     }
                 }
@@ -728,7 +728,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     // A date option was chosen without a date, so the search is refused.
                     LANTAVO.Common.LogHelper.ExceptionLog(LOG_NAME, "select date error.", "date not finish");
-                    LANTAVO.Desktop.Components.Core.Control.LantavoMessageBox.Show(TryFindResource("ShowDateError").ToString(), MessageBoxImage.Asterisk);
+                    LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(TryFindResource("ShowDateError").ToString(), MessageBoxImage.Asterisk);
                     return;
                 }
 
@@ -769,7 +769,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             // it comes from the DataContext of the StackPanel holding the clicked image.
             switch (_issueType)
             {
-                case IssueType.IssueUpdateRequest:
+                case IssueType.U:
                     issueView = this.dgIssueUpdateRequest.SelectedItem as RestfulService.Issue.Issue;
                     break;
                 default:
@@ -787,7 +787,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             RestfulService.Issue.Issue issueView = new RestfulService.Issue.Issue();
             switch(_issueType)
             {
-                case IssueType.IssueUpdateRequest:
+                case IssueType.U:
                     issueView = this.dgIssueUpdateRequest.SelectedItem as RestfulService.Issue.Issue;
                     break;
                 default:                   
@@ -807,7 +807,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             RestfulService.Issue.Issue issueView = new RestfulService.Issue.Issue();
             switch (_issueType)
             {
-                case IssueType.IssueUpdateRequest:
+                case IssueType.U:
                     issueView = this.dgIssueUpdateRequest.SelectedItem as RestfulService.Issue.Issue;
                     break;
                 default:
