@@ -7,7 +7,6 @@ using LANTAVO.Common.Command;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Core.Model;
 using LANTAVO.Desktop.Domain;
 using System.Windows.Forms;
 
@@ -122,7 +121,7 @@ namespace LANTAVO.Desktop.Client.IM
                      language = new ShellConfigService().Read().Language;
                 }
 
-                LoadLanguageHelper.TryLoadCurrentLanguage(language, "SCP.Desktop.Client.IM");
+                LoadLanguageHelper.TryLoadCurrentLanguage(language, "LANTAVO.Desktop.Client.IM");
 
                 IntPtr MyWinHandle;
                 // The caption must equal the "Title" resource, which depends on the language
@@ -174,7 +173,7 @@ namespace LANTAVO.Desktop.Client.IM
             }
 
 
-            LoadLanguageHelper.TryLoadCurrentLanguage(language, "SCP.Desktop.Client.IM");
+            LoadLanguageHelper.TryLoadCurrentLanguage(language, "LANTAVO.Desktop.Client.IM");
         }
 
         private void Application_Exit(object sender, ExitEventArgs e)

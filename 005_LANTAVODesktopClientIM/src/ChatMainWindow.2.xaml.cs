@@ -61,7 +61,7 @@ namespace LANTAVO.Desktop.Client.IM
             var nnUser = new UserInfo { UserId = "noRobot", Name = this.GetProductCategory(context.DmpPlanProductCode.ToString()) + TryFindResource("ZentelixService") };
             var record = new TextChatRecord(userSession.UserId, nnUser.UserId, true)
             {
-                ChatStatus = TextServiceStatus.WaitingForJoin,
+                ChatStatus = TextServiceStatus.WaitApply,
                 ReceiverInfo = nnUser,
                 ServiceRegion = userSession.ServiceRegion,
                 MachineRegion = userSession.MachineRegion,
@@ -310,7 +310,7 @@ namespace LANTAVO.Desktop.Client.IM
             {
                 remoteConnectControl = new RemoteConnectControl
                 {
-                    UseMode = VNCUseMode.CustomerSide,
+                    UseMode = VNCUseMode.Customer,
                 };
                 _remoteConnectControl = remoteConnectControl;
             }
@@ -490,11 +490,11 @@ namespace LANTAVO.Desktop.Client.IM
         {
             var annMessageType = announcementMsg.AnnMessageType;
             var currentUser = UserSession.Current;
-            // Staff only see TextCustomerMessage announcements, and customers see every other
+            // Staff only see Internal announcements, and customers see every other
             // type. These two branches split the message types between the two roles.
             if (ChatConst.CurrentUserIsStaff)
             {
-                if (annMessageType != AnnMessageType.TextCustomerMessage)
+                if (annMessageType != AnnMessageType.Internal)
                 {
                     filterMsg = "staff filter customer annMessageType.";
                     return true;
@@ -502,14 +502,14 @@ namespace LANTAVO.Desktop.Client.IM
             }
             else
             {
-                if (annMessageType == AnnMessageType.TextCustomerMessage)
+                if (annMessageType == AnnMessageType.Internal)
                 {
                     filterMsg = "customer filter staff annMessageType.";
                     return true;
                 }
             }
 
-            if (annMessageType == AnnMessageType.RobotGreetingType)
+            if (annMessageType == AnnMessageType.RobotGreeting)
             {
                 filterMsg = "does not handle the RobotGreeting type.";
                 return true;
@@ -540,8 +540,8 @@ namespace LANTAVO.Desktop.Client.IM
             }
 
             string productcode = ChatConst.CurrentUser.CustomerBasicInfo.ProductInfo.ProductCode;
-            if (annMessageType == AnnMessageType.TextStaffMessage ||
-                annMessageType == AnnMessageType.WebStaffMessage)
+            if (annMessageType == AnnMessageType.Product ||
+                annMessageType == AnnMessageType.Client)
             {
                 string targetProductCode = announcementMsg.ProductCode;
                 // "ALL" matches any product, compared ignoring case. Other codes must match
@@ -663,7 +663,7 @@ namespace LANTAVO.Desktop.Client.IM
                     // The tab flashes only when the web list is not the current view.
                     if (GetCurrentChatCtrl() != _webServiceListControl)
                     {
-                        imgWebChatBor.Source = new BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Client.IM;component/Resources/chat_web_Unread.png", UriKind.Absolute));
+                        imgWebChatBor.Source = new BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Client.IM;component/Resources/chat_web_Unread.png", UriKind.Absolute));
                         var flashBorder = webChatBor;
                         var flashTimer = new DispatcherTimer(TimeSpan.FromSeconds(0.5), DispatcherPriority.Normal, new EventHandler(FlashTabHandler), this.Dispatcher)
                         {
@@ -686,7 +686,7 @@ namespace LANTAVO.Desktop.Client.IM
                     }
                     // A notify window pops up only for chats that are in service. Waiting chats
                     // only flash the tab.
-                    if (chatRecord.ChatStatus != TextServiceStatus.InService)
+                    if (chatRecord.ChatStatus != TextServiceStatus.Takeover)
                     {
                         return;
                     }

@@ -6,23 +6,18 @@ namespace LANTAVO.Desktop.Client.IM
     using LANTAVO.Desktop.Components.Core.Control;
     using LANTAVO.Desktop.Components.Core.KnowledgeSearch;
     using LANTAVO.Desktop.Components.IM;
-    using LANTAVO.Desktop.Components.IM.Extensions;
     using LANTAVO.Desktop.Components.Notify;
     using LANTAVO.Desktop.Core;
     using LANTAVO.Desktop.Core.Services.Process;
     using LANTAVO.Desktop.Core.Session;
     using LANTAVO.Desktop.Domain.Model;
     using LANTAVO.Desktop.Integration;
-    using LANTAVO.Desktop.Integration.Contant;
     using LANTAVO.Desktop.MessageCenter;
     using LANTAVO.Desktop.RestfulService;
     using LANTAVO.Desktop.RestfulService.Account;
-    using LANTAVO.Desktop.RestfulService.Im.Messages;
     using LANTAVO.Desktop.RestfulService.Issue;
     using LANTAVO.Desktop.RestfulService.KnowledgeBase;
     using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
-    using LANTAVO.Desktop.RestfulService.OmsProduct;
-    using LANTAVO.Desktop.RestfulService.Polymerize;
     using LANTAVO.Desktop.WPF.Utility;
     using System;
     using System.Collections.Concurrent;
@@ -92,7 +87,7 @@ namespace LANTAVO.Desktop.Client.IM
             // 缺省都是Message
 
             // A：推送进度，G：自服推进
-            issueProgress.replyType = IssueReplyType.Message.ToString("G");
+            issueProgress.replyType = IssueReplyType.A.ToString("G");
             // 数据没有同步给BO
             issueProgress.syncStatus = "P";
             // The description is built from the operation time already stamped on the log, so the
@@ -102,17 +97,17 @@ namespace LANTAVO.Desktop.Client.IM
             if ("uploadfile".Equals(runType, StringComparison.InvariantCultureIgnoreCase))
             {
                 // 更新类型资源解密
-                issueSelfUpdateSystemFile.updateType = IssueSelfUpdateSystemUpdateType.AutoLoading.ToString("G");
+                issueSelfUpdateSystemFile.updateType = IssueSelfUpdateSystemUpdateType.UPDATESERVICE.ToString("G");
                 // 操作类型自动软件加载解密	
                 issueSelfUpdateSystemLog.typeId = 1;
                 // 操作类型自动软件加载解密	
-                issueProgress.processType = IssueProcessType.SelfUpdate.ToString("G");
+                issueProgress.processType = IssueProcessType.Process.ToString("G");
                 // 上传附件自服状态
-                issueProgress.currentStatus = IssueStatus.SelfService.ToString("G");
+                issueProgress.currentStatus = IssueStatus.C.ToString("G");
                 // 操作状态失败解密
-                issueSelfUpdateSystemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.Failed.ToString("G");
+                issueSelfUpdateSystemLog.operationStatus = IssueSelfUpdateSystemOperationStatus.F.ToString("G");
                 // 结果下载附件更新升级失败解密
-                issueSelfUpdateSystemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UpdateUpgradeFailed.ToString("G");
+                issueSelfUpdateSystemLog.operationResultDes = IssueSelfUpdateSystemUpdateOperationResultDes.UPDATE_FAIL.ToString("G");
             }
 
             issueSelfUpdateInfo.issueSelfUpdateSystemFile = issueSelfUpdateSystemFile;
@@ -180,14 +175,14 @@ namespace LANTAVO.Desktop.Client.IM
                 string datasource = (argsInfo != null && argsInfo.ArgPairs.ContainsKey("datasource")) ? argsInfo.ArgPairs["datasource"] : "";
 
                 var app = ApplicationContext.Current;
-                KnowledgeSourceType knowledgeSourceType = KnowledgeSourceType.Web;
-                ModuleType type = ModuleType.Faq;
+                KnowledgeSourceType knowledgeSourceType = KnowledgeSourceType.KCCCommonKnowledgeSource;
+                ModuleType type = ModuleType.Search;
                 UserInfoParameter userInfoParameter = null;
                 SetUserInfoParameter(out userInfoParameter);
                 // When the in-process search cannot run, the same request is handed to the
                 // external search program with extra arguments appended.
                 if (!this.knowledgeSearchCore.Run(knowledgeSourceType, type, app.AccessToken,
-                    (!string.IsNullOrWhiteSpace(op) && op.Equals("kbshare")) ? OpenType.Replay : OpenType.Default, opid, kbid, "", "", userInfoParameter, datasource, "scp_session"))
+                    (!string.IsNullOrWhiteSpace(op) && op.Equals("kbshare")) ? OpenType.分享 : OpenType.查询, opid, kbid, "", "", userInfoParameter, datasource, "scp_session"))
                 {
                     string userName = string.Empty;
                     UserBasicInfo userBasicInfo = app.UserBasicInfo;
@@ -381,7 +376,7 @@ namespace LANTAVO.Desktop.Client.IM
                         record.IssueId = message.IssueId;
                         // The staff-started record starts in the no-robot wait status with the
                         // sender and receiver swapped, so the local user becomes the sender.
-                        record.ChatStatus = MessageCenter.TextServiceStatus.NoRobotWait;
+                        record.ChatStatus = MessageCenter.TextServiceStatus.Waiting;
                         record.FromUserId = message.ToUserId;
                         record.ToUserId = message.FromUserId;
                         record.FromUserResourceKey = "ChatWindow";

@@ -14,15 +14,12 @@ using System.Windows;
 using Forms = System.Windows.Forms;
 using RestSharp;
 using LANTAVO.Common;
-using LANTAVO.Desktop.Client.IM.Util;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
-using LANTAVO.Desktop.Components.Core.MVVM.Navigation;
 using LANTAVO.Desktop.Components.IM;
 using LANTAVO.Desktop.Components.IM.Utils;
 using LANTAVO.Desktop.Components.Notify;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.Core.Context;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
@@ -33,7 +30,6 @@ using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
 using LANTAVO.Desktop.RestfulService.Robot.Model;
 using System.Windows.Interop;
-using LANTAVO.Desktop.RestfulService.Records.Model;
 using System.Windows.Threading;
 
 namespace LANTAVO.Desktop.Client.IM
@@ -363,7 +359,7 @@ namespace LANTAVO.Desktop.Client.IM
         {
             ChatClick();
             // 更改未选中状态的样式
-            imgChatBor.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Client.IM;component/Resources/chat1.png"));
+            imgChatBor.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Client.IM;component/Resources/chat1.png"));
             // Opening the chat tab closes the inbound popup for the chat currently selected, using
             // the same key format as when popups are stored.
             if (_chatListControl.TryGetCurrentUserChatRecord(out UserChatRecord currentUser) && _popMessageDic.TryRemove($"{ChatNotifyWindowType.InBound}-{currentUser.ToUserId}", out ChatTextNotifyWindow chatTextNotifyWindow))
@@ -391,14 +387,14 @@ namespace LANTAVO.Desktop.Client.IM
             SelectPage(textChatBor);
             ChangeCurrentControl(_textServiceListControl);
             // 更改未选中状态的样式
-            imgTextChatBor.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Client.IM;component/Resources/chat1_03.png"));
+            imgTextChatBor.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Client.IM;component/Resources/chat1_03.png"));
         }
 
         private void webChatBor_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             SelectPage(webChatBor);
             ChangeCurrentControl(_webServiceListControl);
-            imgWebChatBor.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SCP.Desktop.Client.IM;component/Resources/chat_web.png"));
+            imgWebChatBor.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/LANTAVO.Desktop.Client.IM;component/Resources/chat_web.png"));
         }
 
         private void SelectPage(Border selectedBorder, Brush chatPanelBackground = null)
@@ -599,7 +595,7 @@ namespace LANTAVO.Desktop.Client.IM
             }
             catch (Exception exception)
             {
-                LoggerUtils.Error(nameof(ModuleConst.Chat), TryFindResource("WindowBase_Activated_ERROR") as string, exception);
+                LoggerUtils.Error("Chat", TryFindResource("WindowBase_Activated_ERROR") as string, exception);
             }
         }
 
@@ -627,8 +623,8 @@ namespace LANTAVO.Desktop.Client.IM
                         TextServiceContractCheckHelper.CheckTextServiceContract(out StaffUserInfo staffUserInfo);
 
                     // 合同到期
-                    if (textServiceContractChangeType == TextServiceContractChangeType.ContractNeedClose
-                        || textServiceContractChangeType == TextServiceContractChangeType.ContractUpdateAndControl)
+                    if (textServiceContractChangeType == TextServiceContractChangeType.NonTextChange
+                        || textServiceContractChangeType == TextServiceContractChangeType.TeamOwnerChange)
                     {
                         this.Dispatcher.Invoke(() =>
                         {
@@ -639,7 +635,7 @@ namespace LANTAVO.Desktop.Client.IM
                         });
                     }
                     // 合同下线
-                    else if (textServiceContractChangeType == TextServiceContractChangeType.ContractOffline)
+                    else if (textServiceContractChangeType == TextServiceContractChangeType.OwnerStaffChagne)
                     {
                         var chatListControl = this._chatListControl;
                         // Returning inside the try still runs the finally block, so the checking
@@ -662,13 +658,13 @@ namespace LANTAVO.Desktop.Client.IM
                         record.ReceiverInfo = receiverInfo;
                         // The record is created as finished so the chat list replaces the staff
                         // chat instead of starting a live one.
-                        record.ChatStatus = TextServiceStatus.Finish;
+                        record.ChatStatus = TextServiceStatus.End;
                         this.Dispatcher.Invoke(() => 
                             { chatListControl.ChangeStaffChat(record); }
                         );
                     }
                     // 切换合同
-                    else if (textServiceContractChangeType == TextServiceContractChangeType.SwitchingContract)
+                    else if (textServiceContractChangeType == TextServiceContractChangeType.OwnerStaffSettingWrong)
                     {
                         this.Dispatcher.Invoke(() =>
                         {

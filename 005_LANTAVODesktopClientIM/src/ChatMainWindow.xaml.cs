@@ -32,9 +32,9 @@ namespace LANTAVO.Desktop.Client.IM
         #region Const Variables
 
         const string QRYISSUE_EXE = "SCP.Desktop.Web.exe";
-        const string DOWNLOAD_EXE = "SCP.Desktop.Client.Downloader.exe";
-        const string CLOUDDRIVE_EXE = "SCP.Desktop.Client.CloudDrive.exe";
-        const string SEARCH_EXE = "SCP.Desktop.Client.Search.exe";
+        const string DOWNLOAD_EXE = "LANTAVO.Desktop.Client.Downloader.exe";
+        const string CLOUDDRIVE_EXE = "LANTAVO.Desktop.Client.CloudDrive.exe";
+        const string SEARCH_EXE = "LANTAVO.Desktop.Client.Search.exe";
 
         const string LOG_NAME = "ChatMainWindow";
         const string ZENTAOISSUE_EXE = "SCP.Desktop.ZenTaoIssue.exe";
@@ -144,16 +144,16 @@ namespace LANTAVO.Desktop.Client.IM
             // the TryFindResource calls below resolve in the chosen language.
             LoadLanguageHelper.TryLoadCurrentLanguage(culture,
                 new string[] {
-                    "SCP.Desktop.RestfulService",
-                    "SCP.Desktop.WPF.Utility",
-                    "SCP.Desktop.Core",
-                    "SCP.Desktop.MessageCenter",
-                    "SCP.Desktop.Client.Issue",
-                    "SCP.Desktop.Components.Core",
-                    "SCP.Desktop.Components.Common",
-                    "SCP.Desktop.Components.IM",
-                    "SCP.Desktop.Client.IM",
-                    "SCP.Desktop.Remote"
+                    "LANTAVO.Desktop.RestfulService",
+                    "LANTAVO.Desktop.WPF.Utility",
+                    "LANTAVO.Desktop.Core",
+                    "LANTAVO.Desktop.MessageCenter",
+                    "LANTAVO.Desktop.Client.Issue",
+                    "LANTAVO.Desktop.Components.Core",
+                    "LANTAVO.Desktop.Components.Common",
+                    "LANTAVO.Desktop.Components.IM",
+                    "LANTAVO.Desktop.Client.IM",
+                    "LANTAVO.Desktop.Remote"
                 });
 
             InitializeComponent();
@@ -556,7 +556,7 @@ namespace LANTAVO.Desktop.Client.IM
                             {
                                 ApplyId = Guid.NewGuid().ToString("N"),
                                 ReceiverInfo = toUserInfo,
-                                ChatStatus = TextServiceStatus.Servicing,
+                                ChatStatus = TextServiceStatus.Takeover,
                                 ServiceRegion = currentUser.ServiceRegion,
                                 MachineRegion = currentUser.MachineRegion
                             };
@@ -572,7 +572,7 @@ namespace LANTAVO.Desktop.Client.IM
                         {
                             LogHelper.ExceptionLog(
                                 "Chat",
-                                "staffUserInfo is emtpy! response:" + JsonHelper.SerializeObject(serviceStaffResponse, isFormat: true),
+                                "staffUserInfo is emtpy! response:" + JsonHelper.SerializeObject(serviceStaffResponse),
                                 new StackTrace().ToString());
                             ScpMessageBox.Show(TryFindResource("StaffUserInfoIsEmpty") as string,
                                 MessageBoxImage.Information);
@@ -621,13 +621,13 @@ namespace LANTAVO.Desktop.Client.IM
                     }
                     else
                     {
-                        // Without a robot the text record starts in TurnChat status, sent to a
+                        // Without a robot the text record starts in WaitApply status, sent to a
                         // human desk, under the "noRobot" id.
                         staffid = userInfo.UserId = "noRobot";
                         userInfo.Name = product.ProductCategory + TryFindResource("ZentelixService");
                         item = new TextChatRecord(userId, staffid, true);
                         UserChatRecord record = item;
-                        record.ChatStatus = TextServiceStatus.TurnChat;
+                        record.ChatStatus = TextServiceStatus.WaitApply;
                         record.ReceiverInfo = userInfo;
                         record.ServiceRegion = currentUser.ServiceRegion;
                         record.MachineRegion = currentUser.MachineRegion;

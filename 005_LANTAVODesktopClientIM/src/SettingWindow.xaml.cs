@@ -46,7 +46,7 @@ namespace LANTAVO.Desktop.Client.IM
         private const string WINDOWS_AUTORUN_REGISTRYKEY = "SIM";
 
         private const string UPDATE_FLODER_NAME = "Update";
-        private const string UPDATE_FILENAME = "SCP.Desktop.Update.exe";
+        private const string UPDATE_FILENAME = "LANTAVO.Desktop.Update.exe";
 
         private const string LOG_NAME = "SettingWindow";
 
@@ -385,18 +385,18 @@ namespace LANTAVO.Desktop.Client.IM
         {
             LoadLanguageHelper.TryLoadCurrentLanguage(
                 language,
-                "SCP.Desktop.RestfulService"
-                , "SCP.Desktop.WPF.Utility"
-                , "SCP.Desktop.Core"
-                , "SCP.Desktop.Components.Core"
-                , "SCP.Desktop.MessageCenter"
-                , "SCP.Desktop.Client.Issue"
-                , "SCP.Desktop.Components.Core"
-                , "SCP.Desktop.Components.Common"
-                , "SCP.Desktop.Components.IM"
-                , "SCP.Desktop.Components.Notify"
-                , "SCP.Desktop.Client.IM"
-                , "SCP.Desktop.Remote"
+                "LANTAVO.Desktop.RestfulService"
+                , "LANTAVO.Desktop.WPF.Utility"
+                , "LANTAVO.Desktop.Core"
+                , "LANTAVO.Desktop.Components.Core"
+                , "LANTAVO.Desktop.MessageCenter"
+                , "LANTAVO.Desktop.Client.Issue"
+                , "LANTAVO.Desktop.Components.Core"
+                , "LANTAVO.Desktop.Components.Common"
+                , "LANTAVO.Desktop.Components.IM"
+                , "LANTAVO.Desktop.Components.Notify"
+                , "LANTAVO.Desktop.Client.IM"
+                , "LANTAVO.Desktop.Remote"
 
                 // Shell
                 , "SCP.Desktop.Shell.Zentelix"
@@ -636,7 +636,7 @@ namespace LANTAVO.Desktop.Client.IM
 
             if (hasSubProcess &&
                 ScpMessageBox.Show(this, titleBuilder.ToString(), TryFindResource("UpdateServiceRegion") as string,
-                        ScpMessageButtonType.OkCancel, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                        ScpMessageButtonType.OkCancel, MessageBoxImage.Question) != MessageBoxResult.OK)
             {
                 // Detached while reverting so that restoring the old value does not rerun this
                 // handler and ask again.
