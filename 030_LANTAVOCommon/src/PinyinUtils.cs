@@ -3,9 +3,9 @@ using System.Text;
 namespace LANTAVO.Common
 {
     /// <summary>
-    /// First pinyin letters of Chinese text (company names typed by their initials). No file
-    /// held it and no package serves it: a character's initial comes from its GB2312 code, whose
-    /// first-level characters are ordered by pronunciation.
+    /// First pinyin letters of Chinese text (company names typed by their initials): a
+    /// character's initial comes from its GB2312 code, whose first-level characters are ordered by
+    /// pronunciation.
     /// </summary>
     public static class PinyinUtils
     {
