@@ -169,6 +169,32 @@ namespace LANTAVO.Tests
             Assert.Equal("zh-CN", _user.Language);
         }
 
+        /// <summary>
+        /// The codes ErpCommandExecute branches on (service-code prompt, ERP registration): its
+        /// Authorize call with the service code the prompt saved in ShellConfig, and with an ERP user
+        /// the installation has not bound. The branches themselves open windows.
+        /// </summary>
+        [Fact]
+        public void ErpSignOn_WrongServiceCodeOrUnboundErpUser_GetsTheCodesOfItsBranches()
+        {
+            var shellConfigService = new ShellConfigService();
+            var config = shellConfigService.Read();
+            config.ServiceCode = "S999";
+            shellConfigService.Write(config);
+            WriteLoginBin("alice", "A01", "LC-1");
+            LogBin logBin;
+            new LogBinReadService().TryParseLogBin(_loginBin, out logBin);
+
+            var wrongCode = new ERPAuthorizeService().Authorize("", logBin.User, logBin.AccountSet, logBin.LicenseKeySeed, logBin.LicenseCode, logBin.LicenseKey,
+                logBin.ProductCategory, shellConfigService.Read().ServiceCode).Result.Data;
+            var unbound = new ERPAuthorizeService().Authorize("", "bob", logBin.AccountSet, logBin.LicenseKeySeed, logBin.LicenseCode, logBin.LicenseKey,
+                logBin.ProductCategory, "S100").Result.Data;
+
+            Assert.Equal(ResponseCode.SERVICECODE_ERROR.ToString(), wrongCode.Code);
+            Assert.Equal(ResponseCode.User_Not_Found.ToString(), unbound.Code);
+            Assert.Equal(_user.CustomerCode, unbound.CustomerCode);
+        }
+
         [Fact]
         public void SavedAccount_WithAnExpiredToken_AsksForTheLoginWindow()
         {
