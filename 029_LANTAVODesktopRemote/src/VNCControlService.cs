@@ -873,7 +873,8 @@ namespace LANTAVO.Desktop.Remote
             }
 
             var currentSessionId = this.CurrentSessionId;
-            uint activeSessionId = WTSGetActiveConsoleSessionId();
+            // Where kernel32 is absent (Mono on Linux) there is no console session either.
+            uint activeSessionId = Environment.OSVersion.Platform == PlatformID.Win32NT ? WTSGetActiveConsoleSessionId() : EMPTY_SESSION_ID;
             // The service mode applies only when this process runs in the active console session.
             // 0xffffffff means there is no console session, and then the per-session mode is used.
             if (activeSessionId == EMPTY_SESSION_ID || currentSessionId != activeSessionId)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
@@ -39,6 +40,10 @@ namespace LANTAVO.Desktop.Remote
         public string Read(string key, string section)
         {
             if (string.IsNullOrWhiteSpace(section)) throw new ArgumentNullException("section");
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return ReadManaged(key, section);
+            }
             StringBuilder RetVal = new StringBuilder(255);
             GetPrivateProfileString(section, key, string.Empty, RetVal, 255, _path);
             return RetVal.ToString();
@@ -47,7 +52,84 @@ namespace LANTAVO.Desktop.Remote
         public void Write(string key, string value, string section)
         {
             if (string.IsNullOrWhiteSpace(section)) throw new ArgumentNullException("section");
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                WriteManaged(key, value, section);
+                return;
+            }
             WritePrivateProfileString(section, key, value, _path);
+        }
+
+        /// <summary>
+        /// Where kernel32 is absent (Mono on Linux): the profile functions over the file's lines,
+        /// section and key ignoring case. A new key goes at the end of its section, a new section
+        /// at the end of the file; a null value removes the key, a null key the section.
+        /// </summary>
+        private string ReadManaged(string key, string section)
+        {
+            var lines = File.Exists(_path) ? new List<string>(File.ReadAllLines(_path)) : new List<string>();
+            int start, end;
+            int index = FindKey(lines, key, section, out start, out end);
+            return index < 0 ? string.Empty : lines[index].Substring(lines[index].IndexOf('=') + 1).Trim();
+        }
+
+        private void WriteManaged(string key, string value, string section)
+        {
+            var lines = File.Exists(_path) ? new List<string>(File.ReadAllLines(_path)) : new List<string>();
+            int start, end;
+            int index = FindKey(lines, key, section, out start, out end);
+            if (key == null)
+            {
+                if (start >= 0) lines.RemoveRange(start, end - start);
+            }
+            else if (value == null)
+            {
+                if (index >= 0) lines.RemoveAt(index);
+            }
+            else if (index >= 0)
+            {
+                lines[index] = key + "=" + value;
+            }
+            else if (start >= 0)
+            {
+                lines.Insert(end, key + "=" + value);
+            }
+            else
+            {
+                lines.Add("[" + section + "]");
+                lines.Add(key + "=" + value);
+            }
+            File.WriteAllLines(_path, lines);
+        }
+
+        /// <summary>
+        /// The key's line, or -1; start is the section's header line (-1 when absent) and end the
+        /// line after its last key.
+        /// </summary>
+        private static int FindKey(List<string> lines, string key, string section, out int start, out int end)
+        {
+            start = -1;
+            end = lines.Count;
+            int index = -1;
+            for (int i = 0; i < lines.Count; i++)
+            {
+                var line = lines[i].Trim();
+                if (line.StartsWith("[") && line.EndsWith("]"))
+                {
+                    if (start >= 0)
+                    {
+                        end = i;
+                        break;
+                    }
+                    if (string.Equals(line.Substring(1, line.Length - 2).Trim(), section, StringComparison.OrdinalIgnoreCase)) start = i;
+                }
+                else if (start >= 0 && key != null && line.IndexOf('=') > 0
+                    && string.Equals(line.Substring(0, line.IndexOf('=')).Trim(), key, StringComparison.OrdinalIgnoreCase))
+                {
+                    index = i;
+                }
+            }
+            return index;
         }
 
         public void DeleteKey(string key, string section)

@@ -41,6 +41,9 @@ namespace LANTAVO.Tests
 
         public BackendFixture()
         {
+            // Mono keeps a refused CONNECT's connection when the caller leaves the response open
+            // (030's GetExtenalIpAddress does), and two such leaks would block the stand-in.
+            ServicePointManager.DefaultConnectionLimit = 100;
             EnsureApplicationContext();
             Server = BackendServer.StartNew();
             var path = string.Empty;
