@@ -1,48 +1,17 @@
-using LANTAVO.Common;
-using System;
-using System.Text;
-
 namespace LANTAVO.Desktop.MessageCenter.Implement
 {
     /// <summary>
     /// 聊天消息处理类: a chat message is raised as received.
     /// </summary>
-    internal class ChatMessageHandle : IMessageHandle
+    internal class ChatMessageHandle : ReceivedMessageHandle<MessageBase>
     {
-        public event EventHandler<BeforeHandleEventArgs> BeforeHandle;
-
-        public event EventHandler<ConfirmRequestEventArgs> ConfirmRequest;
-
-        public event EventHandler<IqMessageEventArgs> OnIqMessage;
-
-        public event EventHandler<MessageDisplayedEventArgs> OnMessage;
-
-        public event EventHandler<SpecialEventArgs> SpecialHandle;
-
-        public void Handle(string messsageData)
+        public ChatMessageHandle() : base(ESMessageType.Chat, "FilteredMessage")
         {
-            var msgData = JsonHelper.DeserializeJsonToObject<MessageBase>(messsageData, false);
+        }
 
-            BeforeHandleEventArgs eventArgs = new BeforeHandleEventArgs(msgData);
-            if (BeforeHandle != null)
-            {
-                BeforeHandle(this, eventArgs);
-            }
-
-            if (eventArgs.IsCancel)
-            {
-                StringBuilder eventArgsLog = new StringBuilder("Filter Chat message id:");
-                eventArgsLog.Append(msgData.MessageId);
-                eventArgsLog.AppendLine(" handle cancel.");
-                eventArgsLog.Append(eventArgs.CancelReason);
-                LogHelper.OperationLog("FilteredMessage", eventArgsLog.ToString());
-                return;
-            }
-
-            if (OnMessage != null)
-            {
-                OnMessage(this, new MessageDisplayedEventArgs(msgData, DisplayType.Received, ESMessageType.Chat));
-            }
+        protected override string Describe(MessageBase message)
+        {
+            return "Chat message id:" + message.MessageId;
         }
     }
 }
