@@ -98,13 +98,13 @@ namespace LANTAVO.Tests
 
         /// <summary>
         /// Ends the worker of a paused transfer as closing the program does: no event is raised and
-        /// the saved resume records stay as they are.
+        /// the saved resume records stay as they are. The state stays Paused, so the worker, whether
+        /// already waiting or not, wakes still paused and ends in Error.
         /// </summary>
         private static void CloseProgram(object transfer)
         {
             var flags = BindingFlags.NonPublic | BindingFlags.Instance;
             var type = transfer.GetType();
-            type.GetField("_state", flags).SetValue(transfer, ProcessState.Canceled);
             ((AutoResetEvent)type.GetField("_signal", flags).GetValue(transfer)).Set();
             var stream = type.GetField("_downloadStream", flags);
             Assert.True(SpinWait.SpinUntil(() => (ProcessState)type.GetProperty("ProcessState").GetValue(transfer) == ProcessState.Error

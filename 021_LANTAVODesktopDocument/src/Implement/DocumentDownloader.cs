@@ -516,6 +516,7 @@ namespace LANTAVO.Desktop.Document.Implement
         public void CancelDownload(bool needSendMsg = true)
         {
             _state = ProcessState.Canceled;
+            _signal.Set();
             _timingWatch.Stop();
 
             if (Canceled != null)
