@@ -211,6 +211,8 @@ namespace LANTAVO.Tests
             var centre = Centre(user, "devC", out online);
 
             Assert.Equal(3, dropped);
+            // StatusOnLine is raised before the login handler saves the port that worked.
+            WaitFor(() => new OpenfireConnectionConfigService().Read().IsUseSubport != null);
             Assert.True(new OpenfireConnectionConfigService().Read().IsUseSubport);
 
             _xmpp.Kick(user);
