@@ -27,6 +27,8 @@ namespace LANTAVO.Tests
     public class RemoteTests : IDisposable
     {
         private const string WindowsNT = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+        private static readonly System.Reflection.PropertyInfo AutoInstall = Type.GetType(
+            "System.Windows.Forms.WindowsFormsSynchronizationContext, System.Windows.Forms, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089").GetProperty("AutoInstall");
         private readonly BackendFixture _backend;
         private readonly MemoryMappedFile _session = MappedFileServer.CreateMappedFile(UserSession.SessionKey);
         // Application.StartupPath: the test host's folder.
@@ -41,6 +43,10 @@ namespace LANTAVO.Tests
         {
             _backend = backend;
             backend.Server.Reset();
+            // Mono's Control constructor puts a WinForms context on the (pool) test thread; the
+            // HTTP completions it captures then wait for a message loop while Execute blocks.
+            AutoInstall.SetValue(null, false);
+            SynchronizationContext.SetSynchronizationContext(null);
             RemoteArea.AddRepeater(backend.Store, "R-TW-1", "127.0.0.1", 5901);
 
             _createdKey = new[] { @"SOFTWARE\Microsoft", @"SOFTWARE\Microsoft\Windows NT", WindowsNT }
@@ -75,6 +81,7 @@ namespace LANTAVO.Tests
                 catch (Exception) { }
             }
             _system.VNCSetPwdByIniMode = false;
+            AutoInstall.SetValue(null, true);
             _session.Dispose();
             if (_createdKey != null) Registry.LocalMachine.DeleteSubKeyTree(_createdKey, false);
             else
