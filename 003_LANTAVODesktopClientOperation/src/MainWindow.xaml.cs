@@ -80,7 +80,7 @@ namespace LANTAVO.Desktop.Client.Operation
             detectionCtrl.NavPages = new System.Collections.Generic.List<string>()
             {
                 "LANTAVO.Desktop.Client.Operation;component/Detection/VersionCheckStartPage.xaml",
-                "LANTAVO.Desktop.Client.Operation;component/VersionCheckingPage.xaml",
+                "LANTAVO.Desktop.Client.Operation;component/Detection/VersionCheckingPage.xaml",
             };
             detectionCtrl.NavPageSource = new Uri("pack://application:,,,/LANTAVO.Desktop.Client.Operation;component/Detection/VersionCheckStartPage.xaml", UriKind.RelativeOrAbsolute);
         }

@@ -95,7 +95,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
             else
             {//没有自定义头像，使用客户端使用的头像
-                atorS.Source = new BitmapImage(new Uri("../../Resources/header.png", System.UriKind.Relative));
+                atorS.Source = new BitmapImage(new Uri("/LANTAVO.Desktop.Components.IM;component/Resources/header.png", System.UriKind.Relative));
             }
         }
 

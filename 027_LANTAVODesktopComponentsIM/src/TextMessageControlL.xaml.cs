@@ -244,7 +244,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
             else
             {
-                atorS.Source = (new BitmapImage(new Uri("../../Resources/header.png", UriKind.Relative)));
+                atorS.Source = (new BitmapImage(new Uri("/LANTAVO.Desktop.Components.IM;component/Resources/header.png", UriKind.Relative)));
             }
         }
 

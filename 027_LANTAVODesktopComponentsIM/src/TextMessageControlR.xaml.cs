@@ -204,7 +204,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
             else
             {
-                this.atorS.Source = new BitmapImage(new Uri("../../Resources/header.png", UriKind.Relative));
+                this.atorS.Source = new BitmapImage(new Uri("/LANTAVO.Desktop.Components.IM;component/Resources/header.png", UriKind.Relative));
             }
         }
         /// <summary>
