@@ -85,9 +85,9 @@ namespace LANTAVO.Desktop.Client.IM
         bool _isShowTip;
 
         /// <summary>
-        /// Non-zero when this account has gone over its connection limit.
+        /// The staff's maximum connections, from its service group.
         /// </summary>
-        int _maxConnection = 0; //该账号是否超过连接上限
+        int _maxConnection = 0; //最大连接数
 
         System.Windows.Media.SolidColorBrush _generalBackground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0, 255, 255, 255));
         System.Windows.Media.SolidColorBrush _highlightBackground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 166, 97, 42));
@@ -152,6 +152,8 @@ namespace LANTAVO.Desktop.Client.IM
                     "LANTAVO.Desktop.Components.Core",
                     "LANTAVO.Desktop.Components.Common",
                     "LANTAVO.Desktop.Components.IM",
+                    "LANTAVO.Desktop.Components.Notify",
+                    "LANTAVO.Desktop.ExportExcel",
                     "LANTAVO.Desktop.Client.IM",
                     "LANTAVO.Desktop.Remote"
                 });
@@ -721,6 +723,18 @@ namespace LANTAVO.Desktop.Client.IM
                 StartChatTextPromptSettingTimer();
 
                 GetChatTextPromptSetting();
+
+                //最大连接数（服务组）
+                new WPF.Utility.AsyncRequestExecuter<RestfulService.Account.Model.ServiceGroupInfo>()
+                    .ConfigureRequest(UserSrv.GetUserGroupInfoByUserId(accessToken, userId, customerBasicInfo.ProductInfo.ProductCode))
+                    .UseResponseHander(res =>
+                    {
+                        if (res == null)
+                            return;
+                        _maxConnection = res.MaxConnection;
+                        _modifiable = res.Modifiable;
+                    })
+                    .Execute();
 
                 //openfire login
                 selectedMC.StatusOnLine += new EventHandler(MessageCenterService_StatusOnLine);

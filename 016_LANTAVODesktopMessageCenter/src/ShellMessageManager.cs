@@ -277,7 +277,7 @@ namespace LANTAVO.Desktop.MessageCenter
                             else
                             {
                                 User32.CopyDataStruc data = new User32.CopyDataStruc();
-                                data.lpData = JsonHelper.SerializeObject(e, true, false, "yyyy-MM-dd HH:mm:ss");
+                                data.lpData = JsonHelper.SerializeObject(e, true, true, "yyyy-MM-dd HH:mm:ss");
                                 data.dwData = IntPtr.Zero;
                                 // The byte count covers the UTF-8 text plus one terminating zero
                                 // byte. The receiving chat window relies on this exact length. For
@@ -375,7 +375,7 @@ namespace LANTAVO.Desktop.MessageCenter
             else
             {
                 User32.CopyDataStruc data = new User32.CopyDataStruc();
-                data.lpData = JsonHelper.SerializeObject(e, true, false, "yyyy-MM-dd HH:mm:ss");
+                data.lpData = JsonHelper.SerializeObject(e, true, true, "yyyy-MM-dd HH:mm:ss");
                 data.dwData = IntPtr.Zero;
                 // Same length rule as the staff-request path: the UTF-8 byte count of the JSON
                 // plus one byte for the terminator.

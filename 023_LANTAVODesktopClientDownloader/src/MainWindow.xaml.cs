@@ -101,10 +101,20 @@ namespace LANTAVO.Desktop.Client.Downloader
         public MainWindow()
         {
             this.InitializeComponent();
+            TakeArgs(App.My_CommandArg);
 
+            this.ShowInTaskbar = !_isBackground;
+            this.WindowState = _isBackground ? WindowState.Minimized : WindowState.Normal;
+        }
+
+        /// <summary>
+        /// 读取参数并开始下载（启动时与再次启动转交参数时）
+        /// </summary>
+        private void TakeArgs(CommandArgs args)
+        {
             try
             {
-                _args = App.My_CommandArg;
+                _args = args;
                 if (_args != null && _args.ArgPairs.Count > 0)
                 {
                     if (_args.ArgPairs.ContainsKey("sessionKey"))
@@ -194,9 +204,6 @@ namespace LANTAVO.Desktop.Client.Downloader
             {
                 LogHelper.ExceptionLog(LOG_NAME, "Initializ error. ", ex.InnerException);
             }
-
-            this.ShowInTaskbar = !_isBackground;
-            this.WindowState = _isBackground ? WindowState.Minimized : WindowState.Normal;
         }
 
         #endregion
@@ -446,7 +453,7 @@ namespace LANTAVO.Desktop.Client.Downloader
                     CopyDataStruc data = (CopyDataStruc)System.Runtime.InteropServices.Marshal.PtrToStructure(longParam, typeof(CopyDataStruc));
                     if (data.lpData != "")
                     {
-                        this._args = CommandLine.Parse(data.lpData.Split(' '));
+                        TakeArgs(CommandLine.Parse(data.lpData.Split(' ')));
                     }
                     break;
 

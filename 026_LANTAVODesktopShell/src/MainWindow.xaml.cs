@@ -172,7 +172,7 @@ namespace LANTAVO.Desktop.Shell
         {
             LoadMultiLanguage();
             this.InitializeComponent();
-            SubscribeManager.SubscribeChat(this, UserSession.SessionKey);
+            MessageCenter.SubscribeManager.SubscribeChat(this, UserSession.SessionKey);
             // Logout data from the previous run is uploaded at startup.
             LANTAVO.Desktop.MessageCenter.LoginLogoutRecordManager.Instance.UploadLogoutData();
             NavigatePage("Profile");
@@ -200,6 +200,15 @@ namespace LANTAVO.Desktop.Shell
             HasActivatedProduct(true);
             CheckAndLoginIam();
             ProcessVNCNobody();
+            // 推送通道（公告、远程协助、聊天、文档）：登出时已清除，每次登录后重新订阅
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                string userId = ApplicationContext.Current.UserId;
+                var remoteService = new LANTAVO.Desktop.Components.Remote.RemoteControl(LANTAVO.Desktop.Remote.RemoteServiceManager.GetInstance().GetRemoteService(userId));
+                var subscribeManager = new Communication.SubscribeManager();
+                subscribeManager.SubscribeChat(userId, remoteService, this);
+                subscribeManager.SubscribeDocument(userId, remoteService, this);
+            }));
         }
 
         private void LoadMultiLanguage()
@@ -208,7 +217,7 @@ namespace LANTAVO.Desktop.Shell
             LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, new string[] { "LANTAVO.Desktop.RestfulService", "LANTAVO.Desktop.WPF.Utility", "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Communication",
                     "LANTAVO.Desktop.Components.Core","LANTAVO.Desktop.Components.Notify", "LANTAVO.Desktop.Module.Toolbox","LANTAVO.Desktop.Module.Issue", "LANTAVO.Desktop.Module.RemoteAssist",
                 "LANTAVO.Desktop.Module.Operation",
-                    "LANTAVO.Desktop.Module.Profile", "LANTAVO.Desktop.Shell", "LANTAVO.Desktop.MessageCenter","LANTAVO.Desktop.Components.IM","LANTAVO.Desktop.Remote","LANTAVO.Desktop.Components.Common" });
+                    "LANTAVO.Desktop.Module.Profile", "LANTAVO.Desktop.Components.Remote", "LANTAVO.Desktop.Shell", "LANTAVO.Desktop.MessageCenter","LANTAVO.Desktop.Components.IM","LANTAVO.Desktop.Remote","LANTAVO.Desktop.Components.Common" });
 
         }
 

@@ -280,7 +280,7 @@ namespace LANTAVO.Desktop.Client.Issue
                         {
                             for (int index = 1; index < ContactStackPanel.Children.Count; index++)
                             {
-                                ContactBox _box = ContactStackPanel.Children[0] as ContactBox;
+                                ContactBox _box = ContactStackPanel.Children[index] as ContactBox;
                                 _box.IsChecked = false;
                             }
                         }
@@ -294,7 +294,6 @@ namespace LANTAVO.Desktop.Client.Issue
                     Domain.Issue _issue = SerializationUtils.XmlDeserializeFromFile<Domain.Issue >(_issueFileName);
                     _baseInfo.Message = _issue.Message;
                     _baseInfo.StackTrace = _issue.StackTrace;
-                    _baseInfo.AttachmentFileNames = _issue.Attachments;
 
                     foreach (string _fileName in _issue.Attachments)
                     {

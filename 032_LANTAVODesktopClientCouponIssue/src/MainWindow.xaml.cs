@@ -997,7 +997,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
                         {
                             for (int i = 1; i < this.ContactStackPanel.Children.Count; i++)
                             {
-                                ((ContactBox)this.ContactStackPanel.Children[0]).IsChecked = false;
+                                ((ContactBox)this.ContactStackPanel.Children[i]).IsChecked = false;
                             }
                         }
                     }
@@ -1007,9 +1007,6 @@ namespace LANTAVO.Desktop.Client.CouponIssue
                     Domain.Issue issueTemp = SerializationUtils.XmlDeserializeFromFile<Domain.Issue>(_issueFileName);
                     _baseInfo.Message = issueTemp.Message;
                     _baseInfo.StackTrace = issueTemp.StackTrace;
-                    _baseInfo.AttachmentFileNames = issueTemp.Attachments;
-                    // Attachments is the same list AddAttachment checks for duplicates, so every
-                    // listed file is already present and is skipped.
                     foreach (string fileName in issueTemp.Attachments)
                     {
                         this.AddAttachment(fileName);

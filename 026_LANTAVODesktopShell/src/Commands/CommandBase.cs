@@ -15,6 +15,7 @@ using LANTAVO.Desktop.Core.Services.LogBin;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Domain.Model;
 using LANTAVO.Desktop.MessageCenter;
+using SubscribeManager = LANTAVO.Desktop.MessageCenter.SubscribeManager;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;

@@ -416,11 +416,11 @@ namespace LANTAVO.Desktop.Update.V2
                                         string currentMainMenuExePath = Path.Combine(new String[] { _workingFolder, "..", "..", "..", "C_Dsbin", "MainMenuEx.exe" });
                                         string oldMainMenuExePath = Path.Combine(new String[] { _workingFolder, "..", "..", "..", "C_Dsbin", "MainMenuEx.exe.old" });
                                         string newMainMenuExePath = Path.Combine(downloadFolder, "MainMenuEx.exe");
-                                        if (File.Exists(currentMainMenuExePath) == true) {
-                                            File.Copy(currentMainMenuExePath, oldMainMenuExePath, true);
-                                        }
                                         if (File.Exists(newMainMenuExePath) == true)
                                         {
+                                            if (File.Exists(currentMainMenuExePath) == true) {
+                                                File.Copy(currentMainMenuExePath, oldMainMenuExePath, true);
+                                            }
                                             File.Copy(newMainMenuExePath, currentMainMenuExePath, true);
                                         }
                                         Directory.Delete(localFolder, true);
