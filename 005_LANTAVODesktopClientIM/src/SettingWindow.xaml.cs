@@ -395,11 +395,9 @@ namespace LANTAVO.Desktop.Client.IM
                 , "LANTAVO.Desktop.Components.Common"
                 , "LANTAVO.Desktop.Components.IM"
                 , "LANTAVO.Desktop.Components.Notify"
+                , "LANTAVO.Desktop.ExportExcel"
                 , "LANTAVO.Desktop.Client.IM"
                 , "LANTAVO.Desktop.Remote"
-
-                // Shell
-                , "SCP.Desktop.Shell.Zentelix"
                 );
 
             ApplicationContext.Current.RaiseLanguageChanged();

@@ -42,7 +42,8 @@ namespace LANTAVO.Desktop.Client.Search
             string language = "scp_session_zentelix".Equals(sessionKey)
                 ? new ZentelixShellConfigService().Read().Language
                 : new ShellConfigService().Read().Language;
-            LoadLanguageHelper.TryLoadCurrentLanguage(language, "LANTAVO.Desktop.Client.Search");
+            LoadLanguageHelper.TryLoadCurrentLanguage(language, "LANTAVO.Desktop.RestfulService", "LANTAVO.Desktop.WPF.Utility",
+                "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Components.Core", "LANTAVO.Desktop.Client.Search");
         }
 
         private void WindowBase_Loaded(object sender, RoutedEventArgs e)

@@ -171,6 +171,8 @@ namespace LANTAVO.Desktop.Client.IssueView
                  , "LANTAVO.Desktop.WPF.Utility"
                  , "LANTAVO.Desktop.Core"
                  , "LANTAVO.Desktop.Components.Core"
+                 , "LANTAVO.Desktop.Components.IM"
+                 , "LANTAVO.Desktop.ExportExcel"
                  , "LANTAVO.Desktop.Client.IssueView"
                  , "LANTAVO.Desktop.Components.Common"
             }

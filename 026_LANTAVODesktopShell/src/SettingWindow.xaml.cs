@@ -1284,8 +1284,8 @@ namespace LANTAVO.Desktop.Shell
                 "LANTAVO.Desktop.RestfulService", "LANTAVO.Desktop.WPF.Utility", "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Communication",
                 "LANTAVO.Desktop.Components.Core", "LANTAVO.Desktop.Components.Notify", "LANTAVO.Desktop.Module.Toolbox",
                 "LANTAVO.Desktop.Module.Issue", "LANTAVO.Desktop.Module.RemoteAssist",
-                "LANTAVO.Desktop.Module.Operation", "LANTAVO.Desktop.Module.Profile", "LANTAVO.Desktop.Shell", "LANTAVO.Desktop.MessageCenter",
-                "LANTAVO.Desktop.Components.IM", "LANTAVO.Desktop.Remote");
+                "LANTAVO.Desktop.Module.Operation", "LANTAVO.Desktop.Module.Profile", "LANTAVO.Desktop.Components.Remote", "LANTAVO.Desktop.Shell", "LANTAVO.Desktop.MessageCenter",
+                "LANTAVO.Desktop.Components.IM", "LANTAVO.Desktop.Remote", "LANTAVO.Desktop.Components.Common");
 
             ApplicationContext.Current.RaiseLanguageChanged();
 

@@ -162,7 +162,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
         {
             // Language resources must be loaded before InitializeComponent so DynamicResource
             // lookups in the XAML resolve.
-            LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, "LANTAVO.Desktop.RestfulService", "LANTAVO.Desktop.WPF.Utility", "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Components.Core", "LANTAVO.Desktop.Client.CouponIssue");
+            LoadLanguageHelper.TryLoadCurrentLanguage(UserSession.Current.Language, "LANTAVO.Desktop.RestfulService", "LANTAVO.Desktop.WPF.Utility", "LANTAVO.Desktop.Core", "LANTAVO.Desktop.Components.Core", "LANTAVO.Desktop.Client.Issue", "LANTAVO.Desktop.Client.CouponIssue");
             InitializeComponent();
             _esCloudDateTimeSrv = EsCloudDateTimeService.Instence();
             this._args = App.My_CommandArg;
