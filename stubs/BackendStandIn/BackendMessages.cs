@@ -26,6 +26,8 @@ namespace BackendStandIn
         public IDictionary<string, string> RouteValues { get; internal set; }
         public byte[] Body { get; internal set; }
         public BackendServer Server { get; internal set; }
+        /// <summary>The address of the client the request came from.</summary>
+        public string RemoteAddress { get; internal set; }
 
         public BackendStore Store { get { return Server.Store; } }
 

@@ -138,7 +138,7 @@ namespace BackendStandIn
                         return;
                     }
 
-                    var request = new BackendRequest { Method = method, RawTarget = target, Headers = headers, Server = this };
+                    var request = new BackendRequest { Method = method, RawTarget = target, Headers = headers, Server = this, RemoteAddress = ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString() };
                     SplitTarget(request);
                     string expect;
                     if (headers.TryGetValue("Expect", out expect) && expect.IndexOf("100-continue", StringComparison.OrdinalIgnoreCase) >= 0)

@@ -8,7 +8,8 @@ namespace BackendStandIn.Areas
 {
     public class AnnouncementCountArea : IArea
     {
-        private static readonly string[] TypeNames = { "None", "System", "Product", "TopPush", "Internal", "RobotGreeting", "Ad", "Security", "ProdInfo", "Ann" };
+        private static readonly string[] TypeNames = { "None", "System", "Product", "TopPush", "Internal", "RobotGreeting", "Ad", "Security", "ProdInfo", "Ann",
+            "Normal", "Notify", "NotifyListReadAgain", "PopupInterruption", "StartUpNoRead", "PopupBlockingListReadAgain", "GoogleAnalytics", "External", "Client" };
 
         public void Register(BackendServer server)
         {

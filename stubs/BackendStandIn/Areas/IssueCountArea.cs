@@ -1,8 +1,9 @@
 // Stand-in for the REST backend: the issue counters (issue service) the login pop-up shows,
 // counted by status over the issues IssueArea keeps (status letters of the client's IssueStatus:
 // I submitted, C waiting for service, T to approve, N processing, Y closed awaiting evaluation,
-// D returned, P evaluated, V invalid). Nothing the stand-in receives records unread leave
-// messages or update files, so those counters count nothing.
+// D returned, P evaluated, V invalid), of the issues that meet the viewer's condition_TW
+// (IssueViewArea.Meets). The issues with leave messages, update files, licence files and the
+// caller's collected issues are counted over all the issues selected without that condition.
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -21,31 +22,27 @@ namespace BackendStandIn.Areas
                 var caller = Reply.Caller(r);
                 if (caller == null) return Reply.Unauthorized();
                 string serviceCode = r.Q("serviceCode"), product = r.Q("product"), issueType = r.Q("issueType");
-                var statuses = r.Store.Table("issues").Where(i =>
+                var issues = r.Store.Table("issues").Where(i =>
                     (string.IsNullOrEmpty(serviceCode) ? RecordTable.Text(i, "userId") == caller.UserId : RecordTable.Text(i, "serviceCode") == serviceCode)
                     && (string.IsNullOrEmpty(product) || RecordTable.Text(i, "productCode") == product)
-                    && (string.IsNullOrEmpty(issueType) || RecordTable.Text(i, "issueType") == issueType))
+                    && (string.IsNullOrEmpty(issueType) || RecordTable.Text(i, "issueType") == issueType));
+                var statuses = issues.Where(i => IssueViewArea.Meets(r.Store, i, r.Q("condition_TW"), r.Q("condition_check_TW") == "1"))
                     .Select(i => RecordTable.Text(i, "issueStatus")).ToList();
                 Func<string, int> count = letters => statuses.Count(s => s != null && s.Length == 1 && letters.Contains(s));
-                return Reply.Ok(new JObject
+                var counts = new JObject
                 {
-                    ["issueCount"] = new JObject
-                    {
-                        ["issuesCount"] = count("ICTND"),
-                        ["closedIssuesCount"] = count("Y"),
-                        ["processingIssuesCount"] = count("N"),
-                        ["returnedIssuesCount"] = count("D"),
-                        ["waitingIssuesCount"] = count("IC"),
-                        ["approvingIssuesCount"] = count("T"),
-                        ["evaluatedIssuesCount"] = count("P"),
-                        ["invalidIssuesCount"] = count("V"),
-                        ["waitingEvaluatedIssuesCount"] = count("Y"),
-                        ["servicecontactCount"] = 0,
-                        ["projectupdateCount"] = 0,
-                        ["serialnumberupdateCount"] = 0,
-                        ["userCollectCount"] = 0
-                    }
-                });
+                    ["issuesCount"] = count("ICTND"),
+                    ["closedIssuesCount"] = count("Y"),
+                    ["processingIssuesCount"] = count("N"),
+                    ["returnedIssuesCount"] = count("D"),
+                    ["waitingIssuesCount"] = count("IC"),
+                    ["approvingIssuesCount"] = count("T"),
+                    ["evaluatedIssuesCount"] = count("P"),
+                    ["invalidIssuesCount"] = count("V"),
+                    ["waitingEvaluatedIssuesCount"] = count("Y")
+                };
+                IssueViewArea.AddConditionCounts(counts, r.Store, issues, caller.UserId);
+                return Reply.Ok(new JObject { ["issueCount"] = counts });
             });
         }
     }

@@ -1,6 +1,11 @@
-// Stand-in for the REST backend: the trial submit limit of the issue service. A test sets a trial
-// customer's limit for a product in the table "trialIssueLimits" (serviceCode, productCode,
-// limitIssueCount); the trial issues submitted for them (isTrial true, kept by IssueArea) use it up.
+// Stand-in for the REST backend: the trial submit limit of the issue service and the issue program's
+// other submit paths. A test sets a trial customer's limit for a product in the table
+// "trialIssueLimits" (serviceCode, productCode, limitIssueCount); the trial issues submitted for
+// them (isTrial true, kept by IssueArea or by the call-me and domestic paths here) use it up. A
+// call-me issue (/api/callmeissues) and a domestic-market issue (/api/issuesForDNYT) are kept in
+// "issues" as IssueArea keeps an issue. The customer's AP server address (the old cloud API,
+// /c10kapi/scp/User/GetCustomerApServer) is read from its row in table "customers" (serviceCode,
+// apServerIp), as a test seeds it.
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -27,6 +32,41 @@ namespace BackendStandIn.Areas
                     ["trialStatus"] = limit.HasValue ? "Y" : "N"
                 });
             });
+
+            // SubmitCallMeIssue / SubmitIssueForDNYT: query way, userId, token; JSON body the
+            // client's Issue. Data = issue id.
+            server.Post("/issueservice/api/callmeissues", Submit);
+            server.Post("/issueservice/api/issuesForDNYT", Submit);
+
+            // GetCustomerVersion: userId, accessToken; data the AP server of the user's customer.
+            server.Get("/c10kapi/scp/User/GetCustomerApServer", r =>
+            {
+                if (Reply.Caller(r) == null) return Reply.Unauthorized();
+                var user = r.Store.FindUserById(r.Q("userId"));
+                var customer = user == null ? null : r.Store.Table("customers").Find(user.ServiceCode ?? string.Empty, "serviceCode");
+                var apServer = customer == null ? null : RecordTable.Text(customer, "apServerIp");
+                return string.IsNullOrEmpty(apServer) ? Reply.Fail("-300", "no AP server") : Reply.Ok(null, apServer);
+            });
+        }
+
+        /// <summary>Keeps the issue in "issues"; a trial issue past the customer's limit is refused with code "2".</summary>
+        internal static BackendResponse Submit(BackendRequest r)
+        {
+            var caller = Reply.Caller(r);
+            if (caller == null) return Reply.Unauthorized();
+            var issue = r.Json as JObject;
+            if (issue == null) return Reply.Fail("-400", "issue body missing");
+            if (RecordTable.Text(issue, "isTrial") == "true" && TrialRemaining(r.Store, RecordTable.Text(issue, "serviceCode"), RecordTable.Text(issue, "productCode")) <= 0) return Reply.Fail("2", "trial issue limit reached");
+            var id = r.Store.NextId();
+            issue["id"] = id;
+            issue["issueId"] = id;
+            issue["userId"] = string.IsNullOrEmpty(r.Q("userId")) ? caller.UserId : r.Q("userId");
+            issue["submitWay"] = r.Q("way") ?? RecordTable.Text(issue, "submitWay");
+            issue["submitTime"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            if (string.IsNullOrEmpty(RecordTable.Text(issue, "issueStatus"))) issue["issueStatus"] = "I";
+            if (string.IsNullOrEmpty(RecordTable.Text(issue, "serviceCode"))) issue["serviceCode"] = caller.ServiceCode;
+            r.Store.Table("issues").Add(issue);
+            return Reply.Ok(null, id.ToString());
         }
 
         /// <summary>The trial issues a customer may still submit for a product; null when it has no trial limit.</summary>

@@ -4,7 +4,8 @@
 // account is created in the chat server and kept in the table "openfireAccounts"), records its chat
 // connections (chat/log/login|logout, table "chatConnectLogs") and its login/logout audit
 // (userservice userLoginRecord|userLogoutRecord, table "loginLogoutRecords"), asks whether a chat user
-// is online (from those connection records) and reads an announcement's detail (table "announcements").
+// is online (from those connection records; one user or a batch), reads a user's newest chat record
+// (TextCustomerArea) and reads an announcement's detail (table "announcements").
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -96,6 +97,29 @@ namespace BackendStandIn.Areas
             };
             server.Get("/chatservice/api/openfire/check/chat/user/online", online);
             server.Get("/chatservice/api/openfire/check/chat/user/onlineV2", online);
+
+            // BatchCheackChatUserIsOnline: query forceCheckResourceKey; JSON body [{userId, resourceKey}].
+            // Data maps "userId_resourceKey" to "" (online) or "Unavailable", as the single check decides.
+            server.Post("/chatservice/api/openfire/batch/check/chat/user/online", r =>
+            {
+                var result = new JObject();
+                foreach (var check in (r.Json as JArray ?? new JArray()).OfType<JObject>())
+                {
+                    string userId = RecordTable.Text(check, "userId"), resourceKey = RecordTable.Text(check, "resourceKey");
+                    var last = r.Store.Table(ConnectLogs).Where(x => RecordTable.Text(x, "userId") == userId
+                        && (string.IsNullOrEmpty(resourceKey) || RecordTable.Text(x, "resourceKey") == resourceKey)).LastOrDefault();
+                    result[userId + "_" + resourceKey] = last != null && RecordTable.Text(last, "kind") == "login" ? string.Empty : "Unavailable";
+                }
+                return Reply.Ok(new JObject { ["data"] = result });
+            });
+
+            // FindLastChatStatusByUserId: query userId; Data = the user's newest chat record
+            // (TextCustomerArea's "imRecords") as JSON, none when the user has had no chat.
+            server.Get("/chatservice/api/textService/find/lastChatStatusByUserId", r =>
+            {
+                var chat = r.Store.Table(TextCustomerArea.ImRecords).Where(c => RecordTable.Text(c, "userId") == r.Q("userId")).OrderBy(c => (long)c["id"]).LastOrDefault();
+                return Reply.Envelope("200", null, null, chat == null ? null : chat.ToString(Newtonsoft.Json.Formatting.None));
+            });
 
             // UserLoginRecord / UserLogoutRecord: query userId, deviceId, loginTime|logoutTime, token.
             Func<string, Func<BackendRequest, BackendResponse>> loginLogout = kind => r =>

@@ -6,6 +6,11 @@
 // and the answers before a person is offered (table "robotTurnCount": productCode, serviceRegion,
 // count). Questions are answered from the knowledge whose keyword they contain; the applications
 // for a person are kept (table "textServiceApplies") and marked when the service is required.
+// Also the robot's greetings (table "robotWelcomes", the fields of RobotWelcomeInfo), its guide list
+// (table "robotNavs", the fields of RobotInstructionDetail), the chat-file robot's image (table
+// "chatFileImages": productCode, serviceRegion, smallImgUrl, bigImgUrl), the chat-file search and
+// the input suggestions over the robot's knowledge, the answers' feedback (kept in table
+// "robotFeedback") and the suggested questions (table "robotBusinesses").
 using System;
 using System.Linq;
 using System.Text;
@@ -28,32 +33,126 @@ namespace BackendStandIn.Areas
 
             // GetKnowledgeCenterRobotChat: query text, productCode, lang, targetArea, type. The
             // first knowledge whose keyword the text contains answers; all of them are recommended.
-            server.Get("/knowledge/api/kb/robot/search", r =>
+            server.Get("/knowledge/api/kb/robot/search", r => RobotAnswer(r));
+
+            // GetCNKnowledgeCenterRobotChat: query text, productCode, lang, targetArea; answered as
+            // GetKnowledgeCenterRobotChat is.
+            server.Get("/knowledge/api/kb/robot/search/chatfile", r => RobotAnswer(r));
+
+            // ChatfileSearch: header sid; query searchContent, productCode, lang, serviceRegion,
+            // targetArea, filterInvalidAnswer, getKbInfo, source. The first knowledge whose keyword
+            // the text contains answers; the knowledge list holds all of them.
+            server.Get("/knowledge/api/kb/chatfile/search", r =>
             {
-                var hits = Matches(r.Store, r.Q("productCode"), r.Q("text"));
+                var question = r.Q("searchContent");
+                var hits = Matches(r.Store, r.Q("productCode"), question);
                 var first = hits.FirstOrDefault();
                 var data = new JObject
                 {
-                    ["query_content"] = r.Q("text"),
+                    ["query_content"] = question,
                     ["answer"] = first == null ? "" : RecordTable.Text(first, "answer"),
+                    ["original_answer"] = first == null ? "" : RecordTable.Text(first, "answer"),
                     ["knowledge_no"] = first == null ? 0 : (long)first["knowledgeNo"],
                     ["knowledge_type"] = first == null ? null : RecordTable.Text(first, "knowledgeType"),
                     ["original_knowledge_subject"] = first == null ? null : RecordTable.Text(first, "subject"),
-                    ["recommend"] = new JArray(hits.Select(k => new JObject
+                    ["knowledgeList"] = new JArray(hits.Select(k => new JObject
                     {
-                        ["knowledge_no"] = k["knowledgeNo"],
+                        ["knowledge_no"] = RecordTable.Text(k, "knowledgeNo"),
                         ["knowledge_type"] = k["knowledgeType"],
                         ["original_knowledge_subject"] = k["subject"],
+                        ["title"] = k["subject"],
+                        ["answer"] = k["answer"],
                         ["response_content"] = k["answer"]
                     }))
                 };
                 return Reply.Ok(new JObject { ["data"] = data });
             });
 
+            // GetMsgSuggest: header sid; query text, productCode, lang. The subjects of the product's
+            // knowledge that hold the text.
+            server.Get("/knowledge/api/kb/search/associative/word", r =>
+            {
+                var text = r.Q("text") ?? string.Empty;
+                var subjects = r.Store.Table("robotKnowledge").Where(k => RecordTable.Text(k, "productCode") == r.Q("productCode")
+                        && text.Length > 0 && (RecordTable.Text(k, "subject") ?? string.Empty).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                    .Select(k => RecordTable.Text(k, "subject")).Distinct();
+                return Reply.Ok(new JObject { ["suggestPrefix"] = new JArray(subjects), ["userInput"] = text });
+            });
+
+            // FeedbackKnowledgeCenter: JSON body FeedbackRequest (query_content, feedback_data,
+            // product_no, userId); kept. Answers true.
+            server.Post("/knowledge/restful/standard/kmo/kgapp/ai/faq/feedback", r =>
+            {
+                var feedback = r.Json as JObject;
+                if (feedback == null) return BackendResponse.Json(new JValue(false));
+                feedback.Remove("id");
+                r.Store.Table("robotFeedback").Add(feedback);
+                return BackendResponse.Json(new JValue(true));
+            });
+
+            // GetSmartGreetingsV2: headers sid, token; query lang, serviceRegion, productCode. The
+            // product's greetings in the region (and language, when one is set on the greeting).
+            server.Get("/aiogateway/userv2/api/robot/welcome", r =>
+            {
+                if (Reply.Caller(r) == null) return Reply.Unauthorized();
+                var rows = r.Store.Table("robotWelcomes").Where(w => RecordTable.Text(w, "productCode") == r.Q("productCode")
+                    && RecordTable.Text(w, "serviceRegion") == r.Q("serviceRegion")
+                    && (string.IsNullOrEmpty(RecordTable.Text(w, "lang")) || RecordTable.Text(w, "lang") == r.Q("lang")));
+                return Reply.Ok(new JObject { ["data"] = new JArray(rows.Select(w => w.DeepClone())) });
+            });
+
+            // GetChatFileImageMsg: header token; query productCode, serviceRegion. The robot's image,
+            // none when not set up.
+            server.Get("/aiogateway/userv2/api/robot/chatfile/img", r =>
+            {
+                if (Reply.Caller(r) == null) return Reply.Unauthorized();
+                var image = r.Store.Table("chatFileImages").Where(i => RecordTable.Text(i, "productCode") == r.Q("productCode")
+                    && RecordTable.Text(i, "serviceRegion") == r.Q("serviceRegion")).LastOrDefault();
+                return Reply.Ok(image == null ? null : new JObject { ["data"] = image });
+            });
+
+            // GetSmartInstruction: query productCode, pageNum (from 1), pageSize. The product's
+            // guide list, a page of it.
+            server.Get("/userservice/api/getRobotNavlist", r =>
+            {
+                var rows = r.Store.Table("robotNavs").Where(n => RecordTable.Text(n, "productCode") == r.Q("productCode"));
+                int pageNum, pageSize;
+                if (!int.TryParse(r.Q("pageNum"), out pageNum) || pageNum < 1) pageNum = 1;
+                if (!int.TryParse(r.Q("pageSize"), out pageSize) || pageSize < 1) pageSize = rows.Count;
+                var page = Reply.Page(rows, r.Q("pageNum"), r.Q("pageSize"), 1);
+                return BackendResponse.Json(new JObject
+                {
+                    ["status"] = 200,
+                    ["statusDescription"] = "OK",
+                    ["response"] = new JObject
+                    {
+                        ["pageNum"] = pageNum,
+                        ["pageSize"] = pageSize,
+                        ["total"] = rows.Count,
+                        ["page"] = pageSize == 0 ? 0 : (rows.Count + pageSize - 1) / pageSize,
+                        ["list"] = new JArray(page.Select(n => n.DeepClone())),
+                        ["firstPage"] = pageNum == 1,
+                        ["lastPage"] = pageNum * pageSize >= rows.Count
+                    }
+                });
+            });
+
             // GetTurnChatServiceKeyWords / GetTurnChatServiceCount: headers sid, token; query
             // serviceRegion, productCode.
             server.Get("/aiogateway/userv2/api/robot/keyword/list", r => ByProduct(r, "robotKeywords"));
             server.Get("/aiogateway/userv2/api/turn/real/person", r => ByProduct(r, "robotTurnCount"));
+
+            // GetSmartQuestionQuide: headers sid, token; query lang, serviceRegion, productCode,
+            // status, date, userId, serviceCode, source. The suggested questions a test seeds (table
+            // "robotBusinesses", the fields of RobotQuestionQuideInfo) of the product and region
+            // with that status.
+            server.Get("/aiogateway/userv2/api/robot/businesses", r =>
+            {
+                if (Reply.Caller(r) == null) return Reply.Unauthorized();
+                var rows = r.Store.Table("robotBusinesses").Where(b => RecordTable.Text(b, "productCode") == r.Q("productCode") && RecordTable.Text(b, "serviceRegion") == r.Q("serviceRegion")
+                    && (string.IsNullOrEmpty(r.Q("status")) || RecordTable.Text(b, "status") == null || RecordTable.Text(b, "status") == r.Q("status")));
+                return Reply.Ok(new JObject { ["data"] = new JArray(rows.Select(b => b.DeepClone())) });
+            });
 
             // ApplyCustomerServiceTicket: query userId, applyId, productCode, token, ...,
             // classificationNo, keyword, imSource. The application waits for the requirement.
@@ -111,6 +210,31 @@ namespace BackendStandIn.Areas
                 send("done", null, null);
                 return BackendResponse.Text(sse.ToString(), "text/event-stream; charset=utf-8");
             });
+        }
+
+        /// <summary>
+        /// The first knowledge whose keyword the text contains answers; all of them are recommended.
+        /// </summary>
+        private static BackendResponse RobotAnswer(BackendRequest r)
+        {
+            var hits = Matches(r.Store, r.Q("productCode"), r.Q("text"));
+            var first = hits.FirstOrDefault();
+            var data = new JObject
+            {
+                ["query_content"] = r.Q("text"),
+                ["answer"] = first == null ? "" : RecordTable.Text(first, "answer"),
+                ["knowledge_no"] = first == null ? 0 : (long)first["knowledgeNo"],
+                ["knowledge_type"] = first == null ? null : RecordTable.Text(first, "knowledgeType"),
+                ["original_knowledge_subject"] = first == null ? null : RecordTable.Text(first, "subject"),
+                ["recommend"] = new JArray(hits.Select(k => new JObject
+                {
+                    ["knowledge_no"] = k["knowledgeNo"],
+                    ["knowledge_type"] = k["knowledgeType"],
+                    ["original_knowledge_subject"] = k["subject"],
+                    ["response_content"] = k["answer"]
+                }))
+            };
+            return Reply.Ok(new JObject { ["data"] = data });
         }
 
         private static JObject[] Matches(BackendStore store, string productCode, string text)
