@@ -2,7 +2,6 @@
 // user a coupon in the table "coupons" (couponNo, userId); the coupon issue sent with it is kept in
 // "issues" as IssueArea keeps an issue (so it is listed and read back), and the coupon is used up:
 // it records the issue id. An unknown coupon, another user's, or one already used is refused.
-using System;
 using Newtonsoft.Json.Linq;
 
 namespace BackendStandIn.Areas
@@ -22,14 +21,7 @@ namespace BackendStandIn.Areas
                 var coupon = r.Store.Table("coupons").Find(RecordTable.Text(issue, "couponNo") ?? string.Empty, "couponNo");
                 if (coupon == null || RecordTable.Text(coupon, "userId") != caller.UserId) return Reply.Fail("-300", "coupon not found");
                 if (RecordTable.Text(coupon, "issueId") != null) return Reply.Fail("-1", "coupon already used");
-                var id = r.Store.NextId();
-                issue["id"] = id;
-                issue["issueId"] = id;
-                issue["userId"] = string.IsNullOrEmpty(r.Q("userId")) ? caller.UserId : r.Q("userId");
-                issue["submitWay"] = r.Q("way") ?? RecordTable.Text(issue, "submitWay");
-                issue["submitTime"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                if (string.IsNullOrEmpty(RecordTable.Text(issue, "serviceCode"))) issue["serviceCode"] = caller.ServiceCode;
-                r.Store.Table("issues").Add(issue);
+                var id = IssueSubmitArea.Keep(r, caller, issue);
                 coupon["issueId"] = id;
                 return Reply.Ok(null, id.ToString());
             });

@@ -57,16 +57,22 @@ namespace BackendStandIn.Areas
             var issue = r.Json as JObject;
             if (issue == null) return Reply.Fail("-400", "issue body missing");
             if (RecordTable.Text(issue, "isTrial") == "true" && TrialRemaining(r.Store, RecordTable.Text(issue, "serviceCode"), RecordTable.Text(issue, "productCode")) <= 0) return Reply.Fail("2", "trial issue limit reached");
+            if (string.IsNullOrEmpty(RecordTable.Text(issue, "issueStatus"))) issue["issueStatus"] = "I";
+            return Reply.Ok(null, Keep(r, caller, issue).ToString());
+        }
+
+        /// <summary>Keeps a submitted issue in "issues" (query way, userId) and answers its new id.</summary>
+        internal static long Keep(BackendRequest r, UserRecord caller, JObject issue)
+        {
             var id = r.Store.NextId();
             issue["id"] = id;
             issue["issueId"] = id;
             issue["userId"] = string.IsNullOrEmpty(r.Q("userId")) ? caller.UserId : r.Q("userId");
             issue["submitWay"] = r.Q("way") ?? RecordTable.Text(issue, "submitWay");
             issue["submitTime"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            if (string.IsNullOrEmpty(RecordTable.Text(issue, "issueStatus"))) issue["issueStatus"] = "I";
             if (string.IsNullOrEmpty(RecordTable.Text(issue, "serviceCode"))) issue["serviceCode"] = caller.ServiceCode;
             r.Store.Table("issues").Add(issue);
-            return Reply.Ok(null, id.ToString());
+            return id;
         }
 
         /// <summary>The trial issues a customer may still submit for a product; null when it has no trial limit.</summary>
