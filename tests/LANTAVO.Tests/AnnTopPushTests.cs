@@ -1,9 +1,8 @@
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.Issue.Model;
-using LANTAVO.Desktop.WPF.Utility;
 using Newtonsoft.Json.Linq;
-using RestSharp;
 using Xunit;
+using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
 {
@@ -35,13 +34,8 @@ namespace LANTAVO.Tests
             issues.Add(new JObject { ["userId"] = "other", ["serviceCode"] = "SC999", ["issueType"] = "P", ["issueStatus"] = "N" });
 
             // TopPushWindow.GetIssueCount: user, token, no product, type "P", no region, the session's service code.
-            IssueCountGetResponse data = null;
-            IRestResponse<IssueCountGetResponse> failure = null;
-            new AsyncRequestExecuter<IssueCountGetResponse>()
-                .ConfigureRequest(new IssueService().GetIssueCount(user.UserId, token, string.Empty, "P", string.Empty, "SC400", "", false))
-                .UseResponseHander(d => data = d).Error(r => failure = r).ExecuteSynch(true);
+            var data = Run(new IssueService().GetIssueCount(user.UserId, token, string.Empty, "P", string.Empty, "SC400", "", false));
 
-            Assert.Null(failure);
             Assert.Equal("0", data.Code);
             var count = data.IssueCount;
             Assert.Equal(2, count.ProcessingIssuesCount);

@@ -3,7 +3,6 @@ using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Threading.Tasks;
 using BackendStandIn;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Client.Announcement;
@@ -12,9 +11,8 @@ using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Announcement;
-using LANTAVO.Desktop.WPF.Utility;
-using RestSharp;
 using Xunit;
+using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
 {
@@ -50,15 +48,6 @@ namespace LANTAVO.Tests
         public void Dispose()
         {
             _session.Dispose();
-        }
-
-        private static T Run<T>(Task<IRestResponse<T>> request)
-        {
-            T data = default(T);
-            IRestResponse<T> failure = null;
-            new AsyncRequestExecuter<T>().ConfigureRequest(request).UseResponseHander(d => data = d).Error(r => failure = r).ExecuteSynch(true);
-            Assert.True(failure == null, failure == null ? null : failure.StatusCode + " " + failure.Content);
-            return data;
         }
 
         [Fact]

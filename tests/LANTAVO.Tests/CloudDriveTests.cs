@@ -10,6 +10,7 @@ using LANTAVO.Desktop.Document;
 using LANTAVO.Desktop.Document.Implement;
 using LANTAVO.Desktop.RestfulService.CloudDrive;
 using Xunit;
+using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
 {
@@ -71,17 +72,6 @@ namespace LANTAVO.Tests
             IDocumentUploader uploader;
             Assert.True(manager.TryGetDocumentUploader(file, out uploader));
             return uploader;
-        }
-
-        private static void Run<T>(ISupportTransmissionChanged<T> transfer, Action start) where T : EventArgs
-        {
-            using (var ended = new ManualResetEventSlim())
-            {
-                transfer.Completed += (s, e) => ended.Set();
-                transfer.Failed += (s, e) => ended.Set();
-                start();
-                Assert.True(ended.Wait(60000), "the transfer did not end");
-            }
         }
 
         /// <summary>Starts the transfer and pauses it after its first part, as the pause button does.</summary>

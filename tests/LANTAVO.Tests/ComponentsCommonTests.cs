@@ -1,15 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using LANTAVO.Desktop.Components.Common;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Evaluation;
 using LANTAVO.Desktop.RestfulService.Evaluation.Model;
 using LANTAVO.Desktop.RestfulService.VersionNotes;
-using LANTAVO.Desktop.WPF.Utility;
 using Newtonsoft.Json.Linq;
-using RestSharp;
 using Xunit;
+using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
 {
@@ -26,15 +24,6 @@ namespace LANTAVO.Tests
         {
             _backend = backend;
             backend.Server.Reset();
-        }
-
-        private static T Run<T>(Task<IRestResponse<T>> request)
-        {
-            T data = default(T);
-            IRestResponse<T> failure = null;
-            new AsyncRequestExecuter<T>().ConfigureRequest(request).UseResponseHander(d => data = d).Error(r => failure = r).ExecuteSynch(true);
-            Assert.True(failure == null, failure == null ? null : failure.StatusCode + " " + failure.Content + " " + failure.ErrorException);
-            return data;
         }
 
         /// <summary>

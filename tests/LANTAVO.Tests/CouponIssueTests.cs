@@ -3,18 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Threading.Tasks;
 using BackendStandIn;
 using LANTAVO.Common;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.Issue.Model;
 using LANTAVO.Desktop.WPF.Utility;
 using Newtonsoft.Json.Linq;
-using RestSharp;
 using Xunit;
 using BaseInfo = LANTAVO.Desktop.Client.Issue.BaseInfo;
 using CouponWindow = LANTAVO.Desktop.Client.CouponIssue.MainWindow;
 using IssueEntity = LANTAVO.Desktop.RestfulService.Issue.Issue;
+using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
 {
@@ -81,15 +80,6 @@ namespace LANTAVO.Tests
             Assert.Equal("CouponUse", listed.issueSubmitMode);
             Assert.Equal("Han Mei", listed.userContact.name);
             Assert.Equal(File.ReadAllBytes(file), Assert.Single(listed.issueAttachments).attachment);
-        }
-
-        private static T Run<T>(Task<IRestResponse<T>> request)
-        {
-            T data = default(T);
-            IRestResponse<T> failure = null;
-            new AsyncRequestExecuter<T>().ConfigureRequest(request).UseResponseHander(d => data = d).Error(r => failure = r).ExecuteSynch(true);
-            Assert.True(failure == null, failure == null ? null : failure.StatusCode + " " + failure.Content);
-            return data;
         }
     }
 }

@@ -8,6 +8,7 @@ using LANTAVO.Desktop.Document;
 using LANTAVO.Desktop.Document.Implement;
 using LANTAVO.Desktop.RestfulService.CloudDrive;
 using Xunit;
+using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
 {
@@ -61,18 +62,6 @@ namespace LANTAVO.Tests
             file.CloudFileMetadata.FromUserId = _user.UserId;
             file.CloudFileMetadata.FileSource = FileSource.Personal;
             return file;
-        }
-
-        /// <summary>Starts the transfer and waits until it has ended (Completed, or Failed after it).</summary>
-        private static void Run<T>(ISupportTransmissionChanged<T> transfer, Action start) where T : EventArgs
-        {
-            using (var ended = new ManualResetEventSlim())
-            {
-                transfer.Completed += (s, e) => ended.Set();
-                transfer.Failed += (s, e) => ended.Set();
-                start();
-                Assert.True(ended.Wait(60000), "the transfer did not end");
-            }
         }
 
         private void Upload(LocalUploaderFile file, bool segmented)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Threading.Tasks;
 using BackendStandIn;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Client.Issue;
@@ -11,9 +10,9 @@ using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.Issue.Model;
 using LANTAVO.Desktop.WPF.Utility;
 using Newtonsoft.Json.Linq;
-using RestSharp;
 using Xunit;
 using IssueEntity = LANTAVO.Desktop.RestfulService.Issue.Issue;
+using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
 {
@@ -111,15 +110,6 @@ namespace LANTAVO.Tests
         private List<IssueEntity> List()
         {
             return Run(new IssueService().GetIssues(_user.UserId, "", 1, 10, _token, "", "", "")).Issues;
-        }
-
-        private static T Run<T>(Task<IRestResponse<T>> request)
-        {
-            T data = default(T);
-            IRestResponse<T> failure = null;
-            new AsyncRequestExecuter<T>().ConfigureRequest(request).UseResponseHander(d => data = d).Error(r => failure = r).ExecuteSynch(true);
-            Assert.True(failure == null, failure == null ? null : failure.StatusCode + " " + failure.Content);
-            return data;
         }
     }
 }

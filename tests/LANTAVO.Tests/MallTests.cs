@@ -8,7 +8,6 @@ using LANTAVO.Desktop.Client.TelbeRa;
 using LANTAVO.Desktop.Core.Communication.SharedMemory;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService.Mall;
-using LANTAVO.Desktop.WPF.Utility;
 using RestSharp;
 using Xunit;
 
@@ -55,10 +54,7 @@ namespace LANTAVO.Tests
 
         private static T Run<T>(Task<IRestResponse<T>> request) where T : LANTAVO.Desktop.RestfulService.ResponseBase
         {
-            T data = default(T);
-            IRestResponse<T> failure = null;
-            new AsyncRequestExecuter<T>().ConfigureRequest(request).UseResponseHander(d => data = d).Error(r => failure = r).ExecuteSynch(true);
-            Assert.True(failure == null, failure == null ? null : failure.StatusCode + " " + failure.Content);
+            T data = TestRuns.Run(request);
             Assert.Equal("0", data.Code);
             return data;
         }

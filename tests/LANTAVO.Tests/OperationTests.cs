@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Threading.Tasks;
 using BackendStandIn;
 using BackendStandIn.Areas;
 using LANTAVO.Common;
@@ -14,9 +13,9 @@ using LANTAVO.Desktop.RestfulService.ErpPatch.Implement;
 using LANTAVO.Desktop.RestfulService.ErpPatch.Model;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.WPF.Utility;
-using RestSharp;
 using Xunit;
 using IssueEntity = LANTAVO.Desktop.RestfulService.Issue.Issue;
+using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
 {
@@ -51,15 +50,6 @@ namespace LANTAVO.Tests
         public void Dispose()
         {
             Directory.Delete(_erpFolder, true);
-        }
-
-        private static T Run<T>(Task<IRestResponse<T>> request)
-        {
-            T data = default(T);
-            IRestResponse<T> failure = null;
-            new AsyncRequestExecuter<T>().ConfigureRequest(request).UseResponseHander(d => data = d).Error(r => failure = r).ExecuteSynch(true);
-            Assert.True(failure == null, failure == null ? null : failure.StatusCode + " " + failure.Content);
-            return data;
         }
 
         private static object Call(object page, string method, params object[] args)

@@ -1,6 +1,5 @@
 using System.Linq;
 using BackendStandIn;
-using System.Threading.Tasks;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.Account;
@@ -12,9 +11,9 @@ using LANTAVO.Desktop.RestfulService.Language;
 using LANTAVO.Desktop.RestfulService.Record;
 using LANTAVO.Desktop.RestfulService.ServiceRegion;
 using LANTAVO.Desktop.WPF.Utility;
-using RestSharp;
 using Xunit;
 using IssueEntity = LANTAVO.Desktop.RestfulService.Issue.Issue;
+using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
 {
@@ -28,16 +27,6 @@ namespace LANTAVO.Tests
         {
             _backend = backend;
             backend.Server.Reset();
-        }
-
-        /// <summary>Runs the request as callers do (001 AsyncRequestExecuter) and returns the handed-on data.</summary>
-        private static T Run<T>(Task<IRestResponse<T>> request)
-        {
-            T data = default(T);
-            IRestResponse<T> failure = null;
-            new AsyncRequestExecuter<T>().ConfigureRequest(request).UseResponseHander(d => data = d).Error(r => failure = r).ExecuteSynch(true);
-            Assert.True(failure == null, failure == null ? null : failure.StatusCode + " " + failure.Content + " " + failure.ErrorException);
-            return data;
         }
 
         private string SignIn(string userName, string password)

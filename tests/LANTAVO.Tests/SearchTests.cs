@@ -1,13 +1,12 @@
 using System.Text;
-using System.Threading.Tasks;
 using LANTAVO.Common;
 using LANTAVO.Common.Command;
 using LANTAVO.Desktop.Client.Search;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
 using LANTAVO.Desktop.WPF.Utility;
 using Newtonsoft.Json.Linq;
-using RestSharp;
 using Xunit;
+using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
 {
@@ -41,15 +40,6 @@ namespace LANTAVO.Tests
             var line = "-showdetail " + showDetail + " -u " + _userId + " -username " + Base64Helper.EncodeBase64(Encoding.UTF8, "Search User")
                 + " -at " + _token + " -product P300 " + extra;
             return SearchArgs.Parse(CommandLine.Parse(line.Split(' ')));
-        }
-
-        private static KnowledgeBaseGetResponse Run(Task<IRestResponse<KnowledgeBaseGetResponse>> request)
-        {
-            KnowledgeBaseGetResponse data = null;
-            IRestResponse<KnowledgeBaseGetResponse> failure = null;
-            new AsyncRequestExecuter<KnowledgeBaseGetResponse>().ConfigureRequest(request).UseResponseHander(d => data = d).Error(r => failure = r).ExecuteSynch(true);
-            Assert.True(failure == null, failure == null ? null : failure.StatusCode + " " + failure.Content);
-            return data;
         }
 
         [Fact]

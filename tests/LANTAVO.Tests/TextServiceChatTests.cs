@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Threading.Tasks;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.IM;
 using LANTAVO.Desktop.Core.Session;
@@ -10,8 +9,8 @@ using LANTAVO.Desktop.RestfulService.KnowledgeBase.Implement;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
 using LANTAVO.Desktop.WPF.Utility;
 using Newtonsoft.Json.Linq;
-using RestSharp;
 using Xunit;
+using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
 {
@@ -39,15 +38,6 @@ namespace LANTAVO.Tests
             ChatConst.CurrentUser = _customer;
             var knowledge = backend.Store.Table("robotKnowledge");
             knowledge.Add(new JObject { ["productCode"] = "02", ["keywords"] = "invoice,receipt", ["subject"] = "Void an invoice", ["answer"] = "Open the invoice and choose Void.", ["knowledgeNo"] = 501, ["knowledgeType"] = "0", ["kbTitles"] = "Void an invoice,Invoice numbers" });
-        }
-
-        private static T Run<T>(Task<IRestResponse<T>> request)
-        {
-            T data = default(T);
-            IRestResponse<T> failure = null;
-            new AsyncRequestExecuter<T>().ConfigureRequest(request).UseResponseHander(d => data = d).Error(r => failure = r).ExecuteSynch(true);
-            Assert.True(failure == null, failure == null ? null : failure.StatusCode + " " + failure.Content + " " + failure.ErrorException);
-            return data;
         }
 
         /// <summary>
