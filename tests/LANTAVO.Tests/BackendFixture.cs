@@ -76,17 +76,18 @@ namespace LANTAVO.Tests
         /// wtsapi32.dll for the session; Mono has none, so the singleton is made as Current makes
         /// it for a local session.
         /// </summary>
-        public static void EnsureApplicationContext()
+        public static ApplicationContext EnsureApplicationContext()
         {
             try
             {
-                var unused = ApplicationContext.Current;
+                return ApplicationContext.Current;
             }
             catch (DllNotFoundException)
             {
                 var context = Activator.CreateInstance(typeof(ApplicationContext), BindingFlags.NonPublic | BindingFlags.Instance, null,
                     new object[] { EnumStartupMode.Local, Environment.MachineName, Environment.UserName, "1", string.Empty }, null);
                 typeof(ApplicationContext).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, context);
+                return ApplicationContext.Current;
             }
         }
 

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Threading;
 using BackendStandIn;
 using BackendStandIn.Stomp;
 using LANTAVO.Desktop.Communication;
 using LANTAVO.Desktop.Communication.MessageProcessor;
 using LANTAVO.Desktop.Core;
-using LANTAVO.Desktop.Core.Enums;
 using LANTAVO.Desktop.Core.Events;
 using Xunit;
 
@@ -22,7 +20,7 @@ namespace LANTAVO.Tests
     {
         private const int Wait = 20000;
         private readonly StompBroker _broker;
-        private readonly ApplicationContext _context = Context();
+        private readonly ApplicationContext _context = BackendFixture.EnsureApplicationContext();
 
         public CommunicationTests(BackendFixture fixture)
         {
@@ -35,22 +33,6 @@ namespace LANTAVO.Tests
         {
             CommunicationCenter.CloseCommunicationCenter();
             _context.CustomerBasicInfo = null;
-        }
-
-        /// <summary>Mono has no wtsapi32.dll: the singleton is then made as Current makes it, in local mode.</summary>
-        private static ApplicationContext Context()
-        {
-            try
-            {
-                return ApplicationContext.Current;
-            }
-            catch (DllNotFoundException)
-            {
-                var context = (ApplicationContext)Activator.CreateInstance(typeof(ApplicationContext), BindingFlags.NonPublic | BindingFlags.Instance, null,
-                    new object[] { EnumStartupMode.Local, @"host\user", @"host\user", "1", string.Empty }, null);
-                typeof(ApplicationContext).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, context);
-                return ApplicationContext.Current;
-            }
         }
 
         /// <summary>Listens for announcements and waits until the broker has the subscription.</summary>

@@ -1,11 +1,9 @@
 using System;
 using System.IO;
-using System.Reflection;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Communication.SharedMemory;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Core.Enums;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Domain.Model;
 using Xunit;
@@ -20,7 +18,7 @@ namespace LANTAVO.Tests
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "CoreTests_" + Guid.NewGuid().ToString("N"));
         private readonly string _savedProfilePath = ApplicationParameter.ProfilePath;
-        private readonly ApplicationContext _context = Context();
+        private readonly ApplicationContext _context = BackendFixture.EnsureApplicationContext();
 
         public CoreTests()
         {
@@ -34,25 +32,6 @@ namespace LANTAVO.Tests
             ApplicationParameter.ProfilePath = _savedProfilePath;
             if (Directory.Exists(_root))
                 Directory.Delete(_root, true);
-        }
-
-        /// <summary>
-        /// Mono has no wtsapi32.dll, so ApplicationContext.Current's session lookup throws there; the
-        /// singleton is then made through the constructor Current uses, in local mode.
-        /// </summary>
-        private static ApplicationContext Context()
-        {
-            try
-            {
-                return ApplicationContext.Current;
-            }
-            catch (DllNotFoundException)
-            {
-                var context = (ApplicationContext)Activator.CreateInstance(typeof(ApplicationContext), BindingFlags.NonPublic | BindingFlags.Instance, null,
-                    new object[] { EnumStartupMode.Local, @"host\user", @"host\user", "1", string.Empty }, null);
-                typeof(ApplicationContext).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, context);
-                return ApplicationContext.Current;
-            }
         }
 
         [Fact]
