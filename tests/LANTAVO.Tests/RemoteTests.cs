@@ -75,7 +75,7 @@ namespace LANTAVO.Tests
         public void Dispose()
         {
             foreach (var user in _users) RemoteServiceManager.GetInstance().RemoveRemote(user);
-            foreach (var pid in Log("pids"))
+            foreach (var pid in Lines("pids"))
             {
                 try { Process.GetProcessById(int.Parse(pid)).Kill(); }
                 catch (Exception) { }
@@ -96,22 +96,31 @@ namespace LANTAVO.Tests
         }
 
         /// <summary>
-        /// A program of the VNC set: logs its arguments (and its pid), then does what body says. It
-        /// first closes what it inherited beyond stdio (Mono hands children its sockets, and a
-        /// socket kept open by a child stalls the connection to the stand-in).
+        /// A program of the VNC set: logs its pid and arguments (and its pid in pids), then does what
+        /// body says. It first closes what it inherited beyond stdio (Mono hands children its
+        /// sockets, and a socket kept open by a child stalls the connection to the stand-in).
         /// </summary>
         private void StandIn(string exe, string log, string body)
         {
             var path = Path.Combine(_vnc, exe);
             File.WriteAllText(path, "#!/bin/bash\nfor fd in /proc/$$/fd/*; do n=${fd##*/}; [ \"$n\" -gt 2 ] && eval \"exec $n>&-\"; done\n"
-                + "echo $$ >> \"" + Path.Combine(_vnc, "pids") + "\"\necho \"$*\" >> \"" + Path.Combine(_vnc, log) + "\"\n" + body + "\n");
+                + "echo $$ >> \"" + Path.Combine(_vnc, "pids") + "\"\necho \"$$ $*\" >> \"" + Path.Combine(_vnc, log) + "\"\n" + body + "\n");
             Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
         }
 
+        private string[] Lines(string file)
+        {
+            var path = Path.Combine(_vnc, file);
+            return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+        }
+
+        /// <summary>
+        /// The arguments of each start, in the order the program made the starts: pids rise in that
+        /// order, while two programs started one after the other may write their lines either way.
+        /// </summary>
         private string[] Log(string log)
         {
-            var path = Path.Combine(_vnc, log);
-            return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+            return Lines(log).Select(l => l.Split(new[] { ' ' }, 2)).OrderBy(p => int.Parse(p[0])).Select(p => p[1]).ToArray();
         }
 
         /// <summary>The password as the ini keeps it: DES-ECB under the key 1..8, hex, then "00".</summary>
