@@ -3,13 +3,19 @@
 // line a proxy gets (GET http://host/path HTTP/1.1) as well as origin-form (GET /path). It routes
 // by the URL's path (the host is ignored) and method, answers CONNECT through a registered tunnel
 // handler, and keeps its data in a BackendStore. Routes come from the IArea classes of this assembly.
+// A CONNECT to port 443 without such a handler is served as the https server: TLS with the
+// certificate of the file LANTAVO_TLS_PFX names (made and trusted per run by tls/start.sh), then the
+// same routes as a plain request.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 
@@ -37,6 +43,9 @@ namespace BackendStandIn
 
         public int Port { get; private set; }
 
+        /// <summary>The https server's certificate (from LANTAVO_TLS_PFX); null: CONNECT to 443 is refused.</summary>
+        public X509Certificate2 Certificate { get; private set; }
+
         /// <summary>http://127.0.0.1:port, for calls made straight to the stand-in (no proxy).</summary>
         public string BaseAddress { get { return "http://127.0.0.1:" + Port; } }
 
@@ -45,6 +54,8 @@ namespace BackendStandIn
         {
             Store = new BackendStore();
             RequestLog = new ConcurrentQueue<string>();
+            var pfx = Environment.GetEnvironmentVariable("LANTAVO_TLS_PFX");
+            if (!string.IsNullOrEmpty(pfx) && File.Exists(pfx)) Certificate = new X509Certificate2(pfx, string.Empty);
             var areas = typeof(BackendServer).Assembly.GetTypes()
                 .Where(t => typeof(IArea).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null)
                 .OrderBy(t => t.FullName, StringComparer.Ordinal);
@@ -118,53 +129,12 @@ namespace BackendStandIn
             try
             {
                 client.NoDelay = true;
-                var reader = new HttpReader(client.GetStream());
-                while (!_stopped)
-                {
-                    var requestLine = reader.ReadLine();
-                    if (requestLine == null) return;
-                    if (requestLine.Length == 0) continue;
-                    var parts = requestLine.Split(' ');
-                    if (parts.Length < 3) { Write(reader.Stream, BackendResponse.Status(400, "Bad request line"), false, false); return; }
-                    var method = parts[0].ToUpperInvariant();
-                    var target = parts[1];
-                    var version = parts[2];
-                    var headers = reader.ReadHeaders();
-                    if (headers == null) return;
-
-                    if (method == "CONNECT")
-                    {
-                        HandleConnect(reader, target, headers);
-                        return;
-                    }
-
-                    var request = new BackendRequest { Method = method, RawTarget = target, Headers = headers, Server = this, RemoteAddress = ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString() };
-                    SplitTarget(request);
-                    string expect;
-                    if (headers.TryGetValue("Expect", out expect) && expect.IndexOf("100-continue", StringComparison.OrdinalIgnoreCase) >= 0)
-                    {
-                        var cont = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
-                        reader.Stream.Write(cont, 0, cont.Length);
-                        reader.Stream.Flush();
-                    }
-                    request.Body = reader.ReadBody(headers);
-
-                    var keepAlive = KeepAlive(version, headers);
-                    var response = Dispatch(request);
-                    RequestLog.Enqueue(request + " -> " + response.StatusCode);
-                    if (response.TakeOver != null)
-                    {
-                        Write(reader.Stream, response, false, true);
-                        response.TakeOver(new BackendTunnel { Authority = request.Host, Request = request, Headers = headers, Stream = reader.AsStream(), Server = this });
-                        return;
-                    }
-                    Write(reader.Stream, response, keepAlive, method == "HEAD");
-                    if (!keepAlive) return;
-                }
+                Serve(client.GetStream(), ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString());
             }
             catch (IOException) { }
             catch (ObjectDisposedException) { }
             catch (SocketException) { }
+            catch (AuthenticationException) { }
             finally
             {
                 bool ignored;
@@ -173,13 +143,71 @@ namespace BackendStandIn
             }
         }
 
-        private void HandleConnect(HttpReader reader, string authority, IDictionary<string, string> headers)
+        private void Serve(Stream stream, string remoteAddress)
+        {
+            var reader = new HttpReader(stream);
+            while (!_stopped)
+            {
+                var requestLine = reader.ReadLine();
+                if (requestLine == null) return;
+                if (requestLine.Length == 0) continue;
+                var parts = requestLine.Split(' ');
+                if (parts.Length < 3) { Write(reader.Stream, BackendResponse.Status(400, "Bad request line"), false, false); return; }
+                var method = parts[0].ToUpperInvariant();
+                var target = parts[1];
+                var version = parts[2];
+                var headers = reader.ReadHeaders();
+                if (headers == null) return;
+
+                if (method == "CONNECT")
+                {
+                    HandleConnect(reader, target, headers, remoteAddress);
+                    return;
+                }
+
+                var request = new BackendRequest { Method = method, RawTarget = target, Headers = headers, Server = this, RemoteAddress = remoteAddress };
+                SplitTarget(request);
+                string expect;
+                if (headers.TryGetValue("Expect", out expect) && expect.IndexOf("100-continue", StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    var cont = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
+                    reader.Stream.Write(cont, 0, cont.Length);
+                    reader.Stream.Flush();
+                }
+                request.Body = reader.ReadBody(headers);
+
+                var keepAlive = KeepAlive(version, headers);
+                var response = Dispatch(request);
+                RequestLog.Enqueue(request + " -> " + response.StatusCode);
+                if (response.TakeOver != null)
+                {
+                    Write(reader.Stream, response, false, true);
+                    response.TakeOver(new BackendTunnel { Authority = request.Host, Request = request, Headers = headers, Stream = reader.AsStream(), Server = this });
+                    return;
+                }
+                Write(reader.Stream, response, keepAlive, method == "HEAD");
+                if (!keepAlive) return;
+            }
+        }
+
+        private void HandleConnect(HttpReader reader, string authority, IDictionary<string, string> headers, string remoteAddress)
         {
             Action<BackendTunnel> handler;
             lock (_tunnels)
             {
                 handler = _tunnels.Where(t => t.Key == null || string.Equals(t.Key, authority, StringComparison.OrdinalIgnoreCase))
                     .Select(t => t.Value).LastOrDefault();
+            }
+            if (handler == null && Certificate != null && authority.EndsWith(":443", StringComparison.Ordinal))
+            {
+                handler = tunnel =>
+                {
+                    using (var tls = new SslStream(tunnel.Stream, false))
+                    {
+                        tls.AuthenticateAsServer(Certificate, false, SslProtocols.Tls12, false);
+                        Serve(tls, remoteAddress);
+                    }
+                };
             }
             RequestLog.Enqueue("CONNECT " + authority + " -> " + (handler == null ? 403 : 200));
             if (handler == null)

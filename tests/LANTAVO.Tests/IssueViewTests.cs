@@ -7,6 +7,7 @@ using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading.Tasks;
 using BackendStandIn;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -19,8 +20,10 @@ using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.Issue.Model;
 using Newtonsoft.Json.Linq;
+using RestSharp;
 using Xunit;
 using IssueEntity = LANTAVO.Desktop.RestfulService.Issue.Issue;
+using HistoryIssue = LANTAVO.Desktop.Client.IssueView.Model.Issue;
 using static LANTAVO.Tests.TestRuns;
 
 namespace LANTAVO.Tests
@@ -151,6 +154,27 @@ namespace LANTAVO.Tests
                 Assert.Equal(new[] { "ERP Suite", "Label printer offline", "Driver reinstalled" }, new[] { rows[2][2], rows[2][3], rows[2][5] });
                 Assert.Equal("Closed with a patch", rows[4][5]);
             }
+        }
+
+        [Fact]
+        public void HistoryWindow_CountsEachNode_AsItListsIt_OverTheCloudApi()
+        {
+            var statuses = new[] { "Y", "N", "T", "D", "T", "I", "T" };
+            for (int i = 0; i < statuses.Length; i++) AddIssue("H" + (i + 1), "Posting fails " + (i + 1), statuses[i], DateTime.Now);
+            var window = Window<MainWindowHistory>(new Dictionary<string, object> { ["_size"] = 2 });
+
+            // SetIssueStatusCount: the tree items' counts (All, Closed, Processing, Returned, Waiting),
+            // then CalculateSumPage for the selected node.
+            var count = Run((Task<IRestResponse<IssueCount>>)Call(window, "GetIssueCount", _user.UserId, _token, "SC018"));
+            Assert.Equal(new[] { 7, 1, 1, 1, 3 }, new[] { count.IssuesCount, count.ClosedIssuesCount, count.ProcessingIssuesCount, count.ReturnedIssuesCount, count.WaitingIssuesCount });
+
+            // SetIssueGridData: a node's page of _size, newest first; the pager's last page holds the node's last issues.
+            var getIssues = typeof(MainWindowHistory).GetMethod("GetIssues", Flags, null, new[] { typeof(string), typeof(string), typeof(int), typeof(int), typeof(string), typeof(string) }, null);
+            Func<string, int, List<HistoryIssue>> page = (status, p) => Run((Task<IRestResponse<List<HistoryIssue>>>)getIssues.Invoke(window, new object[] { _user.UserId, status, p, 2, _token, "SC018" }));
+            Assert.Equal("H1", Assert.Single(page("", (int)Call(window, "CalculateSumPage", count.IssuesCount))).crmId);
+            var waiting = page("T", 1).Concat(page("T", (int)Call(window, "CalculateSumPage", count.WaitingIssuesCount))).ToList();
+            Assert.Equal(new[] { "H7", "H5", "H3" }, waiting.Select(i => i.crmId));
+            Assert.Equal(new[] { "Posting fails 7", "T" }, new[] { waiting[0].description, waiting[0].status });
         }
 
         /// <summary>An issue of the session's company (product P018, type P) with progress records of type Process.</summary>

@@ -14,6 +14,7 @@ using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Remote;
 using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace LANTAVO.Tests
@@ -195,6 +196,34 @@ namespace LANTAVO.Tests
 
             WaitFor(() => disconnected == 1 && session["endTime"] != null);
             Assert.Null(_backend.Store.Table(RemoteArea.ServerWaits).Find(controlled.LocalId, "vncId"));
+        }
+
+        [Fact]
+        public void CheckZentelixInnerInfo_FindsTheMachineInner_OnlyWhenTheInnerIpsListItsExternalAddress()
+        {
+            var user = _backend.Store.AddUser("remote.inner", "pw");
+            var data = new UserSession { UserId = user.UserId, UserName = user.UserName, AccessToken = _backend.Store.IssueToken(user), ServiceRegion = "TW" }.BinarySerializeObject();
+            using (var client = new MappedFileClient(UserSession.SessionKey))
+            {
+                client.WriteInt32(data.Length);
+                client.WriteBytes(data, data.Length);
+            }
+            var innerIps = _backend.Store.Table("innerIps");
+            innerIps.Add(new JObject { ["ip"] = "198.51.100.7" });
+            var outside = RemoteServiceManager.GetInstance().GetRemoteService(_users[0]);
+
+            outside.CheckZentelixInnerInfo(null);
+
+            Assert.True(outside.IsRunCheckZentelixInnerInfo);
+            Assert.False(outside.IsZentelixInner);
+
+            Assert.Equal("127.0.0.1", IPAddressHelper.GetExtenalIpAddress());
+            innerIps.Add(new JObject { ["ip"] = "127.0.0.1" });
+            var inside = RemoteServiceManager.GetInstance().GetRemoteService(_users[1]);
+
+            inside.CheckZentelixInnerInfo(null);
+
+            Assert.True(inside.IsZentelixInner);
         }
     }
 }

@@ -15,6 +15,7 @@ using LANTAVO.Desktop.Core.Events;
 using LANTAVO.Desktop.Core.Services.LogBin;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Domain.Model;
+using LANTAVO.Desktop.RestfulService.AioUser;
 using LANTAVO.Desktop.RestfulService.Authentication;
 using LANTAVO.Desktop.Shell.Commands;
 using Newtonsoft.Json.Linq;
@@ -246,6 +247,37 @@ namespace LANTAVO.Tests
                 Thread.Sleep(1500);
                 if (createdShared) Directory.Delete(shared, true);
             }
+        }
+
+        /// <summary>
+        /// The sign-on's AIOps check, the calls of MainWindow.CheckAndLoginIam (the window itself cannot
+        /// load under Mono, it needs WindowsFormsIntegration): the IAM token, then the tenant's AIOps
+        /// module count, both https; a count above zero sets _hasAiopsEid, which picks the Operation
+        /// page's AIOps view. Run synchronously here, where the shell runs them in the background.
+        /// </summary>
+        [Fact]
+        public void SignOnAiopsCheck_GetsTheIamToken_AndCountsTheTenantsModules_NoneForAnUnknownServiceCode()
+        {
+            var modules = _backend.Store.Table("tenantModules");
+            modules.Add(new JObject { ["serviceCode"] = "S100", ["moduleCode"] = "AIOPS" });
+            modules.Add(new JObject { ["serviceCode"] = "S100", ["moduleCode"] = "ITMS" });
+            SignOn();
+            _context.PersistUserSession();
+            Func<int?> moduleCount = () =>
+            {
+                int? count = null;
+                AioUserLoginHelper.GetTenantModuleCountByServiceCode(false, "ShellTests", c => count = c);
+                return count;
+            };
+
+            AioUserLoginHelper.LoginIamGetToken(false, "ShellTests", true);
+            Assert.NotEqual(_context.AccessToken, _context.Token);
+            Assert.Same(_user, _backend.Store.UserByToken(_context.Token));
+            Assert.Equal(2, moduleCount());
+
+            _context.CustomerBasicInfo.CustomerServiceCode = "S999";
+            _context.PersistUserSession();
+            Assert.Equal(0, moduleCount());
         }
 
         private static string ReadArgs(string file)

@@ -1,5 +1,6 @@
-// Stand-in for the REST backend: sign-in (user service). It issues its own tokens to the users a
-// test seeds or the registration routes create, and accepts no licence.
+// Stand-in for the REST backend: sign-in (user service) and the marketplace sign-on token (auth
+// service). It issues its own tokens to the users a test seeds or the registration routes create,
+// and accepts no licence.
 // - ES Cloud users: a known user with the right password gets a new token; so does a saved-login
 //   sign-in with an empty password when the access token it sends is one issued to that user. A
 //   wrong password or an unknown user gets the backend's error code (ResponseCode
@@ -15,6 +16,9 @@
 //   token that is not the openId's user's is refused as EXPIRED (4).
 // - logout revokes the token; login/check answers 32 with the user's mail when the user's last
 //   recorded login (the shell's userLoginRecord, table "loginLogoutRecords") is over 90 days old.
+// - marketplace sign-on (/authservice/account/token/{userId}, the home page's mall link): a new token
+//   of that user (MarketSSOTokenResult's token). The call sends only the user id, no token, so an
+//   unknown user id is all it refuses (User_Not_Found 10, no token).
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -116,6 +120,13 @@ namespace BackendStandIn.Areas
                 answer["confirmed"] = true;
                 answer["data"] = data;
                 return BackendResponse.Json(answer);
+            });
+
+            // TryGetSignOnToken: path userId only (the product code is not sent, nor the session's token).
+            server.Get("/authservice/account/token/{userId}", r =>
+            {
+                var user = r.Store.FindUserById(r.Route("userId"));
+                return user == null ? Reply.Fail("10", "user not found") : Reply.Ok(new JObject { ["token"] = r.Store.IssueToken(user) });
             });
 
             // Logout: query token, userId.

@@ -256,17 +256,19 @@ namespace BackendStandIn.Areas
             });
 
             // The old CN history window: issueCount (userId, accessToken, serviceCode), the bare
-            // counters; issuesByStatus (userId, status, page from 1, size, accessToken,
+            // counters of its tree items as issuesByStatus lists them (all: every issue; waiting:
+            // under review, "T"); issuesByStatus (userId, status, page from 1, size, accessToken,
             // serviceCode), a bare list; issue-progress (issueId, userId, accessToken), the issue.
             server.Get("/c10kapi/scp/Issue/issueCount", r =>
             {
                 var caller = Reply.Caller(r);
                 if (caller == null) return Reply.Unauthorized();
-                var counts = Counts(Own(r, caller));
+                var statuses = Own(r, caller).Select(i => RecordTable.Text(i, "issueStatus")).ToList();
+                Func<string, int> count = status => statuses.Count(s => s == status);
                 return BackendResponse.Json(new JObject
                 {
-                    ["issuesCount"] = counts["issuesCount"], ["closedIssuesCount"] = counts["closedIssuesCount"], ["processingIssuesCount"] = counts["processingIssuesCount"],
-                    ["returnedIssuesCount"] = counts["returnedIssuesCount"], ["waitingIssuesCount"] = counts["waitingIssuesCount"]
+                    ["issuesCount"] = statuses.Count, ["closedIssuesCount"] = count("Y"), ["processingIssuesCount"] = count("N"),
+                    ["returnedIssuesCount"] = count("D"), ["waitingIssuesCount"] = count("T")
                 });
             });
             server.Get("/c10kapi/scp/Issue/issuesByStatus", r =>

@@ -1,7 +1,7 @@
 // Stand-in for the REST backend: the service region and language lists (user service), as seeded
 // by the test with BackendStore.AddServiceRegion / AddLanguage, the job competencies and the
-// languages of the customer's products (user service), and the public-address lookup, which answers
-// the address the request came from.
+// languages of the customer's products (user service), and the public-address lookups, which answer
+// the address the request came from: the CN one (http) and api.ipify.org (https, GET / for that host only).
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -48,6 +48,11 @@ namespace BackendStandIn.Areas
 
             // The CN public-address lookup of IPAddressHelper (http): the address the request came from.
             server.Get("/test/getNameByOtherIp", r => BackendResponse.Text(r.RemoteAddress));
+
+            // The public-address lookup of IPAddressHelper.GetExtenalIpAddress (https://api.ipify.org): the
+            // same, for that host only; "/" of any other host is an unknown route.
+            server.Get("/", r => (r.Host ?? string.Empty).Split(':')[0].Equals("api.ipify.org", System.StringComparison.OrdinalIgnoreCase)
+                ? BackendResponse.Text(r.RemoteAddress) : BackendResponse.Status(404, "No route for " + r.Method + " " + r.Path));
         }
 
         private static JArray Rows(BackendRequest request, string table)
