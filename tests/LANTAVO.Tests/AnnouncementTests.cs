@@ -37,12 +37,7 @@ namespace LANTAVO.Tests
             _user = backend.Store.AddUser("ann.reader", "Old2024pw", "SC010");
             _user.Mail = "ann.reader@example.com";
             _token = backend.Store.IssueToken(_user);
-            var data = new UserSession { UserId = _user.UserId, UserName = _user.UserName, AccessToken = _token, ServiceCode = "SC010", ServiceRegion = "CN" }.BinarySerializeObject();
-            using (var client = new MappedFileClient(UserSession.SessionKey))
-            {
-                client.WriteInt32(data.Length);
-                client.WriteBytes(data, data.Length);
-            }
+            BackendFixture.WriteSession(new UserSession { UserId = _user.UserId, UserName = _user.UserName, AccessToken = _token, ServiceCode = "SC010", ServiceRegion = "CN" });
         }
 
         public void Dispose()

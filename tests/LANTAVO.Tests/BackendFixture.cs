@@ -10,7 +10,9 @@ using System.Reflection;
 using BackendStandIn;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core;
+using LANTAVO.Desktop.Core.Communication.SharedMemory;
 using LANTAVO.Desktop.Core.Enums;
+using LANTAVO.Desktop.Core.Session;
 using Microsoft.Win32;
 using Xunit;
 
@@ -88,6 +90,20 @@ namespace LANTAVO.Tests
                     new object[] { EnumStartupMode.Local, Environment.MachineName, Environment.UserName, "1", string.Empty }, null);
                 typeof(ApplicationContext).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, context);
                 return ApplicationContext.Current;
+            }
+        }
+
+        /// <summary>
+        /// Writes the session the shell keeps open for its child programs (UserSession.SessionKey) as
+        /// UserSession.Current reads it: an Int32 length, then the serialized session.
+        /// </summary>
+        public static void WriteSession(UserSession session)
+        {
+            var data = session.BinarySerializeObject();
+            using (var client = new MappedFileClient(UserSession.SessionKey))
+            {
+                client.WriteInt32(data.Length);
+                client.WriteBytes(data, data.Length);
             }
         }
 

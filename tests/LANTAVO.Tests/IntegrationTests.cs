@@ -80,12 +80,7 @@ namespace LANTAVO.Tests
         private void SignIn(string serviceCode)
         {
             var token = _backend.Store.IssueToken(_backend.Store.AddUser(serviceCode + ".admin", "pw", serviceCode));
-            var data = new UserSession { ServiceCode = serviceCode, AccessToken = token, ServiceRegion = "CN" }.BinarySerializeObject();
-            using (var client = new MappedFileClient(UserSession.SessionKey))
-            {
-                client.WriteInt32(data.Length);
-                client.WriteBytes(data, data.Length);
-            }
+            BackendFixture.WriteSession(new UserSession { ServiceCode = serviceCode, AccessToken = token, ServiceRegion = "CN" });
         }
 
         [Fact]

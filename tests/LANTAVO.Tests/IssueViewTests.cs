@@ -53,12 +53,7 @@ namespace LANTAVO.Tests
             backend.Server.Reset();
             _user = backend.Store.AddUser("issue.viewer", "pw", "SC018");
             _token = backend.Store.IssueToken(_user);
-            var data = new UserSession { UserId = _user.UserId, UserName = _user.UserName, AccessToken = _token, ServiceCode = "SC018", ServiceRegion = "CN" }.BinarySerializeObject();
-            using (var client = new MappedFileClient(UserSession.SessionKey))
-            {
-                client.WriteInt32(data.Length);
-                client.WriteBytes(data, data.Length);
-            }
+            BackendFixture.WriteSession(new UserSession { UserId = _user.UserId, UserName = _user.UserName, AccessToken = _token, ServiceCode = "SC018", ServiceRegion = "CN" });
         }
 
         public void Dispose()

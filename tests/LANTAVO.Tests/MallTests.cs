@@ -39,12 +39,7 @@ namespace LANTAVO.Tests
             _token = backend.Store.IssueToken(user);
             var session = new UserSession { UserId = _userId, AccessToken = _token, ServiceCode = "SC19", ServiceRegion = "CN" };
             session.CustomerBasicInfo.ProductInfo.ProductCode = Product;
-            var data = session.BinarySerializeObject();
-            using (var client = new MappedFileClient(UserSession.SessionKey))
-            {
-                client.WriteInt32(data.Length);
-                client.WriteBytes(data, data.Length);
-            }
+            BackendFixture.WriteSession(session);
         }
 
         public void Dispose()

@@ -151,12 +151,7 @@ namespace LANTAVO.Tests
         public void RemoteControlRequest_ReachesTheRemoteHandler_AndTheRefusalIsSentBackToThePeer()
         {
             // Outside the CN area the remote engine is VNC (029), made but not started here.
-            var data = new UserSession { ServiceRegion = "TW" }.BinarySerializeObject();
-            using (var client = new MappedFileClient(SessionKey))
-            {
-                client.WriteInt32(data.Length);
-                client.WriteBytes(data, data.Length);
-            }
+            BackendFixture.WriteSession(new UserSession { ServiceRegion = "TW" });
             UseChatServer(_xmpp.Port, _xmpp.Port);
             string user = "mc-r-" + _id, peer = "mc-q-" + _id;
             _xmpp.CreateUser(peer);

@@ -65,12 +65,7 @@ namespace LANTAVO.Tests
             StandIn("vncviewer.exe", "viewer.log", "exec sleep 60");
             _system.VNCSetPwdByIniMode = true;
 
-            var data = new UserSession { UserId = "u-remote", UserName = "remote.user", ServiceRegion = "TW" }.BinarySerializeObject();
-            using (var client = new MappedFileClient(UserSession.SessionKey))
-            {
-                client.WriteInt32(data.Length);
-                client.WriteBytes(data, data.Length);
-            }
+            BackendFixture.WriteSession(new UserSession { UserId = "u-remote", UserName = "remote.user", ServiceRegion = "TW" });
         }
 
         public void Dispose()
@@ -202,12 +197,7 @@ namespace LANTAVO.Tests
         public void CheckZentelixInnerInfo_FindsTheMachineInner_OnlyWhenTheInnerIpsListItsExternalAddress()
         {
             var user = _backend.Store.AddUser("remote.inner", "pw");
-            var data = new UserSession { UserId = user.UserId, UserName = user.UserName, AccessToken = _backend.Store.IssueToken(user), ServiceRegion = "TW" }.BinarySerializeObject();
-            using (var client = new MappedFileClient(UserSession.SessionKey))
-            {
-                client.WriteInt32(data.Length);
-                client.WriteBytes(data, data.Length);
-            }
+            BackendFixture.WriteSession(new UserSession { UserId = user.UserId, UserName = user.UserName, AccessToken = _backend.Store.IssueToken(user), ServiceRegion = "TW" });
             var innerIps = _backend.Store.Table("innerIps");
             innerIps.Add(new JObject { ["ip"] = "198.51.100.7" });
             var outside = RemoteServiceManager.GetInstance().GetRemoteService(_users[0]);
