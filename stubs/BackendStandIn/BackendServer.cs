@@ -135,6 +135,8 @@ namespace BackendStandIn
             catch (ObjectDisposedException) { }
             catch (SocketException) { }
             catch (AuthenticationException) { }
+            // Mono's SslStream reports the same closed connection wrapped in an AggregateException.
+            catch (AggregateException ex) when (ex.Flatten().InnerExceptions.All(e => e is IOException || e is ObjectDisposedException || e is SocketException || e is AuthenticationException)) { }
             finally
             {
                 bool ignored;
