@@ -131,18 +131,24 @@ namespace BackendStandIn
                 client.NoDelay = true;
                 Serve(client.GetStream(), ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString());
             }
-            catch (IOException) { }
-            catch (ObjectDisposedException) { }
-            catch (SocketException) { }
-            catch (AuthenticationException) { }
-            // Mono's SslStream reports the same closed connection wrapped in an AggregateException.
-            catch (AggregateException ex) when (ex.Flatten().InnerExceptions.All(e => e is IOException || e is ObjectDisposedException || e is SocketException || e is AuthenticationException)) { }
+            catch (Exception ex) when (IsClosedConnection(ex)) { }
             finally
             {
                 bool ignored;
                 _clients.TryRemove(client, out ignored);
                 try { client.Close(); } catch (Exception) { }
             }
+        }
+
+        /// <summary>
+        /// A connection that the client or Dispose closed, or whose TLS handshake failed. Mono's
+        /// SslStream reports a closed connection wrapped in an AggregateException.
+        /// </summary>
+        private static bool IsClosedConnection(Exception ex)
+        {
+            var aggregate = ex as AggregateException;
+            if (aggregate != null) return aggregate.Flatten().InnerExceptions.All(IsClosedConnection);
+            return ex is IOException || ex is ObjectDisposedException || ex is SocketException || ex is AuthenticationException;
         }
 
         private void Serve(Stream stream, string remoteAddress)
