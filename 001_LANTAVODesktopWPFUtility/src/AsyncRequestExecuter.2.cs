@@ -171,8 +171,7 @@ namespace LANTAVO.Desktop.WPF.Utility
                     AsyncRequestManager.DicDisposeTask.TryAdd(this, task);
                     // Registered before waiting, so shutdown can release the task while it is
                     // still pending.
-                    task.Wait(_timeout);
-                    result = task.Result;
+                    result = task.Wait(_timeout) ? task.Result : TimedOut();
                     if (result == null)
                     {
                         result = new RestResponse<TResult> { ErrorException = new Exception("task result is empty") };
@@ -197,7 +196,8 @@ namespace LANTAVO.Desktop.WPF.Utility
                 if (task.Status == TaskStatus.Faulted)
                 {
                     RaiseTaskComplete();
-                    ExceptionTask();
+                    RaiseEventHandler(_errorHandler, new RestResponse<TResult> { ErrorException = task.Exception });
+                    ExceptionTask()(task);
                 }
                 else
                 {
@@ -285,6 +285,18 @@ namespace LANTAVO.Desktop.WPF.Utility
                 RaiseEventHandler(_errorHandler, result);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// For a request still running when the wait ends. It is unregistered and let go, not
+        /// disposed, because a task cannot be disposed before it completes.
+        /// </summary>
+        private IRestResponse<TResult> TimedOut()
+        {
+            IDisposable running;
+            AsyncRequestManager.DicDisposeTask.TryRemove(this, out running);
+            _requestTask = null;
+            return new RestResponse<TResult> { ErrorException = new TimeoutException("request timed out") };
         }
 
         /// <summary>
@@ -377,7 +389,10 @@ namespace LANTAVO.Desktop.WPF.Utility
                 ShowSpinner(true);
                 if (isTimeOut)
                 {
-                    task.Wait(_timeout);
+                    if (!task.Wait(_timeout))
+                    {
+                        throw TimedOut().ErrorException;
+                    }
                 }
                 else
                 {
@@ -415,6 +430,7 @@ namespace LANTAVO.Desktop.WPF.Utility
                 // the response read so far if there is one.
                 if (result == null) result = new RestResponse<TResult> { ErrorException = ex };
                 else result.ErrorException = ex;
+                RaiseTaskComplete();
                 RaiseEventHandler(_errorHandler, result);
             }
             finally
