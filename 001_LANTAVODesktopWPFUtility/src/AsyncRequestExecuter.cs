@@ -175,6 +175,7 @@ namespace LANTAVO.Desktop.WPF.Utility
             // Captured so the background work and the cleanup continuation both use this run's
             // task.
             var task = _requestTask;
+            var retried = false;
 
             var loadTask = System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
@@ -184,8 +185,7 @@ namespace LANTAVO.Desktop.WPF.Utility
                     // Registers the task so AsyncRequestManager can release it at shutdown if this
                     // run never finishes. TryAdd keeps an existing entry for this executer.
                     AsyncRequestManager.DicDisposeTask.TryAdd(this, task);
-                    task.Wait(_timeout);
-                    var result = task.Result;
+                    var result = task.Wait(_timeout) ? task.Result : TimedOut();
                     // A null response becomes a failure, so it goes through retry or the error
                     // handler.
                     if (result == null)
@@ -225,6 +225,7 @@ namespace LANTAVO.Desktop.WPF.Utility
                             AsyncRequestManager.DicDisposeTask.TryAdd(this, task);
                             // The retry starts a new background run with its own continuations.
                             // This run returns at once, and its own final continuation still runs.
+                            retried = true;
                             Execute(lockBySpinner);
                             return;
                         }
@@ -240,9 +241,14 @@ namespace LANTAVO.Desktop.WPF.Utility
                 // Runs only when the background work threw, for example when Result rethrows the
                 // request's exception.
                 RaiseTaskComplete();
-                ExceptionTask();
+                ExceptionTask()(t);
             }, TaskContinuationOptions.OnlyOnFaulted).ContinueWith((t) =>
             {
+                // A retried run leaves the finishing work to the new run.
+                if (retried)
+                {
+                    return;
+                }
                 {
                     //不能在task未完成时就dispose，不然ConnectedClient会抛ObjectDisposedException异常
                     RaiseEventHandler(_finallyAction);
@@ -269,6 +275,18 @@ namespace LANTAVO.Desktop.WPF.Utility
             //锁定
             ShowSpinner(!lockBySpinner);
             return loadTask;
+        }
+
+        /// <summary>
+        /// For a request still running when the wait ends. It is unregistered and let go, not
+        /// disposed, because a task cannot be disposed before it completes.
+        /// </summary>
+        private IRestResponse TimedOut()
+        {
+            IDisposable running;
+            AsyncRequestManager.DicDisposeTask.TryRemove(this, out running);
+            _requestTask = null;
+            return new RestResponse { ErrorException = new TimeoutException("request timed out") };
         }
 
         /// <summary>
@@ -358,6 +376,7 @@ namespace LANTAVO.Desktop.WPF.Utility
             {
                 return;
             }
+            var retried = false;
             try
             {
                 AsyncRequestManager.DicDisposeTask.TryAdd(this, task);
@@ -365,19 +384,25 @@ namespace LANTAVO.Desktop.WPF.Utility
                 ShowSpinner(true);
                 if (isTimeOut)
                 {
-                    task.Wait(_timeout);
+                    ((IAsyncResult)task).AsyncWaitHandle.WaitOne(_timeout);
                 }
                 else
                 {
                     // No limit, for long-lived connections.
-                    task.Wait();
+                    ((IAsyncResult)task).AsyncWaitHandle.WaitOne();
+                }
+                if (!task.IsCompleted)
+                {
+                    RaiseTaskComplete();
+                    RaiseEventHandler(_errorHandler, TimedOut());
+                    return;
                 }
                 // Checked before Result so a faulted request goes to exception handling instead of
                 // throwing from Result here.
                 if (task.Status == TaskStatus.Faulted)
                 {
                     RaiseTaskComplete();
-                    ExceptionTask();
+                    ExceptionTask()(task);
                     return;
                 }
                 var result = task.Result;
@@ -414,6 +439,7 @@ namespace LANTAVO.Desktop.WPF.Utility
                         _requestTask = task = _retryFunc();
                         AsyncRequestManager.DicDisposeTask.TryAdd(this, task);
                         // Recursive call; its finally block releases the new task.
+                        retried = true;
                         ExecuteSynch(isTimeOut);
                         return;
                     }
@@ -426,7 +452,10 @@ namespace LANTAVO.Desktop.WPF.Utility
             }
             finally
             {
-                RaiseEventHandler(_finallyAction);
+                if (!retried)
+                {
+                    RaiseEventHandler(_finallyAction);
+                }
 
                 //不能在task未完成时就dispose，不然ConnectedClient会抛ObjectDisposedException异常
                 task = _requestTask;
