@@ -133,6 +133,10 @@ namespace LANTAVO.Desktop.WPF.Utility
                 _timer = null;
                 timer.Stop();
             }
+            if (IsOnlyShow)
+            {
+                SetOwnerEnable(true);
+            }
             Close();
         }
 
@@ -242,7 +246,14 @@ namespace LANTAVO.Desktop.WPF.Utility
             Task.Factory.StartNew(() =>
             {
                 countdownEvent.Wait();
-                this.Dispatcher.Invoke(new Action(() => Close()));
+                this.Dispatcher.Invoke(new Action(() =>
+                {
+                    if (IsOnlyShow)
+                    {
+                        SetOwnerEnable(true);
+                    }
+                    Close();
+                }));
             }).ContinueWith(t =>
             {
                 t.Dispose();
