@@ -162,12 +162,11 @@ namespace LANTAVO.Desktop.Update.V2
             // InstallPath. The key's values are not examined.
             bool flag = false;
             pluginFolder = null;
-            // Every key is opened for writing, which needs permission to change HKLM. Without it,
-            // OpenSubKey throws.
-            Microsoft.Win32.RegistryKey registry = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE", true).OpenSubKey("Wow6432Node", true);
+            // Every key is opened read-only, which needs no permission to change HKLM.
+            Microsoft.Win32.RegistryKey registry = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE", false).OpenSubKey("Wow6432Node", false);
             Microsoft.Win32.RegistryKey registryKey = null;
             // pluginName is used unchanged as the subkey name. A missing key means not installed.
-            registryKey = registry.OpenSubKey(pluginName, true);
+            registryKey = registry == null ? null : registry.OpenSubKey(pluginName, false);
             //针对注册表不存在的情况
             if (registryKey == null)
             {
