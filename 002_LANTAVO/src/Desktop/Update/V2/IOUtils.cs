@@ -121,7 +121,8 @@ namespace LANTAVO.Desktop.Update.V2
             foreach (var dirInfo in dirInfos)
             {
                 DeleteDir(dirInfo.FullName, true);
-                dirInfo.Delete(true);
+                if (Directory.Exists(dirInfo.FullName))
+                    dirInfo.Delete(true);
             }
 
             baseDir.Delete(true);
@@ -137,7 +138,7 @@ namespace LANTAVO.Desktop.Update.V2
         {
             // destDir is created even when nothing ends up in it. Each file is deleted with its
             // attributes cleared; a file still present afterwards is moved into destDir under the
-            // same name and relative folder. Only UnauthorizedAccessException is caught on delete,
+            // same name and relative folder. UnauthorizedAccessException and IOException are caught on delete,
             // while move failures are logged and skipped.
             if (!Directory.Exists(destDir))
             {
@@ -152,6 +153,10 @@ namespace LANTAVO.Desktop.Update.V2
                     file.Delete();
                 }
                 catch (UnauthorizedAccessException ex)
+                {
+                    LogHelper.ExceptionLog("IOUtils", "Can't delete file: " + file.FullName, ex);
+                }
+                catch (IOException ex)
                 {
                     LogHelper.ExceptionLog("IOUtils", "Can't delete file: " + file.FullName, ex);
                 }
