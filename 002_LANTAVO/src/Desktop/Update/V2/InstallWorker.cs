@@ -157,6 +157,7 @@ namespace LANTAVO.Desktop.Update.V2
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }).ContinueWith((task) =>
             {
@@ -170,7 +171,8 @@ namespace LANTAVO.Desktop.Update.V2
                     ExceptionHappened(this, args);
                 }
 
-                Application.Current.Shutdown();
+                // Shutdown must run on the UI thread; this continuation runs on a pool thread.
+                Application.Current.Dispatcher.Invoke(new Action(() => Application.Current.Shutdown()));
             }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
