@@ -36,13 +36,13 @@ namespace LANTAVO.Desktop.Update.V2
                    
                     if (exception != null)
                     {
-                        MessageBox.Show(Application.Current.TryFindResource("ERROR1") as string + exception.Message + exception.StackTrace);
+                        MessageBox.Show((Application.Current != null ? Application.Current.TryFindResource("ERROR1") as string : null) + exception.Message + exception.StackTrace);
                         System.Diagnostics.Process.GetCurrentProcess().Kill();
                     }
                 }
                 catch (Exception)
                 {
-                    MessageBox.Show(Application.Current.TryFindResource("ERROR2") as string);
+                    MessageBox.Show(Application.Current != null ? Application.Current.TryFindResource("ERROR2") as string : null);
 
                 }
             };
@@ -85,7 +85,7 @@ namespace LANTAVO.Desktop.Update.V2
             if (startupMode.Mode == EnumStartupMode.Unknown)
             {
                 // An unknown mode ends up in the UnhandledException handler above.
-                throw new ArgumentException(Application.Current.TryFindResource("ERROR4") as string + string.Join(" ", args));
+                throw new ArgumentException((Application.Current != null ? Application.Current.TryFindResource("ERROR4") as string : null) + string.Join(" ", args));
             }
 
             MD5CryptoServiceProvider md5Hasher = new MD5CryptoServiceProvider();
