@@ -340,7 +340,10 @@ namespace LANTAVO.Desktop.Update.V2
                             }
                         };
                         downloader.Start(_context);
-                        return;
+                        ExceptionHappened(this, new WorkExceptionEventArgs
+                        {
+                            Message = Application.Current.TryFindResource("DownloadMsg") as string
+                        });
                     }
                 }
                 // 更新SCP本体
@@ -426,7 +429,11 @@ namespace LANTAVO.Desktop.Update.V2
                                         Directory.Delete(localFolder, true);
                                         Directory.Move(downloadFolder, localFolder);
                                     }
-                                    catch (Exception) { }
+                                    catch (Exception ex)
+                                    {
+                                        ExceptionLog("Module update error:" + item.Name + "\n" + ex.Message + "\n " + ex.StackTrace, ex);
+                                        throw;
+                                    }
 
                                 }
                             }
