@@ -35,7 +35,7 @@ namespace LANTAVO.Desktop.Update.V2.Utils
             var shortcutFilePath = Path.Combine(directory, string.Format("{0}.lnk", shortcutName));
             // An existing shortcut with the same name is kept as it is, even if its target or
             // arguments differ. Delete it first to replace it.
-            if (File.Exists(shortcutFilePath))
+            if (System.IO.File.Exists(shortcutFilePath))
             {
                 return;
             }
