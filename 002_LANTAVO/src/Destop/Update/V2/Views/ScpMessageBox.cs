@@ -108,6 +108,7 @@ namespace LANTAVO.Destop.Update.V2.Views
                         break;
                     default:
                         {
+                            ScpMsgBox.ShowDialog();
                             rst = MessageBoxResult.OK;
                         }
                         break;
@@ -182,6 +183,7 @@ namespace LANTAVO.Destop.Update.V2.Views
                         break;
                     default:
                         {
+                            ScpMsgBox.ShowDialog();
                             rst = MessageBoxResult.OK;
                         }
                         break;
