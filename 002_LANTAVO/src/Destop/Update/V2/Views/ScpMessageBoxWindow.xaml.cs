@@ -185,6 +185,8 @@ namespace LANTAVO.Destop.Update.V2.Views
                 }
             });
             dispatcherTimer.Interval = new TimeSpan(0, 0, m);
+            var closingTimer = dispatcherTimer;
+            this.Closed += (s, args) => closingTimer.Stop();
             dispatcherTimer.Start();
 
         }
