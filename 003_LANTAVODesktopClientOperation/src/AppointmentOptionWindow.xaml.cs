@@ -26,7 +26,33 @@ namespace LANTAVO.Desktop.Client.Operation
         /// The request being filled in. Selecting a contact writes into its userContact, and
         /// btnSubmit_Click reads that contact back and sets the planned times on it.
         /// </summary>
-        public Issue _issue { get; set; }
+        public Issue _issue
+        {
+            get { return _issueValue; }
+            set
+            {
+                _issueValue = value;
+                if (value == null)
+                {
+                    return;
+                }
+                // A contact checked before the request was set is copied into it now.
+                foreach (AbstractListBox box in this.ContactStackPanel.Children)
+                {
+                    if (box.IsChecked)
+                    {
+                        AbstractContext context = box.AbstractContext;
+                        value.userContact.name = context.Name;
+                        value.userContact.email = context.Email;
+                        value.userContact.phone01 = context.Phone;
+                        value.userContact.qq = context.QQ;
+                        value.userContact.phone03 = context.CellPhoneTw;
+                    }
+                }
+            }
+        }
+
+        private Issue _issueValue;
 
         private IContactInfoConfigService _contactInfoConfigService;
         private IIssueService _issueService;
@@ -134,6 +160,10 @@ namespace LANTAVO.Desktop.Client.Operation
                 return;
             }
             //获取时间
+            if (this.dateDownload.SelectedDate == null || this.dateUpdate.SelectedDate == null)
+            {
+                return;
+            }
             string planDownloadTime = this.dateDownload.SelectedDate.Value.ToString("yyyy-MM-dd") + " " + this.timeDownload.Text.ToString().Replace(" : ", ":").Trim();
             // Both times are sent as "yyyy-MM-dd HH:mm" text. A combo text of "09 : 30" on the
             // picked day becomes that date plus " 09:30".
@@ -281,11 +311,14 @@ namespace LANTAVO.Desktop.Client.Operation
                     this.ContactStackPanel.Children.Insert(0, box);
 
                     //设置联系人信息
-                    _issue.userContact.name = name;
-                    _issue.userContact.email = email;
-                    _issue.userContact.phone01 = phone;
-                    _issue.userContact.qq = qq;
-                    _issue.userContact.phone03 = cellPhoneTw;
+                    if (_issue != null)
+                    {
+                        _issue.userContact.name = name;
+                        _issue.userContact.email = email;
+                        _issue.userContact.phone01 = phone;
+                        _issue.userContact.qq = qq;
+                        _issue.userContact.phone03 = cellPhoneTw;
+                    }
                 }
                 else
                 {
