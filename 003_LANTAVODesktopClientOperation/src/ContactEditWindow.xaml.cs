@@ -203,10 +203,13 @@ namespace LANTAVO.Desktop.Client.Operation
             {
                 // Values are copied only after validation. Setting DialogResult closes the dialog
                 // with true.
-                this._contactInfo.ContactName = _contactContext.Name;
-                this._contactInfo.Email = _contactContext.Email;
-                this._contactInfo.Telphone = _contactContext.Phone;
-                this._contactInfo.QQ = _contactContext.QQ;
+                if (this._contactInfo != null)
+                {
+                    this._contactInfo.ContactName = _contactContext.Name;
+                    this._contactInfo.Email = _contactContext.Email;
+                    this._contactInfo.Telphone = _contactContext.Phone;
+                    this._contactInfo.QQ = _contactContext.QQ;
+                }
                 this.DialogResult = true;
             }
 
