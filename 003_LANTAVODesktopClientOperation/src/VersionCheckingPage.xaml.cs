@@ -98,7 +98,12 @@ namespace LANTAVO.Desktop.Client.Operation
                     .ConfigureRequest(_erpPatchService.GetReleasedPatchs(UserSession.Current.AccessToken,
                         _productCode, _productVersion, module))
                     .UseResponseHander(CheckModulePatchHandler)
-                    .Error(RequestErrorHandler)
+                    .Error(errorResponse =>
+                    {
+                        RequestErrorHandler(errorResponse);
+                        _checkedModuleList.Add(module);
+                        CheckModulePatchHandler(null);
+                    })
                     .Execute();
             }
 
