@@ -636,7 +636,13 @@ namespace LANTAVO.Desktop.Client.IM
             Task<IRestResponse<UserInfo>> task = this.UserSrv.GetUserInfo(accessToken, toUserId);
             // The request is waited on for at most 5 seconds on the calling thread; a timeout,
             // fault or cancellation all return false.
-            task.Wait(5000);
+            try
+            {
+                task.Wait(5000);
+            }
+            catch (AggregateException)
+            {
+            }
             if (task.Status != TaskStatus.RanToCompletion)
             {
                 LANTAVO.Common.LogHelper.OperationLog("Chat", toUserId + " get user info not completed.");
