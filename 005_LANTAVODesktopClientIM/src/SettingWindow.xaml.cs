@@ -513,7 +513,6 @@ namespace LANTAVO.Desktop.Client.IM
                                     comBoServiceRegion.SelectedValue = defaultServiceRegion;
                                 }
 
-                                comBoServiceRegion.SelectedValue = 0;
                                 return;
                             }
 
