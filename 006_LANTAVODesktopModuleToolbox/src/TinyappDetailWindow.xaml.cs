@@ -112,7 +112,7 @@ namespace LANTAVO.Desktop.Module.Toolbox
                 {
                     // The resource key comes from the label id, so id 3 looks up
                     // "imgTinyappLabel3". A missing resource gives an image with no source.
-                    var currentImage = this.FindResource("imgTinyappLabel" + item.TinyappLabelId) as BitmapImage;
+                    var currentImage = this.TryFindResource("imgTinyappLabel" + item.TinyappLabelId) as BitmapImage;
                     this.spLabel.Children.Add(new System.Windows.Controls.Image
                     {
                         Source = currentImage,
