@@ -35,7 +35,7 @@ namespace LANTAVO.Desktop.Module.Profile.Zentelix
             this._accessToken = LANTAVO.Desktop.Core.ApplicationContext.Current.AccessToken;
             if (LANTAVO.Desktop.Core.ApplicationContext.Current.UserBasicInfo != null)
             {
-                this._userName = LANTAVO.Desktop.Core.ApplicationContext.Current.UserBasicInfo.NickName;
+                this._userName = LANTAVO.Desktop.Core.ApplicationContext.Current.UserBasicInfo.NickName ?? "";
             }
 
             this.txtHello.Text = this.GetHelloStr();
