@@ -20,43 +20,42 @@ namespace LANTAVO.Desktop.RestfulService.AioUser.Model
         }
 
         /// <summary>
-        /// These members are private, so they cannot be read from outside this class and stay at
-        /// their defaults unless the serializer writes private members.
+        /// These members are public, so the serializer can fill them and callers can read them.
         /// </summary>
-        private string Telephone { get; set; }
+        public string Telephone { get; set; }
 
-        private string Email { get; set; }
+        public string Email { get; set; }
 
-        private string Address { get; set; }
+        public string Address { get; set; }
 
-        private string Hash { get; set; }
+        public string Hash { get; set; }
 
-        private System.DateTime CreateBy { get; set; }
+        public System.DateTime CreateBy { get; set; }
 
         /// <summary>
         ///注册来源如："Google", "Twitter", "Facebook", "Github", "Save", "QQ", "WeChat"
         /// </summary>
-        private string Comefrom { get; set; }
+        public string Comefrom { get; set; }
 
         /// <summary>
         /// 用户身份验证是否完成
         /// </summary>
-        private bool IsConfirm { get; set; }
+        public bool IsConfirm { get; set; }
 
         /// <summary>
         /// 用户为企业用户,true为企业,false为个人
         /// </summary>
-        private bool IsEnterprise { get; set; }
+        public bool IsEnterprise { get; set; }
 
         /// <summary>
         /// 租户为企业租户,true为企业,false为个人
         /// </summary>
-        private bool IsEnterpriseTenant { get; set; }
+        public bool IsEnterpriseTenant { get; set; }
 
         /// <summary>
         /// 用户是否已激活,true为已激活,false为已到期需等待激活
         /// </summary>
-        private bool IsActivated { get; set; }
+        public bool IsActivated { get; set; }
 
         /// <summary>
         /// 用户是否为组织的管理员,true为管理员,false非管理员
@@ -64,25 +63,25 @@ namespace LANTAVO.Desktop.RestfulService.AioUser.Model
         /// 非企業用戶-true代表為 Owner
         /// false的兩種情況,無論企業或個人都非管理角色
         /// </summary>
-        private bool IsOwner { get; set; }
+        public bool IsOwner { get; set; }
 
         /// <summary>
         /// token 类型
         /// </summary>
-        private string TokenType { get; set; }
+        public string TokenType { get; set; }
 
         /// <summary>
         /// 服务级别的Token为true, user级别Token为false
         /// </summary>
-        private bool Shared { get; set; }
+        public bool Shared { get; set; }
 
-        private string AppId { get; set; }
+        public string AppId { get; set; }
 
-        private long TokenExpiresIn { get; set; }
+        public long TokenExpiresIn { get; set; }
 
-        private List<UserMappingQueryResultVO> Mapping { get; set; }
+        public List<UserMappingQueryResultVO> Mapping { get; set; }
 
-        private List<UserMetadataVO> Metadata { get; set; }
+        public List<UserMetadataVO> Metadata { get; set; }
     }
 
     /// <summary>
