@@ -138,7 +138,30 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
         public Task<IRestResponse<AuthorizeResponse>> AuthorizeLock(string accessToken, string esCloudUserName, string esCloudPassword, string serviceCode, bool needEncryption, string serviceRegion)
         {
             ApplicationParameter.ServiceRegion_Switch = serviceRegion;
-            return AuthorizeLock(accessToken, esCloudUserName, esCloudPassword, serviceCode, needEncryption);
+            var esCloudPasswordNew = esCloudPassword;
+            if (needEncryption)
+            {
+                esCloudPasswordNew = MD5Helper.GetMD5HashFromString(esCloudPassword);
+            }
+
+            System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+            stringBuilder.Append(ApplicationParameter.UserServiceSApi_Switch);
+            stringBuilder.Append("/EsCluodUser/AutoAuthorize/encrypt");
+            stringBuilder.Append("?accessToken=");
+            stringBuilder.Append(accessToken);
+            stringBuilder.Append("&tryLock=");
+            stringBuilder.Append(true);
+            if (!string.IsNullOrWhiteSpace(serviceCode))
+            {
+                stringBuilder.Append("&serviceCode=");
+                stringBuilder.Append(serviceCode);
+            }
+
+            var restExcuter = new RestAsyncExecuter<AuthorizeResponse>(stringBuilder.ToString());
+            var requestDic = new Dictionary<string, object>();
+            requestDic.Add("esCloudUserName", esCloudUserName);
+            requestDic.Add("esCloudPassword", AESHelper.Encryption_AES(esCloudPasswordNew));
+            return restExcuter.ExecutePostTask(requestDic);
         }
     }
 }
