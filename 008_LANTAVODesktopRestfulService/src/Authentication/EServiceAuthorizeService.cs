@@ -105,7 +105,26 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
         public Task<IRestResponse<AuthorizeResponse>> AuthorizeNewLock(string accessToken, string eserviceUserName, string serviceCode, string eservicePassword, string serviceRegion)
         {
             ApplicationParameter.ServiceRegion_Switch = serviceRegion;
-            return AuthorizeNewLock(accessToken, eserviceUserName, serviceCode, eservicePassword);
+            System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+            stringBuilder.Append(ApplicationParameter.UserServiceSApi_Switch);
+            stringBuilder.Append("/EServiceUser/AutoAuthorize/new/encrypt");
+            stringBuilder.Append("?accessToken=");
+            stringBuilder.Append(accessToken);
+            stringBuilder.Append("&tryLock=");
+            stringBuilder.Append(true);
+            stringBuilder.Append("&ADCheck=");
+            stringBuilder.Append(true);
+            if (!string.IsNullOrWhiteSpace(serviceCode))
+            {
+                stringBuilder.Append("&serviceCode=");
+                stringBuilder.Append(serviceCode);
+            }
+
+            var restExcuter = new RestAsyncExecuter<AuthorizeResponse>(stringBuilder.ToString());
+            var requestDic = new Dictionary<string, object>();
+            requestDic.Add("eserviceUserName", eserviceUserName);
+            requestDic.Add("eservicePassword", AESHelper.Encryption_AES(Base64Helper.EncodeBase64(eservicePassword)));
+            return restExcuter.ExecutePostTask(requestDic);
         }
 
         /// <summary>
