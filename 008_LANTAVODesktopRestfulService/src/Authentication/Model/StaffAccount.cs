@@ -64,6 +64,7 @@ namespace LANTAVO.Desktop.RestfulService.Authentication.Model
 
         private string role;
 
+        [JsonProperty("Role")]
         public virtual string Rle
         {
             get { return role; }
