@@ -26,9 +26,6 @@ namespace LANTAVO.Desktop.RestfulService
                 AutoReset = false //只执行更新第一次
             };
             _timer.Elapsed += new ElapsedEventHandler(_timer_Elapsed);
-            // The screen offset is read once, here. BaseUtcOffset carries no daylight-saving
-            // shift.
-            _timeZone = UserSession.Current.TimeZone.BaseUtcOffset; //当前时区
             // The first fetch blocks when isFirstTimeWait is true, so callers wait for server
             // time.
             UpdateCore(isFirstTimeWait);
@@ -63,6 +60,7 @@ namespace LANTAVO.Desktop.RestfulService
                 {// 如果没有更新成功，用本地时间
                     now = DateTimeOffset.Now;
                     UpdateCore();
+                    return now;
                 }
 
                 // Elapsed milliseconds since the reply. For example, reply at tick 1,000,000 and
@@ -80,8 +78,8 @@ namespace LANTAVO.Desktop.RestfulService
             get
             {
                 var offsetNow = OffsetNow;
-                // Converts to the captured screen offset. Now keeps the server's offset.
-                offsetNow = offsetNow.ToOffset(_timeZone);
+                // Converts to the screen time zone's offset at that instant. Now keeps the server's offset.
+                offsetNow = offsetNow.ToOffset(UserSession.Current.TimeZone.GetUtcOffset(offsetNow));
                 return offsetNow.DateTime;
             }
         }
@@ -139,7 +137,6 @@ namespace LANTAVO.Desktop.RestfulService
         int _lastLocalTickCount;
         bool _isUpdated;
         readonly object _innerLocker = new object();
-        TimeSpan _timeZone;
         DateTimeOffset[] _breakTimeLines;
 
         #endregion
