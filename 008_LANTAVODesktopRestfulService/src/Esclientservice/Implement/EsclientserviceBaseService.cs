@@ -149,9 +149,9 @@ namespace LANTAVO.Desktop.RestfulService.Esclientservice.Implement
             // body.
             var apiUrl = new StringBuilder(ApplicationParameter.EsclientServiceApi);
             apiUrl.Append("/EsCloudUser/Activate?customerId=");
-            apiUrl.Append(customerId);
+            apiUrl.Append(System.Uri.EscapeDataString(customerId ?? ""));
             apiUrl.Append("&token=");
-            apiUrl.Append(token);
+            apiUrl.Append(System.Uri.EscapeDataString(token ?? ""));
             var requestParams = new Dictionary<string, object>();
             requestParams.Add("serviceCode", serviceCode);
             requestParams.Add("registerCode", registerCode);
