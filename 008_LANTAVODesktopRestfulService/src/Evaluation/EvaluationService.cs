@@ -4,6 +4,7 @@ using LANTAVO.Desktop.RestfulService.Evaluation;
 using LANTAVO.Desktop.RestfulService.Evaluation.Model;
 using LANTAVO.Desktop.RestfulService.Issue;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -180,9 +181,9 @@ namespace LANTAVO.Desktop.RestfulService.Evaluation
             {
                 requestParams.Add("objectId", objectId);
             }
-            // The grade is formatted with the current culture, so on a machine using a comma
-            // decimal separator 4.5 is sent as "4,5".
-            requestParams.Add("grade", grade.ToString());
+            // The grade is formatted with the invariant culture, so 4.5 is always sent as "4.5"
+            // whatever the machine's decimal separator.
+            requestParams.Add("grade", grade.ToString(CultureInfo.InvariantCulture));
             var executor = new RestAsyncExecuter(apiUrl);
             return executor.ExecutePostQueryParamTask(requestParams);
         }
