@@ -67,9 +67,9 @@ namespace LANTAVO.Desktop.RestfulService
             string passwordEncrypted = AESHelper.Encryption_AES(pwd);
 
             var url = new StringBuilder(ApplicationParameter.UserServiceSApi + "/ad/check");
-            // mail is appended to the query string as given, with no URL encoding.
+            // mail is appended to the query string URL-encoded.
             url.Append("?mail=");
-            url.Append(mail);
+            url.Append(System.Uri.EscapeDataString(mail ?? string.Empty));
 
             Dictionary<string, object> body = new Dictionary<string, object>();
             body.Add("password_encrypt", passwordEncrypted);
