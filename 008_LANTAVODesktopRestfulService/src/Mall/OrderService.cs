@@ -21,7 +21,7 @@ namespace LANTAVO.Desktop.RestfulService.Mall
         /// </summary>
         public Task<IRestResponse<MallResponse>> ApplyInvoice(Invoice invoice,string orderId, string customerCode,string recipient,string telphone,string deliveryAddress, string accessToken)
         {
-            var restExecuter = new RestAsyncExecuter<MallResponse>(ApplicationParameter.SalesServiceApi + "/api/sales/applyInvoice?orderId="+orderId+"&customerCode="+customerCode+"&recipient="+recipient+"&telphone="+telphone+"&deliveryAddress="+deliveryAddress+"&token=" + accessToken);
+            var restExecuter = new RestAsyncExecuter<MallResponse>(ApplicationParameter.SalesServiceApi + "/api/sales/applyInvoice?orderId="+orderId+"&customerCode="+customerCode+"&recipient="+System.Net.WebUtility.UrlEncode(recipient)+"&telphone="+System.Net.WebUtility.UrlEncode(telphone)+"&deliveryAddress="+System.Net.WebUtility.UrlEncode(deliveryAddress)+"&token=" + accessToken);
             return restExecuter.ExecutePostJsonTask<Invoice>(invoice);
         }
 
