@@ -80,8 +80,8 @@ namespace LANTAVO.Desktop.RestfulService
         }
 
         /// <summary>
-        /// Nested objects that are not inside arrays hit the JValue cast and throw
-        /// InvalidCastException.
+        /// Nested objects that are not inside arrays are converted recursively into
+        /// dictionaries.
         /// </summary>
         public IDictionary<string, object> ToDictionary(JObject jObject)
         {
@@ -92,7 +92,8 @@ namespace LANTAVO.Desktop.RestfulService
                 var arrayValue = valueToken as JArray;
                 if (arrayValue == null)
                 {
-                    dicValue[item.Key] = ((JValue)valueToken).Value;
+                    var objValue = valueToken as JObject;
+                    dicValue[item.Key] = objValue != null ? (object)ToDictionary(objValue) : ((JValue)valueToken).Value;
                 }
                 else
                 {
