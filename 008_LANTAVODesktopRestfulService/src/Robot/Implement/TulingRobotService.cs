@@ -46,9 +46,13 @@ namespace LANTAVO.Desktop.RestfulService.Robot.Implement
             // Execute is synchronous, so this blocks the calling thread until the service answers
             // or the request fails.
             IRestResponse restResponse = restClient.Execute(restRequest);
+            if (restResponse.ResponseStatus != ResponseStatus.Completed || string.IsNullOrEmpty(restResponse.Content))
+            {
+                return string.Empty;
+            }
             TulingResponseBody response = JsonHelper.DeserializeJsonToObject<TulingResponseBody>(restResponse.Content, false);
             // Only the reply text is returned. The other fields of the response body are dropped.
-            return response.text;
+            return response != null ? response.text : string.Empty;
         }
     }
 }
