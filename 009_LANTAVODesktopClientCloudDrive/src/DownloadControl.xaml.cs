@@ -132,8 +132,9 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             completedBytes.Text = DocumentUtils.GetSizeText(_fileMetadata.TransmissionStatus.CompletedBytes,
                 _fileMetadata.TransmissionStatus.TotalBytes);
 
-            // e.g. 512 of 2048 bytes gives 25. A zero TotalBytes makes this NaN.
-            progressBar.Value = ((double)_fileMetadata.TransmissionStatus.CompletedBytes / (double)(_fileMetadata.TransmissionStatus.TotalBytes)) * 100;
+            // e.g. 512 of 2048 bytes gives 25. A zero TotalBytes gives 0.
+            progressBar.Value = _fileMetadata.TransmissionStatus.TotalBytes == 0 ? 0 :
+                ((double)_fileMetadata.TransmissionStatus.CompletedBytes / (double)(_fileMetadata.TransmissionStatus.TotalBytes)) * 100;
         }
 
         #region 按钮事件
