@@ -89,8 +89,8 @@ namespace LANTAVO.Desktop.Client.CloudDrive
                 GetFileList();
             }
             _fileType = fileType;
-            // The filter builds a new list for display, but select-all and delete still work on
-            // the full fileList, including rows that the filter hides.
+            // The filter builds a new list for display; select-all marks only the rows it shows,
+            // while delete still works on the full fileList.
             dgFileList.ItemsSource = fileList.FindAll(p => p.FileType == fileType);
         }
 
@@ -132,10 +132,10 @@ namespace LANTAVO.Desktop.Client.CloudDrive
 
         private void ckbSelectedAll_Checked(object sender, RoutedEventArgs e)
         {
-            // Select-all only touches rows loaded on the current page.
+            // Select-all only touches rows loaded on the current page that match the filter.
             foreach (var item in fileList)
             {
-                if (!item.IsSelect)
+                if (!item.IsSelect && (_fileType == FileType.All || item.FileType == _fileType))
                 {
                     item.IsSelect = true;
                 }
