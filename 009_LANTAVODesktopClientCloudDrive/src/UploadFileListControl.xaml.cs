@@ -115,11 +115,11 @@ namespace LANTAVO.Desktop.Client.CloudDrive
                         if (localFile.CloudFileMetadata.Md5 == MD5Helper.GetMD5HashFromFile(localFile.LocalPath))
                         {
                             // A record whose hash is already listed only has its config deleted;
-                            // the return also stops processing every remaining record in the list.
+                            // processing then moves on to the next record in the list.
                             if (_cacheControl.ContainsKey(localFile.CloudFileMetadata.Md5))
                             {
                                 docManager.DeleteUploadConfig(localFile.CloudFileMetadata.Id);
-                                return;
+                                continue;
                             }
 
                             UploaderControl uploader = AddUploadControl(localFile, true) as UploaderControl;
