@@ -91,6 +91,10 @@ namespace LANTAVO.Desktop.Client.Announcement
 
         private void Confirm_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            if (cmb_rolelist.SelectedValue == null)
+            {
+                return;
+            }
             setJurisdiction(cmb_rolelist.SelectedValue.ToString());
         }
         private void Cancel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
