@@ -274,9 +274,13 @@ namespace LANTAVO.Desktop.Client.Announcement
             try
             {
                 var getAnnShowLimitTime = _announcementSrv.GetAnnShowLimitTime();
-                // Blocks for at most 5 seconds; after that, reading Result waits for the task to
-                // finish.
-                getAnnShowLimitTime.Wait(5000);
+                // Blocks for at most 5 seconds; if the request has not finished by then, the
+                // default is kept.
+                if (!getAnnShowLimitTime.Wait(5000))
+                {
+                    LANTAVO.Common.LogHelper.ExceptionLog(LOG_NAME, "get show limit time fail.", "Timeout");
+                    return ShowLimitTime;
+                }
                 if (getAnnShowLimitTime.Result != null)
                 {
                     if (getAnnShowLimitTime.Result.Data.Code == "0")
