@@ -443,10 +443,10 @@ namespace LANTAVO.Desktop.Client.Announcement
                     // Both lists are copies of the same response list but hold the same
                     // JobCompetencyInfo objects. They differ only in which check flag each combo
                     // box reads.
-                    _jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList);  //岗位类别
-                    // Passing a null JobCompetencyInfoList to the List constructor throws. So the
-                    // null test below only ever sees a non-null list.
-                    _jobCompetencyOfInterestList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList); //工种
+                    _jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList ?? Enumerable.Empty<JobCompetencyInfo>());  //岗位类别
+                    // A null JobCompetencyInfoList is taken as a list with no items, so the
+                    // empty test below handles both cases.
+                    _jobCompetencyOfInterestList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList ?? Enumerable.Empty<JobCompetencyInfo>()); //工种
 
                     if (_jobCompetencyList == null || _jobCompetencyList.Count == 0)
                     {
@@ -2057,8 +2057,8 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// <param name="response"></param>
         private void RequestErrorHandler(IRestResponse<SimpleResponse> response)
         {
-            // Save failures at transport level are only logged; no message box is shown and the
-            // edit mode has already ended.
+            // Save failures at transport level are logged and shown to the user; the edit mode
+            // has already ended.
             StringBuilder errorBuilder = new StringBuilder();
             Exception exp = response.ErrorException;
             if (exp != null)
@@ -2067,6 +2067,10 @@ namespace LANTAVO.Desktop.Client.Announcement
             }
             errorBuilder.Append(response.Content);
             LogHelper.ExceptionLog(LOG_NAME, "Save User Info error.", errorBuilder.ToString());
+            Dispatcher.Invoke(new Action(() =>
+            {
+                ScpMessageBox.Show(this, this.TryFindResource("SaveInfoError") as string, MessageBoxImage.Error);
+            }));
         }
         /// <summary>
         /// 设置控件可见性
@@ -2409,11 +2413,10 @@ namespace LANTAVO.Desktop.Client.Announcement
                             foreach (var listBoxItem in listCoupon.Items)
                             {
                                 object curCoupon = (listBoxItem as ListBoxItem).Content;
-                                if (curCoupon != null)
+                                if (curCoupon is MyAvailableCoupon)
                                 {
-                                    // Every item in listCoupon is assumed to hold a
-                                    // MyAvailableCoupon. The "not found" row holds a TextBlock, so
-                                    // that row passes a null into MaCouponInfo.
+                                    // Only items holding a MyAvailableCoupon are compared. The
+                                    // "not found" row holds a TextBlock and is skipped.
                                     string curCouponNo = (curCoupon as MyAvailableCoupon).MaCouponInfo.CouponNo;
                                     if (_myAvaCouponNo == curCouponNo)
                                     {
