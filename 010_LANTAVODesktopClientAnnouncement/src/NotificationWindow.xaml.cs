@@ -172,9 +172,13 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// <param name="e">event</param>
         private void btnDetail_Click(object sender, RoutedEventArgs e)
         {
-            // long.Parse throws when the "id" argument is missing or not numeric, and the
-            // slide-out below is then never reached.
-            new AnnouncementViewWindow() { AnnId = long.Parse(_id), WindowStartupLocation = WindowStartupLocation.CenterScreen }.Show();
+            // The detail window opens only when the "id" argument is present and numeric; the
+            // slide-out below runs either way.
+            long annId;
+            if (long.TryParse(_id, out annId))
+            {
+                new AnnouncementViewWindow() { AnnId = annId, WindowStartupLocation = WindowStartupLocation.CenterScreen }.Show();
+            }
 
             var screenWith = SystemParameters.WorkArea.Right;
             // The animation is queued through the dispatcher from a worker task, and Close runs
@@ -243,10 +247,9 @@ namespace LANTAVO.Desktop.Client.Announcement
             try
             {
                 var getAnnShowLimitTime = _announcementSrv.GetAnnShowLimitTime();
-                // Blocks for at most 5 seconds; after that, reading Result waits for the task to
-                // finish.
-                getAnnShowLimitTime.Wait(5000);
-                if (getAnnShowLimitTime.Result != null)
+                // Blocks for at most 5 seconds; if the task has not finished by then, the default
+                // is kept.
+                if (getAnnShowLimitTime.Wait(5000) && getAnnShowLimitTime.Result != null)
                 {
                     if (getAnnShowLimitTime.Result.Data.Code == "0")
                     {
