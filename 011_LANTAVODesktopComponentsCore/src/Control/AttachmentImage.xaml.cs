@@ -91,7 +91,14 @@ namespace LANTAVO.Desktop.Components.Core.Control
             // executable.
             p.StartInfo.UseShellExecute = true;
             p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            p.Start();
+            try
+            {
+                p.Start();
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // The file is missing or no program is registered for it; nothing is opened.
+            }
             
             
             
