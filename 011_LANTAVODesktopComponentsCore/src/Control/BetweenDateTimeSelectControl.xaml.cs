@@ -139,7 +139,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
         return;
       }
       int dateLength = date.Length;
-      if (clickIndex > dateLength)
+      if (clickIndex >= dateLength)
       {
         return;
       }
