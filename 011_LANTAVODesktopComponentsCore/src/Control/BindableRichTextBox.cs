@@ -60,7 +60,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
         private static void OnDucumentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             RichTextBox rtb = (RichTextBox)d;
-            rtb.Document = (FlowDocument)e.NewValue;
+            rtb.Document = (FlowDocument)e.NewValue ?? new FlowDocument();
             rtb.Width = Double.NaN;
             { 
                 // SizeByContent defaults to 1, so new boxes size themselves to their text unless
