@@ -107,7 +107,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 if (currentPageIndex > 0)
                 {
                     //跳转到上一页面
-                    NavigationService.Navigate(new Uri(NavPages[currentPageIndex - 1], UriKind.Relative));
+                    NavigationService.Navigate(new Uri(NavPages[currentPageIndex - 1], UriKind.RelativeOrAbsolute));
                 }
             }
         }
