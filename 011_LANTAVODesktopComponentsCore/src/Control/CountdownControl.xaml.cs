@@ -71,6 +71,8 @@ namespace LANTAVO.Desktop.Components.Core.Control
                         ParentWindowClosed(ss, ee);
                     }
                 };
+            string countdownMsg2 = this.TryFindResource("CountdownMsg2") as string;
+            string countdownMsg3 = this.TryFindResource("CountdownMsg3") as string;
             using (BackgroundWorker worker = new BackgroundWorker() { WorkerReportsProgress = true })
             {
                 worker.DoWork += new DoWorkEventHandler((ss, ee) =>
@@ -86,9 +88,9 @@ namespace LANTAVO.Desktop.Components.Core.Control
                         }
 
                         strb.Append(timer.Minutes);
-                        strb.Append(this.TryFindResource("CountdownMsg2") as string);
+                        strb.Append(countdownMsg2);
                         strb.Append(timer.Seconds);
-                        strb.Append(this.TryFindResource("CountdownMsg3") as string);
+                        strb.Append(countdownMsg3);
                         worker.ReportProgress(10, strb.ToString());
                         strb.Clear();
                         if (timer.TotalSeconds == 0)
