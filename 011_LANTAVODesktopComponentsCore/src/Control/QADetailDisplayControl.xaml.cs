@@ -121,7 +121,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                         }
                         else
                         {
-                            using (FileStream stream = new FileStream(value, FileMode.Open))
+                            using (FileStream stream = new FileStream(value, FileMode.Open, FileAccess.Read))
                             {
                                 txtContext.Selection.Load(stream, System.Windows.DataFormats.Rtf);
                             }
@@ -221,8 +221,8 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 #region context
                 // The rich text box gets its own ScrollViewer in the dialog. Clearing sv.Content
                 // afterwards frees it to go back into borderContext.
-                ScrollViewer sv = new ScrollViewer { Content = txtContext };
                 borderContext.Child = null;
+                ScrollViewer sv = new ScrollViewer { Content = txtContext };
                 KnowledgeBaseAloneWindow win = new KnowledgeBaseAloneWindow(sv);
                 win.ShowDialog();
                 sv.Content = null;
