@@ -249,6 +249,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                         return dialogresult.Value ? MessageBoxResult.OK : MessageBoxResult.Cancel;
                     case ScpMessageButtonType.OkCancel:
                         return dialogresult.Value ? MessageBoxResult.OK : MessageBoxResult.Cancel;
+                    case ScpMessageButtonType.AgreeRefuse:
                     case ScpMessageButtonType.YesNo:
                         return dialogresult.Value ? MessageBoxResult.Yes : MessageBoxResult.No;
                     default:
@@ -301,6 +302,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                         return dialogresult.Value ? MessageBoxResult.OK : MessageBoxResult.Cancel;
                     case ScpMessageButtonType.OkCancel:
                         return dialogresult.Value ? MessageBoxResult.OK : MessageBoxResult.Cancel;
+                    case ScpMessageButtonType.AgreeRefuse:
                     case ScpMessageButtonType.YesNo:
                         return dialogresult.Value ? MessageBoxResult.Yes : MessageBoxResult.No;
                     default:
@@ -369,6 +371,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                     case ScpMessageButtonType.OkCancel:
                         dialogresult = scpMessageBoxWindow.ShowDialog();
                         return dialogresult.Value ? MessageBoxResult.OK : MessageBoxResult.Cancel;
+                    case ScpMessageButtonType.AgreeRefuse:
                     case ScpMessageButtonType.YesNo:
                         dialogresult = scpMessageBoxWindow.ShowDialog();
                         return dialogresult.Value ? MessageBoxResult.Yes : MessageBoxResult.No;
@@ -429,6 +432,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                         return dialogresult.Value ? MessageBoxResult.OK : MessageBoxResult.Cancel;
                     case ScpMessageButtonType.OkCancel:
                         return dialogresult.Value ? MessageBoxResult.OK : MessageBoxResult.Cancel;
+                    case ScpMessageButtonType.AgreeRefuse:
                     case ScpMessageButtonType.YesNo:
                         return dialogresult.Value ? MessageBoxResult.Yes : MessageBoxResult.No;
                     default:
@@ -485,6 +489,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                         return dialogresult.Value ? MessageBoxResult.OK : MessageBoxResult.Cancel;
                     case ScpMessageButtonType.OkCancel:
                         return dialogresult.Value ? MessageBoxResult.OK : MessageBoxResult.Cancel;
+                    case ScpMessageButtonType.AgreeRefuse:
                     case ScpMessageButtonType.YesNo:
                         return dialogresult.Value ? MessageBoxResult.Yes : MessageBoxResult.No;
                     default:
