@@ -269,6 +269,14 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 }
             };
             dispatcherTimer.Interval = new TimeSpan(0, 0, nInterval);
+            this.Closed += (s, args) =>
+            {
+                if (dispatcherTimer != null)
+                {
+                    dispatcherTimer.Stop();
+                    dispatcherTimer = null;
+                }
+            };
             dispatcherTimer.Start();
         }
         #endregion      
