@@ -223,7 +223,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
 
             foreach (var keyWord in keyWordsArr)
             {
-                sb.AppendFormat("({0})+|", Regex.Escape(keyWord));
+                sb.AppendFormat("((?:{0})+)|", Regex.Escape(keyWord));
             }
             // Each keyword is a capturing group, so Split keeps matched text as separate pieces.
             // With keyword "vpn", "Reset VPN now" gives "Reset ", "VPN" and " now", and only the
@@ -255,7 +255,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
         private static BitmapImage ReadImageFromFile(string filePath)
         {
             BitmapImage bmp = null;
-            using (BinaryReader reader = new BinaryReader(File.Open(filePath, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 var file = new FileInfo(filePath);
                 Byte[] bytes = reader.ReadBytes((int)file.Length);
