@@ -107,9 +107,9 @@ namespace LANTAVO.Desktop.Components.Core.Control
             foreach (string keyword in keyWordsArr)
             {
 
-                // Builds an alternation such as "(a)+|(b)+", escaping each character so regex
+                // Builds an alternation such as "(a+)|(b+)", escaping each character so regex
                 // metacharacters match literally.
-                sb.AppendFormat("({0})+|", Regex.Escape(keyword));
+                sb.AppendFormat("({0}+)|", Regex.Escape(keyword));
             }
 
 
