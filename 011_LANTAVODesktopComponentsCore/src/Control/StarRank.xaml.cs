@@ -373,7 +373,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
             {
                 return 9;
             }
-            return -1;
+            return _startNum - 1;
         }
 
         private void HighLightStarsByGrade(double grade)
