@@ -40,7 +40,17 @@ namespace LANTAVO.Desktop.Components.Core.Control
 
         public static readonly DependencyProperty TimeSpanValueProperty =
             DependencyProperty.Register("TimeSpanValue", typeof(TimeSpan?), typeof(TimeSelectControl),
-                                        new PropertyMetadata(null));
+                                        new PropertyMetadata(null, OnTimeSpanValueChanged));
+
+        private static void OnTimeSpanValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = (TimeSelectControl)d;
+            var value = e.NewValue as TimeSpan?;
+            if (value.HasValue && value.Value != control.TimeSpanValue)
+            {
+                control.TimeSpanValue = value.Value;
+            }
+        }
 
         /// <summary>
         /// 控件的时间数值发生变化后出发
@@ -111,6 +121,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 time = time.AddMinutes(value.Minutes);
                 time = time.AddSeconds(value.Seconds);
                 DateTimeValue = time;
+                SetCurrentValue(TimeSpanValueProperty, (TimeSpan?)value);
             }
         }
 
@@ -456,6 +467,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
             {
                 txt.Text = ZERO_STRING;
             }
+            SetCurrentValue(TimeSpanValueProperty, (TimeSpan?)TimeSpanValue);
             if (TimeValueChanged != null)
             {
                 // The event carries only the text of the field that lost focus, not the full time.
