@@ -281,8 +281,8 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 this.VideoStopEvent(this, EventArgs.Empty);
             }
             // The state is set before myPlayer.Stop() because resetting the slider to 0 in
-            // SetVideoState goes through slVideo_ValueChanged, which seeks and calls Play when the
-            // slider was not already at 0. Stopping afterwards leaves the element stopped.
+            // SetVideoState goes through slVideo_ValueChanged, which seeks when the slider was not
+            // already at 0. Stopping afterwards leaves the element stopped.
             this.SetVideoState(VideoState.Stoped);
             this.myPlayer.Stop();
             this.gridPreview.Visibility = System.Windows.Visibility.Visible;
@@ -446,7 +446,10 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 int vol = (int)this.slVideo.Value;
                 TimeSpan ts = new TimeSpan(0, 0, 0, 0, vol);
                 this.myPlayer.Position = ts;
-                this.myPlayer.Play();
+                if (this._videoState == VideoState.Playin)
+                {
+                    this.myPlayer.Play();
+                }
             }
         }
         /// <summary>
@@ -460,8 +463,10 @@ namespace LANTAVO.Desktop.Components.Core.Control
             // _videoVolmn.
             if (this.myPlayer.Volume != 0)
             {
+                double volume = this._videoVolmn;
                 this.myPlayer.Volume = 0;
                 this.slVol.Value = 0;
+                this._videoVolmn = volume;
                 this.btnVol.Source = this.EmbeddedResourceToBitmapImage("SCP.Desktop.Components.Core.Resources.video_mute.png");
             }
             else
@@ -747,7 +752,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
             // The bytes are copied into a MemoryStream, so the file is closed when the using block
             // ends and is not held open by the image. A missing file throws FileNotFoundException
             // to the caller of PreviewImageSource.
-            using (BinaryReader br = new BinaryReader(File.Open(filePath, FileMode.Open)))
+            using (BinaryReader br = new BinaryReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 FileInfo file = new FileInfo(filePath);
                 byte[] imageBytes = br.ReadBytes((int)file.Length);
