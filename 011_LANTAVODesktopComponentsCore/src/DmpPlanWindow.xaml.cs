@@ -677,11 +677,12 @@ namespace LANTAVO.Desktop.Components.Core
             {
                 return;
             }
-            // The queue is emptied here but _viewIndex is left unchanged. ViewInfo hides the
-            // window for any index once the list is empty.
+            // The queue is emptied here and _viewIndex is reset, so the next added plan is shown
+            // from the start of the list.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 _dmpPlanInfo.Clear();
+                _viewIndex = 0;
                 if (_timer != null)
                 {
                     _timer.Close();
