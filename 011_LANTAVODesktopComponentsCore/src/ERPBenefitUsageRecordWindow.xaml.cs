@@ -237,10 +237,9 @@ namespace LANTAVO.Desktop.Components.Core
                 LogHelper.ExceptionLog(LOG_NAME, "Get Training Courses Info fail, code is " + code, res.ErrMsg);
                 return;
             }
-            // The list is replaced before the null check, so a null Data leaves
-            // trainingCoursesInfoList null and later page clicks would fail in
-            // SetTrainingCoursesInfosGridData.
-            trainingCoursesInfoList = res.Data;
+            // A null Data keeps the previous list, so later page clicks still have a
+            // list to page through in SetTrainingCoursesInfosGridData.
+            trainingCoursesInfoList = res.Data ?? trainingCoursesInfoList;
             if (null != trainingCoursesInfoList)
             {
                 this.Dispatcher.Invoke(new Action(() =>
