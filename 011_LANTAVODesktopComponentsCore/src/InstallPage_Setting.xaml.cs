@@ -326,7 +326,7 @@ namespace LANTAVO.Desktop.Components.Core
 
             if (dbMachineInfo == null)
             {
-                return this.DBSettingStatus = DBSettingCheckStatus.Fail;
+                return this.DBSettingStatus = DBSettingCheckStatus.NotNeeded;
             }
             // Written to the DBMachineInfo held in the install info's list, so the flag stays set
             // for later users of that object.
