@@ -68,9 +68,9 @@ namespace LANTAVO.Desktop.Components.Core
                       LogHelper.ExceptionLog(LOG_NAME, string.Format("get job competency list fail, code is {0}", code), res.ErrMsg);
                       return;
                   }
-                  // If the server returns a null list, this constructor throws before the empty
-                  // check below can catch it; the empty check only handles a list with no items.
-                  _jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList);
+                  // A null list from the server is treated as a list with no items, so the empty
+                  // check below handles both cases.
+                  _jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList ?? Enumerable.Empty<JobCompetencyInfo>());
                   if (_jobCompetencyList == null || _jobCompetencyList.Count == 0)
                   {
                       LogHelper.ExceptionLog(LOG_NAME, "get job competency list fail, job competency list is empty.", new StackTrace().ToString());
@@ -140,6 +140,11 @@ namespace LANTAVO.Desktop.Components.Core
             var jobCompetency = JobCompetencyShowId();
             if (!UserSession.Current.IsCNArea)
             {
+                if (_jobCompetencyList == null)
+                {
+                    ScpMessageBox.Show(TryFindResource("JobCompetencyListLoadFail") as string, MessageBoxImage.Error);
+                    return;
+                }
                 // A selection is required only when at least one competency was loaded, so an
                 // empty list saves an empty string.
                 if (JobCompetencyStackPanel != null && JobCompetencyStackPanel.Children.Count > 0 && string.IsNullOrEmpty(jobCompetency))
