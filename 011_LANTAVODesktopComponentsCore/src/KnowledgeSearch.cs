@@ -440,9 +440,8 @@ namespace LANTAVO.Desktop.Components.Core
             // Both spellings of the dataSource query key are accepted, and the camel-case one wins
             // when both are present.
             string source = string.IsNullOrEmpty(datas.Get("dataSource")) ? datas.Get("datasource") : datas.Get("dataSource");
-            // The op value is read only when the camel-case dataSource key is present; with only
-            // the lower-case key, op stays empty and the open type stays CCS.
-            string op = string.IsNullOrEmpty(datas.Get("dataSource")) ? "" : datas.Get("op");
+            // Without an op value, op stays empty and the open type stays CCS.
+            string op = string.IsNullOrEmpty(datas.Get("op")) ? "" : datas.Get("op");
             string opid = string.IsNullOrEmpty(datas.Get("opid")) ? "" : datas.Get("opid");
             string kbid = string.IsNullOrEmpty(datas.Get("kbid")) ? "" : datas.Get("kbid");
 
