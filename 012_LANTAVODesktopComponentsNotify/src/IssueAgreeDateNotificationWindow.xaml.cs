@@ -351,8 +351,8 @@ namespace LANTAVO.Desktop.Components.Notify
             {
                 Task<IRestResponse<SimpleResponse>> rt = 
                     this._issueSrv.ShowLimitTime("AgreeDate");
-                rt.Wait(5000);
-                if (rt.Result != null)
+                // A request still running after 5 seconds keeps the default.
+                if (rt.Wait(5000) && rt.Result != null)
                 {
                     if ("0".Equals(rt.Result.Data.Code))
                     {
@@ -427,7 +427,7 @@ namespace LANTAVO.Desktop.Components.Notify
 
         private void openCrmService(String BQ001)
         {
-            String url = "http://crm.example/CALI12_CaseManag?AC=" + Acc + "&BQ001=" + BQ001;
+            String url = "http://crm.example/CALI12_CaseManag?AC=" + Uri.EscapeDataString(Acc ?? "") + "&BQ001=" + Uri.EscapeDataString(BQ001 ?? "");
             var supportBrowser = this.DicMarketBrowser;
             String browserFullName;
             if (!UrlOpenBrowserHelper.TryGetOpenBrowser(supportBrowser, out browserFullName))
