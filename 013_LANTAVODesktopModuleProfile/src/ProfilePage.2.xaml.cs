@@ -448,9 +448,9 @@ namespace LANTAVO.Desktop.Module.Profile
             {
                 List<string> statelist = ContractStateList;
                 List<string> productlist = ProductCodeList;
-                // Outside the CN area, customerBasicInfo and its ProductInfo must be non-null
-                // here, because their fields are read directly.
-                if (statelist.Contains(customerBasicInfo.ContractState))
+                // Outside the CN area, a missing customerBasicInfo or ProductInfo is treated as
+                // out of contract with plain issue submission.
+                if (customerBasicInfo != null && statelist.Contains(customerBasicInfo.ContractState))
                 {
                     tbIssueSubmit.Text = this.TryFindResource("IssueSubmit") as string;
                     bgIssueSubmit.ToolTip = this.TryFindResource("IssueSubmit") as string;
@@ -462,7 +462,7 @@ namespace LANTAVO.Desktop.Module.Profile
                     _isInContract = false;
                     // Product codes are compared in upper case, so the entries in ProductCodeList
                     // must be upper case to match.
-                    if (!productlist.Contains(customerBasicInfo.ProductInfo.ProductCode.ToUpper()))
+                    if (customerBasicInfo == null || customerBasicInfo.ProductInfo == null || !productlist.Contains(customerBasicInfo.ProductInfo.ProductCode.ToUpper()))
                     {
                         tbIssueSubmit.Text = this.TryFindResource("IssueSubmit") as string;
                         bgIssueSubmit.ToolTip = this.TryFindResource("IssueSubmit") as string;
@@ -675,8 +675,6 @@ namespace LANTAVO.Desktop.Module.Profile
                             DynamicSign.Visibility = Visibility.Hidden;
                             StaticSign.Visibility = Visibility.Visible;
                         }
-                        DynamicSign.Visibility = Visibility.Visible;
-                        StaticSign.Visibility = Visibility.Hidden;
                     }));
                 })
                 .Error(response =>
