@@ -168,15 +168,18 @@ namespace LANTAVO.Desktop.Module.Profile
                             Storyboard.SetTarget(_daukf_img1, spcanva1);
                             Storyboard.SetTargetProperty(_daukf_img1, new PropertyPath("(Canvas.Left)"));
 
+                            _daukf_img1.KeyFrames.Clear();
                             _daukf_img1.KeyFrames.Add(_k1_img1);
                             _daukf_img1.KeyFrames.Add(_k2_img1);
 
+                            _storyboard_imgs.Children.Remove(_daukf_img1);
                             _storyboard_imgs.Children.Add(_daukf_img1);
                             // HoldEnd keeps the title at its end position until Completed swaps in
                             // the next title and restarts the animation.
                             _storyboard_imgs.FillBehavior = FillBehavior.HoldEnd;
                             _storyboard_imgs.Duration = TimeSpan.FromSeconds(10);
 
+                            _storyboard_imgs.Completed -= new EventHandler(Storyboard_imgs_Completed);
                             _storyboard_imgs.Completed += new EventHandler(Storyboard_imgs_Completed);
                             canva1.Cursor = bdHorseRaceLamp.Cursor = Cursors.Hand;
                             _storyboard_imgs.Begin();
