@@ -180,10 +180,12 @@ namespace LANTAVO.Desktop.Module.Profile
                             DisableTextServiceControl();
                         }
 
-                        // This runs after both branches, so the short-term date line set visible
-                        // in the owner-service branch is always collapsed again before the method
-                        // finishes; the dates are never left showing.
-                        this.txbShortTermServiceTime.Visibility = Visibility.Collapsed;
+                        // The owner-service branch sets the short-term date line itself; in the
+                        // other cases it is collapsed here.
+                        if (!reqHasOwnerServices)
+                        {
+                            this.txbShortTermServiceTime.Visibility = Visibility.Collapsed;
+                        }
 
                         // When merged smart issue, robot text service, not call-me and in contract
                         // all hold, the submit button is hidden and the region check below is
