@@ -668,9 +668,13 @@ namespace LANTAVO.Desktop.Module.Profile
 
         private void imgRightScroll_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (this.sv1.HorizontalOffset <= 100)
+            if ((this.sv1.HorizontalOffset + 100) > this.sv1.ScrollableWidth)
             {
                 this.sv1.ScrollToRightEnd();
+            }
+            else
+            {
+                this.sv1.ScrollToHorizontalOffset(this.sv1.HorizontalOffset + 100);
             }
         }
 
