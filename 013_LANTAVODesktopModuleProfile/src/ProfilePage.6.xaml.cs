@@ -290,7 +290,7 @@ namespace LANTAVO.Desktop.Module.Profile
 					{
 						if (firstProductInfo == null)
 						{
-							newProductInfo = productInfo;
+							newProductInfo = firstProductInfo = productInfo;
 						}
 						if (productCode.Equals(productInfo.ProductCode))
 						{
@@ -440,11 +440,13 @@ namespace LANTAVO.Desktop.Module.Profile
 			if (!string.IsNullOrWhiteSpace(checkCustomerStateReslut))
 			{
 				ScpMessageBox.Show(checkCustomerStateReslut, MessageBoxImage.Exclamation);
+				StartAvoidMultiClickTimer(ref _dynamicSignAvoidMultiClickTimer, () => { DynamicSign.IsEnabled = true; });
 				return;
 			}
 			if (string.IsNullOrWhiteSpace(appCurrent.CustomerBasicInfo.ProductInfo.ProductCode))
 			{
 				ScpMessageBox.Show(TryFindResource("BindERPFirst") as string, MessageBoxImage.Exclamation);
+				StartAvoidMultiClickTimer(ref _dynamicSignAvoidMultiClickTimer, () => { DynamicSign.IsEnabled = true; });
 				return;
 			}
 
