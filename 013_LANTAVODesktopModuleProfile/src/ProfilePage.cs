@@ -257,13 +257,12 @@ namespace LANTAVO.Desktop.Module.Profile
                             if (UserSession.Current.IsCNArea)
                             {
                                 Task<IRestResponse<List<ProductInfo>>> task = new CustomerProductService().GetProductInfos(userServiceCode, "");
-                                // The wait is capped at 5000 ms; if the task is still running,
-                                // task.Result then blocks until it finishes, so the cap does not
-                                // bound this branch.
+                                // The wait is capped at 5000 ms; a task that has not completed by
+                                // then is treated as a failure.
                                 task.Wait(5000);
-                                // A faulted task makes task.Result rethrow, so the catch below
+                                // A timed-out or faulted task throws below, so the catch below
                                 // logs the failure.
-                                if (task.Exception == null && task.Result != null && task.Result.Data != null)
+                                if (task.Status == TaskStatus.RanToCompletion && task.Result != null && task.Result.Data != null)
                                 {
                                     _canSubmitIssueProductInfos = task.Result.Data;
                                 }
@@ -431,13 +430,14 @@ namespace LANTAVO.Desktop.Module.Profile
 
             //检验客户状态，当禁用或客户取消保修的情况下，不能执行后续操作
             string checkCustomerStateMsg = applicationContext.CheckCustomerState(false);
-            // This early return, and the one for a missing product code, skip the timer restart,
-            // so imgRobotService stays disabled until the page resets it.
+            // This early return, and the one for a missing product code, restart the timer first,
+            // so imgRobotService is re-enabled afterwards.
             if (!string.IsNullOrWhiteSpace(checkCustomerStateMsg))
             {
                 ScpMessageBox.Show(checkCustomerStateMsg, System.Windows.MessageBoxImage.Warning);
                 // 目前使用设定的图标区分, 如果有不同类型的检测结果可以考虑改回提示图标
 
+                StartAvoidMultiClickTimer(ref _imgRebootServiceAvoidMultiClickTimer, () => { imgRobotService.IsEnabled = true; });
                 return;
             }
             ProductInfo productInfo = applicationContext.CustomerBasicInfo.ProductInfo;
@@ -445,6 +445,7 @@ namespace LANTAVO.Desktop.Module.Profile
             if (string.IsNullOrWhiteSpace(productCode))
             {
                 ScpMessageBox.Show(this.TryFindResource("BindERPFirst") as string, System.Windows.MessageBoxImage.Error);
+                StartAvoidMultiClickTimer(ref _imgRebootServiceAvoidMultiClickTimer, () => { imgRobotService.IsEnabled = true; });
                 return;
             }
             RecordLogWriteHelper.AddOperationLog("Search", OperateType.Browse.ToString(), LOG_NAME);
