@@ -215,7 +215,7 @@ namespace LANTAVO.Desktop.MessageCenter
             }
 
             var executer = new AsyncRequestExecuter<AnnouncementResponse>();
-            executer.ConfigureRequest(this.AnnouncementSrv.GetCurrentAnnouncement(UserSession.Current.AccessToken, annId.ToString(), true))
+            executer.ConfigureRequest(this.AnnouncementSrv.GetCurrentAnnouncement(userSession.AccessToken, annId.ToString(), true))
                 .UseResponseHander(
                     (AnnouncementResponse res) =>
                     {
