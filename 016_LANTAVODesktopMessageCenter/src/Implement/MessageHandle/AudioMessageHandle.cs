@@ -142,7 +142,6 @@ namespace LANTAVO.Desktop.MessageCenter.Implement.MessageHandle
 
                     break;
                 case AudioMessageType.RequestDisconnect:
-                    RiseSendMessage(CreateSendAudioMessage(GetMultiLanguage("AudioDisconnected"), msgData, AudioMessageType.RequestDisconnect));
                     RiseDisplayMessage(CreateDisplayAudioMessage(GetMultiLanguage("AudioDisconnected"), msgData, AudioMessageType.RequestDisconnect));
                     break;
                 default:
