@@ -110,7 +110,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
             if ("" != keyword)
             {
                 strUrl.Append("&keyword=");
-                strUrl.Append(keyword);
+                strUrl.Append(System.Uri.EscapeDataString(keyword ?? ""));
             }
             // The imSource is left out only when it is null. An empty string still adds
             // "&imSource=" with no value.
@@ -315,7 +315,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
             strUrl.Append("&account=");
             strUrl.Append("<ROBOT_ACCOUNT>");
             strUrl.Append("&message=");
-            strUrl.Append(content);
+            strUrl.Append(System.Uri.EscapeDataString(content ?? ""));
 
             // The robot platform is called synchronously through ZentelixHttp rather than
             // RestSharp, so this method blocks the caller until the request returns, unlike the
