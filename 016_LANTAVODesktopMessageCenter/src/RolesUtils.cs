@@ -116,8 +116,11 @@ namespace LANTAVO.Desktop.MessageCenter
             var result = new List<string>();
             IUserService service = new UserService();
             var userRoles = service.GetUserRoles(accessToken, userId);
-            // Waits at most 3 seconds; reading Result below still blocks until the task ends.
-            userRoles.Wait(3000);
+            // Waits at most 3 seconds; on timeout an empty list is returned and nothing is cached.
+            if (!userRoles.Wait(3000))
+            {
+                return result;
+            }
 
             if (userRoles.Result != null && userRoles.Result.Data != null)
             {
