@@ -803,6 +803,8 @@ namespace LANTAVO.Desktop.MessageCenter
         private void chatStartFromStaffTimer_Elapsed(object sender, EventArgs e)
         {
             (sender as System.Timers.Timer).Enabled = false;
+            if (string.IsNullOrEmpty(_ChatStartFromStaffTimeStamp))
+                return;
             DateTimeFormatInfo dateTimeFormatInfo = new CultureInfo("en-US").DateTimeFormat;
             // The comparison is done on text, not on dates. It only follows time order while the
             // stored timestamp uses the same yyyy/MM/dd HH:mm:ss layout. The en-US format info
