@@ -485,6 +485,7 @@ namespace LANTAVO.Desktop.MessageCenter
                     if (!string.IsNullOrWhiteSpace(res))
                     {
                         LogHelper.ExceptionLog(TextChatLogHead.Chat, userId + " register user fail, response is not empty.", res);
+                        result = false;
                         return;
                     }
                 })
@@ -493,6 +494,7 @@ namespace LANTAVO.Desktop.MessageCenter
                     if (response == null)
                     {
                         LogHelper.ExceptionLog(TextChatLogHead.Chat, userId + " register user error, response is empty.", new System.Diagnostics.StackTrace().ToString());
+                        result = false;
                         return;
                     }
                     if (response.StatusCode == System.Net.HttpStatusCode.Created)
@@ -513,6 +515,7 @@ namespace LANTAVO.Desktop.MessageCenter
                         exMsg = userId + " register user error.";
                     }
                     LogHelper.ExceptionLog(TextChatLogHead.Chat, exMsg, strb.ToString());
+                    result = false;
                 })
                 .ExecuteSynch(true)
                 ;
