@@ -70,12 +70,14 @@ namespace LANTAVO.Desktop.Core
             session.AccessToken = context.AccessToken;
             session.Language = context.Language;
             session.ConnectArea = context.ConnectArea;
+            session.IsXP = context.IsXP;
             session.LastLoginUserId = string.IsNullOrWhiteSpace(userId) ? context.LastLoginUserId : userId;
             session.ServiceRegion = context.ServiceRegion;
             session.TimeZone = context.TimeZone;
             session.Eid = context.Eid;
             session.Sid = context.Sid;
             session.Token = context.Token;
+            session.IsWin8Later = context.IsWin8Later;
             session.IsDotNet46Later = context.IsDotNet46Later;
             session.UserSid = context.UserSid;
             if (context.UserBasicInfo != null)
