@@ -129,6 +129,7 @@ namespace LANTAVO.Desktop.Core.Configuration.ServiceLanguage
         public void UpdateConfig(string serviceRegion, string productCode, string language)
         {
             var serviceLanguageConfigSrv = ServiceLanguageConfigSrv;
+            CheckCurrentIsChange();
             var config = this.ServiceLanguageConfig;
             var infoList = config.ServiceLanguageInfoList;
             // New pairs get their own new region entry in the saved list, even when that region is
