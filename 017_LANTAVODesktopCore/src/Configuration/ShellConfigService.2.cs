@@ -72,10 +72,26 @@ namespace LANTAVO.Desktop.Core.Configuration
 
         protected override void WriteSpecificFile(string fileName, ShellConfig t)
         {
-            // The file is written first; the last-login record is updated only afterwards, so the
-            // file goes to the path of the previously recorded user.
             base.WriteSpecificFile(fileName, t);
+            UpdateLastLogin();
+        }
 
+        // Write(t) works its path out from the last-login record, so the record is moved to the
+        // current user first and the file goes to that user's folder.
+        public override void WriteLocal(ShellConfig t)
+        {
+            UpdateLastLogin();
+            base.WriteLocal(t);
+        }
+
+        public override void WriteRemote(ShellConfig t)
+        {
+            UpdateLastLogin();
+            base.WriteRemote(t);
+        }
+
+        private void UpdateLastLogin()
+        {
             var lastConfigSrv = LastLoginConfigSrv;
             var userId = UserId;
             if (string.IsNullOrEmpty(userId))
