@@ -248,9 +248,9 @@ namespace LANTAVO.Desktop.Core.Configuration.VNC
                 {
                     foreach (var p in processes)
                     {
-                        // A record is kept if any process shares its session or its id; either
-                        // match alone is enough.
-                        if (p.SessionId == sessionId || p.Id == pid)
+                        // A record is kept only while a process with its id runs; the session is not
+                        // compared, as a service record holds the caller's session, not the service's.
+                        if (p.Id == pid)
                         {
                             find = true;
                         }
