@@ -68,11 +68,11 @@ namespace LANTAVO.Desktop.Core.Configuration
 
                 return System.IO.Path.Combine(currentUserFolder, fileName);
             }
-            // With otherPath only root/otherPath is created; the userId folder under it is not,
-            // yet the returned path includes it.
-            otherPath = System.IO.Path.Combine(rootFolderLocation, otherPath);
+            // With otherPath the file goes to root/otherPath/userId/fileName, and that folder is
+            // created first.
+            otherPath = System.IO.Path.Combine(rootFolderLocation, otherPath, userId);
             CheckAndCreateDirectory(otherPath);
-           return System.IO.Path.Combine(otherPath, userId, fileName);
+           return System.IO.Path.Combine(otherPath, fileName);
         }
         /// <summary>
         /// 重写一下，写入数据的时候。会把userId写入。存储到lastZentelixLogin.xml
@@ -81,10 +81,26 @@ namespace LANTAVO.Desktop.Core.Configuration
         /// <param name="t"></param>
         protected override void WriteSpecificFile(string fileName, ZentelixShellConfig t)
         {
-            // The config is saved before the last user id is updated, so a failed save does not
-            // move the pointer.
             base.WriteSpecificFile(fileName, t);
+            UpdateLastLogin();
+        }
 
+        // Write(t) works its path out from lastZentelixLogin.xml, so the user id is stored there
+        // first and the file goes to that user's folder.
+        public override void WriteLocal(ZentelixShellConfig t)
+        {
+            UpdateLastLogin();
+            base.WriteLocal(t);
+        }
+
+        public override void WriteRemote(ZentelixShellConfig t)
+        {
+            UpdateLastLogin();
+            base.WriteRemote(t);
+        }
+
+        private void UpdateLastLogin()
+        {
             // Uses the base UserId, which may differ from the id that GetCurrentFilePath read from
             // the last-login file.
             var userId = base.UserId;
