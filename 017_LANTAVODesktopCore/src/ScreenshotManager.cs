@@ -173,7 +173,7 @@ namespace LANTAVO.Desktop.Core
 
             // For multi-line output, the first line naming an existing file is returned, otherwise
             // the whole text.
-            if (strArray.Length < 2) return returnMessage;
+            if (strArray.Length < 2) return strArray[0];
 
             foreach (var path in strArray)
             {
