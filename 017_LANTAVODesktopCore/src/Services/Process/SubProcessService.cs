@@ -122,16 +122,6 @@ namespace LANTAVO.Desktop.Core.Services.Process
             var p = System.Diagnostics.Process.Start(filePath);
             p.Exited += P_Exited;
             p.EnableRaisingEvents = true;
-            for(var i = 0; i < 5; i++)
-            {
-                if(!p.HasExited)
-                {
-                    break;
-                }
-                p.Refresh();
-                Console.WriteLine("Physical Memory Usage: " + p.WorkingSet64.ToString());
-                System.Threading.Thread.Sleep(2000);
-            }
             if(!p.HasExited)
             {
                 var fileKey = System.IO.Path.GetFileNameWithoutExtension(filePath);
@@ -184,16 +174,6 @@ namespace LANTAVO.Desktop.Core.Services.Process
             var p = System.Diagnostics.Process.Start(filePath, paramsStr);
             p.Exited += P_Exited;
             p.EnableRaisingEvents = true;
-            for(var i = 0; i < 5; i++)
-            {
-                if(!p.HasExited)
-                {
-                    break;
-                }
-                p.Refresh();
-                Console.WriteLine("Physical Memory Usage: " + p.WorkingSet64.ToString());
-                System.Threading.Thread.Sleep(2000);
-            }
             if(!p.HasExited)
             {
                 var fileKey = System.IO.Path.GetFileNameWithoutExtension(filePath);
@@ -225,17 +205,6 @@ namespace LANTAVO.Desktop.Core.Services.Process
                 p.Exited += closedEventHandler;
             }
             p.EnableRaisingEvents = true;
-            for(var i = 0; i < 5; i++)
-            {
-                if(!p.HasExited)
-                {
-                    break;
-                }
-                p.Refresh();
-                Console.WriteLine("Physical Memory Usage: " + p.WorkingSet64.ToString());
-                System.Threading.Thread.Sleep(2000);
-
-            }
             if(paramsStr.Contains("-fn ServiceCloudButler"))
             {
                 if(!paramsStr.Contains("-bg true"))
@@ -274,17 +243,6 @@ namespace LANTAVO.Desktop.Core.Services.Process
                 p.Exited += closedEventHandler;
             }
             p.EnableRaisingEvents = true;
-            for(var i = 0; i < 5; i++)
-            {
-                if(!p.HasExited)
-                {
-                    break;
-                }
-                p.Refresh();
-                Console.WriteLine("Physical Memory Usage: " + p.WorkingSet64.ToString());
-                System.Threading.Thread.Sleep(2000);
-
-            }
             if(!p.HasExited)
             {
                 var fileKey = System.IO.Path.GetFileNameWithoutExtension(filePath);
