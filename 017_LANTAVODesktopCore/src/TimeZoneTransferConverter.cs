@@ -93,7 +93,7 @@ namespace LANTAVO.Desktop.Core
 
             if (reader.TokenType == JsonToken.Null)
             {
-                if (!isNullable)
+                if (!isNullable && t != typeof(String))
                     throw new JsonSerializationException(FormatMessage(reader as IJsonLineInfo, reader.Path, string.Concat("Cannot convert null value ", objectType, ".")));
 
                 return null;
@@ -156,12 +156,16 @@ namespace LANTAVO.Desktop.Core
             {
                 //按照服务端时区解析出 DateTimeOffset
                 var dateTimeO = GetDateTimeOffset(dateText, dateTimeFormat, dateTimeStyles, serverTimeZone);
+                if (dateTimeO == DateTimeOffset.MinValue)
+                    return dateTimeO;
                 return dateTimeO.ToOffset(clientTimeZone);
             }
             else
             {
                 //按照服务端时区解析出 DateTimeOffset
                 var dateTimeO = GetDateTimeOffset(dateText, dateTimeFormat, dateTimeStyles, serverTimeZone);
+                if (dateTimeO == DateTimeOffset.MinValue)
+                    return DateTime.MinValue;
                 return dateTimeO.ToOffset(clientTimeZone).DateTime;
             }
         }
