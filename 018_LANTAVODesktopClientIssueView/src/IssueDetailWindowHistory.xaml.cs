@@ -49,7 +49,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             this.txtIssueDesc.AppendText(this._issue.description);
             // The blocks are cleared first so the box holds only this issue's progress entries.
             this.txtIssueProcessDesc.Document.Blocks.Clear();
-            foreach (Model.IssueProgress ipr in this._issue.issueProgresses)
+            foreach (Model.IssueProgress ipr in this._issue.issueProgresses ?? new List<Model.IssueProgress>())
             {
                 Paragraph paragraph1 = new Paragraph();
                 // Each progress entry becomes two paragraphs: a bulleted timestamp, then its
@@ -240,8 +240,8 @@ namespace LANTAVO.Desktop.Client.IssueView
                 }
 
                 // The returned value replaces the empty default only when no ErrorException was
-                // reported.
-                item = restResponse.Result.Data;
+                // reported and data was returned.
+                item = restResponse.Result.Data ?? item;
             }
             catch (Exception ex)
             {
