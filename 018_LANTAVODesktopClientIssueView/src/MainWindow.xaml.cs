@@ -657,7 +657,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                                     // Tag.
                                     foreach (String serviceRegion in simpleResponse.Data.Split(','))
                                     {
-                                        ComboBoxItem item = new ComboBoxItem() { Content = this.TryFindResource(serviceRegion).ToString(), Tag = serviceRegion, Style = FindResource("StyleComboBoxItem") as Style };
+                                        ComboBoxItem item = new ComboBoxItem() { Content = (this.TryFindResource(serviceRegion) ?? serviceRegion).ToString(), Tag = serviceRegion, Style = FindResource("StyleComboBoxItem") as Style };
                                         itemCollection.Add(item);
                                     }
                                 }
