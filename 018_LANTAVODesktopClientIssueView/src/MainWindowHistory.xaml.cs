@@ -132,6 +132,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     {
                         _sumPage = CalculateSumPage(issueCount.WaitingIssuesCount);
                     }
+                    SetPage();
                 }
             });
             // Invoke blocks until the UI thread has applied the counts, so _sumPage is set by the
@@ -367,7 +368,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             // A change of filter always goes back to page 1.
             _page = 1;
             // Both requests run independently, so SetPage below can use a _sumPage from before the
-            // new counts arrive.
+            // new counts arrive; the count handler runs it again with the new counts.
             SetIssueStatusCount();
             SetIssueGridData();
             SetPage();
