@@ -69,9 +69,8 @@ namespace LANTAVO.Desktop.Client.IssueView.Model
         public int ReturnedIssuesCount { set; get; }
         public int WaitingIssuesCount { set; get; }
         /// <summary>
-        /// This property has no access modifier and so is private; Json.NET ignores it by default,
-        /// and it can only be set from inside the class.
+        /// This property is public like the other counts, so Json.NET fills it and callers can read it.
         /// </summary>
-        int ApprovingIssuesCount { set; get; }
+        public int ApprovingIssuesCount { set; get; }
     }
 }
