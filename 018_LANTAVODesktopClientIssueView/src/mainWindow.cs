@@ -164,7 +164,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     searchByItem = new SearchByItem();
                     searchByItem.ColumnsName = "submitTime";
                     searchByItem.SearchType = ">=";
-                    searchByItem.Description = StartDate = Convert.ToDateTime(EndDate).AddMonths(-6).ToString("yyyy/MM/dd");
+                    searchByItem.Description = StartDate = Convert.ToDateTime(EndDate, format).AddMonths(-6).ToString("yyyy/MM/dd", format);
                     tmpList.Add(searchByItem);
                 }
             }
@@ -265,11 +265,16 @@ namespace LANTAVO.Desktop.Client.IssueView
                 // The issue from the list is replaced by the full record from GetIssueProgress. On
                 // error that record is an empty Issue.
                 issue = GetIssueProgress(issue.issueId.ToString());
+                if (issue.submitTime == null || issue.issueCasedetail == null)
+                {
+                    LogHelper.ExceptionLog("IssuePrintToExcel", TryFindResource("GetIssueProgressERROR") as string, "Issue progress is empty, issue skipped.");
+                    continue;
+                }
                 _customerServiceInfo = CustomerServiceInfo(issue.serviceCode, issue.productCode);
 
                 // Service code and short name are taken from the first issue only and appear once
                 // in the report title.
-                if (serviceCode == "")
+                if (serviceCode == "" && _customerServiceInfo != null)
                 {
                     serviceShortName = _customerServiceInfo.CustomerName;
                     serviceCode = _customerServiceInfo.CustomerServiceCode;
@@ -302,12 +307,12 @@ namespace LANTAVO.Desktop.Client.IssueView
                 row[1] = issue.submitTime.Substring(0, 10);
                 Flag = (issue.issueStatus == "Y") ? "Y" : TryFindResource("IssueUnfinished") as string;
                 row[2] = Flag;
-                row[3] = _customerServiceInfo.ProductName;
+                row[3] = _customerServiceInfo == null ? "" : _customerServiceInfo.ProductName;
                 row[4] = (string.IsNullOrWhiteSpace(issue.issueCasedetail.erpSystemCode) ? "" : issue.issueCasedetail.erpSystemCode);
                 row[5] = (string.IsNullOrWhiteSpace(issue.issueCasedetail.erpSystemCode) ? "" : GetErpSystemCode(issue));
-                // The region code is used as a resource key, so every region value must have a
-                // matching resource.
-                row[6] = TryFindResource(issue.serviceRegion).ToString();
+                // The region code is used as a resource key; a code without a matching resource
+                // is written as it is.
+                row[6] = (TryFindResource(issue.serviceRegion) ?? issue.serviceRegion).ToString();
                 row[7] = (string.IsNullOrWhiteSpace(issue.issueDescription) ? "" : issue.issueDescription.TrimEnd('\n').TrimEnd('\r'));
                 row[8] = issue.userContact.name;
 
@@ -488,7 +493,8 @@ namespace LANTAVO.Desktop.Client.IssueView
                 LogHelper.ExceptionLog("IssuePrintToExcel", "Error getting customer information", customerServiceInfoTask.Result.Content);
                 LogHelper.ExceptionLog("IssuePrintToExcel", "Error getting customer information", customerServiceInfoTask.Result.ErrorException);
             }
-            // The result is null when no data came back. The caller reads its fields directly.
+            // The result is null when no data came back, so the caller checks it before reading
+            // its fields.
             return customerServiceInfo;
         }
 
