@@ -40,7 +40,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             }
         }
 
-        List<ShoppingCart> _cartList;
+        List<ShoppingCart> _cartList = new List<ShoppingCart>();
         bool isCheckAll;
         #endregion
 
@@ -115,12 +115,14 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                     }
                     else
                     {
-                        // Unlike the success branch, this runs on the response thread without the
-                        // Dispatcher.
-                        _cartList = new List<ShoppingCart>();
-                        listCart.ItemsSource = _cartList;
-                        ScpMessageBox.Show(ParentWindow, TryFindResource("GetCartListERROR") as string, MessageBoxImage.Error);
-                        LogHelper.ExceptionLog(LOG_NAME, TryFindResource("GetCartListERROR") as string, new Exception(response != null ? response.ErrMsg : null));
+                        // Like the success branch, the UI work runs through the Dispatcher.
+                        this.Dispatcher.Invoke(new Action(() =>
+                        {
+                            _cartList = new List<ShoppingCart>();
+                            listCart.ItemsSource = _cartList;
+                            ScpMessageBox.Show(ParentWindow, TryFindResource("GetCartListERROR") as string, MessageBoxImage.Error);
+                            LogHelper.ExceptionLog(LOG_NAME, TryFindResource("GetCartListERROR") as string, new Exception(response != null ? response.ErrMsg : null));
+                        }));
                     }
                 })
                 .Error(response =>
