@@ -163,6 +163,8 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                     starRank.IsEnabled = true;
                     starEdit.Visibility = Visibility.Collapsed;
                 }
+                lbCommentTotalCount.Text = "0";
+                spCommentList.Children.Clear();
                 // The comment list loads 1.5 seconds later so this call does not wait on a second
                 // request.
                 WindowTask.Delay(()=>
@@ -225,9 +227,15 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 return;
             }
 
-            // The post is not awaited. The reload after 800 ms assumes the server has stored the
-            // comment by then.
-            ServiceFactory.EvaluationService.PostComment(UserSession.Current.AccessToken, UserSession.Current.UserId, tbxCommentInput.Text, null, 7, GoodsId);
+            // The post is waited on for up to five seconds so a failure can be reported and the
+            // input kept. The reload after 800 ms assumes the server has stored the comment by then.
+            var task = ServiceFactory.EvaluationService.PostComment(UserSession.Current.AccessToken, UserSession.Current.UserId, tbxCommentInput.Text, null, 7, GoodsId);
+            if (task.Wait(5000) && !task.Result.IsSuccessful)
+            {
+                LogHelper.ExceptionLog(LOG_NAME, task.Result.ErrorMessage ?? task.Result.StatusDescription, task.Result.ErrorException);
+                ScpMessageBox.Show(task.Result.ErrorMessage ?? task.Result.StatusDescription, MessageBoxImage.Asterisk);
+                return;
+            }
             tbxCommentInput.Clear();
 
             WindowTask.Delay(()=>
