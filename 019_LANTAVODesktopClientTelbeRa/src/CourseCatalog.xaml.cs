@@ -136,8 +136,8 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             if (IsPurchase)
             {
                 // Copies the live link to the clipboard instead of opening it; a null address
-                // reaches SetDataObject as is.
-                Clipboard.SetDataObject(CourseDetailData.LiveAddress);
+                // is copied as an empty string.
+                Clipboard.SetDataObject(CourseDetailData.LiveAddress ?? string.Empty);
                 ScpMessageBox.Show(this.TryFindResource("CopySuccess") as string, MessageBoxImage.Information);
             }
             else
