@@ -29,9 +29,12 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             if (GoodsService != null)
             {
                 var task = GoodsService.GetCourseById(id, UserSession.Current.AccessToken);
-                // Waits at most five seconds, but reading Result afterwards blocks until the
-                // request finishes anyway.
-                task.Wait(5000);
+                // Waits at most five seconds; a request still running after that yields no
+                // course.
+                if (!task.Wait(5000))
+                {
+                    return null;
+                }
                 if (task.Result.ErrorException != null)
                 {
                     LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetCourseByIdERROR") as string,
