@@ -23,25 +23,26 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         /// </summary>
         public static Boolean HttpDownload(String url, String dir)
         {
-            string tempPath = dir + @"\zentelixTemp";
-            Directory.CreateDirectory(tempPath);  //创建临时文件目录
-            string tempFile = tempPath + @"\down.temp"; //临时文件
-            // The file keeps the last segment of the URL; a URL ending in /files/c.pdf saved into
-            // D:\Docs gives D:\Docs\c.pdf.
-            string filename = Path.Combine(dir ,Path.GetFileName(url));
-            // A temp file left from an earlier run is removed, since FileMode.Append would
-            // otherwise add to it.
-            if (File.Exists(tempFile))
-            {
-                File.Delete(tempFile);    //存在则删除
-            }
-
+            FileStream fs = null;
+            HttpWebResponse httpWebResponse = null;
             try
             {
+                string tempPath = dir + @"\zentelixTemp";
+                Directory.CreateDirectory(tempPath);  //创建临时文件目录
+                string tempFile = tempPath + @"\down.temp"; //临时文件
+                // The file keeps the last segment of the URL; a URL ending in /files/c.pdf saved into
+                // D:\Docs gives D:\Docs\c.pdf.
+                string filename = Path.Combine(dir ,Path.GetFileName(url));
+                // A temp file left from an earlier run is removed, since FileMode.Append would
+                // otherwise add to it.
+                if (File.Exists(tempFile))
+                {
+                    File.Delete(tempFile);    //存在则删除
+                }
 
-                FileStream fs = new FileStream(tempFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                fs = new FileStream(tempFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                 HttpWebRequest webRequest = WebRequest.Create(url) as HttpWebRequest;
-                HttpWebResponse httpWebResponse = webRequest.GetResponse() as HttpWebResponse;
+                httpWebResponse = webRequest.GetResponse() as HttpWebResponse;
                 Stream responseStream = httpWebResponse.GetResponseStream();
                 // Copies in 1 KB blocks until Read returns 0, the end of the stream.
                 byte[] bArr = new byte[1024];
@@ -63,7 +64,23 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             catch (Exception ex)
             {
                 LogHelper.ExceptionLog(LOG_NAME, System.Windows.Application.Current.TryFindResource("DownloadContractERROR") as string, ex);
+                WebException webEx = ex as WebException;
+                if (webEx != null && webEx.Response != null)
+                {
+                    webEx.Response.Close();
+                }
                 return false;
+            }
+            finally
+            {
+                if (fs != null)
+                {
+                    fs.Close();
+                }
+                if (httpWebResponse != null)
+                {
+                    httpWebResponse.Close();
+                }
             }
         }
 
