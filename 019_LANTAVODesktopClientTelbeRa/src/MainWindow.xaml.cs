@@ -177,7 +177,11 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             // playing.
             if (e.Key == Key.Escape)
             {
-                (ServiceFactory.PageManager.RetrievePage("videoPlayPage") as VideoPlayPage).ExitFullScreen();
+                var videoPage = ServiceFactory.PageManager.RetrievePage("videoPlayPage") as VideoPlayPage;
+                if (videoPage != null)
+                {
+                    videoPage.ExitFullScreen();
+                }
             }
         }
         #endregion
