@@ -75,9 +75,12 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         private Goods GetGoodsInfo(string roid)
         {
             var getGoodsTask = ServiceFactory.GoodsService.GetGoodsByRoidId(roid, "mall_course", Core.Session.UserSession.Current.AccessToken);
-            // Waits up to five seconds on the UI thread; Result blocks further if the task is
+            // Waits up to five seconds on the UI thread; returns null if the task is
             // still running.
-            getGoodsTask.Wait(5000);
+            if (!getGoodsTask.Wait(5000))
+            {
+                return null;
+            }
 
             if (getGoodsTask.Result.ErrorException != null)
             {
