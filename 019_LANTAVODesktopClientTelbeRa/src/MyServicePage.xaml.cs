@@ -64,7 +64,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             }
             if (response.Code == "404")
             {
-                this.dgService.ItemsSource = null;
+                this.Dispatcher.Invoke(new Action(() => { this.dgService.ItemsSource = null; }));
                 LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetMyServiceListERROR") as string, new Exception(response.ErrMsg));
                 return;
             }
