@@ -58,8 +58,11 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                         // is cleared so no rows from an earlier page remain.
                         if (response == null)
                         {
-                            this.listOrder.ItemsSource = null;
-                            ScpMessageBox.Show(this.ParentWindow, this.TryFindResource("ConnectServerERROR") as string, MessageBoxImage.Error);
+                            this.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    this.listOrder.ItemsSource = null;
+                                    ScpMessageBox.Show(this.ParentWindow, this.TryFindResource("ConnectServerERROR") as string, MessageBoxImage.Error);
+                                }));
                             return;
                         }
 
@@ -69,9 +72,12 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                             // through to default and is treated as success.
                             case "404":
                                 {
-                                    this.listOrder.ItemsSource = null;
-                                    ScpMessageBox.Show(this.ParentWindow, this.TryFindResource("GetOrderListERROR") as string, MessageBoxImage.Error);
-                                    LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetOrderListERROR") as string, new Exception(response.ErrMsg));
+                                    this.Dispatcher.Invoke(new Action(() =>
+                                        {
+                                            this.listOrder.ItemsSource = null;
+                                            ScpMessageBox.Show(this.ParentWindow, this.TryFindResource("GetOrderListERROR") as string, MessageBoxImage.Error);
+                                            LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetOrderListERROR") as string, new Exception(response.ErrMsg));
+                                        }));
                                     return;
                                 }
 
@@ -103,7 +109,6 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                     })
                 .Error(response =>
                     {
-                        this.listOrder.ItemsSource = null;
                         LogHelper.ExceptionLog(LOG_NAME, response.ErrorMessage, response.ErrorException);
 
                         string errorMsg;
@@ -114,7 +119,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                             errorMsg = response.ErrorMessage;
                         }
 
-                        this.Dispatcher.Invoke(new Action(() => { ScpMessageBox.Show(errorMsg, MessageBoxImage.Error); }));
+                        this.Dispatcher.Invoke(new Action(() => { this.listOrder.ItemsSource = null; ScpMessageBox.Show(errorMsg, MessageBoxImage.Error); }));
 
                     })
                 .Execute();
