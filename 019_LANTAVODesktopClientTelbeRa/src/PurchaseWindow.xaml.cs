@@ -221,6 +221,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             Dispatcher.Invoke(new Action(() =>
             {
                 ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
+                this.IsEnabled = true;
             }));
         }
 
