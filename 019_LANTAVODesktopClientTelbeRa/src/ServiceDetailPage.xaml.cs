@@ -75,8 +75,12 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         {
             get
             {
-                // The text must hold a whole number within int range. Empty text throws
-                // FormatException, and more than ten digits can throw OverflowException.
+                // The text must hold a whole number within int range. Empty text counts as 0,
+                // and more than ten digits can throw OverflowException.
+                if (string.IsNullOrEmpty(this.quantity.Text))
+                {
+                    return 0;
+                }
                 return Convert.ToInt32(this.quantity.Text);
             }
             set
