@@ -236,6 +236,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             {
                 this.videoPlayer.ParentWindow = this.ParentWindow;
 
+                this.catalogList.SelectionChanged -= new SelectionChangedEventHandler(CatalogList_SelectionChanged);
                 this.catalogList.Items.Clear();
 
                 foreach (var courseDetail in this.CourseData.CourseDetailList)
@@ -447,9 +448,11 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         private Goods GetGoods()
         {
             var requestTask = ServiceFactory.GoodsService.GetGoodsByRoidId(this.CourseData.CourseId.ToString(), "mall_course", UserSession.Current.AccessToken);
-            // The wait gives up after 5 seconds, but reading Result below still blocks until the
-            // request completes.
-            requestTask.Wait(5000);
+            // The wait gives up after 5 seconds; a request not finished by then yields no goods.
+            if (!requestTask.Wait(5000))
+            {
+                return null;
+            }
 
             // A transport error, an empty body or a "404" code all make the result null. The
             // comment control is then not initialised.
@@ -491,7 +494,9 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         {
             // Stopping saves the position before the chapter is rebound at the same index.
             this.videoPlayer.Stop();
-            this.InitData(this.SelectedIndex);
+            var index = this.SelectedIndex;
+            this.catalogList.SelectedIndex = -1;
+            this.InitData(index);
         }
 
         /// <summary>
