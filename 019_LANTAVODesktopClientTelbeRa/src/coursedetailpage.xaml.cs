@@ -190,16 +190,18 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             {
                 var response = this.goodsService.GetCourseById(Convert.ToInt32(this.GoodsData.org_Roid), UserSession.Current.AccessToken);
 
-                // Waits at most five seconds; if the call has not finished, reading Result below
-                // still blocks until it does.
-                response.Wait(5000);
+                // Waits at most five seconds; a call not finished by then leaves course unset.
+                if (!response.Wait(5000))
+                {
+                    return;
+                }
 
-                // A transport error or a "404" code leaves course unset, and InitData then reads
-                // course without a null check.
+                // A transport error or a "404" code leaves course unset, which InitData allows
+                // for.
                 if (response.Result.ErrorException != null || response.Result.Data.Code == "404")
                 {
                     LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetCourseERROR") as string, response.Result.ErrorException);
-                    LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetCourseERROR") as string, new Exception(response.Result.Data.ErrMsg));
+                    LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetCourseERROR") as string, new Exception(response.Result.Data != null ? response.Result.Data.ErrMsg : null));
                     return;
                 }
 
@@ -216,7 +218,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 if (response.Result.ErrorException != null || response.Result.Data.Code == "404")
                 {
                     LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetCourseERROR") as string, response.Result.ErrorException);
-                    LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetCourseERROR") as string, new Exception(response.Result.Data.ErrMsg));
+                    LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetCourseERROR") as string, new Exception(response.Result.Data != null ? response.Result.Data.ErrMsg : null));
                     return;
                 }
 
@@ -315,7 +317,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 this.courseType.Text = this.TryFindResource("SingleCourse") as string;
                 // This makes extra blocking server calls on the UI thread and can replace
                 // coursePackage with the bundle that holds this course.
-                if (this.CheckHasPackage())
+                if (this.course != null && this.CheckHasPackage())
                 {
                     this.change.Visibility = Visibility.Visible;
                 }
@@ -324,11 +326,13 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                     this.change.Visibility = Visibility.Hidden;
                 }
 
-                this.courseName.Text = this.course.CourseName;
-                this.startTime.Text = this.course.StartTime.ToString("yyyy-MM-dd");
-
                 this.listCatalog.Items.Clear();
-                this.DisplayCatalog(this.course.CourseDetailList);
+                if (this.course != null)
+                {
+                    this.courseName.Text = this.course.CourseName;
+                    this.startTime.Text = this.course.StartTime.ToString("yyyy-MM-dd");
+                    this.DisplayCatalog(this.course.CourseDetailList);
+                }
             }
             else
             {
@@ -660,7 +664,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             if (responsePackage.Result.ErrorException != null || responsePackage.Result.Data.Code == "404")
             {
                 LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetGoodsERROR") as string, responsePackage.Result.ErrorException);
-                LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetGoodsERROR") as string, responsePackage.Result.Data.ErrMsg);
+                LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetGoodsERROR") as string, responsePackage.Result.Data != null ? responsePackage.Result.Data.ErrMsg : null);
                 return false;
             }
 
@@ -674,7 +678,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             if (responseGoods.Result.ErrorException != null || responseGoods.Result.Data.Code == "404")
             {
                 LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetGoodsERROR") as string, responseGoods.Result.ErrorException);
-                LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetGoodsERROR") as string, responseGoods.Result.Data.ErrMsg);
+                LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetGoodsERROR") as string, responseGoods.Result.Data != null ? responseGoods.Result.Data.ErrMsg : null);
                 return false;
             }
 
