@@ -133,11 +133,12 @@ namespace LANTAVO.Desktop.Integration
                 return true;
             }
             IPAddress ipAddress;
-            // Any host name other than "localhost" fails here, so a machine name written in the
-            // INI never counts as local; only IP text is compared further.
+            // A host name counts as local only when it equals this machine's own name; only IP
+            // text is compared further.
             if (!IPAddress.TryParse(computerName, out ipAddress))
             {
-                return false;
+                return Environment.MachineName.Equals(computerName, StringComparison.InvariantCultureIgnoreCase)
+                    || Dns.GetHostName().Equals(computerName, StringComparison.InvariantCultureIgnoreCase);
             }
             if (IPAddress.IsLoopback(ipAddress))
             {
