@@ -331,7 +331,7 @@ namespace LANTAVO.Desktop.Document.Implement
             }
             catch (Exception le)
             {
-                // Identity may be null on this path. The part-upload paths dereference it without
+                // Identity may be null on this path. Some other paths dereference it without
                 // a check.
                 var user = driveConfiguration.Identity;
                 if (user != null)
@@ -430,7 +430,11 @@ namespace LANTAVO.Desktop.Document.Implement
             }
             catch (Exception e)
             {
-                DocumentUtils.CheckException(e, this._driveConfiguration.Identity.UserName);
+                var user = this._driveConfiguration.Identity;
+                if (user != null)
+                {
+                    DocumentUtils.CheckException(e, user.UserName);
+                }
                 LogHelper.ExceptionLog("Document", string.Format("Upload error：{0}", this._localFile.LocalPath), e);
 
                 if (e is GetDocUserTokenException)
@@ -711,7 +715,11 @@ namespace LANTAVO.Desktop.Document.Implement
             }
             catch (Exception e)
             {
-                DocumentUtils.CheckException(e, this._driveConfiguration.Identity.UserName);
+                var user = this._driveConfiguration.Identity;
+                if (user != null)
+                {
+                    DocumentUtils.CheckException(e, user.UserName);
+                }
 
                 ex = e;
                 LogHelper.ExceptionLog("Document", "Upload file error", ex);
@@ -762,6 +770,7 @@ namespace LANTAVO.Desktop.Document.Implement
         {
             // The loop only notices the pause before its next part, so a part that is already
             // sending finishes first.
+            _signal.Reset();
             this.ProcessState = ProcessState.Paused;
             if (Paused != null)
             {
@@ -798,7 +807,11 @@ namespace LANTAVO.Desktop.Document.Implement
             }
             catch (Exception e)
             {
-                DocumentUtils.CheckException(e, this._driveConfiguration.Identity.UserName);
+                var user = this._driveConfiguration.Identity;
+                if (user != null)
+                {
+                    DocumentUtils.CheckException(e, user.UserName);
+                }
                 LogHelper.ExceptionLog("Document", string.Format("Upload error：{0}", this._localFile.LocalPath), e);
                 return null;
             }
