@@ -46,7 +46,7 @@ namespace LANTAVO.Desktop.Document
             this._driveConfiguration = driveConfiguration;
         }
         public static object obj = new object();
-        private System.Threading.Timer timer;
+        private ConcurrentDictionary<Timer, string> timers = new ConcurrentDictionary<Timer, string>();
         /// <summary>
         /// 获取DriveToken
         /// </summary>
@@ -87,20 +87,21 @@ namespace LANTAVO.Desktop.Document
         /// <param name="dueTime">token过期时间,单位：秒</param>
         private void RemoveExpiredToken(string key, int dueTime)
         {
-            // Only the last timer is held in the field, so a new token's timer replaces the
-            // reference to an earlier pending one.
-            this.timer = new Timer((o) =>
+            // Every pending timer is held in timers until it fires, so none is collected or
+            // disposed before its own token expires.
+            Timer current = null;
+            current = new Timer((o) =>
             {
-                if (this.timer != null)
-                {
-                    this.timer.Dispose();
-                    this.timer = null;
-                }
+                string name;
+                timers.TryRemove(current, out name);
+                current.Dispose();
                 string val;
                 // Removes by key only, so a token re-added for the same user since this timer
                 // started is removed too.
                 driveTokenCache.TryRemove(key, out val);
-            }, null, dueTime * 1000, 0);
+            }, null, Timeout.Infinite, 0);
+            timers[current] = key;
+            current.Change(dueTime * 1000, 0);
         }
 
         public void RemoveToken(string key)
