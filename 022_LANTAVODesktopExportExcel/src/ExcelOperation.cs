@@ -143,7 +143,7 @@ namespace LANTAVO.Desktop.ExportExcel {
                             spreadsheet1.WorkbookPart.Workbook.GetFirstChild<Sheets>().AppendChild(new Sheet() {
                                 Id = spreadsheet1.WorkbookPart.GetIdOfPart(newWorksheetPart),
                                 SheetId = 1,
-                                Name = _excelContent.TableName
+                                Name = string.IsNullOrEmpty(_excelContent.TableName) ? "Sheet1" : _excelContent.TableName
                             });
                             spreadsheet1.WorkbookPart.Workbook.Save();
                             // Completion is reported only after the workbook is saved.
@@ -231,7 +231,7 @@ namespace LANTAVO.Desktop.ExportExcel {
                         spreadsheet1.WorkbookPart.Workbook.GetFirstChild<Sheets>().AppendChild(new Sheet() {
                             Id = spreadsheet1.WorkbookPart.GetIdOfPart(newWorksheetPart),
                             SheetId = 1,
-                            Name = excelContent.TableName
+                            Name = string.IsNullOrEmpty(excelContent.TableName) ? "Sheet1" : excelContent.TableName
                         });
                         spreadsheet1.WorkbookPart.Workbook.Save();
                     }
