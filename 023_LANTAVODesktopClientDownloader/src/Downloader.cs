@@ -421,10 +421,12 @@ namespace LANTAVO.Desktop.Client.Downloader
             long len = 0;
             try
             {
-                WebClient client = new WebClient();
-                client.OpenRead(this.url);
-                // A missing Content-Length converts to 0, the same value returned on error.
-                len = Convert.ToInt64(client.ResponseHeaders["Content-Length"]);
+                using (WebClient client = new WebClient())
+                using (Stream stream = client.OpenRead(this.url))
+                {
+                    // A missing Content-Length converts to 0, the same value returned on error.
+                    len = Convert.ToInt64(client.ResponseHeaders["Content-Length"]);
+                }
             }
             catch (Exception ex)
             {
