@@ -75,6 +75,8 @@ namespace LANTAVO.Desktop.Client.Downloader
 
         private ISubProcessService _subProcessSrv;
 
+        private readonly object _downloadLock = new object();
+
         #endregion
 
         #region Properties
@@ -202,7 +204,9 @@ namespace LANTAVO.Desktop.Client.Downloader
             }
             catch (Exception ex)
             {
-                LogHelper.ExceptionLog(LOG_NAME, "Initializ error. ", ex.InnerException);
+                LogHelper.ExceptionLog(LOG_NAME, "Initializ error. ", ex);
+                ScpMessageBox.Show(ex.Message, MessageBoxImage.Error);
+                Application.Current.Shutdown();
             }
         }
 
@@ -282,35 +286,49 @@ namespace LANTAVO.Desktop.Client.Downloader
         {
             object[] arrParam = new object[2] { 100, 0 };
 
-            try
+            lock (_downloadLock)
             {
-                while (!dl.IsFinished && !IsPause)
+                if (dl == null) return;
+
+                try
                 {
-                    dl.Download();
-                    System.Threading.Thread.Sleep(200);
-                    arrParam[1] = (int)dl.CurrentProgress;
-                    this.Dispatcher.Invoke(new ShowProgressDelegate(ShowProgress), arrParam);
-                }
-            }
-            catch (Exception ex)
-            {
-                LogHelper.ExceptionLog(LOG_NAME, "SetProgress error. ", ex.InnerException);
-                if (_isBackground)
-                {
-                    System.Environment.Exit(1);
-                    Application.Current.Shutdown();
-                }
-            }
-            finally
-            {
-                if (dl.IsFinished)
-                {
-                    this.Dispatcher.Invoke(new System.Action(() =>
+                    while (!dl.IsFinished && !IsPause)
                     {
-                        DownloadCompletedEvent(null, null);
-                    }));
-                    dl.Dispose();
-                    dl = null;
+                        dl.Download();
+                        System.Threading.Thread.Sleep(200);
+                        arrParam[1] = (int)dl.CurrentProgress;
+                        this.Dispatcher.Invoke(new ShowProgressDelegate(ShowProgress), arrParam);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.ExceptionLog(LOG_NAME, "SetProgress error. ", ex);
+                    if (_isBackground)
+                    {
+                        System.Environment.Exit(1);
+                        Application.Current.Shutdown();
+                    }
+                    else
+                    {
+                        this.Dispatcher.BeginInvoke(new System.Action(() =>
+                        {
+                            this.bdStart.Visibility = System.Windows.Visibility.Visible;
+                            this.bdPause.Visibility = System.Windows.Visibility.Hidden;
+                            ScpMessageBox.Show(ex.Message, MessageBoxImage.Error);
+                        }));
+                    }
+                }
+                finally
+                {
+                    if (dl.IsFinished)
+                    {
+                        this.Dispatcher.Invoke(new System.Action(() =>
+                        {
+                            DownloadCompletedEvent(null, null);
+                        }));
+                        dl.Dispose();
+                        dl = null;
+                    }
                 }
             }
         }
