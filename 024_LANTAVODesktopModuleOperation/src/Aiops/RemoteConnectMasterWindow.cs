@@ -172,6 +172,10 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
 
             base.OnClosed(e);
 
+            var timer = this._remoteButtonControlTimer;
+            if (timer != null)
+                timer.Stop();
+
             // The record is cleared before it is disposed so IsSelfMessage, which reads
             // CurrentUserChatRecord, sees null rather than a disposed record.
             var cr = this.CurrentUserChatRecord;
@@ -255,6 +259,7 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
                         }
                         else
                         {
+                            st.Stop();
                             this.ResetButtonStatus();
                         }
                     }, this.Dispatcher);
