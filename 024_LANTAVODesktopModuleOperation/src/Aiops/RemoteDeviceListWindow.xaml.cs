@@ -30,10 +30,11 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
         public RemoteDeviceListWindow()
         {
             this.InitializeComponent();
+            this.Closed += (s, a) => ApplicationContext.Current.LanguageChanged -= ApplicationContext_LanguageChanged;
         }
 
         /// <summary>
-        /// Subscribes to LanguageChanged on every load, and the handler is never removed.
+        /// Subscribes to LanguageChanged once per window; the handler is removed when the window closes.
         /// </summary>
         private void WindowBase_Loaded(object sender, RoutedEventArgs e)
         {
@@ -41,8 +42,12 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
 
             InitData();
 
-            ApplicationContext.Current.LanguageChanged += (ss, ee) =>
-            {
+            ApplicationContext.Current.LanguageChanged -= ApplicationContext_LanguageChanged;
+            ApplicationContext.Current.LanguageChanged += ApplicationContext_LanguageChanged;
+        }
+
+        private void ApplicationContext_LanguageChanged(object ss, EventArgs ee)
+        {
                 var dgUsers = dgDeviceUser.ItemsSource;
 
                 if (null == dgUsers)
@@ -66,7 +71,6 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
                         duser.OpenfireStatusDisplayName = GetStatusDescription(duser.OpenfireStatus);
                     }
                 }
-            };
         }
 
         private void InitData()
