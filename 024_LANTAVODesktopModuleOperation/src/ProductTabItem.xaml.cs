@@ -19,10 +19,13 @@ namespace LANTAVO.Desktop.Module.Operation
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Placeholder text until counts arrive; InitialWarningSummaryTotal overwrites it.
-            this.tbFatalErrorCount.Text = this.TryFindResource("None1") as string;
-            this.tbFWarningCount.Text = this.TryFindResource("None1") as string;
-            this.tbErrorCount.Text = this.TryFindResource("None1") as string;
-            this.tbInfoCount.Text = this.TryFindResource("None1") as string;
+            if (string.IsNullOrEmpty(this.tbFatalErrorCount.Text))
+            {
+                this.tbFatalErrorCount.Text = this.TryFindResource("None1") as string;
+                this.tbFWarningCount.Text = this.TryFindResource("None1") as string;
+                this.tbErrorCount.Text = this.TryFindResource("None1") as string;
+                this.tbInfoCount.Text = this.TryFindResource("None1") as string;
+            }
         }
 
         /// <summary>
