@@ -200,8 +200,6 @@ namespace LANTAVO.Desktop.Module.Operation
         {
             Color myColor ;
 
-            _remark = 90;
-
             // Rating bands: 90 and up green, 81 to 89 yellow, 61 to 80 orange, 60 and below red.
             if (_remark >= 90)
             {
