@@ -69,11 +69,11 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
                        WechatUserInfo oldLinkUserInfo = Application.Current.Properties["wechatUserInfo"] as WechatUserInfo;
                        var taskWechatAuthorize = ((IWechatAuthorizeService)new WechatAuthorizeService()).ManualAuthorize(oldLinkUserInfo.Openid);
                        // Blocks the UI thread for up to 5 seconds; if the task is still running,
-                       // Exception is still null and reading Result waits until it completes.
-                       taskWechatAuthorize.Wait(5000);
+                       // Result is not read.
+                       var authorizeCompleted = taskWechatAuthorize.Wait(5000);
                        // On failure or a null result the config is not rewritten, but chat
                        // subscription, the login record and the logged-in event below still run.
-                       if (taskWechatAuthorize.Exception == null && taskWechatAuthorize.Result != null)
+                       if (authorizeCompleted && taskWechatAuthorize.Exception == null && taskWechatAuthorize.Result != null)
                        {
                            var wechatUserInfo = taskWechatAuthorize.Result.Data;
                            if (wechatUserInfo != null)
