@@ -542,9 +542,22 @@ namespace LANTAVO.Desktop.Shell.Account.ERP
                 Cellphone = ApplicationContext.Current.IsCNArea ? cellphone : string.Empty,
                 Mail = mail
             });
-            // The check waits up to 3000 ms. The failure branches below cover a faulted task, a
-            // transport error, an empty body and a non-success code, in that order.
-            checkTask.Wait(3000);
+            // The check waits up to 3000 ms, and a timeout is reported as an internal error. The
+            // failure branches below cover a faulted task, a transport error, an empty body and a
+            // non-success code, in that order.
+            try
+            {
+                if (!checkTask.Wait(3000))
+                {
+                    ShellMessageBox.Show(ResponseCode.INTERNAL_ERROR.Msg, MessageBoxImage.Error);
+                    return;
+                }
+            }
+            catch (AggregateException ex)
+            {
+                ShellMessageBox.Show(ex.Message, MessageBoxImage.Error);
+                return;
+            }
 
             if (checkTask.Exception != null)
             {
@@ -695,8 +708,8 @@ namespace LANTAVO.Desktop.Shell.Account.ERP
                     // Each combo box gets its own list. The first combo tracks IsCheck and the
                     // second tracks JobCompetencyOfInterestIsCheck, so the two selections stay
                     // independent.
-                    this._jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList);
-                    this._jobCompetencyOfInterestList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList);
+                    this._jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList ?? Enumerable.Empty<JobCompetencyInfo>());
+                    this._jobCompetencyOfInterestList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList ?? Enumerable.Empty<JobCompetencyInfo>());
                     if (this._jobCompetencyList == null || this._jobCompetencyList.Count == 0)
                     {
                         LogHelper.ExceptionLog(LOG_NAME, "get job competency list fail, job competency list is empty.", new StackTrace().ToString());
