@@ -638,9 +638,18 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                 }
             );
             // Wait blocks the UI thread for up to 3 seconds. If the check has not finished by
-            // then, reading Result below waits until the task completes, so the page can stall for
-            // longer than 3 seconds.
-            response.Wait(3000);
+            // then, it is reported as an internal error.
+            try
+            {
+                if (!response.Wait(3000))
+                {
+                    ScpMessageBox.Show(ResponseCode.INTERNAL_ERROR.Msg, MessageBoxImage.Error);
+                    return;
+                }
+            }
+            catch (AggregateException)
+            {
+            }
             // Failures are checked from outermost to innermost: the task's own exception, then the
             // transport error, then a missing body, then a non-success business code. Each one
             // stops the flow before anything is stored.
@@ -937,8 +946,8 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                     // Both lists are built from the same response list. Each combo box keeps its
                     // state in its own flag: IsCheck for the job list and
                     // JobCompetencyOfInterestIsCheck for the list of interest.
-                    _jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList);
-                    _jobCompetencyOfInterestList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList);
+                    _jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList ?? Enumerable.Empty<JobCompetencyInfo>());
+                    _jobCompetencyOfInterestList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList ?? Enumerable.Empty<JobCompetencyInfo>());
                     if (_jobCompetencyList == null || _jobCompetencyList.Count == 0)
                     {
                         LogHelper.ExceptionLog(LOG_NAME, "get job competency list fail, job competency list is empty.", new StackTrace().ToString());
