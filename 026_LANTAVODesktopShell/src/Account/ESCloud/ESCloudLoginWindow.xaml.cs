@@ -595,6 +595,16 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                     ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
                 }));
             }
+            else
+            {
+                isContinue = false;
+                isSuccess = false;
+                LogHelper.ExceptionLog(LOG_NAME, "Login fail, code is " + code, responseErrMsg);
+                Dispatcher.Invoke(new Action(() =>
+                {
+                    ScpMessageBox.Show(TryFindResource("LoginFailed") as string, MessageBoxImage.Error);
+                }));
+            }
 
             if (isSuccess || isContinue)
             {
