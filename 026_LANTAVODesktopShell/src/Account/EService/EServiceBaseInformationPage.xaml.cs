@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -359,10 +360,21 @@ namespace LANTAVO.Desktop.Shell.Account.EService
             });
             // Waits up to 3 seconds on the UI thread. Exception is non-null only when the task has
             // faulted.
-            checkTask.Wait(3000);
+            try
+            {
+                checkTask.Wait(3000);
+            }
+            catch (AggregateException)
+            {
+            }
             if (checkTask.Exception!=null)
             {
                 ScpMessageBox.Show(checkTask.Exception.Message, MessageBoxImage.Hand);
+                return;
+            }
+            if (!checkTask.IsCompleted || checkTask.IsCanceled)
+            {
+                ScpMessageBox.Show(ResponseCode.INTERNAL_ERROR.Msg, MessageBoxImage.Hand);
                 return;
             }
 
@@ -621,9 +633,9 @@ namespace LANTAVO.Desktop.Shell.Account.EService
                     }
 
                     // 增加复选框列表
-                    _jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList);
+                    _jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList ?? Enumerable.Empty<JobCompetencyInfo>());
                     //岗位感兴趣列表
-                    _jobCompetencyOfInterestList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList);
+                    _jobCompetencyOfInterestList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList ?? Enumerable.Empty<JobCompetencyInfo>());
 
                     if (_jobCompetencyList == null || _jobCompetencyList.Count == 0)
                     {
