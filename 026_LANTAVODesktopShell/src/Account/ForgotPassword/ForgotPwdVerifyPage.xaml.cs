@@ -201,7 +201,7 @@ namespace LANTAVO.Desktop.Shell.Account.ForgotPassword
                                 // request, so that its success handler can publish them.
                                 _userId = o.UserId;
                                 _email = o.Data;
-                                SendPhoneVerify(_email);
+                                SendPhoneVerify(_phone);
                             });
                         }
 
@@ -216,11 +216,11 @@ namespace LANTAVO.Desktop.Shell.Account.ForgotPassword
                         Dispatcher.Invoke(() =>
                         {
                             ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
+                            tblSend.Text = this.TryFindResource("GetVerificationCode") as string;
+                            bdSend.IsEnabled = true;
+                            tblSend.IsEnabled = true;
+                            bdSend.Background = (Brush)(new BrushConverter().ConvertFromString("#FF7485B7"));
                         });
-                        tblSend.Text = this.TryFindResource("GetVerificationCode") as string;
-                        bdSend.IsEnabled = true;
-                        tblSend.IsEnabled = true;
-                        bdSend.Background = (Brush)(new BrushConverter().ConvertFromString("#FF7485B7"));
                     }).Execute();
             }
             else if (rbtMail.IsChecked.Value)
@@ -355,11 +355,11 @@ namespace LANTAVO.Desktop.Shell.Account.ForgotPassword
                         Dispatcher.Invoke(() =>
                         {
                             ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
+                            tblSend.Text = this.TryFindResource("GetVerificationCode") as string;
+                            bdSend.IsEnabled = true;
+                            tblSend.IsEnabled = true;
+                            bdSend.Background = (Brush)(new BrushConverter().ConvertFromString("#FF7485B7"));
                         });
-                        tblSend.Text = this.TryFindResource("GetVerificationCode") as string;
-                        bdSend.IsEnabled = true;
-                        tblSend.IsEnabled = true;
-                        bdSend.Background = (Brush)(new BrushConverter().ConvertFromString("#FF7485B7"));
                     }).Execute();
             }
         }
@@ -453,11 +453,11 @@ namespace LANTAVO.Desktop.Shell.Account.ForgotPassword
                         Dispatcher.Invoke(() =>
                         {
                             ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
+                            tblSend.Text = this.TryFindResource("GetVerificationCode") as string;
+                            bdSend.IsEnabled = true;
+                            tblSend.IsEnabled = true;
+                            bdSend.Background = (Brush)(new BrushConverter().ConvertFromString("#FF7485B7"));
                         });
-                        tblSend.Text = this.TryFindResource("GetVerificationCode") as string;
-                        bdSend.IsEnabled = true;
-                        tblSend.IsEnabled = true;
-                        bdSend.Background = (Brush)(new BrushConverter().ConvertFromString("#FF7485B7"));
                     }).Execute();
         }
 
