@@ -224,13 +224,13 @@ namespace LANTAVO.Desktop.Shell.Account.Share
                                 var task = new UserProductService().SaveDefaultProductInfo(ApplicationContext.Current.UserId, wechatUserRegisterRequest.ProductCode);
                                 if (task == null || task.Exception != null || task.Result == null || task.Result.Data == null)
                                 {
-                                    ScpMessageBox.Show("默认产品注册失败!", MessageBoxImage.Error);
+                                    Dispatcher.Invoke(new Action(() => { ScpMessageBox.Show("默认产品注册失败!", MessageBoxImage.Error); }));
                                     return;
                                 }
 
                                 if (task.Result.Data.Code != ResponseCode.SUCCESS.ToString())
                                 {
-                                    ScpMessageBox.Show(LANTAVO.Desktop.RestfulService.Authentication.ResponseCode.GetMsg(task.Result.Data.Code), MessageBoxImage.Error);
+                                    Dispatcher.Invoke(new Action(() => { ScpMessageBox.Show(LANTAVO.Desktop.RestfulService.Authentication.ResponseCode.GetMsg(task.Result.Data.Code), MessageBoxImage.Error); }));
                                     return;
                                 }
                             }
@@ -502,12 +502,15 @@ namespace LANTAVO.Desktop.Shell.Account.Share
                     }
 
                     Dispatcher.Invoke(new Action(() => { ScpMessageBox.Show(errorMsg, MessageBoxImage.Error); }));
-                    // These button updates run on the executer's callback thread outside
-                    // Dispatcher.Invoke. The phone send's Error handler does the same.
-                    tblSend.Text = TryFindResource("Send") as string;
-                    bdSend.IsEnabled = true;
-                    tblSend.IsEnabled = true;
-                    bdSend.Background = (Brush)new BrushConverter().ConvertFromString("#FF7485B7");
+                    // These button updates run on the UI thread through Dispatcher.Invoke.
+                    // The phone send's Error handler does the same.
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        tblSend.Text = TryFindResource("Send") as string;
+                        bdSend.IsEnabled = true;
+                        tblSend.IsEnabled = true;
+                        bdSend.Background = (Brush)new BrushConverter().ConvertFromString("#FF7485B7");
+                    }));
 
                 })
                 .SetFinallyHandler(() =>
@@ -1021,14 +1024,17 @@ namespace LANTAVO.Desktop.Shell.Account.Share
 
                     Dispatcher.Invoke(new Action(() => { ScpMessageBox.Show(errorMsg, MessageBoxImage.Error); }));
 
-                    _requestId = "";
-                    _userId = "";
-                    gdImageVerify.Visibility = Visibility.Visible;
-                    gdVerify.Visibility = Visibility.Collapsed;
-                    tblSend.Text = TryFindResource("Send") as string;
-                    bdSend.IsEnabled = true;
-                    tblSend.IsEnabled = true;
-                    bdSend.Background = (Brush)new BrushConverter().ConvertFromString("#FF7485B7");
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        _requestId = "";
+                        _userId = "";
+                        gdImageVerify.Visibility = Visibility.Visible;
+                        gdVerify.Visibility = Visibility.Collapsed;
+                        tblSend.Text = TryFindResource("Send") as string;
+                        bdSend.IsEnabled = true;
+                        tblSend.IsEnabled = true;
+                        bdSend.Background = (Brush)new BrushConverter().ConvertFromString("#FF7485B7");
+                    }));
                 })
                 .Execute();
 
