@@ -372,10 +372,23 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
             });
 
             // Waits at most 3000 ms on the UI thread for the server check.
-            tk.Wait(3000);
+            try
+            {
+                tk.Wait(3000);
+            }
+            catch (AggregateException)
+            {
+                // A faulted or cancelled task is reported by the checks below.
+            }
             if (tk.Exception != null)
             {
                 ScpMessageBox.Show(tk.Exception.Message, MessageBoxImage.Error);
+                return;
+            }
+
+            if (tk.Status != TaskStatus.RanToCompletion)
+            {
+                ScpMessageBox.Show(ResponseCode.INTERNAL_ERROR.Msg, MessageBoxImage.Error);
                 return;
             }
 
@@ -498,8 +511,8 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                 }
                 // Each box gets its own list copy so that later rebinding one ItemsSource does not
                 // touch the other box's binding; the copies still hold the same item objects.
-                _jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList);
-                _jobCompetencyOfInterestList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList);
+                _jobCompetencyList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList ?? Enumerable.Empty<JobCompetencyInfo>());
+                _jobCompetencyOfInterestList = new List<JobCompetencyInfo>(res.JobCompetencyInfoList ?? Enumerable.Empty<JobCompetencyInfo>());
                 if (_jobCompetencyList == null || _jobCompetencyList.Count == 0)
                 {
                     LogHelper.ExceptionLog(LOG_NAME, "get job competency list fail, job competency list is empty.", new StackTrace().ToString());
