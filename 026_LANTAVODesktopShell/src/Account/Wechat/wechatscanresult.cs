@@ -45,6 +45,10 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
 
         private Timer _serviceTimer;
 
+        private readonly object _timerLock = new object();
+
+        private volatile bool _isUnloaded;
+
         /// <summary>
         /// 服务调用接口。
         /// </summary>
@@ -61,10 +65,14 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
 
         private void WechatScanResult_Unloaded(object sender, RoutedEventArgs e)
         {
-            if (_serviceTimer != null)
+            lock (_timerLock)
             {
-                _serviceTimer.Dispose();
-                _serviceTimer = null;
+                _isUnloaded = true;
+                if (_serviceTimer != null)
+                {
+                    _serviceTimer.Dispose();
+                    _serviceTimer = null;
+                }
             }
         }
 
@@ -79,6 +87,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
 
             object tokenSeedInfo = System.Windows.Application.Current.Properties["tokenSeed"];
             // Polls again with the same seed, to get the final login result after the scan.
+            _isUnloaded = false;
             _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeedInfo, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
         }
 
@@ -141,12 +150,28 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
             try
             {
                 var responseTask = _wechatAuthorizeService.GetAuthorizeResult(tokenSeed);
-                responseTask.Wait(6000);
+                try
+                {
+                    responseTask.Wait(6000);
+                }
+                catch (AggregateException)
+                {
+                    // A faulted or cancelled request is retried on the next tick.
+                }
+                if (_isUnloaded)
+                {
+                    return;
+                }
+                if (!responseTask.IsCompleted || responseTask.IsFaulted || responseTask.IsCanceled)
+                {
+                    RestartServiceTimer(tokenSeed);
+                    return;
+                }
                 RestSharp.IRestResponse<WechatAuthorizeResponse> restResponse = responseTask.Result;
 
                 if (restResponse == null)
                 {
-                    _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeed, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+                    RestartServiceTimer(tokenSeed);
                     return;
                 }
 
@@ -317,14 +342,14 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                         else
                         {
                             // The scan is not confirmed yet, so polling continues.
-                            _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeed, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+                            RestartServiceTimer(tokenSeed);
                             return;
                         }
                     }
                 }
                 else
                 {
-                    _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeed, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+                    RestartServiceTimer(tokenSeed);
                 }
             }
             catch (Exception exception)
@@ -432,10 +457,25 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
 
         private void CNavPage_Unloaded(object sender, RoutedEventArgs e)
         {
-            if (_serviceTimer != null)
+            lock (_timerLock)
             {
-                _serviceTimer.Dispose();
-                _serviceTimer = null;
+                _isUnloaded = true;
+                if (_serviceTimer != null)
+                {
+                    _serviceTimer.Dispose();
+                    _serviceTimer = null;
+                }
+            }
+        }
+
+        private void RestartServiceTimer(string tokenSeed)
+        {
+            lock (_timerLock)
+            {
+                if (!_isUnloaded)
+                {
+                    _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeed, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+                }
             }
         }
     }
