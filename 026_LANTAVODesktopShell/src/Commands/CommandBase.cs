@@ -1340,7 +1340,7 @@ namespace LANTAVO.Desktop.Shell.Commands
             {
                 Task<IRestResponse<CustomerInfoGetResponse>> userTask = customerService.GetCustomerInfoByUserId(ApplicationContext.Current.AccessToken, ApplicationContext.Current.UserId, productCode, ApplicationContext.Current.Language);
                 userTask.Wait(5000);
-                if (userTask.Exception == null && userTask.Result != null && userTask.Result.Data != null)
+                if (userTask.IsCompleted && userTask.Exception == null && userTask.Result != null && userTask.Result.Data != null)
                 {
                     ApplicationContext.Current.CustomerBasicInfo = userTask.Result.Data.CustomerBasicInfo;
 
@@ -1576,6 +1576,7 @@ namespace LANTAVO.Desktop.Shell.Commands
                     var shellConfig = shellConfigService.Read(userId);
                     shellConfig.IsAutoLogin = true;
                     shellConfig.OpenId = openId;
+                    shellConfig.ServiceRegion = serviceRegion;
                     shellConfig.LastLoginUserId = userId;
                     shellConfig.Eid = tempEid;
                     shellConfig.Sid = tempSid;
@@ -1702,6 +1703,7 @@ namespace LANTAVO.Desktop.Shell.Commands
                     var shellConfig = shellConfigService.Read(userId);
                     shellConfig.AccessToken = context.AccessToken;
                     shellConfig.ServiceCode = response.ServiceCode;
+                    shellConfig.ServiceRegion = serviceRegion;
                     shellConfig.LastLoginUserId = userId;
                     shellConfig.Eid = tempEid;
                     shellConfig.Sid = tempSid;
@@ -2076,7 +2078,7 @@ namespace LANTAVO.Desktop.Shell.Commands
             {
                 Task<IRestResponse<CustomerInfoGetResponse>> userTask = customerService.GetCustomerInfoByUserId(ApplicationContext.Current.AccessToken, ApplicationContext.Current.UserId, productCode, ApplicationContext.Current.Language);
                 userTask.Wait(5000);
-                if (userTask.Exception == null && userTask.Result != null && userTask.Result.Data != null)
+                if (userTask.IsCompleted && userTask.Exception == null && userTask.Result != null && userTask.Result.Data != null)
                 {
                     ApplicationContext.Current.CustomerBasicInfo = userTask.Result.Data.CustomerBasicInfo;
 
