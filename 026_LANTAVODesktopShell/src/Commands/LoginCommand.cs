@@ -131,9 +131,12 @@ namespace LANTAVO.Desktop.Shell.Commands
             try
             {
                 Task<IRestResponse<SimpleResponse>> checkValidTokenTask = new UserService().CheckValidToken(serviceRegion, token);
-                // Waits at most 5 seconds. If the task has not finished, Result below blocks until
-                // it does.
-                checkValidTokenTask.Wait(5000);
+                // Waits at most 5 seconds. If the task has not finished by then, the token counts
+                // as invalid.
+                if (!checkValidTokenTask.Wait(5000))
+                {
+                    return false;
+                }
                 if ((checkValidTokenTask.Exception == null) && (checkValidTokenTask.Result != null)
                     && (checkValidTokenTask.Result.Data != null))
                 {
