@@ -91,11 +91,10 @@ namespace LANTAVO.Desktop.Shell.Commands
             #region 触发导航模块切换事件
             if (this.ModuleNavigateRequired != null)
             {
-                // Raises navigation to the Training module even though this command opens the
-                // search.
+                // Raises navigation to the Search module, since this command opens the search.
                 ModuleNavigateRequired(this, new ModuleNavigateEventArgs()
                 {
-                    ModuleName = ModuleNames.Training
+                    ModuleName = ModuleNames.Search
                 });
             }
             #endregion
