@@ -38,16 +38,16 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
             {
                 this._asyncTaskContext = new AsyncTaskContext();
 
-                if (Directory.Exists("..\\Downloads\\Update\\"))
+                if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Downloads", "Update")))
                 {
-                    Directory.Delete("..\\Downloads\\Update\\", true);
+                    Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Downloads", "Update"), true);
                 }
-                if (Directory.Exists("..\\Update\\"))
+                if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update")))
                 {
-                    Directory.Delete("..\\Update\\", true);
+                    Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update"), true);
                 }
 
-                Directory.CreateDirectory("..\\Update\\");
+                Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update"));
 
                 if (this._downloader.Start(this._asyncTaskContext).HasLastVersionAndDownloaded)
                 {
@@ -60,41 +60,41 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
                     }
 
                     //备份之前的更新文件
-                    if (Directory.Exists("..\\Backups\\Update\\"))
+                    if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Backups", "Update")))
                     {
-                        DeleteOudatedBackups("..\\Backups\\Update\\");
+                        DeleteOudatedBackups(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Backups", "Update"));
                     }
                     else
                     {
-                        Directory.CreateDirectory("..\\Backups\\Update");
+                        Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Backups", "Update"));
                     }
 
                     System.Threading.Thread.Sleep(500);
 
-                    if (Directory.Exists("..\\Update"))
+                    if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update")))
                     {
                         string updateProgramVersion = this.GetCurrentUpdateProgramVersion();
                         if (updateProgramVersion != null)
                         {
                             string zipFileName = updateProgramVersion + "-" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip";
                             FastZip fastZip = new FastZip();
-                            fastZip.CreateZip("..\\Backups\\Update\\" + zipFileName, "..\\Update", true, "");
+                            fastZip.CreateZip(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Backups", "Update", zipFileName), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update"), true, "");
                         }
                     }
                     
                     System.Threading.Thread.Sleep(500);
 
-                    Directory.Delete("..\\Update", true);
-                    Directory.Move("..\\Downloads\\Update\\", "..\\Update");
+                    Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update"), true);
+                    Directory.Move(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Downloads", "Update"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update"));
 
                     System.Threading.Thread.Sleep(500);
 
-                    foreach (string filePath in Directory.GetFiles("..\\", "*.*", SearchOption.TopDirectoryOnly))
+                    foreach (string filePath in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."), "*.*", SearchOption.TopDirectoryOnly))
                     {
                         File.Move(filePath, filePath + ".old");
                     }
 
-                    Process.Start("..\\Update\\LANTAVO.Desktop.Update.exe","--ignoreSelf true");
+                    Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update", "LANTAVO.Desktop.Update.exe"),"--ignoreSelf true");
                     Process.GetCurrentProcess().Kill();
                 }
             }
@@ -119,12 +119,12 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
         /// </summary>
         private bool IsLowwerThanSpecificVersion()
         {
-            if (!File.Exists("..\\LANTAVO.Desktop.Update.exe"))
+            if (!File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "LANTAVO.Desktop.Update.exe")))
             {
                 return false;
             }
 
-            System.Version currentVersion = new System.Version(FileVersionInfo.GetVersionInfo("..\\LANTAVO.Desktop.Update.exe").FileVersion);
+            System.Version currentVersion = new System.Version(FileVersionInfo.GetVersionInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "LANTAVO.Desktop.Update.exe")).FileVersion);
             System.Version updateVersion = new System.Version(MINIMUM_UPDATE_VERSION);
 
             return currentVersion < updateVersion;
@@ -135,14 +135,14 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
         /// </summary>
         private string GetCurrentUpdateProgramVersion()
         {
-            string versionManifestPath = Path.Combine("..\\Update", "VersionManifest.xml");
+            string versionManifestPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update", "VersionManifest.xml");
 
             if (!File.Exists(versionManifestPath))
             {
                 return null;
             }
 
-            string versionManifestContent = File.ReadAllText(@"..\Update\VersionManifest.xml");
+            string versionManifestContent = File.ReadAllText(versionManifestPath);
             var versionManifest = AutoUpdateUtils.Deserialize<VersionManifest>(versionManifestContent);
             return versionManifest.LastVersion;
         }
