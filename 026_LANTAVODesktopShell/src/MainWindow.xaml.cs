@@ -1465,8 +1465,15 @@ namespace LANTAVO.Desktop.Shell
                     var t = new CustomerService().GetCustomerInfoByUserId(ApplicationContext.Current.AccessToken, ApplicationContext.Current.UserId, ApplicationContext.Current.CustomerBasicInfo.ProductInfo.ProductCode, ApplicationContext.Current.Language);
                     // Waits up to 5 seconds on the UI thread. The old customer info is kept unless
                     // a complete result arrived.
-                    t.Wait(5000);
-                    if (t.Exception == null && t.Result != null && t.Result.Data != null)
+                    bool completed = false;
+                    try
+                    {
+                        completed = t.Wait(5000);
+                    }
+                    catch (AggregateException)
+                    {
+                    }
+                    if (completed && t.Exception == null && t.Result != null && t.Result.Data != null)
                     {
                         ApplicationContext.Current.CustomerBasicInfo = t.Result.Data.CustomerBasicInfo;
                     }
@@ -1796,8 +1803,8 @@ namespace LANTAVO.Desktop.Shell
         {
             try
             {
-                // This runs on every activation. While the clipboard still holds a share string,
-                // the share window opens again each time the window is activated.
+                // This runs on every activation. The clipboard is cleared once a share string
+                // opens the share window, so it does not open again on the next activation.
                 string text = System.Windows.Forms.Clipboard.GetText();
                 if (!string.IsNullOrEmpty(text))
                 {
@@ -1824,6 +1831,7 @@ namespace LANTAVO.Desktop.Shell
                         // long.TryParse writes 0, not -1, when opid is missing or not numeric.
                         long getshareIdLong = -1;
                         long.TryParse(getsharedid, out getshareIdLong);
+                        System.Windows.Forms.Clipboard.Clear();
                         var sh = new ShareWindow();
                         sh.isNewUrl = true;
                         sh.getshareId = getshareIdLong;
@@ -1877,6 +1885,7 @@ namespace LANTAVO.Desktop.Shell
                             // long.Parse throws if the decoded text is not a number. The outer
                             // catch logs it and no window opens.
                             long getshareId = long.Parse(Base64Helper.DecodeBase64(ms.Result("$1")));
+                            System.Windows.Forms.Clipboard.Clear();
                             var sh = new ShareWindow();
                             sh.isNewUrl = false;
                             sh.getshareId = getshareId;
