@@ -374,10 +374,16 @@ namespace LANTAVO.Desktop.Shell
                 tbExpirationDate.Text = ApplicationContext.Current.CustomerBasicInfo.ExprityDate;
 
                 var task = new CustomerProductService().GetProductInfos(ApplicationContext.Current.CustomerBasicInfo.CustomerServiceCode, ApplicationContext.Current.Language);
-                // Waits at most 5 seconds. If the task is still running after that, reading Result
-                // below blocks until it completes.
-                task.Wait(5000);
-                if (task.Exception == null && task.Result.ErrorException == null && task.Result.Data != null)
+                // Waits at most 5 seconds. If the task is still running after that, the product list
+                // stays empty.
+                try
+                {
+                    task.Wait(5000);
+                }
+                catch (AggregateException)
+                {
+                }
+                if (task.Status == TaskStatus.RanToCompletion && task.Result.ErrorException == null && task.Result.Data != null)
                 {
                     foreach (var item in task.Result.Data)
                     {
@@ -717,18 +723,17 @@ namespace LANTAVO.Desktop.Shell
             int port = 7512;
             if (this.tbAPSIP.Text != "")
             {
-                IPAddress ip = IPAddress.Parse(this.tbAPSIP.Text);
                 try
                 {
-                    IPEndPoint ipEndPoint = new IPEndPoint(ip, port);
                     using (Socket connect = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
                     {
-                        connect.Connect(ipEndPoint);
+                        // The box holds an IP address or, taken from the ERP server URL, a host name.
+                        connect.Connect(this.tbAPSIP.Text, port);
                         LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(TryFindResource("Connected") as string, MessageBoxImage.Information);
                         connect.Close();
                     }
                 }
-                catch (SocketException)
+                catch (Exception ex) when (ex is SocketException || ex is ArgumentException || ex is NotSupportedException)
                 {
                     LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(TryFindResource("ConnectFailed") as string, MessageBoxImage.Information);
                     return;
@@ -1191,8 +1196,14 @@ namespace LANTAVO.Desktop.Shell
             if (ApplicationContext.Current.CustomerBasicInfo != null)
             {
                 var task = new CustomerProductService().GetProductInfos(ApplicationContext.Current.CustomerBasicInfo.CustomerServiceCode, newLanguage);
-                task.Wait(5000);
-                if (task.Exception == null && task.Result.ErrorException == null && task.Result.Data != null)
+                try
+                {
+                    task.Wait(5000);
+                }
+                catch (AggregateException)
+                {
+                }
+                if (task.Status == TaskStatus.RanToCompletion && task.Result.ErrorException == null && task.Result.Data != null)
                 {
                     this.comBoProdoct.Items.Clear();
                     foreach (var item in task.Result.Data)
@@ -1405,7 +1416,7 @@ namespace LANTAVO.Desktop.Shell
         private void LoadMachinemanager()
         {
             // The machine-management section appears only for product code "15".
-            if (LANTAVO.Desktop.Core.Session.UserSession.Current.CustomerBasicInfo.ProductInfo.ProductCode == "15")
+            if (LANTAVO.Desktop.Core.Session.UserSession.Current.CustomerBasicInfo?.ProductInfo?.ProductCode == "15")
             {
                 lbMachineManager.Visibility = Visibility.Visible;
                 wpMachineManager.Visibility = Visibility.Visible;
@@ -1483,7 +1494,7 @@ namespace LANTAVO.Desktop.Shell
             return false;
         }
 
-        private void btnStartEsClientService_Click(object sender, RoutedEventArgs e)
+        private async void btnStartEsClientService_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -1496,7 +1507,7 @@ namespace LANTAVO.Desktop.Shell
                         for (int i = 0; i < 120; i++)
                         {
                             servicec.Refresh();
-                            Thread.Sleep(1000);
+                            await Task.Delay(1000);
                             if (servicec.Status == System.ServiceProcess.ServiceControllerStatus.Running)
                             {
                                 txtEsStatus.Text = TryFindResource("EsclientServerRunning") as string;
