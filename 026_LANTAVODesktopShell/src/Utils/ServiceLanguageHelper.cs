@@ -209,14 +209,14 @@ namespace LANTAVO.Desktop.Shell.Utils
             foreach (ServiceLanguageInfo slInfo in serviceLanguageInfoList)
             {
                 string serviceRegion = slInfo.ServiceRegion;
-                foreach (ProductLanguageInfo plInfo in slInfo.ProductList)
+                foreach (ProductLanguageInfo plInfo in slInfo.ProductList ?? new List<ProductLanguageInfo>())
                 {
                     string productCode = plInfo.ProductCode;
                     if (mgr.TryGetSelectedProductLanguageInfo(serviceRegion, productCode, out selected, false))
                     {
                         plInfo.SelectedLanguage = selected.Language;
                     }
-                    foreach (RestfulService.Language.LanguageInfo lInfo in plInfo.LanguageList)
+                    foreach (RestfulService.Language.LanguageInfo lInfo in plInfo.LanguageList ?? new List<RestfulService.Language.LanguageInfo>())
                     {
                         lInfo.DisplayName = app.TryFindResource(lInfo.Language) as string;
                     }
