@@ -210,6 +210,8 @@ namespace LANTAVO.Desktop.Components.IM
             // Every InitData call hides the chat file preview. A status or name change therefore
             // removes a preview shown earlier, and nothing here brings it back.
             this.chatFilePanel.Visibility = Visibility.Collapsed;
+            this.nameBor.Visibility = Visibility.Visible;
+            this.info.Visibility = Visibility.Visible;
 
             if (UserChatRecord != null)
             {
@@ -253,11 +255,11 @@ namespace LANTAVO.Desktop.Components.IM
         private void SetStaffServiceInfo(UserChatRecord userChatRecord)
         {
             var targetInfo = userChatRecord.ReceiverInfo;
-            this.userName.Text = targetInfo.Name;
+            this.userName.Text = targetInfo != null ? targetInfo.Name : "";
             this.phone.Text = "";
             this.email.Text = "";
 
-            if (!string.IsNullOrEmpty(targetInfo.Email))
+            if (targetInfo != null && !string.IsNullOrEmpty(targetInfo.Email))
             {
                 this.email.Text = (TryFindResource("Mail") as string) + "：" + targetInfo.Email;
                 emailInfo.Visibility = Visibility.Visible;
@@ -271,7 +273,7 @@ namespace LANTAVO.Desktop.Components.IM
             nameBor.Visibility = Visibility.Visible;
             info.Visibility = Visibility.Visible;
 
-            this.userName.Text = targetInfo.Name;
+            this.userName.Text = targetInfo != null ? targetInfo.Name : "";
             this.phone.Text = "";
             this.email.Text = "";
             // Only the "CN" region swaps in the company name and number from resources. Every
@@ -530,6 +532,8 @@ namespace LANTAVO.Desktop.Components.IM
                 return;
 
             this._simAdList = adList;
+            if (adList.Count > 0)
+                AdPanel.Visibility = Visibility.Visible;
             GetAd();
         }
 
@@ -544,6 +548,8 @@ namespace LANTAVO.Desktop.Components.IM
                 return;
             }
             this._simAdList = adList;
+            if (adList.Count > 0)
+                AdPanel.Visibility = Visibility.Visible;
             GetAd();
             // This runs after GetAd so the 280 or 480 layout choice sees the new ad count.
             ChatFilePanel(chatFileImage);
