@@ -533,15 +533,16 @@ namespace LANTAVO.Desktop.Components.IM
                 position = str.IndexOf(endTag, position + endTag.Length);
             }
 
-            // The n-th "<img>:" is paired with the n-th ".gif". Removal runs from the last pair
+            // Each "<img>:" is paired with the first ".gif" after it. Removal runs from the last pair
             // back to the first, so earlier indices stay valid while later text shifts. For
             // example, "a<img>:x.gifb" becomes "ab". Start tags with no matching end tag are left
             // in place.
             for (int i = starts.Count - 1; i >= 0; i--)
             {
-                if (ends.Count - 1 >= i)
+                int end = str.IndexOf(endTag, starts[i] + startTag.Length);
+                if (end != -1)
                 {
-                    str = str.Remove(starts[i], ends[i] - starts[i] + endTag.Length);
+                    str = str.Remove(starts[i], end - starts[i] + endTag.Length);
                 }
             }
             // "[br]" markers are also dropped from the text that is shown and submitted.
@@ -1506,7 +1507,7 @@ namespace LANTAVO.Desktop.Components.IM
             DateTime lastSendTime = default(DateTime);
             int sequence = 0;
             int progressCount = issueEditControl.RelateIssue.issueProgresses.Count;
-            int sequenceBase = progressCount > 0 ? progressCount - 1 : 0;
+            int sequenceBase = progressCount > 0 ? progressCount : 0;
             List<DisplayMessageModel> orderedMessages = listModel.OrderBy(x => x.MessageIndex).ToList();
             DisplayMessageModel lastMessage = orderedMessages.Last();
             DateTime now = _esCloudDateTimeService.Now;
@@ -1735,6 +1736,7 @@ namespace LANTAVO.Desktop.Components.IM
                 // Closing always goes through SubmitIssue. The close button is disabled in
                 // related-issue mode, so a related issue is never closed from here.
                 SubmitIssue();
+                return;
             }
             btnSubmit.IsEnabled = true;
             btnCaseClosed.IsEnabled = true;
