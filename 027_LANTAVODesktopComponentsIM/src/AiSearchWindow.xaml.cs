@@ -444,6 +444,7 @@ namespace LANTAVO.Desktop.Components.IM
                     // pass straight through.
                     int baseLength = 5;
                     bool noAnswerFound = false;
+                    bool chunkFailed = false;
                     // number of leading characters collected to detect an opening <think> tag; -1 once decided
                     int thinklength = 8;
                     bool isThinkOpen = false;
@@ -459,7 +460,7 @@ namespace LANTAVO.Desktop.Components.IM
                                 StreamDataVO obj = JsonHelper.DeserializeJsonToObject<StreamDataVO>(dataStr);
                                 // Once the "no answer" prefix is seen, every later chunk is
                                 // ignored.
-                                if (!noAnswerFound && obj != null && obj.Action == "answer")
+                                if (!noAnswerFound && !chunkFailed && obj != null && obj.Action == "answer")
                                 {
                                     string content = "";
                                     if (obj.Message != null)
@@ -513,7 +514,7 @@ namespace LANTAVO.Desktop.Components.IM
                                                     // Text before the closing tag stays in thinkContent
                                                     // and is never shown; text after it in the same
                                                     // chunk continues below as answer text.
-                                                    string[] thinkarry = thinkContent.Split(new[] { "</think>" },StringSplitOptions.RemoveEmptyEntries);
+                                                    string[] thinkarry = thinkContent.Split(new[] { "</think>" },StringSplitOptions.None);
                                                     thinkContent = thinkarry[0];
                                                     content = thinkarry.Length > 1 ? thinkarry[1] : "";
                                                     isThinkOpen = false;
@@ -590,6 +591,7 @@ namespace LANTAVO.Desktop.Components.IM
                             catch (Exception e)
                             {
                                 LogHelper.ExceptionLog("Chat", "get IndepthAi robot answer fail ", e.Message);
+                                chunkFailed = true;
                                 indepthAiInfo.answer = resultContent;
                                 indepthAiInfo.error = e.Message;
                                 tcs.SetResult(new CompletionResult { Success = false, Error = e.Message, IsCloseLoading = isCloseLoading, ResultContent = resultContent, KbStr = aiKbStr });
@@ -597,6 +599,19 @@ namespace LANTAVO.Desktop.Components.IM
                         }));
                     }, (CompletionResult completionResult) =>
                     {
+                        if (chunkFailed)
+                        {
+                            return;
+                        }
+                        if (thinklength != -1)
+                        {
+                            resultContent += thinkContent;
+                            thinklength = -1;
+                            if (resultContent.Trim().StartsWith("找不到答案"))
+                            {
+                                noAnswerFound = true;
+                            }
+                        }
                         // A cancelled query resolves with empty content; Success is passed through
                         // as reported.
                         if (completionResult.Success)
@@ -638,7 +653,7 @@ namespace LANTAVO.Desktop.Components.IM
                                     }));
                                 }
                                 //show ai answer
-                                ShowIdepathAiAnswer(resultContent);
+                                this.Dispatcher.Invoke(new Action(() => ShowIdepathAiAnswer(resultContent)));
                             }
                             // return result
                             tcs.SetResult(new CompletionResult { Success = (!noAnswerFound && !string.IsNullOrEmpty(resultContent.Trim()) && completionResult.Success), Error = noAnswerFound || string.IsNullOrEmpty(resultContent.Trim()) ? "no answer." : completionResult.Error, IsCloseLoading = isCloseLoading, ResultContent = noAnswerFound ? "" : resultContent, KbStr = aiKbStr });
@@ -663,7 +678,7 @@ namespace LANTAVO.Desktop.Components.IM
                                     }));
                                 }
                                 //show ai answer
-                                ShowIdepathAiAnswer(resultContent);
+                                this.Dispatcher.Invoke(new Action(() => ShowIdepathAiAnswer(resultContent)));
                             }
                             // On failure, a partial answer that was already streamed still counts
                             // as success, so the chain stops and the fallback source does not
