@@ -191,8 +191,8 @@ namespace LANTAVO.Desktop.Components.IM.Chat.MessageControls
         /// <returns>Issue</returns>
         private Issue GetIssueProgress(string issueId)
         {
-            // Every failure path returns this empty Issue, so the method never returns null.
-            Issue issue = new Issue();
+            // Every failure path returns null, so the caller can show the not-found view.
+            Issue issue = null;
 
             try
             {
