@@ -128,10 +128,17 @@ namespace LANTAVO.Desktop.Components.IM.Chat
         {
             var productInfoListTask = ((ICustomerProductService)new CustomerProductService()).GetProductInfos(_customerServiceCode, "");
             // This blocks the UI thread for up to 5 seconds. The combo box is filled only when the
-            // task has no exception, the response has no ErrorException, and Data is not null.
+            // task completes in time with no exception, the response has no ErrorException, and Data is not null.
             // Otherwise it stays empty and no staff are loaded.
-            productInfoListTask.Wait(5000);
-            if (productInfoListTask.Exception == null
+            try
+            {
+                productInfoListTask.Wait(5000);
+            }
+            catch (AggregateException)
+            {
+            }
+            if (productInfoListTask.IsCompleted && !productInfoListTask.IsCanceled
+                                && productInfoListTask.Exception == null
                                 && (productInfoListTask.Result).ErrorException == null
                                   && productInfoListTask.Result.Data != null)
             {
