@@ -194,7 +194,7 @@ namespace LANTAVO.Desktop.Components.IM
 
             // Reading Result waits for the request, so the list is filled on the UI thread before
             // any selection is made.
-            if (quote != null && quote.Exception == null
+            if (quote != null && ((IAsyncResult)quote).AsyncWaitHandle.WaitOne() && quote.Status == TaskStatus.RanToCompletion
                 && quote.Result.ErrorException == null && quote.Result.Data != null)
             {
                 foreach (var productInfo in quote.Result.Data)
@@ -370,6 +370,7 @@ namespace LANTAVO.Desktop.Components.IM
                         }
                         else
                         {
+                            spinnerCtrl.Visibility = Visibility.Collapsed;
                             LogHelper.ExceptionLog("Chat", "GetHistory count error", res.ErrMsg);
                         }
                     });
@@ -384,6 +385,7 @@ namespace LANTAVO.Desktop.Components.IM
                     this.Dispatcher.Invoke(() =>
                     {
                         string errMsg;
+                        spinnerCtrl.Visibility = Visibility.Collapsed;
                         bool ret = ResponseErrorHelper.TryAnalysisGeneralError(response, out errMsg, this.TryFindResource("GetChatHistoryCount") as string);
                         if (!ret)
                         {
