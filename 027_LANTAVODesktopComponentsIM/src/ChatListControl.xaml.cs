@@ -1436,7 +1436,10 @@ namespace LANTAVO.Desktop.Components.IM
             UserChatRecord chat;
             //变更键值chat.OldToUserId->chat.ToUserId
             _currentUserChatList.TryRemove(record.OldToUserId, out chat);
-            chat.Dispose();
+            if (chat != null && chat != record)
+            {
+                chat.Dispose();
+            }
             record.IsCreateListItem = true;
             _currentUserChatList.TryAdd(record.ToUserId, record);
         }
