@@ -19,6 +19,7 @@ namespace LANTAVO.Desktop.Components.IM
         }
         public CompanySelectionProvider()
         {
+            customers = new List<CompanySelectInfo>();
         }
         /// <summary>
         /// Pinyin holds the first letters of the company name, so typing initials can find a
