@@ -30,6 +30,7 @@ namespace LANTAVO.Desktop.Components.IM
         public ContactEditWindow()
         {
             InitializeComponent();
+            _contactInfo = new ContactInfo();
             _contactContext.Name = string.Empty;
             _contactContext.Email = string.Empty;
             _contactContext.Phone = string.Empty;
@@ -362,10 +363,11 @@ namespace LANTAVO.Desktop.Components.IM
                 //更新issue上的联系人
                 _contactInfo.ContactName = _contactContext.Name;
                 _contactInfo.Email = _contactContext.Email;
-                // The context's Phone is overwritten with phone and extension merged. So phone01
-                // below, the public Phone property and txtPhone through its binding all show the
-                // merged value.
-                _contactInfo.Telphone = _contactContext.Phone = PhoneSplitHelper.MergePhone( _contactContext.Phone, _contactContext.PhoneExt);
+                // Phone and extension are merged for sending. The context's Phone is overwritten
+                // with the merged value only after a successful update, so the public Phone
+                // property and txtPhone through its binding then show the merged value.
+                var mergedPhone = PhoneSplitHelper.MergePhone( _contactContext.Phone, _contactContext.PhoneExt);
+                _contactInfo.Telphone = mergedPhone;
                 _contactInfo.QQ = _contactContext.QQ;
                 _contactInfo.Cellphone = _contactContext.CellPhone;
 
@@ -378,7 +380,7 @@ namespace LANTAVO.Desktop.Components.IM
                     id = _issueInfo.UserContactId,
                     name = _contactContext.Name,
                     email = _contactContext.Email,
-                    phone01 = _contactContext.Phone,
+                    phone01 = mergedPhone,
                     qq = _contactContext.QQ,
                     phone03 = !ChatConst.CurrentUser.IsCNArea ? _contactInfo.Cellphone : string.Empty
                 };
@@ -404,6 +406,7 @@ namespace LANTAVO.Desktop.Components.IM
                             if (res.Code == "0" && res.Data == "true")
                             {
                                 ScpMessageBox.Show( TryFindResource( "UpdateContactUserSuccess" ) as string, MessageBoxImage.Asterisk );
+                                _contactContext.Phone = mergedPhone;
                                 // Setting DialogResult closes the window; WPF allows this only for
                                 // a window opened with ShowDialog.
                                 this.DialogResult = true;
