@@ -31,7 +31,7 @@ namespace LANTAVO.Desktop.Components.IM
             : this()
         {
             _messageEntity = model;
-            // Missing send data only affects the time here; InitData still reads model.SendData.
+            // Missing send data falls back to the current time; InitData then skips status tracking.
             if (model == null || model.SendData == null)
             {
                 this._sendTime = EsCloudDateTimeService.Instence().Now;
@@ -76,7 +76,10 @@ namespace LANTAVO.Desktop.Components.IM
 
             // Status changes may be raised off the UI thread, which is why the handler goes
             // through Dispatcher.Invoke.
-            this._messageEntity.SendData.MessageStatusChanged += _esMessageEntity_MessageStatusChanged;
+            if (this._messageEntity != null && this._messageEntity.SendData != null)
+            {
+                this._messageEntity.SendData.MessageStatusChanged += _esMessageEntity_MessageStatusChanged;
+            }
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 this.image.MessageModel = this._messageEntity;
