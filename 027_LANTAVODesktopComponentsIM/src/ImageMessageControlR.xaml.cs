@@ -90,7 +90,8 @@ namespace LANTAVO.Desktop.Components.IM
 
             // Subscribes before the initial status is read, so a change raised in between still
             // reaches the status text.
-            this._messageEntity.SendData.MessageStatusChanged += _esMessageEntity_MessageStatusChanged;
+            if (this._messageEntity != null && this._messageEntity.SendData != null)
+                this._messageEntity.SendData.MessageStatusChanged += _esMessageEntity_MessageStatusChanged;
             // Deferred to the dispatcher queue, so the image loads after the constructor returns;
             // MessageModel and IsSend must be set before InitData reads them.
             this.Dispatcher.BeginInvoke(new Action(() =>
@@ -99,7 +100,8 @@ namespace LANTAVO.Desktop.Components.IM
                 this.image.IsSend = isSend;
                 this.image.InitData();
             }));
-            this.statusRight.Text = GetStatusDisplay(_messageEntity.SendData.MessageStatus);
+            if (_messageEntity != null && _messageEntity.SendData != null)
+                this.statusRight.Text = GetStatusDisplay(_messageEntity.SendData.MessageStatus);
         }
 
 
