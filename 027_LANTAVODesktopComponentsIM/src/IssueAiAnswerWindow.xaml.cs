@@ -53,9 +53,9 @@ namespace LANTAVO.Desktop.Components.IM
             this._issue = issue;
             this._crmId = _issue.CrmId;
             // _isLike holds "T" (liked), "F" (unliked) or "" (no vote yet), taken from
-            // issueKbshare.chatfileHelp. Both issue and issueKbshare must be non-null by this
-            // point.
-            _isLike = string.IsNullOrEmpty(_issue.issueKbshare.chatfileHelp) ? "" : _issue.issueKbshare.chatfileHelp;
+            // issueKbshare.chatfileHelp. The issue must be non-null by this point; a null
+            // issueKbshare counts as no vote.
+            _isLike = (_issue.issueKbshare == null || string.IsNullOrEmpty(_issue.issueKbshare.chatfileHelp)) ? "" : _issue.issueKbshare.chatfileHelp;
 
             initData();
         }
@@ -372,7 +372,10 @@ namespace LANTAVO.Desktop.Components.IM
                     // left as they were before the reply.
                     if (res.Status != "200")
                     {
-                        ScpMessageBox.Show(this, TryFindResource("AiAnswerClickError") as string, MessageBoxImage.Error);
+                        base.Dispatcher.Invoke(new Action(() =>
+                        {
+                            ScpMessageBox.Show(this, TryFindResource("AiAnswerClickError") as string, MessageBoxImage.Error);
+                        }));
                         LogHelper.ExceptionLog(LOG_NAME, "click Like_unLike error", res.Status);
                         return;
                     }
@@ -450,7 +453,7 @@ namespace LANTAVO.Desktop.Components.IM
         /// </summary>
         private void categoryComboBox_DropDownClosed(object sender, EventArgs e)
         {
-            if (categoryComboBox.SelectedValue.ToString() != "-1")
+            if (categoryComboBox.SelectedValue != null && categoryComboBox.SelectedValue.ToString() != "-1")
             {
                 this.chkNonCorrect.IsChecked = true;
             }
@@ -481,7 +484,7 @@ namespace LANTAVO.Desktop.Components.IM
                 // stored, or when nothing was stored yet.
                 if (_issueEvaluate != null)
                 {
-                    if (categoryComboBox.SelectedValue.ToString() != _issueEvaluate.aiEvaluateTypeId)
+                    if ((categoryComboBox.SelectedValue ?? "-1").ToString() != _issueEvaluate.aiEvaluateTypeId)
                     {
                         SaveAiEvaluationData();
                     }
@@ -511,8 +514,8 @@ namespace LANTAVO.Desktop.Components.IM
             var obj = new IssueEvaluate()
             {
                 issueId = _issue.IssueId,
-                correct = categoryComboBox.SelectedValue.ToString() != "-1" ? false : true,//-1为：请选择未回答原因
-                aiEvaluateTypeId = categoryComboBox.SelectedValue.ToString() != "-1" ? categoryComboBox.SelectedValue.ToString() : null,
+                correct = (categoryComboBox.SelectedValue ?? "-1").ToString() != "-1" ? false : true,//-1为：请选择未回答原因
+                aiEvaluateTypeId = (categoryComboBox.SelectedValue ?? "-1").ToString() != "-1" ? categoryComboBox.SelectedValue.ToString() : null,
                 userId = ChatConst.CurrentUser.UserId
             };
             var request = new AsyncRequestExecuter<SimpleResponse>()
