@@ -479,7 +479,7 @@ namespace LANTAVO.Desktop.Components.IM
             .SetRetryHandler(ExceptionRetryTime, () => _sftService.PostSFTPlatform(ip, lang, sft))
             .SetFinallyHandler(() =>
             {
-                IssueSelfUpdateInfo info = SetIssueSelfUpdateInfo(updateType, "1".Equals(SFTtype) ? "APPLY" : "authinstall", _crmId, _issue.serviceCode, _issueId, "", _accessToken, _userId,
+                IssueSelfUpdateInfo info = SetIssueSelfUpdateInfo(updateType, "1".Equals(SFTtype) ? "APPLY" : "authinstall", _crmId, _issue == null ? null : _issue.serviceCode, _issueId, "", _accessToken, _userId,
                                            code, description, serialList, machineCode);
                 info.issueSelfUpdateSystemFile.shipmentSid = issue.shipmentSid;
                 info.issueSelfUpdateSystemFile.authStatus = issue.authStatus;
