@@ -141,14 +141,14 @@ namespace LANTAVO.Desktop.Components.IM
 
             TextRange textRange = new TextRange(this.textDesc.Document.ContentStart, this.textDesc.Document.ContentEnd);
             string content = textRange.Text;
-            // TextRange.Text ends with the paragraph break "\r\n", which is 2 bytes under
-            // Encoding.Default, so the last two bytes are dropped. For example, "abc\r\n" (5
+            // TextRange.Text ends with the paragraph break "\r\n", which is 4 bytes under
+            // Encoding.Unicode, so the last four bytes are dropped. For example, "abc\r\n" (10
             // bytes) becomes "abc", and an empty box ("\r\n") becomes "", which trips the
             // empty-reason check below.
-            byte[] contentBytes = System.Text.Encoding.Default.GetBytes(content);
-            if (contentBytes.Length >= 2)
+            byte[] contentBytes = System.Text.Encoding.Unicode.GetBytes(content);
+            if (contentBytes.Length >= 4)
             {
-                content = System.Text.Encoding.Default.GetString(contentBytes, 0, contentBytes.Length - 2);
+                content = System.Text.Encoding.Unicode.GetString(contentBytes, 0, contentBytes.Length - 4);
                 textRange.Text = content;
             }
             if (string.IsNullOrEmpty(content))
@@ -168,10 +168,10 @@ namespace LANTAVO.Desktop.Components.IM
             string content = textRange.Text;
             // The same trailing-break trim as in the confirm handler, so the reason that is sent
             // matches the text that was validated.
-            byte[] contentBytes = System.Text.Encoding.Default.GetBytes(content);
-            if (contentBytes.Length >= 2)
+            byte[] contentBytes = System.Text.Encoding.Unicode.GetBytes(content);
+            if (contentBytes.Length >= 4)
             {
-                content = System.Text.Encoding.Default.GetString(contentBytes, 0, contentBytes.Length - 2);
+                content = System.Text.Encoding.Unicode.GetString(contentBytes, 0, contentBytes.Length - 4);
             }
 
             IssueChangeSubmitterInfo info = new IssueChangeSubmitterInfo();
@@ -286,12 +286,12 @@ namespace LANTAVO.Desktop.Components.IM
                 }
 
                 string dataText = (string)e.DataObject.GetData(DataFormats.UnicodeText);
-                byte[] clipboardDataBytes = System.Text.Encoding.Default.GetBytes(dataText);
+                byte[] clipboardDataBytes = System.Text.Encoding.Unicode.GetBytes(dataText);
                 
                 // The original paste is always cancelled here. Only the plain Unicode text set on
                 // the clipboard below gets inserted.
                 e.CancelCommand();
-                string newData = System.Text.Encoding.Default.GetString(clipboardDataBytes);
+                string newData = System.Text.Encoding.Unicode.GetString(clipboardDataBytes);
 
 
                 // The handler is detached before the paste command runs again, so that paste does
