@@ -88,7 +88,7 @@ namespace LANTAVO.Desktop.Components.IM
 
 
         /// <summary>
-        /// When one of the four flags changes on the condition, its box is unchecked. Other
+        /// When one of the four flags changes on the condition, its box takes the new value. Other
         /// property names are ignored.
         /// </summary>
         void IssueGroupFilterCondition_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -98,6 +98,8 @@ namespace LANTAVO.Desktop.Components.IM
                 return;
             }
 
+            var condition = (IssueGroupFilterCondition)sender;
+
 
             switch (e.PropertyName)
             {
@@ -106,22 +108,22 @@ namespace LANTAVO.Desktop.Components.IM
                     // only be touched on the UI thread.
                     this.Dispatcher.Invoke(
                         new Action(
-                            () => { cbxUnReadAdditionalExplanation.IsChecked = false; }));
+                            () => { cbxUnReadAdditionalExplanation.SetCurrentValue(CheckBox.IsCheckedProperty, condition.UnReadAdditionalExplanation); }));
                     break;
                 case "LeaveMessageToClient":
                     this.Dispatcher.Invoke(
                        new Action(
-                           () => { cbxLeaveMessageToClient.IsChecked = false; }));
+                           () => { cbxLeaveMessageToClient.SetCurrentValue(CheckBox.IsCheckedProperty, condition.LeaveMessageToClient); }));
                     break;
                 case "UploadSystemFile":
                     this.Dispatcher.Invoke(
                         new Action(
-                            () => { cbxUploadSystemFile.IsChecked = false; }));
+                            () => { cbxUploadSystemFile.SetCurrentValue(CheckBox.IsCheckedProperty, condition.UploadSystemFile); }));
                     break;
                 case "AuthFileInstall":
                     this.Dispatcher.Invoke(
                         new Action(
-                            () => { cbxAuthFileInstall.IsChecked = false; }));
+                            () => { cbxAuthFileInstall.SetCurrentValue(CheckBox.IsCheckedProperty, condition.AuthFileInstall); }));
                     break;
                 default:
                     break;
