@@ -265,6 +265,7 @@ namespace LANTAVO.Desktop.Components.IM
             CurrentIssueStatus = "N";
             // SelectedValue is set before SelectionChanged is subscribed, so this initial
             // selection does not start a load. The first load comes from GetStaffInfo.
+            issueStatusComboBox.SelectionChanged -= issueStatusList_SelectionChanged;
             issueStatusComboBox.SelectedValue = IssueStatus.N.ToString();
             issueStatusComboBox.SelectionChanged += issueStatusList_SelectionChanged;
 
@@ -303,6 +304,7 @@ namespace LANTAVO.Desktop.Components.IM
                 cbUnReadAdditionalExplanation.Visibility = Visibility.Visible;
                 issueStatusComboBox.Width = 70;
                 CurrentCustomerConnectArea = userSession.ConnectArea;
+                issueConnectAreaComboBox.SelectionChanged -= issueConnectAreaComboBox_SelectionChanged;
 
                 var currentComboBoxItem
                     = issueConnectAreaComboBox.Items.OfType<ComboBoxItem>().FirstOrDefault(x => x.Tag.ToString() == CurrentCustomerConnectArea);
@@ -324,7 +326,9 @@ namespace LANTAVO.Desktop.Components.IM
             // Loading goes through GetStaffInfo because the non-supervisor request branches read
             // ChatConst.StaffUserInfo.Department.
             GetStaffInfo();
+            issueDetailPanel.ChatAddByIssue -= ChatAdded;
             issueDetailPanel.ChatAddByIssue += ChatAdded;
+            issueDetailPanel.ChatAddByStaffFromIssue -= ChatAddedByStaff;
             issueDetailPanel.ChatAddByStaffFromIssue += ChatAddedByStaff;
         }
 
@@ -1168,6 +1172,13 @@ namespace LANTAVO.Desktop.Components.IM
             _issueComboBoxData = IssueUtils.GetItems<IssueStatus>();
             if (_issueComboBoxData == null)
                 _issueComboBoxData = new List<IssueStatusModel>();
+            if (ChatConst.CurrentUser.IsCNArea)//cn add in first
+            {
+                var issueStatus = new IssueStatusModel();
+                issueStatus.Name = TryFindResource("AllArea") as string;
+                issueStatus.Value = "";
+                _issueComboBoxData.Insert(0, issueStatus);
+            }
             issueStatusComboBox.ItemsSource = _issueComboBoxData;
 
             issueStatusComboBox.SelectedValue = CurrentIssueStatus;
