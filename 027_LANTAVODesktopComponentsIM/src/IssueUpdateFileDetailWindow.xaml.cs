@@ -73,7 +73,7 @@ namespace LANTAVO.Desktop.Components.IM
             if (response.status == 200)
             {
                 LogHelper.OperationLog(LOG_NAME, "get SystemFileLog success");
-                List<IssueSelfUpdateSystemLog> systemFileList = response.response;
+                List<IssueSelfUpdateSystemLog> systemFileList = response.response ?? new List<IssueSelfUpdateSystemLog>();
                 // Only rows whose typeId equals 2 are kept.
                 systemFileList = systemFileList.FindAll(x => 2.Equals(x.typeId));
                 systemFileList.ForEach(row =>
