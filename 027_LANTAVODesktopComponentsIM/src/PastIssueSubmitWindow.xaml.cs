@@ -692,6 +692,8 @@ namespace LANTAVO.Desktop.Components.IM
             record.Dispose();
 
             this.DataSource.Remove(cureent);
+            // Reapplies the current search text so the shown list no longer holds the removed item.
+            this.SearchTimer_Tick(this, EventArgs.Empty);
 
             // Selects the first remaining item, so the tabs switch to that customer.
             this.CheckNoRecordItem();
