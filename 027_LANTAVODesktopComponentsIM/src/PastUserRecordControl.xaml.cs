@@ -38,7 +38,7 @@ namespace LANTAVO.Desktop.Components.IM
                 if (value != _toUserRecord)
                 {
                     _toUserRecord = value;
-                    var temp = _toUserRecord.ReceiverInfo;
+                    var temp = _toUserRecord != null ? _toUserRecord.ReceiverInfo : null;
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         InitData();
@@ -145,7 +145,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
             else
             {
-                LogHelper.ExceptionLog("Chat", "Error getting customer information", customerService.Result.ErrorMessage);
+                LogHelper.ExceptionLog("Chat", "Error getting customer information", customerService.Result == null ? null : customerService.Result.ErrorMessage);
             }
             return customer;
         }
