@@ -29,8 +29,8 @@ namespace LANTAVO.Desktop.Components.IM
         private List<QuickPhrase> PhraseList = new List<QuickPhrase>();
 
         /// <summary>
-        /// Holds the positions last built for sending. InitData, moveto and commonmoveto clear and
-        /// refill it.
+        /// Holds the positions last built for sending. InitData, moveto, commonmoveto, sortup and
+        /// sortupcommon clear and refill it.
         /// </summary>
         List<QuickPhraseSort> phraseSortList = new List<QuickPhraseSort>();
 
@@ -1068,8 +1068,8 @@ namespace LANTAVO.Desktop.Components.IM
 
             try
             {
-                // The swap changes only the list box; no order is sent to the service from here.
-                // InitData, moveto and commonmoveto are the ones that send the full order.
+                // After the swap the full order of the list box is sent to the service, as in
+                // InitData, moveto and commonmoveto.
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     PhraseControlList.Clear();
@@ -1131,6 +1131,18 @@ namespace LANTAVO.Desktop.Components.IM
 
                     if (newsortno >= 1)
                     {
+                        phraseSortList.Clear();
+                        long sendno = 0;
+                        foreach (object child in prListBox.Items)
+                        {
+                            sendno++;
+                            QuickPhraseSort thequickphraseSort = new QuickPhraseSort();
+                            thequickphraseSort.UserId = ChatConst.CurrentUser.UserId;
+                            thequickphraseSort.Quickphraseid = (child as PhraseControl).QuickPhrase.Id;
+                            thequickphraseSort.SortNO = sendno;
+                            phraseSortList.Add(thequickphraseSort);
+                        }
+                        insertOrUpdatephraseSortList(phraseSortList);
                         (prListBox.Items[((int)newsortno - 1)] as PhraseControl).MenuItem4.IsEnabled = false;
                         (prListBox.Items[0] as PhraseControl).MenuItem3.IsEnabled = false;
                         this.null_P.Visibility = Visibility.Collapsed;
@@ -1215,6 +1227,18 @@ namespace LANTAVO.Desktop.Components.IM
 
                     if (newsortno >= 1)
                     {
+                        phraseSortList.Clear();
+                        long sendno = 0;
+                        foreach (object child in prListBoxcommon.Items)
+                        {
+                            sendno++;
+                            QuickPhraseSort thequickphraseSort = new QuickPhraseSort();
+                            thequickphraseSort.UserId = ChatConst.CurrentUser.UserId;
+                            thequickphraseSort.Quickphraseid = (child as PhraseControl).QuickPhrase.Id;
+                            thequickphraseSort.SortNO = sendno;
+                            phraseSortList.Add(thequickphraseSort);
+                        }
+                        insertOrUpdatephraseSortList(phraseSortList);
                         (prListBoxcommon.Items[((int)newsortno - 1)] as PhraseControl).MenuItem6.IsEnabled = false;
                         (prListBoxcommon.Items[0] as PhraseControl).MenuItem5.IsEnabled = false;
                         this.null_C.Visibility = Visibility.Collapsed;
