@@ -166,7 +166,7 @@ namespace LANTAVO.Desktop.Components.IM.Remote
             {
                 // Multi-mode is preselected when either the system config or the shell config has
                 // it set.
-                StartMode = SystemConfigManager.Instance.SystemConfig.VNCStartByMultiMode||config.VNCStartByMultiMode;
+                StartMode = (SystemConfigManager.Instance.SystemConfig != null && SystemConfigManager.Instance.SystemConfig.VNCStartByMultiMode) || (config != null && config.VNCStartByMultiMode);
             }
 
           
