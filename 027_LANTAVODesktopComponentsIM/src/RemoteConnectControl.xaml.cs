@@ -14,7 +14,7 @@ namespace LANTAVO.Desktop.Components.IM
     /// </summary>
     public partial class RemoteConnectControl : UserControl
     {
-        public static readonly DependencyProperty UseModeProperty = DependencyProperty.Register("UseMode", typeof(VNCUseMode), typeof(VNCViewerControl), new PropertyMetadata(VNCUseMode.Customer));
+        public static readonly DependencyProperty UseModeProperty = DependencyProperty.Register("UseMode", typeof(VNCUseMode), typeof(RemoteConnectControl), new PropertyMetadata(VNCUseMode.Customer));
         public event EventHandler GettingId;
         public event EventHandler GotId;
 
