@@ -225,7 +225,7 @@ namespace LANTAVO.Desktop.Components.IM
                 if (!string.IsNullOrWhiteSpace(encodeUserName))
                 {
                     sb.Append(" -username ");
-                    sb.Append(Base64Helper.EncodeBase64(Encoding.UTF8, encodeUserName));
+                    sb.Append(encodeUserName);
                 }
 
                 //at
