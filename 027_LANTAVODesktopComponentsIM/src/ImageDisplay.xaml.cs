@@ -42,13 +42,14 @@ namespace LANTAVO.Desktop.Components.IM
         public DisplayMessageModel MessageModel { get; set; }
 
         /// <summary>
-        /// This is null when SendData is not an ImageMessage; DownloadImage checks for that.
+        /// This is null when there is no model or SendData is not an ImageMessage; InitData and
+        /// DownloadImage check for that.
         /// </summary>
         private ImageMessage MessageData
         {
             get
             {
-                return this.MessageModel.SendData as ImageMessage;
+                return this.MessageModel == null ? null : this.MessageModel.SendData as ImageMessage;
             }
         }
 
@@ -58,6 +59,10 @@ namespace LANTAVO.Desktop.Components.IM
         /// </summary>
         public void InitData()
         {
+            if (MessageData == null)
+            {
+                return;
+            }
             if (!this.IsSend)
             {
                 if (File.Exists(MessageData.LocalFilePath))
