@@ -385,10 +385,9 @@ namespace LANTAVO.Desktop.Client.Issue
                                                 if ((thinkContent + currentMessageStr).Replace("<br>", "\n").Replace("<br/>", "\n").Replace("<br />", "\n").Trim().Contains("</think>"))
                                                 {
                                                     thinkContent = (thinkContent + currentMessageStr).Replace("<br>", "\n").Replace("<br/>", "\n").Replace("<br />", "\n");
-                                                    // RemoveEmptyEntries means a chunk ending exactly at
-                                                    // the closing tag leaves one part, so the answer
-                                                    // part after it is taken as empty.
-                                                    var strSpit = thinkContent.Split(new string[] { "</think>" }, StringSplitOptions.RemoveEmptyEntries);
+                                                    // Empty pieces are kept, so an empty think block
+                                                    // leaves the answer part after it in strSpit[1].
+                                                    var strSpit = thinkContent.Split(new string[] { "</think>" }, StringSplitOptions.None);
                                                     thinkContent = strSpit[0];
 
                                                     //换行替换标准化 
