@@ -280,13 +280,11 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
                 Dispatcher.Invoke(new Action(() =>
                 {
                     ScpMessageBox.Show(errorMsg, MessageBoxImage.Hand);
+                    tblSend.Text = this.TryFindResource("Send") as string;
+                    bdSend.IsEnabled = true;
+                    tblSend.IsEnabled = true;
+                    bdSend.Background = (Brush)new BrushConverter().ConvertFromString("#FF7485B7");
                 }), null);
-                // These lines run outside Dispatcher.Invoke, unlike every other UI update in the
-                // handlers.
-                tblSend.Text = this.TryFindResource("Send") as string;
-                bdSend.IsEnabled = true;
-                tblSend.IsEnabled = true;
-                bdSend.Background = (Brush)new BrushConverter().ConvertFromString("#FF7485B7");
             })
             .Execute();
         }
