@@ -640,11 +640,10 @@ namespace LANTAVO.Desktop.RestfulService.Account.Implement
         public Task<IRestResponse<List<string>>> GetAllServiceCode(string mail)
         {
             StringBuilder urlBuilder = new StringBuilder(ApplicationParameter.UserServiceSApi);
-            // The mail value is appended unescaped, so a '+' in an address may reach the server as
-            // a space.
+            // The mail value is appended URL-encoded.
             urlBuilder.Append("/api/getAllServiceCode");
             urlBuilder.Append("?mail=");
-            urlBuilder.Append(mail);
+            urlBuilder.Append(System.Uri.EscapeDataString(mail ?? string.Empty));
 
             var url = urlBuilder.ToString();
             //実行
