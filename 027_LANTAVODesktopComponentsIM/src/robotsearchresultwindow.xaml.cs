@@ -276,7 +276,7 @@ namespace LANTAVO.Desktop.Components.IM
                 if (!string.IsNullOrWhiteSpace(encodeBase64))
                 {
                     sb.Append(" -username ");
-                    sb.Append(Base64Helper.EncodeBase64(Encoding.UTF8, encodeBase64));
+                    sb.Append(encodeBase64);
                 }
 
                 string token = user.AccessToken;
