@@ -489,15 +489,13 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
                     base.Dispatcher.Invoke(() =>
                     {
                         ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
+
+                        tblSend.Text = base.TryFindResource("Send") as string;
+                        bdSend.IsEnabled = true;
+                        tblSend.IsEnabled = true;
+
+                        bdSend.Background = new BrushConverter().ConvertFromString(("#FF7485B7")) as Brush;
                     });
-
-                    // These controls are set directly, not through the Dispatcher, unlike the
-                    // other handlers.
-                    tblSend.Text = base.TryFindResource("Send") as string;
-                    bdSend.IsEnabled = true;
-                    tblSend.IsEnabled = true;
-
-                    bdSend.Background = new BrushConverter().ConvertFromString(("#FF7485B7")) as Brush;
 
                 }).Execute();
         }
