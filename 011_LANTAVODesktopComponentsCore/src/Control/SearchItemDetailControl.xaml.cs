@@ -84,7 +84,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                     if (_fileName != "")
                     {
                         using (var stream = new System.IO.FileStream(_fileName
-                            , System.IO.FileMode.Open))
+                            , System.IO.FileMode.Open, System.IO.FileAccess.Read))
                         {
                             // Loading through Selection inserts the RTF at the caret of the
                             // just-cleared document.
