@@ -688,8 +688,7 @@ namespace LANTAVO.Desktop.Components.IM
                 Task<IRestResponse<SimpleResponse>> task = null;
                 IIssueService issueService = new IssueService();
                 task = issueService.ShowLimitTime("SmartQuestionQuideOverTime");
-                task.Wait(5000);
-                if (task.Result != null)
+                if (task.Wait(5000) && task.Result != null)
                 {
                     if (task.Result.Data.Code == "0")
                     {
