@@ -265,7 +265,13 @@ namespace LANTAVO.Desktop.Client.IM
         {
             // This blocks the calling thread for up to 5 seconds waiting on the request.
             Task<IRestResponse<ServiceStaffGetResponse>> request = new UserService().GetServiceStaffInfo(accessToken, toUserId, productCode, serviceRegion);
-            request.Wait(5000);
+            try
+            {
+                request.Wait(5000);
+            }
+            catch (AggregateException)
+            {
+            }
             // A timeout, fault or cancellation all land here; callers always get a non-null, empty
             // response object instead of an exception.
             if (request.Status != TaskStatus.RanToCompletion)
