@@ -163,13 +163,11 @@ namespace LANTAVO.Desktop.Shell.Account.AccountVerify
                            Dispatcher.Invoke(new System.Action(() =>
                            {
                                ScpMessageBox.Show(errorMsg, System.Windows.MessageBoxImage.Error);
+                               tblSend.Text = TryFindResource("GetVerificationCode") as string;
+                               bdSend.IsEnabled = true;
+                               tblSend.IsEnabled = true;
+                               bdSend.Background = (Brush)(new BrushConverter()).ConvertFromString("#FFe87028");
                            }));
-                           // These lines run on the callback's thread rather than through the
-                           // dispatcher.
-                           tblSend.Text = TryFindResource("GetVerificationCode") as string;
-                           bdSend.IsEnabled = true;
-                           tblSend.IsEnabled = true;
-                           bdSend.Background = (Brush)(new BrushConverter()).ConvertFromString("#FFe87028");
                        }
                 )
                 .Execute();
