@@ -522,10 +522,9 @@ namespace LANTAVO.Desktop.Components.IM
                                                         // The accumulated think text is split at the closing
                                                         // tag. thinks[0] is the reasoning, and thinks[1],
                                                         // when present, is answer text that arrived in the
-                                                        // same chunk. RemoveEmptyEntries drops an empty
-                                                        // tail, so a tag with nothing after it gives a
-                                                        // one-element array.
-                                                        var thinks = thinkContent.Split(new string[] { "</think>" }, StringSplitOptions.RemoveEmptyEntries);
+                                                        // same chunk. Empty pieces are kept, so an empty
+                                                        // think block leaves the answer text in thinks[1].
+                                                        var thinks = thinkContent.Split(new string[] { "</think>" }, StringSplitOptions.None);
                                                         thinkContent = thinks[0];
                                                         if (messageId == null)
                                                         {
