@@ -93,9 +93,12 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         private Goods GetGoods()
         {
             var getGoodsTask = ServiceFactory.GoodsService.GetGoodsByRoidId(CourseData.CourseId.ToString(), "mall_course", Core.Session.UserSession.Current.AccessToken);
-            // Blocks the UI thread for up to five seconds; Result is then read regardless and
-            // blocks again if the request has not finished.
-            getGoodsTask.Wait(5000);
+            // Blocks the UI thread for up to five seconds; a request not finished by then yields
+            // no goods.
+            if (!getGoodsTask.Wait(5000))
+            {
+                return null;
+            }
 
             // A 404 code in the body counts as a failure even when the transport succeeded.
             if (getGoodsTask.Result.ErrorException != null || getGoodsTask.Result.Data.Code == "404")
