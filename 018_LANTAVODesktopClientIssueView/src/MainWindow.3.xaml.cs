@@ -397,6 +397,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     _sumPage = CalculateSumPage(issueCount.EvaluatedIssuesCount);
                 }
+                SetPage();
 
             }), new object[0]);
         }
