@@ -31,6 +31,8 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
         /// </summary>
         private Timer _serviceTimer;
 
+        private volatile bool _isUnloaded;
+
         private IWechatAuthorizeService _wechatAuthorizeService;
         private IFolderService _folderService;
 
@@ -78,6 +80,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
 
 
             // The seed is passed as the timer state; the first poll runs one second after load.
+            _isUnloaded = false;
             _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeed, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
         }
 
@@ -129,9 +132,24 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
             try
             {
                 var responseTask = _wechatAuthorizeService.GetAuthorizeResult(tokenSeed);
-                // Waits at most 6 seconds. If the task has faulted, Result throws and polling
-                // stops in the catch.
-                responseTask.Wait(6000);
+                // Waits at most 6 seconds. A faulted or unfinished request is polled again a second
+                // later, until the page is unloaded.
+                try
+                {
+                    responseTask.Wait(6000);
+                }
+                catch (AggregateException)
+                {
+                }
+                if (_isUnloaded)
+                {
+                    return;
+                }
+                if (responseTask.Status != System.Threading.Tasks.TaskStatus.RanToCompletion)
+                {
+                    _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeed, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+                    return;
+                }
 
                 var restResponse = responseTask.Result;
                 // No response yet: poll again a second later with the same seed.
@@ -209,6 +227,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
         /// </summary>
         private void CNavPage_Unloaded(object sender, RoutedEventArgs e)
         {
+            _isUnloaded = true;
             if (_timer != null)
             {
                 _timer.Stop();
