@@ -64,7 +64,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             // user.
             if (response.Code == "404")
             {
-                this.myCourseList.CourseList = null;
+                this.Dispatcher.Invoke(new Action(() => { this.myCourseList.CourseList = null; }));
                 LogHelper.ExceptionLog(LOG_NAME, this.TryFindResource("GetMyCourseListERROR") as string, new Exception(response.ErrMsg));
                 return;
             }
