@@ -688,13 +688,13 @@ namespace LANTAVO.Desktop.Components.IM
             // bytes.
             byte[] bytes = System.Text.Encoding.Default.GetBytes(note);
             //截掉\r\n两个字符
-            if (bytes.Length >= 2)
+            if (note.Length >= 2)
             {
                 // A TextRange over the whole FlowDocument ends with the final paragraph's line
-                // break. The last two bytes are dropped on the assumption that they are that
+                // break. The last two characters are dropped on the assumption that they are that
                 // "\r\n". The trimmed text is also written back into the editor, so the document
                 // content changes even if a later check fails.
-                textRange.Text = note = System.Text.Encoding.Default.GetString(bytes, 0, bytes.Length - 2);
+                textRange.Text = note = note.Substring(0, note.Length - 2);
             }
 
             if (!string.IsNullOrWhiteSpace(note))
