@@ -107,8 +107,8 @@ namespace LANTAVO.Desktop.Components.Notify
             try
             {
                 var rt = new IssueService().GetIssueOverTimeShowLimitTime();
-                rt.Wait(5000);
-                if (rt.Result != null && rt.Result.Data != null)
+                // A request still running after 5 seconds keeps the default.
+                if (rt.Wait(5000) && rt.Result != null && rt.Result.Data != null)
                 {
                     if ("0".Equals(rt.Result.Data.Code))
                     {
