@@ -4,6 +4,7 @@ using LANTAVO.Common;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Communication.SharedMemory;
 using LANTAVO.Desktop.Core.Configuration;
+using LANTAVO.Desktop.Core.Configuration.ServiceLanguage;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Domain.Model;
 using Xunit;
@@ -54,6 +55,65 @@ namespace LANTAVO.Tests
             Assert.Equal("alice", reloaded.UserName);
             Assert.Equal(40000, reloaded.CommunicationPort);
             Assert.False(reloaded.IsAutoStart);
+        }
+
+        [Fact]
+        public void ShellConfigService_ANewUsersFirstSave_GoesToTheirFolder_AndLeavesThePreviousUsersFile()
+        {
+            var first = new ShellConfigService().Read();
+            first.UserName = "alice";
+            new ShellConfigService().Write(first);
+
+            _context.UserId = "u2";
+            var second = new ShellConfigService().Read();
+            second.UserName = "bob";
+            new ShellConfigService().Write(second);
+
+            Assert.Equal("u2", new LastLoginConfigService().Read().LastLoginUserId);
+            Assert.Equal("bob", new ShellConfigService().Read().UserName);
+            Assert.Contains("alice", File.ReadAllText(Path.Combine(_root, "Config", "u1", "SCP.desktop.shell.xml")));
+        }
+
+        [Fact]
+        public void ServiceLanguageManager_UpdateAfterAUserChange_KeepsTheNewUsersSettings()
+        {
+            string a = "sa-" + Guid.NewGuid().ToString("N"), b = "sb-" + Guid.NewGuid().ToString("N");
+            _context.UserId = b;
+            new ServiceLanguageConfigService().Write(new ServiceLanguageConfig
+            {
+                ServiceLanguageInfoList = { new ServiceLanguageInfo { ServiceRegion = "TW", SelectedProductLanguageList = { new SelectedProductLanguageInfo { ProductCode = "P2", Language = "en-US" } } } }
+            });
+            _context.UserId = a;
+            ServiceLanguageManager.Instance.UpdateConfig("TW", "P1", "zh-TW");
+
+            _context.UserId = b;
+            ServiceLanguageManager.Instance.UpdateConfig("TW", "P3", "ja-JP");
+
+            Assert.Equal("en-US", ServiceLanguageManager.Instance.GetServiceLanguage("TW", "P2", true));
+            Assert.Equal("", ServiceLanguageManager.Instance.GetServiceLanguage("TW", "P1", true));
+        }
+
+        private class Dated
+        {
+            [Newtonsoft.Json.JsonConverter(typeof(TimeZoneTransferConverter))]
+            public string Note { get; set; }
+
+            [Newtonsoft.Json.JsonConverter(typeof(TimeZoneTransferConverter))]
+            public DateTime When { get; set; }
+        }
+
+        [Fact]
+        public void TimeZoneTransferConverter_NullStringAndEmptyDate_ReadAsNullAndMinValue()
+        {
+            // A client east of the server's time zone.
+            using (MappedFileServer.CreateMappedFile(UserSession.SessionKey))
+            {
+                BackendFixture.WriteSession(new UserSession { TimeZone = TimeZoneInfo.CreateCustomTimeZone("east", TimeSpan.FromHours(9), "east", "east") });
+                var read = Newtonsoft.Json.JsonConvert.DeserializeObject<Dated>("{\"Note\":null,\"When\":\"\"}");
+
+                Assert.Null(read.Note);
+                Assert.Equal(DateTime.MinValue, read.When);
+            }
         }
 
         [Fact]

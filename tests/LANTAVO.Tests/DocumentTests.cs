@@ -133,6 +133,35 @@ namespace LANTAVO.Tests
         }
 
         [Fact]
+        public void UploadPausedAgainAfterAQuickResume_StaysPaused_AndCompletesWhenContinued()
+        {
+            var file = NewFile("pause.bin", 2 * PackageSize + 1);
+            IDocumentUploader uploader;
+            Assert.True(_manager.TryGetDocumentUploader(file, out uploader));
+            var parts = 0;
+            using (var paused = new ManualResetEventSlim())
+            {
+                // After the first part the user pauses and resumes at once; after the second, pauses again.
+                uploader.ProgressChanged += (s, e) =>
+                {
+                    parts++;
+                    if (parts == 1) { uploader.PauseUpload(); uploader.ContinueUpload(); }
+                    else if (parts == 2) { uploader.PauseUpload(); paused.Set(); }
+                };
+                Run(uploader, () =>
+                {
+                    uploader.AsynMultiPartUpload();
+                    Assert.True(paused.Wait(60000), "the upload was not paused");
+                    Thread.Sleep(500);
+                    Assert.Equal(ProcessState.Paused, uploader.ProcessState);
+                    uploader.ContinueUpload();
+                });
+            }
+
+            Assert.Equal(FileStatus.Complete, _manager.ListDocument(_user.UserId, 10, 1).Single().Status);
+        }
+
+        [Fact]
         public void LoginRefusedByTheDocumentServer_RaisesGetTokenFailed_AndMarksTheRecordError()
         {
             var file = NewFile("refused.txt", 5000);

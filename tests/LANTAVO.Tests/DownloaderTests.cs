@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using BackendStandIn.Areas;
 using ICSharpCode.SharpZipLib.Zip;
 using LANTAVO.Desktop.Client.Downloader;
@@ -28,11 +29,7 @@ namespace LANTAVO.Tests
         {
             _backend = backend;
             backend.Server.Reset();
-            // Downloader.GetTotalSize leaves the response of its size lookup open, as it does in the
-            // program, where that connection ends with the process; the two runs here share one
-            // process, and would use up the two connections allowed to the host.
             _connectionLimit = _host.ConnectionLimit;
-            _host.ConnectionLimit = 4;
         }
 
         public void Dispose()
@@ -95,6 +92,23 @@ namespace LANTAVO.Tests
             Extract(file, target);
             Assert.Equal(new string('x', 3000), File.ReadAllText(Path.Combine(target, "app", "setup.exe")));
             Assert.Equal("hello", File.ReadAllText(Path.Combine(target, "readme.txt")));
+        }
+
+        [Fact]
+        public void SizeLookups_CloseTheirConnection_SoTheHostsTwoConnectionsAreNotUsedUp()
+        {
+            var package = Zip("readme.txt", "hello");
+            DownloadArea.Publish(_backend.Store, "pack.zip", package);
+            _host.ConnectionLimit = 2; // what a desktop program gets by default
+            var downloads = Directory.CreateDirectory(Path.Combine(_root, "dl")).FullName;
+
+            var lookups = Task.Run(() =>
+            {
+                for (int i = 0; i < 3; i++)
+                    using (var dl = new Downloader(null, Url, downloads))
+                        Assert.Equal(package.Length, dl.TotalSize);
+            });
+            Assert.True(lookups.Wait(TimeSpan.FromSeconds(20)), "a size lookup waited for a free connection");
         }
 
         [Fact]

@@ -88,5 +88,22 @@ namespace LANTAVO.Tests
             Assert.Equal(new[] { "A1", "A2", "B2", "A3" }, cells.Keys);
             Assert.Empty(worksheet.Descendants<Column>());
         }
+
+        [Fact]
+        public void PrintExcel_OfATableWithoutAName_GivesTheSheetAName()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Id");
+            table.Rows.Add("1001");
+            var excel = new ExcelOperation();
+            excel.ExcelData(null, table, _path);
+
+            Assert.True(excel.PrintExcel(_worker));
+
+            Sheet sheet;
+            Worksheet worksheet;
+            Assert.Equal("1001", ReadCells(out sheet, out worksheet)["A2"].CellValue.Text);
+            Assert.False(string.IsNullOrEmpty(sheet.Name.Value));
+        }
     }
 }

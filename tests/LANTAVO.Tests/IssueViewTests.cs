@@ -172,6 +172,17 @@ namespace LANTAVO.Tests
             Assert.Equal(new[] { "Posting fails 7", "T" }, new[] { waiting[0].description, waiting[0].status });
         }
 
+        [Fact]
+        public void HistoryDetail_OfAnIssueTheServerDoesNotKnow_IsAnEmptyIssue_NotNull()
+        {
+            // The stand-in answers null for an unknown id; the history detail window's constructor
+            // reads the returned issue's fields straight away.
+            var window = Window<IssueDetailWindowHistory>(new Dictionary<string, object> { ["_userId"] = _user.UserId, ["_accessToken"] = _token });
+            var issue = (HistoryIssue)Call(window, "GetIssueProgress", "999999");
+            Assert.NotNull(issue);
+            Assert.Null(issue.crmId);
+        }
+
         /// <summary>An issue of the session's company (product P018, type P) with progress records of type Process.</summary>
         private JObject AddIssue(string crmId, string description, string status, DateTime submitted, params string[] progresses)
         {

@@ -11,6 +11,7 @@ using LANTAVO.Desktop.Core.Communication.SharedMemory;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.MessageCenter;
+using LANTAVO.Desktop.MessageCenter.Entity.Message;
 using LANTAVO.Desktop.MessageCenter.Implement;
 using LANTAVO.Desktop.Remote;
 using LANTAVO.Desktop.RestfulService.Announcement;
@@ -186,6 +187,36 @@ namespace LANTAVO.Tests
             replies.TryDequeue(out reply);
             Assert.Equal(RemoteCommand.RequestRefused, reply.RemoteCommand);
             Assert.Equal(new[] { "rs-1", "RefuseRemote1", user }, new[] { reply.RsessionId, reply.DisplayMessageCode, reply.FromUserId });
+        }
+
+        [Fact]
+        public void AudioDisconnectFromThePeer_IsShown_AndNotSentBack()
+        {
+            UseChatServer(_xmpp.Port, _xmpp.Port);
+            string user = "mc-v-" + _id, peer = "mc-w-" + _id;
+            _xmpp.CreateUser(peer);
+            var centre = Centre(user, "devV", out _);
+            var master = Centre(peer, "devW", out _);
+            int shown = 0, echoed = 0;
+            centre.ReceiptMessageDisplayed += (s, e) => Interlocked.Increment(ref shown);
+            master.ReceiptMessageDisplayed += (s, e) => Interlocked.Increment(ref echoed);
+
+            Assert.True(master.SendMessage(new AudioMessage("s3")
+            {
+                AudioMessageType = AudioMessageType.RequestDisconnect,
+                RoomId = "room-1",
+                FromUserJid = peer + "@" + XmppFixture.Domain + "/devW",
+                ToUserJid = user + "@" + XmppFixture.Domain + "/devV"
+            }, ESMessageType.Audio, RequestType.None));
+            WaitFor(() => shown > 0);
+            Thread.Sleep(2000);
+
+            Assert.Equal(1, shown);
+            Assert.Equal(0, echoed);
+            // Both logouts are recorded before the next test starts.
+            centre.DisConnect();
+            master.DisConnect();
+            WaitFor(() => Table("chatConnectLogs").All().Count(r => (string)r["kind"] == "logout") == 2);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using BackendStandIn;
 using LANTAVO.Desktop.Core.Session;
@@ -11,6 +12,7 @@ using LANTAVO.Desktop.RestfulService.Language;
 using LANTAVO.Desktop.RestfulService.Record;
 using LANTAVO.Desktop.RestfulService.ServiceRegion;
 using LANTAVO.Desktop.WPF.Utility;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using IssueEntity = LANTAVO.Desktop.RestfulService.Issue.Issue;
 using static LANTAVO.Tests.TestRuns;
@@ -144,6 +146,17 @@ namespace LANTAVO.Tests
             Assert.Equal("op-1", RecordTable.Text(stored, "OperateId"));
             Assert.Equal("Opened the issue list", RecordTable.Text(stored, "OperateContent"));
             Assert.Equal("7", RecordTable.Text(stored, "Sid"));
+        }
+
+        [Fact]
+        public void ResponseData_WithANestedObject_ParsesToNestedDictionaries()
+        {
+            var response = new ResponseBaseV2 { Data = JObject.Parse("{\"total\":2,\"summary\":{\"open\":1}}") };
+
+            IDictionary<string, object> dic;
+            Assert.True(response.TryParseToDic(out dic));
+            Assert.Equal(2L, dic["total"]);
+            Assert.Equal(1L, ((IDictionary<string, object>)dic["summary"])["open"]);
         }
     }
 }

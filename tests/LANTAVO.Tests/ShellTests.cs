@@ -218,6 +218,34 @@ namespace LANTAVO.Tests
             Assert.True(command.CheckValidToken("CN", _backend.Store.IssueToken(_user)));
         }
 
+        /// <summary>A token check that never gets an answer (a proxy that takes the connection and stays silent) counts as invalid after its 5 seconds.</summary>
+        [Fact]
+        public void CheckValidToken_ServerNeverAnswers_CountsTheTokenInvalidInTime()
+        {
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            var savedProxy = System.Net.WebRequest.DefaultWebProxy;
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("127.0.0.1", ((System.Net.IPEndPoint)silent.LocalEndpoint).Port);
+            try
+            {
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                Assert.False(new LoginCommand().CheckValidToken("CN", "any"));
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 20);
+
+                // The sign-on's customer-info request gives up after its 5 seconds too.
+                SignOn();
+                watch.Restart();
+                new ReloginCommand().GetCustomerBasicInfo(_context.AccessToken, _user.UserId);
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 20);
+                Assert.Equal("S100", _context.CustomerBasicInfo.CustomerServiceCode);
+            }
+            finally
+            {
+                System.Net.WebRequest.DefaultWebProxy = savedProxy;
+                silent.Stop();
+            }
+        }
+
         [Fact]
         public void ImAndIssueCommands_StartTheirProgramsWithTheSessionAndUser()
         {

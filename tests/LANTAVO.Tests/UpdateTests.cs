@@ -144,5 +144,17 @@ namespace LANTAVO.Tests
             Assert.Equal(start, mode.AddtionalArgs["start"]);
             Assert.NotNull(new InstallWorker(mode.AddtionalArgs));
         }
+
+        [Fact]
+        public void DeleteDir_RemovesAFolderWithSubfolders()
+        {
+            var folder = Path.Combine(_root, "Downloads", "E10");
+            Directory.CreateDirectory(Path.Combine(folder, "lib", "x86"));
+            File.WriteAllText(Path.Combine(folder, "lib", "x86", "core.dll"), "core");
+
+            IOUtils.DeleteDir(folder, true);
+
+            Assert.False(Directory.Exists(folder));
+        }
     }
 }

@@ -71,5 +71,38 @@ namespace LANTAVO.Tests
             Assert.Equal(1, retries);
             Assert.Equal("second", received);
         }
+
+        [Fact]
+        public void AsyncRequestExecuter_EndsAWaitThatOutlastsTheTimeout_WithATimeoutError()
+        {
+            var late = Task.Delay(3000).ContinueWith(_ => (IRestResponse<string>)new RestResponse<string> { StatusCode = HttpStatusCode.OK, Data = "late" });
+            string received = null;
+            IRestResponse<string> failed = null;
+            new AsyncRequestExecuter<string>()
+                .ConfigureRequest(late)
+                .SetRequestTimeOut(200)
+                .UseResponseHander(data => received = data)
+                .Error(response => failed = response)
+                .ExecuteSynch(true);
+
+            Assert.Null(received);
+            Assert.IsType<TimeoutException>(failed.ErrorException);
+        }
+
+        [Fact]
+        public void AsyncRequestExecuter_HandsAFaultedRequestToTheErrorHandler_InABackgroundRun()
+        {
+            IRestResponse<string> failed = null;
+            var done = new TaskCompletionSource<bool>();
+            new AsyncRequestExecuter<string>()
+                .ConfigureRequest(Task.FromException<IRestResponse<string>>(new WebException("server down")))
+                .Error(response => failed = response)
+                .SetFinallyHandler(() => done.TrySetResult(true))
+                .Execute(false);
+
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(15)));
+            Assert.NotNull(failed);
+            Assert.Contains("server down", failed.ErrorException.ToString());
+        }
     }
 }
