@@ -127,6 +127,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                         _sumPage = CalculateSumPage(issueCount.EvaluatedIssuesCount);
                     }
                 }
+                SetPage();
             }));
         }
         #endregion
