@@ -143,7 +143,8 @@ namespace LANTAVO.Desktop.Client.IssueView
             }
 
             // The grid request and the count request run asynchronously. SetPage below runs right
-            // away with the _sumPage that is already there, before the new count arrives.
+            // away with the _sumPage that is already there; the count handler runs it again with
+            // the new count.
             SetIssueGridData();
             SetPage();
         }
@@ -446,6 +447,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     return;
                 }
             }));
+            this.Dispatcher.Invoke(new Action(SetPage));
         }
 
         #endregion
