@@ -100,30 +100,7 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
         /// <returns></returns>
         public Task<IRestResponse<AuthorizeResponse>> AuthorizeLock(string accessToken, string esCloudUserName, string esCloudPassword, string serviceCode, bool needEncryption)
         {
-            var esCloudPasswordNew = esCloudPassword;
-            if (needEncryption)
-            {
-                esCloudPasswordNew = MD5Helper.GetMD5HashFromString(esCloudPassword);
-            }
-
-            System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-            stringBuilder.Append(ApplicationParameter.UserServiceSApi);
-            stringBuilder.Append("/EsCluodUser/AutoAuthorize/encrypt");
-            stringBuilder.Append("?accessToken=");
-            stringBuilder.Append(accessToken);
-            stringBuilder.Append("&tryLock=");
-            stringBuilder.Append(true);
-            if (!string.IsNullOrWhiteSpace(serviceCode))
-            {
-                stringBuilder.Append("&serviceCode=");
-                stringBuilder.Append(serviceCode);
-            }
-
-            var restExcuter = new RestAsyncExecuter<AuthorizeResponse>(stringBuilder.ToString());
-            var requestDic = new Dictionary<string, object>();
-            requestDic.Add("esCloudUserName", esCloudUserName);
-            requestDic.Add("esCloudPassword", AESHelper.Encryption_AES(esCloudPasswordNew));
-            return restExcuter.ExecutePostTask(requestDic);
+            return AuthorizeLockAt(ApplicationParameter.UserServiceSApi, accessToken, esCloudUserName, esCloudPassword, serviceCode, needEncryption);
         }
 
         /// <summary>
@@ -138,6 +115,14 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
         public Task<IRestResponse<AuthorizeResponse>> AuthorizeLock(string accessToken, string esCloudUserName, string esCloudPassword, string serviceCode, bool needEncryption, string serviceRegion)
         {
             ApplicationParameter.ServiceRegion_Switch = serviceRegion;
+            return AuthorizeLockAt(ApplicationParameter.UserServiceSApi_Switch, accessToken, esCloudUserName, esCloudPassword, serviceCode, needEncryption);
+        }
+
+        /// <summary>
+        /// The request of both overloads, to the user service at userServiceApi.
+        /// </summary>
+        private Task<IRestResponse<AuthorizeResponse>> AuthorizeLockAt(string userServiceApi, string accessToken, string esCloudUserName, string esCloudPassword, string serviceCode, bool needEncryption)
+        {
             var esCloudPasswordNew = esCloudPassword;
             if (needEncryption)
             {
@@ -145,7 +130,7 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
             }
 
             System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-            stringBuilder.Append(ApplicationParameter.UserServiceSApi_Switch);
+            stringBuilder.Append(userServiceApi);
             stringBuilder.Append("/EsCluodUser/AutoAuthorize/encrypt");
             stringBuilder.Append("?accessToken=");
             stringBuilder.Append(accessToken);

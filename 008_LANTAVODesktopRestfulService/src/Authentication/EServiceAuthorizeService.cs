@@ -76,26 +76,7 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
         /// <returns></returns>
         public Task<IRestResponse<AuthorizeResponse>> AuthorizeNewLock(string accessToken, string eserviceUserName, string serviceCode, string eservicePassword)
         {
-            System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-            stringBuilder.Append(ApplicationParameter.UserServiceSApi);
-            stringBuilder.Append("/EServiceUser/AutoAuthorize/new/encrypt");
-            stringBuilder.Append("?accessToken=");
-            stringBuilder.Append(accessToken);
-            stringBuilder.Append("&tryLock=");
-            stringBuilder.Append(true);
-            stringBuilder.Append("&ADCheck=");
-            stringBuilder.Append(true);
-            if (!string.IsNullOrWhiteSpace(serviceCode))
-            {
-                stringBuilder.Append("&serviceCode=");
-                stringBuilder.Append(serviceCode);
-            }
-
-            var restExcuter = new RestAsyncExecuter<AuthorizeResponse>(stringBuilder.ToString());
-            var requestDic = new Dictionary<string, object>();
-            requestDic.Add("eserviceUserName", eserviceUserName);
-            requestDic.Add("eservicePassword", AESHelper.Encryption_AES(Base64Helper.EncodeBase64(eservicePassword)));
-            return restExcuter.ExecutePostTask(requestDic);
+            return AuthorizeNewLockAt(ApplicationParameter.UserServiceSApi, accessToken, eserviceUserName, serviceCode, eservicePassword);
         }
 
         /// <summary>
@@ -105,8 +86,16 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
         public Task<IRestResponse<AuthorizeResponse>> AuthorizeNewLock(string accessToken, string eserviceUserName, string serviceCode, string eservicePassword, string serviceRegion)
         {
             ApplicationParameter.ServiceRegion_Switch = serviceRegion;
+            return AuthorizeNewLockAt(ApplicationParameter.UserServiceSApi_Switch, accessToken, eserviceUserName, serviceCode, eservicePassword);
+        }
+
+        /// <summary>
+        /// The request of both overloads, to the user service at userServiceApi.
+        /// </summary>
+        private Task<IRestResponse<AuthorizeResponse>> AuthorizeNewLockAt(string userServiceApi, string accessToken, string eserviceUserName, string serviceCode, string eservicePassword)
+        {
             System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-            stringBuilder.Append(ApplicationParameter.UserServiceSApi_Switch);
+            stringBuilder.Append(userServiceApi);
             stringBuilder.Append("/EServiceUser/AutoAuthorize/new/encrypt");
             stringBuilder.Append("?accessToken=");
             stringBuilder.Append(accessToken);
