@@ -148,6 +148,24 @@ namespace LANTAVO.Desktop.Components.IM
             chatservice.addQuickPhraseSortList( ChatConst.CurrentUser.AccessToken, phraseSortListResponse);
         }
         /// <summary>
+        /// Numbers the phrases of a list box from 1 in their order there and sends that order.
+        /// </summary>
+        private void sendphraseSortList(ListBox listBox)
+        {
+            phraseSortList.Clear();
+            long sendno = 0;
+            foreach (object child in listBox.Items)
+            {
+                sendno++;
+                QuickPhraseSort thequickphraseSort = new QuickPhraseSort();
+                thequickphraseSort.UserId = ChatConst.CurrentUser.UserId;
+                thequickphraseSort.Quickphraseid = (child as PhraseControl).QuickPhrase.Id;
+                thequickphraseSort.SortNO = sendno;
+                phraseSortList.Add(thequickphraseSort);
+            }
+            insertOrUpdatephraseSortList(phraseSortList);
+        }
+        /// <summary>
         /// 初始化短语
         /// </summary>
         private void InitData( PhraseControl temp = null )
@@ -1131,18 +1149,7 @@ namespace LANTAVO.Desktop.Components.IM
 
                     if (newsortno >= 1)
                     {
-                        phraseSortList.Clear();
-                        long sendno = 0;
-                        foreach (object child in prListBox.Items)
-                        {
-                            sendno++;
-                            QuickPhraseSort thequickphraseSort = new QuickPhraseSort();
-                            thequickphraseSort.UserId = ChatConst.CurrentUser.UserId;
-                            thequickphraseSort.Quickphraseid = (child as PhraseControl).QuickPhrase.Id;
-                            thequickphraseSort.SortNO = sendno;
-                            phraseSortList.Add(thequickphraseSort);
-                        }
-                        insertOrUpdatephraseSortList(phraseSortList);
+                        sendphraseSortList(prListBox);
                         (prListBox.Items[((int)newsortno - 1)] as PhraseControl).MenuItem4.IsEnabled = false;
                         (prListBox.Items[0] as PhraseControl).MenuItem3.IsEnabled = false;
                         this.null_P.Visibility = Visibility.Collapsed;
@@ -1227,18 +1234,7 @@ namespace LANTAVO.Desktop.Components.IM
 
                     if (newsortno >= 1)
                     {
-                        phraseSortList.Clear();
-                        long sendno = 0;
-                        foreach (object child in prListBoxcommon.Items)
-                        {
-                            sendno++;
-                            QuickPhraseSort thequickphraseSort = new QuickPhraseSort();
-                            thequickphraseSort.UserId = ChatConst.CurrentUser.UserId;
-                            thequickphraseSort.Quickphraseid = (child as PhraseControl).QuickPhrase.Id;
-                            thequickphraseSort.SortNO = sendno;
-                            phraseSortList.Add(thequickphraseSort);
-                        }
-                        insertOrUpdatephraseSortList(phraseSortList);
+                        sendphraseSortList(prListBoxcommon);
                         (prListBoxcommon.Items[((int)newsortno - 1)] as PhraseControl).MenuItem6.IsEnabled = false;
                         (prListBoxcommon.Items[0] as PhraseControl).MenuItem5.IsEnabled = false;
                         this.null_C.Visibility = Visibility.Collapsed;
