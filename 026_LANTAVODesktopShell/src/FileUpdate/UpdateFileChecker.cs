@@ -15,6 +15,11 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
     class UpdateFileChecker
     {
         private const string MINIMUM_UPDATE_VERSION = "1.0.2.0";
+        // The program's parent folder, where the updater and its folders are, whatever the working directory.
+        private static readonly string ParentFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..");
+        private static readonly string UpdateFolder = Path.Combine(ParentFolder, "Update");
+        private static readonly string DownloadFolder = Path.Combine(ParentFolder, "Downloads", "Update");
+        private static readonly string BackupFolder = Path.Combine(ParentFolder, "Backups", "Update");
         private UpdateFileDownloader _downloader;
         private AsyncTaskContext _asyncTaskContext;
         private Thread _downloadThread;
@@ -22,7 +27,7 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
         public UpdateFileChecker()
         {
             string remoteUrl = ConfigurationManager.AppSettings["remoteUrl"];
-            _downloader = new UpdateFileDownloader(remoteUrl + "update", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Downloads", "Update"));
+            _downloader = new UpdateFileDownloader(remoteUrl + "update", UpdateFolder, DownloadFolder);
             _downloader.ProgramDownloadProgressChanged += _downloader_ProgramDownloadProgressChanged;
         }
 
@@ -38,16 +43,16 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
             {
                 this._asyncTaskContext = new AsyncTaskContext();
 
-                if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Downloads", "Update")))
+                if (Directory.Exists(DownloadFolder))
                 {
-                    Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Downloads", "Update"), true);
+                    Directory.Delete(DownloadFolder, true);
                 }
-                if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update")))
+                if (Directory.Exists(UpdateFolder))
                 {
-                    Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update"), true);
+                    Directory.Delete(UpdateFolder, true);
                 }
 
-                Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update"));
+                Directory.CreateDirectory(UpdateFolder);
 
                 if (this._downloader.Start(this._asyncTaskContext).HasLastVersionAndDownloaded)
                 {
@@ -60,41 +65,41 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
                     }
 
                     //备份之前的更新文件
-                    if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Backups", "Update")))
+                    if (Directory.Exists(BackupFolder))
                     {
-                        DeleteOudatedBackups(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Backups", "Update"));
+                        DeleteOudatedBackups(BackupFolder);
                     }
                     else
                     {
-                        Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Backups", "Update"));
+                        Directory.CreateDirectory(BackupFolder);
                     }
 
                     System.Threading.Thread.Sleep(500);
 
-                    if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update")))
+                    if (Directory.Exists(UpdateFolder))
                     {
                         string updateProgramVersion = this.GetCurrentUpdateProgramVersion();
                         if (updateProgramVersion != null)
                         {
                             string zipFileName = updateProgramVersion + "-" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip";
                             FastZip fastZip = new FastZip();
-                            fastZip.CreateZip(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Backups", "Update", zipFileName), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update"), true, "");
+                            fastZip.CreateZip(Path.Combine(BackupFolder, zipFileName), UpdateFolder, true, "");
                         }
                     }
                     
                     System.Threading.Thread.Sleep(500);
 
-                    Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update"), true);
-                    Directory.Move(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Downloads", "Update"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update"));
+                    Directory.Delete(UpdateFolder, true);
+                    Directory.Move(DownloadFolder, UpdateFolder);
 
                     System.Threading.Thread.Sleep(500);
 
-                    foreach (string filePath in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."), "*.*", SearchOption.TopDirectoryOnly))
+                    foreach (string filePath in Directory.GetFiles(ParentFolder, "*.*", SearchOption.TopDirectoryOnly))
                     {
                         File.Move(filePath, filePath + ".old");
                     }
 
-                    Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update", "LANTAVO.Desktop.Update.exe"),"--ignoreSelf true");
+                    Process.Start(Path.Combine(UpdateFolder, "LANTAVO.Desktop.Update.exe"),"--ignoreSelf true");
                     Process.GetCurrentProcess().Kill();
                 }
             }
@@ -119,12 +124,12 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
         /// </summary>
         private bool IsLowwerThanSpecificVersion()
         {
-            if (!File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "LANTAVO.Desktop.Update.exe")))
+            if (!File.Exists(Path.Combine(ParentFolder, "LANTAVO.Desktop.Update.exe")))
             {
                 return false;
             }
 
-            System.Version currentVersion = new System.Version(FileVersionInfo.GetVersionInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "LANTAVO.Desktop.Update.exe")).FileVersion);
+            System.Version currentVersion = new System.Version(FileVersionInfo.GetVersionInfo(Path.Combine(ParentFolder, "LANTAVO.Desktop.Update.exe")).FileVersion);
             System.Version updateVersion = new System.Version(MINIMUM_UPDATE_VERSION);
 
             return currentVersion < updateVersion;
@@ -135,7 +140,7 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
         /// </summary>
         private string GetCurrentUpdateProgramVersion()
         {
-            string versionManifestPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update", "VersionManifest.xml");
+            string versionManifestPath = Path.Combine(UpdateFolder, "VersionManifest.xml");
 
             if (!File.Exists(versionManifestPath))
             {
