@@ -101,10 +101,22 @@ namespace LANTAVO.Desktop.Components.IM
         /// <param name="width"></param>
         public void SetWidth(double width)
         {
-            // The strip is not rebuilt here. Cards already shown stay until the next page turn,
-            // which uses the new count of two.
+            // The strip and the arrows are rebuilt here with the new count of two.
             this.Width = width;
             this.limitShowCount = 2;
+            if (RobotQuestionQuideControlList == null)
+            {
+                return;
+            }
+            Visibility arrows = RobotQuestionQuideControlList.Count <= limitShowCount ? Visibility.Collapsed : Visibility.Visible;
+            this.spL.Visibility = arrows;
+            this.spR.Visibility = arrows;
+            this.spQuestionQuide.Children.Clear();
+            for (int i = firstIndex; i < Math.Min(firstIndex + limitShowCount, RobotQuestionQuideControlList.Count); i++)
+            {
+                this.spQuestionQuide.Children.Add(RobotQuestionQuideControlList[i]);
+            }
+            CheckNextButton();
         }
         /// <summary>
         /// 当前消息的发送时间当有新消息发送时需要移除未点击的智能机器人快捷导引
