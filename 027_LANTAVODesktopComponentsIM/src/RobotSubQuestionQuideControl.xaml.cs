@@ -71,9 +71,14 @@ namespace LANTAVO.Desktop.Components.IM
         //處理視窗大小變更
         public void WindowsSizeChanged(double newWidth)
         {
-            // Only this control's width changes. The rows are not resized from here.
+            // This control's width changes, and each row is resized to match.
             this.Width = newWidth;
-            
+            foreach (UIElement child in spContent.Children)
+            {
+                FrameworkElement row = child as FrameworkElement;
+                if (row != null)
+                    row.Width = newWidth;
+            }
         }
 
         public DateTime CurrentSendTime

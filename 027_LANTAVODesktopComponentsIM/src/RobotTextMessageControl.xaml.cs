@@ -82,6 +82,7 @@ namespace LANTAVO.Desktop.Components.IM
                 msgTextLeft.MaxWidth = messageMaxWidth > 0 ? messageMaxWidth : 0;
                 kcControl.WindowsSizeChanged(messageMaxWidth);
                 kcMoreControl.WindowsSizeChanged(messageMaxWidth);
+                subQuideControl.WindowsSizeChanged(messageMaxWidth);
                 recommendControl.WindowsSizeChanged(messageMaxWidth);
             }
         }
