@@ -557,11 +557,11 @@ namespace LANTAVO.Desktop.Components.IM
                     link.Inlines.Add(content.Substring(linkStart, lineEnd - linkStart + 1));
                     link.Click += new RoutedEventHandler(ReferenceLink_Click);
                     link.Tag = type;
-                    // TargetName carries the link text without the end character and is set only
+                    // TargetName carries the link text without the trailing newline and is set only
                     // in the CN area. Handlers of ReferenceLinkClick read it from the sender.
                     if (ChatConst.CurrentUser.IsCNArea)
                     {
-                        link.TargetName = content.Substring(linkStart, lineEnd - linkStart);
+                        link.TargetName = content.Substring(linkStart, lineEnd - linkStart + (content[lineEnd] == '\n' ? 0 : 1));
                     }
 
                     paragraph.Inlines.Add(link);
