@@ -615,8 +615,8 @@ namespace LANTAVO.Desktop.Components.IM
                 var task = new KnowledgeBaseShareService().GetKnowledgeBaseNew(AccessToken, _shareId);
                 // Runs on the UI thread inside Loaded. A faulted or empty result returns the empty
                 // list, which Loaded shows as the not-found card.
-                task.Wait(5000);
-                if (task.Exception == null && task.Result != null && task.Result.Data != null)
+                var completed = task.Wait(5000);
+                if (completed && task.Exception == null && task.Result != null && task.Result.Data != null)
                 {
                     kbInfos = task.Result.Data.KnowledgeBaseInfos;
                 }
@@ -636,9 +636,9 @@ namespace LANTAVO.Desktop.Components.IM
             try
             {
                 var task = this._announcementService.GetCurrentAnnouncement(AccessToken, shareId.ToString(), false);
-                task.Wait(5000);
+                var completed = task.Wait(5000);
 
-                if (task.Exception == null && task.Result != null && task.Result.Data != null)
+                if (completed && task.Exception == null && task.Result != null && task.Result.Data != null)
                 {
                     return task.Result.Data.AnnInfo;
                 }
@@ -661,9 +661,9 @@ namespace LANTAVO.Desktop.Components.IM
             try
             {
                 var task = this._announcementService.GetEscloudAd(shareId);
-                task.Wait(5000);
+                var completed = task.Wait(5000);
 
-                if (task.Exception == null && task.Result != null && task.Result.Data != null)
+                if (completed && task.Exception == null && task.Result != null && task.Result.Data != null)
                 {
                     return task.Result.Data.Ad;
                 }
@@ -744,6 +744,11 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 // Only a "/scpcontroller" found after position 0 opens the in-app knowledge
                 // window; a URL that starts with it goes down the browser path.
+                if (string.IsNullOrWhiteSpace(_adUrl))
+                {
+                    LoggerUtils.Info(LOG_NAME, "Ad url is empty, AdId:" + this._shareId);
+                    return;
+                }
                 if(_adUrl.IndexOf("/scpcontroller")>0)
                 {
                     this.knowledgeSearchCore.ShowKnowledgeWindowByUrl(this._adUrl);
