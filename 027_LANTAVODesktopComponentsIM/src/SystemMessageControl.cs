@@ -38,6 +38,10 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 this._sendTime = model.SendData.SendTime;
             }
+            if (model == null)
+            {
+                return;
+            }
             // For file notices, the "You" text prefixes the content when DisplayType is Sended;
             // otherwise the "Other" text is used.
             if (model.ESMessageType == ESMessageType.Document)
