@@ -592,7 +592,7 @@ namespace LANTAVO.Desktop.Components.IM
                     return;
                 }
 
-                listGreeting = res.GreetingList;
+                listGreeting = res.GreetingList ?? new List<Greeting>();
                 if (listGreeting == null || listGreeting.Count == 0)
                 {
                     LANTAVO.Common.LogHelper.OperationLog("Chat", current.Language + " get greeting is empty or count is zero.");
@@ -652,7 +652,7 @@ namespace LANTAVO.Desktop.Components.IM
             task = TextCustomerSrv.GetSmartInstruction(current.CustomerBasicInfo.ProductInfo.ProductCode);
             task.Wait(5000);
 
-            if (task == null)
+            if (task.Status != TaskStatus.RanToCompletion)
             {
                 LANTAVO.Common.LogHelper.ExceptionLog("Chat", "get smart instruction fail.", "task not RanToCompletion.");
                 return false;
