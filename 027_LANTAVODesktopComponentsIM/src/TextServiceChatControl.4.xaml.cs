@@ -336,6 +336,8 @@ namespace LANTAVO.Desktop.Components.IM
                 ShowDoc();
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
+                  try
+                  {
                     TransmissionPanel uploadFile = _cacheControl["Document"] as TransmissionPanel;
                     CloudFileMetadata resultMetadata = uploadFile.UploadFile(file, TextChatRecord.ToUserId, fileType);
                     // A null result is treated as an empty file: the panel closes and an error is
@@ -370,6 +372,12 @@ namespace LANTAVO.Desktop.Components.IM
                         uploadFile.CloseWithoutTip();
                         DisplaySystemMessage(this.TryFindResource("NotConnectSendFileFail") as string);
                     }
+                  }
+                  catch (System.Exception ex)
+                  {
+                    ScpMessageBox.Show(ex.Message, MessageBoxImage.Error);
+                    LogHelper.ExceptionLog("Chat", this.TryFindResource("TransferFileError") as string, ex);
+                  }
                 }), new object[] { });
             }
             catch (System.Exception ex)
