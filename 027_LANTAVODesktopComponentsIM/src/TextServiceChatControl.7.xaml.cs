@@ -665,6 +665,21 @@ namespace LANTAVO.Desktop.Components.IM
                         // Reports forceStopFlag to IndepthAiSearch as its stop condition.
                         return this.forceStopFlag;
                     });
+
+                    // A reply that ended while still held back for the think check is shown as answer text.
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        if (!noAnswerFound && !isThinkOpen && thinklength != -1 && messageId == null && !string.IsNullOrEmpty(thinkContent.Trim()))
+                        {
+                            thinklength = -1;
+                            resultContent = (resultContent + thinkContent).Replace("<br>", "\n").Replace("<br/>", "\n").Replace("<br />", "\n");
+                            if (!resultContent.Trim().StartsWith("找不到答案"))
+                            {
+                                this.RemoveRobotLoadingMessage();
+                                this.CreateIndepthAiRobotMessage(resultContent, content, false, out messageId);
+                            }
+                        }
+                    }));
             }
             catch (Exception e)
             {
