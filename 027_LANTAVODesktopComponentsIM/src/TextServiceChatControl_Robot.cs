@@ -246,7 +246,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // Character references such as "&#160;" are removed before tags are handled. Every
             // pattern passes through ReplaceHtml, which matches case-insensitively.
-            content = ReplaceHtml("&#[^>]*;", "", content);
+            content = ReplaceHtml("&#[^>;]*;", "", content);
             content = ReplaceHtml("</?marquee[^>]*>", "", content);
             content = ReplaceHtml("</?object[^>]*>", "", content);
             content = ReplaceHtml("</?param[^>]*>", "", content);
