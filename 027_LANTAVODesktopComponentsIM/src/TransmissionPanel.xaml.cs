@@ -675,12 +675,11 @@ namespace LANTAVO.Desktop.Components.IM
             else if (_cacheDownloadControl.ContainsKey(md5))
             {
                 // A download is not removed here; that is left to DocDownloader_Canceled when the
-                // downloader reports the cancel. needSendMsg is not forwarded: the cancel is
-                // always requested with true.
+                // downloader reports the cancel. needSendMsg is forwarded to the cancel request.
                 var control = _cacheDownloadControl[md5] as DownloadControl;
                 if (control != null)
                 {
-                    control.Cancel(true);
+                    control.Cancel(needSendMsg);
                 }
             }
         }
