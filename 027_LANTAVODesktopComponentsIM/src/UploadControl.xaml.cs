@@ -232,7 +232,7 @@ namespace LANTAVO.Desktop.Components.IM
             this.fileName.ToolTip = this.fileName.Text = _localFile.CloudFileMetadata.Name;
             this.totalBytes.ToolTip = this.totalBytes.Text = DocumentUtils.GetSizeText(_localFile.CloudFileMetadata.Length, _localFile.CloudFileMetadata.Length);
             this.completedBytes.ToolTip = this.completedBytes.Text = DocumentUtils.GetSizeText(_localFile.CompletedBytes, _localFile.CloudFileMetadata.Length);
-            this.progressBar.Value = (double)_localFile.CompletedBytes / _localFile.CloudFileMetadata.Length * 100;
+            this.progressBar.Value = _localFile.CloudFileMetadata.Length > 0 ? (double)_localFile.CompletedBytes / _localFile.CloudFileMetadata.Length * 100 : 0;
         }
 
         /// <summary>
