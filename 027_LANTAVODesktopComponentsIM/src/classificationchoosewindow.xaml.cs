@@ -39,7 +39,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
             if (cmbIssueAttributes.Items.Count == 0)
             {
-                this.Close();
+                this.Loaded += (s, e) => this.Close();
             }
         }
 
