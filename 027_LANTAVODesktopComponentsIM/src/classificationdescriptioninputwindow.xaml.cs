@@ -47,7 +47,7 @@ namespace LANTAVO.Desktop.Components.IM
                 }
                 if (cmbIssueAttributes.Items.Count == 0)
                 {
-                    this.Close();
+                    this.Loaded += (sender, e) => this.Close();
                 }
                 // The category panel adds 70 to the height: 371 with it, 301 without.
                 this.Height = 371;
