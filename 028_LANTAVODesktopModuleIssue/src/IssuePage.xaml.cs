@@ -172,8 +172,8 @@ namespace LANTAVO.Desktop.Module.Issue
                     decimal limitIssue = 0;
                     decimal useRate = 0;
                     StringBuilder sbDesc = new StringBuilder();
-                    // The bar stays collapsed when nothing has been used, so a zero quota is only
-                    // divided into when UsedCount is above zero.
+                    // The bar stays collapsed when nothing has been used, and a zero quota is
+                    // never divided into.
                     if (agentIssue.UsedCount > 0)
                     {
                         useIssue = agentIssue.UsedCount;
@@ -181,7 +181,7 @@ namespace LANTAVO.Desktop.Module.Issue
                         // Used count divided by the quota, as a percentage: 3 used of a limit of
                         // 20 gives 15. The value is computed on the callback thread, and only the
                         // UI updates are marshalled through Dispatcher.
-                        useRate = (decimal)(useIssue / limitIssue * 100);
+                        useRate = limitIssue != 0 ? (decimal)(useIssue / limitIssue * 100) : 0;
                         Dispatcher.Invoke(new Action(() =>
                         {
                             this.ctrlProgressBar.Progress = useRate;
@@ -451,7 +451,7 @@ namespace LANTAVO.Desktop.Module.Issue
                             {
                                 var prodTask = new LANTAVO.Desktop.RestfulService.Account.CustomerProductService().GetProductInfos(serviceCode, "");
                                 prodTask.Wait(5000);
-                                if (prodTask.Exception == null && prodTask.Result != null && prodTask.Result.Data != null)
+                                if (prodTask.IsCompleted && prodTask.Exception == null && prodTask.Result != null && prodTask.Result.Data != null)
                                 {
                                     _canSubmitIssueProductInfos = prodTask.Result.Data;
                                 }
