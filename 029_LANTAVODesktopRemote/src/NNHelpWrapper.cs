@@ -33,8 +33,13 @@ namespace LANTAVO.Desktop.Remote
         [DllImport("NNScreen")]
         public static extern void NNSStopChat(); //disconnect
 
-        [DllImport("NNScreen")]
-        public static extern string NNSGetStatus(int nType);
+        public static string NNSGetStatus(int nType)
+        {
+            return Marshal.PtrToStringAnsi(NNSGetStatusPtr(nType));
+        }
+
+        [DllImport("NNScreen", EntryPoint = "NNSGetStatus")]
+        private static extern IntPtr NNSGetStatusPtr(int nType);
 
         [DllImport("NNScreen")]
         public static extern int NNSGetStatusVB(int nType, StringBuilder pBuf);
