@@ -543,11 +543,11 @@ namespace LANTAVO.Desktop.Client.IssueView
                     RestoreDirectory = true
                 };
 
-                // Returns null when the dialog is cancelled. Blocked extensions are reported, and
+                // Returns a result marked Cancelled when the dialog is cancelled. Blocked extensions are reported, and
                 // any remaining valid files are still added one by one. Each one is subject to the
                 // count and size limits.
                 var results = FileDialogHelper.OpenSafeFiles(openFileDialog);
-                if (results == null)
+                if (results.Cancelled)
                 {
                     return;
                 }

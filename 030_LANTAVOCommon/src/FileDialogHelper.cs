@@ -27,7 +27,7 @@ namespace LANTAVO.Common
             {
                 if (dialog.ShowDialog() != DialogResult.OK)
                 {
-                    return null;
+                    return new FileDialogResult { Cancelled = true };
                 }
                 var all = dialog.FileNames;
                 var blockedFiles = all
