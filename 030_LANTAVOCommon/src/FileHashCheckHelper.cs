@@ -203,7 +203,7 @@ namespace LANTAVO.Common
             int ignoreCount = 0;
 
 
-            HashSet<string> unFindAppsFilesHs = new HashSet<string>(Directory.GetFiles(basePath, "*", SearchOption.AllDirectories));
+            HashSet<string> unFindAppsFilesHs = new HashSet<string>(Directory.GetFiles(basePath, "*", SearchOption.AllDirectories), StringComparer.OrdinalIgnoreCase);
 
             int totalCount = unFindAppsFilesHs.Count;
 
