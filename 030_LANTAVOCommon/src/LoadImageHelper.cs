@@ -86,9 +86,9 @@ namespace LANTAVO.Common
             using (WebClient Client = new WebClient())
             {
                 DateTime now = DateTime.Now;
-                // The name comes from the tick count, so each call downloads to a new file and
-                // nothing is reused.
-                string filePath = Path.Combine(TmpSavePath, "image_" + now.Ticks.ToString(CultureInfo.InvariantCulture));
+                // The name comes from the tick count plus a new GUID, so each call downloads to a
+                // new file and nothing is reused.
+                string filePath = Path.Combine(TmpSavePath, "image_" + now.Ticks.ToString(CultureInfo.InvariantCulture) + "_" + Guid.NewGuid().ToString("N"));
                 Client.DownloadFileCompleted += (ss, ee) =>
                 {
                     // A cancelled download invokes no callback at all.
@@ -131,7 +131,17 @@ namespace LANTAVO.Common
                         return;
                     }
 
-                    callback?.Invoke(LoadImage(ee.Result), error);
+                    BitmapImage image;
+                    try
+                    {
+                        image = LoadImage(ee.Result);
+                    }
+                    catch (Exception ex)
+                    {
+                        callback?.Invoke(null, ex);
+                        return;
+                    }
+                    callback?.Invoke(image, error);
                 };
 
                 Client.DownloadDataAsync(new Uri(uri));
