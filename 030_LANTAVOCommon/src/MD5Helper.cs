@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -8,8 +9,9 @@ namespace LANTAVO.Common
     public class MD5Helper
     {
         /// <summary>
-        /// One instance is created lazily and shared by every call.
+        /// One instance is created lazily per thread and shared by every call on that thread.
         /// </summary>
+        [ThreadStatic]
         private static MD5 _md5CryptoServiceProvider;
         private static MD5 Md5CryptoServiceProvider
         {
