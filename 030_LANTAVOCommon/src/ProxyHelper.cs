@@ -99,7 +99,11 @@ namespace LANTAVO.Common
                 {
                     domain = tmp.ToString();
                 }
-                // Returns true even when the IP is empty or the port is 0.
+                // Returns false when the IP is empty, and true even when the port is 0.
+                if (string.IsNullOrEmpty(ip))
+                {
+                    return false;
+                }
                 proxyInfo = new ProxyInfo(((int)proxyType).ToString("D"), ip, port, username, password, domain);
                 return true;
             }
