@@ -105,14 +105,14 @@ namespace LANTAVO.Common
         }
 
         /// <summary>
-        /// ByBrowser keeps the current default proxy and only attaches the logged-on user's
-        /// credentials, so it assumes DefaultWebProxy is not null at this point.
+        /// ByBrowser uses the system proxy and attaches the logged-on user's credentials.
         /// </summary>
         private static void SetGlobalProxyCore(ProxyType proxyType, string ip, int port, string username, string pwd, string domain)
         {
             switch (proxyType)
             {
                 case ProxyType.ByBrowser:
+                    WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
                     WebRequest.DefaultWebProxy.Credentials = CredentialCache.DefaultNetworkCredentials;
                     break;
                 case ProxyType.ByManual:
