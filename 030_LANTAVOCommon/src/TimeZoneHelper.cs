@@ -96,7 +96,7 @@ namespace LANTAVO.Common
             {
                 DateTime result;
                 // Any offset in the string is applied by TryParse, which converts to local time;
-                // the DateTime is then still treated as being in sourceTimeZone.
+                // that instant is kept, and only text without an offset is taken to be in sourceTimeZone.
                 if (!DateTime.TryParse((string)sourceValue, CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out result))
                 {
                     dateTime = default(DateTime);
@@ -115,9 +115,9 @@ namespace LANTAVO.Common
             if (sourceValue is DateTime)
             {
                 DateTime result = (DateTime)sourceValue;
-                // This constructor throws if result has Kind Utc and the offset is not zero, or
-                // has Kind Local and the offset differs from the machine's.
-                sourceValue = new DateTimeOffset(result, sourceTimeZone);
+                // Only a DateTime of Kind Unspecified is taken to be in sourceTimeZone; a Utc or Local
+                // one keeps its own offset.
+                sourceValue = result.Kind == DateTimeKind.Unspecified ? new DateTimeOffset(result, sourceTimeZone) : new DateTimeOffset(result);
             }
 
             if (sourceValue is DateTimeOffset?)
