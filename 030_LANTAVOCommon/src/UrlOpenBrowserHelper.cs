@@ -91,11 +91,18 @@ namespace LANTAVO.Common
             var tempPath = value.ToString();
             // Quotes are trimmed from the command before reading the file version, and any text
             // after '(' in the version is cut off. A command that has arguments, or a file version
-            // with no dotted number, throws here.
-            if (new Version(System.Diagnostics.FileVersionInfo.GetVersionInfo(tempPath.Trim('"')).FileVersion.Split('(')[0].Trim()) >= info.Version)
+            // with no dotted number, is not accepted here.
+            try
             {
-                executeBrowserPath = tempPath;
-                return true;
+                if (new Version(System.Diagnostics.FileVersionInfo.GetVersionInfo(tempPath.Trim('"')).FileVersion.Split('(')[0].Trim()) >= info.Version)
+                {
+                    executeBrowserPath = tempPath;
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.ExceptionLog(LOG_NAME, "TryGetOpenBrowserCore error.", ex);
             }
 
             executeBrowserPath = null;
