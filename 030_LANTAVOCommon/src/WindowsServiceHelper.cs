@@ -13,7 +13,7 @@ namespace LANTAVO.Common
     {
         // ReSharper disable once InconsistentNaming
         // ReSharper disable once IdentifierTypo
-        private const string REGISTRY_WIN_SERVICE_BASIC_PATH = @"SYSTEM\CurrentControlSet\";
+        private const string REGISTRY_WIN_SERVICE_BASIC_PATH = @"SYSTEM\CurrentControlSet\Services\";
         // ReSharper disable once IdentifierTypo
         private const string IMAGE_PATH = @"ImagePath";
 
@@ -89,9 +89,13 @@ namespace LANTAVO.Common
                 // ReSharper disable once IdentifierTypo
                 var idx = path.IndexOf(@" ");
                 // Everything from the first space on is cut, so "C:\svc\a.exe -k run" gives
-                // "C:\svc\a.exe"; a path that itself holds a space or starts with a quote is cut
-                // there too.
-                if (idx > 0)
+                // "C:\svc\a.exe"; an unquoted path that itself holds a space is cut there too,
+                // while a quoted path is returned whole without its quotes.
+                if (path.StartsWith("\"") && path.IndexOf('"', 1) > 0)
+                {
+                    executePath = path.Substring(1, path.IndexOf('"', 1) - 1);
+                }
+                else if (idx > 0)
                 {
                     executePath = path.Substring(0, idx);
                 }
