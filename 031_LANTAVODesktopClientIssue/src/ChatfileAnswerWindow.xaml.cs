@@ -505,6 +505,7 @@ namespace LANTAVO.Desktop.Client.Issue
         public void ShowSelectButton(IndepthAiInfo indepthAiInfo = null) 
         {
             _indepthAiInfo = indepthAiInfo;
+            this.spchatfileReferenceContent.Children.Clear();
             btnYHelp.Visibility = Visibility.Visible;
             int count = 0;
             if (_indepthAiInfo!=null && _indepthAiInfo.aiKbList!=null &&_indepthAiInfo.aiKbList.Count>0)
@@ -515,7 +516,7 @@ namespace LANTAVO.Desktop.Client.Issue
                     {
                         var contnet=new ChatfileReferenceControlText(x.title, x.id.ToString(),x.category);
                         contnet.ChatfileReferenceTextClick += Contnet_ChatfileReferenceTextClick;
-                        // References are added to the existing children of the reference panel.
+                        // References are added to the reference panel, which was emptied above.
                         this.spchatfileReferenceContent.Children.Add(contnet);
                         count++;
                     }
