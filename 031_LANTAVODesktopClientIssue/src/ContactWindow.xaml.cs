@@ -20,6 +20,7 @@ namespace LANTAVO.Desktop.Client.Issue
         public ContactWindow()
         {
             InitializeComponent();
+            _contactInfo = new ContactInfo();
             // The context is filled with empty strings before it becomes the DataContext, so the
             // bound text boxes start with empty text rather than null.
             _contactContext.Name = string.Empty;
