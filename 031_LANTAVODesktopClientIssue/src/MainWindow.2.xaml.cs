@@ -508,9 +508,9 @@ namespace LANTAVO.Desktop.Client.Issue
             ComboBox cb = sender as ComboBox;
             if (cb.SelectedValue != null)
             {
-                // Every item added by GetErpProgramCode is a ComboBoxItem with a tag. The
-                // empty-string item added on a null result would make this cast yield null.
-                string programCode = (cb.SelectedItem as ComboBoxItem).Tag.ToString();
+                // The empty-string item added by GetErpProgramCode on a null result is no
+                // ComboBoxItem, so it yields a null code and falls back to index 0.
+                string programCode = (cb.SelectedItem as ComboBoxItem)?.Tag?.ToString();
                 if (!string.IsNullOrEmpty(programCode) && programCode.Length >= 3)
                 {
                     string sub4Str = programCode.Length >= 4 ? programCode.Substring(0, 4) : programCode.Substring(0, 3);
