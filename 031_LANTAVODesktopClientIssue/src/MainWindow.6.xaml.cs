@@ -591,42 +591,54 @@ namespace LANTAVO.Desktop.Client.Issue
             Task.Factory.StartNew(() =>
             {
                 string returnMsg;
-                Dispatcher.Invoke(new Action(() =>
-                {
-                    // The window is hidden before the capture starts so it does not appear in the
-                    // screenshot; the 300 ms pause runs on the UI thread while hiding takes
-                    // effect.
-                    this.Hide();
-                    Thread.Sleep(300);
-                }));
-                // On failure returnMsg holds the message to show; on success it holds the saved
-                // file path, which is attached only when non-empty after trimming.
-                if (!ScreenshotManager.StartScreenshot(out returnMsg, "scp_session", LOG_NAME, null, null, TryFindResource("ScreenshotNote") as string, SaveImageWay.File))
+                string screenshotNote = null;
+                try
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(returnMsg.Trim(), MessageBoxImage.Information);
+                        // The window is hidden before the capture starts so it does not appear in the
+                        // screenshot; the 300 ms pause runs on the UI thread while hiding takes
+                        // effect.
+                        this.Hide();
+                        screenshotNote = TryFindResource("ScreenshotNote") as string;
+                        Thread.Sleep(300);
                     }));
-                }
-                else
-                {
-                    if (!string.IsNullOrEmpty(returnMsg = returnMsg.Trim()))
+                    // On failure returnMsg holds the message to show; on success it holds the saved
+                    // file path, which is attached only when non-empty after trimming.
+                    if (!ScreenshotManager.StartScreenshot(out returnMsg, "scp_session", LOG_NAME, null, null, screenshotNote, SaveImageWay.File))
                     {
                         Dispatcher.Invoke(new Action(() =>
                         {
-                            AddAttachment(returnMsg);
+                            LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(returnMsg.Trim(), MessageBoxImage.Information);
                         }));
                     }
+                    else
+                    {
+                        if (!string.IsNullOrEmpty(returnMsg = returnMsg.Trim()))
+                        {
+                            Dispatcher.Invoke(new Action(() =>
+                            {
+                                AddAttachment(returnMsg);
+                            }));
+                        }
+                    }
                 }
-                Dispatcher.Invoke(new Action(() =>
+                finally
                 {
-                    // The window is shown again on every path, whether the capture worked, failed
-                    // or returned no file.
-                    this.Show();
-                }));
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        // The window is shown again on every path, whether the capture worked, failed
+                        // or returned no file.
+                        this.Show();
+                    }));
+                }
             }).ContinueWith(t =>
             {
                 _isScreenShot = false;
+                if (t.IsFaulted)
+                {
+                    LogHelper.ExceptionLog(LOG_NAME, "Screenshot", t.Exception);
+                }
             });
         }
 
