@@ -353,9 +353,8 @@ namespace LANTAVO.Desktop.Client.Issue
                         if ((enddate - serviceDate).Days <= 30)
                         {
                            
-                            // The sales name is appended in parentheses only when it is non-blank;
-                            // Sale itself must not be null because Trim is called first.
-                            string suffix = string.IsNullOrWhiteSpace(customerBasicInfo.Sale.Trim()) ? "" : "(" + customerBasicInfo.Sale.Trim() + ")";
+                            // The sales name is appended in parentheses only when it is non-blank.
+                            string suffix = string.IsNullOrWhiteSpace(customerBasicInfo.Sale) ? "" : "(" + customerBasicInfo.Sale.Trim() + ")";
                             txtOutOfDate.Text = TryFindResource("OutOfDateSoon2") as string + enddate.ToString("yyyy-MM-dd") + TryFindResource("OutOfDateSoon3") + suffix+ TryFindResource("OutOfDateSoon4");
                             
                             bdOutOfDate.Visibility = Visibility.Visible;
