@@ -6,12 +6,12 @@ namespace LANTAVO.Desktop.Client.Issue
     public class RequiredValidationRule : ValidationRule
     {
         /// <summary>
-        /// Only null and DBNull fail. An empty string is not null, so it passes.
+        /// Null, DBNull and an empty string fail.
         /// </summary>
         public override ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo)
         {
             ValidationResult result = new ValidationResult(true, null);
-            if (value == null || value == DBNull.Value)
+            if (value == null || value == DBNull.Value || (value is string && ((string)value).Length == 0))
             {
                 result = new ValidationResult(false, "Required!");
             }
