@@ -480,13 +480,14 @@ namespace LANTAVO.Desktop.Client.Issue
                                 indepthAiInfo.answer = resultContent;
                                 indepthAiInfo.error = ex.Message;
                                 // Any failure while handling a chunk completes the task as failed.
-                                // A later SetResult from the completion callback would then find
-                                // the task already completed.
-                                tcs.SetResult(new CompletionResult() { Success = false, Error = ex.Message, IsCloseLoading = isCloseLoading, ResultContent = resultContent, KbStr = aiKbStr });
+                                // A later result from the completion callback is then ignored.
+                                tcs.TrySetResult(new CompletionResult() { Success = false, Error = ex.Message, IsCloseLoading = isCloseLoading, ResultContent = resultContent, KbStr = aiKbStr });
                             }
                         });
                     }, (completionResult) =>
                     {
+                        Dispatcher.Invoke(() =>
+                        {
                         if (completionResult.Success)
                         {
                             // A cancelled query is reported as successful with empty content.
@@ -499,7 +500,7 @@ namespace LANTAVO.Desktop.Client.Issue
                                     chatfileLoadingWindow.CloseChatfileLoadingWindow();
                                     isCloseLoading = true;
                                 }
-                                tcs.SetResult(new CompletionResult() { Success = completionResult.Success, Error = "Cancel query.", IsCloseLoading = isCloseLoading, ResultContent = "", KbStr = "" });
+                                tcs.TrySetResult(new CompletionResult() { Success = completionResult.Success, Error = "Cancel query.", IsCloseLoading = isCloseLoading, ResultContent = "", KbStr = "" });
                                 return;
                             }
                             indepthAiInfo.answer = noAnswerFound ? "" : resultContent;
@@ -527,7 +528,7 @@ namespace LANTAVO.Desktop.Client.Issue
                             // Success needs a non-empty answer that is not the no-answer marker.
                             // An empty stream that completed normally still counts as a failure
                             // for the fallback chain.
-                            tcs.SetResult(new CompletionResult() { Success = !noAnswerFound && !string.IsNullOrEmpty(resultContent.Trim()) && completionResult.Success, Error = noAnswerFound || string.IsNullOrEmpty(resultContent.Trim()) ? "no answer." : completionResult.Error, IsCloseLoading = isCloseLoading, ResultContent = noAnswerFound ? "" : resultContent, KbStr = aiKbStr });
+                            tcs.TrySetResult(new CompletionResult() { Success = !noAnswerFound && !string.IsNullOrEmpty(resultContent.Trim()) && completionResult.Success, Error = noAnswerFound || string.IsNullOrEmpty(resultContent.Trim()) ? "no answer." : completionResult.Error, IsCloseLoading = isCloseLoading, ResultContent = noAnswerFound ? "" : resultContent, KbStr = aiKbStr });
                         }
                         else
                         {
@@ -554,8 +555,9 @@ namespace LANTAVO.Desktop.Client.Issue
                             // When the stream fails but some answer text was already received, the
                             // result still reports success, so the text already shown is kept and
                             // no fallback happens.
-                            tcs.SetResult(new CompletionResult() { Success = noAnswerFound || string.IsNullOrEmpty(resultContent.Trim()) ? completionResult.Success : true, Error = completionResult.Error, IsCloseLoading = isCloseLoading, ResultContent = noAnswerFound ? "" : resultContent, KbStr = aiKbStr });
+                            tcs.TrySetResult(new CompletionResult() { Success = noAnswerFound || string.IsNullOrEmpty(resultContent.Trim()) ? completionResult.Success : true, Error = completionResult.Error, IsCloseLoading = isCloseLoading, ResultContent = noAnswerFound ? "" : resultContent, KbStr = aiKbStr });
                         }
+                        });
                     }, () => { return false; });
                 }
                 catch (Exception ex)
