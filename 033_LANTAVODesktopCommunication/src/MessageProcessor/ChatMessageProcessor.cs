@@ -91,9 +91,8 @@ namespace LANTAVO.Desktop.Communication.MessageProcessor
                     // queued silently.
                     this.ChatMessage(this, e);
                     _remoteService.ChatNotifyList.Add(e.Message);
-                    // Every new sender is mapped to the same ChatNotifyList instance, so messages
-                    // from all senders end up in one shared list.
-                    _remoteService.chatNotify.Add(item.SourceId, _remoteService.ChatNotifyList);
+                    // Every new sender is mapped to its own list of pending messages.
+                    _remoteService.chatNotify.Add(item.SourceId, new List<string> { e.Message });
                 }
                 else
                 {
