@@ -215,7 +215,7 @@ namespace LANTAVO.Desktop.Communication.MessageProcessor
                 {
                     this.ChatMessage(this, e);
                     _remoteService.ChatNotifyList.Add(e.Message);
-                    _remoteService.chatNotify.Add(msg.SourceId, _remoteService.ChatNotifyList);
+                    _remoteService.chatNotify.Add(msg.SourceId, new System.Collections.Generic.List<string> { e.Message });
                 }
                 else
                 {
