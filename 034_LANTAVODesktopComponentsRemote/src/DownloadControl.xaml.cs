@@ -201,9 +201,14 @@ namespace LANTAVO.Desktop.Components.Remote
                     {
                         _fileMetadata.LocalPath = dialog.FileName;
                     }
+                    else
+                    {
+                        pauseButton.Visibility = Visibility.Hidden;
+                        startButton.Visibility = Visibility.Visible;
+                        return;
+                    }
                 }
-                // Runs even when the dialog is cancelled, so LocalPath may still be empty at this
-                // point.
+                // Reached only once a save path is set; a cancelled dialog returns above.
                 _documentDownloader.AsynMultiPartDownload();
             }
             catch (Exception ex)
