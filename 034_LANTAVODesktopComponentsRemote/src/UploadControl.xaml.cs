@@ -111,8 +111,10 @@ namespace LANTAVO.Desktop.Components.Remote
                                 _localFile.CloudFileMetadata.Length);
 
             // Percent of bytes already stored, e.g. 2 MB done of 8 MB gives 25; a zero-length file
-            // divides by zero and yields NaN.
-            progressBar.Value = (double)_localFile.CompletedBytes / (double)_localFile.CloudFileMetadata.Length * 100;
+            // stays at 0.
+            progressBar.Value = _localFile.CloudFileMetadata.Length > 0
+                ? (double)_localFile.CompletedBytes / (double)_localFile.CloudFileMetadata.Length * 100
+                : 0;
 
             contiuButton.Visibility = Visibility.Visible;
             pauseButton.Visibility = Visibility.Collapsed;
@@ -148,7 +150,9 @@ namespace LANTAVO.Desktop.Components.Remote
                 _localFile.CloudFileMetadata.Length);
 
             // Same ratio as on resume; a new file normally starts at 0.
-            progressBar.Value = (double)_localFile.CompletedBytes / (double)_localFile.CloudFileMetadata.Length * 100;
+            progressBar.Value = _localFile.CloudFileMetadata.Length > 0
+                ? (double)_localFile.CompletedBytes / (double)_localFile.CloudFileMetadata.Length * 100
+                : 0;
         }
 
         private void pauseButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
