@@ -1959,6 +1959,8 @@ namespace LANTAVO.Desktop.Components.IM
                 this.ShowDoc();
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
+                  try
+                  {
                     // This runs after ShowDoc on a later dispatcher pass, so the "Document" entry
                     // exists by now. A null result from UploadFile closes the panel and nothing is
                     // sent.
@@ -1985,6 +1987,12 @@ namespace LANTAVO.Desktop.Components.IM
                     // The recipient gets an UploadFile DocMessage. On their side ShowMessage
                     // routes it to TransmissionPanel.DownloadFile.
                     this.MessageCenterService.SendMessage(msg, ESMessageType.Document, RequestType.Message, true, false);
+                  }
+                  catch (Exception ex)
+                  {
+                    ScpMessageBox.Show(ex.Message, MessageBoxImage.Error);
+                    LogHelper.ExceptionLog("Chat", this.TryFindResource("TransferFileError") as string, ex);
+                  }
                 }));
             }
             catch (Exception ex)
