@@ -682,7 +682,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 {
                     if (programCodeComboBox.SelectedValue != null)
                     {
-                        issue.issueCasedetail.programCode = (programCodeComboBox.SelectedItem as ComboBoxItem).Tag.ToString();
+                        issue.issueCasedetail.programCode = (programCodeComboBox.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
                     }
                     else if (!string.IsNullOrEmpty(programCodeComboBox.Text.Trim()))
                     {
