@@ -390,12 +390,12 @@ namespace LANTAVO.Desktop.Client.Issue
                             StringBuilder sb = new StringBuilder();
 
                             // Quota warnings are computed only when some requests have been used.
-                            // A zero AgentLimitIssueCount would make the decimal division throw.
+                            // A zero AgentLimitIssueCount gives 0, as the decimal division would throw.
                             if (agentIssue.UsedCount > 0)
                             {
                                 useIssue = agentIssue.UsedCount;
                                 limitIssue = agentIssue.AgentLimitIssueCount;
-                                useRate = useIssue / limitIssue * 100;
+                                useRate = limitIssue != 0 ? useIssue / limitIssue * 100 : 0;
 
                                 Dispatcher.Invoke(new Action(() =>
                                 {
