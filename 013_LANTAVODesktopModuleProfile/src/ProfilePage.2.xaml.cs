@@ -319,10 +319,10 @@ namespace LANTAVO.Desktop.Module.Profile
                                 {
                                     useIssue = agentIssue.UsedCount;
                                     createCount = agentIssue.AgentLimitIssueCount;
-                                    // AgentLimitIssueCount must be non-zero, because decimal
-                                    // division by zero throws. For example, 4 used of a limit of 5
+                                    // A zero AgentLimitIssueCount gives 0, as decimal division by
+                                    // zero throws. For example, 4 used of a limit of 5
                                     // gives 80, which selects OutOfAgent80.
-                                    useRate = (useIssue / createCount) * 100;
+                                    useRate = createCount != 0 ? (useIssue / createCount) * 100 : 0;
                                     this.Dispatcher.Invoke(new Action(() =>
                                     {
                                         string outOfMessageAgent = "";
