@@ -288,8 +288,8 @@ namespace LANTAVO.Desktop.Shell
                 Task<RestSharp.IRestResponse<KnowledgeBaseGetResponse>> ts = shareService.GetKnowledgeBaseNew(_accessToken, _shareId);
                 // A request that faults throws here. It is caught and logged, and the empty list
                 // is returned.
-                ts.Wait(5000);
-                if (ts.Exception == null && ts.Result != null && ts.Result.Data != null)
+                var completed = ts.Wait(5000);
+                if (completed && ts.Exception == null && ts.Result != null && ts.Result.Data != null)
                 {
                     knowledgeBaseInfos = ts.Result.Data.KnowledgeBaseInfos;
                 }
