@@ -49,12 +49,13 @@ namespace LANTAVO.Desktop.Components.Remote
         [DllImport("NNScreen.dll")]
         public static extern void NNSStopChat();
 
-        /// <summary>
-        /// A string return makes the marshaller free the returned native buffer, so NNSGetStatusVB
-        /// with a caller-sized StringBuilder is the alternative.
-        /// </summary>
-        [DllImport("NNScreen.dll")]
-        public static extern string NNSGetStatus(int nType);
+        public static string NNSGetStatus(int nType)
+        {
+            return Marshal.PtrToStringAnsi(NNSGetStatusPtr(nType));
+        }
+
+        [DllImport("NNScreen.dll", EntryPoint = "NNSGetStatus")]
+        private static extern IntPtr NNSGetStatusPtr(int nType);
 
         [DllImport("NNScreen.dll")]
         public static extern int NNSGetStatusVB(int nType, StringBuilder pBuf);
