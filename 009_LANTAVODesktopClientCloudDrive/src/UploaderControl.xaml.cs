@@ -108,9 +108,11 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             this.completedBytes.Text = DocumentUtils.GetSizeText(transmissionStatus.CompletedBytes,
                 _localFile.CloudFileMetadata.Length);
 
-            // Percentage of bytes already sent, e.g. 25 of 100 bytes gives 25. A zero Length makes
-            // this NaN.
-            this.progressBar.Value = ((double)_localFile.CompletedBytes / (double)(_localFile.CloudFileMetadata.Length)) * 100;
+            // Percentage of bytes already sent, e.g. 25 of 100 bytes gives 25. A zero Length stays
+            // at 0.
+            this.progressBar.Value = _localFile.CloudFileMetadata.Length > 0
+                ? ((double)_localFile.CompletedBytes / (double)(_localFile.CloudFileMetadata.Length)) * 100
+                : 0;
             startButton.Visibility = Visibility.Visible;
             pauseButton.Visibility = Visibility.Collapsed;
             this.speedText.Text = this.TryFindResource("InPause") as string;
@@ -146,8 +148,10 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             fileName.Text = this._localFile.CloudFileMetadata.Name;//文件名
             totalBytes.Text = DocumentUtils.GetSizeText(_localFile.CloudFileMetadata.Length, _localFile.CloudFileMetadata.Length);
             completedBytes.Text = DocumentUtils.GetSizeText(_localFile.CompletedBytes, _localFile.CloudFileMetadata.Length);
-            // Same formula as in ContinueUpload; a zero-length file gives NaN.
-            progressBar.Value = ((double)_localFile.CompletedBytes / (double)(_localFile.CloudFileMetadata.Length)) * 100;
+            // Same formula as in ContinueUpload; a zero-length file stays at 0.
+            progressBar.Value = _localFile.CloudFileMetadata.Length > 0
+                ? ((double)_localFile.CompletedBytes / (double)(_localFile.CloudFileMetadata.Length)) * 100
+                : 0;
         }
 
         #region 按钮事件

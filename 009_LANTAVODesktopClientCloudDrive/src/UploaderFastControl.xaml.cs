@@ -48,7 +48,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
             fileName.Text = _localFile.CloudFileMetadata.Name;
             totalBytes.Text = DocumentUtils.GetSizeText(_localFile.CloudFileMetadata.Length, _localFile.CloudFileMetadata.Length);
             completedBytes.Text = DocumentUtils.GetSizeText(_localFile.CompletedBytes, _localFile.CloudFileMetadata.Length);
-            progressBar.Value = (double)(_localFile.CompletedBytes / _localFile.CloudFileMetadata.Length);
+            progressBar.Value = _localFile.CloudFileMetadata.Length > 0 ? (double)(_localFile.CompletedBytes / _localFile.CloudFileMetadata.Length) : 0;
         }
 
         public void Upload() {
