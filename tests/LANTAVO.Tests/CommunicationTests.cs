@@ -5,7 +5,9 @@ using BackendStandIn;
 using BackendStandIn.Stomp;
 using LANTAVO.Desktop.Communication;
 using LANTAVO.Desktop.Communication.MessageProcessor;
+using LANTAVO.Desktop.Components.Remote;
 using LANTAVO.Desktop.Core;
+using LANTAVO.Desktop.Core.Communication.Websocket;
 using LANTAVO.Desktop.Core.Events;
 using Xunit;
 
@@ -105,6 +107,40 @@ namespace LANTAVO.Tests
             _broker.Publish("/acmessages/", "{\"Title\":\"Back\",\"Content\":\"again\"}", Announcement("all"));
             Assert.True(arrived.WaitOne(Wait));
             Assert.Equal("Back", received[0].Title);
+        }
+
+        private static StompFrame Frame(string sourceId, string content, Dictionary<string, string> headers)
+        {
+            return new StompFrame(EnumStatusCode.MESSAGE, "{\"sourceId\":\"" + sourceId + "\",\"content\":\"" + content + "\"}", headers);
+        }
+
+        [Fact]
+        public void ChatMessages_FromTwoSendersWithNoOpenChat_AreQueuedEachUnderItsSender()
+        {
+            var remote = new RemoteControl(null);
+            var processor = new ChatMessageProcessor(remote, null, _context);
+            processor.ChatMessage += (s, e) => { };
+
+            processor.Handle(Frame("u1", "hello", new Dictionary<string, string>()));
+            processor.Handle(Frame("u2", "hi", new Dictionary<string, string>()));
+
+            Assert.Equal(new[] { "hello" }, remote.chatNotify["u1"]);
+            Assert.Equal(new[] { "hi" }, remote.chatNotify["u2"]);
+        }
+
+        [Fact]
+        public void DocumentNotices_FromTwoSendersWithNoOpenChat_AreQueuedEachUnderItsSender()
+        {
+            var remote = new RemoteControl(null);
+            var processor = new DocMessageProcessor(remote, null, _context);
+            processor.ChatMessage += (s, e) => { };
+            var headers = new Dictionary<string, string> { { "doc_command", "ReceiveReply" }, { "rsessionId", "r1" } };
+
+            processor.Handle(Frame("u1", "a.txt received", headers));
+            processor.Handle(Frame("u2", "b.txt received", headers));
+
+            Assert.Equal(new[] { "a.txt received" }, remote.chatNotify["u1"]);
+            Assert.Equal(new[] { "b.txt received" }, remote.chatNotify["u2"]);
         }
     }
 }

@@ -1,6 +1,10 @@
 using System;
+using System.Reflection;
+using System.Runtime.Serialization;
 using LANTAVO.Desktop.Components.IM;
 using LANTAVO.Desktop.MessageCenter;
+using LANTAVO.Desktop.RestfulService.Announcement;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace LANTAVO.Tests
@@ -12,6 +16,13 @@ namespace LANTAVO.Tests
     [Collection(BackendFixture.Collection)]
     public class ComponentsIMTests
     {
+        private readonly BackendFixture _backend;
+
+        public ComponentsIMTests(BackendFixture backend)
+        {
+            _backend = backend;
+        }
+
         private static DisplayMessageModel Model(MessageBase message)
         {
             return new DisplayMessageModel(false, 0) { SendData = message, Content = message.Content, MessageDisplayType = MessageDisplayType.PlainText };
@@ -75,6 +86,26 @@ namespace LANTAVO.Tests
 
             Assert.Equal("noRobot", seen);
             Assert.Equal("staff9", record.ToUserId);
+        }
+
+        [Fact]
+        public void SharedAd_WithATitleButNoLink_TitleClickIsHandled()
+        {
+            _backend.Store.Table("ads").Add(new JObject { ["id"] = 7301, ["adTitle"] = "Spring offer" });
+
+            // A card whose constructor never runs (no WPF member is touched): Loaded asks the ad
+            // service for the shared ad, keeps its link and leaves _op at "adshare".
+            var card = FormatterServices.GetUninitializedObject(typeof(SharedMessageControl));
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof(SharedMessageControl).GetField("_announcementService", flags).SetValue(card, new AnnouncementService());
+            var ad = (Ad)typeof(SharedMessageControl).GetMethod("GetAdInfo", flags).Invoke(card, new object[] { 7301L });
+            Assert.Equal("Spring offer", ad.AdTitle);
+            typeof(SharedMessageControl).GetField("_op", flags).SetValue(card, "adshare");
+            typeof(SharedMessageControl).GetField("_shareId", flags).SetValue(card, 7301L);
+            typeof(SharedMessageControl).GetField("_adUrl", flags).SetValue(card, ad.AdUrl);
+
+            // The title click has no link to open and returns.
+            typeof(SharedMessageControl).GetMethod("txbTitle_MouseLeftButtonDown", flags).Invoke(card, new object[] { null, null });
         }
     }
 }

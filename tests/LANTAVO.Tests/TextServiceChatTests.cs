@@ -91,6 +91,16 @@ namespace LANTAVO.Tests
         }
 
         /// <summary>
+        /// A knowledge answer is cleared of markup before the robot shows it: a character reference
+        /// goes, and the text after it up to a later semicolon stays.
+        /// </summary>
+        [Fact]
+        public void KnowledgeAnswer_ClearHtmlKeepsTextAfterCharacterReference()
+        {
+            Assert.Equal("Opentheinvoice;thenchooseVoid.", TextServiceChatControl.ClearHtml("<p>Open&#160;the invoice; then choose Void.</p>"));
+        }
+
+        /// <summary>
         /// The in-depth AI robot (027's ChatService over the AI text stream): the streamed answer,
         /// the knowledge list sent as a text reply, and the failure of an unknown question.
         /// </summary>
