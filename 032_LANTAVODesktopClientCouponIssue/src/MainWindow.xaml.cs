@@ -1776,40 +1776,52 @@ namespace LANTAVO.Desktop.Client.CouponIssue
             Task.Factory.StartNew(
                 () =>
                 {
-                    this.Dispatcher.Invoke(new Action(() =>
-                    {
-                        this.Hide();
-                        // The short pause gives the window time to disappear before the capture
-                        // starts.
-                        Thread.Sleep(300);
-                    }));
-                    string returnMsg;
-                    if (!ScreenshotManager.StartScreenshot(out returnMsg, "scp_session", "Issue", null, null, 
-                        this.TryFindResource("ScreenshotNote") as string, SaveImageWay.File))
+                    string screenshotNote = null;
+                    try
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            ScpMessageBox.Show(returnMsg.Trim(), MessageBoxImage.Asterisk);
+                            this.Hide();
+                            screenshotNote = this.TryFindResource("ScreenshotNote") as string;
+                            // The short pause gives the window time to disappear before the capture
+                            // starts.
+                            Thread.Sleep(300);
                         }));
-                    }
-                    else
-                    {
-                        if ((returnMsg = returnMsg.Trim()) != string.Empty)
+                        string returnMsg;
+                        if (!ScreenshotManager.StartScreenshot(out returnMsg, "scp_session", "Issue", null, null, 
+                            screenshotNote, SaveImageWay.File))
                         {
                             this.Dispatcher.Invoke(new Action(() =>
                             {
-                                AddAttachment(returnMsg);
+                                ScpMessageBox.Show(returnMsg.Trim(), MessageBoxImage.Asterisk);
                             }));
                         }
+                        else
+                        {
+                            if ((returnMsg = returnMsg.Trim()) != string.Empty)
+                            {
+                                this.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    AddAttachment(returnMsg);
+                                }));
+                            }
+                        }
                     }
-                    this.Dispatcher.Invoke(new Action(() =>
+                    finally
                     {
-                        this.Show();
-                    }));
+                        this.Dispatcher.Invoke(new Action(() =>
+                        {
+                            this.Show();
+                        }));
+                    }
                 }).ContinueWith(
                     t =>
                     {
                         _isScreenShot = false;
+                        if (t.IsFaulted)
+                        {
+                            LogHelper.ExceptionLog(LOG_NAME, "Screenshot", t.Exception);
+                        }
                     });
         }
 
