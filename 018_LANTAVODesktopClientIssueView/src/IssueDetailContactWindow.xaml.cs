@@ -589,45 +589,55 @@ namespace LANTAVO.Desktop.Client.IssueView
             Task.Factory.StartNew(() =>
             {
                 string returnMsg;
-
-                // Hides the window on the UI thread so it is not in the capture. The 300 ms sleep
-                // runs inside Invoke, so the UI thread is blocked while the window disappears.
-                Dispatcher.Invoke(new Action(() =>
+                string screenshotNote = null;
+                try
                 {
-                    Hide();
-                    // 延迟300毫秒不然界面还没消失，界面就过来了
-                    Thread.Sleep(300);
-                }));
-
-                // Runs on a worker thread. On success, returnMsg holds the saved file path. On
-                // failure, it holds the message shown to the user.
-                if (!ScreenshotManager.StartScreenshot(out returnMsg, "scp_session", "IssueView", otherInfo: TryFindResource("ScreenshotNote") as string))
-                {
+                    // Hides the window on the UI thread so it is not in the capture. The 300 ms sleep
+                    // runs inside Invoke, so the UI thread is blocked while the window disappears.
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        ScpMessageBox.Show(returnMsg.Trim(), img: MessageBoxImage.Asterisk);
+                        Hide();
+                        screenshotNote = TryFindResource("ScreenshotNote") as string;
+                        // 延迟300毫秒不然界面还没消失，界面就过来了
+                        Thread.Sleep(300);
                     }));
-                }
-                else
-                {
-                    if (!string.IsNullOrEmpty(returnMsg = returnMsg.Trim()))
+
+                    // Runs on a worker thread. On success, returnMsg holds the saved file path. On
+                    // failure, it holds the message shown to the user.
+                    if (!ScreenshotManager.StartScreenshot(out returnMsg, "scp_session", "IssueView", otherInfo: screenshotNote))
                     {
                         Dispatcher.Invoke(new Action(() =>
                         {
-                            AddAttachment(returnMsg);
+                            ScpMessageBox.Show(returnMsg.Trim(), img: MessageBoxImage.Asterisk);
                         }));
                     }
+                    else
+                    {
+                        if (!string.IsNullOrEmpty(returnMsg = returnMsg.Trim()))
+                        {
+                            Dispatcher.Invoke(new Action(() =>
+                            {
+                                AddAttachment(returnMsg);
+                            }));
+                        }
+                    }
                 }
-
-                // The window is shown again whichever way the capture ended.
-                Dispatcher.Invoke(new Action(() =>
+                finally
                 {
-                    Show();
-                }));
+                    // The window is shown again whichever way the capture ended.
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        Show();
+                    }));
+                }
             }).ContinueWith((t) =>
             {
                 // Runs even if the task threw an exception, so capturing is never left locked.
                 _isScreenShot = false;
+                if (t.IsFaulted)
+                {
+                    LogHelper.ExceptionLog(LOG_NAME, "Screenshot", t.Exception);
+                }
             });
         }
 
