@@ -221,52 +221,62 @@ namespace LANTAVO.Desktop.Components.IM
             Task.Factory.StartNew(() =>
             {
                 string returnMsg;
-                if (isPrintScreenHiddenOwnerWindow)
+                try
                 {
-                    Dispatcher.Invoke(new Action(() =>
+                    if (isPrintScreenHiddenOwnerWindow)
                     {
-                        // Hide and the 300 ms sleep both run on the UI thread inside Invoke. The
-                        // capture on the worker thread therefore starts only after the window is
-                        // hidden and the delay has passed.
-                        ParentWindow.Hide();
-                        Thread.Sleep(300);
-                    }), new object[] { });
-                }
-                // On failure, returnMsg holds the text shown to the user. On success it holds the
-                // image path, which may be empty, and then nothing is inserted.
-                if (!ScreenshotManager.StartScreenshot(out returnMsg, sessionKey: ChatConst.SessionKey, sourceType: "IM", saveImageWay: SaveImageWay.File))
-                {
-                    Dispatcher.Invoke(new Action(() =>
-                    {
-                        ScpMessageBox.Show(returnMsg.Trim(), System.Windows.MessageBoxImage.Asterisk);
-                    }), new object[] { });
-                }
-                else
-                {
-                    returnMsg = returnMsg.Trim();
-                    if (!string.IsNullOrEmpty(returnMsg))
-                    {
-                        string imagePath;
-
-                        // The lambda captures the local copy, not the field, because _imgPath can
-                        // change before the dispatcher runs the insert.
-                        _imgPath = imagePath = returnMsg;
-
                         Dispatcher.Invoke(new Action(() =>
                         {
-                            richTextInput.InsertImage(imagePath);
+                            // Hide and the 300 ms sleep both run on the UI thread inside Invoke. The
+                            // capture on the worker thread therefore starts only after the window is
+                            // hidden and the delay has passed.
+                            ParentWindow.Hide();
+                            Thread.Sleep(300);
                         }), new object[] { });
                     }
+                    // On failure, returnMsg holds the text shown to the user. On success it holds the
+                    // image path, which may be empty, and then nothing is inserted.
+                    if (!ScreenshotManager.StartScreenshot(out returnMsg, sessionKey: ChatConst.SessionKey, sourceType: "IM", saveImageWay: SaveImageWay.File))
+                    {
+                        Dispatcher.Invoke(new Action(() =>
+                        {
+                            ScpMessageBox.Show(returnMsg.Trim(), System.Windows.MessageBoxImage.Asterisk);
+                        }), new object[] { });
+                    }
+                    else
+                    {
+                        returnMsg = returnMsg.Trim();
+                        if (!string.IsNullOrEmpty(returnMsg))
+                        {
+                            string imagePath;
+
+                            // The lambda captures the local copy, not the field, because _imgPath can
+                            // change before the dispatcher runs the insert.
+                            _imgPath = imagePath = returnMsg;
+
+                            Dispatcher.Invoke(new Action(() =>
+                            {
+                                richTextInput.InsertImage(imagePath);
+                            }), new object[] { });
+                        }
+                    }
                 }
-                // Show runs after both success and failure. When the window was never hidden, it
-                // has no visible effect.
-                Dispatcher.Invoke(new Action(() =>
+                finally
                 {
-                    ParentWindow.Show();
-                }), new object[] { });
+                    // Show runs after both success and failure. When the window was never hidden, it
+                    // has no visible effect.
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        ParentWindow.Show();
+                    }), new object[] { });
+                }
             }).ContinueWith((t) =>
             {
                 _isScreenShot = false;
+                if (t.IsFaulted)
+                {
+                    LogHelper.ExceptionLog("Chat", "Screenshot", t.Exception);
+                }
             });
         }
         private void imgSendImage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
