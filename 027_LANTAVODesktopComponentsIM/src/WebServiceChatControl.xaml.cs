@@ -1860,48 +1860,58 @@ namespace LANTAVO.Desktop.Components.IM
 
             Task.Factory.StartNew(() =>
             {
-                if (isPrintScreenHiddenOwnerWindow)
+                try
                 {
-                    // Hide and the 300 ms sleep both run on the UI thread. The capture therefore
-                    // starts only after that pause, with the owner window already hidden.
-                    this.Dispatcher.Invoke(new Action(() =>
+                    if (isPrintScreenHiddenOwnerWindow)
                     {
-                        this.ParentWindow.Hide();
-                        System.Threading.Thread.Sleep(300);
-                    }));
-                }
-                string returnMsg;
-                if (!ScreenshotManager.StartScreenshot(out returnMsg, ChatConst.SessionKey, "IM", null, null, null, SaveImageWay.File))
-                {
-                    this.Dispatcher.Invoke(new Action(() =>
-                    {
-                        ScpMessageBox.Show(returnMsg.Trim(), MessageBoxImage.Asterisk);
-                    }));
-                }
-                else
-                {
-                    if (!string.IsNullOrEmpty(returnMsg = returnMsg.Trim()))
-                    {
-                        _imgPath = returnMsg = returnMsg;
-                        string imagePath = returnMsg;
-
+                        // Hide and the 300 ms sleep both run on the UI thread. The capture therefore
+                        // starts only after that pause, with the owner window already hidden.
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            this.richTextInput.InsertImage(imagePath);
+                            this.ParentWindow.Hide();
+                            System.Threading.Thread.Sleep(300);
                         }));
                     }
+                    string returnMsg;
+                    if (!ScreenshotManager.StartScreenshot(out returnMsg, ChatConst.SessionKey, "IM", null, null, null, SaveImageWay.File))
+                    {
+                        this.Dispatcher.Invoke(new Action(() =>
+                        {
+                            ScpMessageBox.Show(returnMsg.Trim(), MessageBoxImage.Asterisk);
+                        }));
+                    }
+                    else
+                    {
+                        if (!string.IsNullOrEmpty(returnMsg = returnMsg.Trim()))
+                        {
+                            _imgPath = returnMsg = returnMsg;
+                            string imagePath = returnMsg;
+
+                            this.Dispatcher.Invoke(new Action(() =>
+                            {
+                                this.richTextInput.InsertImage(imagePath);
+                            }));
+                        }
+                    }
                 }
-                // The parent window is shown again after a failed capture, an empty path and a
-                // successful insert alike. If the setting kept the window visible, this Show call
-                // does nothing visible.
-                this.Dispatcher.Invoke(new Action(() =>
+                finally
                 {
-                    this.ParentWindow.Show();
-                }));
+                    // The parent window is shown again after a failed capture, an empty path and a
+                    // successful insert alike. If the setting kept the window visible, this Show call
+                    // does nothing visible.
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        this.ParentWindow.Show();
+                    }));
+                }
             })
             .ContinueWith(t =>
             {
                 this._isScreenShot = false;
+                if (t.IsFaulted)
+                {
+                    LogHelper.ExceptionLog("Chat", "Screenshot", t.Exception);
+                }
             });
         }
 
