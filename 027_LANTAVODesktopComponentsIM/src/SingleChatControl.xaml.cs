@@ -408,23 +408,36 @@ namespace LANTAVO.Desktop.Components.IM
             _isScreenShot = true;
             Task.Factory.StartNew(() =>
             {
-                Dispatcher.Invoke(new Action(() =>
+                try
                 {
-                    ParentWindow.Hide();
-                    System.Threading.Thread.Sleep(300);
-                }));
-                string returnMsg;
-                if (!ScreenshotManager.StartScreenshot(out returnMsg, ChatConst.SessionKey, "IM", null, null, null, SaveImageWay.File))
-                {
-                    Dispatcher.Invoke(new Action(() => ScpMessageBox.Show(returnMsg.Trim(), MessageBoxImage.Asterisk)));
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        ParentWindow.Hide();
+                        System.Threading.Thread.Sleep(300);
+                    }));
+                    string returnMsg;
+                    if (!ScreenshotManager.StartScreenshot(out returnMsg, ChatConst.SessionKey, "IM", null, null, null, SaveImageWay.File))
+                    {
+                        Dispatcher.Invoke(new Action(() => ScpMessageBox.Show(returnMsg.Trim(), MessageBoxImage.Asterisk)));
+                    }
+                    else if (!string.IsNullOrEmpty(returnMsg = returnMsg.Trim()))
+                    {
+                        string imagePath = returnMsg;
+                        Dispatcher.Invoke(new Action(() => richTextInput.InsertImage(imagePath)));
+                    }
                 }
-                else if (!string.IsNullOrEmpty(returnMsg = returnMsg.Trim()))
+                finally
                 {
-                    string imagePath = returnMsg;
-                    Dispatcher.Invoke(new Action(() => richTextInput.InsertImage(imagePath)));
+                    Dispatcher.Invoke(new Action(() => ParentWindow.Show()));
                 }
-                Dispatcher.Invoke(new Action(() => ParentWindow.Show()));
-            }).ContinueWith(t => _isScreenShot = false);
+            }).ContinueWith(t =>
+            {
+                _isScreenShot = false;
+                if (t.IsFaulted)
+                {
+                    LogHelper.ExceptionLog("Chat", "Screenshot", t.Exception);
+                }
+            });
         }
 
         #endregion
