@@ -111,12 +111,7 @@ namespace LANTAVO.Desktop.Components.IM
             Visibility arrows = RobotQuestionQuideControlList.Count <= limitShowCount ? Visibility.Collapsed : Visibility.Visible;
             this.spL.Visibility = arrows;
             this.spR.Visibility = arrows;
-            this.spQuestionQuide.Children.Clear();
-            for (int i = firstIndex; i < Math.Min(firstIndex + limitShowCount, RobotQuestionQuideControlList.Count); i++)
-            {
-                this.spQuestionQuide.Children.Add(RobotQuestionQuideControlList[i]);
-            }
-            CheckNextButton();
+            RefreshViewInfo();
         }
         /// <summary>
         /// 当前消息的发送时间当有新消息发送时需要移除未点击的智能机器人快捷导引
@@ -168,9 +163,10 @@ namespace LANTAVO.Desktop.Components.IM
         {
             this.spQuestionQuide.Children.Clear();
 
-            // Example: with firstIndex 1 and 4 per page, this shows cards 1 to 4. The indexes stay
-            // in range only because CheckNextButton disables the right arrow at the last page.
-            for (int lastIndex = firstIndex; lastIndex < firstIndex + limitShowCount; lastIndex++)
+            // Example: with firstIndex 1 and 4 per page, this shows cards 1 to 4. Paging stays in
+            // range because CheckNextButton disables the right arrow at the last page; the cap at
+            // the card count covers a menu with fewer cards than SetWidth's page of two.
+            for (int lastIndex = firstIndex; lastIndex < Math.Min(firstIndex + limitShowCount, RobotQuestionQuideControlList.Count); lastIndex++)
             {
                 this.spQuestionQuide.Children.Add(RobotQuestionQuideControlList[lastIndex]);
             }
