@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
 using LANTAVO.Common;
@@ -149,26 +148,8 @@ namespace LANTAVO.Desktop.Remote
             NNHelpWrapper.NNSSetCallBack(pdataRec, (uint)this.Handle);
             //start
             NNHelpWrapper.NNSSetDevice(1);
-            String passwd = CreatePassword();
+            String passwd = VNCControlService.CreatePasswordCore(8);
             NNHelpWrapper.NNSSendData("mpwd", passwd, 0, 0);
-        }
-
-        private static string CreatePassword()
-        {
-            StringBuilder sb = new StringBuilder(8);
-            byte[] one = new byte[1];
-            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
-            {
-                while (sb.Length < 8)
-                {
-                    rng.GetBytes(one);
-                    if (one[0] < 250)
-                    {
-                        sb.Append((char)('0' + one[0] % 10));
-                    }
-                }
-            }
-            return sb.ToString();
         }
 
         #region Delegates

@@ -574,8 +574,8 @@ namespace LANTAVO.Desktop.Remote
             {
                 // A server process is not running yet, so fresh passwords are made here. SetPwd
                 // must then write them to the ini before the server starts.
-                this._vncConnectionPassword = this.CreatePasswordCore(4);
-                this._vncViewOnlyConnectionPassword = this.CreatePasswordCore(6);
+                this._vncConnectionPassword = CreatePasswordCore(4);
+                this._vncViewOnlyConnectionPassword = CreatePasswordCore(6);
                 return false;
             }
             // A server is already running, so its current passwords are read back from the ini
@@ -586,7 +586,7 @@ namespace LANTAVO.Desktop.Remote
             return true;
         }
 
-        private string CreatePasswordCore(int length)
+        internal static string CreatePasswordCore(int length)
         {
             if (length <= 0)
             {
