@@ -33,11 +33,16 @@ namespace LANTAVO.Tests
             Assert.Throws<ArgumentException>(() => CommandLine.Parse(new[] { "-u", "1", "-u", "2" }));
         }
 
+        private static void DeleteProxySetting()
+        {
+            foreach (var key in new[] { ProxySetHelper.PROXYTYPE, ProxySetHelper.PROXYIP, ProxySetHelper.PROXYPORT,
+                ProxySetHelper.PROXYUSERNAME, ProxySetHelper.PROXYPWD, ProxySetHelper.PROXYDOMAIN })
+                RegistryReadWriteHelper.DeleteHKLMCurrentValue(key);
+        }
+
         [Fact]
         public void ProxySetHelper_AppliesTheManualProxyFromTheRegistry_AndDropsAnUnparsableType()
         {
-            var keys = new[] { ProxySetHelper.PROXYTYPE, ProxySetHelper.PROXYIP, ProxySetHelper.PROXYPORT,
-                ProxySetHelper.PROXYUSERNAME, ProxySetHelper.PROXYPWD, ProxySetHelper.PROXYDOMAIN };
             var saved = WebRequest.DefaultWebProxy;
             try
             {
@@ -63,8 +68,7 @@ namespace LANTAVO.Tests
             }
             finally
             {
-                foreach (var key in keys)
-                    RegistryReadWriteHelper.DeleteHKLMCurrentValue(key);
+                DeleteProxySetting();
                 WebRequest.DefaultWebProxy = saved;
             }
         }
@@ -186,8 +190,7 @@ namespace LANTAVO.Tests
             }
             finally
             {
-                foreach (var key in new[] { ProxySetHelper.PROXYTYPE, ProxySetHelper.PROXYIP, ProxySetHelper.PROXYPORT })
-                    RegistryReadWriteHelper.DeleteHKLMCurrentValue(key);
+                DeleteProxySetting();
             }
         }
 
@@ -219,8 +222,7 @@ namespace LANTAVO.Tests
             }
             finally
             {
-                foreach (var key in new[] { ProxySetHelper.PROXYTYPE, ProxySetHelper.PROXYIP, ProxySetHelper.PROXYPORT })
-                    RegistryReadWriteHelper.DeleteHKLMCurrentValue(key);
+                DeleteProxySetting();
                 WebRequest.DefaultWebProxy = saved;
             }
         }
