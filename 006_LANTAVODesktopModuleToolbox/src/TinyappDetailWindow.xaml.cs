@@ -74,7 +74,7 @@ namespace LANTAVO.Desktop.Module.Toolbox
             var s = sender as StarRank;
             this._evaluationService.PostGrade(ApplicationContext.Current.AccessToken,
                                               ApplicationContext.Current.UserId, 1, this._appId, s.Grade);
-            ((UIElement)this.starRankGrade).IsEnabled = false;
+            this.starRankGrade.IsEnabled = false;
             // The star control is locked at once so a grade is sent only once. The summary is
             // fetched again a second later so the new grade can be counted.
             WindowTask.Delay(() => this.ReloadtEvaluationSummary(), 1000);
@@ -155,7 +155,7 @@ namespace LANTAVO.Desktop.Module.Toolbox
                 if (gs != null && gs.Graded)
                 {
                     this.starRankGrade.Grade = gs.Grade;
-                    ((UIElement)this.starRankGrade).IsEnabled = false;
+                    this.starRankGrade.IsEnabled = false;
                 }
             }
             // Comments arrive 1500 ms after the window loads, keeping that request out of the
@@ -173,7 +173,7 @@ namespace LANTAVO.Desktop.Module.Toolbox
             if (string.IsNullOrEmpty(ApplicationContext.Current.AccessToken) || string.IsNullOrEmpty(ApplicationContext.Current.UserId))
             {
                 this.btnComment.IsEnabled = false;
-                ((UIElement)this.starRankGrade).IsEnabled = false;
+                this.starRankGrade.IsEnabled = false;
                 this.tbxCommentInput.IsEnabled = false;
             }
 
@@ -329,7 +329,7 @@ namespace LANTAVO.Desktop.Module.Toolbox
             else
             {
                  this._evaluationService.PostComment(ApplicationContext.Current.AccessToken,
-                    ApplicationContext.Current.UserId, (string)this.tbxCommentInput.Text, (string)null, 1, this._appId);
+                    ApplicationContext.Current.UserId, this.tbxCommentInput.Text, null, 1, this._appId);
                 this.tbxCommentInput.Clear();
 
                 // Comments reload at 800 ms and the summary at 1000 ms, so the new comment and the
