@@ -134,9 +134,9 @@ namespace LANTAVO.Desktop.Module.Toolbox
 							// Registered by name so LbxCategory_SelectionChanged can resolve it
 							// through FindName; a dynamically created element is not findable
 							// until registered.
-							string text = "wp" + category.TinyappCategoryId;
-							wrapPanel.Name = text;
-							this.RegisterNameCore(text, wrapPanel);
+							string panelName = "wp" + category.TinyappCategoryId;
+							wrapPanel.Name = panelName;
+							this.RegisterNameCore(panelName, wrapPanel);
 							Line line = new Line();
 							line.Style = (this.TryFindResource("spitter") as Style);
 							this.spApp.Children.Add(line);
@@ -227,11 +227,11 @@ namespace LANTAVO.Desktop.Module.Toolbox
 						}
 						tinyApp.TinyappUrl = this.SubstitutionParameters(td_url);
 						LogHelper.OperationLog("ToolboxPage", td_url);
-						string text = "";
-						if (!this.OpenBrowser.OpenLinkByBrowser(tinyApp.TinyappUrl, out text))
+						string browserInfo = "";
+						if (!this.OpenBrowser.OpenLinkByBrowser(tinyApp.TinyappUrl, out browserInfo))
 						{
 							StringBuilder stringBuilder = new StringBuilder(this.TryFindResource("NotInstallSupportBorwser1") as string);
-							stringBuilder.Append(text);
+							stringBuilder.Append(browserInfo);
 							stringBuilder.Append(this.TryFindResource("NotInstallSupportBorwser2") as string);
 							ScpMessageBox.Show(stringBuilder.ToString(), MessageBoxImage.Asterisk);
 						}
@@ -276,9 +276,9 @@ namespace LANTAVO.Desktop.Module.Toolbox
 		{
 			ListBoxItem listBoxItem = new ListBoxItem();
 			listBoxItem.Tag = category.TinyappCategoryName;
-			string text = "li" + category.TinyappCategoryId;
-			listBoxItem.Name = text;
-			this.RegisterNameCore(text, listBoxItem);
+			string itemName = "li" + category.TinyappCategoryId;
+			listBoxItem.Name = itemName;
+			this.RegisterNameCore(itemName, listBoxItem);
 			listBoxItem.Style = (this.TryFindResource("tabheader") as Style);
 			this.lbxCategory.Items.Add(listBoxItem);
 		}
