@@ -60,20 +60,20 @@ namespace LANTAVO.Desktop.Module.Profile.Zentelix
         {
             // Hour runs 0 to 23, so the quotient is 0 to 3 and splits the day into six-hour
             // blocks; for example, 14:00 gives 14 / 6 = 2 and picks "Hello3".
-            int hour = DateTime.Now.Hour / 6;
-            if (hour == 0)
+            int quarterOfDay = DateTime.Now.Hour / 6;
+            if (quarterOfDay == 0)
             {
                 return (this.TryFindResource("Hello1") as string);
             }
-            else if (hour == 1)
+            else if (quarterOfDay == 1)
             {
                 return (this.TryFindResource("Hello2") as string);
             }
-            else if (hour == 2)
+            else if (quarterOfDay == 2)
             {
                 return (this.TryFindResource("Hello3") as string);
             }
-            else if (hour == 3)
+            else if (quarterOfDay == 3)
             {
                 return (this.TryFindResource("Hello4") as string);
             }
