@@ -201,13 +201,13 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
             // The button is disabled first so a double click cannot send two requests; every
             // failure path below must call ResetButtonStatus to enable it again.
             this.btnStartRemoteConnect.IsEnabled = false;
-            var nonPassword = this.pwbRemoteNobodyPassword.Password;
+            var nobodyPassword = this.pwbRemoteNobodyPassword.Password;
             // Unattended devices need a wake-up password; for other devices the password box is
             // hidden and its value is not used.
             if (this.IsNobody)
             {
                 //远程唤醒密码
-                if (string.IsNullOrEmpty(nonPassword))
+                if (string.IsNullOrEmpty(nobodyPassword))
                 {
                     this.ResetButtonStatus();
                     ScpMessageBox.Show(this.TryFindResource("PleaseInputPassword") as string,
@@ -217,7 +217,7 @@ namespace LANTAVO.Desktop.Module.Operation.Aiops
 
                 // The password is stored on the record before the request message is built from
                 // that record.
-                this.CurrentUserChatRecord.RemoteCode = nonPassword;
+                this.CurrentUserChatRecord.RemoteCode = nobodyPassword;
             }
 
             if (!this.CreateAndSendRemoteMessage())
