@@ -73,15 +73,15 @@ namespace LANTAVO.Desktop.Module.Operation
             // Shell logger and the score falls back to 0. txtTitle then keeps its previous text.
             try
             {
-                Task<IRestResponse<int>> backSerice = _OperationService.GetRemark(accessToken, customerCode, "37");
-                if (backSerice.Result.ErrorException != null)
+                Task<IRestResponse<int>> remarkTask = _OperationService.GetRemark(accessToken, customerCode, "37");
+                if (remarkTask.Result.ErrorException != null)
                 {
                     _remark = 0;
    
                 }
-                _remark = backSerice.Result.Data;
+                _remark = remarkTask.Result.Data;
 
-                txtTitle.Text = Convert.ToString(backSerice.Result.Data);
+                txtTitle.Text = Convert.ToString(remarkTask.Result.Data);
                
 
 
