@@ -469,7 +469,6 @@ namespace LANTAVO.Desktop.Shell.Account.ForgotPassword
         public void SetContorlTimer(int time, int interval = 1)
         {
             int nTime = time;
-            int m_Interval = interval;
             string sText = this.TryFindResource("GetVerificationCode") as string;
             DispatcherTimer K_Timer = new DispatcherTimer();
             K_Timer.Tick += new EventHandler((sender, e) =>
@@ -496,7 +495,7 @@ namespace LANTAVO.Desktop.Shell.Account.ForgotPassword
                 }
             }
             );
-            K_Timer.Interval = new TimeSpan(0, 0, m_Interval);
+            K_Timer.Interval = new TimeSpan(0, 0, interval);
             K_Timer.Start();
         }
 

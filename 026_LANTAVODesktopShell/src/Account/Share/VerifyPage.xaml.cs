@@ -339,7 +339,6 @@ namespace LANTAVO.Desktop.Shell.Account.Share
         public void SetContorlTimer(int time, int interval = 1)
         {
             int nTime = time;
-            int nInterval = interval;
 
             var sText = TryFindResource("Send") as string;
 
@@ -371,7 +370,7 @@ namespace LANTAVO.Desktop.Shell.Account.Share
 
             };
 
-            dispatcherTimer.Interval = new TimeSpan(0, 0, nInterval);
+            dispatcherTimer.Interval = new TimeSpan(0, 0, interval);
 
             dispatcherTimer.Start();
         }

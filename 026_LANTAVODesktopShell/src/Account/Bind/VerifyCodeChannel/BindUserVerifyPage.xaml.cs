@@ -313,7 +313,6 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
         public void SetContorlTimer(int time, int interval = 1)
         {
             int nTime = time;
-            int nInterval = interval;
 
             string sText = base.TryFindResource("Send") as string;
             // The timer is local and captured by the handler, so each call starts its own
@@ -343,7 +342,7 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
                     dispatcherTimer = null;
                 }
             });
-            dispatcherTimer.Interval = new TimeSpan(0, 0, nInterval);
+            dispatcherTimer.Interval = new TimeSpan(0, 0, interval);
             dispatcherTimer.Start();
         }
         #endregion

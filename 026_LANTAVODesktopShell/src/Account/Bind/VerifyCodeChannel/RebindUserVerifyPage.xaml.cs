@@ -151,7 +151,6 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
         public void SetContorlTimer(int time, int interval = 1)
         {
             int nTime = time;
-            int m = interval;
             string sText = this.TryFindResource("Send") as string;
             // A DispatcherTimer ticks on the UI thread, so the handler can touch the controls
             // directly. Each call makes a new timer, and nothing stops an earlier one that is
@@ -179,7 +178,7 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
             });
             // The first tick comes one interval after Start, so the button stays in the "Sending"
             // state until then.
-            aTimer.Interval = new TimeSpan(0, 0, m);
+            aTimer.Interval = new TimeSpan(0, 0, interval);
             aTimer.Start();
         }
 
