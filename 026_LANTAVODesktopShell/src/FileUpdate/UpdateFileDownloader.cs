@@ -65,8 +65,7 @@ namespace LANTAVO.Desktop.Shell.FileUpdate
             string versionManifestContent = File.ReadAllText(localFilePath);
             File.Delete(localFilePath);
 
-            VersionManifest manifest = AutoUpdateUtils.Deserialize<VersionManifest>(versionManifestContent);
-            return manifest;
+            return AutoUpdateUtils.Deserialize<VersionManifest>(versionManifestContent);
         }
     }
 }
