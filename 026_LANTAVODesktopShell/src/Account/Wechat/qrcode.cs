@@ -69,7 +69,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
             // The image is read into memory first, so the file stays free to be deleted and
             // rewritten on the next load.
             BitmapImage bitmap = ReadImageFromFile(codePath);
-            this.img.Source = bitmap as BitmapSource;
+            this.img.Source = bitmap;
 
 
             _timer = new DispatcherTimer();
@@ -93,10 +93,10 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
         {
             coundownSecond++;
             // Seconds left in the countdown, e.g. on the 30th tick this is 90 - 30 = 60.
-            int shouldBeSecond = 90 - coundownSecond;
+            int secondsLeft = 90 - coundownSecond;
             // At zero the timer is dropped and RefreshClicked is raised, which asks for a new page
             // with a new seed.
-            if (shouldBeSecond == 0)
+            if (secondsLeft == 0)
             {
                 _timer.Stop();
                 _timer = null;
@@ -105,7 +105,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
             }
             else
             {
-                tbl.Text = (TryFindResource("WechatScan1") as string) + shouldBeSecond + TryFindResource("WechatScan2");
+                tbl.Text = (TryFindResource("WechatScan1") as string) + secondsLeft + TryFindResource("WechatScan2");
             }
         }
 
