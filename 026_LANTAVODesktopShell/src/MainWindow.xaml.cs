@@ -460,8 +460,8 @@ namespace LANTAVO.Desktop.Shell
 
         void BtnUserDetect_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            SCPDetectRepair _rec = new SCPDetectRepair(Window.GetWindow(this));
-            _rec.ShowDialog();
+            SCPDetectRepair detectRepairWindow = new SCPDetectRepair(Window.GetWindow(this));
+            detectRepairWindow.ShowDialog();
 
         }
 
@@ -1462,20 +1462,20 @@ namespace LANTAVO.Desktop.Shell
                 ctxMenu.ReloadMultiLanguage();
                 if(ApplicationContext.Current.CustomerBasicInfo!=null)
                 {
-                    var t = new CustomerService().GetCustomerInfoByUserId(ApplicationContext.Current.AccessToken, ApplicationContext.Current.UserId, ApplicationContext.Current.CustomerBasicInfo.ProductInfo.ProductCode, ApplicationContext.Current.Language);
+                    var customerInfoTask = new CustomerService().GetCustomerInfoByUserId(ApplicationContext.Current.AccessToken, ApplicationContext.Current.UserId, ApplicationContext.Current.CustomerBasicInfo.ProductInfo.ProductCode, ApplicationContext.Current.Language);
                     // Waits up to 5 seconds on the UI thread. The old customer info is kept unless
                     // a complete result arrived.
                     bool completed = false;
                     try
                     {
-                        completed = t.Wait(5000);
+                        completed = customerInfoTask.Wait(5000);
                     }
                     catch (AggregateException)
                     {
                     }
-                    if (completed && t.Exception == null && t.Result != null && t.Result.Data != null)
+                    if (completed && customerInfoTask.Exception == null && customerInfoTask.Result != null && customerInfoTask.Result.Data != null)
                     {
-                        ApplicationContext.Current.CustomerBasicInfo = t.Result.Data.CustomerBasicInfo;
+                        ApplicationContext.Current.CustomerBasicInfo = customerInfoTask.Result.Data.CustomerBasicInfo;
                     }
                     SetTitle();
                 }
@@ -1820,14 +1820,14 @@ namespace LANTAVO.Desktop.Shell
                         }
                         // Only the query part after the first '?' is parsed. Each value runs up to
                         // the next '&'.
-                        string[] tstrs = text.Split('?');
-                        string theqs = tstrs.Length > 1 ? tstrs[1] : "";
-                        string getdatasource = theqs.Split(new string[] { "dataSource=", "datasource=" }, StringSplitOptions.RemoveEmptyEntries).Length > 0 ?
-                                        theqs.Split(new string[] { "dataSource=", "datasource=" }, StringSplitOptions.RemoveEmptyEntries)[0].Split('&')[0] : "";
-                        string getsharedid = theqs.Split(new string[] { "opid=" }, StringSplitOptions.RemoveEmptyEntries).Length > 1 ?
-                                        theqs.Split(new string[] { "opid=" }, StringSplitOptions.RemoveEmptyEntries)[1].Split('&')[0] : "";
-                        string getkbid = theqs.Split(new string[] { "kbid=" }, StringSplitOptions.RemoveEmptyEntries).Length > 1 ?
-                                        theqs.Split(new string[] { "kbid=" }, StringSplitOptions.RemoveEmptyEntries)[1].Split('&')[0] : "";
+                        string[] textParts = text.Split('?');
+                        string queryString = textParts.Length > 1 ? textParts[1] : "";
+                        string getdatasource = queryString.Split(new string[] { "dataSource=", "datasource=" }, StringSplitOptions.RemoveEmptyEntries).Length > 0 ?
+                                        queryString.Split(new string[] { "dataSource=", "datasource=" }, StringSplitOptions.RemoveEmptyEntries)[0].Split('&')[0] : "";
+                        string getsharedid = queryString.Split(new string[] { "opid=" }, StringSplitOptions.RemoveEmptyEntries).Length > 1 ?
+                                        queryString.Split(new string[] { "opid=" }, StringSplitOptions.RemoveEmptyEntries)[1].Split('&')[0] : "";
+                        string getkbid = queryString.Split(new string[] { "kbid=" }, StringSplitOptions.RemoveEmptyEntries).Length > 1 ?
+                                        queryString.Split(new string[] { "kbid=" }, StringSplitOptions.RemoveEmptyEntries)[1].Split('&')[0] : "";
                         // long.TryParse writes 0, not -1, when opid is missing or not numeric.
                         long getshareIdLong = -1;
                         long.TryParse(getsharedid, out getshareIdLong);
