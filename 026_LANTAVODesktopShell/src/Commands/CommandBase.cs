@@ -1421,7 +1421,7 @@ namespace LANTAVO.Desktop.Shell.Commands
                 return false;
             }
 
-            StringBuilder sbuuLoginUser = new StringBuilder();
+            StringBuilder sbLoginUsers = new StringBuilder();
 
             var currentApp = Application.Current;
             var winLoginUser = currentApp.TryFindResource("WindowsLoginUser") as string;
@@ -1431,24 +1431,24 @@ namespace LANTAVO.Desktop.Shell.Commands
             {
                 if (!string.IsNullOrWhiteSpace(loginUser) && !loginUser.Equals(currentDeviceId))
                 {
-                    sbuuLoginUser.Append("「");
-                    sbuuLoginUser.Append(mechineName);
-                    sbuuLoginUser.Append(loginUser.Replace("$", winLoginUser));
-                    sbuuLoginUser.Append("」,");
+                    sbLoginUsers.Append("「");
+                    sbLoginUsers.Append(mechineName);
+                    sbLoginUsers.Append(loginUser.Replace("$", winLoginUser));
+                    sbLoginUsers.Append("」,");
                 }
             }
 
-            var len = sbuuLoginUser.Length;
+            var len = sbLoginUsers.Length;
             if (len > 0)
             {
-                sbuuLoginUser.Remove(len - 1, 1);
+                sbLoginUsers.Remove(len - 1, 1);
             }
             else
             {
                 return false;
             }
 
-            message = string.Format(message, sbuuLoginUser.ToString());
+            message = string.Format(message, sbLoginUsers.ToString());
             return true;
         }
 
