@@ -1543,13 +1543,13 @@ namespace LANTAVO.Desktop.Shell
 
         private void chkActiveMachineManager_Click(object sender, RoutedEventArgs e)
         {
-            string zt = chkActiveMachineManager.IsChecked == true ? "1" : "0";
+            string agreeValue = chkActiveMachineManager.IsChecked == true ? "1" : "0";
             object value;
             // The registry is written only when the value is missing or differs from the checkbox,
             // which avoids an HKLM write on every click.
-            if (!RegistryReadWriteHelper.TryReadHKLMCurrentValue("AgreeToTMC", out value, "") || !zt.Equals(value.ToString()))
+            if (!RegistryReadWriteHelper.TryReadHKLMCurrentValue("AgreeToTMC", out value, "") || !agreeValue.Equals(value.ToString()))
             {
-                RegistryReadWriteHelper.WriteHKLMCurrentValue("AgreeToTMC", zt, "");
+                RegistryReadWriteHelper.WriteHKLMCurrentValue("AgreeToTMC", agreeValue, "");
             }
             SetEsClientPanelVisbility();
         }
