@@ -823,8 +823,8 @@ namespace LANTAVO.Desktop.Shell.Account.EService
         }
         private void cbxJobCompetencyOfInterest_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ComboBox cbxlCbxJobCompetencyOfInterestSelect = (ComboBox)sender;
-            if (cbxlCbxJobCompetencyOfInterestSelect.SelectedIndex == -1)
+            ComboBox cbxJobCompetencyOfInterestSelect = (ComboBox)sender;
+            if (cbxJobCompetencyOfInterestSelect.SelectedIndex == -1)
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -834,7 +834,7 @@ namespace LANTAVO.Desktop.Shell.Account.EService
             }
             // Same toggle as for the job competency box, using the separate interest list and its
             // own check flag.
-            _jobCompetencyOfInterestList[cbxlCbxJobCompetencyOfInterestSelect.SelectedIndex].JobCompetencyOfInterestIsCheck = !_jobCompetencyOfInterestList[cbxlCbxJobCompetencyOfInterestSelect.SelectedIndex].JobCompetencyOfInterestIsCheck;
+            _jobCompetencyOfInterestList[cbxJobCompetencyOfInterestSelect.SelectedIndex].JobCompetencyOfInterestIsCheck = !_jobCompetencyOfInterestList[cbxJobCompetencyOfInterestSelect.SelectedIndex].JobCompetencyOfInterestIsCheck;
 
             // 绑定数据
             cbxJobCompetencyOfInterest.ItemsSource = null;
