@@ -141,10 +141,10 @@ namespace LANTAVO.Desktop.Shell.Account.EService
 
                     if (code == ResponseCode.SUCCESS.ToString() && !string.IsNullOrWhiteSpace(data))
                     {
-                        var tmp = ResponseCode.USERDUPLICATELOGIN_WARNING;
-                        errorMsg = tmp.Msg;
-                        title = tmp.Title;
-                        msgImage = tmp.MsgImage;
+                        var duplicateLoginCode = ResponseCode.USERDUPLICATELOGIN_WARNING;
+                        errorMsg = duplicateLoginCode.Msg;
+                        title = duplicateLoginCode.Title;
+                        msgImage = duplicateLoginCode.MsgImage;
                     }
                     else
                     {
