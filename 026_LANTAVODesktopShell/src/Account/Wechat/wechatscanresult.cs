@@ -115,15 +115,15 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                     registryPath = @"SOFTWARE\Wow6432Node\RENBELIX\SCP";
                 }
 
-                RegistryKey hkml = Registry.LocalMachine;
-                RegistryKey software = hkml.OpenSubKey(registryPath, false);
+                RegistryKey hklm = Registry.LocalMachine;
+                RegistryKey software = hklm.OpenSubKey(registryPath, false);
                 if (null != software && null != software.GetValue(key))
                 {
                     strValue = software.GetValue(key).ToString();
                 }
 
                 software.Close();
-                hkml.Close();
+                hklm.Close();
                 return strValue;
             }
             catch (Exception)
