@@ -251,8 +251,8 @@ namespace LANTAVO.Desktop.Components.IM
             var record = this.TextChatRecord;
             var audioMessage = new AudioMessage(record.ApplyId);
             audioMessage.ImRecordId = record.ImRecordId;
-            audioMessage.FromUserJid = (string)record.FromUserJid;
-            audioMessage.ToUserJid = (string)record.ToUserJid;
+            audioMessage.FromUserJid = record.FromUserJid;
+            audioMessage.ToUserJid = record.ToUserJid;
             audioMessage.Content = ChatConst.CurrentUser.UserNickName + this.TryFindResource("RequestAudio");
             audioMessage.SourceType = SourceType.LANTAVO;
             audioMessage.ToUserName = record.ReceiverInfo.Name;
@@ -473,7 +473,7 @@ namespace LANTAVO.Desktop.Components.IM
         private void DoNewSession()
         {
             // The flag stays true from now until the robot has been re-initialised on the UI
-            // thread, and xy reports it during that window.
+            // thread, and IsForceStopped reports it during that window.
             forceStopFlag = true;
             askSessionId = "";
             this.Dispatcher.BeginInvoke(new Action(() =>
@@ -487,12 +487,12 @@ namespace LANTAVO.Desktop.Components.IM
             }));
         }
 
-        private void xx()
+        private void HideRobotLoading()
         {
             RemoveRobotLoadingMessage();
         }
 
-        private bool xy()
+        private bool IsForceStopped()
         {
             return forceStopFlag;
         }
