@@ -145,8 +145,8 @@ namespace LANTAVO.Desktop.Components.IM
                     chatRequest.InstanceId = CHATBOT_YIZHU;
                 }
 
-                bool flag = false;
-                var content2 = string.Empty;
+                bool failed = false;
+                var reply = string.Empty;
                 try
                 {
                     ChatResponse response = acsClient.GetAcsResponse(chatRequest);
@@ -160,11 +160,11 @@ namespace LANTAVO.Desktop.Components.IM
                                 // NotClearAnswer resource rather than shown.
                                 if (!"NO_ANSWER".Equals(response.Messages[0].Text.AnswerSource))
                                 {
-                                    content2 = response.Messages[0].Text.Content;
+                                    reply = response.Messages[0].Text.Content;
                                 }
                                 else
                                 {
-                                    content2 = this.TryFindResource("NotClearAnswer") as string;
+                                    reply = this.TryFindResource("NotClearAnswer") as string;
                                 }
                                 break;
 
@@ -173,18 +173,18 @@ namespace LANTAVO.Desktop.Components.IM
                                 // its content is stripped of HTML before display.
                                 if (response.Messages[0].Knowledge.Title == null)
                                 {
-                                    content2 = this.TryFindResource("NotClearAnswer") as string;
+                                    reply = this.TryFindResource("NotClearAnswer") as string;
                                     break;
                                 }
 
-                                content2 = ClearHtml(response.Messages[0].Knowledge.Content);
+                                reply = ClearHtml(response.Messages[0].Knowledge.Content);
                                 break;
 
                             case "Recommend":
-                                content2 = "小E猜您是不是想问...[line=10px]";
+                                reply = "小E猜您是不是想问...[line=10px]";
                                 if ("41".Equals(productCode))
                                 {
-                                    content2 = "小助猜您是不是想问...[line=10px]";
+                                    reply = "小助猜您是不是想问...[line=10px]";
                                 }
 
                                 // Suggestions are numbered from 1. Two recommends titled A and B
@@ -192,13 +192,13 @@ namespace LANTAVO.Desktop.Components.IM
                                 var i = 1;
                                 foreach (var item in response.Messages[0].Recommends)
                                 {
-                                    content2 += "推荐 " + i + "：" + item.Title + "\n";
+                                    reply += "推荐 " + i + "：" + item.Title + "\n";
                                     i++;
                                 }
                                 break;
 
                             default:
-                                flag = true;
+                                failed = true;
                                 break;
                         }
                     }
@@ -206,24 +206,24 @@ namespace LANTAVO.Desktop.Components.IM
                 catch (ServerException ex)
                 {
                     LogHelper.ExceptionLog("Chat", "get robot answer error", string.Format("ServerException:{0}", ex));
-                    flag = true;
+                    failed = true;
                 }
                 catch (ClientException ex)
                 {
                     LogHelper.ExceptionLog("Chat", "get robot answer error", string.Format("ClientException:{0}", ex));
-                    flag = true;
+                    failed = true;
                 }
                 // Set when the message type is unknown or the SDK threw. The user is then offered
                 // the transfer-to-agent message instead of an empty answer.
-                if (flag)
+                if (failed)
                 {
-                    content2 = TransferMethodMessage();
+                    reply = TransferMethodMessage();
                 }
 
                 this.Dispatcher.Invoke((Action)(() =>
                 {
                     RemoveRobotLoadingMessage();
-                    CreateRobotMessage(content2, "", "", "", "");
+                    CreateRobotMessage(reply, "", "", "", "");
                 }));
             }).ContinueWith(task =>
             {
