@@ -257,39 +257,39 @@ namespace LANTAVO.Desktop.Components.IM
             // Example: "<img>:a.gif[br]hi" has the marker at 0 and ".gif" at 7, so 11 characters
             // are cut and "[br]" is dropped, giving "hi". A blank result means the message holds
             // only emoticons.
-            List<int> iitl = new List<int>();
-            List<int> iitl2 = new List<int>();
-            string ii = "<img>:";
-            string ii2 = ".gif";
-            int i = 0;
+            List<int> starts = new List<int>();
+            List<int> ends = new List<int>();
+            string startTag = "<img>:";
+            string endTag = ".gif";
+            int start = 0;
             while (true)
             {
-                i = str.IndexOf(ii, i);
-                if (i == -1)
+                start = str.IndexOf(startTag, start);
+                if (start == -1)
                 {
                     break;
                 }
-                iitl.Add(i);
-                i += ii.Length;
+                starts.Add(start);
+                start += startTag.Length;
             }
-            int i2 = 0;
+            int end = 0;
             while (true)
             {
-                i2 = str.IndexOf(ii2, i2);
-                if (i2 == -1)
+                end = str.IndexOf(endTag, end);
+                if (end == -1)
                 {
                     break;
                 }
-                iitl2.Add(i2);
-                i2 += ii2.Length;
+                ends.Add(end);
+                end += endTag.Length;
             }
             // Removal runs from the last marker backwards so that cutting one span never shifts
             // the indexes still waiting to be used. The j-th "<img>:" is paired with the j-th
             // ".gif"; a marker without a counterpart at or after it is left in place.
-            for (int j = iitl.Count - 1; j >= 0; j--)
+            for (int j = starts.Count - 1; j >= 0; j--)
             {
-                if (iitl2.Count - 1 >= j && iitl2[j] >= iitl[j])
-                    str = str.Remove(iitl[j], iitl2[j] - iitl[j] + ii2.Length);
+                if (ends.Count - 1 >= j && ends[j] >= starts[j])
+                    str = str.Remove(starts[j], ends[j] - starts[j] + endTag.Length);
             }
             str = str.Replace("[br]", "");
             return str;
@@ -322,19 +322,19 @@ namespace LANTAVO.Desktop.Components.IM
             
             // Empty segments are dropped, so repeated "[br]" adds no blank pieces.
             string[] strs = content.Split(new string[] { "[br]" }, StringSplitOptions.RemoveEmptyEntries);
-            string ii = "<img>:";
+            string startTag = "<img>:";
             int i = -1;
-            int ii1 = ii.Length;
-            UIElementCollection uicc = wrapPanel.Children;
-            foreach (var uri in strs)
+            int startTagLength = startTag.Length;
+            UIElementCollection children = wrapPanel.Children;
+            foreach (var segment in strs)
             {
                 // A segment containing the marker is rendered wholly as an image. Everything after
                 // the marker is taken as the file name, and any text before it in the same segment
                 // is not shown.
-                if ((i = uri.IndexOf(ii)) >= 0)
+                if ((i = segment.IndexOf(startTag)) >= 0)
                 {
                     //表情文件名
-                    string path = uri.Substring(i + ii1);
+                    string path = segment.Substring(i + startTagLength);
                    
                      ImageExpender ie = new ImageExpender();
                      ie.Stretch = Stretch.None;
@@ -342,17 +342,17 @@ namespace LANTAVO.Desktop.Components.IM
                      ie.VerticalAlignment = VerticalAlignment.Bottom;
                      // The file name must match an emoticon resource embedded under sysface in
                      // this assembly.
-                     Bitmap bitma = new Bitmap(Application.GetResourceStream(new Uri("/LANTAVO.Desktop.Components.IM;component/sysface/" + path, UriKind.Relative)).Stream);
-                     ie.Image = bitma;
+                     Bitmap bitmap = new Bitmap(Application.GetResourceStream(new Uri("/LANTAVO.Desktop.Components.IM;component/sysface/" + path, UriKind.Relative)).Stream);
+                     ie.Image = bitmap;
                      ie.Location = "/LANTAVO.Desktop.Components.IM;component/sysface/" + path;
-                     uicc.Add(ie);
+                     children.Add(ie);
                 }
                 else
                 {
                     // Each text piece copies the look of msgTextLeft and shares its context menu,
                     // so copy and search behave as they do for a message without "[br]".
                     TextBox text = new TextBox();
-                    text.Text = uri;
+                    text.Text = segment;
                     text.TextWrapping = msgTextLeft.TextWrapping;
                     text.FontSize = msgTextLeft.FontSize;
                     text.BorderThickness =new Thickness(0);
@@ -362,7 +362,7 @@ namespace LANTAVO.Desktop.Components.IM
                     text.Background = msgTextLeft.Background;
                     text.FontFamily = msgTextLeft.FontFamily;
                     text.ContextMenu = contextMsgMenu;
-                    uicc.Add(text);
+                    children.Add(text);
                 }
             }
         }
