@@ -42,27 +42,27 @@ namespace LANTAVO.Desktop.Components.IM
                 RichTextBox rtb = this.msgText;
                 // With BlockLineHeight every line is exactly 25 units tall, whatever the font size
                 // of the runs or links.
-                Paragraph par3 = new Paragraph() { LineHeight = 25, LineStackingStrategy = LineStackingStrategy.BlockLineHeight };
-                par3.Margin = new Thickness(0);
+                Paragraph paragraph = new Paragraph() { LineHeight = 25, LineStackingStrategy = LineStackingStrategy.BlockLineHeight };
+                paragraph.Margin = new Thickness(0);
                 // The last recommendation is shown as entry "0". Any item that Equals it is
                 // treated the same way: it is numbered 0, mapped from title/answer, and gets no
                 // line break after it.
-                var zd = kcContent.recommend.Last();
-                var index2 = 1;
+                var lastItem = kcContent.recommend.Last();
+                var index = 1;
                 // The index still counts the last item, so three items are shown as 1, 2, 0.
                 foreach (var item in kcContent.recommend)
                 {
-                    par3.Inlines.Add(new Run(this.TryFindResource("Entered2") as string) { Foreground = new SolidColorBrush(Colors.Black) });
-                    if (item.Equals(zd))
+                    paragraph.Inlines.Add(new Run(this.TryFindResource("Entered2") as string) { Foreground = new SolidColorBrush(Colors.Black) });
+                    if (item.Equals(lastItem))
                     {
-                        par3.Inlines.Add(new Run("0") { Foreground = new SolidColorBrush(Colors.Black) });
+                        paragraph.Inlines.Add(new Run("0") { Foreground = new SolidColorBrush(Colors.Black) });
                     }
                     else
                     {
-                        par3.Inlines.Add(new Run(index2.ToString()) { Foreground = new SolidColorBrush(Colors.Black) });
+                        paragraph.Inlines.Add(new Run(index.ToString()) { Foreground = new SolidColorBrush(Colors.Black) });
                     }
                     
-                    par3.Inlines.Add(new Run("：") { Foreground = new SolidColorBrush(Colors.Black) });
+                    paragraph.Inlines.Add(new Run("：") { Foreground = new SolidColorBrush(Colors.Black) });
 
                     Hyperlink hyper = new Hyperlink();
                     hyper.IsEnabled = true;
@@ -71,7 +71,7 @@ namespace LANTAVO.Desktop.Components.IM
                     KnowledgeCenterInfo kci = new KnowledgeCenterInfo();
                     kci.query_content = kcContent.query_content;
                     kci.feedback_data = kcContent.feedback_data;
-                    if (item.Equals(zd))
+                    if (item.Equals(lastItem))
                     {
                         kci.original_knowledge_subject = item.title;
                         kci.response_content = item.answer;
@@ -90,21 +90,21 @@ namespace LANTAVO.Desktop.Components.IM
                         hyper.DataContext = item.original_knowledge_subject.ToString();
                     }
                     hyper.Click += KcLink_Click;
-                    par3.Inlines.Add(hyper);
+                    paragraph.Inlines.Add(hyper);
 
                     // The final line has no trailing break, so the paragraph does not end with an
                     // empty line.
-                    if (!item.Equals(zd))
+                    if (!item.Equals(lastItem))
                     {
-                        par3.Inlines.Add(Environment.NewLine);
+                        paragraph.Inlines.Add(Environment.NewLine);
                     }
-                    index2++;
+                    index++;
                 }
-                BlockCollection blc3 = rtb.Document.Blocks;
+                BlockCollection blocks = rtb.Document.Blocks;
                 // Existing blocks are cleared first, so calling Initial again replaces the list
                 // instead of appending to it.
-                blc3.Clear();
-                blc3.Add(par3);
+                blocks.Clear();
+                blocks.Add(paragraph);
             }
             else
             {
@@ -123,18 +123,18 @@ namespace LANTAVO.Desktop.Components.IM
                 this.imgClose.Visibility = Visibility.Visible;
                 this.borMore.Visibility = Visibility.Visible;
                 RichTextBox rtb = this.msgText;
-                Paragraph par3 = new Paragraph() { LineHeight = 25, LineStackingStrategy = LineStackingStrategy.BlockLineHeight };
-                par3.Margin = new Thickness(0);
-                var index2 = 1;
+                Paragraph paragraph = new Paragraph() { LineHeight = 25, LineStackingStrategy = LineStackingStrategy.BlockLineHeight };
+                paragraph.Margin = new Thickness(0);
+                var index = 1;
                 foreach (var item in cfContent.knowledgeList)
                 {
                     // Entries with a null or empty subject are skipped and use no number, so the
                     // shown numbers stay consecutive.
                     if (item.original_knowledge_subject != null && !string.IsNullOrEmpty(item.original_knowledge_subject))
                     {
-                        par3.Inlines.Add(new Run(this.TryFindResource("Entered2") as string) { Foreground = new SolidColorBrush(Colors.Black) });
-                        par3.Inlines.Add(new Run(index2.ToString()) { Foreground = new SolidColorBrush(Colors.Black) });
-                        par3.Inlines.Add(new Run("：") { Foreground = new SolidColorBrush(Colors.Black) });
+                        paragraph.Inlines.Add(new Run(this.TryFindResource("Entered2") as string) { Foreground = new SolidColorBrush(Colors.Black) });
+                        paragraph.Inlines.Add(new Run(index.ToString()) { Foreground = new SolidColorBrush(Colors.Black) });
+                        paragraph.Inlines.Add(new Run("：") { Foreground = new SolidColorBrush(Colors.Black) });
                         Hyperlink hyper = new Hyperlink();
                         hyper.IsEnabled = true;
                         KnowledgeInfo kci = new KnowledgeInfo();
@@ -146,17 +146,17 @@ namespace LANTAVO.Desktop.Components.IM
                         hyper.Tag = kci;
                         hyper.DataContext = item.original_knowledge_subject.ToString();
                         hyper.Click += KcLink_Click;
-                        par3.Inlines.Add(hyper);
+                        paragraph.Inlines.Add(hyper);
                         // Every listed entry ends with a break because the "0" line always follows
                         // it.
-                        par3.Inlines.Add(Environment.NewLine);
-                        index2++;
+                        paragraph.Inlines.Add(Environment.NewLine);
+                        index++;
                     }
                 }
                 // The "no answer" link is added only when at least one titled entry was listed.
-                if (index2 > 1)
+                if (index > 1)
                 {
-                    par3.Inlines.Add(new Run((this.TryFindResource("Entered2") as string) + "0：") { Foreground = new SolidColorBrush(Colors.Black) });
+                    paragraph.Inlines.Add(new Run((this.TryFindResource("Entered2") as string) + "0：") { Foreground = new SolidColorBrush(Colors.Black) });
 
                     Hyperlink hyper = new Hyperlink();
                     hyper.IsEnabled = true;
@@ -169,11 +169,11 @@ namespace LANTAVO.Desktop.Components.IM
                     hyper.Tag = kci;
                     hyper.DataContext = this.TryFindResource("NoAnswer") as string;
                     hyper.Click += KcLink_Click;
-                    par3.Inlines.Add(hyper);
+                    paragraph.Inlines.Add(hyper);
                 }
-                BlockCollection blc3 = rtb.Document.Blocks;
-                blc3.Clear();
-                blc3.Add(par3);
+                BlockCollection blocks = rtb.Document.Blocks;
+                blocks.Clear();
+                blocks.Add(paragraph);
             }
             else
             {
@@ -192,18 +192,18 @@ namespace LANTAVO.Desktop.Components.IM
                 this.imgClose.Visibility = Visibility.Visible;
                 this.borMore.Visibility = Visibility.Visible;
                 RichTextBox rtb = this.msgText;
-                Paragraph par3 = new Paragraph() { LineHeight = 25, LineStackingStrategy = LineStackingStrategy.BlockLineHeight };
-                par3.Margin = new Thickness(0);
-                var index2 = 1;
+                Paragraph paragraph = new Paragraph() { LineHeight = 25, LineStackingStrategy = LineStackingStrategy.BlockLineHeight };
+                paragraph.Margin = new Thickness(0);
+                var index = 1;
                 foreach (var item in indepthAiInfo.aiKbList)
                 {
                     // A title made only of whitespace is also skipped here, which is stricter than
                     // the check in the ChatFileReponse overload.
                     if (item.title != null && !string.IsNullOrWhiteSpace(item.title))
                     {
-                        par3.Inlines.Add(new Run(this.TryFindResource("Entered2") as string) { Foreground = new SolidColorBrush(Colors.Black) });
-                        par3.Inlines.Add(new Run(index2.ToString()) { Foreground = new SolidColorBrush(Colors.Black) });
-                        par3.Inlines.Add(new Run("：") { Foreground = new SolidColorBrush(Colors.Black) });
+                        paragraph.Inlines.Add(new Run(this.TryFindResource("Entered2") as string) { Foreground = new SolidColorBrush(Colors.Black) });
+                        paragraph.Inlines.Add(new Run(index.ToString()) { Foreground = new SolidColorBrush(Colors.Black) });
+                        paragraph.Inlines.Add(new Run("：") { Foreground = new SolidColorBrush(Colors.Black) });
                         Hyperlink hyper = new Hyperlink();
                         hyper.IsEnabled = true;
                         KnowledgeInfo kci = new KnowledgeInfo();
@@ -217,14 +217,14 @@ namespace LANTAVO.Desktop.Components.IM
                         hyper.Tag = kci;
                         hyper.DataContext = item.title.ToString();
                         hyper.Click += KcLink_Click;
-                        par3.Inlines.Add(hyper);
-                        par3.Inlines.Add(Environment.NewLine);
-                        index2++;
+                        paragraph.Inlines.Add(hyper);
+                        paragraph.Inlines.Add(Environment.NewLine);
+                        index++;
                     }
                 }
-                if (index2 > 1)
+                if (index > 1)
                 {
-                    par3.Inlines.Add(new Run((this.TryFindResource("Entered2") as string) + "0：") { Foreground = new SolidColorBrush(Colors.Black) });
+                    paragraph.Inlines.Add(new Run((this.TryFindResource("Entered2") as string) + "0：") { Foreground = new SolidColorBrush(Colors.Black) });
 
                     Hyperlink hyper = new Hyperlink();
                     hyper.IsEnabled = true;
@@ -235,11 +235,11 @@ namespace LANTAVO.Desktop.Components.IM
                     hyper.Tag = kci;
                     hyper.DataContext = this.TryFindResource("NoAnswer") as string;
                     hyper.Click += KcLink_Click;
-                    par3.Inlines.Add(hyper);
+                    paragraph.Inlines.Add(hyper);
                 }
-                BlockCollection blc3 = rtb.Document.Blocks;
-                blc3.Clear();
-                blc3.Add(par3);
+                BlockCollection blocks = rtb.Document.Blocks;
+                blocks.Clear();
+                blocks.Add(paragraph);
             }
             else
             {
@@ -327,11 +327,11 @@ namespace LANTAVO.Desktop.Components.IM
             // This adds a new paragraph below whatever the document already holds and does not
             // clear it, so calling it twice adds two "Q" lines.
             RichTextBox rtb = this.msgText;
-            Paragraph par3 = new Paragraph() { LineHeight = 25, LineStackingStrategy = LineStackingStrategy.BlockLineHeight };
-            par3.Margin = new Thickness(0);
-            par3.Inlines.Add(new Run(this.TryFindResource("Entered2") as string) { Foreground = new SolidColorBrush(Colors.Black) });
-            par3.Inlines.Add(new Run("Q") { Foreground = new SolidColorBrush(Colors.Black) });
-            par3.Inlines.Add(new Run("：") { Foreground = new SolidColorBrush(Colors.Black) });
+            Paragraph paragraph = new Paragraph() { LineHeight = 25, LineStackingStrategy = LineStackingStrategy.BlockLineHeight };
+            paragraph.Margin = new Thickness(0);
+            paragraph.Inlines.Add(new Run(this.TryFindResource("Entered2") as string) { Foreground = new SolidColorBrush(Colors.Black) });
+            paragraph.Inlines.Add(new Run("Q") { Foreground = new SolidColorBrush(Colors.Black) });
+            paragraph.Inlines.Add(new Run("：") { Foreground = new SolidColorBrush(Colors.Black) });
             Hyperlink hyper = new Hyperlink();
             hyper.IsEnabled = true;
             hyper.Inlines.Add(this.TryFindResource("ClickChatStaffService") as string);
@@ -340,8 +340,8 @@ namespace LANTAVO.Desktop.Components.IM
             hyper.Tag = this.TryFindResource("ClickChatStaffService") as string;
             hyper.DataContext = this.TryFindResource("ClickChatStaffService") as string;
             hyper.Click += KcLinkChatService_Click;
-            par3.Inlines.Add(hyper);
-            rtb.Document.Blocks.Add(par3);
+            paragraph.Inlines.Add(hyper);
+            rtb.Document.Blocks.Add(paragraph);
         }
 
         public event EventHandler KcLinkChatServiceClick;
