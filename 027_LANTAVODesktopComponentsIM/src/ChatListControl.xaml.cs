@@ -635,11 +635,11 @@ namespace LANTAVO.Desktop.Components.IM
         /// </summary>
         private void _messageCenterService_ConnectionLimit(object sender, EventArgs e)
         {
-            var ormS = MessageConst.OpenfireServerInfo;
+            var openfireServer = MessageConst.OpenfireServerInfo;
             StringBuilder sbMsg = new StringBuilder(TryFindResource("NotConnectOpenfireError1") as string);
-            sbMsg.Append(ormS.Host);
+            sbMsg.Append(openfireServer.Host);
             sbMsg.Append(TryFindResource("NotConnectOpenfireError2") as string);
-            sbMsg.Append(ormS.Port);
+            sbMsg.Append(openfireServer.Port);
             sbMsg.Append(TryFindResource("NotConnectOpenfireError3") as string);
             this.Dispatcher.Invoke(new Action(() =>
             {
@@ -1504,8 +1504,8 @@ namespace LANTAVO.Desktop.Components.IM
                         UserRecordControl urCtrol = item.Content as UserRecordControl;
                         if (urCtrol != null)
                         {
-                            var record2 = urCtrol.ToUserRecord;
-                            if (record2 != null && record2.ToUserId == jid)
+                            var toUserRecord = urCtrol.ToUserRecord;
+                            if (toUserRecord != null && toUserRecord.ToUserId == jid)
                             {
                                 lbItem = item;
                                 index = i;
@@ -1725,10 +1725,10 @@ namespace LANTAVO.Desktop.Components.IM
                 var dataSource = DataSource;
                 // While a search is active the ListBox shows a separate collection, so the row is
                 // removed from both collections.
-                var dataSrc2 = chatListBox.ItemsSource as ICollection<ListBoxItem>;
-                if (dataSource != dataSrc2)
+                var shownSource = chatListBox.ItemsSource as ICollection<ListBoxItem>;
+                if (dataSource != shownSource)
                 {
-                    dataSrc2.Remove(item);
+                    shownSource.Remove(item);
                 }
                 //聊天列表移除数据
                 int indexRemove = dataSource.IndexOf(item);
@@ -2309,13 +2309,13 @@ namespace LANTAVO.Desktop.Components.IM
                 return;
             }
             //验证是否真是客户主动放弃
-            UserChatRecord record2 = GetFirstCurrentChatRecord();
-            if (record2 == null)
+            UserChatRecord firstRecord = GetFirstCurrentChatRecord();
+            if (firstRecord == null)
             {
                 return;
             }
             //不是发送chat命令的情况
-            var cs = record2.ChatStatus;
+            var cs = firstRecord.ChatStatus;
             if (cs == TextServiceStatus.Robot || cs == TextServiceStatus.End)
             {
                 return;
@@ -2336,7 +2336,7 @@ namespace LANTAVO.Desktop.Components.IM
                 }
                 else
                 {
-                    record2.ChatStatus = TextServiceStatus.Apply;
+                    firstRecord.ChatStatus = TextServiceStatus.Apply;
                 }
 
             }
