@@ -176,28 +176,28 @@ namespace LANTAVO.Desktop.Components.IM
                 = new CustomerProductService();
 
             // Stays null when a staff record has no ReceiverInfo, leaving only the "All" entry.
-            Task<IRestResponse<List<LANTAVO.Desktop.Domain.Model.ProductInfo>>> quote = null;
+            Task<IRestResponse<List<LANTAVO.Desktop.Domain.Model.ProductInfo>>> request = null;
             if (ChatConst.CurrentUserIsStaff)
             {
                 defaultProduct = this.UserChatRecord.ProductCode;
                 UserInfo userInfo = this.UserChatRecord.ReceiverInfo;
                 if (userInfo != null)
                 {
-                    quote = customerProductService.GetProductInfos(userInfo.CustomerServiceCode, "");
+                    request = customerProductService.GetProductInfos(userInfo.CustomerServiceCode, "");
                 }
             }
             else
             {
                 defaultProduct = ChatConst.CurrentUser.CustomerBasicInfo.ProductInfo.ProductCode;
-                quote = customerProductService.GetProductInfos(ChatConst.CurrentUser.CustomerBasicInfo.CustomerServiceCode, "");
+                request = customerProductService.GetProductInfos(ChatConst.CurrentUser.CustomerBasicInfo.CustomerServiceCode, "");
             }
 
             // Reading Result waits for the request, so the list is filled on the UI thread before
             // any selection is made.
-            if (quote != null && ((IAsyncResult)quote).AsyncWaitHandle.WaitOne() && quote.Status == TaskStatus.RanToCompletion
-                && quote.Result.ErrorException == null && quote.Result.Data != null)
+            if (request != null && ((IAsyncResult)request).AsyncWaitHandle.WaitOne() && request.Status == TaskStatus.RanToCompletion
+                && request.Result.ErrorException == null && request.Result.Data != null)
             {
-                foreach (var productInfo in quote.Result.Data)
+                foreach (var productInfo in request.Result.Data)
                 {
                     ComboBoxItem itemProduct = new ComboBoxItem();
                     itemProduct.Content = productInfo.ProductCode + " " + productInfo.ProductCategory;
@@ -250,23 +250,23 @@ namespace LANTAVO.Desktop.Components.IM
             }
             // Read now so the callback uses the role in force when the request was made.
             bool currentUserIsStaff = ChatConst.CurrentUserIsStaff;
-            Task<IRestResponse<MessageRecordsResponse>> quote;
+            Task<IRestResponse<MessageRecordsResponse>> request;
             if (IsTextService)
             {
                 // The last-but-one argument is 0 for staff and 1 for customers, the same flag
                 // GetHistoryCount sends for the count.
-                quote = this.MessageSrv.GetTextServiceRecords(customerId, this.dataPager.PageIndex, this.dataPager.PageSize,
+                request = this.MessageSrv.GetTextServiceRecords(customerId, this.dataPager.PageIndex, this.dataPager.PageSize,
                 ChatConst.CurrentUser.AccessToken, ChatConst.CurrentUserIsStaff ? 0 : 1, ((ComboBoxItem)this.cbxProduct.SelectedItem).Tag.ToString());
             }
             else
             {
-                quote = this.MessageSrv.GetRecords(this.UserChatRecord.FromUserId, this.UserChatRecord.ToUserId, this.dataPager.PageIndex, this.dataPager.PageSize,
+                request = this.MessageSrv.GetRecords(this.UserChatRecord.FromUserId, this.UserChatRecord.ToUserId, this.dataPager.PageIndex, this.dataPager.PageSize,
                 ChatConst.CurrentUser.AccessToken, ((ComboBoxItem)this.cbxProduct.SelectedItem).Tag.ToString());
             }
             // Hidden again by the finally handler whether the request succeeds or fails.
             spinnerCtrl.Visibility = Visibility.Visible;
             new AsyncRequestExecuter<MessageRecordsResponse>()
-                .ConfigureRequest(quote)
+                .ConfigureRequest(request)
                 .UseResponseHander((res) =>
                 {
                     // The handlers touch WPF controls, which may only be used on the dispatcher
@@ -336,27 +336,27 @@ namespace LANTAVO.Desktop.Components.IM
         private void GetHistoryCount()
         {
             IMessageRecordService messageRecordService = new MessageRecordService();
-            Task<IRestResponse<SimpleResponse>> quote;
+            Task<IRestResponse<SimpleResponse>> request;
             if (IsTextService)
             {
                 var targetUserId = this.UserChatRecord.FromUserId;
-                int flag = 1;
+                int isCustomer = 1;
                 if (ChatConst.CurrentUserIsStaff)
                 {
                     targetUserId = this.UserChatRecord.ToUserId;
-                    flag = 0;
+                    isCustomer = 0;
                 }
-                quote = messageRecordService.GetTextServiceRecordCount(targetUserId,
-                                                   ChatConst.CurrentUser.AccessToken, flag, ((ComboBoxItem)this.cbxProduct.SelectedItem).Tag.ToString());
+                request = messageRecordService.GetTextServiceRecordCount(targetUserId,
+                                                   ChatConst.CurrentUser.AccessToken, isCustomer, ((ComboBoxItem)this.cbxProduct.SelectedItem).Tag.ToString());
             } 
             else
             {
-                quote = messageRecordService.GetRecordCount(this.UserChatRecord.FromUserId, this.UserChatRecord.ToUserId,
+                request = messageRecordService.GetRecordCount(this.UserChatRecord.FromUserId, this.UserChatRecord.ToUserId,
                                                    ChatConst.CurrentUser.AccessToken, ((ComboBoxItem)this.cbxProduct.SelectedItem).Tag.ToString());
             }
             spinnerCtrl.Visibility = Visibility.Visible;
             new AsyncRequestExecuter<SimpleResponse>()
-                .ConfigureRequest(quote)
+                .ConfigureRequest(request)
                 .UseResponseHander((res) =>
                 {
                     this.Dispatcher.Invoke(() =>
