@@ -1116,18 +1116,18 @@ namespace LANTAVO.Desktop.Components.IM
             if (this.cbxProduct.CheckedItems != null)
             {
                 StringBuilder strProduct = new StringBuilder();
-                bool flag = false;
+                bool allChecked = false;
                 foreach (ProductInfo product in this.cbxProduct.CheckedItems)
                 {
                     // One checked "all" entry overrides the rest: checking "", "A" gives
                     // CurrentProduct "". Checking "A", "B" gives "A,B".
                     if (product.ProductCode == "")
                     {
-                        flag = true;
+                        allChecked = true;
                     }
                     strProduct.Append(product.ProductCode + ",");
                 }
-                if (flag)
+                if (allChecked)
                 {
                     this.CurrentProduct = "";
                 }

@@ -275,18 +275,18 @@ namespace LANTAVO.Desktop.Components.IM
             var processIssueInfo = _issueComboBoxData.FirstOrDefault(x => x.Value == "N");
             if (processIssueInfo != null)
             {
-                var flag = false;
+                var isChecked = false;
                 // Checks for "N" before adding it so a repeated InitData does not put the same
                 // status into CheckedItems twice.
                 foreach (IssueStatusModel item in cbxIssueStatus.CheckedItems)
                 {
                     if (item.Value == "N")
                     {
-                        flag = true;
+                        isChecked = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!isChecked)
                 {
                     cbxIssueStatus.CheckedItems.Add(processIssueInfo);
                 }

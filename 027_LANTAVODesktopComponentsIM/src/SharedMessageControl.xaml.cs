@@ -245,8 +245,8 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // A negative result means no usable code. The card then keeps its XAML defaults: an
             // empty title and a hidden image.
-            var flag = AnalysisShareCode();
-            if (flag < 0)
+            var shareId = AnalysisShareCode();
+            if (shareId < 0)
             {
                 return;
             }
@@ -258,17 +258,17 @@ namespace LANTAVO.Desktop.Components.IM
 
             // Must be set before GetKnowledgeBaseShareList is called below, because that method
             // reads this field rather than its argument.
-            this._shareId = flag;
+            this._shareId = shareId;
             //公告
             if (_op.Equals(ANNSHATECODEREGEXSTRING))
             {
                 // A missing announcement or a null Title shows the announcement not-found panel
                 // instead of a preview.
-                var announcement = GetAnnInfo(flag);
+                var announcement = GetAnnInfo(shareId);
                 if (announcement == null
                     || announcement.Title == null)
                 {
-                    SetAnnShareIdNotFound(flag);
+                    SetAnnShareIdNotFound(shareId);
                     return;
                 }
                 this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.Core;component/Resources/coverdefault.png"));
@@ -287,11 +287,11 @@ namespace LANTAVO.Desktop.Components.IM
             //广告
             if (_op.Equals(ADSHATECODEREGEXSTRING))
             {
-                var ad = GetAdInfo(flag);
+                var ad = GetAdInfo(shareId);
                 if (ad == null
                     || ad.AdTitle == null)
                 {
-                    SetAdShareIdNotFound(flag);
+                    SetAdShareIdNotFound(shareId);
                     return;
                 }
                 this.imgPreview.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/LANTAVO.Desktop.Components.Core;component/Resources/coverdefault.png"));
@@ -308,10 +308,10 @@ namespace LANTAVO.Desktop.Components.IM
                 return;
             }
 
-            var knowledgeBaseShareList = GetKnowledgeBaseShareList(flag);
+            var knowledgeBaseShareList = GetKnowledgeBaseShareList(shareId);
             if (knowledgeBaseShareList == null || knowledgeBaseShareList.Count <= 0)
             {
-                SetShareIdNotFound(flag);
+                SetShareIdNotFound(shareId);
                 return;
             }
 
@@ -320,7 +320,7 @@ namespace LANTAVO.Desktop.Components.IM
             var knowledgeBaseInfo = knowledgeBaseShareList[0];
             if (knowledgeBaseInfo == null)
             {
-                SetShareIdNotFound(flag);
+                SetShareIdNotFound(shareId);
                 return;
             }
             var category = knowledgeBaseInfo.KnowledgeBaseCategory;
