@@ -930,11 +930,11 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 Hyperlink v = sender as Hyperlink;
                 //知识库推荐列表信息以及显示master聊天和robot聊天对比
-                KnowledgeCenterInfo k_k = v.Tag as KnowledgeCenterInfo;
-                if (k_k != null)
+                KnowledgeCenterInfo kcInfo = v.Tag as KnowledgeCenterInfo;
+                if (kcInfo != null)
                 {
-                    k_k.MessageId = this._messageEntity.SendData.MessageId;
-                    v.Tag = k_k;
+                    kcInfo.MessageId = this._messageEntity.SendData.MessageId;
+                    v.Tag = kcInfo;
                 }
                 //知識庫文件推薦列表信息對比
                 KnowledgeInfo kFile = v.Tag as KnowledgeInfo;

@@ -299,11 +299,11 @@ namespace LANTAVO.Desktop.Components.IM
                     imgCtrl.Stretch = Stretch.None;
                     imgCtrl.Visibility = System.Windows.Visibility.Visible;
                     imgCtrl.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
-                    Bitmap tempImg1 = new Bitmap(
+                    Bitmap faceImage = new Bitmap(
                                     Application.GetResourceStream
                                         (new Uri("/LANTAVO.Desktop.Components.IM;component/sysface/" + faceName
                                             , UriKind.Relative)).Stream);
-                    imgCtrl.Image = tempImg1;
+                    imgCtrl.Image = faceImage;
                     imgCtrl.Location = "/LANTAVO.Desktop.Components.IM;component/sysface/" + faceName;
                     wpcchildren.Add(imgCtrl);
                 }
