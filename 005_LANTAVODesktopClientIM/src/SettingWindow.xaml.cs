@@ -795,9 +795,9 @@ namespace LANTAVO.Desktop.Client.IM
             var point = new Point(0, currentOffset);
             // Gives the panel's position relative to the scroll viewer shifted by the current
             // offset, which is the absolute offset to scroll to.
-            var point1 = currentWrapPanel.TransformToVisual(v).Transform(point);
+            var panelOffset = currentWrapPanel.TransformToVisual(v).Transform(point);
             // Stops 40 units short so the panel does not sit flush against the top edge.
-            v.ScrollToVerticalOffset(point1.Y - 40);
+            v.ScrollToVerticalOffset(panelOffset.Y - 40);
         }
 
         #endregion
