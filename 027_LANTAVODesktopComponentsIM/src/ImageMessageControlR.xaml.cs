@@ -153,8 +153,7 @@ namespace LANTAVO.Desktop.Components.IM
                         MediaColor c_ = (MediaColor)ColorConverter.ConvertFromString("#FF3333");
                         statusRight.Foreground = new System.Windows.Media.SolidColorBrush(c_);
                         // A missing resource key yields null, not an exception.
-                        string s = this.TryFindResource("Unread") as string;
-                        return s;
+                        return this.TryFindResource("Unread") as string;
                     }
                     else
                     {
@@ -165,28 +164,23 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         MediaColor c = (MediaColor)ColorConverter.ConvertFromString("#A1A1A1");
                         statusRight.Foreground = new System.Windows.Media.SolidColorBrush(c);
-                        string s = this.TryFindResource("Read") as string;
-                        return s;
+                        return this.TryFindResource("Read") as string;
                     }
                     else
                     {
                         return "";
                     }
                 case MessageStatus.Withdraw:
-                    string withdrawed = this.TryFindResource("Withdraw") as string;
-                    return withdrawed;
+                    return this.TryFindResource("Withdraw") as string;
                 case MessageStatus.Unarrive:
-                    string Undelivered = this.TryFindResource("Undelivered") as string;
-                    return Undelivered;
+                    return this.TryFindResource("Undelivered") as string;
                 case MessageStatus.Arrived:
-                    string Delivered = this.TryFindResource("Delivered") as string;
-                    return Delivered;
+                    return this.TryFindResource("Delivered") as string;
                 // Unknown statuses read as unread only in the CN area, and without the red colour.
                 default:
                     if(u.IsCNArea)
                     {
-                        string s = this.TryFindResource("Unread") as string;
-                        return s;
+                        return this.TryFindResource("Unread") as string;
                     }
                     else
                     {

@@ -51,8 +51,7 @@ namespace LANTAVO.Desktop.Components.IM
 
         protected override WebServiceChatControl CreateChatControl(TextChatRecord record)
         {
-            var control = new WebServiceChatControl(MessageCenterService, record, ParentWindow);
-            return control;
+            return new WebServiceChatControl(MessageCenterService, record, ParentWindow);
         }
 
         protected override void ShowMessage(WebServiceChatControl control, DisplayMessageModel model)
