@@ -1884,7 +1884,7 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         if (!string.IsNullOrEmpty(returnMsg = returnMsg.Trim()))
                         {
-                            _imgPath = returnMsg = returnMsg;
+                            _imgPath = returnMsg;
                             string imagePath = returnMsg;
 
                             this.Dispatcher.Invoke(new Action(() =>
