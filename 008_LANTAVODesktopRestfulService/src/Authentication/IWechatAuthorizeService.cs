@@ -11,7 +11,7 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
         /// </summary>
         Task<IRestResponse<WechatAuthorizeResponse>> GetAuthorizeResult(string tokenSeed);
 
-        Task<IRestResponse<WechatAuthorizeResponse>> AutoAuthorize(string acccessToken, string openId);
+        Task<IRestResponse<WechatAuthorizeResponse>> AutoAuthorize(string accessToken, string openId);
 
         /// <summary>
         /// Region-aware overload. The parameter name casing differs from the other overload, but

@@ -9,7 +9,7 @@ namespace LANTAVO.Desktop.RestfulService.Authentication
         /// <summary>
         /// Authorizes with an existing access token alone.
         /// </summary>
-        Task<IRestResponse<ZentelixAuthorizeResponse>> AutoAuthorize(string acccessToken);
+        Task<IRestResponse<ZentelixAuthorizeResponse>> AutoAuthorize(string accessToken);
 
         /// <summary>
         /// Authorizes with an IT code and password instead of a token.

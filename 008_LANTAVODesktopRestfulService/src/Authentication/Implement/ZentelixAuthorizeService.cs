@@ -11,9 +11,9 @@ namespace LANTAVO.Desktop.RestfulService.Authentication.Implement
         /// <summary>
         /// 快速登录 使用Access Token
         /// </summary>
-        /// <param name="acccessToken"></param>
+        /// <param name="accessToken"></param>
         /// <returns></returns>
-        public Task<IRestResponse<Model.ZentelixAuthorizeResponse>> AutoAuthorize(string acccessToken)
+        public Task<IRestResponse<Model.ZentelixAuthorizeResponse>> AutoAuthorize(string accessToken)
         {
             // Both sign-in paths post to the user service base, never to the region-switched base
             // used by the three-argument Wechat AutoAuthorize.
@@ -21,9 +21,9 @@ namespace LANTAVO.Desktop.RestfulService.Authentication.Implement
             var request = new Model.AuthorizeRequest();
             // An empty or null token is left out of the form entirely rather than sent as an empty
             // field.
-            if(!string.IsNullOrEmpty( acccessToken ))
+            if(!string.IsNullOrEmpty( accessToken ))
             {
-                request.Add("token", acccessToken );
+                request.Add("token", accessToken );
             }
             
             var restAsyncExecuter = new RestAsyncExecuter<Model.ZentelixAuthorizeResponse>( url );
