@@ -49,7 +49,7 @@ namespace LANTAVO.Desktop.RestfulService.Remote
         /// <param name="serverUser"></param>
         /// <param name="viewer"></param>
         /// <param name="startTime"></param>
-        /// <param name="repaterId"></param>
+        /// <param name="repeaterId"></param>
         /// <param name="serviceRegion"></param>
         /// <param name="serverDeviceName"></param>
         /// <param name="serverIP"></param>
@@ -59,7 +59,7 @@ namespace LANTAVO.Desktop.RestfulService.Remote
         /// <param name="viewerVNCVersion"></param>
         /// <param name="seqId"></param>
         /// <returns></returns>
-        Task<IRestResponse<RemoteResponse>> InsertConnectInfo(string vncId, string esId, int? serverUserType, string serverUser, string viewer, string startTime, string repaterId, string serviceRegion, string serverDeviceName, string serverIP, string serverVNCVersion, string viewerDeviceName, string viewerIP, string viewerVNCVersion, string seqId = null);
+        Task<IRestResponse<RemoteResponse>> InsertConnectInfo(string vncId, string esId, int? serverUserType, string serverUser, string viewer, string startTime, string repeaterId, string serviceRegion, string serverDeviceName, string serverIP, string serverVNCVersion, string viewerDeviceName, string viewerIP, string viewerVNCVersion, string seqId = null);
 
         /// <summary>
         /// 查询某ID可用的RepeaterId和Password

@@ -89,7 +89,7 @@ namespace LANTAVO.Desktop.RestfulService.Remote.Implement
         /// <param name="serverUser"></param>
         /// <param name="viewer"></param>
         /// <param name="startTime"></param>
-        /// <param name="repaterId"></param>
+        /// <param name="repeaterId"></param>
         /// <param name="serviceRegion"></param>
         /// <param name="serverDeviceName">被控端终端名称</param>
         /// <param name="serverIP">被控端IP地址</param>
@@ -99,7 +99,7 @@ namespace LANTAVO.Desktop.RestfulService.Remote.Implement
         /// <param name="viewerVNCVersion">主控端VNC版本</param>
         /// <returns></returns>
         public Task<IRestResponse<RemoteResponse>> InsertConnectInfo(string vncId, string esId, int? serverUserType, string serverUser, string viewer,
-            string startTime, string repaterId, string serviceRegion,string serverDeviceName,
+            string startTime, string repeaterId, string serviceRegion,string serverDeviceName,
             string serverIP, string serverVNCVersion, string viewerDeviceName, string viewerIP, string viewerVNCVersion,String seqId =null)
         {
 
@@ -114,7 +114,7 @@ namespace LANTAVO.Desktop.RestfulService.Remote.Implement
                 ServerUser = serverUser,
                 Viewer = viewer,
                 StartTime = startTime,
-                RepeaterId = repaterId,
+                RepeaterId = repeaterId,
                 SeqId = seqId,
                 ServiceRegion=serviceRegion,
                 ControlledEndDeviceName = serverDeviceName,
