@@ -79,18 +79,18 @@ namespace LANTAVO.Desktop.RestfulService.Issue
         public override string ToString()
         {
             string desc = IssueClassificationDesc;
-            string cod = IssueClassification;
+            string code = IssueClassification;
             // With a blank description, only the code is shown. When both are blank, the result is
             // an empty string.
             if (string.IsNullOrWhiteSpace(desc))
             {
-                if (!string.IsNullOrWhiteSpace(cod))
-                    return cod;
+                if (!string.IsNullOrWhiteSpace(code))
+                    return code;
 
                 return string.Empty;
             }
             // For code "A01" and description "Login", this returns "A01 Login".
-            return cod + " " + desc;
+            return code + " " + desc;
         }
     }
 }
