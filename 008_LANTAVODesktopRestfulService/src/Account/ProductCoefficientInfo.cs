@@ -24,11 +24,10 @@ namespace LANTAVO.Desktop.RestfulService.Account
         {
             // ToString falls back to an empty string when the name is null or whitespace, so list
             // controls never show a null.
-            var coefficientNameResult = coefficientName;
-            if (string.IsNullOrWhiteSpace(coefficientNameResult)) {
-                if (string.IsNullOrWhiteSpace(coefficientNameResult)) return string.Empty;
+            if (string.IsNullOrWhiteSpace(coefficientName)) {
+                if (string.IsNullOrWhiteSpace(coefficientName)) return string.Empty;
             }
-            return coefficientNameResult;
+            return coefficientName;
         }
     }
 }
