@@ -346,21 +346,21 @@ namespace LANTAVO.Desktop.Components.Notify
         /// </summary>
         public double GetShowLimitTime()
         {
-            double tOut = 0.5;
+            double limitTime = 0.5;
             try
             {
-                Task<IRestResponse<SimpleResponse>> rt = 
+                Task<IRestResponse<SimpleResponse>> limitTimeTask = 
                     this._issueSrv.ShowLimitTime("AgreeDate");
                 // A request still running after 5 seconds keeps the default.
-                if (rt.Wait(5000) && rt.Result != null)
+                if (limitTimeTask.Wait(5000) && limitTimeTask.Result != null)
                 {
-                    if ("0".Equals(rt.Result.Data.Code))
+                    if ("0".Equals(limitTimeTask.Result.Data.Code))
                     {
-                        tOut = Convert.ToDouble(("0".Equals(rt.Result.Data.Data.ToString()) ? "0.5" : rt.Result.Data.Data.ToString()));
+                        limitTime = Convert.ToDouble(("0".Equals(limitTimeTask.Result.Data.Data.ToString()) ? "0.5" : limitTimeTask.Result.Data.Data.ToString()));
                     }
                     else
                     {
-                        LogHelper.ExceptionLog(LOG_NAME, "get show limit time fail.", rt.Result.Data.ErrMsg);
+                        LogHelper.ExceptionLog(LOG_NAME, "get show limit time fail.", limitTimeTask.Result.Data.ErrMsg);
                     }
                 }
                 else
@@ -372,7 +372,7 @@ namespace LANTAVO.Desktop.Components.Notify
             {
                 LogHelper.ExceptionLog(LOG_NAME, "get show limit time error.", e.Message);
             }
-            return tOut;
+            return limitTime;
         }
         /// <summary>
         /// 計時器

@@ -103,20 +103,20 @@ namespace LANTAVO.Desktop.Components.Notify
         /// </summary>
         public double GetShowLimitTime()
         {
-            double tOut = 0.5;
+            double limitTime = 0.5;
             try
             {
-                var rt = new IssueService().GetIssueOverTimeShowLimitTime();
+                var limitTimeTask = new IssueService().GetIssueOverTimeShowLimitTime();
                 // A request still running after 5 seconds keeps the default.
-                if (rt.Wait(5000) && rt.Result != null && rt.Result.Data != null)
+                if (limitTimeTask.Wait(5000) && limitTimeTask.Result != null && limitTimeTask.Result.Data != null)
                 {
-                    if ("0".Equals(rt.Result.Data.Code))
+                    if ("0".Equals(limitTimeTask.Result.Data.Code))
                     {
-                        tOut = Convert.ToDouble(("0".Equals(rt.Result.Data.Data.ToString()) ? "0.5" : rt.Result.Data.Data.ToString()));
+                        limitTime = Convert.ToDouble(("0".Equals(limitTimeTask.Result.Data.Data.ToString()) ? "0.5" : limitTimeTask.Result.Data.Data.ToString()));
                     }
                     else
                     {
-                        LogHelper.ExceptionLog(LOG_NAME, "get show limit time fail.", rt.Result.Data.ErrMsg);
+                        LogHelper.ExceptionLog(LOG_NAME, "get show limit time fail.", limitTimeTask.Result.Data.ErrMsg);
                     }
                 }
                 else
@@ -128,7 +128,7 @@ namespace LANTAVO.Desktop.Components.Notify
             {
                 LogHelper.ExceptionLog(LOG_NAME, "get show limit time error.", e.Message);
             }
-            return tOut;
+            return limitTime;
         }
     }
 }
