@@ -79,8 +79,7 @@ namespace LANTAVO.Desktop.Components.Notify
         {
             this.InitializeComponent();
 
-            string titleStr = title;
-            tblTitle.ToolTip = tblTitle.Text = titleStr;
+            tblTitle.ToolTip = tblTitle.Text = title;
 
             var message = ReplaceHtmlTag(msg, 0).Trim();
             tblMsg.ToolTip= tblMsg.Text = message;
