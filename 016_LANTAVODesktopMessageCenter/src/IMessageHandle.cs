@@ -38,7 +38,7 @@ namespace LANTAVO.Desktop.MessageCenter
         /// <summary>
         /// 消息处理
         /// </summary>
-        /// <param name="messsageData"></param>
-        void Handle(string messsageData);
+        /// <param name="messageData"></param>
+        void Handle(string messageData);
     }
 }

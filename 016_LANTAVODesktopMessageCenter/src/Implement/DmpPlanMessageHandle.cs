@@ -16,9 +16,9 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
 
         public event System.EventHandler<SpecialEventArgs> SpecialHandle;
 
-        public void Handle(string messsageData)
+        public void Handle(string messageData)
         {
-            var dmpPlanMsgService = LANTAVO.Common.JsonHelper.DeserializeJsonToObject<DmpPlanMessage>(messsageData, false);
+            var dmpPlanMsgService = LANTAVO.Common.JsonHelper.DeserializeJsonToObject<DmpPlanMessage>(messageData, false);
 
             BeforeHandleEventArgs e = new BeforeHandleEventArgs(dmpPlanMsgService);
 

@@ -19,9 +19,9 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
 
         public event EventHandler<SpecialEventArgs> SpecialHandle;
 
-        public void Handle(string messsageData)
+        public void Handle(string messageData)
         {
-            var msgData = JsonHelper.DeserializeJsonToObject<DocMessage>(messsageData, false);
+            var msgData = JsonHelper.DeserializeJsonToObject<DocMessage>(messageData, false);
 
             BeforeHandleEventArgs eventArgs = new BeforeHandleEventArgs(msgData);
             if (BeforeHandle != null)

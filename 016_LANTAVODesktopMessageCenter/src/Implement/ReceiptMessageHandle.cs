@@ -13,7 +13,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
         public event EventHandler<IqMessageEventArgs> OnIqMessage;
         public event EventHandler<MessageDisplayedEventArgs> OnMessage ;
         public event EventHandler<SpecialEventArgs> SpecialHandle;
-        public void Handle(string messsageData)
+        public void Handle(string messageData)
         {
         }
     }

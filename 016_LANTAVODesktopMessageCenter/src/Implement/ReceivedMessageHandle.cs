@@ -34,9 +34,9 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
         /// </summary>
         protected abstract string Describe(T message);
 
-        public void Handle(string messsageData)
+        public void Handle(string messageData)
         {
-            var msgData = JsonHelper.DeserializeJsonToObject<T>(messsageData, false);
+            var msgData = JsonHelper.DeserializeJsonToObject<T>(messageData, false);
 
             BeforeHandleEventArgs eventArgs = new BeforeHandleEventArgs(msgData);
             if (BeforeHandle != null)

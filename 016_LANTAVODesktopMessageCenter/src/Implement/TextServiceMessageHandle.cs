@@ -41,12 +41,12 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
         /// <summary>
         /// 消息处理
         /// </summary>
-        /// <param name="messsageData"></param>
-        public void Handle(string messsageData)
+        /// <param name="messageData"></param>
+        public void Handle(string messageData)
         {
             // If the payload does not deserialize to a message, msgData is null and the log and
             // display steps below would fail on it.
-            var msgData = JsonHelper.DeserializeJsonToObject<TextServiceMessage>(messsageData);
+            var msgData = JsonHelper.DeserializeJsonToObject<TextServiceMessage>(messageData);
             BeforeHandleEventArgs eventArgs = new BeforeHandleEventArgs(msgData);//处理后事件参数
 
             //触发消息处理前事件

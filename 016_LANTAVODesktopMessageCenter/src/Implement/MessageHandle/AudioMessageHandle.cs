@@ -60,10 +60,10 @@ namespace LANTAVO.Desktop.MessageCenter.Implement.MessageHandle
         /// <summary>
         /// 消息处理
         /// </summary>
-        /// <param name="messsageData"></param>
-        public void Handle(string messsageData)
+        /// <param name="messageData"></param>
+        public void Handle(string messageData)
         {
-            AudioMessage msgData = JsonHelper.DeserializeJsonToObject<AudioMessage>(messsageData);
+            AudioMessage msgData = JsonHelper.DeserializeJsonToObject<AudioMessage>(messageData);
             BeforeHandleEventArgs eventArgs = new BeforeHandleEventArgs(msgData);//处理后事件参数
             // Read before the event is raised so the cancel log names the sender.
             string msgFrom = msgData.FromUserId;
