@@ -80,10 +80,10 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
 
         public event EventHandler<SpecialEventArgs> SpecialHandle;
 
-        public void Handle(string messsageData)
+        public void Handle(string messageData)
         {
             bool isCNArea = UserSession.Current.IsCNArea;
-            RemoteMessage msgData = JsonHelper.DeserializeJsonToObject<RemoteMessage>(messsageData, false);
+            RemoteMessage msgData = JsonHelper.DeserializeJsonToObject<RemoteMessage>(messageData, false);
             string userId = msgData.FromUserId;
 
             BeforeHandleEventArgs args = new BeforeHandleEventArgs(msgData);
@@ -135,18 +135,18 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                     RiseDisplayMessage(msgData);
 
                     // 发送事件，在UI进行处理
-                    ConfirmRequestEventArgs confirmRequestE1 = new ConfirmRequestEventArgs();
-                    confirmRequestE1.Message = GetCurrentLanguageContent(msgData, true) + GetMultiLanguage("AgreeOrNot");
-                    confirmRequestE1.Title = GetMultiLanguage("RemoteRequest");
-                    confirmRequestE1.ToUserId = msgData.FromUserId;
-                    confirmRequestE1.IsNobody = false;
-                    confirmRequestE1.IsOwner = msgData.ChatSource == ChatSourceType.EXCLUSIVE_TEXT;
+                    ConfirmRequestEventArgs controlRequestArgs = new ConfirmRequestEventArgs();
+                    controlRequestArgs.Message = GetCurrentLanguageContent(msgData, true) + GetMultiLanguage("AgreeOrNot");
+                    controlRequestArgs.Title = GetMultiLanguage("RemoteRequest");
+                    controlRequestArgs.ToUserId = msgData.FromUserId;
+                    controlRequestArgs.IsNobody = false;
+                    controlRequestArgs.IsOwner = msgData.ChatSource == ChatSourceType.EXCLUSIVE_TEXT;
 
-                    ConfirmRequest(this, confirmRequestE1);
-                    if (confirmRequestE1.Confirmed)
+                    ConfirmRequest(this, controlRequestArgs);
+                    if (controlRequestArgs.Confirmed)
                         StartControlledRemoteCore(
-                            confirmRequestE1.Dispatcher,
-                            confirmRequestE1.ParentWindow,
+                            controlRequestArgs.Dispatcher,
+                            controlRequestArgs.ParentWindow,
                             msgData,
                             remoteService,
                             isCNArea);
@@ -170,16 +170,16 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
 
                     RiseDisplayMessage(msgData);
 
-                    ConfirmRequestEventArgs confirmRequestE2 = new ConfirmRequestEventArgs();
-                    confirmRequestE2.Message = GetCurrentLanguageContent(msgData, true);
-                    confirmRequestE2.IsNobody = true;
-                    confirmRequestE2.RemoteCode = msgData.RemoteCode;
-                    confirmRequestE2.ToUserId = msgData.FromUserId;
-                    confirmRequestE2.IsOwner = true;
+                    ConfirmRequestEventArgs noBodyRequestArgs = new ConfirmRequestEventArgs();
+                    noBodyRequestArgs.Message = GetCurrentLanguageContent(msgData, true);
+                    noBodyRequestArgs.IsNobody = true;
+                    noBodyRequestArgs.RemoteCode = msgData.RemoteCode;
+                    noBodyRequestArgs.ToUserId = msgData.FromUserId;
+                    noBodyRequestArgs.IsOwner = true;
 
-                    ConfirmRequest(this, confirmRequestE2);
-                    if (confirmRequestE2.Confirmed)
-                        StartControlledRemoteCore(confirmRequestE2.Dispatcher, confirmRequestE2.ParentWindow, msgData, remoteService, isCNArea);
+                    ConfirmRequest(this, noBodyRequestArgs);
+                    if (noBodyRequestArgs.Confirmed)
+                        StartControlledRemoteCore(noBodyRequestArgs.Dispatcher, noBodyRequestArgs.ParentWindow, msgData, remoteService, isCNArea);
                     else
                     {
                         string displayMessageCode = "RemoteCodeError";
@@ -206,12 +206,12 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                 case RemoteCommand.RequestAccepted:
                     CacheRemoteMsg.AddOrUpdate(remoteService, msgData, (k, v) => msgData);
                     LoggerUtils.Info(GetMultiLanguage("RequestAcceptedMSG"), "");
-                    ConfirmRequestEventArgs resetE = new ConfirmRequestEventArgs();
-                    resetE.IsShow = false;
-                    ConfirmRequest(this, resetE);
+                    ConfirmRequestEventArgs acceptedArgs = new ConfirmRequestEventArgs();
+                    acceptedArgs.IsShow = false;
+                    ConfirmRequest(this, acceptedArgs);
 
                     Thread.Sleep(2000);
-                    StartMasterRemoteCore(resetE.Dispatcher, msgData, remoteService, isCNArea);
+                    StartMasterRemoteCore(acceptedArgs.Dispatcher, msgData, remoteService, isCNArea);
                     break;
 
                 // 断开
@@ -277,7 +277,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                 worker.DoWork += (s, e) =>
                 {
                     // 启动重试次数
-                    int starCount = 5;
+                    int startCount = 5;
 
                     dispatcher.Invoke(new Action(() =>   // 为让Worker随ProgressWindow销毁而设为null
                     {
@@ -286,7 +286,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                         progressWin.Show();
                     }));
 
-                    while (starCount > 0)
+                    while (startCount > 0)
                     {
                         try
                         {
@@ -296,9 +296,9 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                         { e.Cancel = true; }
                         catch
                         {
-                            if (starCount > 1)
+                            if (startCount > 1)
                             {
-                                starCount--;
+                                startCount--;
                                 continue;
                             }
                             else throw;
@@ -368,8 +368,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                 {
                     try
                     {
-                        var pwd = msgData.RemoteId;
-                        remoteService.Start(pwd, msgData.Password);
+                        remoteService.Start(msgData.RemoteId, msgData.Password);
                     }
                     catch
                     {
