@@ -123,32 +123,32 @@ namespace LANTAVO.Desktop.MessageCenter
 
                 var responseInfo = new ZentelixHttpResponse();
                 responseInfo.HTTPResponseHeader = HTTPResponseHeader;
-                var stip = headers[0].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                if (stip.Length > 2)
+                var statusLineParts = headers[0].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                if (statusLineParts.Length > 2)
                 {
-                    responseInfo.HTTPStatusCode = stip[1];
+                    responseInfo.HTTPStatusCode = statusLineParts[1];
                 }
                 else
                 {
                     responseInfo.HTTPStatusCode = "400";
                 }
-                string data2 = encoding.GetString(Encoding.UTF8.GetBytes(response.Substring(headerIndex + 4)));
-                int index = data2.IndexOf("\r\n") + 2;
+                string body = encoding.GetString(Encoding.UTF8.GetBytes(response.Substring(headerIndex + 4)));
+                int index = body.IndexOf("\r\n") + 2;
                 if (index > 2)
                 {
-                    int index2 = data2.LastIndexOf("\r\n0\r\n\r\n");
-                    if (index2 >= 0)
+                    int lastChunkIndex = body.LastIndexOf("\r\n0\r\n\r\n");
+                    if (lastChunkIndex >= 0)
                     {
-                        responseInfo.HTTPResponseText = data2.Substring(index, index2 - index);
+                        responseInfo.HTTPResponseText = body.Substring(index, lastChunkIndex - index);
                     }
                     else
                     {
-                        responseInfo.HTTPResponseText = data2.Substring(index);
+                        responseInfo.HTTPResponseText = body.Substring(index);
                     }
                 }
                 else
                 {
-                    responseInfo.HTTPResponseText = data2;
+                    responseInfo.HTTPResponseText = body;
                 }
                 return responseInfo;
             }
