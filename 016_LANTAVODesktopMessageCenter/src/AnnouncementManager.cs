@@ -236,14 +236,14 @@ namespace LANTAVO.Desktop.MessageCenter
                     })
                 .Error(response =>
                 {
-                    StringBuilder builder2 = new StringBuilder();
+                    StringBuilder errorBuilder = new StringBuilder();
                     var exception = response.ErrorException;
                     if (exception != null)
                     {
-                        builder2.Append(exception);
+                        errorBuilder.Append(exception);
                     }
-                    builder2.Append(response.Content);
-                    LogHelper.ExceptionLog("Chat", "get current announcement error", builder2.ToString());
+                    errorBuilder.Append(response.Content);
+                    LogHelper.ExceptionLog("Chat", "get current announcement error", errorBuilder.ToString());
                 })
                 .Execute();
         }
@@ -282,8 +282,7 @@ namespace LANTAVO.Desktop.MessageCenter
                     builder.Append(info.ServiceRegion == null ? "" : info.ServiceRegion);
                     builder.Append(@" reason is:");
                     builder.Append(@"ShowAnnouncementCore not implemented");
-                    string str = builder.ToString();
-                    LogHelper.OperationLog("FilteredAnnouncement", str);
+                    LogHelper.OperationLog("FilteredAnnouncement", builder.ToString());
                     break;
             }
         }
