@@ -239,13 +239,13 @@ namespace LANTAVO.Desktop.Integration
                     }
                     sb.Append(response.Content);
 
-                    string errorMeassage;
-                    if (!ResponseErrorHelper.TryAnalysisGeneralError(response, out errorMeassage,
+                    string errorMessage;
+                    if (!ResponseErrorHelper.TryAnalysisGeneralError(response, out errorMessage,
                         CreateLogContent(serviceCode, quickInstallMachineInfoList, new string[] { "get quick install" })))
                     {
-                        errorMeassage = CreateLogContent(serviceCode, quickInstallMachineInfoList, new string[] { "get quick install error." });
+                        errorMessage = CreateLogContent(serviceCode, quickInstallMachineInfoList, new string[] { "get quick install error." });
                     }
-                    LogHelper.ExceptionLog(LogFileName, errorMeassage, sb.ToString());
+                    LogHelper.ExceptionLog(LogFileName, errorMessage, sb.ToString());
                 })
             .ExecuteSynch(false);
             quickInstallResponse = result;
