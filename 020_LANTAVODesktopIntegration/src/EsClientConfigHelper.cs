@@ -205,7 +205,7 @@ namespace LANTAVO.Desktop.Integration
             var configFolder = Path.Combine(esClientInstallPath, CONFIG_FOLDER_NAME);
             // Groups server roles by product code, so a product on several machine roles gives one
             // CurrentProduct whose ServerRoles list is shared and keeps growing.
-            var prodectCodeRoleDic = new Dictionary<string, Collection<string>>(machineRoleInfoList.Count);//互动解设定（多机为主服/备服问题）
+            var productCodeRoleDic = new Dictionary<string, Collection<string>>(machineRoleInfoList.Count);//互动解设定（多机为主服/备服问题）
 
             foreach (var item in machineRoleInfoList)
             {
@@ -218,7 +218,7 @@ namespace LANTAVO.Desktop.Integration
                 {
                     Collection<string> serverRoles;
 
-                    if (prodectCodeRoleDic.TryGetValue(productCode, out serverRoles))
+                    if (productCodeRoleDic.TryGetValue(productCode, out serverRoles))
                     {
                         serverRoles.Add(machineRoleType.ToString("G"));
                     }
@@ -233,7 +233,7 @@ namespace LANTAVO.Desktop.Integration
                                 ProductCode = item.ProductCode,
                                 ServerRoles = serverRoles
                             });
-                        prodectCodeRoleDic.Add(productCode, serverRoles);
+                        productCodeRoleDic.Add(productCode, serverRoles);
                     }
 
                     if (needSaveDbConfig && machineRoleType == MachineRoleType.DBServer)
@@ -358,12 +358,11 @@ namespace LANTAVO.Desktop.Integration
 
         private static string GetAccessToken(string serviceCode, string esAccount, bool isForce = false)
         {
-            var dic = _serviceCodeAccessTokenMapping;
             string accessToken;
 
             // A cached token is reused unless isForce is set. An empty token from a failed fetch
             // is cached as well and is reused until someone forces a refresh.
-            if (dic.TryGetValue(serviceCode, out accessToken) && (!isForce))
+            if (_serviceCodeAccessTokenMapping.TryGetValue(serviceCode, out accessToken) && (!isForce))
             {
                 return accessToken;
             }
@@ -376,7 +375,7 @@ namespace LANTAVO.Desktop.Integration
             // request.
             accessToken = GetAccessTokenCore(serviceCode, esAccount, accessToken);
 
-            dic.Add(serviceCode, accessToken);
+            _serviceCodeAccessTokenMapping.Add(serviceCode, accessToken);
 
             return accessToken;
         }
