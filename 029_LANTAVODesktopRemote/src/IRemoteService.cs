@@ -88,6 +88,6 @@ namespace LANTAVO.Desktop.Remote
         /// <summary>
         /// 设置远程桌面VNC.ini的配置信息
         /// </summary>
-        void SetVNCIniOtherInfo(bool isShowAcceptWindow = true, bool isTransferFileh = true);
+        void SetVNCIniOtherInfo(bool isShowAcceptWindow = true, bool isTransferFile = true);
     }
 }

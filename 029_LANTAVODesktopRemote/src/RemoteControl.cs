@@ -233,7 +233,7 @@ namespace LANTAVO.Desktop.Remote
         {
         }
 
-        public void SetVNCIniOtherInfo(bool isShowAcceptWindow = true, bool isTransferFileh = true)
+        public void SetVNCIniOtherInfo(bool isShowAcceptWindow = true, bool isTransferFile = true)
         {
         }
 

@@ -298,9 +298,9 @@ namespace LANTAVO.Desktop.Remote
             IsRunCheckZentelixInnerInfo = true;
         }
 
-        public void SetVNCIniOtherInfo(bool isShowAcceptWindow = true, bool isTransferFileh = true)
+        public void SetVNCIniOtherInfo(bool isShowAcceptWindow = true, bool isTransferFile = true)
         {
-            ControlService.SetVNCIniOtherInfo(isShowAcceptWindow, isTransferFileh);
+            ControlService.SetVNCIniOtherInfo(isShowAcceptWindow, isTransferFile);
         }
 
         #endregion
