@@ -41,7 +41,7 @@ namespace LANTAVO.Desktop.Remote
         /// Sets the device, then reads the local password into a 1024-capacity buffer, then logs
         /// in. The log masks the password with one '*' per character: a 6-character password logs
         /// the "Mine" text plus "******". The login outcome arrives later as a "logined" status in
-        /// RemoteConnnectCallbak.
+        /// RemoteConnectCallback.
         /// </summary>
         public void Start()
         {
@@ -56,7 +56,7 @@ namespace LANTAVO.Desktop.Remote
             this._remoteControl.LocalPassword = pwd.ToString();
 
             NNHelpWrapper.SCPrdhLogin();
-            m_strStatus = getStatus2(1);
+            m_strStatus = getStatus(1);
             LoggerUtils.Info("Remote", "NNStatus：" + m_strStatus);
         }
 
@@ -254,9 +254,9 @@ namespace LANTAVO.Desktop.Remote
             if (nLen == NNHelpWrapper.RECVLEN_STATUES)
             {//状态回馈
 
-                string statue = Marshal.PtrToStringAnsi(pBuf);
+                string status = Marshal.PtrToStringAnsi(pBuf);
 
-                RemoteConnnectCallbak(statue, strUser);
+                RemoteConnectCallback(status, strUser);
                 return 0;
             }
             if (nType == 10)
@@ -280,15 +280,15 @@ namespace LANTAVO.Desktop.Remote
             }
             else if (nType == 255)
             {//id
-                string infor;
+                string info;
 
                 if (strUser[0] == '-')
                 {
-                    infor = System.Windows.Application.Current.TryFindResource("GetIDERROR") as string;
+                    info = System.Windows.Application.Current.TryFindResource("GetIDERROR") as string;
                 }
                 else
                 {
-                    infor = System.Windows.Application.Current.TryFindResource("MyID") as string;
+                    info = System.Windows.Application.Current.TryFindResource("MyID") as string;
                 }
 
                 // A reply of at most 3 bytes carries an error code in its first byte. Codes 8, 1
@@ -296,27 +296,27 @@ namespace LANTAVO.Desktop.Remote
                 // number.
                 if (nLen <= 3)
                 {//返回错误代码
-                    byte[] alDst = new byte[nLen];
-                    Marshal.Copy(pBuf, alDst, 0, nLen);
+                    byte[] replyBytes = new byte[nLen];
+                    Marshal.Copy(pBuf, replyBytes, 0, nLen);
                     string id = Marshal.PtrToStringAnsi(pBuf);
 
-                    string msg = System.Windows.Application.Current.TryFindResource("ERRORCode") as string + alDst[0].ToString();
+                    string msg = System.Windows.Application.Current.TryFindResource("ERRORCode") as string + replyBytes[0].ToString();
 
-                    infor += msg;
-                    if (alDst[0] == 8)
+                    info += msg;
+                    if (replyBytes[0] == 8)
                     {
-                        infor += System.Windows.Application.Current.TryFindResource("NeedPwd") as string;
+                        info += System.Windows.Application.Current.TryFindResource("NeedPwd") as string;
                     }
-                    if (alDst[0] == 1)
+                    if (replyBytes[0] == 1)
                     {
-                        infor += System.Windows.Application.Current.TryFindResource("PwdERROR") as string;
+                        info += System.Windows.Application.Current.TryFindResource("PwdERROR") as string;
                     }
-                    if (alDst[0] == 2)
+                    if (replyBytes[0] == 2)
                     {
-                        infor += System.Windows.Application.Current.TryFindResource("NoID") as string;
+                        info += System.Windows.Application.Current.TryFindResource("NoID") as string;
                     }
 
-                    LoggerUtils.Info("Remote", infor);
+                    LoggerUtils.Info("Remote", info);
                 }
                 else
                 {//返回账号
@@ -326,8 +326,8 @@ namespace LANTAVO.Desktop.Remote
                     string id = Marshal.PtrToStringAnsi(pBuf);
                     RemoteControl service = _remoteControl;
                     service.LocalId = id;
-                    infor += id;
-                    LoggerUtils.Info("Remote", infor);
+                    info += id;
+                    LoggerUtils.Info("Remote", info);
                     if (service.Ready != null)
                     {
                         service.Ready(service, EventArgs.Empty);
@@ -355,7 +355,7 @@ namespace LANTAVO.Desktop.Remote
         /// Reads status slot n into a 1024-character buffer. Slot 1 is logged after login; slot 4
         /// is read as the local ID on "logined".
         /// </summary>
-        private string getStatus2(int n)
+        private string getStatus(int n)
         {
             StringBuilder pBuf = new StringBuilder(1024);
             NNHelpWrapper.NNSGetStatusVB(n, pBuf);
@@ -366,7 +366,7 @@ namespace LANTAVO.Desktop.Remote
 
         #region 接收连接状态
 
-        private void RemoteConnnectCallbak(string strStatues, string strUser)
+        private void RemoteConnectCallback(string strStatus, string strUser)
         {
             RemoteControl service = _remoteControl;
             #region 获取ID
@@ -377,9 +377,9 @@ namespace LANTAVO.Desktop.Remote
             // retries.
             if (m_strID == null)
             {
-                if (strStatues == "logined")
+                if (strStatus == "logined")
                 {
-                    m_strID = getStatus2(4);
+                    m_strID = getStatus(4);
                     if (m_strID == "")
                     {
                         LoggerUtils.Warn("Remote", "no id ?");
@@ -391,13 +391,13 @@ namespace LANTAVO.Desktop.Remote
                         NNHelpWrapper.NNSSendData("0@0", "&$0", 3, 254);
                     }
                 }
-                else if (strStatues == "login failed!")
+                else if (strStatus == "login failed!")
                 {
                     LoggerUtils.Fatal("Remote", "login failed!");
                 }
             }
             #endregion
-            else if (strStatues == "connected!")
+            else if (strStatus == "connected!")
             {
                 // A nonzero result means the session runs through the server, so it is not
                 // peer-to-peer.
@@ -425,30 +425,30 @@ namespace LANTAVO.Desktop.Remote
                     }
                 }
             }
-            else if (strStatues == "not online")
+            else if (strStatus == "not online")
             {
                 // Clearing m_strID sends the next "logined" back through the ID path.
                 m_strID = null;
                 service.IsOnline = false;
                 service.IsConnected = false;
             }
-            else if (strStatues == "Not online, remote login")
+            else if (strStatus == "Not online, remote login")
             {
                 m_strID = null;
                 // The localized SameID text replaces the status, so m_strStatus and the log show
                 // it.
-                strStatues = System.Windows.Application.Current.TryFindResource("SameID") as string;
+                strStatus = System.Windows.Application.Current.TryFindResource("SameID") as string;
                 service.IsOnline = false;
                 service.IsConnected = false;
             }
-            else if (strStatues == "connection fails")
+            else if (strStatus == "connection fails")
             {
                 _remoteControl.IsConnected = false;
             }
-            else if (strStatues.StartsWith("stop!"))
+            else if (strStatus.StartsWith("stop!"))
             {
-                if (strStatues.Length > 3)
-                    strStatues = strStatues.Substring(3);
+                if (strStatus.Length > 3)
+                    strStatus = strStatus.Substring(3);
                 // Disconnected is raised only for a session that was connected. StartTime first
                 // arms the 5-second timer, which stops the whole engine unless a new connection is
                 // made in time.
@@ -462,7 +462,7 @@ namespace LANTAVO.Desktop.Remote
                     }
                 }
             }
-            else if (strStatues.StartsWith("shar:"))
+            else if (strStatus.StartsWith("shar:"))
             {
             }
             else
@@ -471,9 +471,9 @@ namespace LANTAVO.Desktop.Remote
             }
 
             // Holds the last status received, including unhandled ones.
-            m_strStatus = strStatues;
+            m_strStatus = strStatus;
 
-            LoggerUtils.Fatal("RemoteStatues", strStatues);
+            LoggerUtils.Fatal("RemoteStatues", strStatus);
         }
         #endregion
 
