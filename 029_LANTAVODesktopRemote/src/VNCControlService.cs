@@ -393,14 +393,14 @@ namespace LANTAVO.Desktop.Remote
                 {
                     try
                     {
-                        int resultv;
+                        int number;
                         // The default of 0 is returned when the value is missing. A missing key
                         // makes GetValue return null and ToString throw, which ends in the empty
                         // catch.
-                        var fuleValue = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", 0).ToString();
-                        if (int.TryParse(fuleValue, out resultv))
+                        var registryValue = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", 0).ToString();
+                        if (int.TryParse(registryValue, out number))
                         {
-                            _majorVersionNumber = resultv;
+                            _majorVersionNumber = number;
                         }
                         else
                         {
@@ -425,11 +425,11 @@ namespace LANTAVO.Desktop.Remote
                 {
                     try
                     {
-                        int resultv;
-                        var fuleValue = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber", 0).ToString();
-                        if (int.TryParse(fuleValue, out resultv))
+                        int number;
+                        var registryValue = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber", 0).ToString();
+                        if (int.TryParse(registryValue, out number))
                         {
-                            _buildNumber = resultv;
+                            _buildNumber = number;
 
                         }
                         else
@@ -473,10 +473,10 @@ namespace LANTAVO.Desktop.Remote
                 {
                     // The executable path is quoted so that a path containing spaces stays one
                     // token, for example "C:\Program Files\...\winvnc_scp.exe" -service.
-                    var bulider = new StringBuilder(@"""");
-                    bulider.Append(WinVNCApplicationFullPath);
-                    bulider.Append(@""" -service");
-                    _winVNCServiceBinPath = bulider.ToString();
+                    var builder = new StringBuilder(@"""");
+                    builder.Append(WinVNCApplicationFullPath);
+                    builder.Append(@""" -service");
+                    _winVNCServiceBinPath = builder.ToString();
                 }
                 return _winVNCServiceBinPath;
             }
@@ -1108,7 +1108,7 @@ namespace LANTAVO.Desktop.Remote
                 return servicePid;
             }
             // When WMI fails, the oldest live winvnc process is taken to be the service host.
-            var dt = DateTime.MaxValue;
+            var earliestStartTime = DateTime.MaxValue;
             foreach (var vnc in processVncs)
             {
                 int vncId = vnc.Id;
@@ -1118,10 +1118,10 @@ namespace LANTAVO.Desktop.Remote
                     {
                         continue;
                     }
-                    var vnctTime = vnc.StartTime;
-                    if (vnctTime < dt)
+                    var startTime = vnc.StartTime;
+                    if (startTime < earliestStartTime)
                     {
-                        dt = vnctTime;
+                        earliestStartTime = startTime;
                         servicePid = vncId;
                     }
                 }
@@ -1208,10 +1208,10 @@ namespace LANTAVO.Desktop.Remote
         internal int GetCurrentWinVNCAppCore(int servicePid, VNCStartedMode mode, bool registerEvent = true, bool checkPath = false, bool checkConfig = false)
         {
             var currentSessionId = this.CurrentSessionId;
-            var vncProcesss = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(WINVNC));
+            var vncProcesses = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(WINVNC));
             string fileFullPath = WinVNCApplicationFullPath;
 
-            foreach (var process in vncProcesss)
+            foreach (var process in vncProcesses)
             {
                 int processId = process.Id;
                 // The service host also runs as winvnc_scp, so its pid is skipped to find the
