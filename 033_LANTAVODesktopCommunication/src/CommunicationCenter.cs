@@ -28,9 +28,9 @@ namespace LANTAVO.Desktop.Communication
         /// which the userId header extraction relies on.
         /// </summary>
         private string destinationTopic = "/rcmessages/";
-        private string destinationTopic2 = "/acmessages/";
-        private string destinationTopic3 = "/ccmessages/";
-        private string destinationTopic4 = "/docmessages/";
+        private string announcementTopic = "/acmessages/";
+        private string chatTopicPrefix = "/ccmessages/";
+        private string documentTopicPrefix = "/docmessages/";
         private string targetTopic = "/websocket/";
         private string logTitle = "CommunicationCenter";
 
@@ -127,21 +127,21 @@ namespace LANTAVO.Desktop.Communication
         /// Listens the specified user id.
         /// </summary>
         /// <param name="userId">The user id.</param>
-        /// <param name="processsor">The processsor.</param>
-        public void Listen(string userId, IMessageProcesser processsor)
+        /// <param name="processor">The processor.</param>
+        public void Listen(string userId, IMessageProcesser processor)
         {
             string topic = GetPersonalTopic(userId);
-            this.Subscribe(topic, processsor);
+            this.Subscribe(topic, processor);
         }
 
         /// <summary>
-        /// Listens the user with the specified processsor.
+        /// Listens the user with the specified processor.
         /// </summary>
-        /// <param name="processsor"></param>
-        public void Listen(IMessageProcesser processsor)
+        /// <param name="processor"></param>
+        public void Listen(IMessageProcesser processor)
         {
-            string topic = destinationTopic2;
-            this.Subscribe(topic, processsor);
+            string topic = announcementTopic;
+            this.Subscribe(topic, processor);
         }
 
         /// <summary>
@@ -171,8 +171,8 @@ namespace LANTAVO.Desktop.Communication
         /// Subscribes the specified topic.
         /// </summary>
         /// <param name="topic">The topic.</param>
-        /// <param name="processsor">The processsor.</param>
-        public void Subscribe(string topic, IMessageProcesser processsor)
+        /// <param name="processor">The processor.</param>
+        public void Subscribe(string topic, IMessageProcesser processor)
         {
             // Replaces any earlier processor for the topic, so each topic has at most one handler.
             if (processorDic.ContainsKey(topic))
@@ -181,7 +181,7 @@ namespace LANTAVO.Desktop.Communication
             }
             // Only records the pairing; the actual STOMP subscription is made later by the timer
             // handler started in Init.
-            processorDic.Add(topic, processsor);
+            processorDic.Add(topic, processor);
         }
 
         #endregion
@@ -327,14 +327,14 @@ namespace LANTAVO.Desktop.Communication
         /// <summary>
         /// Builds the /ccmessages/ topic for a user, e.g. "/ccmessages/" + "42".
         /// </summary>
-        public string GetPersonalTopic3(string destinationId)
+        public string GetPersonalChatTopic(string destinationId)
         {
-            return destinationTopic3 + destinationId;
+            return chatTopicPrefix + destinationId;
         }
 
-        public string GetPersonalTopic4(string destinationId)
+        public string GetPersonalDocumentTopic(string destinationId)
         {
-            return destinationTopic4 + destinationId;
+            return documentTopicPrefix + destinationId;
         }
         #endregion
 

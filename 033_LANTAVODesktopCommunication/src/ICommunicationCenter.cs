@@ -14,15 +14,15 @@ namespace LANTAVO.Desktop.Communication
         /// <summary>
         /// 监听消息
         /// </summary>
-        void Listen(String userId, IMessageProcesser processsor);
+        void Listen(String userId, IMessageProcesser processor);
 
-        void Listen(IMessageProcesser processsor);
+        void Listen(IMessageProcesser processor);
 
         void StopListen();
 
         void Close();
 
-        void Subscribe(string topic, IMessageProcesser processsor);
+        void Subscribe(string topic, IMessageProcesser processor);
 
         void Send(String message, Dictionary<String, String> headers, String destination);
 

@@ -89,7 +89,7 @@ namespace LANTAVO.Desktop.Communication
             };
             // Chat messages come through the user's personal topic; document transfers use a
             // different personal topic in SubscribeDocument.
-            CommunicationCenter.Instance.Subscribe(CommunicationCenter.Instance.GetPersonalTopic3(userId), remoteChatMessageProcess);
+            CommunicationCenter.Instance.Subscribe(CommunicationCenter.Instance.GetPersonalChatTopic(userId), remoteChatMessageProcess);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace LANTAVO.Desktop.Communication
                     this._messageNotificationWindowService.Show(ee.Title, ee.Message, MessageType.Chat.ToString(), ee.UserId);
                 }), ee);
             };
-            CommunicationCenter.Instance.Subscribe(CommunicationCenter.Instance.GetPersonalTopic4(userId), documentMessageProcess);
+            CommunicationCenter.Instance.Subscribe(CommunicationCenter.Instance.GetPersonalDocumentTopic(userId), documentMessageProcess);
         }
     }
 }
