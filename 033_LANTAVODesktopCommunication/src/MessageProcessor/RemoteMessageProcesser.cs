@@ -88,9 +88,9 @@ namespace LANTAVO.Desktop.Communication.MessageProcessor
                     break;
                 case RemoteCommand.NeedSupport:
                     var supportMessage = JsonHelper.DeserializeJsonToObject<RemoteNeedSupportMessage>(frame.Content);
-                    ConfirmRequestEventArgs needSuppportArgs = new ConfirmRequestEventArgs { Message = supportMessage.Content + Application.Current.TryFindResource("AgreeOrNot") };
-                    ConfirmRequest(this, needSuppportArgs);
-                    if (needSuppportArgs.Confirmed)
+                    ConfirmRequestEventArgs needSupportArgs = new ConfirmRequestEventArgs { Message = supportMessage.Content + Application.Current.TryFindResource("AgreeOrNot") };
+                    ConfirmRequest(this, needSupportArgs);
+                    if (needSupportArgs.Confirmed)
                     {
                         _remoteService.Start(supportMessage.RemoteId, supportMessage.Password);
                     }
@@ -109,10 +109,10 @@ namespace LANTAVO.Desktop.Communication.MessageProcessor
                     _remoteService.Start(acceptedMessage.RemoteId, acceptedMessage.Password);
                     break;
                 case RemoteCommand.TakeoverRequest:
-                    var ahthorityMessage = JsonHelper.DeserializeJsonToObject<RemoteTakeoverMessage>(frame.Content);
-                    ConfirmRequestEventArgs authArgs = new ConfirmRequestEventArgs { Message = ahthorityMessage.Content + Application.Current.TryFindResource("AgreeOrNot") };
+                    var authorityMessage = JsonHelper.DeserializeJsonToObject<RemoteTakeoverMessage>(frame.Content);
+                    ConfirmRequestEventArgs authArgs = new ConfirmRequestEventArgs { Message = authorityMessage.Content + Application.Current.TryFindResource("AgreeOrNot") };
                     ConfirmRequest(this, authArgs);
-                    _messageSourceId = ahthorityMessage.SourceId;
+                    _messageSourceId = authorityMessage.SourceId;
                     if (authArgs.Confirmed)
                     {
                         _remoteService.Disconnected += Disconnected;
@@ -120,7 +120,7 @@ namespace LANTAVO.Desktop.Communication.MessageProcessor
                     }
                     else
                     {
-                        _communicationCenter.SendToUser(JsonHelper.SerializeObject(new RemoteRequestRefusedMessage()), CreateHeaders(RemoteCommand.RequestRefused), ahthorityMessage.SourceId);
+                        _communicationCenter.SendToUser(JsonHelper.SerializeObject(new RemoteRequestRefusedMessage()), CreateHeaders(RemoteCommand.RequestRefused), authorityMessage.SourceId);
                     }
                     break;
                 case RemoteCommand.RequestRefused:
