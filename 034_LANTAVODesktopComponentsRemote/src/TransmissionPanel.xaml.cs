@@ -181,7 +181,7 @@ namespace LANTAVO.Desktop.Components.Remote
         /// </summary>
         public bool InitUnuploadFile(string toUserId)
         {
-            bool ishave = false;
+            bool hasRestored = false;
             try
             {
                 // Resumes only records sent from the current user to this one recipient.
@@ -201,7 +201,7 @@ namespace LANTAVO.Desktop.Components.Remote
                                 // Restores progress and shows the row paused; the user must press
                                 // continue to send more.
                                 control.ContinueUpload();
-                                ishave = true;
+                                hasRestored = true;
                             }
                         }
                         else
@@ -226,7 +226,7 @@ namespace LANTAVO.Desktop.Components.Remote
 
             // True only when at least one normal upload row was restored, so the caller can decide
             // whether to show the panel.
-            return ishave;
+            return hasRestored;
         }
 
         /// <summary>
@@ -235,11 +235,11 @@ namespace LANTAVO.Desktop.Components.Remote
         private UserControl AddUploadControl(LocalUploaderFile localFile, bool isRecord)
         {
             IDocumentUploader documentUploader;
-            bool ishave = docManager.TryGetDocumentUploader(localFile, out documentUploader);
+            bool hasUploader = docManager.TryGetDocumentUploader(localFile, out documentUploader);
             // No uploader means the server already holds this content, so a fast row completes
             // without sending bytes; resumed records never take this path, and an absent uploader
             // there would fail on the next line.
-            if (!ishave && !isRecord)
+            if (!hasUploader && !isRecord)
             {
                 //表示该文件为秒传
                 var fastControl = new UploadFastControl(localFile, docManager);
