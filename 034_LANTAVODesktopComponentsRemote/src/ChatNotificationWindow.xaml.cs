@@ -86,8 +86,8 @@ namespace LANTAVO.Desktop.Components.Remote
         private void ChatNotificationWindow_Loaded(object sender, RoutedEventArgs e)
         {
             AddOperationLog("Chat", "ChatNotification");
-            ChatNotificationWindow todoWin = sender as ChatNotificationWindow;
-            if (todoWin != null)
+            ChatNotificationWindow notificationWindow = sender as ChatNotificationWindow;
+            if (notificationWindow != null)
             {
                 // Forces a layout pass so ActualWidth and ActualHeight hold the sized-to-content
                 // values before they are used for the placement below.
@@ -97,14 +97,14 @@ namespace LANTAVO.Desktop.Components.Remote
                 // TopFrom is the bottom edge; the window is lifted by its own height so it ends
                 // there. If TopFrom was never set it is 0 and the window sits above the screen
                 // top.
-                todoWin.Top = todoWin.TopFrom - todoWin.ActualHeight;
+                notificationWindow.Top = notificationWindow.TopFrom - notificationWindow.ActualHeight;
                 DoubleAnimation doubleAnimation = new DoubleAnimation();
                 doubleAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(500));
                 // Slides in from just past the work area's right edge to flush with it. With a
                 // right edge of 1920 and a width of 300, Left goes from 1920 to 1620 in 500 ms.
                 doubleAnimation.From = workRight;
-                doubleAnimation.To = workRight - todoWin.ActualWidth;
-                todoWin.BeginAnimation(WindowBase.LeftProperty, doubleAnimation);
+                doubleAnimation.To = workRight - notificationWindow.ActualWidth;
+                notificationWindow.BeginAnimation(WindowBase.LeftProperty, doubleAnimation);
 
             }
         }
