@@ -25,7 +25,7 @@ namespace LANTAVO.Desktop.Core
         /// its own local time.
         /// </summary>
         public const string DEFAULT_DATETIME_WRITE_FORMAT = "yyyy'-'MM'-'dd HH':'mm':'ss.FFFFFFF";
-        public const string DEFAULT_DATEITME_STRING_OFRMAT = "yyyy'-'MM'-'dd HH':'mm':'ss";
+        public const string DEFAULT_DATETIME_STRING_FORMAT = "yyyy'-'MM'-'dd HH':'mm':'ss";
 
         /// <summary>
         /// false：采用base IosDateTimeConverter default string format 进行序列化
@@ -53,11 +53,11 @@ namespace LANTAVO.Desktop.Core
             DateTimeFormat = dateTimeFormat;
         }
 
-        public TimeZoneTransferConverter(string dateTimeFormat, string returnStringFromat)
+        public TimeZoneTransferConverter(string dateTimeFormat, string returnStringFormat)
             : this()
         {
             DateTimeFormat = dateTimeFormat;
-            ReturnStringFormat = returnStringFromat;
+            ReturnStringFormat = returnStringFormat;
         }
 
         public bool SerializerTransfer
@@ -226,10 +226,10 @@ namespace LANTAVO.Desktop.Core
         /// uses it server-to-client, WriteJson client-to-server.
         /// </summary>
         private string TransferStringTimeZone(string stringValue, string dateTimeFormat, DateTimeStyles dateTimeStyles, TimeSpan sourceTimeZone, TimeSpan targetTimeZone
-            , string returnStringFromat = DEFAULT_DATEITME_STRING_OFRMAT)
+            , string returnStringFormat = DEFAULT_DATETIME_STRING_FORMAT)
         {
-            if (string.IsNullOrWhiteSpace(returnStringFromat)) returnStringFromat = DEFAULT_DATEITME_STRING_OFRMAT;
-            if (!string.IsNullOrEmpty(dateTimeFormat)) returnStringFromat = dateTimeFormat;
+            if (string.IsNullOrWhiteSpace(returnStringFormat)) returnStringFormat = DEFAULT_DATETIME_STRING_FORMAT;
+            if (!string.IsNullOrEmpty(dateTimeFormat)) returnStringFormat = dateTimeFormat;
 
             DateTimeOffset dtoffset = default(DateTimeOffset);
             // Text that carries its own offset keeps it. Otherwise the text is taken to be in
@@ -240,10 +240,10 @@ namespace LANTAVO.Desktop.Core
                 dtoffset = GetDateTimeOffset(stringValue, dateTimeFormat, dateTimeStyles, sourceTimeZone);
             // Unparsable text arrives here as MinValue and is formatted without any shift.
             if (dtoffset == DateTimeOffset.MinValue || dtoffset == default(DateTimeOffset))
-                return dtoffset.ToString(returnStringFromat, Culture);
+                return dtoffset.ToString(returnStringFormat, Culture);
 
             var returnDtOffset = dtoffset.ToOffset(targetTimeZone);
-            return returnDtOffset.ToString(returnStringFromat, Culture);
+            return returnDtOffset.ToString(returnStringFormat, Culture);
         }
 
         /// <summary>
