@@ -40,13 +40,13 @@ namespace LANTAVO.Desktop.Core
                         if (_instance == null)
                         {
                             var isRunningLocally = LANTAVO.Common.NativeMethods.WTSApi32.GetIsRunningLocally();
-                            int startupMode = (isRunningLocally ? (int)EnumStartupMode.Local : (int)EnumStartupMode.Remote);
-                            var machineName = LANTAVO.Common.NativeMethods.WTSApi32.GetClientNameBySessionId(-1);
-                            var userName = LANTAVO.Common.NativeMethods.WTSApi32.GetClientNameBySessionId(-1);
+                            EnumStartupMode startupMode = (isRunningLocally ? EnumStartupMode.Local : EnumStartupMode.Remote);
+                            var machineName = LANTAVO.Common.NativeMethods.WTSApi32.GetClientNameBySessionId(LANTAVO.Common.NativeMethods.WTSApi32.WTS_CURRENT_SESSION);
+                            var userName = LANTAVO.Common.NativeMethods.WTSApi32.GetClientNameBySessionId(LANTAVO.Common.NativeMethods.WTSApi32.WTS_CURRENT_SESSION);
                             var sessionId = LANTAVO.Common.NativeMethods.WTSApi32.GetSessionId();
                             var userId = string.Empty;
 
-                            _instance = new ApplicationContext((EnumStartupMode)startupMode, machineName, userName, sessionId.ToString(), userId);
+                            _instance = new ApplicationContext(startupMode, machineName, userName, sessionId.ToString(), userId);
                         }
                     }
                 return _instance;
