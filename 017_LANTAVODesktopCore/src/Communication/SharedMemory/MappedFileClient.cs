@@ -58,12 +58,12 @@ namespace LANTAVO.Desktop.Core.Communication.SharedMemory
         /// Creates the named map, or opens it if another process made it first, with a capacity of
         /// 1024000 bytes.
         /// </summary>
-        public MappedFileClient(string indentityName)
+        public MappedFileClient(string identityName)
         {
             try
             {
                 //size即共享内存大小
-                _mmf = MemoryMappedFile.CreateOrOpen(indentityName, 1024000, MemoryMappedFileAccess.ReadWrite);
+                _mmf = MemoryMappedFile.CreateOrOpen(identityName, 1024000, MemoryMappedFileAccess.ReadWrite);
                 _stream = _mmf.CreateViewStream();
             }
             catch (Exception e)

@@ -90,12 +90,12 @@ namespace LANTAVO.Desktop.Core.Configuration.ServiceLanguage
 
             foreach (var item in config.ServiceLanguageInfoList)
             {
-                var serviceRagion = item.ServiceRegion;
-                foreach (var temp in item.SelectedProductLanguageList)
+                var serviceRegion = item.ServiceRegion;
+                foreach (var productLanguage in item.SelectedProductLanguageList)
                 {
                     // The key is region-productCode, e.g. "EU-P01"; a repeated pair keeps the
                     // first entry.
-                    dic.TryAdd(GetKey(serviceRagion, temp.ProductCode), temp);
+                    dic.TryAdd(GetKey(serviceRegion, productLanguage.ProductCode), productLanguage);
                 }
             }
 

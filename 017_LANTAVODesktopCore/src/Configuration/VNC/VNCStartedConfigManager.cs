@@ -236,13 +236,13 @@ namespace LANTAVO.Desktop.Core.Configuration.VNC
             var vncStartedInfos = values.ToArray();
             for (int i = cnt - 1; i >= 0; i--)
             {
-                var temp = vncStartedInfos[i];
-                if (temp.VNCStartedMode != mode)
+                var startedInfo = vncStartedInfos[i];
+                if (startedInfo.VNCStartedMode != mode)
                     continue;
 
                 var find = false;
-                var pid = temp.ProcessId;
-                var sessionId = temp.ProcessSessionId;
+                var pid = startedInfo.ProcessId;
+                var sessionId = startedInfo.ProcessSessionId;
 
                 if (!allProcessesIsEmpty)
                 {

@@ -3,8 +3,8 @@ namespace LANTAVO.Desktop.Core.Services.LogBin
     public interface ILogBinReadService
     {
         /// <summary>
-        /// Try pattern: check the result before using e10LogBin.
+        /// Try pattern: check the result before using logBin.
         /// </summary>
-        bool TryParseLogBin(string fileName, out LogBin e10LogBin);
+        bool TryParseLogBin(string fileName, out LogBin logBin);
     }
 }
