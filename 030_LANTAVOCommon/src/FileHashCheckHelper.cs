@@ -48,7 +48,7 @@ namespace LANTAVO.Common
         /// <param name="fileManifestCloudUrl"></param>
         /// <param name="fileManifestCloudUrlBak"></param>
         /// <param name="afterFixed">传入结果，和所修复文件全路径。//afterFixed 可以为 null</param>
-        /// <param name="fhcr"></param>
+        /// <param name="checkResult"></param>
         /// <returns></returns>
         public static bool Check(
             string baseDir, string fileManifestPath,
@@ -56,26 +56,26 @@ namespace LANTAVO.Common
             string fileManifestCloudUrl, string fileManifestCloudUrlBak,
             Action<FileHashCheckResult, string> afterFixed,
             Func<string, bool> ignoreFunc,
-            out FileHashCheckResult fhcr)
+            out FileHashCheckResult checkResult)
         {
             if (string.IsNullOrWhiteSpace(baseDir))
             {
-                fhcr = null;
+                checkResult = null;
                 return false;
             }
             if (!Directory.Exists(baseDir))
             {
-                fhcr = null;
+                checkResult = null;
                 return false;
             }
             FileManifest fileManifest;
             if (!CheckFileManifest(fileManifestPath,
                 fileManifestCloudUrl, fileManifestCloudUrlBak, out fileManifest))
             {
-                fhcr = null;
+                checkResult = null;
                 return false;
             }
-            return CheckCore(baseDir, fileManifest, cloudBaseUrl, cloudBaseUrlBak, afterFixed, ignoreFunc,out fhcr);
+            return CheckCore(baseDir, fileManifest, cloudBaseUrl, cloudBaseUrlBak, afterFixed, ignoreFunc,out checkResult);
 
         }
         private static bool CheckFileManifest(string fileManifestPath,
@@ -162,16 +162,16 @@ namespace LANTAVO.Common
             FileManifest fileManifest,
             string cloudBaseUrl, string cloudBaseUrlBak, Action<FileHashCheckResult, string> afterFixed,
             Func<string, bool> ignoreFunc,
-            out FileHashCheckResult fhcr)
+            out FileHashCheckResult checkResult)
         {
             if (string.IsNullOrWhiteSpace(basePath))
             {
-                fhcr = null;
+                checkResult = null;
                 return false;
             }
             if (fileManifest == null)
             {
-                fhcr = null;
+                checkResult = null;
                 return false;
             }
             if (File.Exists(basePath))
@@ -180,22 +180,22 @@ namespace LANTAVO.Common
             }
             if (!Directory.Exists(basePath))
             {
-                fhcr = null;
+                checkResult = null;
                 return false;
             }
 
             var fileEntryCollection = fileManifest.Files;
 
-            fhcr = new FileHashCheckResult();
+            checkResult = new FileHashCheckResult();
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
             if (fileEntryCollection == null || fileEntryCollection.Count <= 0)
             {
                 stopwatch.Stop();
-                fhcr.SpendTime = stopwatch.Elapsed;
+                checkResult.SpendTime = stopwatch.Elapsed;
                 return true;
             }
-            List<FileHashCheckResultDetail> fhcrd = fhcr.Detail;
+            List<FileHashCheckResultDetail> resultDetails = checkResult.Detail;
 
             int passCount = 0;
             int fixedCount = 0;
@@ -223,56 +223,56 @@ namespace LANTAVO.Common
                 var filePath = Path.Combine(basePath, path);
                 unFindAppsFilesHs.Remove(filePath);
 
-                var fileCheckCheckResultDetail = new FileHashCheckResultDetail(filePath);
+                var resultDetail = new FileHashCheckResultDetail(filePath);
 
                 if (!IsUnderBaseDir(baseFullPath, filePath))
                 {
-                    fileCheckCheckResultDetail.Status = "IGNORE";
-                    fileCheckCheckResultDetail.Message = "fix ignore path outside base dir:" + filePath;
+                    resultDetail.Status = "IGNORE";
+                    resultDetail.Message = "fix ignore path outside base dir:" + filePath;
                     ignoreCount++;
-                    fhcrd.Add(fileCheckCheckResultDetail);
+                    resultDetails.Add(resultDetail);
                     continue;
                 }
 
                 var ext = Path.GetExtension(filePath);
                 if (ignoreExt.Contains(ext))
                 {
-                    fileCheckCheckResultDetail.Status = "IGNORE";
-                    fileCheckCheckResultDetail.Message = "fix ignore ext:" + ext;
+                    resultDetail.Status = "IGNORE";
+                    resultDetail.Message = "fix ignore ext:" + ext;
                     ignoreCount++;
-                    fhcrd.Add(fileCheckCheckResultDetail);
+                    resultDetails.Add(resultDetail);
                     continue;
                 }
                 if (ignoreFile.Contains(path))
                 {
-                    fileCheckCheckResultDetail.Status = "IGNORE";
-                    fileCheckCheckResultDetail.Message = "fix ignore file:" + filePath;
+                    resultDetail.Status = "IGNORE";
+                    resultDetail.Message = "fix ignore file:" + filePath;
                     ignoreCount++;
-                    fhcrd.Add(fileCheckCheckResultDetail);
+                    resultDetails.Add(resultDetail);
                     continue;
                 }
                 if (ignoreFunc != null && ignoreFunc(filePath))
                 {
-                    fileCheckCheckResultDetail.Status = "IGNORE";
-                    fileCheckCheckResultDetail.Message = "fix ignore func file:" + filePath;
+                    resultDetail.Status = "IGNORE";
+                    resultDetail.Message = "fix ignore func file:" + filePath;
                     ignoreCount++;
-                    fhcrd.Add(fileCheckCheckResultDetail);
+                    resultDetails.Add(resultDetail);
                     continue;
                 }
                 var oriMd5 = MD5Helper.GetMD5HashFromFile(filePath, true);
                 if (string.IsNullOrEmpty(oriMd5))
                 {
-                    fileCheckCheckResultDetail.Status = "IGNORE";
-                    fileCheckCheckResultDetail.Message = "fix oriMd5 is empty";
+                    resultDetail.Status = "IGNORE";
+                    resultDetail.Message = "fix oriMd5 is empty";
                     ignoreCount++;
-                    fhcrd.Add(fileCheckCheckResultDetail);
+                    resultDetails.Add(resultDetail);
                     continue;
                 }
                 var expectMd5 = fileEntry.MD5;
                 if (string.Equals(oriMd5, expectMd5))
                 {
-                    fileCheckCheckResultDetail.Status = "PASS";
-                    fileCheckCheckResultDetail.Message = "";
+                    resultDetail.Status = "PASS";
+                    resultDetail.Message = "";
                     passCount++;
                     continue;
                 }
@@ -282,21 +282,21 @@ namespace LANTAVO.Common
                     string errorMsg;
                     if (FixFile(filePath, cloudBaseUrl + path, cloudBaseUrlBak + path, expectMd5, out errorMsg))
                     {
-                        fileCheckCheckResultDetail.Status = "REDOWNLOAD_PASS";
-                        fileCheckCheckResultDetail.Message = "";
+                        resultDetail.Status = "REDOWNLOAD_PASS";
+                        resultDetail.Message = "";
                         fixedCount++;
-                        fhcrd.Add(fileCheckCheckResultDetail);
+                        resultDetails.Add(resultDetail);
                     }
                     else
                     {
-                        fileCheckCheckResultDetail.Status = "REDOWNLOAD_FAIL";
-                        fileCheckCheckResultDetail.Message = errorMsg;
+                        resultDetail.Status = "REDOWNLOAD_FAIL";
+                        resultDetail.Message = errorMsg;
                         fixedFailCount++;
-                        fhcrd.Add(fileCheckCheckResultDetail);
+                        resultDetails.Add(resultDetail);
                     }
                     if (afterFixed != null)
                     {
-                        afterFixed(fhcr, filePath);
+                        afterFixed(checkResult, filePath);
                     }
                 }
             }
@@ -304,30 +304,30 @@ namespace LANTAVO.Common
             int deletedFailCount = 0;
             foreach (var remainfileItem in unFindAppsFilesHs)
             {
-                var fileCheckCheckResultDetail = new FileHashCheckResultDetail(remainfileItem);
-                fhcrd.Add(fileCheckCheckResultDetail);
+                var resultDetail = new FileHashCheckResultDetail(remainfileItem);
+                resultDetails.Add(resultDetail);
 
 
                 var ext = Path.GetExtension(remainfileItem);
                 if (ignoreExt.Contains(ext))
                 {
-                    fileCheckCheckResultDetail.Status = "IGNORE";
-                    fileCheckCheckResultDetail.Message = "delete ignore ext:" + ext;
+                    resultDetail.Status = "IGNORE";
+                    resultDetail.Message = "delete ignore ext:" + ext;
                     ignoreCount++;
                     continue;
                 }
                 var fileName = Path.GetFileName(remainfileItem);
                 if (ignoreFile.Contains(fileName))
                 {
-                    fileCheckCheckResultDetail.Status = "IGNORE";
-                    fileCheckCheckResultDetail.Message = "fix ignore file:" + remainfileItem;
+                    resultDetail.Status = "IGNORE";
+                    resultDetail.Message = "fix ignore file:" + remainfileItem;
                     ignoreCount++;
                     continue;
                 }
                 if (ignoreFunc != null && ignoreFunc(remainfileItem))
                 {
-                    fileCheckCheckResultDetail.Status = "IGNORE";
-                    fileCheckCheckResultDetail.Message = "fix ignore func file:" + remainfileItem;
+                    resultDetail.Status = "IGNORE";
+                    resultDetail.Message = "fix ignore func file:" + remainfileItem;
                     ignoreCount++;
                     continue;
                 }
@@ -335,29 +335,29 @@ namespace LANTAVO.Common
                 string message;
                 if (DeleteFileCore(remainfileItem, out message))
                 {
-                    fileCheckCheckResultDetail.Status = "DELETE";
-                    fileCheckCheckResultDetail.Message = "";
+                    resultDetail.Status = "DELETE";
+                    resultDetail.Message = "";
                     deletedCount++;
                     continue;
                 }
                 else
                 {
-                    fileCheckCheckResultDetail.Status = "DELETE_FAIL";
-                    fileCheckCheckResultDetail.Message = message;
+                    resultDetail.Status = "DELETE_FAIL";
+                    resultDetail.Message = message;
                     deletedFailCount++;
                     continue;
                 }
             }
 
-            fhcr.PassCount = passCount;
-            fhcr.FixedCount = fixedCount;
-            fhcr.FixedFailCount = fixedFailCount;
-            fhcr.IgnoreCount = ignoreCount;
-            fhcr.DeletedCount = deletedCount;
-            fhcr.DeletedFailCount = deletedFailCount;
-            fhcr.Total = totalCount;
+            checkResult.PassCount = passCount;
+            checkResult.FixedCount = fixedCount;
+            checkResult.FixedFailCount = fixedFailCount;
+            checkResult.IgnoreCount = ignoreCount;
+            checkResult.DeletedCount = deletedCount;
+            checkResult.DeletedFailCount = deletedFailCount;
+            checkResult.Total = totalCount;
             stopwatch.Stop();
-            fhcr.SpendTime = stopwatch.Elapsed;
+            checkResult.SpendTime = stopwatch.Elapsed;
             return true;
         }
 
