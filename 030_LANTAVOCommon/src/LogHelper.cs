@@ -27,7 +27,7 @@ namespace LANTAVO.Common
             {
                 Directory.CreateDirectory("Logs");
             }
-            DirFileAccessHelper.TryChangeDirAccessToUsers("Logs", out string msg1);
+            DirFileAccessHelper.TryChangeDirAccessToUsers("Logs", out string message);
         }
         public static void NeedLogs(bool needLogs)
         {

@@ -36,10 +36,10 @@ namespace LANTAVO.Common
         }
 
         /// <summary>
-        /// Returns "" for a missing file. With ignoreExcption true, read errors also return "", so
+        /// Returns "" for a missing file. With ignoreException true, read errors also return "", so
         /// callers cannot tell a missing file from an unreadable one.
         /// </summary>
-        public static string GetMD5HashFromFile(string fileName, bool ignoreExcption)
+        public static string GetMD5HashFromFile(string fileName, bool ignoreException)
         {
             if (!File.Exists(fileName))
             {
@@ -57,7 +57,7 @@ namespace LANTAVO.Common
             }
             catch
             {
-                if (!ignoreExcption)
+                if (!ignoreException)
                 {
                     if (fs != null)
                     {
