@@ -96,7 +96,7 @@ namespace LANTAVO.Desktop.Components.Core
             // There is one connector per adjacent pair, so zero or one step draws none.
             for (int i = 0; i < _stepCount - 1; i++)
             {
-                Line line = DrowLine(x, x * 3, y, y, 8, false);
+                Line line = DrawLine(x, x * 3, y, y, 8, false);
 
                 this.grid.Children.Add(line);
                 //设置当前单元格位置
@@ -122,7 +122,7 @@ namespace LANTAVO.Desktop.Components.Core
             {
                 // The highlight is inset 12 at the start and 14 at the end of the grey connector.
                 // With x = 100 it runs from 112 to 286.
-                Line line = DrowLine(x + 12, x * 3 - 14, y, y, 8, true);
+                Line line = DrawLine(x + 12, x * 3 - 14, y, y, 8, true);
 
                 this.grid.Children.Add(line);
                 //设置当前单元格位置
@@ -140,7 +140,7 @@ namespace LANTAVO.Desktop.Components.Core
         /// <span class="codeParams">
         /// x1：起始点x，x2：终点x，y1：起始点y，y2：终点y，strokeThickness：线宽度，isLightLine：是否为高亮线
         /// </span>
-        private Line DrowLine(double x1, double x2, double y1, double y2, double strokeThickness, bool isLightLine)
+        private Line DrawLine(double x1, double x2, double y1, double y2, double strokeThickness, bool isLightLine)
         {
             Line line = new Line();
 

@@ -20,7 +20,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
         public static readonly DependencyProperty DocumentProperty =
             DependencyProperty.Register("Document",
                 typeof(FlowDocument), typeof(BindableRichTextBox),
-                new FrameworkPropertyMetadata(null, OnDucumentChanged));
+                new FrameworkPropertyMetadata(null, OnDocumentChanged));
 
         /// <summary>
         /// 调整RichTextBox的宽度
@@ -57,7 +57,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
         /// Copies the bound document into the base RichTextBox and resets Width to NaN (auto)
         /// before any size adjustment.
         /// </summary>
-        private static void OnDucumentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnDocumentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             RichTextBox rtb = (RichTextBox)d;
             rtb.Document = (FlowDocument)e.NewValue ?? new FlowDocument();
@@ -67,7 +67,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 // it is set to another value.
                 if (rtb is BindableRichTextBox && (rtb as BindableRichTextBox).SizeByContent == 1)
                 {
-                    AdjustSizeByConent(rtb);
+                    AdjustSizeByContent(rtb);
                 }
             }
         }
@@ -76,7 +76,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
         /// Width is the measured text width plus 20, clamped between MinWidth and MaxWidth; text
         /// 180 wide with MaxWidth 150 gives 150.
         /// </summary>
-        public static void AdjustSizeByConent(RichTextBox rtb)
+        public static void AdjustSizeByContent(RichTextBox rtb)
         {
             FormattedText formattedText = GetFormattedText(rtb.Document);
             // The 20 covers the box's padding and border so the last characters are not clipped.
