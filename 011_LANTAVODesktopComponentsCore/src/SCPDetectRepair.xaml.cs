@@ -48,9 +48,9 @@ namespace LANTAVO.Desktop.Components.Core
         private string updateFile = "";
         private string bugFile1 = "";
         private string bugFile2 = "";
-        private FileManifest runTimefest;
-        private FileManifest updatefest;
-        private FileManifest kbfest;
+        private FileManifest runTimeManifest;
+        private FileManifest updateManifest;
+        private FileManifest kbManifest;
         private BackgroundWorker _backgroundWorker = new BackgroundWorker();
 
         #endregion
@@ -252,14 +252,14 @@ namespace LANTAVO.Desktop.Components.Core
         {
             // A section's total is set only when its manifest file exists and parses. Otherwise
             // the total stays 0 and the manifest field stays null, which later skips that section.
-            if (File.Exists(runTimeFile) && FileHashCheckHelper.LoadFileManifest(System.IO.File.ReadAllText(runTimeFile), out runTimefest))
+            if (File.Exists(runTimeFile) && FileHashCheckHelper.LoadFileManifest(System.IO.File.ReadAllText(runTimeFile), out runTimeManifest))
             {
-                totalRuntimeCount = runTimefest.Files.Count;
+                totalRuntimeCount = runTimeManifest.Files.Count;
             }
 
-            if (File.Exists(updateFile) && FileHashCheckHelper.LoadFileManifest(System.IO.File.ReadAllText(updateFile), out updatefest))
+            if (File.Exists(updateFile) && FileHashCheckHelper.LoadFileManifest(System.IO.File.ReadAllText(updateFile), out updateManifest))
             {
-                totalUpdateCount = updatefest.Files.Count;
+                totalUpdateCount = updateManifest.Files.Count;
             }
 
             tbTotalkbCount.Text = String.Format(totalkbCount.ToString());
@@ -297,7 +297,7 @@ namespace LANTAVO.Desktop.Components.Core
                 tbStepName.Text = TryFindResource("DetectTitle18").ToString();
             }));
 
-            if (runTimefest != null)
+            if (runTimeManifest != null)
             {
                 #region < RuntimeDetect >
                 this.Dispatcher.Invoke((Action)(() =>
@@ -312,7 +312,7 @@ namespace LANTAVO.Desktop.Components.Core
                 try
                 {
                     ObservableCollection<DetectData> runTimedata = new ObservableCollection<DetectData>();
-                    foreach (FileEntry file in runTimefest.Files)
+                    foreach (FileEntry file in runTimeManifest.Files)
                     {
                         // Cancellation is checked once per file. A file already being processed
                         // finishes its step before the loop exits.
@@ -468,7 +468,7 @@ namespace LANTAVO.Desktop.Components.Core
 
             // A null manifest means the file was missing or failed to load, and the whole update
             // section is skipped.
-            if (updatefest != null)
+            if (updateManifest != null)
             {
                 #region < UpdateDetect >
                 this.Dispatcher.Invoke((Action)(() =>
@@ -485,7 +485,7 @@ namespace LANTAVO.Desktop.Components.Core
                     ObservableCollection<DetectData> updatedata = new ObservableCollection<DetectData>();
                     // Same per-file rules as the runtime loop: .ini is skipped, an empty hash
                     // counts as normal, a mismatch is deleted, and a failed delete is an error.
-                    foreach (FileEntry file in updatefest.Files)
+                    foreach (FileEntry file in updateManifest.Files)
                     {
                         if (_backgroundWorker.CancellationPending)
                             return;

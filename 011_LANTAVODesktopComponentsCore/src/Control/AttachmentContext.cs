@@ -7,14 +7,14 @@ namespace LANTAVO.Desktop.Components.Core.Control
     /// </summary>
     public class AttachmentContext : INotifyPropertyChanged
     {
-        private string _imgSoure;
+        private string _imgSource;
 
         public string ImgSource
         {
-            get { return _imgSoure; }
+            get { return _imgSource; }
             set 
             { 
-                _imgSoure = value;
+                _imgSource = value;
                 if(PropertyChanged != null)
                 {
                     PropertyChanged(this, new PropertyChangedEventArgs("ImgSource"));

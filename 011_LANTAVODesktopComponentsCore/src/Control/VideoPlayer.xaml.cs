@@ -125,14 +125,14 @@ namespace LANTAVO.Desktop.Components.Core.Control
 
         private VideoState _videoState = VideoState.Stoped;//默认视频播放器的状态为：停止
         private VideoViewMode _videoViewMode = VideoViewMode.Normal;//默认视频播放模式视图视为：正常
-        private double _videoVolmn = 5;//默认视频音量
+        private double _videoVolume = 5;//默认视频音量
         private string _videoSource = "";//默认无视频资源
         private string _previewImageSource = "";//默认无预览图片
         private TimeSpan _lastPosition = new TimeSpan(0);//默认视频上次播放的位置
         private Thickness _playerMargin = new Thickness(0);//控制面板的外边框距
         private  DispatcherTimer _dispatcherTimer = new DispatcherTimer();//视频播放器计时器
         private DispatcherTimer timer = new DispatcherTimer();//计时器
-        private bool _refrash = true;//是否刷新拖动段的位置
+        private bool _refresh = true;//是否刷新拖动段的位置
         public VideoPlayer()
         {
             InitializeComponent();
@@ -188,9 +188,9 @@ namespace LANTAVO.Desktop.Components.Core.Control
             // The flag is lowered while the timer moves the slider, so slVideo_ValueChanged does
             // not take this update for a user drag. Without it, every tick would pause, seek to
             // the same place and play again.
-            this._refrash = false;
+            this._refresh = false;
             this.slVideo.Value = ts.TotalMilliseconds;
-            this._refrash = true;
+            this._refresh = true;
         }
 
         /// <summary>
@@ -440,11 +440,11 @@ namespace LANTAVO.Desktop.Components.Core.Control
             // Only user-driven changes seek. The slider works in milliseconds because its Maximum
             // is the total duration in milliseconds, so a value of 90500 seeks to 0:01:30.500. The
             // cast to int drops any fraction of a millisecond.
-            if (this._refrash)
+            if (this._refresh)
             {
                 this.myPlayer.Pause();
-                int vol = (int)this.slVideo.Value;
-                TimeSpan ts = new TimeSpan(0, 0, 0, 0, vol);
+                int milliseconds = (int)this.slVideo.Value;
+                TimeSpan ts = new TimeSpan(0, 0, 0, 0, milliseconds);
                 this.myPlayer.Position = ts;
                 if (this._videoState == VideoState.Playin)
                 {
@@ -460,19 +460,19 @@ namespace LANTAVO.Desktop.Components.Core.Control
         private void btnVol_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // Any non-zero volume counts as unmuted, and unmuting restores the volume kept in
-            // _videoVolmn.
+            // _videoVolume.
             if (this.myPlayer.Volume != 0)
             {
-                double volume = this._videoVolmn;
+                double volume = this._videoVolume;
                 this.myPlayer.Volume = 0;
                 this.slVol.Value = 0;
-                this._videoVolmn = volume;
+                this._videoVolume = volume;
                 this.btnVol.Source = this.EmbeddedResourceToBitmapImage("SCP.Desktop.Components.Core.Resources.video_mute.png");
             }
             else
             {
-                this.myPlayer.Volume = this._videoVolmn;
-                this.slVol.Value = this._videoVolmn;
+                this.myPlayer.Volume = this._videoVolume;
+                this.slVol.Value = this._videoVolume;
                 this.btnVol.Source = this.EmbeddedResourceToBitmapImage("SCP.Desktop.Components.Core.Resources.video_vol.png");
             }
         }
@@ -524,8 +524,8 @@ namespace LANTAVO.Desktop.Components.Core.Control
         /// <param name="e"></param>
         private void slVol_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            this._videoVolmn = this.slVol.Value;
-            this.myPlayer.Volume = this._videoVolmn;
+            this._videoVolume = this.slVol.Value;
+            this.myPlayer.Volume = this._videoVolume;
         }
 
         /// <summary>
