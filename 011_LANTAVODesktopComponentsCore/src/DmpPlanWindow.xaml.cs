@@ -523,10 +523,10 @@ namespace LANTAVO.Desktop.Components.Core
                         // The file name is the folder name followed by the plan id, so a later
                         // snapshot of the same plan overwrites the earlier one.
                         string fileSaveName = DMPPLAN_FOLDER_NAME.ToString() + dmpPlanId.ToString()+".png";
-                        InstallConfig ifg = ((IConfigFileService<InstallConfig>)new InstallConfigService()).ReadLocal();
-                        if (ifg != null && !string.IsNullOrEmpty(ifg.SCPPath))
+                        InstallConfig installConfig = ((IConfigFileService<InstallConfig>)new InstallConfigService()).ReadLocal();
+                        if (installConfig != null && !string.IsNullOrEmpty(installConfig.SCPPath))
                         {
-                            fileSaveFullName = Path.Combine(ifg.SCPPath, RUNTIME_FOLDER_NAME, DMPPLAN_FOLDER_NAME);
+                            fileSaveFullName = Path.Combine(installConfig.SCPPath, RUNTIME_FOLDER_NAME, DMPPLAN_FOLDER_NAME);
                             if (!Directory.Exists(fileSaveFullName))
                             {
                                 Directory.CreateDirectory(fileSaveFullName);
@@ -707,12 +707,12 @@ namespace LANTAVO.Desktop.Components.Core
 
 
 
-            PngBitmapEncoder encoder1 = new PngBitmapEncoder();
-            encoder1.Frames.Add(BitmapFrame.Create(bmp));
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(bmp));
             // FileMode.Create replaces an existing file with the same name.
-            using (Stream stm = File.Open(fileName, FileMode.Create))
+            using (Stream stream = File.Open(fileName, FileMode.Create))
             {
-                encoder1.Save(stm);
+                encoder.Save(stream);
             }
         }
 

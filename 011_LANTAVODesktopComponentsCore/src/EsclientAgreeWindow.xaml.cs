@@ -112,7 +112,7 @@ namespace LANTAVO.Desktop.Components.Core
 
             //产品-国际化
             var sbProductCategory = new StringBuilder();
-            string currentLangugue = LANTAVO.Desktop.Core.Session.UserSession.Current.Language;
+            string currentLanguage = LANTAVO.Desktop.Core.Session.UserSession.Current.Language;
             foreach (var productInfo in productInfoList)
             {
                 if (sbProductCategory.Length > 0)
@@ -121,7 +121,7 @@ namespace LANTAVO.Desktop.Components.Core
                 }
                 // The product category is localized by the session language, while the role names
                 // come from window resources.
-                sbProductCategory.Append(productInfo.GetCurrentLanguageProductCategory(currentLangugue));
+                sbProductCategory.Append(productInfo.GetCurrentLanguageProductCategory(currentLanguage));
             }
 
             string productCategory = sbProductCategory.ToString();
@@ -193,9 +193,9 @@ namespace LANTAVO.Desktop.Components.Core
         {
             // The protocol page is created lazily and hosted in spProtocal. Only one instance is
             // ever added.
-            UserControl uc2 = this.InstallPage_Protocal;
+            UserControl protocolPage = this.InstallPage_Protocal;
             this.spProtocal.Children.Add(this.InstallPage_Protocal);
-            this._currentCtrl = uc2;
+            this._currentCtrl = protocolPage;
         }
 
         //--埋点--

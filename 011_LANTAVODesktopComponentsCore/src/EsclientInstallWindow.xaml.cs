@@ -227,20 +227,20 @@ namespace LANTAVO.Desktop.Components.Core
         {
             // All three pages live stacked in one grid and are switched by Visibility. Only the
             // setting page starts visible, and it starts as the current page.
-            var ucc = this.gridMain.Children;
+            var pages = this.gridMain.Children;
 
-            UserControl uc2 = this.InstallPage_Setting;
-            ucc.Add(uc2);
+            UserControl settingPage = this.InstallPage_Setting;
+            pages.Add(settingPage);
 
-            UserControl uc1 = this.InstallPage_Advertise;
-            uc1.Visibility = Visibility.Collapsed;
-            ucc.Add(uc1);
+            UserControl advertisePage = this.InstallPage_Advertise;
+            advertisePage.Visibility = Visibility.Collapsed;
+            pages.Add(advertisePage);
 
-            UserControl uc4 = this.InstallPage_Complete;
-            uc4.Visibility = Visibility.Collapsed;
-            ucc.Add(uc4);
+            UserControl completePage = this.InstallPage_Complete;
+            completePage.Visibility = Visibility.Collapsed;
+            pages.Add(completePage);
 
-            this._currentCtrl = uc2;
+            this._currentCtrl = settingPage;
         }
 
         /// <summary>
@@ -270,22 +270,22 @@ namespace LANTAVO.Desktop.Components.Core
         {
             // The flow only moves forward: setting, then advertise, then complete. Calling this on
             // the complete page does nothing.
-            UserControl uc0 = this._currentCtrl;
-            if (uc0 is InstallPage_Setting)
+            UserControl currentPage = this._currentCtrl;
+            if (currentPage is InstallPage_Setting)
             {
                 UserControl nextPage = this.InstallPage_Advertise;
-                this.GoToNextPageCore(uc0, nextPage);
+                this.GoToNextPageCore(currentPage, nextPage);
 
                 // An empty Background-priority invoke pumps pending layout and render work, so the
                 // advertise page is shown before the download starts on this thread.
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, (Action)delegate { });
                 (nextPage as InstallPage_Advertise).DownloadEsclient();
             }
-            else if (uc0 is InstallPage_Advertise)
+            else if (currentPage is InstallPage_Advertise)
             {
                 // The field is used directly here because InitCtrl has already created the
                 // complete page.
-                this.GoToNextPageCore(uc0, _installPage_Complete);
+                this.GoToNextPageCore(currentPage, _installPage_Complete);
             }
         }
 

@@ -391,12 +391,12 @@ namespace LANTAVO.Desktop.Components.Core
             {
                 kbkeyword = kbkeyword.Replace("?", "");
                 string param = KnowledgeSearchParam(source, module, usertoken, op, opid, kbid, kbcategory, kbkeyword, ui, dataSource);
-                string exePatch = Path.Combine(baseDir, SERVICECLOUDBUTLER_EXE);
-                LogHelper.OperationLog(LOG_NAME, exePatch);
+                string exePath = Path.Combine(baseDir, SERVICECLOUDBUTLER_EXE);
+                LogHelper.OperationLog(LOG_NAME, exePath);
                 string error;
                 // The tool is started without a process-id link to this client. The usage record
                 // is written only after a successful launch.
-                if (!SubProcessSrv.OpenWithParamsNoPid(exePatch, param, baseDir, out error))
+                if (!SubProcessSrv.OpenWithParamsNoPid(exePath, param, baseDir, out error))
                 {
                     Control.ScpMessageBox.Show(error, System.Windows.MessageBoxImage.Error);
                     return false;

@@ -568,8 +568,8 @@ namespace LANTAVO.Desktop.Components.Core
                         res.ErrMsg);
                     return;
                 }
-                CustomerBasicInfo userBasicInfo = res.CustomerBasicInfo;
-                if (userBasicInfo == null)
+                CustomerBasicInfo customerBasicInfo = res.CustomerBasicInfo;
+                if (customerBasicInfo == null)
                 {
                     sbContentLog.Append(" fail, customer basic info is empty.");
                     LogHelper.ExceptionLog(LOG_NAME, sbContentLog.ToString(),
@@ -582,19 +582,19 @@ namespace LANTAVO.Desktop.Components.Core
                 {
                     IZentelixShellConfigService cfgSrv = ZentelixShellConfigSrv;
                     ZentelixShellConfig cfgModel = cfgSrv.Read();
-                    cfgModel.ServiceCode = userBasicInfo.CustomerServiceCode;
-                    cfgModel.ProductType = userBasicInfo.ProductInfo.ProductCategory;
+                    cfgModel.ServiceCode = customerBasicInfo.CustomerServiceCode;
+                    cfgModel.ProductType = customerBasicInfo.ProductInfo.ProductCategory;
                     cfgSrv.Write(cfgModel);
                 }
                 else
                 {
                     IShellConfigService cfgSrv = ShellConfigSrv;
                     ShellConfig cfgModel = cfgSrv.Read();
-                    cfgModel.ServiceCode = userBasicInfo.CustomerServiceCode;
-                    cfgModel.ProductType = userBasicInfo.ProductInfo.ProductCategory;
+                    cfgModel.ServiceCode = customerBasicInfo.CustomerServiceCode;
+                    cfgModel.ProductType = customerBasicInfo.ProductInfo.ProductCategory;
                     cfgSrv.Write(cfgModel);
                 }
-                appCurrent.CustomerBasicInfo = userBasicInfo;
+                appCurrent.CustomerBasicInfo = customerBasicInfo;
                 isSuccess = true;
             }).Error((IRestResponse<CustomerInfoGetResponse> response) =>
             {

@@ -173,14 +173,14 @@ namespace LANTAVO.Desktop.Components.Core
         /// <param name="e"></param>
         private void dpSearchStartDate_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            DatePicker dt = (DatePicker)sender;
+            DatePicker datePicker = (DatePicker)sender;
             // Keeps end on or after start by pulling end forward. DisplayDateStart also stops the
             // end picker from showing earlier days. A null start clears that limit.
-            if (this.dpSearchEndDate.SelectedDate != null && this.dpSearchEndDate.SelectedDate < dt.SelectedDate)
+            if (this.dpSearchEndDate.SelectedDate != null && this.dpSearchEndDate.SelectedDate < datePicker.SelectedDate)
             {
-                this.dpSearchEndDate.SelectedDate = dt.SelectedDate;
+                this.dpSearchEndDate.SelectedDate = datePicker.SelectedDate;
             }
-            this.dpSearchEndDate.DisplayDateStart = dt.SelectedDate;
+            this.dpSearchEndDate.DisplayDateStart = datePicker.SelectedDate;
         }
 
         /// <summary>
@@ -190,11 +190,11 @@ namespace LANTAVO.Desktop.Components.Core
         /// <param name="e"></param>
         private void dpSearchEndDate_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            DatePicker dt = (DatePicker)sender;
+            DatePicker datePicker = (DatePicker)sender;
             // The mirror rule: an end date earlier than start pulls start back to it.
-            if (this.dpSearchStartDate.SelectedDate != null && this.dpSearchStartDate.SelectedDate > dt.SelectedDate)
+            if (this.dpSearchStartDate.SelectedDate != null && this.dpSearchStartDate.SelectedDate > datePicker.SelectedDate)
             {
-                this.dpSearchStartDate.SelectedDate = dt.SelectedDate;
+                this.dpSearchStartDate.SelectedDate = datePicker.SelectedDate;
             }
         }
 

@@ -47,21 +47,21 @@ namespace LANTAVO.Desktop.Components.Core.Control
     {
       get
       {
-        DateTime? dt = cnrStart.SelectedDate;
-        DateTime dt2 = tscStartTime.DateTimeValue;
-        if (dt != null)
+        DateTime? date = cnrStart.SelectedDate;
+        DateTime time = tscStartTime.DateTimeValue;
+        if (date != null)
         {
           // The time part is held as ticks from DateTime.MinValue, so adding them to the calendar
           // date gives the full value: 2024-03-05 plus a 09:30 time gives 2024-03-05 09:30.
-          return dt.Value.AddTicks(dt2.Ticks);
+          return date.Value.AddTicks(time.Ticks);
         }
         // With no date picked, a time still at MinValue means nothing was entered, so null; any
         // other time is placed on today.
-        if (dt2.Ticks == DateTime.MinValue.Ticks)
+        if (time.Ticks == DateTime.MinValue.Ticks)
         {
           return null;
         }
-        return GetTodayValue().AddTicks(dt2.Ticks);
+        return GetTodayValue().AddTicks(time.Ticks);
       }
       set
       {
@@ -84,17 +84,17 @@ namespace LANTAVO.Desktop.Components.Core.Control
     {
       get
       {
-        DateTime? dt = cnrEnd.SelectedDate;
-        DateTime dt2 = tscEndTime.DateTimeValue;
-        if (dt != null)
+        DateTime? date = cnrEnd.SelectedDate;
+        DateTime time = tscEndTime.DateTimeValue;
+        if (date != null)
         {
-          return dt.Value.AddTicks(dt2.Ticks);
+          return date.Value.AddTicks(time.Ticks);
         }
-        if (dt2.Ticks == DateTime.MinValue.Ticks)
+        if (time.Ticks == DateTime.MinValue.Ticks)
         {
           return null;
         }
-        return GetTodayValue().AddTicks(dt2.Ticks);
+        return GetTodayValue().AddTicks(time.Ticks);
       }
       set
       {

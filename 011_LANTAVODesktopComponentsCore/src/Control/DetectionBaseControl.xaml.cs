@@ -128,12 +128,12 @@ namespace LANTAVO.Desktop.Components.Core.Control {
             _detectionContext.HeaderButton_02_Background = (Brush)new BrushConverter().ConvertFromString("#FF3086DD");
             btn_01.Visibility = System.Windows.Visibility.Hidden;
             _detectionContext.HeaderButton_02Content = TryFindResource("StopCheck") as string;
-            RotateTransform RCI = new RotateTransform(0, 0.5, 0.5);
-            imgHeader.RenderTransform = RCI;
+            RotateTransform rotateTransform = new RotateTransform(0, 0.5, 0.5);
+            imgHeader.RenderTransform = rotateTransform;
             // One full turn every 4 seconds, repeating until RenderTransform is replaced.
-            DoubleAnimation AN = new DoubleAnimation(0, 360, new Duration(TimeSpan.FromSeconds(4)));
-            AN.RepeatBehavior = RepeatBehavior.Forever;
-            RCI.BeginAnimation(RotateTransform.AngleProperty, AN);
+            DoubleAnimation animation = new DoubleAnimation(0, 360, new Duration(TimeSpan.FromSeconds(4)));
+            animation.RepeatBehavior = RepeatBehavior.Forever;
+            rotateTransform.BeginAnimation(RotateTransform.AngleProperty, animation);
         }
 
         /// <summary>
@@ -151,9 +151,9 @@ namespace LANTAVO.Desktop.Components.Core.Control {
                 _detectionContext.HeaderButton_02_Background = bg2;
                 btn_01.Visibility = System.Windows.Visibility.Hidden;
                 _detectionContext.HeaderButton_02Content = TryFindResource("ReCheck") as string;
-                RotateTransform RCI = new RotateTransform(0, 0.5, 0.5);
-                imgHeader.RenderTransform = RCI;
-                var point = RCI.Transform(new Point(0, 0));
+                RotateTransform rotateTransform = new RotateTransform(0, 0.5, 0.5);
+                imgHeader.RenderTransform = rotateTransform;
+                var point = rotateTransform.Transform(new Point(0, 0));
             }));
         }
 
@@ -171,9 +171,9 @@ namespace LANTAVO.Desktop.Components.Core.Control {
                 btn_01.Visibility = System.Windows.Visibility.Visible;
                 _detectionContext.HeaderButton_02Content = TryFindResource("ReCheck") as string;
                 _detectionContext.HeaderButton_01Content = TryFindResource("CommitUpdate") as string;
-                RotateTransform RCI = new RotateTransform(0, 0.5, 0.5);
-                imgHeader.RenderTransform = RCI;
-                var point = RCI.Transform(new Point(0, 0));
+                RotateTransform rotateTransform = new RotateTransform(0, 0.5, 0.5);
+                imgHeader.RenderTransform = rotateTransform;
+                var point = rotateTransform.Transform(new Point(0, 0));
             }));
         }
 

@@ -16,8 +16,8 @@ namespace LANTAVO.Desktop.Components.Core.Control
             InitializeComponent();
             // Five fixed sample issues are loaded on every construction, so each instance of the
             // control shows the same rows.
-            List<IssueView> dd1 = new List<IssueView>();
-            dd1.Add(new IssueView()
+            List<IssueView> sampleIssues = new List<IssueView>();
+            sampleIssues.Add(new IssueView()
             {
                 IssueCode = "ES170820000001",
                 IssueTime = "2017-08-20 08:55:52",
@@ -28,7 +28,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 LatestAnswer = "问题测试提交浏览hellowword",
                 Contact = "1300000000"
             });
-            dd1.Add(new IssueView()
+            sampleIssues.Add(new IssueView()
             {
                 IssueCode = "ES170820000002",
                 IssueTime = "2017-08-20 09:10:00",
@@ -39,7 +39,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 LatestAnswer = "问题测试提交浏览hellowword",
                 Contact = "1300000000"
             });
-            dd1.Add(new IssueView()
+            sampleIssues.Add(new IssueView()
             {
                 IssueCode = "ES170820000003",
                 IssueTime = "2017-08-20 09:25:22",
@@ -50,7 +50,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 LatestAnswer = "问题测试提交浏览hellowword",
                 Contact = "1300000000"
             });
-            dd1.Add(new IssueView()
+            sampleIssues.Add(new IssueView()
             {
                 IssueCode = "ES170820000004",
                 IssueTime = "2017-08-20 10:20:22",
@@ -61,7 +61,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 LatestAnswer = "问题测试提交浏览hellowword",
                 Contact = "1300000000"
             });
-            dd1.Add(new IssueView()
+            sampleIssues.Add(new IssueView()
             {
                 IssueCode = "ES170820000005",
                 IssueTime = "2017-08-20 11:25:22",
@@ -75,8 +75,8 @@ namespace LANTAVO.Desktop.Components.Core.Control
             // The grid builds its columns from IssueView's public properties, because the XAML
             // declares none. Each row shows the eight properties as text, so times sort as
             // strings, not dates. Setting ItemsSource to a List gives a fixed snapshot: later Add
-            // calls on dd1 do not refresh the grid.
-            this.dataGrid.ItemsSource = dd1;
+            // calls on sampleIssues do not refresh the grid.
+            this.dataGrid.ItemsSource = sampleIssues;
         }
     }
     /// <summary>

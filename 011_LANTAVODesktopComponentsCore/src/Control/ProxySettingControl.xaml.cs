@@ -144,8 +144,8 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 strb.AppendLine(this.TryFindResource("ProxyPortIsEmpty") as string);
             }
 
-            int portL = 0;
-            if (!int.TryParse(proxyPort, out portL) || portL < 0)
+            int portNumber = 0;
+            if (!int.TryParse(proxyPort, out portNumber) || portNumber < 0)
             {
                 strb.AppendLine(this.TryFindResource("ProxyPortIncorrect") as string);
             }

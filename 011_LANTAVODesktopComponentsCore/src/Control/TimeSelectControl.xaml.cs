@@ -69,29 +69,29 @@ namespace LANTAVO.Desktop.Components.Core.Control
                 string hours = txtHours.Text;
                 string mins = txtMinutes.Text;
                 string secs = txtSeconds.Text;
-                int hours1;
-                if (string.IsNullOrWhiteSpace(hours) || !int.TryParse(hours, out hours1))
+                int hourValue;
+                if (string.IsNullOrWhiteSpace(hours) || !int.TryParse(hours, out hourValue))
                 {
-                    hours1 = 0;
+                    hourValue = 0;
                 }
-                int min1;
-                if (string.IsNullOrWhiteSpace(mins) || !int.TryParse(mins, out min1))
+                int minuteValue;
+                if (string.IsNullOrWhiteSpace(mins) || !int.TryParse(mins, out minuteValue))
                 {
-                    min1 = 0;
+                    minuteValue = 0;
                 }
-                int sec1;
-                if (string.IsNullOrWhiteSpace(secs) || !int.TryParse(secs, out sec1))
+                int secondValue;
+                if (string.IsNullOrWhiteSpace(secs) || !int.TryParse(secs, out secondValue))
                 {
-                    sec1 = 0;
+                    secondValue = 0;
                 }
 
 
                 // Adding to MinValue keeps the date part at 0001-01-01; an hour field of "24"
                 // rolls over into the next day, e.g. 24:05:00 gives 0001-01-02 00:05:00.
                 DateTime dt = DateTime.MinValue;
-                dt = dt.AddHours(hours1);
-                dt = dt.AddMinutes(min1);
-                dt = dt.AddSeconds(sec1);
+                dt = dt.AddHours(hourValue);
+                dt = dt.AddMinutes(minuteValue);
+                dt = dt.AddSeconds(secondValue);
                 return dt;
             }
             set
