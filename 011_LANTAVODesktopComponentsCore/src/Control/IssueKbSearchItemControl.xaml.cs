@@ -297,7 +297,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
             Thread.Sleep(10);
             // Split also returns the captured pieces, so each piece is tested again to tell
             // keywords from surrounding text.
-            var arr = reg.Split((string)text);
+            var arr = reg.Split(text);
             tb.Inlines.Clear();
             foreach (var it in arr)
             {

@@ -250,7 +250,6 @@ namespace LANTAVO.Desktop.Components.Core.Control
         public void SetContorlTimer(int time, int interval = 1)
         {
             int nTime = time;
-            int nInterval = interval;
             string sText = this.TryFindResource("Cancel") as string;
             dispatcherTimer = new DispatcherTimer();
             // nTime is captured by the handler and decremented once per tick, so every tick shares
@@ -268,7 +267,7 @@ namespace LANTAVO.Desktop.Components.Core.Control
                     btn02_Click(null, null);
                 }
             };
-            dispatcherTimer.Interval = new TimeSpan(0, 0, nInterval);
+            dispatcherTimer.Interval = new TimeSpan(0, 0, interval);
             this.Closed += (s, args) =>
             {
                 if (dispatcherTimer != null)
