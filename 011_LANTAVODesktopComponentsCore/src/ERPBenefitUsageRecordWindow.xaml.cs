@@ -205,12 +205,12 @@ namespace LANTAVO.Desktop.Components.Core
         }
         private void RequestERPBenefitUsageRecordInfoErrorHandler(IRestResponse<ResponseBaseV2<ERPBenefitUsageRecordInfo>> response)
         {
-            string __message;
-            if (!ResponseErrorHelper.TryAnalysisGeneralError(response, out __message))
+            string message;
+            if (!ResponseErrorHelper.TryAnalysisGeneralError(response, out message))
             {
-                __message = response.ErrorMessage;
+                message = response.ErrorMessage;
             }
-            LogHelper.ExceptionLog(LOG_NAME, "Get ERP Benefit Usage Record Info fail!", __message);
+            LogHelper.ExceptionLog(LOG_NAME, "Get ERP Benefit Usage Record Info fail!", message);
         }
 
         private void getTrainingCoursesInfo()
@@ -255,12 +255,12 @@ namespace LANTAVO.Desktop.Components.Core
         }
         private void RequestTrainingCoursesInfosErrorHandler(IRestResponse<ResponseBaseV2<List<TrainingCoursesInfo>>> response)
         {
-            string __message;
-            if (!ResponseErrorHelper.TryAnalysisGeneralError(response, out __message))
+            string message;
+            if (!ResponseErrorHelper.TryAnalysisGeneralError(response, out message))
             {
-                __message = response.ErrorMessage;
+                message = response.ErrorMessage;
             }
-            LogHelper.ExceptionLog(LOG_NAME, "Get Training Courses Info fail!", __message);
+            LogHelper.ExceptionLog(LOG_NAME, "Get Training Courses Info fail!", message);
         }
 
         /*设置分页dataGrid中绑定的数据源*/
@@ -270,8 +270,7 @@ namespace LANTAVO.Desktop.Components.Core
             {
                 txtPageIndex.Text = _nowPage.ToString();
                 // Page n shows items (n-1)*10 up to n*10-1; page 3 of 23 courses shows the last 3.
-                List<TrainingCoursesInfo> temptrainingCoursesInfoList = trainingCoursesInfoList.Skip((_nowPage - 1) * _pageSize).Take(_pageSize).ToList();
-                dgTrainingCourses.ItemsSource = temptrainingCoursesInfoList;
+                dgTrainingCourses.ItemsSource = trainingCoursesInfoList.Skip((_nowPage - 1) * _pageSize).Take(_pageSize).ToList();
             }));
         }
 
@@ -300,12 +299,12 @@ namespace LANTAVO.Desktop.Components.Core
         }
         private void RequestErrorHandler(IRestResponse<List<ProductInfo>> response)
         {
-            string __message;
-            if (!ResponseErrorHelper.TryAnalysisGeneralError(response, out __message))
+            string message;
+            if (!ResponseErrorHelper.TryAnalysisGeneralError(response, out message))
             {
-                __message = response.ErrorMessage;
+                message = response.ErrorMessage;
             }
-            LogHelper.ExceptionLog(LOG_NAME, "Get ServiceCode Product info fail!", __message);
+            LogHelper.ExceptionLog(LOG_NAME, "Get ServiceCode Product info fail!", message);
 
             // Clearing productInfo on failure makes getProductContractDate blank the date fields
             // instead of showing a stale contract.
