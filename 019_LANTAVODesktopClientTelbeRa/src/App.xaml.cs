@@ -31,7 +31,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
 
         public const int SW_RESTORE = 9;
 
-        private Mutex m;
+        private Mutex mutex;
 
         public static CommandArgs My_CommandArg;//传递参数方法
 
@@ -46,7 +46,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             Boolean isCreatNew = false;
             // The named mutex marks a running copy: isCreatNew is false when another process
             // already created "SCP_Mall".
-            m = new Mutex(true, "SCP_Mall", out isCreatNew);
+            mutex = new Mutex(true, "SCP_Mall", out isCreatNew);
             if (isCreatNew)
             {
                 // Arguments are parsed only in the first copy; a second copy forwards them to the
@@ -56,9 +56,9 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                     My_CommandArg = CommandLine.Parse(e.Args);
                 }
 
-                // Releasing ownership does not close the handle; the field m keeps the named mutex
+                // Releasing ownership does not close the handle; the field mutex keeps the named mutex
                 // in existence, so later copies still find it.
-                m.ReleaseMutex();
+                mutex.ReleaseMutex();
 
                 // The crash handlers and proxy are set up only in the copy that keeps running.
                 Current.DispatcherUnhandledException += App_OnDispatcherUnhandledException;
@@ -71,16 +71,16 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             else
             {
                 var handle = FindWindow(null, "");
-                string parme = "";
+                string argumentLine = "";
                 foreach (var item in e.Args)
                 {
                     // Joins the arguments with single spaces; "a" and "b" become "a b".
-                    parme = parme == "" ? item : parme + " " + item;
+                    argumentLine = argumentLine == "" ? item : argumentLine + " " + item;
                 }
                 if (handle != IntPtr.Zero)
                 {
                     User32.CopyDataStruc cdata = new User32.CopyDataStruc();
-                    cdata.lpData = parme;
+                    cdata.lpData = argumentLine;
                     cdata.dwData = IntPtr.Zero;
                     // Byte count in the system default code page plus one for the terminating
                     // null; "a b" gives 4.

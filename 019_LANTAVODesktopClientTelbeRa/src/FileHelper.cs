@@ -90,15 +90,15 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         /// </summary>
         public static void WebClientDownload(String url)
         {
-            WebClient my = new WebClient();
+            WebClient webClient = new WebClient();
             bool webdispose = false;
             string localFilePath = string.Empty;    //下载到硬盘的文件位置
-            SaveFileDialog sf = new SaveFileDialog();
-            sf.DefaultExt = Path.GetExtension(url);//默认文件类型
-            sf.FileName = Path.GetFileName(url);//文件名
-            if (sf.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            SaveFileDialog saveFileDialog = new SaveFileDialog();
+            saveFileDialog.DefaultExt = Path.GetExtension(url);//默认文件类型
+            saveFileDialog.FileName = Path.GetFileName(url);//文件名
+            if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                localFilePath = sf.FileName;
+                localFilePath = saveFileDialog.FileName;
             }
             else
             {
@@ -115,9 +115,9 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             {
                 // Runs when the download ends; on success the saved file is shown selected in
                 // Explorer.
-                my.DownloadFileCompleted += new AsyncCompletedEventHandler((o,ee)=>{
+                webClient.DownloadFileCompleted += new AsyncCompletedEventHandler((o,ee)=>{
 
-                    my.Dispose();
+                    webClient.Dispose();
                     webdispose = true;
                     if (!ee.Cancelled && ee.Error == null)
                     {
@@ -131,7 +131,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                     }
                     
                 });
-                my.DownloadFileAsync(new Uri(url), localFilePath);
+                webClient.DownloadFileAsync(new Uri(url), localFilePath);
 
             }
             catch (Exception ex)
@@ -141,7 +141,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             }finally{
                 if (!webdispose)
                 {
-                    my.Dispose();    
+                    webClient.Dispose();    
                 }
                                
             }

@@ -211,8 +211,8 @@ namespace LANTAVO.Desktop.Client.TelbeRa
 
             }
 
-            Regex a1 = new Regex(pattern);
-            return a1.IsMatch(input);
+            Regex regex = new Regex(pattern);
+            return regex.IsMatch(input);
         }
 
         private void confirmButton_Click(object sender, RoutedEventArgs e)
