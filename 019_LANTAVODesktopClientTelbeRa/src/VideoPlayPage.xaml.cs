@@ -106,21 +106,21 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         /// <returns>播放位置</returns>
         private TimeSpan GetVideoLastPosition(long courseDetailId)
         {
-            var mallVideoPlayConfigs = this._videoPlayConfigService.Read();
+            var mallVideoPlayConfig = this._videoPlayConfigService.Read();
 
-            if (mallVideoPlayConfigs == null || mallVideoPlayConfigs.VideoPlayInfos == null)
+            if (mallVideoPlayConfig == null || mallVideoPlayConfig.VideoPlayInfos == null)
             {
                 return new TimeSpan(0);
             }
 
             // The first entry with a matching id wins.
-            foreach (var mallVideoPlayConfig in mallVideoPlayConfigs.VideoPlayInfos)
+            foreach (var playInfo in mallVideoPlayConfig.VideoPlayInfos)
             {
-                if (mallVideoPlayConfig.CourseId == courseDetailId)
+                if (playInfo.CourseId == courseDetailId)
                 {
                     // LastPosition holds ticks of 100 ns each. For example, 10 seconds is stored
                     // as 100,000,000.
-                    return new TimeSpan(mallVideoPlayConfig.LastPosition);
+                    return new TimeSpan(playInfo.LastPosition);
                 }
             }
 
@@ -131,12 +131,12 @@ namespace LANTAVO.Desktop.Client.TelbeRa
         ///  保存观看视频上次播放位置
         /// </summary>
         /// <param name="courseId">视频id</param>
-        /// <param name="positon">播放位置</param>
-        private void SaveVideoPostion(long courseId, TimeSpan positon)
+        /// <param name="position">播放位置</param>
+        private void SaveVideoPosition(long courseId, TimeSpan position)
         {
-            var mallVideoPlayConfigs = this._videoPlayConfigService.Read();
+            var mallVideoPlayConfig = this._videoPlayConfigService.Read();
 
-            if (mallVideoPlayConfigs == null || mallVideoPlayConfigs.VideoPlayInfos == null)
+            if (mallVideoPlayConfig == null || mallVideoPlayConfig.VideoPlayInfos == null)
             {
                 // When the config or its list is null, nothing is written, so positions are not
                 // remembered at all until a list exists.
@@ -145,13 +145,13 @@ namespace LANTAVO.Desktop.Client.TelbeRa
 
             bool isExist = false;
 
-            foreach (var mallVideoPlayConfig in mallVideoPlayConfigs.VideoPlayInfos)
+            foreach (var playInfo in mallVideoPlayConfig.VideoPlayInfos)
             {
-                if (mallVideoPlayConfig.CourseId == courseId)
+                if (playInfo.CourseId == courseId)
                 {
                     // Only the first matching entry is updated. A new entry is appended only when
                     // no id matches.
-                    mallVideoPlayConfig.LastPosition = positon.Ticks;
+                    playInfo.LastPosition = position.Ticks;
                     isExist = true;
                     break;
                 }
@@ -162,13 +162,13 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 var videoPlayInfo = new MallVideoPlayInfo
                 {
                     CourseId = courseId,
-                    LastPosition = positon.Ticks
+                    LastPosition = position.Ticks
                 };
 
-                mallVideoPlayConfigs.VideoPlayInfos.Add(videoPlayInfo);
+                mallVideoPlayConfig.VideoPlayInfos.Add(videoPlayInfo);
             }
 
-            this._videoPlayConfigService.Write(mallVideoPlayConfigs);
+            this._videoPlayConfigService.Write(mallVideoPlayConfig);
         }
 
 
@@ -186,7 +186,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 // The position is saved under currentDetailData, which is only reassigned at the
                 // end of the selection handler. If setting a new VideoSource raises VideoStop, the
                 // position is still stored against the previous chapter.
-                this.SaveVideoPostion(this.currentDetailData.Id, mediaElement.VideoPosition);
+                this.SaveVideoPosition(this.currentDetailData.Id, mediaElement.VideoPosition);
 
                 OperateLogDetailManager.EndOperator(OperateType.MallVideoView, null);
             }
@@ -380,8 +380,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
 
             // The resume point is applied after VideoSource is set. A chapter with no saved entry
             // gets zero and starts from the beginning.
-            var lastPostion = this.GetVideoLastPosition(data.Id);
-            this.videoPlayer.VideoLastPosition = lastPostion;
+            this.videoPlayer.VideoLastPosition = this.GetVideoLastPosition(data.Id);
         }
 
         /// <summary>
