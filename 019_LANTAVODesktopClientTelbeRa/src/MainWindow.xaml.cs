@@ -83,11 +83,11 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 meMenuPart.Visibility = System.Windows.Visibility.Visible;
                 myMenu.Visibility = System.Windows.Visibility.Visible;
             }
-            var tempPage = ServiceFactory.PageManager.RetrievePage("goodslist") as GoodsListPage;
-            if (tempPage != null)
+            var goodsListPage = ServiceFactory.PageManager.RetrievePage("goodslist") as GoodsListPage;
+            if (goodsListPage != null)
             {
-                (tempPage as GoodsListPage).IsReLoad = true;
-                this.frmMain.Navigate(tempPage);
+                goodsListPage.IsReLoad = true;
+                this.frmMain.Navigate(goodsListPage);
             }
         }
         #endregion
