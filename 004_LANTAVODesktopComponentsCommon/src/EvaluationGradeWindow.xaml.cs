@@ -215,8 +215,8 @@ namespace LANTAVO.Desktop.Components.Common
                                 }
                                 else if (evaluationGrade.Evaluation_category_id == 9)
                                 {
-                                    EvaluationRobotObjectControl evaluationTextControl = new EvaluationRobotObjectControl(evaluationGrade, obj.IsReadOnly);
-                                    this.spEva.Children.Add(evaluationTextControl);
+                                    EvaluationRobotObjectControl evaluationRobotControl = new EvaluationRobotObjectControl(evaluationGrade, obj.IsReadOnly);
+                                    this.spEva.Children.Add(evaluationRobotControl);
                                 }
                                 else {
                                     EvaluationGradeObjectControl evaluationObjControl = new EvaluationGradeObjectControl(evaluationGrade, obj.IsReadOnly);
@@ -412,14 +412,14 @@ namespace LANTAVO.Desktop.Components.Common
             {
                 if (obj is EvaluationGradeObjectControl)
                 {
-                    EvaluationGradeObjectControl evaluationGradeObjCotrol = obj as EvaluationGradeObjectControl;
-                    if (evaluationGradeObjCotrol != null && evaluationGradeObjCotrol.EvaluationGrade != null)
-                        evaluationGradeList.Add(evaluationGradeObjCotrol.EvaluationGrade);
+                    EvaluationGradeObjectControl evaluationGradeObjControl = obj as EvaluationGradeObjectControl;
+                    if (evaluationGradeObjControl != null && evaluationGradeObjControl.EvaluationGrade != null)
+                        evaluationGradeList.Add(evaluationGradeObjControl.EvaluationGrade);
                 }else if(obj is EvaluationRobotObjectControl)
                 {
-                    EvaluationRobotObjectControl evaluationGradeObjCotrol = obj as EvaluationRobotObjectControl;
-                    if (evaluationGradeObjCotrol != null && evaluationGradeObjCotrol.EvaluationGrade != null)
-                        evaluationGradeList.Add(evaluationGradeObjCotrol.EvaluationGrade);
+                    EvaluationRobotObjectControl evaluationRobotControl = obj as EvaluationRobotObjectControl;
+                    if (evaluationRobotControl != null && evaluationRobotControl.EvaluationGrade != null)
+                        evaluationGradeList.Add(evaluationRobotControl.EvaluationGrade);
                 }
                 else if(obj is EvaluationGradeTextObjectControl)
                 {
