@@ -623,11 +623,11 @@ namespace LANTAVO.Desktop.Module.Profile
         }
 
         /// <summary>
-        /// The reply is handled by w.dv (ProfilePage.7.xaml.cs) on the UI thread.
+        /// The reply is handled by VoteDetailReply.Handle (ProfilePage.VoteReply.cs) on the UI thread.
         /// </summary>
         private void VoteDetailInfoResponseHandler(ResponseBaseV2<IList<VoteInfo>> response)
         {
-            this.Dispatcher.Invoke(new Action(new w { du = this, response = response }.dv));
+            this.Dispatcher.Invoke(new Action(new VoteDetailReply { page = this, response = response }.Handle));
         }
 
         private void InitialVoteBtn()

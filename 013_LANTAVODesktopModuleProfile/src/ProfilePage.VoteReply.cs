@@ -51,22 +51,22 @@ namespace LANTAVO.Desktop.Module.Profile
         // 跑马灯的高亮显示的文本颜色
         private static readonly Brush _marqueeHighlighForeground = new SolidColorBrush(Color.FromRgb(0xe3, 0x53, 0x0c));
 
-        private void bj()
+        private void EnableRobotService()
         {
             imgRobotService.IsEnabled = true;
         }
 
-        private void bm()
+        private void EnableDynamicSign()
         {
             DynamicSign.IsEnabled = true;
         }
 
         /// <summary>
-        /// Holds the page and the service reply so that dv can run later against both.
+        /// Holds the page and the service reply so that Handle can run later against both.
         /// </summary>
-        private sealed class w
+        private sealed class VoteDetailReply
         {
-            internal void dv()
+            internal void Handle()
             {
                 // Only a reply with Code "0" is handled; any other code, or a null reply, leaves
                 // _voteInfo unchanged and shows no message.
@@ -79,13 +79,13 @@ namespace LANTAVO.Desktop.Module.Profile
                         {
                             // Only the first vote in the list is used, even when the reply holds
                             // several.
-                            this.du._voteInfo = source[0];
+                            this.page._voteInfo = source[0];
                             // A vote flagged deleteVote counts as ended, so the user is warned and
                             // the vote button is reset rather than the page opened.
-                            if (this.du._voteInfo.deleteVote)
+                            if (this.page._voteInfo.deleteVote)
                             {
                                 ScpMessageBox.Show("該活動已結束", System.Windows.MessageBoxImage.Asterisk);
-                                this.du.InitialVoteBtn();
+                                this.page.InitialVoteBtn();
                             }
                             else
                             {
@@ -93,17 +93,17 @@ namespace LANTAVO.Desktop.Module.Profile
                                 // recorded even if opening the page fails.
                                 RecordLogWriteHelper.AddOperationLog("SCPVote", OperateType.Create.ToString(), LOG_NAME, null, true);
                                 UserInfoParameter userInfoParameter;
-                                this.du.SetUserInfoParameter(out userInfoParameter);
+                                this.page.SetUserInfoParameter(out userInfoParameter);
                                 // The vote id goes in as the target, and any region other than
                                 // "CN" is sent as "TW".
-                                this.du.knowledgeSearchCore.Run(0, ModuleType.Home, this.du._accessToken, OpenType.Home_AnnouncementMoreUrl, this.du._voteInfo.id.ToString(), "", "", this.du._voteInfo.coverTitle, userInfoParameter, this.du._serviceRegion == "CN" ? "CN" : "TW", "scp_session");
+                                this.page.knowledgeSearchCore.Run(0, ModuleType.Home, this.page._accessToken, OpenType.Home_AnnouncementMoreUrl, this.page._voteInfo.id.ToString(), "", "", this.page._voteInfo.coverTitle, userInfoParameter, this.page._serviceRegion == "CN" ? "CN" : "TW", "scp_session");
                             }
                         }
                         else
                         {
                             // An empty list means no active vote, so the cached vote is cleared
                             // and reported as ended.
-                            this.du._voteInfo = null;
+                            this.page._voteInfo = null;
                             ScpMessageBox.Show("該活動已結束", System.Windows.MessageBoxImage.Asterisk);
                         }
                     }
@@ -112,11 +112,11 @@ namespace LANTAVO.Desktop.Module.Profile
                         // Missing Data means the reply could not be read, which gets a different
                         // message from the empty-list case.
                         ScpMessageBox.Show("讀取該活動資訊異常", System.Windows.MessageBoxImage.Asterisk);
-                        this.du._voteInfo = null;
+                        this.page._voteInfo = null;
                     }
                 }
             }
-            internal ProfilePage du;
+            internal ProfilePage page;
             internal ResponseBaseV2<IList<VoteInfo>> response;
         }
     }
