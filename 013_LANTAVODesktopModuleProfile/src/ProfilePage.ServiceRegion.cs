@@ -94,10 +94,10 @@ namespace LANTAVO.Desktop.Module.Profile
 
 			foreach (var sr in serviceRegionList)
 			{
-				string srlDisplayLangKey = TryFindResource(sr.DisplayLanguageKey) as string;
-				if (!string.IsNullOrWhiteSpace(srlDisplayLangKey))
+				string displayName = TryFindResource(sr.DisplayLanguageKey) as string;
+				if (!string.IsNullOrWhiteSpace(displayName))
 				{
-					sr.RegionDisplayName = srlDisplayLangKey;
+					sr.RegionDisplayName = displayName;
 				}
 			}
 			if (reLoadItem)
@@ -692,15 +692,15 @@ namespace LANTAVO.Desktop.Module.Profile
 				{
 					var product = ApplicationContext.Current.CustomerBasicInfo.ProductInfo;
 					var serviceUrl = string.Concat(ApplicationParameter.EsYgjZentelixcloud, "/serviceRights");
-					string isNuller = "";
-					bool isOpenByBrowser = OpenBrowser.OpenLinkByBrowser(serviceUrl, out isNuller);
+					string browserInfo = "";
+					bool isOpenByBrowser = OpenBrowser.OpenLinkByBrowser(serviceUrl, out browserInfo);
 
 					if (!isOpenByBrowser)//(如果没有)弹出提示框:"没有安装支援HTML5,SVG,Canvas标准画图的浏览器!"
 					{
 						StringBuilder sb = new StringBuilder(TryFindResource("NotInstallSupportBorwser1") as string);
-						// isNuller is filled by OpenLinkByBrowser and placed between the two
+						// browserInfo is filled by OpenLinkByBrowser and placed between the two
 						// resource strings in the message.
-						sb.Append(isNuller);
+						sb.Append(browserInfo);
 						sb.Append(TryFindResource("NotInstallSupportBorwser2") as string);
 						ScpMessageBox.Show(sb.ToString(), MessageBoxImage.Asterisk);
 					}

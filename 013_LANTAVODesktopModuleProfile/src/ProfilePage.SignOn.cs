@@ -339,12 +339,12 @@ namespace LANTAVO.Desktop.Module.Profile
         /// </summary>
         void ChatWindowClosedHandler(object sender, EventArgs e)
         {
-            var Status = sender as Process;
-            if (Status == null)
+            var process = sender as Process;
+            if (process == null)
             {
                 return;
             }
-            Status.Exited -= ChatWindowClosedHandler;
+            process.Exited -= ChatWindowClosedHandler;
             this.Dispatcher.Invoke(new Action(() => CheckCustomerServiceVisible(_userId, _accessToken, _product, _serviceRegion)));
         }
 

@@ -423,7 +423,7 @@ namespace LANTAVO.Desktop.Module.Profile
         {
             // The button is disabled for the whole handler and re-enabled only through the timer
             // at the end, which blocks repeated clicks.
-            StopAvoidMultiClickTimer(_imgRebootServiceAvoidMultiClickTimer);
+            StopAvoidMultiClickTimer(_imgRobotServiceAvoidMultiClickTimer);
             imgRobotService.IsEnabled = false;
 
             ApplicationContext applicationContext = ApplicationContext.Current;
@@ -437,7 +437,7 @@ namespace LANTAVO.Desktop.Module.Profile
                 ScpMessageBox.Show(checkCustomerStateMsg, System.Windows.MessageBoxImage.Warning);
                 // 目前使用设定的图标区分, 如果有不同类型的检测结果可以考虑改回提示图标
 
-                StartAvoidMultiClickTimer(ref _imgRebootServiceAvoidMultiClickTimer, () => { imgRobotService.IsEnabled = true; });
+                StartAvoidMultiClickTimer(ref _imgRobotServiceAvoidMultiClickTimer, () => { imgRobotService.IsEnabled = true; });
                 return;
             }
             ProductInfo productInfo = applicationContext.CustomerBasicInfo.ProductInfo;
@@ -445,7 +445,7 @@ namespace LANTAVO.Desktop.Module.Profile
             if (string.IsNullOrWhiteSpace(productCode))
             {
                 ScpMessageBox.Show(this.TryFindResource("BindERPFirst") as string, System.Windows.MessageBoxImage.Error);
-                StartAvoidMultiClickTimer(ref _imgRebootServiceAvoidMultiClickTimer, () => { imgRobotService.IsEnabled = true; });
+                StartAvoidMultiClickTimer(ref _imgRobotServiceAvoidMultiClickTimer, () => { imgRobotService.IsEnabled = true; });
                 return;
             }
             RecordLogWriteHelper.AddOperationLog("Search", OperateType.Browse.ToString(), LOG_NAME);
@@ -500,7 +500,7 @@ namespace LANTAVO.Desktop.Module.Profile
                     ScpMessageBox.Show(message, System.Windows.MessageBoxImage.Error);
                 }
             }
-            StartAvoidMultiClickTimer(ref _imgRebootServiceAvoidMultiClickTimer, () => { imgRobotService.IsEnabled = true; });
+            StartAvoidMultiClickTimer(ref _imgRobotServiceAvoidMultiClickTimer, () => { imgRobotService.IsEnabled = true; });
         }
 
         /// <summary>

@@ -155,7 +155,7 @@ namespace LANTAVO.Desktop.Module.Profile
         /// Paired with _dynamicSignAvoidMultiClickTimer; a timer of this kind is used to ignore
         /// repeated clicks on the robot service image within a short window.
         /// </summary>
-        private DispatcherTimer _imgRebootServiceAvoidMultiClickTimer;
+        private DispatcherTimer _imgRobotServiceAvoidMultiClickTimer;
 
         /// <summary>
         /// 文字客服对象相关
