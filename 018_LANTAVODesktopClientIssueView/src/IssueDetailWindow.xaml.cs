@@ -172,34 +172,34 @@ namespace LANTAVO.Desktop.Client.IssueView
 				this._baseResponse = ((!(this._serviceRegion != "CN")) ? this.GetProcessRecordForCustomer() : null);
 				if (this._baseResponse != null && this._baseResponse.response != null)
 				{
-					foreach (ProcessRecordForCustomer current in this._baseResponse.response)
+					foreach (ProcessRecordForCustomer record in this._baseResponse.response)
 					{
 						Paragraph paragraph = new Paragraph();
 						Run inline = new Run("● ");
 						paragraph.Inlines.Add(inline);
-						if (current.type.Equals("B") || current.type.Equals("R") || current.type.Equals("E") || current.type.Equals("C") || current.type.Equals("M"))
+						if (record.type.Equals("B") || record.type.Equals("R") || record.type.Equals("E") || record.type.Equals("C") || record.type.Equals("M"))
 						{
-							Run run = new Run(current.processorName + " " + current.time);
+							Run run = new Run(record.processorName + " " + record.time);
 							run.Foreground = Brushes.Green;
 							paragraph.Inlines.Add(run);
 						}
 						else
 						{
-							Run run = new Run(current.processorName + " " + current.time);
+							Run run = new Run(record.processorName + " " + record.time);
 							run.Foreground = Brushes.Blue;
 							paragraph.Inlines.Add(run);
 						}
 						this.txtIssueProcessDesc.Document.Blocks.Add(paragraph);
 						Paragraph paragraph2 = new Paragraph();
-						if (!string.IsNullOrEmpty(current.message))
+						if (!string.IsNullOrEmpty(record.message))
 						{
-							current.message = HtmlConverterHelper.NoHTML(current.message).Replace("/r/n", Environment.NewLine);
+							record.message = HtmlConverterHelper.NoHTML(record.message).Replace("/r/n", Environment.NewLine);
 						}
 						else
 						{
-							current.message = string.Empty;
+							record.message = string.Empty;
 						}
-						Run inline2 = new Run(current.message);
+						Run inline2 = new Run(record.message);
 						paragraph2.Inlines.Add(inline2);
 						paragraph2.Margin = new Thickness(15.0, 5.0, 0.0, 15.0);
 						this.txtIssueProcessDesc.Document.Blocks.Add(paragraph2);
@@ -207,36 +207,36 @@ namespace LANTAVO.Desktop.Client.IssueView
 				}
 				else
 				{
-					foreach (IssueProgress current2 in this._issue.issueProgresses)
+					foreach (IssueProgress progress in this._issue.issueProgresses)
 					{
-						if (this.checkIssueProgressIsOpenToSubmit(current2.processType))
+						if (this.checkIssueProgressIsOpenToSubmit(progress.processType))
 						{
 							Paragraph paragraph = new Paragraph();
 							Run inline = new Run("● ");
 							paragraph.Inlines.Add(inline);
-							if (!string.IsNullOrWhiteSpace(current2.replyType) && (current2.processType.Contains("Process") || current2.processType.Equals("Close")))
+							if (!string.IsNullOrWhiteSpace(progress.replyType) && (progress.processType.Contains("Process") || progress.processType.Equals("Close")))
 							{
-								Run run = new Run(((current2.replyType.Trim().Equals("Q")) ? (base.TryFindResource("MyQuestion") as string) : (base.TryFindResource("ServiceAnwser") as string)) + " " + current2.processTime);
-								run.Foreground = (current2.replyType.Trim().Equals("Q") ? Brushes.Blue : Brushes.Green);
+								Run run = new Run(((progress.replyType.Trim().Equals("Q")) ? (base.TryFindResource("MyQuestion") as string) : (base.TryFindResource("ServiceAnwser") as string)) + " " + progress.processTime);
+								run.Foreground = (progress.replyType.Trim().Equals("Q") ? Brushes.Blue : Brushes.Green);
 								paragraph.Inlines.Add(run);
 							}
 							else
 							{
-								Run run = new Run(current2.processTime);
+								Run run = new Run(progress.processTime);
 								run.Foreground = Brushes.Blue;
 								paragraph.Inlines.Add(run);
 							}
 							this.txtIssueProcessDesc.Document.Blocks.Add(paragraph);
 							Paragraph paragraph2 = new Paragraph();
-							if (!string.IsNullOrEmpty(current2.description))
+							if (!string.IsNullOrEmpty(progress.description))
 							{
-								current2.description = HtmlConverterHelper.NoHTML(current2.description).Replace("/r/n", Environment.NewLine);
+								progress.description = HtmlConverterHelper.NoHTML(progress.description).Replace("/r/n", Environment.NewLine);
 							}
 							else
 							{
-								current2.description = string.Empty;
+								progress.description = string.Empty;
 							}
-							Run inline2 = new Run(current2.description);
+							Run inline2 = new Run(progress.description);
 							paragraph2.Inlines.Add(inline2);
 							paragraph2.Margin = new Thickness(15.0, 5.0, 0.0, 15.0);
 							this.txtIssueProcessDesc.Document.Blocks.Add(paragraph2);
@@ -246,36 +246,36 @@ namespace LANTAVO.Desktop.Client.IssueView
 			}
 			else
 			{
-				foreach (IssueProgress current2 in this._issue.issueProgresses)
+				foreach (IssueProgress progress in this._issue.issueProgresses)
 				{
-					if (this.checkIssueProgressIsOpenToSubmit(current2.processType))
+					if (this.checkIssueProgressIsOpenToSubmit(progress.processType))
 					{
 						Paragraph paragraph = new Paragraph();
 						Run inline = new Run("● ");
 						paragraph.Inlines.Add(inline);
-						if (!string.IsNullOrWhiteSpace(current2.replyType) && (current2.processType.Contains("Process") || current2.processType.Equals("Close")))
+						if (!string.IsNullOrWhiteSpace(progress.replyType) && (progress.processType.Contains("Process") || progress.processType.Equals("Close")))
 						{
-							Run run = new Run(((current2.replyType.Trim().Equals("Q")) ? (base.TryFindResource("MyQuestion") as string) : (base.TryFindResource("ServiceAnwser") as string)) + " " + current2.processTime);
-							run.Foreground = (current2.replyType.Trim().Equals("Q") ? Brushes.Blue : Brushes.Green);
+							Run run = new Run(((progress.replyType.Trim().Equals("Q")) ? (base.TryFindResource("MyQuestion") as string) : (base.TryFindResource("ServiceAnwser") as string)) + " " + progress.processTime);
+							run.Foreground = (progress.replyType.Trim().Equals("Q") ? Brushes.Blue : Brushes.Green);
 							paragraph.Inlines.Add(run);
 						}
 						else
 						{
-							Run run = new Run(current2.processTime);
+							Run run = new Run(progress.processTime);
 							run.Foreground = Brushes.Blue;
 							paragraph.Inlines.Add(run);
 						}
 						this.txtIssueProcessDesc.Document.Blocks.Add(paragraph);
 						Paragraph paragraph2 = new Paragraph();
-						if (!string.IsNullOrEmpty(current2.description))
+						if (!string.IsNullOrEmpty(progress.description))
 						{
-							current2.description = HtmlConverterHelper.NoHTML(current2.description).Replace("/r/n", Environment.NewLine);
+							progress.description = HtmlConverterHelper.NoHTML(progress.description).Replace("/r/n", Environment.NewLine);
 						}
 						else
 						{
-							current2.description = string.Empty;
+							progress.description = string.Empty;
 						}
-						Run inline2 = new Run(current2.description);
+						Run inline2 = new Run(progress.description);
 						paragraph2.Inlines.Add(inline2);
 						paragraph2.Margin = new Thickness(15.0, 5.0, 0.0, 15.0);
 						this.txtIssueProcessDesc.Document.Blocks.Add(paragraph2);
@@ -288,18 +288,18 @@ namespace LANTAVO.Desktop.Client.IssueView
 				{
 					this.tbkIssueAdditionalExplanation.Visibility = Visibility.Visible;
 					this.txtIssueAdditionalExplanationDesc.Document.Blocks.Clear();
-					foreach (IssueAdditionalExplanation current3 in this._issue.issueAdditionalExplanation)
+					foreach (IssueAdditionalExplanation explanation in this._issue.issueAdditionalExplanation)
 					{
 						Paragraph paragraph = new Paragraph();
 						Run inline = new Run("● ");
 						paragraph.Inlines.Add(inline);
-						Run inline3 = new Run(current3.submitTime);
+						Run inline3 = new Run(explanation.submitTime);
 						inline3.Foreground = Brushes.Blue;
 						paragraph.Inlines.Add(inline3);
 						this.txtIssueAdditionalExplanationDesc.Document.Blocks.Add(paragraph);
 						Paragraph paragraph2 = new Paragraph();
-						current3.description = current3.description.Replace("/r/n", Environment.NewLine);
-						Run inline4 = new Run(current3.description);
+						explanation.description = explanation.description.Replace("/r/n", Environment.NewLine);
+						Run inline4 = new Run(explanation.description);
 						paragraph2.Inlines.Add(inline4);
 						paragraph2.Margin = new Thickness(15.0, 5.0, 0.0, 0.0);
 						this.txtIssueAdditionalExplanationDesc.Document.Blocks.Add(paragraph2);
@@ -413,15 +413,15 @@ namespace LANTAVO.Desktop.Client.IssueView
 			{
 				if (response.status == 200)
 				{
-					LogHelper.OperationLog("IssueDetailWindow", " Client Read LeaveMessage success");
+					LogHelper.OperationLog(LOG_NAME, " Client Read LeaveMessage success");
 					return;
 				}
-				LogHelper.ExceptionLog("IssueDetailWindow", " Client Read LeaveMessage fail", response.statusDescription);
+				LogHelper.ExceptionLog(LOG_NAME, " Client Read LeaveMessage fail", response.statusDescription);
 			}), new object[0]);
 		}
 		private void BaseRequestErrorHandler(IRestResponse<BaseResponseV2> response)
 		{
-			LogHelper.ExceptionLog("IssueDetailWindow", " Client Read LeaveMessage fail", response.ErrorException);
+			LogHelper.ExceptionLog(LOG_NAME, " Client Read LeaveMessage fail", response.ErrorException);
 		}
 		private void GetIssueAttachments()
 		{
@@ -437,7 +437,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 					}
 					if (res.IssueAttachmentFiles != null && res.IssueAttachmentFiles.Count != 0)
 					{
-						int num = 1;
+						int attachmentNo = 1;
 						foreach (var file in res.IssueAttachmentFiles.Select((IssueAttachmentFile value, int index) => new { value, index }))
 						{
 							TextBlock inline = new TextBlock
@@ -447,11 +447,11 @@ namespace LANTAVO.Desktop.Client.IssueView
 							};
 							Hyperlink hyperlink = new Hyperlink();
 							hyperlink.Click += new RoutedEventHandler(this.HylAttachment_Click);
-							hyperlink.Inlines.Add((string)base.TryFindResource("lblAttachment2") + num);
+							hyperlink.Inlines.Add((string)base.TryFindResource("lblAttachment2") + attachmentNo);
 							hyperlink.Tag = file.value.FileId.ToString();
 							this.txbAttachment.Inlines.Add(hyperlink);
 							this.txbAttachment.Inlines.Add(inline);
-							num++;
+							attachmentNo++;
 						}
 					}
 				}), new object[0]);
@@ -475,8 +475,8 @@ namespace LANTAVO.Desktop.Client.IssueView
 			stringBuilder.Append("/api/issues/attach/");
 			stringBuilder.Append(tag);
 			stringBuilder.Append("/download");
-			string text = stringBuilder.ToString();
-			ProcessStartInfo procsi = new ProcessStartInfo(text)
+			string url = stringBuilder.ToString();
+			ProcessStartInfo procsi = new ProcessStartInfo(url)
 			{
 				UseShellExecute = true,
 				Verb = "open"
@@ -488,7 +488,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 			catch (Win32Exception ex)
 			{
 				LogHelper.ExceptionLog("Issue", "start issue attach error." + tag, ex);
-				Process.Start("explorer.exe", text);
+				Process.Start("explorer.exe", url);
 			}
 		}
 		private List<string> GetProgressDesc(bool isNeedApprove, bool isReturned)
@@ -531,7 +531,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 				issueProgress.Wait();
 				if (issueProgress.Result.ErrorException != null)
 				{
-					LogHelper.ExceptionLog("IssueDetailWindow", base.TryFindResource("GetIssueProgressERROR") as string, issueProgress.Result.ErrorException);
+					LogHelper.ExceptionLog(LOG_NAME, base.TryFindResource("GetIssueProgressERROR") as string, issueProgress.Result.ErrorException);
 				}
 				else if (issueProgress.Result.Data != null && issueProgress.Result.Data.Issue != null)
 				{
@@ -540,7 +540,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 			}
 			catch (Exception ex)
 			{
-				LogHelper.ExceptionLog("IssueDetailWindow", base.TryFindResource("GetIssueProgressERROR") as string, ex);
+				LogHelper.ExceptionLog(LOG_NAME, base.TryFindResource("GetIssueProgressERROR") as string, ex);
 			}
 			return result;
 		}
@@ -586,13 +586,13 @@ namespace LANTAVO.Desktop.Client.IssueView
 				else
 				{
 					ScpMessageBox.Show(this, base.TryFindResource("IssueRequestCloseFail") as string, MessageBoxImage.Hand);
-					LogHelper.ExceptionLog("IssueDetailWindow", base.TryFindResource("IssueRequestCloseFail") as string, new Exception(response.ErrMsg));
+					LogHelper.ExceptionLog(LOG_NAME, base.TryFindResource("IssueRequestCloseFail") as string, new Exception(response.ErrMsg));
 				}
 			}), new object[0]);
 		}
 		private void RequestErrorHandler(IRestResponse<SubmitResponse> response)
 		{
-			LogHelper.ExceptionLog("IssueDetailWindow", response.ErrorMessage, response.ErrorException);
+			LogHelper.ExceptionLog(LOG_NAME, response.ErrorMessage, response.ErrorException);
 			string generalErrorMessage;
 			if (!ResponseErrorHelper.TryAnalysisGeneralError<SubmitResponse>(response, out generalErrorMessage, base.TryFindResource("Submit") as string))
 			{
@@ -622,19 +622,19 @@ namespace LANTAVO.Desktop.Client.IssueView
 				processRecordForCustomer.Wait();
 				if (processRecordForCustomer.Result == null || processRecordForCustomer.Result.Data == null)
 				{
-					LogHelper.ExceptionLog("IssueDetailWindow", base.TryFindResource("GetIssueProgressERROR") as string, processRecordForCustomer.Result.ErrorException);
+					LogHelper.ExceptionLog(LOG_NAME, base.TryFindResource("GetIssueProgressERROR") as string, processRecordForCustomer.Result.ErrorException);
 					return null;
 				}
 				if (processRecordForCustomer.Result.Data.status != 200)
 				{
-					LogHelper.ExceptionLog("IssueDetailWindow", base.TryFindResource("GetIssueProgressERROR") as string, processRecordForCustomer.Result.ErrorException);
+					LogHelper.ExceptionLog(LOG_NAME, base.TryFindResource("GetIssueProgressERROR") as string, processRecordForCustomer.Result.ErrorException);
 					return null;
 				}
 				result = processRecordForCustomer.Result.Data;
 			}
 			catch (Exception ex)
 			{
-				LogHelper.ExceptionLog("IssueDetailWindow", base.TryFindResource("GetIssueProgressERROR") as string, ex);
+				LogHelper.ExceptionLog(LOG_NAME, base.TryFindResource("GetIssueProgressERROR") as string, ex);
 			}
 			return result;
 		}
@@ -658,42 +658,42 @@ namespace LANTAVO.Desktop.Client.IssueView
 					}
 					else
 					{
-						string text = "satisfy_400new";
-						string text2 = "https://eservice.example/satisfyNew/";
+						string pageName = "satisfy_400new";
+						string url = "https://eservice.example/satisfyNew/";
 						if (UserSession.Current.Language.Equals("vi-VN"))
 						{
-							text += "_vn";
+							pageName += "_vn";
 						}
 						else if (UserSession.Current.Language.Equals("en-US"))
 						{
-							text += "_en";
+							pageName += "_en";
 						}
 						else if (UserSession.Current.Language.Equals("th-TH"))
 						{
-							text += "_th";
+							pageName += "_th";
 						}
-						text2 = text2 + text + ".aspx?k1=" + satisfyEvaluateData.rendnum + "&k2=" + satisfyEvaluateData.mainkey;
+						url = url + pageName + ".aspx?k1=" + satisfyEvaluateData.rendnum + "&k2=" + satisfyEvaluateData.mainkey;
 						IDictionary<string, BrowserInfo> dicMarketBrowser = this.DicMarketBrowser;
 						string filePath;
 						if (UrlOpenBrowserHelper.TryGetOpenBrowser(dicMarketBrowser, out filePath))
 						{
-							Process.Start(filePath, text2);
-							LogHelper.OperationLog("IssueDetailWindow", "EvaluationLink: " + text2);
+							Process.Start(filePath, url);
+							LogHelper.OperationLog(LOG_NAME, "EvaluationLink: " + url);
 						}
 						else
 						{
 							StringBuilder stringBuilder = new StringBuilder(base.TryFindResource("NotInstallSupportBorwser1") as string);
-							bool flag = false;
-							foreach (BrowserInfo current in dicMarketBrowser.Values)
+							bool hasBrowser = false;
+							foreach (BrowserInfo browser in dicMarketBrowser.Values)
 							{
-								stringBuilder.Append(current.DisplayName);
+								stringBuilder.Append(browser.DisplayName);
 								stringBuilder.Append(":");
-								stringBuilder.Append(current.Version.ToString());
+								stringBuilder.Append(browser.Version.ToString());
 								stringBuilder.Append("、");
-								flag = true;
+								hasBrowser = true;
 							}
 							int length = stringBuilder.Length;
-							if (flag && length > 0)
+							if (hasBrowser && length > 0)
 							{
 								stringBuilder.Remove(length - 1, 1);
 								stringBuilder.Append(base.TryFindResource("NotInstallSupportBorwser2") as string);
@@ -705,23 +705,23 @@ namespace LANTAVO.Desktop.Client.IssueView
 				else if (response == null)
 				{
 					ScpMessageBox.Show(this, "[ERROR001]" + base.TryFindResource("GetEvaluationLinkFail"), MessageBoxImage.Hand);
-					LogHelper.ExceptionLog("IssueDetailWindow", "get EvaluationLinkInfo fail, response is empty.", new Exception("response is empty."));
+					LogHelper.ExceptionLog(LOG_NAME, "get EvaluationLinkInfo fail, response is empty.", new Exception("response is empty."));
 				}
 				else if (response.Code != "0")
 				{
 					ScpMessageBox.Show(this, "[ERROR002]" + base.TryFindResource("GetEvaluationLinkFail"), MessageBoxImage.Hand);
-					LogHelper.ExceptionLog("IssueDetailWindow", "get EvaluationLinkInfo fail, response.Code = " + response.Code, new Exception(response.ErrMsg));
+					LogHelper.ExceptionLog(LOG_NAME, "get EvaluationLinkInfo fail, response.Code = " + response.Code, new Exception(response.ErrMsg));
 				}
 				else if (response.SatisfyEvaluateData == null)
 				{
 					ScpMessageBox.Show(this, "[ERROR003]" + base.TryFindResource("GetEvaluationLinkFail"), MessageBoxImage.Hand);
-					LogHelper.ExceptionLog("IssueDetailWindow", "get EvaluationLinkInfo fail, SatisfyEvaluateData is null", new Exception(response.ErrMsg));
+					LogHelper.ExceptionLog(LOG_NAME, "get EvaluationLinkInfo fail, SatisfyEvaluateData is null", new Exception(response.ErrMsg));
 				}
 			}), new object[0]);
 		}
 		private void GetEvaluationLinkInfoErrorHandler(IRestResponse<SatisfyEvaluateLinkInfoResponse> response)
 		{
-			LogHelper.ExceptionLog("IssueDetailWindow", response.ErrorMessage, response.ErrorException);
+			LogHelper.ExceptionLog(LOG_NAME, response.ErrorMessage, response.ErrorException);
 			string generalErrorMessage;
 			if (!ResponseErrorHelper.TryAnalysisGeneralError<SatisfyEvaluateLinkInfoResponse>(response, out generalErrorMessage, null))
 			{
