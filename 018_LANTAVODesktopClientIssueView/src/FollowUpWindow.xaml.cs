@@ -188,10 +188,10 @@ namespace LANTAVO.Desktop.Client.IssueView
                     return;
                 }
 
-                int strNum = TextLengthHelper.GetBig5Length(pasteText);
+                int pasteLength = TextLengthHelper.GetBig5Length(pasteText);
                 // If the whole paste fits, the event is left alone and the normal paste goes
                 // ahead.
-                if ((left - strNum) >= 0)
+                if ((left - pasteLength) >= 0)
                 {
                     return;
                 }
@@ -199,13 +199,13 @@ namespace LANTAVO.Desktop.Client.IssueView
                 // 阻止数据对象被粘贴
                 e.CancelCommand();
                 // 获得被截断的字符串
-                string str = TextLengthHelper.CutOffByBig5(pasteText, left, false);
+                string cutText = TextLengthHelper.CutOffByBig5(pasteText, left, false);
                 // 移除粘贴事件
                 DataObject.RemovePastingHandler(item, PastingHandler);
                 // 把字符串放入剪切板
-                System.Windows.Clipboard.SetData(DataFormats.UnicodeText, str);
+                System.Windows.Clipboard.SetData(DataFormats.UnicodeText, cutText);
                 // 进行指定的数据对象的粘贴
-                ApplicationCommands.Paste.Execute(str, item);
+                ApplicationCommands.Paste.Execute(cutText, item);
                 // 把字符串放入剪切板
                 System.Windows.Clipboard.SetData(DataFormats.UnicodeText, pasteText);
                 // 添加粘贴事件

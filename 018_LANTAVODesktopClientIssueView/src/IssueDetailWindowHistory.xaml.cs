@@ -54,14 +54,14 @@ namespace LANTAVO.Desktop.Client.IssueView
                 Paragraph paragraph1 = new Paragraph();
                 // Each progress entry becomes two paragraphs: a bulleted timestamp, then its
                 // description indented 15 units.
-                Run run42 = new Run("● " + ipr.progressDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
-                paragraph1.Inlines.Add(run42);
+                Run timeRun = new Run("● " + ipr.progressDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                paragraph1.Inlines.Add(timeRun);
                 this.txtIssueProcessDesc.Document.Blocks.Add(paragraph1);
 
 
                 Paragraph paragraph2 = new Paragraph();
-                Run run41 = new Run(ipr.description);
-                paragraph2.Inlines.Add(run41);
+                Run descriptionRun = new Run(ipr.description);
+                paragraph2.Inlines.Add(descriptionRun);
                 paragraph2.Margin = new System.Windows.Thickness(15, 5, 0, 10);
                 this.txtIssueProcessDesc.Document.Blocks.Add(paragraph2);
 
