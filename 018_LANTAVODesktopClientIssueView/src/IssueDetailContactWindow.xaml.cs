@@ -732,13 +732,10 @@ namespace LANTAVO.Desktop.Client.IssueView
             {
                 // The whole file is read into memory in one Read call. Attachments are small
                 // because of the 5 MB total limit.
-                var strInputByte = new byte[fs.Length];
-                if (fs.Read(strInputByte, 0, strInputByte.Length) > 0)
-                {
-                    Encoding.Default.GetString(strInputByte);
-                }
+                var bytes = new byte[fs.Length];
+                fs.Read(bytes, 0, bytes.Length);
                 fs.Close();
-                return strInputByte;
+                return bytes;
             }
         }
 
