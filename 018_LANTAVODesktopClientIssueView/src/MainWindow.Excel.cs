@@ -15,8 +15,7 @@ using System.Windows.Input;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Common;
 using System.Windows.Forms;
-using LantavoCdtModel = LANTAVO.Desktop.Components.IM.IssueUpdateFileListWindow;
-using LantavoIAIModel = LANTAVO.Desktop.Components.IM.IssueAuthInstallListWindow;
+using LANTAVO.Desktop.Components.IM;
 using System.Windows.Media;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.Core.Session;
@@ -133,7 +132,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             DataRow row = dt.NewRow();
             string serviceCode = "";
             string serviceShortName = "";
-            string Flag = "";
+            string statusText = "";
             string createTime1 = "";
             string createTime2 = "";
             string agent = _agent;
@@ -305,8 +304,8 @@ namespace LANTAVO.Desktop.Client.IssueView
                 //寫入第一行資料
                 row[0] = issue.crmId;
                 row[1] = issue.submitTime.Substring(0, 10);
-                Flag = (issue.issueStatus == "Y") ? "Y" : TryFindResource("IssueUnfinished") as string;
-                row[2] = Flag;
+                statusText = (issue.issueStatus == "Y") ? "Y" : TryFindResource("IssueUnfinished") as string;
+                row[2] = statusText;
                 row[3] = _customerServiceInfo == null ? "" : _customerServiceInfo.ProductName;
                 row[4] = (string.IsNullOrWhiteSpace(issue.issueCasedetail.erpSystemCode) ? "" : issue.issueCasedetail.erpSystemCode);
                 row[5] = (string.IsNullOrWhiteSpace(issue.issueCasedetail.erpSystemCode) ? "" : GetErpSystemCode(issue));
@@ -317,19 +316,19 @@ namespace LANTAVO.Desktop.Client.IssueView
                 row[8] = issue.userContact.name;
 
                 //將所有資料寫入Table中
-                foreach (var VARIABLE in issue.issueProgresses)
+                foreach (var progress in issue.issueProgresses)
                 {
                     // For a finished issue the status column holds the date of its first progress
-                    // entry instead of "Y". Clearing Flag keeps later progress rows from
+                    // entry instead of "Y". Clearing statusText keeps later progress rows from
                     // overwriting it.
-                    if (Flag == "Y")
+                    if (statusText == "Y")
                     {
-                        row[2] = VARIABLE.processTime.Substring(0, 10);
-                        Flag = "";
+                        row[2] = progress.processTime.Substring(0, 10);
+                        statusText = "";
                     }
-                    row[9] = VARIABLE.processTime.Substring(0, 10);
+                    row[9] = progress.processTime.Substring(0, 10);
                     // The literal text "/r/n" is turned into a real line break.
-                    row[10] = (string.IsNullOrWhiteSpace(VARIABLE.description) ? "" : VARIABLE.description.Replace("/r/n", Environment.NewLine));
+                    row[10] = (string.IsNullOrWhiteSpace(progress.description) ? "" : progress.description.Replace("/r/n", Environment.NewLine));
 
                     dt.Rows.Add(row);
                     row = dt.NewRow();
@@ -347,28 +346,28 @@ namespace LANTAVO.Desktop.Client.IssueView
             var titleContent = new ExcelTitle();
             titleContent.SubTitle = new List<List<string>>();
             titleContent.SubTitle.Add(new List<string> { TryFindResource("ServiceCode2").ToString(), serviceCode, serviceShortName});
-            var sbEndDate = new StringBuilder();
+            var sbDateRange = new StringBuilder();
             // The title range prefers the search dates. Only a missing side falls back to the
             // earliest or latest submit date found.
             if (!String.IsNullOrWhiteSpace(StartDate))
             {
-                sbEndDate.Append(StartDate.Replace('/', '-'));
+                sbDateRange.Append(StartDate.Replace('/', '-'));
             }
             else
             {
-                sbEndDate.Append(createTime1.Replace('/', '-'));
+                sbDateRange.Append(createTime1.Replace('/', '-'));
             }
-            sbEndDate.Append(TryFindResource("SubmitDateRange"));            
+            sbDateRange.Append(TryFindResource("SubmitDateRange"));            
             if (string.IsNullOrWhiteSpace(EndDate))
             {
-                sbEndDate.Append(createTime2.Replace('/', '-'));
+                sbDateRange.Append(createTime2.Replace('/', '-'));
             }
             else
             {
-                sbEndDate.Append(EndDate.Replace('/', '-'));
+                sbDateRange.Append(EndDate.Replace('/', '-'));
             }
             // The total counts issues, not rows, because one issue can span several rows.
-            titleContent.SubTitle.Add(new List<string> { TryFindResource("SubmitDate2") + "：", sbEndDate.ToString(), "", TryFindResource("Total") + " " + data.Issues.Count + " " + TryFindResource("Cases") });
+            titleContent.SubTitle.Add(new List<string> { TryFindResource("SubmitDate2") + "：", sbDateRange.ToString(), "", TryFindResource("Total") + " " + data.Issues.Count + " " + TryFindResource("Cases") });
 
             // The data is handed over before the cancellation check. The file itself is written
             // only by PrintExcel.
@@ -801,7 +800,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     break;
             }
 
-            issueUpdateFileListWindow = new LantavoCdtModel(null, issueView, _accessToken, _userId);
+            issueUpdateFileListWindow = new IssueUpdateFileListWindow(null, issueView, _accessToken, _userId);
             issueUpdateFileListWindow.Owner = Window.GetWindow(this);
             #region 可以模式的視窗
             issueUpdateFileListWindow.ShowDialog();
@@ -820,7 +819,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     issueView = ((sender as Image).Parent as StackPanel).DataContext as RestfulService.Issue.Issue;
                     break;
             }
-            issueAuthInstallListWindow = new LantavoIAIModel(null, issueView, _accessToken, _userId);
+            issueAuthInstallListWindow = new IssueAuthInstallListWindow(null, issueView, _accessToken, _userId);
             issueAuthInstallListWindow.Owner = Window.GetWindow(this);
             issueAuthInstallListWindow.ShowDialog();
             // The field is cleared after the modal window closes, so it refers to a window only

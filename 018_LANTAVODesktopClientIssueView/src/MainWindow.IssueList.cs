@@ -136,13 +136,13 @@ namespace LANTAVO.Desktop.Client.IssueView
         private IssueCount GetIssueCount()
         {
             IssueCount issueCount = new IssueCount();
-            string _product = GetSelectedProduct();
-            string _serviceRegion = GetSelectServiceRegion();
+            string product = GetSelectedProduct();
+            string serviceRegion = GetSelectServiceRegion();
 
             try
             {
                 Task<IRestResponse<IssueCountGetResponse>> responseTask = this._issueService.GetUpdateRequestIssueCount(_userId,
-                                                                    _accessToken, _product, _issueType.ToString(), _serviceCode);
+                                                                    _accessToken, product, _issueType.ToString(), _serviceCode);
                 // This blocks the calling thread until the request finishes. On the UI thread the
                 // window stays frozen for the whole round trip.
                 responseTask.Wait();
@@ -282,13 +282,13 @@ namespace LANTAVO.Desktop.Client.IssueView
         #region 取得Issues
         private List<LANTAVO.Desktop.RestfulService.Issue.Issue> GetIssues()
         {
-            string _product = GetSelectedProduct();
+            string product = GetSelectedProduct();
             List<LANTAVO.Desktop.RestfulService.Issue.Issue> issues = new List<LANTAVO.Desktop.RestfulService.Issue.Issue>();
 
             try
             {
                 Task<IRestResponse<IssuesGetResponse>> responseTask = this._issueService.GetIssues(_userId, _status, _page, _size,
-                   _accessToken, _product, "P", _serviceCode);
+                   _accessToken, product, "P", _serviceCode);
 
                 // As in GetIssueCount, failures are logged and an empty list is returned, so the
                 // grid shows no rows instead of raising an error.

@@ -404,10 +404,10 @@ namespace LANTAVO.Desktop.Client.IssueView
 
         private IntPtr WndProc(IntPtr hWnd, int msg, IntPtr wideParam, IntPtr longParam, ref bool handled)
         {
-            // 0x4a is WM_COPYDATA, so other processes can steer this window by sending it a
+            // WM_COPYDATA lets other processes steer this window by sending it a
             // string. handled is never set and IntPtr.Zero is returned, so the message still
             // reaches the window's default processing.
-            if(msg == 0x4a)
+            if(msg == User32.WM_COPYDATA)
             {
                 User32.CopyDataStruc cds = (User32.CopyDataStruc)System.Runtime.InteropServices.Marshal.PtrToStructure(longParam, typeof(User32.CopyDataStruc));
                 String newAddCommand = cds.lpData;
