@@ -314,7 +314,7 @@ namespace LANTAVO.Desktop.Client.Issue
             }
         }
 
-        private void LoafTIssueHistory()
+        private void LoadTIssueHistory()
         {
             this.enterpriseNoSelectItem.Items.Clear();
             this.siteSelectItem.Items.Clear();

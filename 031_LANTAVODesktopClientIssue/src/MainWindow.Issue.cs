@@ -44,14 +44,14 @@ namespace LANTAVO.Desktop.Client.Issue
 
             // Length is measured with the Big5 byte-length helper rather than char count, so each
             // limit below is a byte budget.
-            string str128 = txtBox.Text; // 此处对长度进行统计
-            int iLen = TextLengthHelper.GetBig5Length(str128);
+            string descText = txtBox.Text; // 此处对长度进行统计
+            int iLen = TextLengthHelper.GetBig5Length(descText);
             // The limit depends first on the product check and then on the service region. The
             // same three-way choice is repeated in the paste and key handlers, so all three must
             // be changed together.
             if (checkTProduct(_baseInfo.ProductCode))
             {
-                if (string.IsNullOrEmpty(str128))
+                if (string.IsNullOrEmpty(descText))
                 {
                     // For empty text the remaining count is a literal, not the constant used for
                     // non-empty text. The two must match, or the counter jumps on the first
@@ -67,7 +67,7 @@ namespace LANTAVO.Desktop.Client.Issue
             }
             else if (_serviceRegion == "CN")
             {
-                if (string.IsNullOrEmpty(str128))
+                if (string.IsNullOrEmpty(descText))
                 {
                     RemainingLength.Text = 250.ToString(CultureInfo.InvariantCulture);
                     isMaxLength = false;
@@ -80,7 +80,7 @@ namespace LANTAVO.Desktop.Client.Issue
             }
             else
             {
-                if (string.IsNullOrEmpty(str128))
+                if (string.IsNullOrEmpty(descText))
                 {
                     RemainingLength.Text = 2500.ToString(CultureInfo.InvariantCulture);
                     isMaxLength = false;
@@ -125,7 +125,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 }
                 else
                 {
-                    string str128 = (string)e.DataObject.GetData(DataFormats.UnicodeText); // 此处对长度进行统计 
+                    string pasteText = (string)e.DataObject.GetData(DataFormats.UnicodeText); // 此处对长度进行统计 
                     int selectionLen = txtBox.Selection != null ? TextLengthHelper.GetBig5Length(txtBox.Selection.Text) : 0;
                     int iLen = TextLengthHelper.GetBig5Length(txtBox.Text);
 
@@ -152,11 +152,11 @@ namespace LANTAVO.Desktop.Client.Issue
                         e.CancelCommand();
                         return;
                     }
-                    int copyLen = TextLengthHelper.GetBig5Length(str128);
+                    int copyLen = TextLengthHelper.GetBig5Length(pasteText);
                     if (count - copyLen < 0)
                     {
                         e.CancelCommand();
-                        string cutString = TextLengthHelper.CutOffByBig5(str128, count, false);
+                        string cutString = TextLengthHelper.CutOffByBig5(pasteText, count, false);
                         // The handler is detached while the truncated paste runs; otherwise that
                         // paste would re-enter this handler. It is re-attached afterwards, so an
                         // exception between these two lines leaves the box without a paste limit
@@ -164,7 +164,7 @@ namespace LANTAVO.Desktop.Client.Issue
                         DataObject.RemovePastingHandler(txtBox, PastingHandler);
                         Clipboard.SetData(DataFormats.UnicodeText, cutString);
                         ApplicationCommands.Paste.Execute(cutString, txtBox);
-                        Clipboard.SetData(DataFormats.UnicodeText, str128);
+                        Clipboard.SetData(DataFormats.UnicodeText, pasteText);
                         DataObject.AddPastingHandler(txtBox, PastingHandler);
                     }
                     else
@@ -187,7 +187,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 return;
 
             var key = e.Key;
-            var str128 = txtBox.Text;
+            var descText = txtBox.Text;
             // Deletion, navigation, modifier and lock keys always pass, so the user can still edit
             // or shrink text when the limit has been reached.
             if (key == Key.Delete || key == Key.Back
@@ -213,7 +213,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 // Typing is blocked once isMaxLength is set, or when the current length minus one
                 // minus the selection is still over the limit. The subtraction allows for a
                 // selection that the typed character will replace.
-                if (isMaxLength || TextLengthHelper.GetBig5Length(str128) - 1 - selectionLen > MAXDESCRIPTIONBYTESLENGTHFORTWT100)
+                if (isMaxLength || TextLengthHelper.GetBig5Length(descText) - 1 - selectionLen > MAXDESCRIPTIONBYTESLENGTHFORTWT100)
                 {
                     e.Handled = true;
                     return;
@@ -221,7 +221,7 @@ namespace LANTAVO.Desktop.Client.Issue
             }
             else if (_serviceRegion == "CN")
             {
-                if (isMaxLength || TextLengthHelper.GetBig5Length(str128) - 1 - selectionLen > MAXDESCRIPTIONBYTESLENGTH)
+                if (isMaxLength || TextLengthHelper.GetBig5Length(descText) - 1 - selectionLen > MAXDESCRIPTIONBYTESLENGTH)
                 {
                     e.Handled = true;
                     return;
@@ -229,7 +229,7 @@ namespace LANTAVO.Desktop.Client.Issue
             }
             else
             {
-                if (isMaxLength || TextLengthHelper.GetBig5Length(str128) - 1 - selectionLen > MAXDESCRIPTIONBYTESLENGTHFORTW)
+                if (isMaxLength || TextLengthHelper.GetBig5Length(descText) - 1 - selectionLen > MAXDESCRIPTIONBYTESLENGTHFORTW)
                 {
                     e.Handled = true;
                 }
@@ -446,7 +446,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 CheckProductSettingInfo();
             }
             LoadShowIsEmergency();
-            LoafTIssueHistory();
+            LoadTIssueHistory();
             LoadCustomerServiceVisible(_baseInfo.ProductCode);
             //加载推荐
             if (!isSearchKb)
@@ -730,14 +730,14 @@ namespace LANTAVO.Desktop.Client.Issue
             // clears it first.
             cmbIssueAttributes.Items.Clear();
 
-            IIssueService _issueService = new IssueService();
+            IIssueService issueService = new IssueService();
             IssueCasedetail issuecasedetail = new IssueCasedetail();
             Spinner spinner = new Spinner();
             spinner.Owner = this;
 
             new AsyncRequestExecuter<List<IssueAttributes>>()
                 .UseSpinner(spinner)
-                 .ConfigureRequest(_issueService.GetIssueAttributes(_serviceRegion, UserSession.Current.CustomerBasicInfo.CustomerServiceCode, _baseInfo.ProductCode, _accessToken))
+                 .ConfigureRequest(issueService.GetIssueAttributes(_serviceRegion, UserSession.Current.CustomerBasicInfo.CustomerServiceCode, _baseInfo.ProductCode, _accessToken))
                 .UseResponseHander((List<IssueAttributes> res) =>
                 {
 
@@ -790,7 +790,7 @@ namespace LANTAVO.Desktop.Client.Issue
         private void LoadIssueApp()
         {
             cmbIssueAttributes.Items.Clear();
-            IIssueService _issueService = new IssueService();
+            IIssueService issueService = new IssueService();
             IList<LANTAVO.Desktop.RestfulService.Issue.IssueApp> _issueAppList = null;
             Spinner spinner = new Spinner();
             StringBuilder sbContent = new StringBuilder();
@@ -798,7 +798,7 @@ namespace LANTAVO.Desktop.Client.Issue
             spinner.Owner = this;
             new AsyncRequestExecuter<ResponseBaseV2<IList<LANTAVO.Desktop.RestfulService.Issue.IssueApp>>>()
                 .UseSpinner(spinner)
-                .ConfigureRequest(_issueService.GetIssueAppNew(_userId, UserSession.Current.CustomerBasicInfo.CustomerServiceCode, _baseInfo.ProductCode, _serviceRegion, _sid.ToString(), _eid.ToString(), _token))
+                .ConfigureRequest(issueService.GetIssueAppNew(_userId, UserSession.Current.CustomerBasicInfo.CustomerServiceCode, _baseInfo.ProductCode, _serviceRegion, _sid.ToString(), _eid.ToString(), _token))
                 .UseResponseHander((ResponseBaseV2<IList<LANTAVO.Desktop.RestfulService.Issue.IssueApp>> res) =>
                 {
                     if (res == null)

@@ -319,7 +319,7 @@ namespace LANTAVO.Desktop.Client.Issue
             LoadSpecialProduct();
             LoadProductSetting();
             LoadShowIsEmergency();
-            LoafTIssueHistory();
+            LoadTIssueHistory();
             this.InitHorseRaceLampAnn();
             #endregion
 

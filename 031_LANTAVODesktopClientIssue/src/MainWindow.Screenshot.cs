@@ -30,7 +30,6 @@ using Zentelix.EsClient.Appilication;
 using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Record;
 using LANTAVO.Desktop.Domain;
-using System.Windows.Threading;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using LANTAVO.Desktop.RestfulService.Account.Model;
@@ -38,7 +37,6 @@ using LANTAVO.Desktop.RestfulService.ChatFile.Model;
 using System.Windows.Media.TextFormatting;
 using System.Runtime.InteropServices;
 using System.Windows.Media.Effects;
-using System.Windows.Interop;
 using System.Drawing.Imaging;
 using AbstractContext = LANTAVO.Desktop.Components.Core.Control.AbstractContext;
 using LANTAVO.Desktop.RestfulService.IndepthAi.Model;
@@ -160,7 +158,7 @@ namespace LANTAVO.Desktop.Client.Issue
                         CheckProductSettingInfo();
                     }
                     LoadShowIsEmergency();
-                    LoafTIssueHistory();
+                    LoadTIssueHistory();
 
                     // The trial submit limit is refreshed only for trial users outside a callme
                     // session.
@@ -243,10 +241,7 @@ namespace LANTAVO.Desktop.Client.Issue
             using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 byte[] buffur = new byte[fs.Length];
-                if (fs.Read(buffur, 0, buffur.Length) > 0)
-                {
-                    string tmp = Encoding.Default.GetString(buffur);
-                }
+                fs.Read(buffur, 0, buffur.Length);
                 fs.Close();
                 return buffur;
             }

@@ -803,17 +803,17 @@ namespace LANTAVO.Desktop.Client.Issue
         /// </summary>
         private bool CheckMail(string email)
         {
-            bool flag = true;
+            bool isValid = true;
             // A blank address counts as valid, so the field is optional. A non-blank one is
             // trimmed before the format check.
             if (!string.IsNullOrWhiteSpace(email))
             {
                 if (!RegexUtil.IsEmail(email.Trim()))
                 {
-                    flag = false;
+                    isValid = false;
                 }
             }
-            return flag;
+            return isValid;
         }
 
         private void Border_PreviewDrop(object sender, DragEventArgs e)
@@ -826,18 +826,18 @@ namespace LANTAVO.Desktop.Client.Issue
 
         private void Border_PreviewDragOver(object sender, DragEventArgs e)
         {
-            string[] strArray = (string[])e.Data.GetData(DataFormats.FileDrop);
-            if (strArray == null || strArray.Length < 1)
+            string[] filePaths = (string[])e.Data.GetData(DataFormats.FileDrop);
+            if (filePaths == null || filePaths.Length < 1)
             {
                 return;
             }
-            string str = strArray[0];
+            string filePath = filePaths[0];
             // Only the first dropped path is taken. A path already in the attachment list is
             // skipped, so repeated DragOver events for the same drag do not attach the same file
             // more than once.
-            if (!this._baseInfo.AttachmentFileNames.Contains(str))
+            if (!this._baseInfo.AttachmentFileNames.Contains(filePath))
             {
-                this.AddAttachment(str);
+                this.AddAttachment(filePath);
             }
             e.Handled = true;
         }
