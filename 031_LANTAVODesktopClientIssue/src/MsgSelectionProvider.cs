@@ -127,9 +127,9 @@ namespace LANTAVO.Desktop.Client.Issue
                       _filter = filter;
                       foreach (var m in msgDatas)
                       {
-                          var f = new ProgramSelectInfo();
-                          f.DisplayName = m;
-                          this.Infos.Add(f);
+                          var info = new ProgramSelectInfo();
+                          info.DisplayName = m;
+                          this.Infos.Add(info);
                       }
                       isSuccess = true;
                   })
