@@ -1396,9 +1396,9 @@ namespace LANTAVO.Desktop.Client.CouponIssue
                         // The length counts the trailing null terminator in the system default
                         // code page.
                         cds.cbData = Encoding.Default.GetByteCount(cds.lpData) + 1;
-                        // 0x4a is WM_COPYDATA, which carries " -cn <coupon number>" to the other
+                        // WM_COPYDATA carries " -cn <coupon number>" to the other
                         // window.
-                        User32.SendMessage(userCenterHwnd, 0x4a, 0, ref cds);
+                        User32.SendMessage(userCenterHwnd, User32.WM_COPYDATA, 0, ref cds);
                     }
                     System.Windows.Application.Current.Shutdown();
                 }
@@ -1436,11 +1436,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
             using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 byte[] bytes = new byte[(int)fileStream.Length];
-                int sumRead = fileStream.Read(bytes, 0, bytes.Length);
-                if (sumRead > 0)
-                {
-                    String bas64String = Encoding.Default.GetString(bytes);
-                }
+                fileStream.Read(bytes, 0, bytes.Length);
                 fileStream.Close();
                 return bytes;
             }
@@ -2156,12 +2152,12 @@ namespace LANTAVO.Desktop.Client.CouponIssue
         }
         private bool CheckMail(string email)
         {
-            bool post = true;
+            bool isValid = true;
             if (!string.IsNullOrWhiteSpace(email) && !RegexUtil.IsEmail(email.Trim()))
             {
-                post = false;
+                isValid = false;
             }
-            return post;
+            return isValid;
         }
 
         private void Border_PreviewDrop(object sender, DragEventArgs e)
