@@ -78,11 +78,11 @@ namespace LANTAVO.Desktop.Update.V2
 
             // Only the presence of the key counts, so "SIM" with the value "false" still selects
             // the SIM edition.
-            bool hasDEIM = additionalArgs != null && additionalArgs.ContainsKey("SIM");
+            bool simUpdate = additionalArgs != null && additionalArgs.ContainsKey("SIM");
 
             string language;
             string serviceRegion;
-            if (hasDEIM) 
+            if (simUpdate) 
             {
                 ZentelixShellConfig dc = this.InitZentelixShellConfig();
                 language = dc.Language;
@@ -117,7 +117,7 @@ namespace LANTAVO.Desktop.Update.V2
             {
                 if (serviceRegion == "CN")
                 {
-                    if (hasDEIM)
+                    if (simUpdate)
                     {
                         imgBackground.Source = EmbeddedResourceToBitmapImage("SCP.Desktop.Update.V2.Resources.bg_sim_new_cn.png");
                     }
@@ -128,7 +128,7 @@ namespace LANTAVO.Desktop.Update.V2
                 }
                 else
                 {
-                    if (hasDEIM)
+                    if (simUpdate)
                     {
                         imgBackground.Source = EmbeddedResourceToBitmapImage("SCP.Desktop.Update.V2.Resources.bg_sim_new_eng.png");
                     }
@@ -142,7 +142,7 @@ namespace LANTAVO.Desktop.Update.V2
             {
                 if (serviceRegion == "TW")
                 {
-                    if (hasDEIM)
+                    if (simUpdate)
                     {
                         imgBackground.Source = EmbeddedResourceToBitmapImage("SCP.Desktop.Update.V2.Resources.bg_sim_new_tw.png");
                     }
@@ -153,7 +153,7 @@ namespace LANTAVO.Desktop.Update.V2
                 }
                 else
                 {
-                    if (hasDEIM)
+                    if (simUpdate)
                     {
                         imgBackground.Source = EmbeddedResourceToBitmapImage("SCP.Desktop.Update.V2.Resources.bg_sim_new_eng.png");
                     }
@@ -165,7 +165,7 @@ namespace LANTAVO.Desktop.Update.V2
             }
             else if (serviceRegion == "TW")
             {
-                if (hasDEIM)
+                if (simUpdate)
                 {
                     imgBackground.Source = EmbeddedResourceToBitmapImage("SCP.Desktop.Update.V2.Resources.bg_sim_new_tw_eng.png");
                 }
@@ -176,7 +176,7 @@ namespace LANTAVO.Desktop.Update.V2
             }
             else
             {
-                if (hasDEIM)
+                if (simUpdate)
                 {
                     imgBackground.Source = EmbeddedResourceToBitmapImage("SCP.Desktop.Update.V2.Resources.bg_sim_new_eng.png");
                 }
@@ -329,19 +329,19 @@ namespace LANTAVO.Desktop.Update.V2
             // Returns null instead of throwing. A wrong name gives a null stream, EndInit then
             // throws, the exception is caught, and the background stays empty. Names are full
             // manifest names and are case-sensitive.
-            BitmapImage iii = null;
+            BitmapImage image = null;
             try
             {
-                iii = new BitmapImage();
-                iii.BeginInit();
-                iii.StreamSource = Assembly.GetExecutingAssembly().GetManifestResourceStream(embeddedResource);
-                iii.EndInit();
+                image = new BitmapImage();
+                image.BeginInit();
+                image.StreamSource = Assembly.GetExecutingAssembly().GetManifestResourceStream(embeddedResource);
+                image.EndInit();
             }
             catch
             {
-                iii = null;
+                image = null;
             }
-            return iii;
+            return image;
         }
         #endregion
 
@@ -376,8 +376,7 @@ namespace LANTAVO.Desktop.Update.V2
                 // Takes the text of the first element with this name anywhere in the document.
                 // nodeName must be a valid XPath name.
                 var node = xdoc.SelectSingleNode("//" + nodeName);
-                string tempValue = node == null ? string.Empty : node.InnerText;
-                return tempValue;
+                return node == null ? string.Empty : node.InnerText;
             }
             return string.Empty;
         }
