@@ -400,12 +400,12 @@ namespace LANTAVO.Desktop.Update.V2
                                     ProcessList proList = GetProcessListForShutdown(localFolder);
                                     if (proList != null)
                                     {
-                                        Process exitProcess = null;
-                                        while (TryFindExistProcess(proList, out exitProcess, localFolder))
+                                        Process runningProcess = null;
+                                        while (TryFindExistProcess(proList, out runningProcess, localFolder))
                                         {
                                             WorkConfirmEventArgs confirmArgs = new WorkConfirmEventArgs
                                             {
-                                                Message = (Application.Current.TryFindResource("WorkConfirmEventArgs1") as string) + exitProcess.Name + Application.Current.TryFindResource("WorkConfirmEventArgs2")
+                                                Message = (Application.Current.TryFindResource("WorkConfirmEventArgs1") as string) + runningProcess.Name + Application.Current.TryFindResource("WorkConfirmEventArgs2")
                                             };
                                             WorkConfirming(this, confirmArgs);
                                             if (!confirmArgs.Confirmed)
@@ -466,18 +466,18 @@ namespace LANTAVO.Desktop.Update.V2
                     ProcessList proList = GetProcessListForShutdown(LocalFolder);
                     if (proList != null)
                     {
-                        Process exitProcess = null;
-                        while (TryFindExistProcess(proList, out exitProcess, LocalFolder))
+                        Process runningProcess = null;
+                        while (TryFindExistProcess(proList, out runningProcess, LocalFolder))
                         {
                             StringBuilder message = new StringBuilder(Application.Current.TryFindResource("WorkConfirmEventArgs1") as string);
-                            string title = exitProcess.Title;
+                            string title = runningProcess.Title;
                             if (Language == "zh-TW")
                             {
                                 title = ChineseStringHelper.ChineseStringUtility.ToTraditional(title);
                             }
                             message.Append(title);
                             message.Append("(");
-                            message.Append(exitProcess.Name);
+                            message.Append(runningProcess.Name);
                             message.Append(")");
                             message.Append(Application.Current.TryFindResource("WorkConfirmEventArgs2") as string);
                             WorkConfirmEventArgs confirmArgs = new WorkConfirmEventArgs
