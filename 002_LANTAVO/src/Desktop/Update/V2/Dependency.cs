@@ -160,7 +160,7 @@ namespace LANTAVO.Desktop.Update.V2
         {
             // Reports true only when HKLM\SOFTWARE\Wow6432Node\<pluginName> has a subkey named
             // InstallPath. The key's values are not examined.
-            bool flag = false;
+            bool installed = false;
             pluginFolder = null;
             // Every key is opened read-only, which needs no permission to change HKLM.
             Microsoft.Win32.RegistryKey registry = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE", false).OpenSubKey("Wow6432Node", false);
@@ -170,19 +170,19 @@ namespace LANTAVO.Desktop.Update.V2
             //针对注册表不存在的情况
             if (registryKey == null)
             {
-                return flag;
+                return installed;
             }
             // Looks for a subkey, not a value, and compares with ==, so the case must match
             // exactly.
-            foreach (string sunName in registryKey.GetSubKeyNames())
+            foreach (string subKeyName in registryKey.GetSubKeyNames())
             {
-                if (sunName == "InstallPath")
+                if (subKeyName == "InstallPath")
                 {
-                    flag = true;
-                    return flag;
+                    installed = true;
+                    return installed;
                 }
             }
-            return flag;
+            return installed;
         }
         #endregion
 
