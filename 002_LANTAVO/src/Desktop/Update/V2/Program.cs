@@ -93,14 +93,14 @@ namespace LANTAVO.Desktop.Update.V2
             // text, order and spacing finds the first copy. "install a b" and "install b a" run
             // side by side. Without a "Global\" prefix the name is per logon session.
             string md5Str = string.Join(" ", args);
-            bool ret;
+            bool createdNew;
             // Kept in a static field so the owned mutex stays referenced for the life of the
-            // process. ret is true only when this call created it.
-            m = new Mutex(true, MD5Helper.GetMD5HashFromString(md5Str), out ret);
+            // process. createdNew is true only when this call created it.
+            m = new Mutex(true, MD5Helper.GetMD5HashFromString(md5Str), out createdNew);
             Application app = new Application();
             //如果没有跑以前则启动,否则把原来启动的唤醒
             //if ret为True代表未运行过程序，否则运行过，应当唤醒升级程序主窗口。
-            if (ret)
+            if (createdNew)
             {
                 app.DispatcherUnhandledException += delegate(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
                 {
