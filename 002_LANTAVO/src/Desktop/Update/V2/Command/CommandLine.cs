@@ -22,18 +22,18 @@ namespace LANTAVO.Desktop.Update.V2.Command
             char[] EqualChars = { '=' };
             char[] ArgTags = { '-', '/' };
 
-            CommandArgs ca = new CommandArgs();
+            CommandArgs commandArgs = new CommandArgs();
             // Starts at -1 because NextToken increments before reading, so the first call reads
             // args[0].
-            int ii = -1;
-            string s = NextToken(args, ref ii);
-            while (s != null)
+            int index = -1;
+            string token = NextToken(args, ref index);
+            while (token != null)
             {
-                if (IsArg(s))
+                if (IsArg(token))
                 {
                     // All leading '-' and '/' and all trailing '=' are stripped: "--x=" becomes
                     // "x", and "/y" becomes "y".
-                    string arg = s.TrimStart(ArgTags).TrimEnd(EqualChars);
+                    string arg = token.TrimStart(ArgTags).TrimEnd(EqualChars);
                     string value = null;
                     if (arg.Contains("="))
                     {
@@ -51,14 +51,14 @@ namespace LANTAVO.Desktop.Update.V2.Command
                     // is trimmed, so "-a =b" gives "b".
                     while (value == null)
                     {
-                        string nextToken = NextToken(args, ref ii);
+                        string nextToken = NextToken(args, ref index);
                         if (nextToken != null)
                         {
                             if (IsArg(nextToken))
                             {
                                 // Steps back so the outer loop reads this switch again as its own
                                 // entry.
-                                ii--;
+                                index--;
                                 value = "true";
                             }
                             else if (nextToken != "=")
@@ -70,15 +70,15 @@ namespace LANTAVO.Desktop.Update.V2.Command
                         }
                     }
 
-                    ca.ArgPairs.Add(arg, value);
+                    commandArgs.ArgPairs.Add(arg, value);
                 }
-                else if (s != string.Empty)//Params
+                else if (token != string.Empty)//Params
                 {
-                    ca.Params.Add(s);
+                    commandArgs.Params.Add(token);
                 }
-                s = NextToken(args, ref ii);
+                token = NextToken(args, ref index);
             }
-            return ca;
+            return commandArgs;
         }
 
         static bool IsArg(string arg)
@@ -89,20 +89,20 @@ namespace LANTAVO.Desktop.Update.V2.Command
         }
 
         /// <summary>
-        /// Advances ii to the next non-blank argument and returns it trimmed. Past the end it
-        /// returns null and leaves ii at args.Length.
+        /// Advances index to the next non-blank argument and returns it trimmed. Past the end it
+        /// returns null and leaves index at args.Length.
         /// </summary>
-        static string NextToken(string[] args, ref int ii)
+        static string NextToken(string[] args, ref int index)
         {
-            ii++;
-            while (ii < args.Length)
+            index++;
+            while (index < args.Length)
             {
-                string s = args[ii].Trim();
-                if (s != string.Empty)
+                string token = args[index].Trim();
+                if (token != string.Empty)
                 {
-                    return s;
+                    return token;
                 }
-                ii++;
+                index++;
             }
             return null;
         }
