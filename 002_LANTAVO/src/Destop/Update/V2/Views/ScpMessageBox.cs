@@ -240,22 +240,22 @@ namespace LANTAVO.Destop.Update.V2.Views
                 }
                 ScpMsgBox.MB_Image = img;
                 ScpMsgBox.SizeToContent = SizeToContent.Height;
-                bool? shortPathRoutedEventResult = ScpMsgBox.ShowDialog();
+                bool? dialogResult = ScpMsgBox.ShowDialog();
                 switch (scpMessageButtonType)
                 {
                     case ScpMessageButtonType.ContinueExit:
                         {
-                            rst = (bool)shortPathRoutedEventResult ? MessageBoxResult.OK : MessageBoxResult.Cancel;
+                            rst = (bool)dialogResult ? MessageBoxResult.OK : MessageBoxResult.Cancel;
                         }
                         break;
                     case ScpMessageButtonType.OkCancel:
                         {
-                            rst = (bool)shortPathRoutedEventResult ? MessageBoxResult.OK : MessageBoxResult.Cancel;
+                            rst = (bool)dialogResult ? MessageBoxResult.OK : MessageBoxResult.Cancel;
                         }
                         break;
                     case ScpMessageButtonType.YesNo:
                         {
-                            rst = (bool)shortPathRoutedEventResult ? MessageBoxResult.Yes : MessageBoxResult.No;
+                            rst = (bool)dialogResult ? MessageBoxResult.Yes : MessageBoxResult.No;
                         }
                         break;
                     default:
