@@ -160,7 +160,6 @@ namespace LANTAVO.Destop.Update.V2.Views
         public void SetContorlTimer(int time, int interval = 1)
         {
             int nTime = time;
-            int m = interval;
             var sText = (TryFindResource("Yes") as string);
             System.Windows.Threading.DispatcherTimer dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
 
@@ -184,7 +183,7 @@ namespace LANTAVO.Destop.Update.V2.Views
                     dispatcherTimer = null;
                 }
             });
-            dispatcherTimer.Interval = new TimeSpan(0, 0, m);
+            dispatcherTimer.Interval = new TimeSpan(0, 0, interval);
             var closingTimer = dispatcherTimer;
             this.Closed += (s, args) => closingTimer.Stop();
             dispatcherTimer.Start();
