@@ -96,16 +96,16 @@ namespace LANTAVO.Desktop.Client.Operation
                     My_CommandArg = CommandLine.Parse(e.Args);
                 }
 
-                IntPtr VersionWindow;
+                IntPtr runningWindow;
                 if (My_CommandArg != null && My_CommandArg.ArgPairs.ContainsKey("m") && My_CommandArg.ArgPairs["m"] == "Version")
                 {
                     // The title must equal the running window's localized title; FindWindow
                     // returns IntPtr.Zero when nothing matches.
-                    VersionWindow = FindWindow(null, TryFindResource("VersionViewTitle") as string);
+                    runningWindow = FindWindow(null, TryFindResource("VersionViewTitle") as string);
                 }
                 else
                 {
-                    VersionWindow = FindWindow(null, TryFindResource("Title") as string);
+                    runningWindow = FindWindow(null, TryFindResource("Title") as string);
                 }
 
                 string cmdArgs = "";
@@ -115,7 +115,7 @@ namespace LANTAVO.Desktop.Client.Operation
                     cmdArgs = (cmdArgs == "") ? arg : cmdArgs + " " + arg;
                 }
 
-                if (VersionWindow != IntPtr.Zero)
+                if (runningWindow != IntPtr.Zero)
                 {
                     User32.CopyDataStruc login = new User32.CopyDataStruc();
                     login.lpData = cmdArgs;
@@ -123,15 +123,15 @@ namespace LANTAVO.Desktop.Client.Operation
                     // Bytes in Encoding.Default plus one for the terminating null, e.g. "a b"
                     // counts 3 and gives 4.
                     login.cbData = Encoding.Default.GetByteCount(login.lpData) + 1;
-                    User32.SendMessage(VersionWindow, User32.WM_COPYDATA, 0, ref login);
+                    User32.SendMessage(runningWindow, User32.WM_COPYDATA, 0, ref login);
 
                 }
 
                 // Restores a minimized window and brings it to the front so the running copy is
                 // shown.
-                ShowWindow(VersionWindow, SW_RESTORE);
-                PostMessage(VersionWindow, WM_SYSCOMMAND, SW_RESTORE, 0);
-                SetForegroundWindow(VersionWindow);
+                ShowWindow(runningWindow, SW_RESTORE);
+                PostMessage(runningWindow, WM_SYSCOMMAND, SW_RESTORE, 0);
+                SetForegroundWindow(runningWindow);
 
                 // StartupUri was never set on this path, so the process ends without opening a
                 // window.
