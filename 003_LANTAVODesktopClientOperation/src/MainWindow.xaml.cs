@@ -130,11 +130,10 @@ namespace LANTAVO.Desktop.Client.Operation
                 VersionCheckingPage page = e.Content as VersionCheckingPage;
                 // The progress handler is attached before CheckERPPatch starts, so early progress
                 // events are not missed.
-                page.ERPPatchChecking += new EventHandler<CheckingEventArgs>((o, ex) =>
+                page.ERPPatchChecking += new EventHandler<CheckingEventArgs>((o, ce) =>
                     {
                         //ERP版本控件检测正在运行            
                         
-                        CheckingEventArgs ce = ex;
                         if (ce.HasError)
                         {
                             detectionCtrl.ProgressMsgForeground = Brushes.Red;
