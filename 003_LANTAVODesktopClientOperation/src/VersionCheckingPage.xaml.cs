@@ -190,11 +190,11 @@ namespace LANTAVO.Desktop.Client.Operation
             spinner.Owner = Window.GetWindow(this);
             new AsyncRequestExecuter<SubmitResponse>()
                 .ConfigureRequest(_issueService.SubmitUpdateRequestIssue(issue, UserSession.Current.UserId, UserSession.Current.AccessToken))
-                .UseResponseHander(SubmitResponseHandler01(content, item))
-                .Error(RequestErrorHandler01)
+                .UseResponseHander(SubmitSelectedResponseHandler(content, item))
+                .Error(SubmitSelectedErrorHandler)
                 .Execute();
         }
-        private Action<SubmitResponse> SubmitResponseHandler01(ListBox content, ErpPatchListItem item)
+        private Action<SubmitResponse> SubmitSelectedResponseHandler(ListBox content, ErpPatchListItem item)
         {
             return (response) =>
             {
@@ -221,7 +221,7 @@ namespace LANTAVO.Desktop.Client.Operation
                 }));
             };
         }
-        private static void RequestErrorHandler01(RestSharp.IRestResponse<SubmitResponse> response)
+        private static void SubmitSelectedErrorHandler(RestSharp.IRestResponse<SubmitResponse> response)
         {
             LoggerUtils.ExceptionLog("Operation", Application.Current.TryFindResource("0008") as string, new Exception(response.ErrorMessage));
         }
@@ -393,9 +393,9 @@ namespace LANTAVO.Desktop.Client.Operation
             item.IsCheckedVisibility = Visibility.Visible; //项背后的选中checkbox
             item.IsExpand = true;
             item.ProgramCode = patch.ProgramCode;
-            // The PatchId cast and the later int.Parse in GetIssue expect the id to fit in an int.
+            // The later int.Parse in GetIssue expects the id to fit in an int.
             // A larger value throws an overflow exception when the issue is built.
-            item.PatchId = (long)patch.PatchId;
+            item.PatchId = patch.PatchId;
             item.ReleaseProgram = patch.ProgramName;
             item.ReleaseDesc = patch.LatestReleaseDesc;
             item.ReleaseTime = patch.ReleaseTime;
