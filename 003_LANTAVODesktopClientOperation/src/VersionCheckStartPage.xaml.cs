@@ -230,7 +230,7 @@ namespace LANTAVO.Desktop.Client.Operation
                Cursor=Cursors.Hand,
                Style = this.Resources["myToggleButton"] as System.Windows.Style
            };
-            btn.Click += new RoutedEventHandler(Button_Click);
+            btn.Click += new RoutedEventHandler(ModuleToggleButton_Click);
             return btn;
         }
         private System.Windows.Controls.Button InitButton(string tag)
@@ -244,7 +244,7 @@ namespace LANTAVO.Desktop.Client.Operation
                Margin = new Thickness(0, 5, 0, 0),
                Style = this.Resources["myCheckButton"] as System.Windows.Style
            };
-            btn.Click += new RoutedEventHandler(Button_Click1);
+            btn.Click += new RoutedEventHandler(StartButton_Click);
             btn.Cursor = Cursors.Hand;
             btn.Tag = tag;
             return btn;
@@ -255,7 +255,7 @@ namespace LANTAVO.Desktop.Client.Operation
         /// ERPPatchCheckStarted. Handlers read ModuleSelectedList to learn which single module to
         /// check.
         /// </summary>
-        private void Button_Click1(object sender, RoutedEventArgs e)
+        private void StartButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -280,7 +280,7 @@ namespace LANTAVO.Desktop.Client.Operation
         /// Toggle handler keeping _moduleSelectedList and txtSelectedModel in step. Each name is
         /// appended with two trailing spaces, and removal strips that exact "name  " text.
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ModuleToggleButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
