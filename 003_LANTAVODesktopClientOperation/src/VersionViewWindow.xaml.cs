@@ -342,7 +342,7 @@ namespace LANTAVO.Desktop.Client.Operation
             // default width instead of getting a negative one.
             if (listVersion.ActualWidth > 0)
                 item.Width = listVersion.ActualWidth - 50;
-            item.FlagColor = item.FlagColor = (Brush)new BrushConverter().ConvertFromString("#FF3E4360");
+            item.FlagColor = (Brush)new BrushConverter().ConvertFromString("#FF3E4360");
             item.MouseLeftButtonDown += Item_MouseLeftButtonDown;
             return item;
         }
@@ -667,10 +667,10 @@ namespace LANTAVO.Desktop.Client.Operation
                     if (cds.lpData != "")
                     {
                         //设置启动参数                        
-                        var _commandArg = CommandLine.Parse(cds.lpData.Split(' '));
-                        if (_commandArg.ArgPairs.ContainsKey("p"))
+                        var commandArg = CommandLine.Parse(cds.lpData.Split(' '));
+                        if (commandArg.ArgPairs.ContainsKey("p"))
                         {
-                            this._productCode = _commandArg.ArgPairs["p"];
+                            this._productCode = commandArg.ArgPairs["p"];
                             switch (_productCode)
                             {
                                 case "E10":
@@ -689,15 +689,15 @@ namespace LANTAVO.Desktop.Client.Operation
                             this._productCode = UserSession.Current.CustomerBasicInfo.ProductInfo.ProductCode;
                         }
 
-                        if (_commandArg.ArgPairs.ContainsKey("tk"))
-                            this._programCode = _commandArg.ArgPairs["tk"];
-                        if (_commandArg.ArgPairs.ContainsKey("pv"))
-                            this._productVersion = _commandArg.ArgPairs["pv"];
-                        if (_commandArg.ArgPairs.ContainsKey("vs"))
-                            this._programVersion = _commandArg.ArgPairs["vs"];
-                        if (_commandArg.ArgPairs.ContainsKey("type"))
+                        if (commandArg.ArgPairs.ContainsKey("tk"))
+                            this._programCode = commandArg.ArgPairs["tk"];
+                        if (commandArg.ArgPairs.ContainsKey("pv"))
+                            this._productVersion = commandArg.ArgPairs["pv"];
+                        if (commandArg.ArgPairs.ContainsKey("vs"))
+                            this._programVersion = commandArg.ArgPairs["vs"];
+                        if (commandArg.ArgPairs.ContainsKey("type"))
                         {
-                            string str = _commandArg.ArgPairs["type"];
+                            string str = commandArg.ArgPairs["type"];
                             switch (str)
                             {
                                 case "View":
@@ -712,8 +712,8 @@ namespace LANTAVO.Desktop.Client.Operation
                             }
                         }
                         // "issuestatus" is not read here, so _issueStatus keeps its startup value.
-                        if (_commandArg.ArgPairs.ContainsKey("issueId"))
-                            this._updateIssueId = _commandArg.ArgPairs["issueId"];
+                        if (commandArg.ArgPairs.ContainsKey("issueId"))
+                            this._updateIssueId = commandArg.ArgPairs["issueId"];
                     }
                     // Parsing only updates fields. The patch list and buttons are not reloaded by
                     // this message.
