@@ -52,12 +52,12 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
             System.Windows.Forms.Application.EnableVisualStyles();
             System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
             BootStrapper.Initialise();
-            bool ret;
+            bool createdNew;
             // Only the first copy gets true here. The check depends on the named mutex existing,
             // not on who owns it, so the handle is kept in the field "m" for the life of the
             // process.
-            m = new Mutex(true, "LANTAVO_CloudDrive", out ret);
-            if (ret == true) {
+            m = new Mutex(true, "LANTAVO_CloudDrive", out createdNew);
+            if (createdNew == true) {
                 if (e.Args.Length > 0) {
                     // Parse before StartupUri is set: the MainWindow constructor reads
                     // My_CommandArg through GetArgs.
@@ -104,10 +104,10 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
         {
             IConfigFileService<ShellConfig> service = new ShellConfigService();
             var config = service.Read();
-            var testLoadedAssemblies = new string[]{
+            var languageAssemblies = new string[]{
                 "LANTAVO.Desktop.Client.CloudDrive"
             };
-            LoadLanguageHelper.TryLoadCurrentLanguage(config.Language, testLoadedAssemblies);
+            LoadLanguageHelper.TryLoadCurrentLanguage(config.Language, languageAssemblies);
         }
 
         /// <summary>
