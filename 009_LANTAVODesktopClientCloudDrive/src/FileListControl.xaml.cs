@@ -120,8 +120,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
 
                 foreach (var item in list)
                 {
-                    DataGridEntity _entity = new DataGridEntity(item);
-                    fileList.Add(_entity);
+                    fileList.Add(new DataGridEntity(item));
                 }
             }
             catch (Exception ex)
@@ -303,12 +302,12 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             // user chooses is passed on as it is.
             var file = (this.dgFileList.SelectedItem as DataGridEntity).ListFile[0];
             
-            System.Windows.Forms.SaveFileDialog openFile = new System.Windows.Forms.SaveFileDialog();
-            openFile.DefaultExt = Path.GetExtension(file.Name);
-            openFile.FileName = Path.GetFileName(file.Name);
-            if (openFile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
+            saveFileDialog.DefaultExt = Path.GetExtension(file.Name);
+            saveFileDialog.FileName = Path.GetFileName(file.Name);
+            if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                var savePath = openFile.FileName;
+                var savePath = saveFileDialog.FileName;
 
                 if (this.Download != null)
                 {
@@ -378,10 +377,10 @@ namespace LANTAVO.Desktop.Client.CloudDrive
 
         private void Row_MouseEnter(object sender, MouseEventArgs e)
         {
-            DataGridRow _rowCurrent = (DataGridRow)sender;
+            DataGridRow row = (DataGridRow)sender;
             // Moving the mouse over a row selects it, which is how the icon handlers know which
             // row to act on.
-            dgFileList.SelectedIndex = _rowCurrent.GetIndex();
+            dgFileList.SelectedIndex = row.GetIndex();
         }
     }
 }
