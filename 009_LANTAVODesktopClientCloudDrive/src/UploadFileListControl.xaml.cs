@@ -217,8 +217,8 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             // from _cacheControl while the loop is running.
             foreach (UserControl control in _cacheControl.Values.ToList())
             {
-                UploaderControl control2 = control as UploaderControl;
-                if (control2 != null) { control2.Cancel(); }
+                UploaderControl uploaderControl = control as UploaderControl;
+                if (uploaderControl != null) { uploaderControl.Cancel(); }
             }
         }
 
@@ -228,10 +228,10 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             {
                 // Fast-upload controls are not UploaderControl and are skipped, so they are not
                 // paused.
-                var control2 = control as UploaderControl;
-                if (control2 != null)
+                var uploaderControl = control as UploaderControl;
+                if (uploaderControl != null)
                 {
-                    control2.Pause();
+                    uploaderControl.Pause();
                 }
             }
         }
