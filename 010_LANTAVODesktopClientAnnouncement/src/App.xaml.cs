@@ -60,29 +60,29 @@ namespace LANTAVO.Desktop.Client.Announcement
             // null before use, and that case falls through to the main window.
             if (e.Args.Length != 0) My_CommandArg = CommandLine.Parse(arg);
 
-            bool flag;
+            bool createdNew;
             if (My_CommandArg != null && My_CommandArg.ArgPairs.ContainsKey("s") && My_CommandArg.ArgPairs["s"].StartsWith("NotifiWin"))
             {
                 string s_key = My_CommandArg.ArgPairs["s"];
                 // Each popup key gets its own mutex name, so popups with different keys run side
                 // by side while a repeated key is sent to the window already open.
-                m = new Mutex(true, "LANTAVO_ANNOUNCEMENT_" + s_key, out flag);
+                m = new Mutex(true, "LANTAVO_ANNOUNCEMENT_" + s_key, out createdNew);
             }
             else if (My_CommandArg != null && My_CommandArg.ArgPairs.ContainsKey("s") && My_CommandArg.ArgPairs["s"].StartsWith("IssueEvaluationNotifiWin"))
             {
                 string s_key = My_CommandArg.ArgPairs["s"];
-                m = new Mutex(true, "LANTAVO_ANNOUNCEMENT_" + s_key, out flag);
+                m = new Mutex(true, "LANTAVO_ANNOUNCEMENT_" + s_key, out createdNew);
             } 
             else
             {
-                m = new Mutex(true, "LANTAVO_ANNOUNCEMENT", out flag);
+                m = new Mutex(true, "LANTAVO_ANNOUNCEMENT", out createdNew);
             }
-            if (flag)
+            if (createdNew)
             {
                 //启动应用程序程序
                 if (e.Args.Length != 0) My_CommandArg = CommandLine.Parse(arg);
                 // Releasing ownership does not remove the named mutex. The field keeps the handle
-                // open, so later launches still see it as existing and get flag false.
+                // open, so later launches still see it as existing and get createdNew false.
                 m.ReleaseMutex();
                 Application.Current.DispatcherUnhandledException += App_OnDispatcherUnhandledException;
                 AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
@@ -105,19 +105,19 @@ namespace LANTAVO.Desktop.Client.Announcement
             {
                 //搜索正在运行的程序集
                 LoadLanguagePackage();
-                IntPtr H;
+                IntPtr runningWindow;
                 //传递参数
                 if (My_CommandArg != null && My_CommandArg.ArgPairs.ContainsKey("s") && My_CommandArg.ArgPairs["s"].StartsWith("NotifiWin"))
                 {
-                    H = User32.FindWindow(null, (string)(TryFindResource("AnnouncementTitle") as string));
+                    runningWindow = User32.FindWindow(null, TryFindResource("AnnouncementTitle") as string);
                 }
                 else if (My_CommandArg != null && My_CommandArg.ArgPairs.ContainsKey("s") && My_CommandArg.ArgPairs["s"].StartsWith("IssueEvaluationNotifiWin"))
                 {
-                    H = User32.FindWindow(null, (string)(TryFindResource("IssueEvaluationTitle") as string));
+                    runningWindow = User32.FindWindow(null, TryFindResource("IssueEvaluationTitle") as string);
                 }
                 else
                 {
-                    H = User32.FindWindow(null, (string)(TryFindResource("Title") as string));
+                    runningWindow = User32.FindWindow(null, TryFindResource("Title") as string);
                 }
                 // Rebuilds the raw argument text for the running instance, e.g. args "a" and "b"
                 // become "a b". With no arguments it stays empty.
@@ -127,18 +127,18 @@ namespace LANTAVO.Desktop.Client.Announcement
                     s_other = string.IsNullOrWhiteSpace(s_other) ? iArg : s_other + " " + iArg;
                 }
                 // The arguments are only sent when a matching window was found.
-                if (H != IntPtr.Zero)
+                if (runningWindow != IntPtr.Zero)
                 {
                     var data = new User32.CopyDataStruc() { lpData = s_other, dwData = IntPtr.Zero };
                     // The byte count uses the system default code page, plus one byte for the
                     // terminating null.
                     data.cbData = System.Text.Encoding.Default.GetByteCount(data.lpData) + 1;
-                    User32.SendMessage(H, User32.WM_COPYDATA, 0, ref data);
+                    User32.SendMessage(runningWindow, User32.WM_COPYDATA, 0, ref data);
                 }
                 //如果程序处于启动状态那么不做任何操作，如果不在屏幕上显示则显示该程序
-                ShowWindow(H, SW_RESTORE); //不管是不是最小化程序切换回来 
-                PostMessage(H, WM_SYSCOMMAND, SW_RESTORE, 0);
-                SetForegroundWindow(H);     //把Name的程序界面切换回来显示出来
+                ShowWindow(runningWindow, SW_RESTORE); //不管是不是最小化程序切换回来 
+                PostMessage(runningWindow, WM_SYSCOMMAND, SW_RESTORE, 0);
+                SetForegroundWindow(runningWindow);     //把Name的程序界面切换回来显示出来
                 // The second instance exits without setting StartupUri, so it never opens a window
                 // of its own.
                 Application.Current.Shutdown();
