@@ -60,24 +60,24 @@ namespace LANTAVO.Desktop.Client.Announcement
         private bool CheckPassword(string oriPwd, string newPwd, string newPwdAgain)
         {
             StringBuilder strResult = new StringBuilder();
-            bool flag = true;
+            bool isValid = true;
 
             if (string.IsNullOrWhiteSpace(oriPwd))
             {
                 strResult.Append(this.TryFindResource("PasswordError1") + "\n");
-                flag = false;
+                isValid = false;
             }
 
             if (string.IsNullOrWhiteSpace(newPwd) || string.IsNullOrWhiteSpace(newPwdAgain))
             {
                 strResult.Append(this.TryFindResource("PasswordError2") + "\n");
-                flag = false;
+                isValid = false;
             }
 
             if (!RegexUtil.IsPasswordLimit(newPwd) || !RegexUtil.IsPasswordLimit(newPwdAgain))
             {
                 strResult.Append(this.TryFindResource("PasswordError6") + "\n");
-                flag = false;
+                isValid = false;
             }
 
             if (!string.IsNullOrWhiteSpace(newPwd) && !string.IsNullOrWhiteSpace(newPwdAgain))
@@ -85,24 +85,24 @@ namespace LANTAVO.Desktop.Client.Announcement
                 if (newPwd.CompareTo(newPwdAgain) != 0)
                 {
                     strResult.Append(this.TryFindResource("PasswordError4") + "\n");
-                    flag = false;
+                    isValid = false;
                 }
                 else
                 {
                     if (!string.IsNullOrWhiteSpace(oriPwd) && oriPwd.CompareTo(newPwd) == 0)
                     {
                         strResult.Append(this.TryFindResource("PasswordError5") + "\n");
-                        flag = false;
+                        isValid = false;
                     }
                 }
             }
 
-            if (!flag)
+            if (!isValid)
             {
                 Components.Core.Control.ScpMessageBox.Show(strResult.ToString(), MessageBoxImage.Asterisk);
             }
 
-            return flag;
+            return isValid;
         }
 
         private void ModifyPassword(string oriPwd, string newPwd)
