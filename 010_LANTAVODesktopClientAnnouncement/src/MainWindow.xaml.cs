@@ -537,12 +537,11 @@ namespace LANTAVO.Desktop.Client.Announcement
                                 {
                                     if (res != null)
                                     {
-                                        UserPersonalInfo _userPersonalInfo = new UserPersonalInfo();
-                                        _userPersonalInfo = res;
+                                        UserPersonalInfo userPersonalInfo = res;
                                         // One assignment fills the display TextBlock, the edit
                                         // TextBox and the cached field. The cache is what a failed
                                         // save restores.
-                                        tbNickName.Text = tboxNickName.Text = _userNickName = _userPersonalInfo.Name;
+                                        tbNickName.Text = tboxNickName.Text = _userNickName = userPersonalInfo.Name;
                                         tbNickName.ToolTip = tbNickName.Text;
 
                                         if (!"CN".Equals(_serviceRegion))
@@ -550,7 +549,7 @@ namespace LANTAVO.Desktop.Client.Announcement
                                             titleTelephoneExt.Visibility = Visibility.Visible;
                                             // Outside CN the stored phone is split into number and
                                             // extension for the two fields.
-                                            PhoneAndPhoneExt _phoneAndPhoneExt = PhoneSplitHelper.SplitPhone(_userPersonalInfo.TelePhone);
+                                            PhoneAndPhoneExt _phoneAndPhoneExt = PhoneSplitHelper.SplitPhone(userPersonalInfo.TelePhone);
                                             tbTelephone.Text = tboxTelephone.Text = _phone = _phoneAndPhoneExt.Phone;
                                             tbTelephone.ToolTip = tbTelephone.Text;
 
@@ -559,18 +558,18 @@ namespace LANTAVO.Desktop.Client.Announcement
                                         }
                                         else
                                         {
-                                            tbTelephone.Text = tboxTelephone.Text = _phone = _userPersonalInfo.TelePhone;
+                                            tbTelephone.Text = tboxTelephone.Text = _phone = userPersonalInfo.TelePhone;
                                             tbTelephone.ToolTip = tbTelephone.Text;
                                         }
 
-                                        tbCellphone.Text = tboxCellphone.Text = _cellphone = _userPersonalInfo.CellPhone;
+                                        tbCellphone.Text = tboxCellphone.Text = _cellphone = userPersonalInfo.CellPhone;
                                         tbCellphone.ToolTip = tbCellphone.Text;
-                                        tbEmail.Text = tboxEmail.Text = _email = _userPersonalInfo.Email;
+                                        tbEmail.Text = tboxEmail.Text = _email = userPersonalInfo.Email;
                                         tbEmail.ToolTip = tbEmail.Text;
-                                        _language = _userPersonalInfo.Language;
+                                        _language = userPersonalInfo.Language;
 
-                                        _jobCompetency = _userPersonalInfo.JobCompetencyId;
-                                        _jobCompetencyOfInterest = _userPersonalInfo.JobCompetencyOfInterestId;
+                                        _jobCompetency = userPersonalInfo.JobCompetencyId;
+                                        _jobCompetencyOfInterest = userPersonalInfo.JobCompetencyOfInterestId;
 
                                         // Both lists are requested only after _language and the
                                         // job IDs are set, because their callbacks preselect from
@@ -1665,8 +1664,7 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// <param name="e"></param>
         private void edit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            CustomerUserInfo userInfo = new CustomerUserInfo();
-            userInfo = dgUsers.SelectedItem as CustomerUserInfo;
+            CustomerUserInfo userInfo = dgUsers.SelectedItem as CustomerUserInfo;
             if (userInfo != null)
             {
                 // After the permission dialog closes, the grid is loaded again so that role
@@ -1683,8 +1681,7 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// <param name="e"></param>
         private void check_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            CustomerUserInfo userInfo = new CustomerUserInfo();
-            userInfo = dgUsers.SelectedItem as CustomerUserInfo;
+            CustomerUserInfo userInfo = dgUsers.SelectedItem as CustomerUserInfo;
             if (userInfo != null)
             {
                 showPermissionsDetail(userInfo.UserId, _accessToken);
@@ -1778,19 +1775,19 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// <returns></returns>
         private bool CheckName(out string errorMessage)
         {
-            bool flag = true;
+            bool isValid = true;
             errorMessage = string.Empty;
             if (string.IsNullOrWhiteSpace(tboxNickName.Text))
             {
                 errorMessage = TryFindResource("NameIsNull") as string;
-                flag = false;
+                isValid = false;
             }
             else if (!CheckBig5MaxLength(tboxNickName))
             {
                 errorMessage = this.TryFindResource("NameTooLong") as string;
-                flag = false;
+                isValid = false;
             }
-            return flag;
+            return isValid;
         }
         /// <summary>
         /// 检查邮箱
@@ -1799,25 +1796,25 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// <returns></returns>
         private bool CheckMail(out string errorMessage)
         {
-            bool flag = true;
+            bool isValid = true;
             errorMessage = string.Empty;
             string mail = tboxEmail.Text;
             if (string.IsNullOrWhiteSpace(mail))
             {
                 errorMessage = this.TryFindResource("EmailIsNull") as string;
-                flag = false;
+                isValid = false;
             }
             else if (!CheckBig5MaxLength(tboxEmail))
             {
                 errorMessage = this.TryFindResource("EmailTooLong") as string;
-                flag = false;
+                isValid = false;
             }
             else if (!RegexUtil.IsEmail(mail))
             {
                 errorMessage = this.TryFindResource("EmailError") as string;
-                flag = false;
+                isValid = false;
             }
-            return flag;
+            return isValid;
         }
         /// <summary>
         /// 检查电话
@@ -1826,7 +1823,7 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// <returns></returns>
         private bool CheckTelephone(out string errorMessage)
         {
-            bool flag = true;
+            bool isValid = true;
             errorMessage = string.Empty;
             string telephone = tboxTelephone.Text;
             // Outside the CN region the telephone may be empty. The rule that phone or cellphone
@@ -1834,25 +1831,25 @@ namespace LANTAVO.Desktop.Client.Announcement
             if (!"CN".Equals(_serviceRegion)
                     && string.IsNullOrWhiteSpace(telephone))
             {
-                return flag;
+                return isValid;
             }
             else if (string.IsNullOrWhiteSpace(telephone))
             {
                 errorMessage = this.TryFindResource("PhoneIsNull") as string;
-                flag = false;
+                isValid = false;
             }
             else if (!CheckPhoneNeedDigit(telephone))
             {
                 errorMessage = this.TryFindResource("PhoneNeedDigit") as string;
-                flag = false;
+                isValid = false;
             }
 
             else if (!CheckBig5MaxLength(tboxTelephone))
             {
                 errorMessage = this.TryFindResource("PhoneTooLong") as string;
-                flag = false;
+                isValid = false;
             }
-            return flag;
+            return isValid;
         }
         /// <summary>
         /// 检查电话分机
@@ -1861,7 +1858,7 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// <returns></returns>
         private bool CheckPhoneExt(out string errorMessage)
         {
-            bool flag = true;
+            bool isValid = true;
             errorMessage = string.Empty;
             // In the CN area the extension is hidden and never checked.
             if (UserSession.Current.IsCNArea)
@@ -1871,10 +1868,10 @@ namespace LANTAVO.Desktop.Client.Announcement
             else if (!CheckBig5MaxLength(tboxTelephoneExt))
             {
                 errorMessage = this.TryFindResource("PhoneExtTooLong") as string;
-                flag = false;
+                isValid = false;
             }
 
-            return flag;
+            return isValid;
         }
         /// <summary>
         /// 检查手机
@@ -1883,7 +1880,7 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// <returns></returns>
         private bool CheckCellphone(out string errorMessage)
         {
-            bool flag = true;
+            bool isValid = true;
             errorMessage = string.Empty;
             string cellphone = tboxCellphone.Text;
             // In the CN region, or when the field is empty, the cellphone always passes. The
@@ -1891,24 +1888,24 @@ namespace LANTAVO.Desktop.Client.Announcement
             if ("CN".Equals(_serviceRegion)
                                 || string.IsNullOrWhiteSpace(cellphone))
             {
-                return flag;
+                return isValid;
             }
             else if (string.IsNullOrWhiteSpace(cellphone))
             {
                 errorMessage = this.TryFindResource("CellPhoneIsNull") as string;
-                flag = false;
+                isValid = false;
             }
             else if (!CheckPhoneNeedDigit(cellphone))
             {
                 errorMessage = this.TryFindResource("CellPhoneNeedDigit") as string;
-                flag = false;
+                isValid = false;
             }
             else if (!CheckBig5MaxLength(tboxCellphone))
             {
                 errorMessage = this.TryFindResource("CellPhoneTooLong") as string;
-                flag = false;
+                isValid = false;
             }
-            return flag;
+            return isValid;
         }
         /// <summary>
         /// 检查联系信息是否正确
@@ -1916,13 +1913,13 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// <returns></returns>
         private bool CheckContactInfo()
         {
-            var bflag = true;
+            var isValid = true;
             string message = null;
             StringBuilder messageSB = new StringBuilder();
             if (!CheckName(out message))
             {
                 messageSB.AppendLine(message);
-                bflag = false;
+                isValid = false;
             }
             if (!"CN".Equals(_serviceRegion))
             {
@@ -1933,28 +1930,28 @@ namespace LANTAVO.Desktop.Client.Announcement
                     message = this.TryFindResource("PhoneOrCellphoneAtLeastOneInput") as string;
                     messageSB.AppendLine(message);
 
-                    bflag = false;
+                    isValid = false;
                 }
                 else if (!string.IsNullOrWhiteSpace(tboxCellphone.Text) && !CheckCellphone(out message))
                 {
                     messageSB.AppendLine(message);
-                    bflag = false;
+                    isValid = false;
                 }
             }
             if (!CheckTelephone(out message))
             {
                 messageSB.AppendLine(message);
-                bflag = false;
+                isValid = false;
             }
             if (!CheckPhoneExt(out message))
             {
                 messageSB.AppendLine(message);
-                bflag = false;
+                isValid = false;
             }
             if (!CheckMail(out message))
             {
                 messageSB.AppendLine(message);
-                bflag = false;
+                isValid = false;
             }
             // A job category is required only outside the CN area, and only when the category list
             // actually loaded.
@@ -1965,17 +1962,17 @@ namespace LANTAVO.Desktop.Client.Announcement
                 {
                     message = this.TryFindResource("JobCompetencyERROR") as string;
                     messageSB.AppendLine(message);
-                    bflag = false;
+                    isValid = false;
                 }
             }
 
             // All failures are collected and shown together, one per line, in the order name,
             // phones, extension, email, job.
-            if (bflag == false)
+            if (isValid == false)
             {
                 ScpMessageBox.Show(messageSB.ToString(), MessageBoxImage.Warning);
             }
-            return bflag;
+            return isValid;
 
         }
 
@@ -2736,9 +2733,9 @@ namespace LANTAVO.Desktop.Client.Announcement
                 // The coupon tool is started from the application base folder, with that folder as
                 // its working directory. A failure to start is shown to the user; exceptions are
                 // only logged.
-                bool flag = SubProcessSrv.OpenWithParams(System.IO.Path.Combine(baseFolderPath, COUPONISSUE_EXE), args.ToString(),
+                bool opened = SubProcessSrv.OpenWithParams(System.IO.Path.Combine(baseFolderPath, COUPONISSUE_EXE), args.ToString(),
                     baseFolderPath, out resultMsg, null);
-                if (!flag)
+                if (!opened)
                 {
                     ScpMessageBox.Show(resultMsg, MessageBoxImage.Error);
                 }
