@@ -52,7 +52,7 @@ namespace LANTAVO.Desktop.Client.Announcement
 
         /// <summary>
         /// The request runs asynchronously with a spinner owned by this window; results come back
-        /// through AnnListResponseHandler.
+        /// through PlatformListResponseHandler.
         /// </summary>
         private void LoadMyInformation()
         {
@@ -61,7 +61,7 @@ namespace LANTAVO.Desktop.Client.Announcement
             new AsyncRequestExecuter<List<SinglePlatform>>()
                 .UseSpinner(spinner)
                 .ConfigureRequest(_userService.GetUserAuthencationByUserId(_accessToken, _userId))
-                .UseResponseHander(AnnListResponseHandler)
+                .UseResponseHander(PlatformListResponseHandler)
                 .Execute();
 
         }
@@ -69,7 +69,7 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// A null or empty response leaves the list as it was, and any exception while filling it
         /// is swallowed.
         /// </summary>
-        private void AnnListResponseHandler(List<SinglePlatform> response)
+        private void PlatformListResponseHandler(List<SinglePlatform> response)
         {
             try
             {
@@ -78,7 +78,7 @@ namespace LANTAVO.Desktop.Client.Announcement
                     List<SinglePlatform> singlePlatformList = response;
                     if (singlePlatformList != null && singlePlatformList.Count > 0)
                     {
-                        this.LoadSearchResults(singlePlatformList);
+                        this.LoadPlatformList(singlePlatformList);
                     }
                 }
             }
@@ -92,7 +92,7 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// Load search results
         /// </summary>
         /// <param name="singlePlatformList"></param>
-        private void LoadSearchResults(List<SinglePlatform> singlePlatformList)
+        private void LoadPlatformList(List<SinglePlatform> singlePlatformList)
         {
             // The handler may run off the UI thread, so the list is rebuilt through the
             // dispatcher; it is cleared first so a repeated load does not add duplicates.
