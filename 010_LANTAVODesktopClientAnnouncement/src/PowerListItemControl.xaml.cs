@@ -32,8 +32,8 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            PowerListItem_Platform powerlist_login = new PowerListItem_Platform(_platform);
-            spPowerlist.Children.Add(powerlist_login);
+            PowerListItem_Platform platformItem = new PowerListItem_Platform(_platform);
+            spPowerlist.Children.Add(platformItem);
         }
     }
 }
