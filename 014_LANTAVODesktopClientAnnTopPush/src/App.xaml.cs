@@ -91,7 +91,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             {
                 LoadLanguagePackage();
                 //服务器启动应用程序 传递进来的数据
-                IntPtr ptr = User32.FindWindow(null, TryFindResource("Title") as string);
+                IntPtr runningWindow = User32.FindWindow(null, TryFindResource("Title") as string);
                 string arg = "";
                 foreach (var str in e.Args)
                 {
@@ -99,7 +99,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
                     // string.
                     arg = string.IsNullOrWhiteSpace(arg) ? str : arg + " " + str;
                 }
-                if (ptr != IntPtr.Zero)
+                if (runningWindow != IntPtr.Zero)
                 {
                     User32.CopyDataStruc cd = new User32.CopyDataStruc();
                     cd.lpData = arg;
@@ -107,13 +107,12 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
                     // Room for one byte after the text, for the terminating null: arguments "-a"
                     // and "1" become "-a 1", 4 bytes counted plus 1 gives 5.
                     cd.cbData = Encoding.Default.GetByteCount(cd.lpData) + 1;
-                    // 0x4A is WM_COPYDATA. SendMessage blocks until the running window has handled
-                    // the argument text.
-                    User32.SendMessage(ptr, 0x4A, 0, ref cd);
+                    // SendMessage blocks until the running window has handled the argument text.
+                    User32.SendMessage(runningWindow, User32.WM_COPYDATA, 0, ref cd);
                 }
-                ShowWindow(ptr, SW_RESTORE);
-                PostMessage(ptr, WM_SYSCOMMAND, SW_RESTORE, 0);
-                SetForegroundWindow(ptr);
+                ShowWindow(runningWindow, SW_RESTORE);
+                PostMessage(runningWindow, WM_SYSCOMMAND, SW_RESTORE, 0);
+                SetForegroundWindow(runningWindow);
                 Current.Shutdown();
             }
         }
