@@ -169,10 +169,9 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             // is reset to zeros and an empty list.
             if (current.IsLogin)
             {
-                var configService = LoginAnnSrv;
                 // The last login time is written as local time in this fixed format before the
                 // requests start.
-                configService.Write(new LoginAnnConfig { LastLoginTime = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") });
+                LoginAnnSrv.Write(new LoginAnnConfig { LastLoginTime = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") });
 
                 GetIssueCount(current);
                 GetLoginAnnouncement(current);
@@ -208,8 +207,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             // called from Loaded and not from the constructor.
             this.Left = (rect.Right / dpiX) - this.ActualWidth;
 
-            var top = (rect.Bottom) / dpiY - this.ActualHeight;
-            this.Top = top;
+            this.Top = (rect.Bottom) / dpiY - this.ActualHeight;
             //窗口置顶
             this.Topmost = true;
             //取消置顶
@@ -252,15 +250,15 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
                .Error((IRestResponse<IssueCountGetResponse> response) =>
                {
                    
-                   StringBuilder bufnew = new StringBuilder();
+                   StringBuilder errorBuilder = new StringBuilder();
                    if (response.ErrorException != null)
                    {
-                       bufnew.Append(response.ErrorException);
+                       errorBuilder.Append(response.ErrorException);
                    }
                    // Content is appended even when there is no exception, so the server's reply
                    // body ends up in the log.
-                   bufnew.Append(response.Content);
-                   LANTAVO.Common.LogHelper.ExceptionLog(LOG_NAME, "get login issue count fail error", bufnew.ToString());
+                   errorBuilder.Append(response.Content);
+                   LANTAVO.Common.LogHelper.ExceptionLog(LOG_NAME, "get login issue count fail error", errorBuilder.ToString());
                    // On a transport error the tiles are reset to 0 instead of keeping their XAML
                    // defaults.
                    SetIssueCount(null);
@@ -385,13 +383,13 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
                 .Error((IRestResponse<AnnListResponse> response) =>
                  {
 
-                     StringBuilder bufnew = new StringBuilder();
+                     StringBuilder errorBuilder = new StringBuilder();
                      if (response.ErrorException != null)
                      {
-                         bufnew.Append(response.ErrorException);
+                         errorBuilder.Append(response.ErrorException);
                      }
-                     bufnew.Append(response.Content);
-                     LANTAVO.Common.LogHelper.ExceptionLog(LOG_NAME, "get login announcement fail error", bufnew.ToString());
+                     errorBuilder.Append(response.Content);
+                     LANTAVO.Common.LogHelper.ExceptionLog(LOG_NAME, "get login announcement fail error", errorBuilder.ToString());
                      // Clearing the list on error makes the "No announcements" panel visible.
                      AddAnnouncement(null);
                  })
@@ -551,8 +549,8 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             // the start fails.
             RecordLogWriteHelper.AddOperationLog("Announcement", OperateType.Click.ToString(), LOG_NAME);
 
-            var dic = System.AppDomain.CurrentDomain.BaseDirectory;
-            var exePath = System.IO.Path.Combine(dic, ANNOUNCEMENT_EXE);
+            var baseDir = System.AppDomain.CurrentDomain.BaseDirectory;
+            var exePath = System.IO.Path.Combine(baseDir, ANNOUNCEMENT_EXE);
 
             var product = current.CustomerBasicInfo.ProductInfo;
             var sbArg = new StringBuilder("-u ");
@@ -565,7 +563,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             string msg;
             // When the process fails to start, the message returned by the sub-process service is
             // shown to the user.
-            var isSucceed = this.SubProcessSrv.OpenWithParams(exePath, sbArg.ToString(), dic, out msg);
+            var isSucceed = this.SubProcessSrv.OpenWithParams(exePath, sbArg.ToString(), baseDir, out msg);
             if (!isSucceed)
             {
                 ScpMessageBox.Show(msg, MessageBoxImage.Error);
@@ -632,8 +630,8 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
 
             RecordLogWriteHelper.AddOperationLog("IssueView", OperateType.Click.ToString(), LOG_NAME);
 
-            var dic = System.AppDomain.CurrentDomain.BaseDirectory;
-            var exePath = System.IO.Path.Combine(dic, ISSUE_VIEW_EXE);
+            var baseDir = System.AppDomain.CurrentDomain.BaseDirectory;
+            var exePath = System.IO.Path.Combine(baseDir, ISSUE_VIEW_EXE);
 
             // The product category is appended only when ProductCode is not blank. The other
             // argument strings begin with a space because they are appended straight after this.
@@ -653,7 +651,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             sbArg.Append(otherParameter);
 
             string msg;
-            var isSucceed = this.SubProcessSrv.OpenWithParams(exePath, sbArg.ToString(), dic, out msg);
+            var isSucceed = this.SubProcessSrv.OpenWithParams(exePath, sbArg.ToString(), baseDir, out msg);
             if (!isSucceed)
             {
                 ScpMessageBox.Show(msg, MessageBoxImage.Error);
