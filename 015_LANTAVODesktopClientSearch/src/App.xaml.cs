@@ -90,7 +90,7 @@ namespace LANTAVO.Desktop.Client.Search
             }
             else
             {
-                IntPtr wa = IntPtr.Zero;
+                IntPtr runningWindow = IntPtr.Zero;
 
                 string sessionkey = string.Empty;
                 CommandArgs commandArg = CommandLine.Parse(e.Args);
@@ -113,7 +113,7 @@ namespace LANTAVO.Desktop.Client.Search
                 // looked up from the "SearchTitle" resource in that language; a different language
                 // would give a title that matches no window.
                 LoadLanguageHelper.TryLoadCurrentLanguage(language, "LANTAVO.Desktop.Client.Search");
-                wa = User32.FindWindow(null, TryFindResource("SearchTitle") as string);
+                runningWindow = User32.FindWindow(null, TryFindResource("SearchTitle") as string);
                 String str = "";
                 foreach (String s in e.Args)
                 {
@@ -121,7 +121,7 @@ namespace LANTAVO.Desktop.Client.Search
                     // spaces cannot be told apart after the join.
                     str = str == "" ? s : str + " " + s;
                 }
-                if (wa != IntPtr.Zero)
+                if (runningWindow != IntPtr.Zero)
                 {
                     User32.CopyDataStruc cds = new User32.CopyDataStruc();
                     cds.lpData = str;
@@ -129,18 +129,18 @@ namespace LANTAVO.Desktop.Client.Search
                     // The extra byte counts the terminating null; the size is measured in the
                     // system default code page, not in UTF-16.
                     cds.cbData = Encoding.Default.GetByteCount(cds.lpData) + 1;
-                    // 0x4A is WM_COPYDATA; SendMessage blocks until the running window has read
-                    // the data, so the string stays valid for the whole call.
-                    User32.SendMessage(wa, 0x4A, 0, ref cds);
+                    // SendMessage blocks until the running window has read the data, so the
+                    // string stays valid for the whole call.
+                    User32.SendMessage(runningWindow, User32.WM_COPYDATA, 0, ref cds);
                 }
 
                 // Restore is both shown and posted as a system command, then the window is brought
-                // to the front; these calls still run when no window was found and wa is zero.
-                ShowWindow(wa, SW_RESTORE);
+                // to the front; these calls still run when no window was found and runningWindow is zero.
+                ShowWindow(runningWindow, SW_RESTORE);
 
-                PostMessage(wa, WM_SYSCOMMAND, SW_RESTORE, 0);
+                PostMessage(runningWindow, WM_SYSCOMMAND, SW_RESTORE, 0);
 
-                SetForegroundWindow(wa);
+                SetForegroundWindow(runningWindow);
                 //关闭此进程  但会损失一小部分性能
                 Current.Shutdown();
             }
