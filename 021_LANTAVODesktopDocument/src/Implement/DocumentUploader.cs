@@ -129,22 +129,22 @@ namespace LANTAVO.Desktop.Document.Implement
             // before each. For example, 3 retries at 5 seconds block for at least 15 seconds
             // before Failed is raised.
             Exception ex = null;
-            bool flag = this.UploadCore(out ex);
-            if (!flag) //上传失败重新发送.
+            bool uploaded = this.UploadCore(out ex);
+            if (!uploaded) //上传失败重新发送.
             {
                 int index = 0;
-                while (!flag && index < _networkOptions.RetryTimes)
+                while (!uploaded && index < _networkOptions.RetryTimes)
                 {
                     Thread.Sleep(_networkOptions.RetryInterval * 1000);
                     // The single-request upload cannot resume, so each retry resends the whole
                     // file and progress restarts at zero.
                     this._transmissionStatus.CompletedBytes = 0;
                     index++;
-                    flag = this.UploadCore(out ex);
+                    uploaded = this.UploadCore(out ex);
                 }
             }
 
-            if (flag)
+            if (uploaded)
             {
                 _state = ProcessState.Completed;
                 this._transmissionStatus.CompletedBytes = this._transmissionStatus.TotalBytes;
@@ -189,13 +189,13 @@ namespace LANTAVO.Desktop.Document.Implement
 
                 // The continuation runs only if ReUploadCore itself throws. Ordinary upload
                 // failures are already reported through Failed inside ReUploadCore.
-                Task.Factory.StartNew(() => ReUploadCore()).ContinueWith(taska =>
+                Task.Factory.StartNew(() => ReUploadCore()).ContinueWith(task =>
                 {
                     _state = ProcessState.Error;
-                    LogHelper.ExceptionLog("Document", string.Format("Upload error：{0}", this._localFile.LocalPath), taska.Exception);
+                    LogHelper.ExceptionLog("Document", string.Format("Upload error：{0}", this._localFile.LocalPath), task.Exception);
                     if (Failed != null)
                     {
-                        Failed(this, new UploadEventArgs() { IsSegment = false, LocalUploaderFile = this._localFile, Message = taska.Exception.Message });
+                        Failed(this, new UploadEventArgs() { IsSegment = false, LocalUploaderFile = this._localFile, Message = task.Exception.Message });
                     }
                 }, TaskContinuationOptions.OnlyOnFaulted);
             }
@@ -404,9 +404,9 @@ namespace LANTAVO.Desktop.Document.Implement
 
                 // MultiPartUploadCore catches its own exceptions, so this continuation only runs
                 // on failures that escape it.
-                Task.Factory.StartNew(() => MultiPartUploadCore()).ContinueWith(taska =>
+                Task.Factory.StartNew(() => MultiPartUploadCore()).ContinueWith(task =>
                 {
-                    var exception = taska.Exception;
+                    var exception = task.Exception;
                     string msg;
                     if (exception == null)
                     {
@@ -614,13 +614,13 @@ namespace LANTAVO.Desktop.Document.Implement
 
                         if (sw.ElapsedMilliseconds >= 1000)
                         {
-                            // Despite the variable name, this holds KiB sent since the last
-                            // sample, and dividing by elapsed seconds gives KiB/s. For example,
-                            // 2048 KiB sent in 1.6 seconds gives a speed of 1280.
-                            double bytesReadedPerMillisecond = (tBytesReadedPerSeconds / 1024.0);
-                            double milliSeconds = (sw.ElapsedMilliseconds / 1000.0);
+                            // This holds KiB sent since the last sample, and dividing by elapsed
+                            // seconds gives KiB/s. For example, 2048 KiB sent in 1.6 seconds gives
+                            // a speed of 1280.
+                            double kBytesReaded = (tBytesReadedPerSeconds / 1024.0);
+                            double totalSeconds = (sw.ElapsedMilliseconds / 1000.0);
 
-                            long speed = (long)Math.Round((bytesReadedPerMillisecond / milliSeconds), 0);
+                            long speed = (long)Math.Round((kBytesReaded / totalSeconds), 0);
                             sw.Restart();
                             tBytesReadedPerSeconds = 0;
                             if (SpeedChanged != null)
