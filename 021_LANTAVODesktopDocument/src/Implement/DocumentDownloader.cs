@@ -311,10 +311,10 @@ namespace LANTAVO.Desktop.Document.Implement
                     // requests 1000 bytes at offset 9000.
                     if (readedSize + _networkOptions.PackageSize >= fileSize)
                     {
-                        bool downLoadState = DownloadState(readedSize, fileSize - readedSize);
-                        // When a chunk fails, DownloadState has already raised Failed and closed
+                        bool downloaded = DownloadPart(readedSize, fileSize - readedSize);
+                        // When a chunk fails, DownloadPart has already raised Failed and closed
                         // the stream, so the loop only needs to stop.
-                        if (!downLoadState) break;
+                        if (!downloaded) break;
 
                         _fileDownloadRecord.TransmissionStatus.CompletedBytes = fileSize;
                         if (ProgressChanged != null)
@@ -335,7 +335,7 @@ namespace LANTAVO.Desktop.Document.Implement
                     // The chunk request puts the offset and length in the URL path. Chunks are
                     // written to the stream in order, so the file position always matches
                     // readedSize.
-                    if (!DownloadState(readedSize, _networkOptions.PackageSize)) break;
+                    if (!DownloadPart(readedSize, _networkOptions.PackageSize)) break;
 
                     // This adds the full package size for every chunk, not the bytes actually
                     // read.
@@ -396,21 +396,21 @@ namespace LANTAVO.Desktop.Document.Implement
         /// between them. A retry asks again for the same offset, but the local stream is not moved
         /// back, so a partly written failed try is followed by the full chunk.
         /// </summary>
-        private bool DownloadState(long bytesReaded, long size)
+        private bool DownloadPart(long bytesReaded, long size)
         {
             Exception exception = null;
-            bool state = TryPartDownloadCore(bytesReaded, size, ref exception);
-            if (!state)
+            bool downloaded = TryPartDownloadCore(bytesReaded, size, ref exception);
+            if (!downloaded)
             {
                 int index = 0;
-                while (!state && index < _networkOptions.RetryTimes)
+                while (!downloaded && index < _networkOptions.RetryTimes)
                 {
                     Thread.Sleep(_networkOptions.RetryInterval * 1000);
                     index++;
-                    state = TryPartDownloadCore(bytesReaded, size, ref exception);
+                    downloaded = TryPartDownloadCore(bytesReaded, size, ref exception);
                 }
             }
-            if (state)
+            if (downloaded)
             {
                 // Adds the requested size, not the bytes received, so CompletedBytes moves forward
                 // one chunk at a time.
