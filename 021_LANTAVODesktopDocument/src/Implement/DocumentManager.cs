@@ -397,14 +397,14 @@ namespace LANTAVO.Desktop.Document.Implement
             {
                 // The record is keyed by CloudFileId, which the Creating handler has made non-zero
                 // before any pause.
-                FileUploadRecord fileDownloadRecord = new FileUploadRecord
+                FileUploadRecord fileUploadRecord = new FileUploadRecord
                 {
                     CloudFileId = e.LocalUploaderFile.CloudFileMetadata.Id,
                     FileId = e.LocalUploaderFile.CloudFileMetadata.FileId,
                     FileName = e.LocalUploaderFile.CloudFileMetadata.Name,
                     LocalPath = e.LocalUploaderFile.LocalPath
                 };
-                UpdateUploadConfig(fileDownloadRecord);
+                UpdateUploadConfig(fileUploadRecord);
             }
         }
 
@@ -425,15 +425,15 @@ namespace LANTAVO.Desktop.Document.Implement
             _fileUploadConfigService.Write(config);
         }
 
-        private void UpdateUploadConfig(FileUploadRecord fileDownloadRecord)
+        private void UpdateUploadConfig(FileUploadRecord fileUploadRecord)
         {
             FileUploadConfig config = _fileUploadConfigService.Read();
-            FileUploadRecord updateFile = config.UploadRecords.FirstOrDefault(p => p.CloudFileId == fileDownloadRecord.CloudFileId);
+            FileUploadRecord updateFile = config.UploadRecords.FirstOrDefault(p => p.CloudFileId == fileUploadRecord.CloudFileId);
             // An existing record is left unchanged on a later pause, since the path and ids of one
             // upload do not change.
             if (updateFile == null)
             {
-                config.UploadRecords.Add(fileDownloadRecord);
+                config.UploadRecords.Add(fileUploadRecord);
             }
             _fileUploadConfigService.Write(config);
         }
