@@ -97,15 +97,15 @@ namespace LANTAVO.Desktop.ExportExcel {
                 // Create makes a new file or overwrites an existing one at this path.
                 SpreadsheetDocument spreadsheet = SpreadsheetDocument.Create(_excelFilePath, SpreadsheetDocumentType.Workbook);
                 using (spreadsheet) {
-                    SpreadsheetDocument spreadsheet1 = CreateExcelSheet(spreadsheet);
-                    using (spreadsheet1) {
+                    SpreadsheetDocument workbookDocument = CreateExcelSheet(spreadsheet);
+                    using (workbookDocument) {
                         try {
                             //1.新增worksheet
-                            WorksheetPart newWorksheetPart = spreadsheet1.WorkbookPart.AddNewPart<WorksheetPart>();
+                            WorksheetPart newWorksheetPart = workbookDocument.WorkbookPart.AddNewPart<WorksheetPart>();
                             newWorksheetPart.Worksheet = new Worksheet();
                             newWorksheetPart.Worksheet.AppendChild(new SheetData());
                             //2.新增樣式
-                            WorkbookStylesPart workbookStylesPart = spreadsheet1.WorkbookPart.AddNewPart<WorkbookStylesPart>();
+                            WorkbookStylesPart workbookStylesPart = workbookDocument.WorkbookPart.AddNewPart<WorkbookStylesPart>();
                             workbookStylesPart.Stylesheet = GenerateStyleSheet();
                             workbookStylesPart.Stylesheet.Save();
                             uint rowIndex = 1;
@@ -139,13 +139,13 @@ namespace LANTAVO.Desktop.ExportExcel {
                             WriteDataTableToExcelWorksheet(_excelContent, rowIndex, newWorksheetPart);
                             newWorksheetPart.Worksheet.Save();
                             //6.產生內容
-                            spreadsheet1.WorkbookPart.Workbook.AppendChild(new Sheets());
-                            spreadsheet1.WorkbookPart.Workbook.GetFirstChild<Sheets>().AppendChild(new Sheet() {
-                                Id = spreadsheet1.WorkbookPart.GetIdOfPart(newWorksheetPart),
+                            workbookDocument.WorkbookPart.Workbook.AppendChild(new Sheets());
+                            workbookDocument.WorkbookPart.Workbook.GetFirstChild<Sheets>().AppendChild(new Sheet() {
+                                Id = workbookDocument.WorkbookPart.GetIdOfPart(newWorksheetPart),
                                 SheetId = 1,
                                 Name = string.IsNullOrEmpty(_excelContent.TableName) ? "Sheet1" : _excelContent.TableName
                             });
-                            spreadsheet1.WorkbookPart.Workbook.Save();
+                            workbookDocument.WorkbookPart.Workbook.Save();
                             // Completion is reported only after the workbook is saved.
                             SetWorkerProgress(100);
                         }
@@ -176,11 +176,11 @@ namespace LANTAVO.Desktop.ExportExcel {
         /// for one, so the length is unchanged. Tab (0x9), LF (0xA) and CR (0xD) are kept, so
         /// wrapped content cells keep their line breaks.
         /// </summary>
-        private string ReplaceLowOrderASCIICharacters(string tmp) {
+        private string ReplaceLowOrderASCIICharacters(string text) {
             //C0 Control 
             //請勿使用XML不支援的特殊字元 
             StringBuilder strBuilder = new StringBuilder();
-            foreach (char cData in tmp) {
+            foreach (char cData in text) {
                 int iIndex = cData;
                 if ((0x0 <= iIndex && iIndex <= 0x8) || (0xB <= iIndex && iIndex <= 0xC) || (0xE <= iIndex && iIndex <= 0x1F)) {
                     strBuilder.AppendFormat(" ", iIndex);
@@ -203,13 +203,13 @@ namespace LANTAVO.Desktop.ExportExcel {
             }
             try {
                 using (SpreadsheetDocument spreadsheet = SpreadsheetDocument.Create(excelFilePath, SpreadsheetDocumentType.Workbook)) {
-                    using (SpreadsheetDocument spreadsheet1 = CreateExcelSheet(spreadsheet)) {
+                    using (SpreadsheetDocument workbookDocument = CreateExcelSheet(spreadsheet)) {
                         //1.新增worksheet
-                        WorksheetPart newWorksheetPart = spreadsheet1.WorkbookPart.AddNewPart<WorksheetPart>();
+                        WorksheetPart newWorksheetPart = workbookDocument.WorkbookPart.AddNewPart<WorksheetPart>();
                         newWorksheetPart.Worksheet = new Worksheet();
                         newWorksheetPart.Worksheet.AppendChild(new SheetData());
                         //2.新增樣式
-                        WorkbookStylesPart workbookStylesPart = spreadsheet1.WorkbookPart.AddNewPart<WorkbookStylesPart>();
+                        WorkbookStylesPart workbookStylesPart = workbookDocument.WorkbookPart.AddNewPart<WorkbookStylesPart>();
                         workbookStylesPart.Stylesheet = GenerateStyleSheet();
                         workbookStylesPart.Stylesheet.Save();
                         uint rowIndex = 1;
@@ -227,13 +227,13 @@ namespace LANTAVO.Desktop.ExportExcel {
                         WriteDataTableToExcelWorksheet(excelContent, rowIndex, newWorksheetPart);
                         newWorksheetPart.Worksheet.Save();
                         //6.產生內容
-                        spreadsheet1.WorkbookPart.Workbook.AppendChild(new Sheets());
-                        spreadsheet1.WorkbookPart.Workbook.GetFirstChild<Sheets>().AppendChild(new Sheet() {
-                            Id = spreadsheet1.WorkbookPart.GetIdOfPart(newWorksheetPart),
+                        workbookDocument.WorkbookPart.Workbook.AppendChild(new Sheets());
+                        workbookDocument.WorkbookPart.Workbook.GetFirstChild<Sheets>().AppendChild(new Sheet() {
+                            Id = workbookDocument.WorkbookPart.GetIdOfPart(newWorksheetPart),
                             SheetId = 1,
                             Name = string.IsNullOrEmpty(excelContent.TableName) ? "Sheet1" : excelContent.TableName
                         });
-                        spreadsheet1.WorkbookPart.Workbook.Save();
+                        workbookDocument.WorkbookPart.Workbook.Save();
                     }
                 }
                 return true;
@@ -244,7 +244,6 @@ namespace LANTAVO.Desktop.ExportExcel {
         }
 
         private static Stylesheet GenerateStyleSheet() {
-            Stylesheet styleSheet;
             // Font 0 is the default. Font 1 is black and font 2 is white; font 2 is used on the
             // gradient header fill.
             Fonts fonts = new Fonts(
@@ -304,8 +303,7 @@ namespace LANTAVO.Desktop.ExportExcel {
                     FontId = 1, FillId = 0, BorderId = 1, ApplyBorder = true
                 }   
             );
-            styleSheet = new Stylesheet(fonts, fills, borders, cellFormats);
-            return styleSheet;
+            return new Stylesheet(fonts, fills, borders, cellFormats);
         }
 
         /// <summary>
@@ -323,8 +321,8 @@ namespace LANTAVO.Desktop.ExportExcel {
             return spreadsheet;
         }
 
-        private void WriteTitleToExcelWorksheet(string titleList, uint rowIndex, int columnIndex, WorksheetPart worksheetPart) {
-            if (titleList == null || titleList == "") {
+        private void WriteTitleToExcelWorksheet(string title, uint rowIndex, int columnIndex, WorksheetPart worksheetPart) {
+            if (title == null || title == "") {
                 return;
             }
             SheetData sheetData = worksheetPart.Worksheet.GetFirstChild<SheetData>();
@@ -332,7 +330,7 @@ namespace LANTAVO.Desktop.ExportExcel {
                 RowIndex = rowIndex
             };
             sheetData.Append(newRow);
-            AppendTextCell(GetExcelColumnName(columnIndex) + rowIndex.ToString(), titleList, newRow, 1);
+            AppendTextCell(GetExcelColumnName(columnIndex) + rowIndex.ToString(), title, newRow, 1);
         }
 
         private void WriteSubTitleToExcelWorksheet(System.Collections.Generic.List<System.Collections.Generic.List<string>> subTitleList, uint rowIndex, int columnIndex, WorksheetPart worksheetPart) {
@@ -386,14 +384,14 @@ namespace LANTAVO.Desktop.ExportExcel {
                 AppendTextCell(arrColumnName[j] + rowIndex.ToString(), c.ColumnName, headerRow, 2);
                 // Min and Max are one-based and equal, so each Column entry covers exactly one
                 // sheet column. Every column is given a fixed width of 25.
-                Column tmpColumn = new Column {
+                Column column = new Column {
                     Min = (uint)(j + 1),
                     Max = (uint)(j + 1),
                     Width = 25,   //這是寬度設定
                     CustomWidth = true,
                     BestFit = true
                 };
-                columns.Append(tmpColumn);
+                columns.Append(column);
             }
             // In the worksheet schema, Columns must come before SheetData, so it is inserted in
             // front of it, not appended.
