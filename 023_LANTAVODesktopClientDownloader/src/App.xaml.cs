@@ -110,34 +110,34 @@ namespace LANTAVO.Desktop.Client.Downloader
                     // not find it.
                     LoadLanguageHelper.TryLoadCurrentLanguage(lang, new string[] { "LANTAVO.Desktop.Client.Downloader" });
 
-                    IntPtr _Handle ;
-                    _Handle = User32.FindWindow(null,TryFindResource("DownloaderTitle") as string);
-                    string _CmdValue = "";
+                    IntPtr runningWindow ;
+                    runningWindow = User32.FindWindow(null,TryFindResource("DownloaderTitle") as string);
+                    string argText = "";
                     // Arguments are joined with single spaces, so quoting is lost: {"a", "b c"}
                     // becomes "a b c".
                     foreach (string str in e.Args)
                     {
-                        _CmdValue = _CmdValue == "" ? str : _CmdValue + " " + str;
+                        argText = argText == "" ? str : argText + " " + str;
                     }
 
-                    if (_Handle != IntPtr.Zero)
+                    if (runningWindow != IntPtr.Zero)
                     {
                         User32.CopyDataStruc cds = new User32.CopyDataStruc();
-                        cds.lpData = _CmdValue;
+                        cds.lpData = argText;
                         cds.dwData = IntPtr.Zero;
                         // Byte count in the system ANSI code page, plus one for the terminating
                         // null.
                         cds.cbData = System.Text.Encoding.Default.GetByteCount(cds.lpData) + 1;
                         // SendMessage waits until the running window has handled the message, so
                         // cds stays valid for the whole call.
-                        User32.SendMessage(_Handle, 74, 0, ref cds);
+                        User32.SendMessage(runningWindow, User32.WM_COPYDATA, 0, ref cds);
                     }
 
                     // SW_RESTORE brings the window back from minimized before it is raised to the
                     // foreground.
-                    ShowWindow(_Handle, App.SW_RESTORE);
-                    PostMessage(_Handle, WM_SYSCOMMAND, SW_RESTORE, 0);
-                    SetForegroundWindow(_Handle);
+                    ShowWindow(runningWindow, App.SW_RESTORE);
+                    PostMessage(runningWindow, WM_SYSCOMMAND, SW_RESTORE, 0);
+                    SetForegroundWindow(runningWindow);
                     // 关闭自身
                     Current.Shutdown();
                 }
