@@ -313,8 +313,7 @@ namespace LANTAVO.Desktop.Client.Downloader
             // GetResponse is outside the try, so its exceptions pass through unwrapped.
             var response = (HttpWebResponse)request.GetResponse();
 
-            var root = OwnerWindow;
-            var mainWin = root as MainWindow;
+            var mainWin = OwnerWindow as MainWindow;
 
             // In open-ended mode the pause flag and progress are checked on the UI thread once
             // every 100 reads, about 100 KB with the default 1024-byte buffer, to limit dispatcher
