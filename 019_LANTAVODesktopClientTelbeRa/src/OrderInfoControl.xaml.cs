@@ -315,17 +315,17 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                         //打开一个本地浏览器访问制定的链接
                         this.Dispatcher.Invoke(() =>
                         {
-                            string purchaseURL = mallResponse.Data;
+                            string purchasURL = mallResponse.Data;
                             Uri purchaseUri;
                             // Only absolute http or https URLs are passed to Process.Start. Any
                             // other string could make the shell launch a non-browser handler.
-                            if (!string.IsNullOrEmpty(purchaseURL)
-                                && Uri.TryCreate(purchaseURL, UriKind.Absolute, out purchaseUri)
+                            if (!string.IsNullOrEmpty(purchasURL)
+                                && Uri.TryCreate(purchasURL, UriKind.Absolute, out purchaseUri)
                                 && (purchaseUri.Scheme == Uri.UriSchemeHttp || purchaseUri.Scheme == Uri.UriSchemeHttps))
                             {
-                                LogHelper.OperationLog(LOG_NAME, this.TryFindResource("PayLink") as string + purchaseURL);
+                                LogHelper.OperationLog(LOG_NAME, this.TryFindResource("PayLink") as string + purchasURL);
 
-                                Process.Start(purchaseURL);
+                                Process.Start(purchasURL);
 
                                 // The confirmation window is modal. It blocks this card until the
                                 // user states whether payment in the browser finished.
