@@ -89,7 +89,7 @@ namespace LANTAVO.Desktop.Client.Announcement
         }
 
         /// <summary>
-        /// Load search results
+        /// Load the platform list
         /// </summary>
         /// <param name="singlePlatformList"></param>
         private void LoadPlatformList(List<SinglePlatform> singlePlatformList)
