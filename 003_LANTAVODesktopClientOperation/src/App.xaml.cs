@@ -24,7 +24,7 @@ namespace LANTAVO.Desktop.Client.Operation
         /// releasing ownership below does not remove the name, so later launches still see it and
         /// go to the else branch.
         /// </summary>
-        private Mutex m;
+        private Mutex mutex;
         public static CommandArgs My_CommandArg = null;
         public const int SW_SHOWMAXIMIZED = 3;
         private const int WM_CLOSE = 0x0010;
@@ -57,7 +57,7 @@ namespace LANTAVO.Desktop.Client.Operation
             Boolean isRun;
             // isRun is true only for the first process to create "SCP_OPERATION"; every later
             // launch forwards its arguments and exits.
-            m = new Mutex(true, "SCP_OPERATION", out isRun);
+            mutex = new Mutex(true, "SCP_OPERATION", out isRun);
             if (isRun)
             {
                 // With no arguments My_CommandArg stays null, and the null check below then opens
@@ -66,8 +66,8 @@ namespace LANTAVO.Desktop.Client.Operation
                 {
                     My_CommandArg = CommandLine.Parse(e.Args);
                 }
-                // Only ownership is released here; the handle in m stays open.
-                m.ReleaseMutex();
+                // Only ownership is released here; the handle in mutex stays open.
+                mutex.ReleaseMutex();
                 Application.Current.DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(App_OnDispatcherUnhandledException);
                 AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
                 //加载代理配置

@@ -21,7 +21,7 @@ namespace LANTAVO.Desktop.Client.IM
     /// </summary>
     public partial class App : System.Windows.Application
     {
-        private Mutex m;
+        private Mutex mutex;
 
         public static CommandArgs My_CommandArg;
 
@@ -63,7 +63,7 @@ namespace LANTAVO.Desktop.Client.IM
             bool createdNew;
             // Held in a field so the named mutex lives as long as this App; a later launch that
             // opens "SCP_Chat" while this handle exists gets createdNew false.
-            m = new Mutex(true, "SCP_Chat", out createdNew);
+            mutex = new Mutex(true, "SCP_Chat", out createdNew);
             if (createdNew) //mutex doesn't exist so allow program to run
             {
 
@@ -74,7 +74,7 @@ namespace LANTAVO.Desktop.Client.IM
                 }
                 // Releasing ownership does not close the handle, so the name stays taken for later
                 // launches.
-                m.ReleaseMutex();
+                mutex.ReleaseMutex();
 
                 // Crash handlers are registered only in the instance that keeps running.
                 System.Windows.Application.Current.DispatcherUnhandledException += App_OnDispatcherUnhandledException;

@@ -18,7 +18,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
     /// </summary>
     public partial class App : System.Windows.Application {
 
-        private Mutex m;
+        private Mutex mutex;
 
         public static LANTAVO.Common.Command.CommandArgs My_CommandArg;
 
@@ -54,18 +54,18 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
             BootStrapper.Initialise();
             bool createdNew;
             // Only the first copy gets true here. The check depends on the named mutex existing,
-            // not on who owns it, so the handle is kept in the field "m" for the life of the
+            // not on who owns it, so the handle is kept in the field "mutex" for the life of the
             // process.
-            m = new Mutex(true, "LANTAVO_CloudDrive", out createdNew);
+            mutex = new Mutex(true, "LANTAVO_CloudDrive", out createdNew);
             if (createdNew == true) {
                 if (e.Args.Length > 0) {
                     // Parse before StartupUri is set: the MainWindow constructor reads
                     // My_CommandArg through GetArgs.
                     My_CommandArg = LANTAVO.Common.Command.CommandLine.Parse(e.Args);
                 }
-                // Releasing ownership still keeps the named mutex alive while "m" holds it, so
+                // Releasing ownership still keeps the named mutex alive while "mutex" holds it, so
                 // later launches still see an existing instance.
-                m.ReleaseMutex();
+                mutex.ReleaseMutex();
                 Current.DispatcherUnhandledException += App_OnDispatcherUnhandledException;
                 AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
                 ProxySetHelper.SetGlobalProxy();

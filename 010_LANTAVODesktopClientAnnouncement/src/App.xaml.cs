@@ -18,7 +18,7 @@ namespace LANTAVO.Desktop.Client.Announcement
         /// Held as a field so the named mutex lives as long as this process. Without it the mutex
         /// could vanish and a later launch would start a second instance.
         /// </summary>
-        Mutex m = null;                                 // 互斥体
+        Mutex mutex = null;                                 // 互斥体
         public const int SW_SHOWMAXIMIZED = 3;
         private const int WM_CLOSE = 0x10;              // 关闭命令
         private const int WM_SYSCOMMAND = 0x0112;
@@ -66,16 +66,16 @@ namespace LANTAVO.Desktop.Client.Announcement
                 string s_key = My_CommandArg.ArgPairs["s"];
                 // Each popup key gets its own mutex name, so popups with different keys run side
                 // by side while a repeated key is sent to the window already open.
-                m = new Mutex(true, "LANTAVO_ANNOUNCEMENT_" + s_key, out createdNew);
+                mutex = new Mutex(true, "LANTAVO_ANNOUNCEMENT_" + s_key, out createdNew);
             }
             else if (My_CommandArg != null && My_CommandArg.ArgPairs.ContainsKey("s") && My_CommandArg.ArgPairs["s"].StartsWith("IssueEvaluationNotifiWin"))
             {
                 string s_key = My_CommandArg.ArgPairs["s"];
-                m = new Mutex(true, "LANTAVO_ANNOUNCEMENT_" + s_key, out createdNew);
+                mutex = new Mutex(true, "LANTAVO_ANNOUNCEMENT_" + s_key, out createdNew);
             } 
             else
             {
-                m = new Mutex(true, "LANTAVO_ANNOUNCEMENT", out createdNew);
+                mutex = new Mutex(true, "LANTAVO_ANNOUNCEMENT", out createdNew);
             }
             if (createdNew)
             {
@@ -83,7 +83,7 @@ namespace LANTAVO.Desktop.Client.Announcement
                 if (e.Args.Length != 0) My_CommandArg = CommandLine.Parse(arg);
                 // Releasing ownership does not remove the named mutex. The field keeps the handle
                 // open, so later launches still see it as existing and get createdNew false.
-                m.ReleaseMutex();
+                mutex.ReleaseMutex();
                 Application.Current.DispatcherUnhandledException += App_OnDispatcherUnhandledException;
                 AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
                 ProxySetHelper.SetGlobalProxy();

@@ -27,7 +27,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
 
         }
 
-        private Mutex m;
+        private Mutex mutex;
         public static CommandArgs My_CommandArg;
 
         //使用DLL提供的函数先查找到名称为lpClassName和lpWindowName的窗口，返回该窗口的句柄
@@ -63,7 +63,7 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
             bool flag_mutex;
             // The name is shared by every launch. flag_mutex is true only when no running copy
             // holds this mutex yet.
-            m = new Mutex(true, "LANTAVO_ANNOUNCEMENT_TOPPUSH", out flag_mutex);
+            mutex = new Mutex(true, "LANTAVO_ANNOUNCEMENT_TOPPUSH", out flag_mutex);
             if (flag_mutex)
             {
                 if (e.Args.Length > 0)
@@ -71,9 +71,9 @@ namespace LANTAVO.Desktop.Client.AnnTopPush
                     // My_CommandArg stays null when the copy is started without arguments.
                     My_CommandArg = CommandLine.Parse(arr_arg);
                 }
-                // Releasing ownership does not remove the mutex. The handle kept in m keeps it
+                // Releasing ownership does not remove the mutex. The handle kept in mutex keeps it
                 // alive for later launches to detect.
-                m.ReleaseMutex();
+                mutex.ReleaseMutex();
 
                 #region 异常捕获处理
                 System.Windows.Application.Current.DispatcherUnhandledException += App_OnDispatcherUnhandledException;

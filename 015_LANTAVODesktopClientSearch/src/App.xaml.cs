@@ -21,7 +21,7 @@ namespace LANTAVO.Desktop.Client.Search
     public partial class App : Application
     {
         /*控制互斥性*/
-        Mutex m;
+        Mutex mutex;
 
         [DllImport("user32.dll ", CharSet = CharSet.Unicode)]
         public static extern IntPtr PostMessage(IntPtr hwnd,//handle to window  
@@ -67,7 +67,7 @@ namespace LANTAVO.Desktop.Client.Search
             bool bCreated;
             // The named mutex decides which launch is first: bCreated is true only if no other
             // process holds or has created "SCP_SEARCH"; a second launch takes the else branch.
-            m = new Mutex(true, "SCP_SEARCH", out bCreated);
+            mutex = new Mutex(true, "SCP_SEARCH", out bCreated);
             if (bCreated)
             {
                 #region 配置自定义参数
@@ -78,9 +78,9 @@ namespace LANTAVO.Desktop.Client.Search
                 }
                 #endregion
                 // Ownership is released right away, but the mutex object stays referenced in the
-                // field m, so the name exists while this process runs and later launches see
+                // field mutex, so the name exists while this process runs and later launches see
                 // bCreated false.
-                m.ReleaseMutex();
+                mutex.ReleaseMutex();
                 Current.DispatcherUnhandledException += App_OnDispatcherUnhandledException;
                 AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
                 ProxySetHelper.SetGlobalProxy();

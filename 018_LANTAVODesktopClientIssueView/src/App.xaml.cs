@@ -33,7 +33,7 @@ namespace LANTAVO.Desktop.Client.IssueView
         public const int SW_RESTORE = 9;
         public const int SW_SHOWMAXIMIZED = 3;
 
-        private System.Threading.Mutex m;
+        private System.Threading.Mutex mutex;
 
         private const int WM_CLOSE = 0x0010;
         private const int WM_SYSCOMMAND = 0x0112;
@@ -68,7 +68,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             // gets createdNew true and opens the main window; any later copy forwards its
             // arguments and shuts down.
             bool createdNew;
-            m = new System.Threading.Mutex(true, "LANTAVO_ISSUEVIEW", out createdNew);
+            mutex = new System.Threading.Mutex(true, "LANTAVO_ISSUEVIEW", out createdNew);
             LogHelper.NeedLogsDelegate NeedDebug = LogHelper.NeedLogs;
 
             if (createdNew)
@@ -79,7 +79,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 }              
                 // The mutex is released but the field keeps the handle alive, so the name stays
                 // existing and later copies still see createdNew false.
-                m.ReleaseMutex();
+                mutex.ReleaseMutex();
                 //为程序绑定全局未处理异常处理方法
                 Application.Current.DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(App_OnDispatcherUnhandledException);
                 AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;

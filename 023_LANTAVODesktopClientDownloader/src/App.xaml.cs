@@ -31,7 +31,7 @@ namespace LANTAVO.Desktop.Client.Downloader
 
 		#region Fields
 
-        private Mutex m;
+        private Mutex mutex;
       
         public static CommandArgs My_CommandArg;
 
@@ -76,10 +76,10 @@ namespace LANTAVO.Desktop.Client.Downloader
             Boolean ret;
             // ret is true only when this call created the named mutex, meaning no other copy holds
             // it.
-            m = new Mutex(true, "LANTAVO_DOWNLOADER", out ret);
+            mutex = new Mutex(true, "LANTAVO_DOWNLOADER", out ret);
             if (ret)
             {
-                m.ReleaseMutex();
+                mutex.ReleaseMutex();
                 Application.Current.DispatcherUnhandledException += new DispatcherUnhandledExceptionEventHandler(App_OnDispatcherUnhandledException);
                 AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 

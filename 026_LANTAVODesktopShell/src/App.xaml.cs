@@ -25,7 +25,7 @@ namespace LANTAVO.Desktop.Shell
         private const string UPDATE_EXE = "LANTAVO.Desktop.Update.exe";
         private const int SW_RESTORE = 9;
 
-        private Mutex _singleInstanceMutex;
+        private Mutex mutex;
 
         /// <summary>The start arguments joined with spaces; MainWindow runs them as a command line once loaded.</summary>
         public static string My_Args { get; set; }
@@ -49,15 +49,15 @@ namespace LANTAVO.Desktop.Shell
             CommandArgs commandArg = CommandLine.Parse(e.Args);
             string line = string.Join(" ", e.Args);
             bool createdNew;
-            _singleInstanceMutex = new Mutex(true, "SCP_SHELL", out createdNew);
+            mutex = new Mutex(true, "SCP_SHELL", out createdNew);
             if (createdNew)
             {
                 string updater = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Update", UPDATE_EXE);
                 if (!commandArg.ArgPairs.ContainsKey("ignoreUpdate") && File.Exists(updater))
                 {
                     // The updater reads its first bare parameter as the shell's arguments in Base64 (UTF-8).
-                    _singleInstanceMutex.ReleaseMutex();
-                    _singleInstanceMutex.Close();
+                    mutex.ReleaseMutex();
+                    mutex.Close();
                     Process.Start(new ProcessStartInfo(updater, e.Args.Length == 0 ? string.Empty : Base64Helper.EncodeBase64(Encoding.UTF8, line))
                     {
                         WorkingDirectory = Path.GetDirectoryName(updater)
@@ -69,7 +69,7 @@ namespace LANTAVO.Desktop.Shell
                 My_Args = line;
                 StartModule = commandArg.ArgPairs.ContainsKey("m") ? commandArg.ArgPairs["m"] : null;
                 StartByWEB = commandArg.ArgPairs.ContainsKey("s") && commandArg.ArgPairs["s"] == "WEB";
-                _singleInstanceMutex.ReleaseMutex();
+                mutex.ReleaseMutex();
                 ProxySetHelper.SetGlobalProxy();
 
                 // The child programs read the user from this shared memory; the shell keeps it open while it runs.

@@ -26,7 +26,7 @@ namespace LANTAVO.Desktop.Client.Issue
         /// Kept as a field so the named mutex stays open for the life of the process; while it
         /// exists, a later copy sees it as already created and takes the forwarding branch.
         /// </summary>
-        Mutex m;
+        Mutex mutex;
 
         public static LANTAVO.Common.Command.CommandArgs My_CommandArg;
 
@@ -67,7 +67,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 My_CommandArg = LANTAVO.Common.Command.CommandLine.Parse(e.Args);
             }
             bool ret;
-            this.m = new System.Threading.Mutex(true, "SCP_ISSUE", out ret);
+            this.mutex = new System.Threading.Mutex(true, "SCP_ISSUE", out ret);
 
             if (ret)
             {
@@ -91,7 +91,7 @@ namespace LANTAVO.Desktop.Client.Issue
 
                 // Releasing ownership does not close the handle, so the name stays taken and the
                 // single-copy check still works.
-                this.m.ReleaseMutex();
+                this.mutex.ReleaseMutex();
                 Current.DispatcherUnhandledException += App_OnDispatcherUnhandledException;
                 AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
                 LANTAVO.Common.ProxySetHelper.SetGlobalProxy();

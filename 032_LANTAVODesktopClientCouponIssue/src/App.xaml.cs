@@ -15,7 +15,7 @@ namespace LANTAVO.Desktop.Client.CouponIssue
     /// </summary>
     public partial class App : Application
     {
-        Mutex m;
+        Mutex mutex;
 
         public static CommandArgs My_CommandArg;
 
@@ -25,11 +25,11 @@ namespace LANTAVO.Desktop.Client.CouponIssue
         {
             BootStrapper.Initialise();
             bool ret;
-            m = new Mutex(true, "SCP_COUPONISSUE", out ret);
+            mutex = new Mutex(true, "SCP_COUPONISSUE", out ret);
             if (ret)
             {
                 My_CommandArg = CommandLine.Parse(e.Args);
-                m.ReleaseMutex();
+                mutex.ReleaseMutex();
                 ProxySetHelper.SetGlobalProxy();
                 LogHelper.NeedLogs(SystemConfigManager.Instance.SystemConfig.NeedDebugLog);
                 StartupUri = new Uri("MainWindow.xaml", UriKind.Relative);

@@ -14,7 +14,7 @@ namespace LANTAVO.Desktop.Update.V2
 {
     class Program
     {
-        private static Mutex m;
+        private static Mutex mutex;
 
         /// <summary>
         /// 执行方法(启动类)
@@ -96,10 +96,10 @@ namespace LANTAVO.Desktop.Update.V2
             bool createdNew;
             // Kept in a static field so the owned mutex stays referenced for the life of the
             // process. createdNew is true only when this call created it.
-            m = new Mutex(true, MD5Helper.GetMD5HashFromString(md5Str), out createdNew);
+            mutex = new Mutex(true, MD5Helper.GetMD5HashFromString(md5Str), out createdNew);
             Application app = new Application();
             //如果没有跑以前则启动,否则把原来启动的唤醒
-            //if ret为True代表未运行过程序，否则运行过，应当唤醒升级程序主窗口。
+            //if createdNew为True代表未运行过程序，否则运行过，应当唤醒升级程序主窗口。
             if (createdNew)
             {
                 app.DispatcherUnhandledException += delegate(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
