@@ -102,7 +102,7 @@ namespace LANTAVO.Desktop.Client.IssueView
         {
             // The executer may call this from a worker thread. Grid updates have to be marshalled
             // onto the UI dispatcher.
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 if (response.status == 200)
                 {
@@ -119,7 +119,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     LogHelper.ExceptionLog(LOG_NAME, " get LeaveMessage fail", response.statusDescription);
                 }
-            }));
+            });
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace LANTAVO.Desktop.Client.IssueView
         /// <param name="response"></param>
         private void BaseResponseHandler(BaseResponseV2 response)
         {
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 if (response.status == 200)
                 {
@@ -206,7 +206,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     LogHelper.ExceptionLog(LOG_NAME, " Client Read LeaveMessage fail", response.statusDescription);
                 }
-            }));
+            });
 
         }
 
@@ -255,7 +255,7 @@ namespace LANTAVO.Desktop.Client.IssueView
         /// <param name="response"></param>
         private void SubmitResponseHandler(SubmitResponse response)
         {
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 if (response.Code == "0")
                 {
@@ -273,7 +273,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                     ScpMessageBox.Show(this, TryFindResource("IssueCloseERROR") as string, MessageBoxImage.Error);
                     LogHelper.ExceptionLog(LOG_NAME, (TryFindResource("0012IssueCloseERROR") as string), new Exception(response.ErrMsg));
                 }
-            }));
+            });
 
         }
 
@@ -294,10 +294,10 @@ namespace LANTAVO.Desktop.Client.IssueView
 
             // Error callbacks may arrive off the UI thread, so the message box is shown through
             // the dispatcher.
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
-            }));
+            });
         }
 
         /// <summary>

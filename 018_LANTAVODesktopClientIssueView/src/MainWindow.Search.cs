@@ -462,7 +462,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 // fraction and Math.Ceiling can round it up; integer division would drop the last
                 // partial page. For example, with 45 issues and a page size of 20, 45/20 gives
                 // 2.25, which rounds up to 3 pages. Zero issues gives 0 pages.
-                decimal sp = Math.Ceiling(Convert.ToDecimal((float)totalCount / (float)this._size));
+                decimal sp = Math.Ceiling(Convert.ToDecimal((float)totalCount / this._size));
                 // decimal.ToInt16 throws an OverflowException once the page count passes 32767.
                 // The catch below then returns 0, and SetPage shows that as a single page.
                 return decimal.ToInt16(sp);
@@ -792,7 +792,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             // The point is measured from the target into the tooltip, with a 4 px offset. A
             // positive Y means the tooltip opened below the target, so it is moved above. The X
             // offset is stored in Tag to place its arrow.
-            Point point = toolTip.PlacementTarget.TranslatePoint(new Point(4, 0), (UIElement)toolTip);
+            Point point = toolTip.PlacementTarget.TranslatePoint(new Point(4, 0), toolTip);
             if (point.Y > 0)
             {
                 toolTip.Placement = PlacementMode.Top;

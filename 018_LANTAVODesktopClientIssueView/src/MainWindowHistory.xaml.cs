@@ -205,7 +205,7 @@ namespace LANTAVO.Desktop.Client.IssueView
             {
                 // Decimal.ToInt16 throws above 32767 pages; that case falls through to the catch
                 // and yields 0.
-                return Decimal.ToInt16(Math.Ceiling(Convert.ToDecimal((float)totalCount / (float)_size)));
+                return Decimal.ToInt16(Math.Ceiling(Convert.ToDecimal((float)totalCount / _size)));
             }
             catch (Exception exp)
             {
