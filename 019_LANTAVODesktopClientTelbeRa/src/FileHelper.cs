@@ -46,11 +46,11 @@ namespace LANTAVO.Desktop.Client.TelbeRa
                 Stream responseStream = httpWebResponse.GetResponseStream();
                 // Copies in 1 KB blocks until Read returns 0, the end of the stream.
                 byte[] bArr = new byte[1024];
-                int size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                int size = responseStream.Read(bArr, 0, bArr.Length);
                 while (size > 0)
                 {
                     fs.Write(bArr, 0, size);
-                    size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                    size = responseStream.Read(bArr, 0, bArr.Length);
                 }
                 fs.Close();
                 responseStream.Close();

@@ -148,7 +148,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             var tempPage = ServiceFactory.PageManager.RetrievePage("goodslist") as GoodsListPage;
             if (tempPage != null)
             {
-                (tempPage as GoodsListPage).IsReLoad = true;
+                tempPage.IsReLoad = true;
                 this.frmMain.Navigate(tempPage);
             }
         }

@@ -187,7 +187,7 @@ namespace LANTAVO.Desktop.Client.TelbeRa
             var tempPage = ServiceFactory.PageManager.RetrievePage("goodslist") as GoodsListPage;
             if (tempPage != null)
             {
-                (tempPage as GoodsListPage).IsReLoad = true;
+                tempPage.IsReLoad = true;
                 NavigationService.Navigate(tempPage);
             }
         }
