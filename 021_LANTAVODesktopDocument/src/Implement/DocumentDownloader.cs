@@ -244,7 +244,7 @@ namespace LANTAVO.Desktop.Document.Implement
                     if (ProgressChanged != null)
                         ProgressChanged(this, new ProgressEventArgs
                         {
-                            Percentage = (decimal)totalBytesReaded / (decimal)totalStreamSize,
+                            Percentage = (decimal)totalBytesReaded / totalStreamSize,
                             TransmissionStatus = _fileDownloadRecord.TransmissionStatus
                         });
                 }
@@ -419,7 +419,7 @@ namespace LANTAVO.Desktop.Document.Implement
                 {
                     var args = new ProgressEventArgs
                                     {
-                                        Percentage = (decimal)bytesReaded / (decimal)_fileDownloadRecord.TransmissionStatus.TotalBytes,
+                                        Percentage = (decimal)bytesReaded / _fileDownloadRecord.TransmissionStatus.TotalBytes,
                                         TransmissionStatus = _fileDownloadRecord.TransmissionStatus
                                     };
                     ProgressChanged(this, args);

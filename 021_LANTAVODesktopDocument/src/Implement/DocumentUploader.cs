@@ -293,7 +293,7 @@ namespace LANTAVO.Desktop.Document.Implement
                             {
                                 //进度信息
                                 ProgressEventArgs progress = new ProgressEventArgs();
-                                progress.Percentage = (decimal)completedBytes / (decimal)total;
+                                progress.Percentage = (decimal)completedBytes / total;
                                 this._transmissionStatus.CompletedBytes = completedBytes;
 
                                 progress.TransmissionStatus = this._transmissionStatus;
@@ -597,7 +597,7 @@ namespace LANTAVO.Desktop.Document.Implement
                             {
                                 //进度信息
                                 ProgressEventArgs progress = new ProgressEventArgs();
-                                progress.Percentage = (decimal)bytesReaded / (decimal)totalBytes;
+                                progress.Percentage = (decimal)bytesReaded / totalBytes;
                                 progress.TransmissionStatus = this._transmissionStatus;
                                 ProgressChanged(this, progress);
                             }
