@@ -247,12 +247,12 @@ namespace LANTAVO.Desktop.Client.Downloader
 
             if (sessionKey.Equals("scp_session_zentelix", StringComparison.InvariantCulture))
             {
-                var zentelixShellConfig = ((IConfigFileService<ZentelixShellConfig>)new ZentelixShellConfigService()).Read();
+                var zentelixShellConfig = new ZentelixShellConfigService().Read();
                 language = zentelixShellConfig == null ? null : zentelixShellConfig.Language;
             }
             else
             {
-                var shellConfig = ((IConfigFileService<ShellConfig>)new ShellConfigService()).Read();
+                var shellConfig = new ShellConfigService().Read();
                 language = shellConfig == null ? null : shellConfig.Language;
             }
 
