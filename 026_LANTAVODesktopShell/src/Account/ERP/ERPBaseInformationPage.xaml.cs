@@ -750,11 +750,11 @@ namespace LANTAVO.Desktop.Shell.Account.ERP
 
                     LogHelper.ExceptionLog(LOG_NAME, errorMsg, sb.ToString());
 
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         ShellMessageBox.Show(errorMsg,
                         MessageBoxImage.Error);
-                    }));
+                    });
                 });
             jobCompetencyTask.Execute();
         }
@@ -864,10 +864,10 @@ namespace LANTAVO.Desktop.Shell.Account.ERP
             // refreshes the text and does not toggle anything.
             if (comboBox.SelectedIndex == -1)
             {
-                this.Dispatcher.BeginInvoke((Action)(() =>
+                this.Dispatcher.BeginInvoke(() =>
                 {
                     this.JobCompetencyShowDisplayName();
-                }));
+                });
                 return;
             }
             // Choosing a row toggles its flag instead of selecting it, which makes the drop-down
@@ -880,10 +880,10 @@ namespace LANTAVO.Desktop.Shell.Account.ERP
             this.cbxJobCompetency.ItemsSource = this._jobCompetencyList;
             // The text is set later through BeginInvoke because the editable ComboBox writes its
             // own selection text during this event and would overwrite it.
-            this.Dispatcher.BeginInvoke((Action)(() =>
+            this.Dispatcher.BeginInvoke(() =>
             {
                 this.JobCompetencyShowDisplayName();
-            }));
+            });
         }
 
         private void cbxJobCompetencyOfInterestCheckBox_Click(object sender, RoutedEventArgs e)
@@ -920,10 +920,10 @@ namespace LANTAVO.Desktop.Shell.Account.ERP
             
             if (comboBox.SelectedIndex == -1)
             {
-                this.Dispatcher.BeginInvoke((Action)(() =>
+                this.Dispatcher.BeginInvoke(() =>
                 {
                     this.JobCompetencyOfInterestShowDisplayName();
-                }));
+                });
                 return;
             }
             // This follows the same toggle, rebind and deferred text steps as the first tag box,
@@ -932,10 +932,10 @@ namespace LANTAVO.Desktop.Shell.Account.ERP
                 = !this._jobCompetencyOfInterestList[comboBox.SelectedIndex].JobCompetencyOfInterestIsCheck;
             this.cbxJobCompetencyOfInterest.ItemsSource = null;
             this.cbxJobCompetencyOfInterest.ItemsSource = this._jobCompetencyOfInterestList;
-            this.Dispatcher.BeginInvoke((Action)(() =>
+            this.Dispatcher.BeginInvoke(() =>
             {
                 this.JobCompetencyOfInterestShowDisplayName();
-            }));
+            });
         }
         #endregion
 

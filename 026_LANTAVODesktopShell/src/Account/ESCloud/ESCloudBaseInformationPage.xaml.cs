@@ -588,7 +588,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                     // front of the message. Code 30 shows the message without a number.
                     if ("3".Equals(adcheckCode) || "-1".Equals(adcheckCode) || "5".Equals(adcheckCode))
                     {
-                        ScpMessageBox.Show("Error " + adcheckCode + ":" + this.TryFindResource("AdAccountPwdError") as String, MessageBoxImage.Error);
+                        ScpMessageBox.Show("Error " + adcheckCode + ":" + this.TryFindResource("AdAccountPwdError"), MessageBoxImage.Error);
                         return;
                     }
                     else if ("30".Equals(adcheckCode))
@@ -598,7 +598,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                     }
                     else
                     {
-                        ScpMessageBox.Show("Error " + adcheckCode + ":" + this.TryFindResource("AdAccountPwdError") as String, MessageBoxImage.Error);
+                        ScpMessageBox.Show("Error " + adcheckCode + ":" + this.TryFindResource("AdAccountPwdError"), MessageBoxImage.Error);
                         return;
                     }
                 }

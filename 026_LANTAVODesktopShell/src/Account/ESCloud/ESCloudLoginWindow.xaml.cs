@@ -359,10 +359,10 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
             else if (response.Code == "28")
             {
                 string countString = response.Data;
-                errorMsg = TryFindResource("UserLoginTryMaxCount") + countString + TryFindResource("UserLoginTryMaxCount02") as string;
+                errorMsg = TryFindResource("UserLoginTryMaxCount") + countString + TryFindResource("UserLoginTryMaxCount02");
                 if (RegexUtil.IsZentelixEmail(loginId))
                 {
-                    errorMsg = TryFindResource("UserAdLoginTryMaxCount") + countString + TryFindResource("UserLoginTryMaxCount02") as string;
+                    errorMsg = TryFindResource("UserAdLoginTryMaxCount") + countString + TryFindResource("UserLoginTryMaxCount02");
                 }
                 isNeedShowMessage = true;
                 isContinue = false;
@@ -370,14 +370,14 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
             else if (response.Code == "29")
             {
                 string errorTryCount = response.Data;
-                errorMsg = TryFindResource("UserLoginErrorTryCount") + errorTryCount + TryFindResource("times") as string;
+                errorMsg = TryFindResource("UserLoginErrorTryCount") + errorTryCount + TryFindResource("times");
                 isNeedShowMessage = true;
                 isContinue = false;
             }
             else if (response.Code == "30")
             {
                 string errorTryCount = response.Data;
-                errorMsg = TryFindResource("UserADLoginErrorTryCount") + errorTryCount + TryFindResource("times") as string;
+                errorMsg = TryFindResource("UserADLoginErrorTryCount") + errorTryCount + TryFindResource("times");
                 isNeedShowMessage = true;
                 isContinue = false;
             }
@@ -563,10 +563,10 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
             }
             else if (code == "28")
             {
-                string errorMsg = TryFindResource("UserLoginTryMaxCount") + data + TryFindResource("UserLoginTryMaxCount02") as string;
+                string errorMsg = TryFindResource("UserLoginTryMaxCount") + data + TryFindResource("UserLoginTryMaxCount02");
                 if (RegexUtil.IsZentelixEmail(loginId))
                 {
-                    errorMsg = TryFindResource("UserAdLoginTryMaxCount") + data + TryFindResource("UserLoginTryMaxCount02") as string;
+                    errorMsg = TryFindResource("UserAdLoginTryMaxCount") + data + TryFindResource("UserLoginTryMaxCount02");
                 }
                 isContinue = false;
                 isSuccess = false;
@@ -577,7 +577,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
             }
             else if (code == "29")
             {
-                string errorMsg = TryFindResource("UserLoginErrorTryCount") + data + TryFindResource("times") as string;
+                string errorMsg = TryFindResource("UserLoginErrorTryCount") + data + TryFindResource("times");
                 isContinue = false;
                 isSuccess = false;
                 Dispatcher.Invoke(new Action(() =>
@@ -587,7 +587,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
             }
             else if (code == "30")
             {
-                string errorMsg = TryFindResource("UserADLoginErrorTryCount") + data + TryFindResource("times") as string;
+                string errorMsg = TryFindResource("UserADLoginErrorTryCount") + data + TryFindResource("times");
                 isContinue = false;
                 isSuccess = false;
                 Dispatcher.Invoke(new Action(() =>
@@ -914,7 +914,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                 else if (code == "28")
                 {
                     string countString = data;
-                    string loginTimeOutMessage = TryFindResource("UserLoginTryMaxCount") + countString + TryFindResource("UserLoginTryMaxCount02") as string;
+                    string loginTimeOutMessage = TryFindResource("UserLoginTryMaxCount") + countString + TryFindResource("UserLoginTryMaxCount02");
                     Dispatcher.Invoke(new Action(() =>
                     {
                         LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(loginTimeOutMessage, MessageBoxImage.Error);
@@ -924,7 +924,7 @@ namespace LANTAVO.Desktop.Shell.Account.ESCloud
                 else if (code == "29")
                 {
                     string errorTryCount = data;
-                    string postMessage = TryFindResource("UserLoginErrorTryCount") + errorTryCount + TryFindResource("times") as string;
+                    string postMessage = TryFindResource("UserLoginErrorTryCount") + errorTryCount + TryFindResource("times");
                     Dispatcher.Invoke(new Action(() =>
                     {
                         LANTAVO.Desktop.Components.Core.Control.ScpMessageBox.Show(postMessage, MessageBoxImage.Error);

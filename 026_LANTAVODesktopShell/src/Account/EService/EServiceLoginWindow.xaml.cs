@@ -48,7 +48,7 @@ namespace LANTAVO.Desktop.Shell.Account.EService
             _eserviceAuthorizeService = new EServiceAuthorizeService();
             InitializeComponent();
 
-            var config = ((IConfigFileService<ShellConfig>)new ShellConfigService()).Read();
+            var config = new ShellConfigService().Read();
             if (config.EServiceUserName != null)
             {
                 txtLoginId.Text = config.EServiceUserName;

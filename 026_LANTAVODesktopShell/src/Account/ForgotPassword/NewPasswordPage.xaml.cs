@@ -147,10 +147,10 @@ namespace LANTAVO.Desktop.Shell.Account.ForgotPassword
         /// </summary>
         private void StackPanel_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {            
-            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, (Action)(() =>
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, () =>
             {
                 btn.Focus();
-            }));
+            });
         }
 
         /// <summary>

@@ -364,7 +364,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
 
             // The server checks user name, phone and mail before the request is stored, so the
             // next step only receives values the server has accepted.
-            Task<IRestResponse<UserInfoInputCheckResponse>> tk = ((IUserBindService)new UserBindService()).CheckUserInfoInput(new UserInfoInputCheckRequest()
+            Task<IRestResponse<UserInfoInputCheckResponse>> tk = new UserBindService().CheckUserInfoInput(new UserInfoInputCheckRequest()
             {
                 UserName = tbxUserName.Text.Trim(),
                 Cellphone = tbxCellphone.Text.Trim(),

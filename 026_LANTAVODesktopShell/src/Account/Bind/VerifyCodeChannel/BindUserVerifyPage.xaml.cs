@@ -610,7 +610,7 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
         /// </summary>
         private void StackPanel_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            base.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, (Action)delegate()
+            base.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, delegate()
             {
                 this.btn.Focus();
             });

@@ -35,7 +35,7 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
             {
                 if (_parentWindow == null)
                 {
-                    _parentWindow = Window.GetWindow(this) as Window;
+                    _parentWindow = Window.GetWindow(this);
                 }
                 return _parentWindow;
             }
@@ -67,7 +67,7 @@ namespace LANTAVO.Desktop.Shell.Account.Bind.VerifyCodeChannel
                        var userId = context.UserId = loginUserBaiscInfo.UserId;
                        context.UserBasicInfo = loginUserBaiscInfo;
                        WechatUserInfo oldLinkUserInfo = Application.Current.Properties["wechatUserInfo"] as WechatUserInfo;
-                       var taskWechatAuthorize = ((IWechatAuthorizeService)new WechatAuthorizeService()).ManualAuthorize(oldLinkUserInfo.Openid);
+                       var taskWechatAuthorize = new WechatAuthorizeService().ManualAuthorize(oldLinkUserInfo.Openid);
                        // Blocks the UI thread for up to 5 seconds; if the task is still running,
                        // Result is not read.
                        var authorizeCompleted = taskWechatAuthorize.Wait(5000);
