@@ -184,10 +184,10 @@ namespace LANTAVO.Desktop.Components.IM
 
         private void RefreshCore()
         {
-            this.Dispatcher.BeginInvoke((Action)(() =>
+            this.Dispatcher.BeginInvoke(() =>
             {
                 InitData();
-            }));
+            });
         }
         #endregion
 
@@ -225,17 +225,17 @@ namespace LANTAVO.Desktop.Components.IM
 
                     // Both callers already run on the UI thread, the constructor directly and
                     // RefreshCore through BeginInvoke.
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         SetStaffServiceInfo(UserChatRecord);
-                    }), null);    
+                    }, null);    
                 }
                 else
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         SetCompanyInfo(UserChatRecord);
-                    }), null);          
+                    }, null);          
                 }
             }
 

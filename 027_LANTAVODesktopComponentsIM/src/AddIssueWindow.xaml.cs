@@ -1485,7 +1485,7 @@ namespace LANTAVO.Desktop.Components.IM
                         _issueInfo = GetCustomerIssue();
                         issueEditControl.IssueInfo = _issueInfo;
                         issueEditControl.ClearData();
-                        string issueId = ((ResponseBase)res).Data;
+                        string issueId = res.Data;
                         // "-1" means no issue id came back. The follow-up calls are skipped and
                         // the window stays open.
                         if (issueId != "-1")

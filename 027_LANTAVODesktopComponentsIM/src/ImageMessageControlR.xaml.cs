@@ -123,7 +123,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // Invoke blocks the raising thread until the UI has been updated, so the handler may
             // be raised off the UI thread.
-            this.Dispatcher.Invoke((Action)(()=>{
+            this.Dispatcher.Invoke(()=>{
                 this.statusRight.Text = GetStatusDisplay(_messageEntity.SendData.MessageStatus);
 
                 // Withdraw is offered only while the message is not marked undelivered.
@@ -135,7 +135,7 @@ namespace LANTAVO.Desktop.Components.IM
                 {
                     this.contextMenu.Visibility = System.Windows.Visibility.Visible;
                 }
-            }));
+            });
         }
 
         /// <summary>

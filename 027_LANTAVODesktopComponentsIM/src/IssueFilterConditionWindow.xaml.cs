@@ -33,7 +33,7 @@ namespace LANTAVO.Desktop.Components.IM
         private const string LOG_NAME = "IssueFilterConditionWindow";
 
         public static readonly DependencyProperty IssueFilterConditionProperty =
-            DependencyProperty.Register("IssueFilterCondition", typeof(IssueFilterCondition), typeof(IssueFilterConditionWindow), new PropertyMetadata((PropertyChangedCallback)null));
+            DependencyProperty.Register("IssueFilterCondition", typeof(IssueFilterCondition), typeof(IssueFilterConditionWindow), new PropertyMetadata(null));
 
         private List<ProductInfo> _productList;
         private TextBox _productComboBoxEditTextbox;

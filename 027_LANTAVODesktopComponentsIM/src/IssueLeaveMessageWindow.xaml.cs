@@ -377,7 +377,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             if (e.QuickPhrase != null)
             {
-                PlaceHolderRichTextBox txtControl = this.textIssueDesc as PlaceHolderRichTextBox;
+                PlaceHolderRichTextBox txtControl = this.textIssueDesc;
                 if (txtControl == null)
                 {
                     return;

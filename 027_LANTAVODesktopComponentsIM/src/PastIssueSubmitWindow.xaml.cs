@@ -352,7 +352,7 @@ namespace LANTAVO.Desktop.Components.IM
                         return;
                     }
 
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         // Detached so that clearing the selection and ItemsSource below does not
                         // run SelectSingleChatCore on stale items. It is reattached once the new
@@ -386,7 +386,7 @@ namespace LANTAVO.Desktop.Components.IM
 
                         this.chatListBox.ItemsSource = DataSource;
                         this.chatListBox.SelectionChanged += chatListBox_SelectionChanged;
-                    }));
+                    });
                 })
                 .Error((response) =>
                 {
@@ -400,7 +400,7 @@ namespace LANTAVO.Desktop.Components.IM
                     sbMsgContent.Append(response.Content);
                     LogHelper.ExceptionLog("Chat", sbLogContent.ToString(), sbMsgContent.ToString());
 
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         // Shows the empty placeholder if nothing is loaded, then selects index 0.
                         this.CheckNoRecordItem();
@@ -410,16 +410,16 @@ namespace LANTAVO.Desktop.Components.IM
                             msgContent = this.TryFindResource("GetRecentRecordConnectError") as string;
                         }
                         ScpMessageBox.Show(msgContent, MessageBoxImage.Error);
-                    }));
+                    });
                 })
                 .SetFinallyHandler(() =>
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         // Shows the placeholder when DataSource is empty, without changing the
                         // selection.
                         this.CheckNoRecordItem(false);
-                    }));
+                    });
                 })
                 .Execute();
         }

@@ -172,7 +172,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // This always loads the current user's phrases. The UserChatRecord only triggers the
             // reload and is not part of the request.
-            Task<IRestResponse<QuickPhraseListResponse>> task = ((IChatPhraseService)new ChatPhraseService()).GetQuickPhraseList(ChatConst.CurrentUser.UserId, ChatConst.CurrentUser.AccessToken);
+            Task<IRestResponse<QuickPhraseListResponse>> task = new ChatPhraseService().GetQuickPhraseList(ChatConst.CurrentUser.UserId, ChatConst.CurrentUser.AccessToken);
             new AsyncRequestExecuter<QuickPhraseListResponse>()
               .ConfigureRequest(task)
               .UseResponseHander((res) =>
@@ -404,7 +404,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             // Searches on the server with the raw text of the search box, for the current user.
             Task<IRestResponse<QuickPhraseListResponse>> task =
-               ((IChatPhraseService)new ChatPhraseService()).GetQuickPhraseListByContent(ChatConst.CurrentUser.UserId, this.txtSearch.Text, ChatConst.CurrentUser.AccessToken);
+               new ChatPhraseService().GetQuickPhraseListByContent(ChatConst.CurrentUser.UserId, this.txtSearch.Text, ChatConst.CurrentUser.AccessToken);
             new AsyncRequestExecuter<QuickPhraseListResponse>()
               .ConfigureRequest(task)
               .UseResponseHander((res) =>
@@ -598,7 +598,7 @@ namespace LANTAVO.Desktop.Components.IM
             PhraseControl TargetPhraseControl = this.prListBox.SelectedItem as PhraseControl;
             if (ScpMessageBox.Show2(TryFindResource("deleteprompt") as string, TryFindResource("wraning") as string, ScpMessageButtonType.YesNo, 350d, 90d, MessageBoxImage.Information, null) == MessageBoxResult.Yes)
             {
-                Task<IRestResponse<QuickPhrase>> task = ((IChatPhraseService)new ChatPhraseService()).deleteById(TargetPhraseControl.QuickPhrase.Id, ChatConst.CurrentUser.AccessToken);
+                Task<IRestResponse<QuickPhrase>> task = new ChatPhraseService().deleteById(TargetPhraseControl.QuickPhrase.Id, ChatConst.CurrentUser.AccessToken);
                 new AsyncRequestExecuter<QuickPhrase>()
                   .ConfigureRequest(task)
                   .UseResponseHander((res) =>
@@ -819,7 +819,7 @@ namespace LANTAVO.Desktop.Components.IM
                 // Phrases added here are always personal.
                 phrasetemp.Common = false;
                 phrasetemp.UserId = ChatConst.CurrentUser.UserId;
-                Task<IRestResponse<QuickPhrase>> task = ((IChatPhraseService)new ChatPhraseService()).addQuickPhrase(ChatConst.CurrentUser.AccessToken, phrasetemp);
+                Task<IRestResponse<QuickPhrase>> task = new ChatPhraseService().addQuickPhrase(ChatConst.CurrentUser.AccessToken, phrasetemp);
                 new AsyncRequestExecuter<QuickPhrase>()
                   .ConfigureRequest(task)
                   .UseResponseHander((res) =>

@@ -251,7 +251,7 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 // Rounds up, e.g. 25 / 10 = 2.5 → 3 pages, and 0 → 0. Above 32767 pages ToInt16
                 // overflows, and 0 is returned.
-                return Decimal.ToInt16(Math.Ceiling(Convert.ToDecimal((float)totalCount / (float)this._size)));
+                return Decimal.ToInt16(Math.Ceiling(Convert.ToDecimal((float)totalCount / this._size)));
             }
             catch (Exception CalculateSumPageException)
             {

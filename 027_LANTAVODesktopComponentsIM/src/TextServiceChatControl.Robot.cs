@@ -220,19 +220,19 @@ namespace LANTAVO.Desktop.Components.IM
                     reply = TransferMethodMessage();
                 }
 
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     RemoveRobotLoadingMessage();
                     CreateRobotMessage(reply, "", "", "", "");
-                }));
+                });
             }).ContinueWith(task =>
             {
                 LogHelper.ExceptionLog("Chat", "get robot answer error", task.Exception);
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     RemoveRobotLoadingMessage();
                     CreateRobotMessage(TransferMethodMessage(), "", "", "", "");
-                }));
+                });
             },
             TaskContinuationOptions.OnlyOnFaulted);
         }

@@ -238,7 +238,7 @@ namespace LANTAVO.Desktop.Components.IM
                     {
                         // ERR_MOD shows the configured out-of-service text instead of any text
                         // from the response.
-                        answerContent = ConfigurationManager.AppSettings["ChatRobot_RobotServiceStopDesc"] as string;
+                        answerContent = ConfigurationManager.AppSettings["ChatRobot_RobotServiceStopDesc"];
                     }
                     else if (result.feedResult.ContainsKey("NO_TASK_ERR"))
                     {

@@ -912,7 +912,7 @@ namespace LANTAVO.Desktop.Components.IM
             // gives DMPPLAN_FOLDER_NAME + "42.png".
             string planImageFilesName = $"{DMPPLAN_FOLDER_NAME.ToString()}{_textChatRecord.DmpPlanId.ToString()}.png";
 
-            InstallConfig config = ((IConfigFileService<InstallConfig>)new InstallConfigService()).ReadLocal();
+            InstallConfig config = new InstallConfigService().ReadLocal();
             if (config != null && !string.IsNullOrEmpty(config.SCPPath))
             {
                 // The image is looked up under SCPPath\RUNTIME_FOLDER_NAME\DMPPLAN_FOLDER_NAME.

@@ -536,7 +536,7 @@ namespace LANTAVO.Desktop.Components.IM
                 {
                     if (res != null && res.EvaluationGrade != null && res.EvaluationGrade.Evaluation_grade_value != 0)
                     {
-                        score.Text = res.EvaluationGrade.Evaluation_grade_value.ToString() + this.TryFindResource("Score") as string;
+                        score.Text = res.EvaluationGrade.Evaluation_grade_value.ToString() + this.TryFindResource("Score");
 
                         double grade = res.EvaluationGrade.Evaluation_grade_value;
                         // Grades between 0 and 1 use description 1, and other grades round to the

@@ -126,7 +126,7 @@ namespace LANTAVO.Desktop.Components.IM.Chat
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            var productInfoListTask = ((ICustomerProductService)new CustomerProductService()).GetProductInfos(_customerServiceCode, "");
+            var productInfoListTask = new CustomerProductService().GetProductInfos(_customerServiceCode, "");
             // This blocks the UI thread for up to 5 seconds. The combo box is filled only when the
             // task completes in time with no exception, the response has no ErrorException, and Data is not null.
             // Otherwise it stays empty and no staff are loaded.
