@@ -28,7 +28,7 @@ namespace LANTAVO.Desktop.Remote
         /// </summary>
         public IRemoteService GetRemoteService(string userId)
         {
-            return CacheRemote.GetOrAdd(userId, id => UserSession.Current.IsCNArea ? (IRemoteService)new RemoteControl() : new VNCRemoteControl());
+            return CacheRemote.GetOrAdd(userId, id => UserSession.Current.IsCNArea ? new RemoteControl() : new VNCRemoteControl());
         }
 
         /// <summary>

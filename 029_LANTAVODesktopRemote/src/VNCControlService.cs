@@ -318,7 +318,7 @@ namespace LANTAVO.Desktop.Remote
                 var winVncPath = Path.Combine(path, WINVNC);
                 foreach (var processVnc in processVncs)
                 {
-                    if (0 == GetModuleFileNameEx(processVnc.Handle, IntPtr.Zero, stringBuilder, (uint)NativeMethods.MAX_PATH))
+                    if (0 == GetModuleFileNameEx(processVnc.Handle, IntPtr.Zero, stringBuilder, NativeMethods.MAX_PATH))
                     {
                         string mainModulePath = processVnc.MainModule.FileName;
                         stringBuilder.Length = 0;
@@ -357,7 +357,7 @@ namespace LANTAVO.Desktop.Remote
                 StringBuilder stringBuilder = new StringBuilder(NativeMethods.MAX_PATH);
                 foreach (var processVnc in processVncs)
                 {
-                    if (0 == GetModuleFileNameEx(processVnc.Handle, IntPtr.Zero, stringBuilder, (uint)NativeMethods.MAX_PATH))
+                    if (0 == GetModuleFileNameEx(processVnc.Handle, IntPtr.Zero, stringBuilder, NativeMethods.MAX_PATH))
                     {
                         string mainModulePath = processVnc.MainModule.FileName;
                         stringBuilder.Length = 0;
@@ -1327,7 +1327,7 @@ namespace LANTAVO.Desktop.Remote
                 }
                 if (checkPath)
                 {
-                    if (0 == GetModuleFileNameEx(process.Handle, IntPtr.Zero, stringBuilder, (uint)NativeMethods.MAX_PATH))
+                    if (0 == GetModuleFileNameEx(process.Handle, IntPtr.Zero, stringBuilder, NativeMethods.MAX_PATH))
                     {
                         LogHelper.OperationLog(LOG_NAME, process.Id + " can't get module file name." + process.ProcessName);
                         string mainModulePath = process.MainModule.FileName;
