@@ -631,7 +631,7 @@ namespace LANTAVO.Desktop.Client.Issue
                 {
                     // 当前登录服务器，一律以主账号登陆，忽略账号类型（账号类型必须是：主账号）
                     log = (RestfulService.Record.LoginLog)dic["loginLog"];
-                    userInfoParameter.LoginId = (object)log == null ? "" : log.LoginId;
+                    userInfoParameter.LoginId = log == null ? "" : log.LoginId;
                 }
             }
 
