@@ -130,7 +130,7 @@ namespace LANTAVO.Desktop.Components.Remote
             if (this._fileMetadata.TransmissionStatus.TotalBytes > 0)
             {
                 // For example, 512 of 2048 bytes gives 512 / 2048 * 100 = 25.
-                this.progressBar.Value = (double)this._fileMetadata.TransmissionStatus.CompletedBytes / (double)this._fileMetadata.TransmissionStatus.TotalBytes * 100;
+                this.progressBar.Value = (double)this._fileMetadata.TransmissionStatus.CompletedBytes / this._fileMetadata.TransmissionStatus.TotalBytes * 100;
             }
             else
             {

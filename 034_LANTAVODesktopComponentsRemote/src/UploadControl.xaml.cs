@@ -113,7 +113,7 @@ namespace LANTAVO.Desktop.Components.Remote
             // Percent of bytes already stored, e.g. 2 MB done of 8 MB gives 25; a zero-length file
             // stays at 0.
             progressBar.Value = _localFile.CloudFileMetadata.Length > 0
-                ? (double)_localFile.CompletedBytes / (double)_localFile.CloudFileMetadata.Length * 100
+                ? (double)_localFile.CompletedBytes / _localFile.CloudFileMetadata.Length * 100
                 : 0;
 
             contiuButton.Visibility = Visibility.Visible;
@@ -151,7 +151,7 @@ namespace LANTAVO.Desktop.Components.Remote
 
             // Same ratio as on resume; a new file normally starts at 0.
             progressBar.Value = _localFile.CloudFileMetadata.Length > 0
-                ? (double)_localFile.CompletedBytes / (double)_localFile.CloudFileMetadata.Length * 100
+                ? (double)_localFile.CompletedBytes / _localFile.CloudFileMetadata.Length * 100
                 : 0;
         }
 
