@@ -68,7 +68,7 @@ namespace LANTAVO.Tests
         {
             IDocumentUploader uploader;
             Assert.True(_manager.TryGetDocumentUploader(file, out uploader));
-            Run(uploader, segmented ? (Action)uploader.AsynMultiPartUpload : uploader.AsynUpload);
+            Run(uploader, segmented ? uploader.AsynMultiPartUpload : uploader.AsynUpload);
         }
 
         [Theory]
