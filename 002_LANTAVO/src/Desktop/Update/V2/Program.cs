@@ -162,7 +162,7 @@ namespace LANTAVO.Desktop.Update.V2
         private static void LoadLanguagePackage(bool isSIMUpdate)
         {
             //加载用户选择的语言包，没有则加载系统语言。
-            var config = ((LANTAVO.Desktop.Core.Services.File.IConfigFileService<LANTAVO.Desktop.Core.Configuration.ShellConfig>)new Core.Configuration.ShellConfigService()).Read();
+            var config = new Core.Configuration.ShellConfigService().Read();
             // The user's saved language comes first, else the thread culture name such as "zh-CN".
             // SIM updates append "_SIM", giving "zh-CN_SIM".
             string cultureName = config.Language;
