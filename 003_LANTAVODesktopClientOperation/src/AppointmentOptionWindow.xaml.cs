@@ -115,7 +115,7 @@ namespace LANTAVO.Desktop.Client.Operation
             // Every checked entry is moved to the top and unchecks the others, so the last checked
             // contact loaded wins. If the session contact and a saved contact with IsLastUsed both
             // load, the saved one ends up selected.
-            ContactInfoConfig contactInfoConfig = (this._contactInfoConfigService as IConfigFileService<ContactInfoConfig>).Read();
+            ContactInfoConfig contactInfoConfig = this._contactInfoConfigService.Read();
             foreach (ContactInfo contactInfo in contactInfoConfig.ContactInfos)
             {
                 // The duplicate test ignores QQ, so a favourite that differs from a shown contact
@@ -405,7 +405,7 @@ namespace LANTAVO.Desktop.Client.Operation
             try
             {
                 //读取配置
-                ContactInfoConfig contactInfoConfig = (this._contactInfoConfigService as IConfigFileService<ContactInfoConfig>).Read();
+                ContactInfoConfig contactInfoConfig = this._contactInfoConfigService.Read();
                 // The file is rebuilt from the panel, so the saved order is the panel order.
                 // IsLastUsed marks the one checked box.
                 contactInfoConfig.ContactInfos.Clear();
@@ -414,7 +414,7 @@ namespace LANTAVO.Desktop.Client.Operation
                     AbstractContext context = listBox.AbstractContext;
                     contactInfoConfig.ContactInfos.Add(new ContactInfo() { ContactName = context.Name, Telphone = context.Phone, Email = context.Email, QQ = context.QQ, Cellphone = context.CellPhoneTw, IsLastUsed = listBox.IsChecked });
                 }
-                (this._contactInfoConfigService as IConfigFileService<ContactInfoConfig>).Write(contactInfoConfig);
+                this._contactInfoConfigService.Write(contactInfoConfig);
             }
             catch (Exception ex)
             {

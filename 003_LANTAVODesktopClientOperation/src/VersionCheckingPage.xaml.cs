@@ -198,7 +198,7 @@ namespace LANTAVO.Desktop.Client.Operation
         {
             return (response) =>
             {
-                this.Dispatcher.Invoke((System.Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     if (response.Code == "0")
                     {
@@ -218,7 +218,7 @@ namespace LANTAVO.Desktop.Client.Operation
                     {
                         LoggerUtils.ExceptionLog("Operation", this.TryFindResource("0008") as string, new Exception(response.ErrMsg));
                     }
-                }));
+                });
             };
         }
         private static void SubmitSelectedErrorHandler(RestSharp.IRestResponse<SubmitResponse> response)
@@ -451,7 +451,7 @@ namespace LANTAVO.Desktop.Client.Operation
 
         private void IgnorePatchResponseHandler(SimpleResponse response)
         {
-            this.Dispatcher.Invoke((System.Action)(() =>
+            this.Dispatcher.Invoke(() =>
                 {
                     if (response.Code == "0")
                     {
@@ -462,7 +462,7 @@ namespace LANTAVO.Desktop.Client.Operation
                         ScpMessageBox.Show(Window.GetWindow(this), response.ErrMsg, MessageBoxImage.Error);
                         LoggerUtils.ExceptionLog("Operation", TryFindResource("0003") as string, new Exception(response.ErrMsg));
                     }
-                }));
+                });
         }
 
         private void IgnorePatchRequestErrorHandler(RestSharp.IRestResponse<SimpleResponse> response)
@@ -474,10 +474,10 @@ namespace LANTAVO.Desktop.Client.Operation
                 errorMsg = response.ErrorMessage;
             }
 
-            this.Dispatcher.Invoke((System.Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
-            }));
+            });
         }
 
         private void Item_btnSubmit_Clicked(object sender, EventArgs e)
@@ -506,15 +506,15 @@ namespace LANTAVO.Desktop.Client.Operation
                 errorMsg = response.ErrorMessage;
             }
 
-            this.Dispatcher.Invoke((System.Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
-            }));
+            });
         }
 
         private void SubmitResponseHandler(SubmitResponse response)
         {
-            this.Dispatcher.Invoke((System.Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if (response.Code == "0")
                 {
@@ -532,7 +532,7 @@ namespace LANTAVO.Desktop.Client.Operation
                     ScpMessageBox.Show(Window.GetWindow(this), TryFindResource("SubmitError") as string, MessageBoxImage.Error);
                     LoggerUtils.ExceptionLog("Operation", this.TryFindResource("0008") as string, new Exception(response.ErrMsg));
                 }
-            }));
+            });
         }
 
         /// <summary>
@@ -762,7 +762,7 @@ namespace LANTAVO.Desktop.Client.Operation
 
         private void ModulesGetResponseHandler(ModulesGetResponse response)
         {
-            this.Dispatcher.Invoke((System.Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if (response.Code == "0")
                 {
@@ -781,7 +781,7 @@ namespace LANTAVO.Desktop.Client.Operation
                 else {
                     LoggerUtils.ExceptionLog("Operation", this.TryFindResource("0002") as string, new Exception(response.ErrMsg));
                 }
-            }));
+            });
         }
 
         private void ShowModules(List<ModuleInfo> moduleInfos)
@@ -814,10 +814,10 @@ namespace LANTAVO.Desktop.Client.Operation
                 errorMsg = response.ErrorMessage;
             }
 
-            this.Dispatcher.Invoke((System.Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
-            }));
+            });
         }
 
         /// <summary>
