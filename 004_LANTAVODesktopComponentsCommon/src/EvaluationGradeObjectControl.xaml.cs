@@ -205,7 +205,7 @@ namespace LANTAVO.Desktop.Components.Common
                 Foreground = Brushes.Black,
                 FontSize = 15,
                 FontFamily = new FontFamily("Microsoft YaHei,SimSun"),
-                Text = grade.ToString() + this.TryFindResource("Grade") as string
+                Text = grade.ToString() + this.TryFindResource("Grade")
             };
             Grid.SetColumn(gradeTextBlock, 2);
 
@@ -260,9 +260,8 @@ namespace LANTAVO.Desktop.Components.Common
         {
             if (itemStarRank != null && itemStarRank.EvaluationGradeText != null)
             {
-                // The concatenation happens before the cast. If the "Grade" resource is missing,
-                // only the number is shown.
-                itemStarRank.EvaluationGradeText.Text = grade.ToString() + this.TryFindResource("Grade") as string;
+                // If the "Grade" resource is missing, only the number is shown.
+                itemStarRank.EvaluationGradeText.Text = grade.ToString() + this.TryFindResource("Grade");
             }
 
             if (itemStarRank != null && itemStarRank.EvaluationGradeDescText != null)

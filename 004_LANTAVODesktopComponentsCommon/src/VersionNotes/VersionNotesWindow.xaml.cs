@@ -111,7 +111,7 @@ namespace LANTAVO.Desktop.Components.Common.VersionNotes
                         _page = 1;
                         // Decimal division before Ceiling keeps the partial last page, e.g. 23
                         // entries with 11 per page gives 3 pages.
-                        _sumPage = (int)Math.Ceiling((decimal)_versionNotesTotalCount / (decimal)_pageSize);
+                        _sumPage = (int)Math.Ceiling((decimal)_versionNotesTotalCount / _pageSize);
                         getShowVersionNotesList();
                     }
                 }
