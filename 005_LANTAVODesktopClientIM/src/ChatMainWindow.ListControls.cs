@@ -124,7 +124,7 @@ namespace LANTAVO.Desktop.Client.IM
                 // item just taken over.
                 _waitTakeOverList.Remove(takeOverInfo);
                 _teamChatTextNotifyWin.ShowTeamChatTextNotifyWindow(_waitTakeOverList);
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     if (_teamChatTextNotifyWin.isShow)
                     {
@@ -143,7 +143,7 @@ namespace LANTAVO.Desktop.Client.IM
                         _teamChatTextNotifyWin.Close();
                         _teamChatTextNotifyWin = null;
                     }
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -232,13 +232,13 @@ namespace LANTAVO.Desktop.Client.IM
         {
             try
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     IssueLeaveMessage issueLeaveMessage = e.issueLeaveMessage;
                     IssueAgreeDateNotificationWindow window = new IssueAgreeDateNotificationWindow();
                     window.initData(issueLeaveMessage);
                     window.Show();
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -250,14 +250,14 @@ namespace LANTAVO.Desktop.Client.IM
         {
             try
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     List<IssueOverTime> issueOverTimeList = e.issueOverTime;
 
                     IssueOverTimeNotificationWindow window = new IssueOverTimeNotificationWindow();
                     window.initData(issueOverTimeList);
                     window.Show();
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -658,7 +658,7 @@ namespace LANTAVO.Desktop.Client.IM
         {
             try
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     // The tab flashes only when the web list is not the current view.
                     if (GetCurrentChatCtrl() != _webServiceListControl)
@@ -694,7 +694,7 @@ namespace LANTAVO.Desktop.Client.IM
                     // The post-increment hands over the current count and then advances it, so
                     // each web notification gets the next number.
                     UnreadMessageCore(chatRecord, ChatNotifyWindowType.WebService, new EventHandler(WebChatTextNotifyWindow_ShowChatClicked), _webNotifyNumberCount++);
-                }));
+                });
             }
             catch (Exception ex)
             {

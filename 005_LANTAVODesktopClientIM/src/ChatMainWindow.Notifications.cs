@@ -225,22 +225,22 @@ namespace LANTAVO.Desktop.Client.IM
 
         private void MessageCenterService_StatusOnLine(object sender, EventArgs e)
         {
-            this.Dispatcher.BeginInvoke((Action)(() =>
+            this.Dispatcher.BeginInvoke(() =>
             {
                 if (CurrentServiceStatus)
                 {
                     onlineBor.Background = _startServiceBackground;
                 }
-            }));
+            });
         }
 
         private void MessageCenterService_StatusOffLine(object sender, EventArgs e)
         {
             // While in service the message centre reconnects by itself.
-            this.Dispatcher.BeginInvoke((Action)(() =>
+            this.Dispatcher.BeginInvoke(() =>
             {
                 onlineBor.Background = CurrentServiceStatus ? _connectOpenfireStatusBackground : _stopServiceBackground;
-            }));
+            });
         }
 
         /// <summary>
@@ -249,11 +249,11 @@ namespace LANTAVO.Desktop.Client.IM
         /// </summary>
         private void MessageCenterService_ConnectionLimit(object sender, EventArgs e)
         {
-            this.Dispatcher.BeginInvoke((Action)(() =>
+            this.Dispatcher.BeginInvoke(() =>
             {
                 CurrentServiceStatus = false;
                 ScpMessageBox.Show(this, TryFindResource("ConnectionLimit") as string, MessageBoxImage.Warning);
-            }));
+            });
         }
 
         /// <summary>
@@ -348,8 +348,8 @@ namespace LANTAVO.Desktop.Client.IM
             {
                 return;
             }
-            UserControl list = type == ChatNotifyWindowType.InBound ? (UserControl)_chatListControl
-                : type == ChatNotifyWindowType.TextService ? (UserControl)_textServiceListControl : _webServiceListControl;
+            UserControl list = type == ChatNotifyWindowType.InBound ? _chatListControl
+                : type == ChatNotifyWindowType.TextService ? _textServiceListControl : _webServiceListControl;
             if (this.IsActive && GetCurrentChatCtrl() == list)
             {
                 return;
@@ -381,14 +381,14 @@ namespace LANTAVO.Desktop.Client.IM
         {
             try
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     if (GetCurrentChatCtrl() != _chatListControl)
                     {
                         FlashTab(chatBor);
                     }
                     UnreadMessageCore(e.ChatRecord, ChatNotifyWindowType.InBound, new EventHandler(ChatTextNotifyWindow_ShowChatClicked), _exclusiveNotifyNumberCount++);
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -404,7 +404,7 @@ namespace LANTAVO.Desktop.Client.IM
         {
             try
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     if (GetCurrentChatCtrl() != _textServiceListControl)
                     {
@@ -430,7 +430,7 @@ namespace LANTAVO.Desktop.Client.IM
                         return;
                     }
                     UnreadMessageCore(chatRecord, ChatNotifyWindowType.TextService, new EventHandler(TextChatTextNotifyWindow_ShowChatClicked), _teamNotifyNumberCount++);
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -445,14 +445,14 @@ namespace LANTAVO.Desktop.Client.IM
         {
             try
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     if (GetCurrentChatCtrl() != _textServiceListControl)
                     {
                         FlashTab(textChatBor);
                     }
                     UnreadMessageCore(e.ChatRecord, ChatNotifyWindowType.TextService, new EventHandler(TextChatTextNotifyWindow_ShowChatClicked), _teamNotifyNumberCount++);
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -471,7 +471,7 @@ namespace LANTAVO.Desktop.Client.IM
             {
                 return;
             }
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 foreach (ChatNotifyWindowType type in Enum.GetValues(typeof(ChatNotifyWindowType)))
                 {
@@ -485,7 +485,7 @@ namespace LANTAVO.Desktop.Client.IM
                 {
                     ShowTeamChatTextNotifyWindow();
                 }
-            }));
+            });
         }
 
         /// <summary>
