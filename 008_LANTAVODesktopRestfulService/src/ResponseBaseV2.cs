@@ -93,7 +93,7 @@ namespace LANTAVO.Desktop.RestfulService
                 if (arrayValue == null)
                 {
                     var objValue = valueToken as JObject;
-                    dicValue[item.Key] = objValue != null ? (object)ToDictionary(objValue) : ((JValue)valueToken).Value;
+                    dicValue[item.Key] = objValue != null ? ToDictionary(objValue) : ((JValue)valueToken).Value;
                 }
                 else
                 {
