@@ -134,7 +134,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
 
             // e.g. 512 of 2048 bytes gives 25. A zero TotalBytes gives 0.
             progressBar.Value = _fileMetadata.TransmissionStatus.TotalBytes == 0 ? 0 :
-                ((double)_fileMetadata.TransmissionStatus.CompletedBytes / (double)(_fileMetadata.TransmissionStatus.TotalBytes)) * 100;
+                ((double)_fileMetadata.TransmissionStatus.CompletedBytes / _fileMetadata.TransmissionStatus.TotalBytes) * 100;
         }
 
         #region 按钮事件

@@ -111,7 +111,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             // Percentage of bytes already sent, e.g. 25 of 100 bytes gives 25. A zero Length stays
             // at 0.
             this.progressBar.Value = _localFile.CloudFileMetadata.Length > 0
-                ? ((double)_localFile.CompletedBytes / (double)(_localFile.CloudFileMetadata.Length)) * 100
+                ? ((double)_localFile.CompletedBytes / _localFile.CloudFileMetadata.Length) * 100
                 : 0;
             startButton.Visibility = Visibility.Visible;
             pauseButton.Visibility = Visibility.Collapsed;
@@ -150,7 +150,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive
             completedBytes.Text = DocumentUtils.GetSizeText(_localFile.CompletedBytes, _localFile.CloudFileMetadata.Length);
             // Same formula as in ContinueUpload; a zero-length file stays at 0.
             progressBar.Value = _localFile.CloudFileMetadata.Length > 0
-                ? ((double)_localFile.CompletedBytes / (double)(_localFile.CloudFileMetadata.Length)) * 100
+                ? ((double)_localFile.CompletedBytes / _localFile.CloudFileMetadata.Length) * 100
                 : 0;
         }
 
