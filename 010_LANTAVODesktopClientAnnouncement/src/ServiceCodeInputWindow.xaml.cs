@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Core.Services.File;
 
 namespace LANTAVO.Desktop.Client.Announcement
 {
@@ -29,7 +28,7 @@ namespace LANTAVO.Desktop.Client.Announcement
         {
             // A saved code replaces the placeholder text from the EnterServiceCode resource; when
             // none is saved, the placeholder stays.
-            var shellConfig = (new ShellConfigService() as IConfigFileService<ShellConfig>).Read();
+            var shellConfig = new ShellConfigService().Read();
             if (!string.IsNullOrWhiteSpace(shellConfig.ServiceCode))
             {
                 tbxServiceCode.Text = shellConfig.ServiceCode;
@@ -69,9 +68,9 @@ namespace LANTAVO.Desktop.Client.Announcement
             var shellConfigService = new ShellConfigService();
             // The stored config is read first and only ServiceCode changes, so its other settings
             // are kept.
-            var shellConfig = (shellConfigService as IConfigFileService<ShellConfig>).Read();
+            var shellConfig = shellConfigService.Read();
             shellConfig.ServiceCode = tbxServiceCode.Text.Trim();
-            (shellConfigService as IConfigFileService<ShellConfig>).Write(shellConfig);
+            shellConfigService.Write(shellConfig);
             // Reached only after Write returns; if Write throws, the window stays open.
             this.Close();
         }
