@@ -1,7 +1,6 @@
 using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core.Configuration;
-using LANTAVO.Desktop.Core.Services.File;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.RestfulService;
 using LANTAVO.Desktop.RestfulService.DmpPlan;
@@ -523,7 +522,7 @@ namespace LANTAVO.Desktop.Components.Core
                         // The file name is the folder name followed by the plan id, so a later
                         // snapshot of the same plan overwrites the earlier one.
                         string fileSaveName = DMPPLAN_FOLDER_NAME.ToString() + dmpPlanId.ToString()+".png";
-                        InstallConfig installConfig = ((IConfigFileService<InstallConfig>)new InstallConfigService()).ReadLocal();
+                        InstallConfig installConfig = new InstallConfigService().ReadLocal();
                         if (installConfig != null && !string.IsNullOrEmpty(installConfig.SCPPath))
                         {
                             fileSaveFullName = Path.Combine(installConfig.SCPPath, RUNTIME_FOLDER_NAME, DMPPLAN_FOLDER_NAME);

@@ -246,7 +246,7 @@ namespace LANTAVO.Desktop.Components.Core
                 {
                     // Pages round up: 23 courses at 10 per page give 3 pages. An empty list gives
                     // 0, forced to 1 so the pager reads "1/1".
-                    _totalPage = (int)Math.Ceiling((double)trainingCoursesInfoList.Count / (double)_pageSize);
+                    _totalPage = (int)Math.Ceiling((double)trainingCoursesInfoList.Count / _pageSize);
                     _totalPage = _totalPage <= 0 ? 1 : _totalPage;
                     txtPageSum.Text = _totalPage.ToString();
                     SetTrainingCoursesInfosGridData();

@@ -521,7 +521,7 @@ namespace LANTAVO.Desktop.Components.Core
             {
                 var list = new XElement(Xaml + "List",
                     new XAttribute("MarkerStyle", node.Name == "ol" ? "Decimal" : "Disc"));
-                IEnumerable<HtmlNode> items = node.Name == "li" ? new[] { node } : (IEnumerable<HtmlNode>)node.Children;
+                IEnumerable<HtmlNode> items = node.Name == "li" ? new[] { node } : node.Children;
                 foreach (var item in items)
                 {
                     if (item.IsText && Spaces.Replace(item.Text, string.Empty).Length == 0)

@@ -292,22 +292,22 @@ namespace LANTAVO.Desktop.Components.Core
             // Runs on the worker thread, so every control update is marshalled through the
             // Dispatcher. Invoke blocks until the UI thread has applied it, which keeps the list
             // and the counters in step with the loop.
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 tbStepName.Text = TryFindResource("DetectTitle18").ToString();
-            }));
+            });
 
             if (runTimeManifest != null)
             {
                 #region < RuntimeDetect >
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     tbRuntime1.Visibility = Visibility.Visible;
                     tbRuntime2.Visibility = Visibility.Visible;
                     tbRuntime3.Visibility = Visibility.Visible;
                     tbTotalRuntimeDetectCount.Text = totalRuntimeDetectCount.ToString();
                     tbTotalRuntimeDetectCount.Visibility = Visibility.Visible;
-                }));
+                });
 
                 try
                 {
@@ -328,7 +328,7 @@ namespace LANTAVO.Desktop.Components.Core
                             _backgroundWorker.ReportProgress(index);
                             string fileToValid = Path.Combine(runTimePath, file.Path);
                             string extension = Path.GetExtension(fileToValid);
-                            this.Dispatcher.Invoke((Action)(() =>
+                            this.Dispatcher.Invoke(() =>
                             {
                                 // New rows go in at index 0, so the newest file is at the top.
                                 // Each later branch removes row 0 and inserts the final result,
@@ -337,7 +337,7 @@ namespace LANTAVO.Desktop.Components.Core
                                 // ItemsSource is reassigned each time, so the list shows this
                                 // section's collection as soon as its first file is scanned.
                                 listRuntime.ItemsSource = runTimedata;
-                            }));
+                            });
                             // Pauses for 100 ms per file so the scanning state and progress bar
                             // stay visible. A manifest of 200 files therefore takes at least 20
                             // seconds.
@@ -350,13 +350,13 @@ namespace LANTAVO.Desktop.Components.Core
                             if (String.Equals(".ini", extension, StringComparison.OrdinalIgnoreCase))
                             {
                                 totalRuntimeDetectCount += 1;
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     tbTotalRuntimeDetectCount.Text = totalRuntimeDetectCount.ToString();
                                     runTimedata.RemoveAt(0);
                                     runTimedata.Insert(0, new DetectData { fileName = fileToValid, detectResult = TryFindResource("DetectNormal").ToString() });
                                     listRuntime.ItemsSource = runTimedata;
-                                }));
+                                });
                                 continue;
                             }
                             #endregion
@@ -368,13 +368,13 @@ namespace LANTAVO.Desktop.Components.Core
                             if (String.IsNullOrEmpty(localFileMD5))
                             {
                                 totalRuntimeDetectCount += 1;
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     tbTotalRuntimeDetectCount.Text = totalRuntimeDetectCount.ToString();
                                     runTimedata.RemoveAt(0);
                                     runTimedata.Insert(0, new DetectData { fileName = fileToValid, detectResult = TryFindResource("DetectNormal").ToString() });
                                     listRuntime.ItemsSource = runTimedata;
-                                }));
+                                });
                                 continue;
                             }
 
@@ -397,25 +397,25 @@ namespace LANTAVO.Desktop.Components.Core
                                     // The file's relative manifest path is recorded for the log,
                                     // and its detect count is not increased.
                                     totalRuntimeErrorCount += 1;
-                                    this.Dispatcher.Invoke((Action)(() =>
+                                    this.Dispatcher.Invoke(() =>
                                     {
                                         RuntimeErrorFile.Add(file.Path);
                                         runTimedata.RemoveAt(0);
                                         runTimedata.Insert(0, new DetectData { fileName = fileToValid, detectResult = TryFindResource("DetectError").ToString() });
                                         listRuntime.ItemsSource = runTimedata;
-                                    }));
+                                    });
                                     // This continue skips the shared increment below, so a file
                                     // whose delete failed never adds to totalRuntimeDetectCount.
                                     continue;
                                 }
                             }
 
-                            this.Dispatcher.Invoke((Action)(() =>
+                            this.Dispatcher.Invoke(() =>
                             {
                                 runTimedata.RemoveAt(0);
                                 runTimedata.Insert(0, new DetectData { fileName = fileToValid, detectResult = TryFindResource("DetectNormal").ToString() });
                                 listRuntime.ItemsSource = runTimedata;
-                            }));
+                            });
                             #endregion
                         }
                         catch
@@ -426,27 +426,27 @@ namespace LANTAVO.Desktop.Components.Core
                         // swallowed above. Those files count as detected even though their row may
                         // still show the scanning state.
                         totalRuntimeDetectCount += 1;
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             tbTotalRuntimeDetectCount.Text = totalRuntimeDetectCount.ToString();
-                        }));
+                        });
                     }
 
                     // The runtime error summary is filled in only after the whole loop, and hidden
                     // when no delete failed.
                     if (totalRuntimeErrorCount > 0)
                     {
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             tbRuntime3.Text = TryFindResource("DetectTitle20").ToString() + totalRuntimeErrorCount.ToString() + TryFindResource("DetectTitle21").ToString();
-                        }));
+                        });
                     }
                     else
                     {
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             tbRuntime3.Visibility = Visibility.Collapsed;
-                        }));
+                        });
                     }
                 }
                 catch (Exception)
@@ -461,24 +461,24 @@ namespace LANTAVO.Desktop.Components.Core
             if (_backgroundWorker.CancellationPending)
                 return;
 
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 tbStepName.Text = TryFindResource("DetectTitle19").ToString();
-            }));
+            });
 
             // A null manifest means the file was missing or failed to load, and the whole update
             // section is skipped.
             if (updateManifest != null)
             {
                 #region < UpdateDetect >
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     tbUpdate1.Visibility = Visibility.Visible;
                     tbUpdate2.Visibility = Visibility.Visible;
                     tbUpdate3.Visibility = Visibility.Visible;
                     tbTotalUpdateDetectCount.Text = totalUpdateDetectCount.ToString();
                     tbTotalUpdateDetectCount.Visibility = Visibility.Visible;
-                }));
+                });
 
                 try
                 {
@@ -497,24 +497,24 @@ namespace LANTAVO.Desktop.Components.Core
 
                             string fileToValid = Path.Combine(updatePath, file.Path);
                             string extension = Path.GetExtension(fileToValid);
-                            this.Dispatcher.Invoke((Action)(() =>
+                            this.Dispatcher.Invoke(() =>
                             {
                                 updatedata.Insert(0, new DetectData { fileName = fileToValid, detectResult = TryFindResource("DetectScaning").ToString() });
                                 listUpdate.ItemsSource = updatedata;
-                            }));
+                            });
                             Thread.Sleep(100);
 
                             #region <info>
                             if (String.Equals(".ini", extension, StringComparison.OrdinalIgnoreCase))
                             {
                                 totalUpdateDetectCount += 1;
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     tbTotalUpdateDetectCount.Text = totalUpdateDetectCount.ToString();
                                     updatedata.RemoveAt(0);
                                     updatedata.Insert(0, new DetectData { fileName = fileToValid, detectResult = TryFindResource("DetectNormal").ToString() });
                                     listUpdate.ItemsSource = updatedata;
-                                }));
+                                });
                                 continue;
                             }
                             #endregion
@@ -524,13 +524,13 @@ namespace LANTAVO.Desktop.Components.Core
                             if (String.IsNullOrEmpty(localFileMD5))
                             {
                                 totalUpdateDetectCount += 1;
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     tbTotalUpdateDetectCount.Text = totalUpdateDetectCount.ToString();
                                     updatedata.RemoveAt(0);
                                     updatedata.Insert(0, new DetectData { fileName = fileToValid, detectResult = TryFindResource("DetectNormal").ToString() });
                                     listUpdate.ItemsSource = updatedata;
-                                }));
+                                });
                                 continue;
                             }
 
@@ -544,23 +544,23 @@ namespace LANTAVO.Desktop.Components.Core
                                 catch (Exception)
                                 {
                                     totalUpdateErrorCount += 1;
-                                    this.Dispatcher.Invoke((Action)(() =>
+                                    this.Dispatcher.Invoke(() =>
                                     {
                                         UpdateErrorFile.Add(file.Path);
                                         updatedata.RemoveAt(0);
                                         updatedata.Insert(0, new DetectData { fileName = fileToValid, detectResult = TryFindResource("DetectError").ToString() });
                                         listUpdate.ItemsSource = updatedata;
-                                    }));
+                                    });
                                     continue;
                                 }
                             }
 
-                            this.Dispatcher.Invoke((Action)(() =>
+                            this.Dispatcher.Invoke(() =>
                             {
                                 updatedata.RemoveAt(0);
                                 updatedata.Insert(0, new DetectData { fileName = fileToValid, detectResult = TryFindResource("DetectNormal").ToString() });
                                 listUpdate.ItemsSource = updatedata;
-                            }));
+                            });
                             #endregion
                         }
                         catch
@@ -568,25 +568,25 @@ namespace LANTAVO.Desktop.Components.Core
                         }
 
                         totalUpdateDetectCount += 1;
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             tbTotalUpdateDetectCount.Text = totalUpdateDetectCount.ToString();
-                        }));
+                        });
                     }
 
                     if (totalUpdateErrorCount > 0)
                     {
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             tbUpdate3.Text = TryFindResource("DetectTitle20").ToString() + totalUpdateErrorCount.ToString() + TryFindResource("DetectTitle21").ToString();
-                        }));
+                        });
                     }
                     else
                     {
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             tbUpdate3.Visibility = Visibility.Collapsed;
-                        }));
+                        });
                     }
                 }
                 catch (Exception)
@@ -598,7 +598,7 @@ namespace LANTAVO.Desktop.Components.Core
 
             // The final summary and the log are only reached when neither section returned early
             // on cancellation, so a cancelled run writes no operation log.
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 tbDetect1.Text = TryFindResource("DetectTitle22").ToString();
                 tbStepName.Visibility = Visibility.Collapsed;
@@ -625,7 +625,7 @@ namespace LANTAVO.Desktop.Components.Core
                 // SaveLog runs inside this Dispatcher call, on the UI thread, after all counters
                 // are final.
                 SaveLog();
-            }));
+            });
         }
         #endregion
 
