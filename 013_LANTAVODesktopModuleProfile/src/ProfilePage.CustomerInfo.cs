@@ -693,7 +693,7 @@ namespace LANTAVO.Desktop.Module.Profile
             {
                 // The label is first set to zero so a failed or non-"0" response shows a zero
                 // count instead of the previous value.
-                this.txtAnnouncementCount.Text = "0 " + this.TryFindResource("AnnouncementCount2") as string;
+                this.txtAnnouncementCount.Text = "0 " + this.TryFindResource("AnnouncementCount2");
                 if (response != null && response.Code == "0")
                 {
                     this.txtAnnouncementCount.Text = response.Data + " " + this.TryFindResource("AnnouncementCount2");
