@@ -54,9 +54,9 @@ namespace LANTAVO.Common
                 {
                     return false;
                 }
-                foreach (DirectoryInfo info3 in info.GetDirectories("*", SearchOption.TopDirectoryOnly))
+                foreach (DirectoryInfo subDirectory in info.GetDirectories("*", SearchOption.TopDirectoryOnly))
                 {
-                    flag &= TryMoveDirectory(info3.FullName, Path.Combine(target, info3.Name), isOverrideFiles);
+                    flag &= TryMoveDirectory(subDirectory.FullName, Path.Combine(target, subDirectory.Name), isOverrideFiles);
                     if (!flag)
                     {
                         break;
@@ -72,13 +72,13 @@ namespace LANTAVO.Common
             catch (Exception exception)
             {
                 flag = false;
-                StringBuilder builder2 = new StringBuilder("move directory:");
-                builder2.Append(source);
-                builder2.Append(" to ");
-                builder2.Append(target);
-                builder2.Append(" fail!");
-                builder2.Append(isOverrideFiles);
-                LogHelper.ExceptionLog(LOGFILENAME, builder2.ToString(), exception);
+                StringBuilder errorBuilder = new StringBuilder("move directory:");
+                errorBuilder.Append(source);
+                errorBuilder.Append(" to ");
+                errorBuilder.Append(target);
+                errorBuilder.Append(" fail!");
+                errorBuilder.Append(isOverrideFiles);
+                LogHelper.ExceptionLog(LOGFILENAME, errorBuilder.ToString(), exception);
             }
             return flag;
         }

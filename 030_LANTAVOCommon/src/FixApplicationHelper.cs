@@ -155,8 +155,8 @@ namespace LANTAVO.Common
             }
 
             bool result = false;
-            var children2 = di.GetDirectories();
-            foreach (var childrenItem in children2)
+            var childDirectories = di.GetDirectories();
+            foreach (var childrenItem in childDirectories)
             {
                 result = TryFindCurrentFolder(childrenItem.FullName, folderName, out folderFullName, isOutward);
                 if (result) { break; }
