@@ -641,7 +641,7 @@ namespace LANTAVO.Desktop.Remote
             var assistant = this.VNCInIFileAssistant;
 
             string oldPassword = assistant.Read("passwd", "ultravnc");
-            string oldPassword2 = assistant.Read("passwd2", "ultravnc");
+            string oldViewOnlyPassword = assistant.Read("passwd2", "ultravnc");
             var config = ShellConfigSrv.Read();
             if (SystemConfigManager.Instance.SystemConfig.VNCSetPwdByIniMode || config.VNCSetPwdByIniMode)
             {
@@ -653,12 +653,12 @@ namespace LANTAVO.Desktop.Remote
             }
 
             string newPassword = assistant.Read("passwd", "ultravnc");
-            string newPassword2 = assistant.Read("passwd2", "ultravnc");
+            string newViewOnlyPassword = assistant.Read("passwd2", "ultravnc");
 
             // A password that is blank or unchanged after writing means the write did not happen.
             // SetPwdByIni swallows its own exceptions and SetPwdByExe does not check the exit
             // code, so this is the only failure check.
-            if (string.IsNullOrWhiteSpace(newPassword) || string.IsNullOrWhiteSpace(newPassword2) || newPassword.Equals(oldPassword) || newPassword2.Equals(oldPassword2))
+            if (string.IsNullOrWhiteSpace(newPassword) || string.IsNullOrWhiteSpace(newViewOnlyPassword) || newPassword.Equals(oldPassword) || newViewOnlyPassword.Equals(oldViewOnlyPassword))
             {
                 InvalidOperationException ioe = new InvalidOperationException(GetMultiLanguage("VNCSetPwdFailed1"));
                 LogHelper.ExceptionLog(LOG_NAME, GetMultiLanguage("VNCSetPwdFailed2") + assistant.IniFilePath + GetMultiLanguage("VNCSetPwdFailed3"), ioe);
@@ -693,13 +693,13 @@ namespace LANTAVO.Desktop.Remote
         private void SetPwdByIni(VNCInIFileAssistant assistant)
         {
             string encPwd = string.Empty;
-            string encPwd2 = string.Empty;
+            string encViewOnlyPwd = string.Empty;
             try
             {
                 encPwd = VNCInIFileAssistant.EncryptPassword(_vncConnectionPassword);
-                encPwd2 = VNCInIFileAssistant.EncryptPassword(_vncViewOnlyConnectionPassword);
+                encViewOnlyPwd = VNCInIFileAssistant.EncryptPassword(_vncViewOnlyConnectionPassword);
                 assistant.Write("passwd", encPwd, "ultravnc");
-                assistant.Write("passwd2", encPwd2, "ultravnc");
+                assistant.Write("passwd2", encViewOnlyPwd, "ultravnc");
             }
             catch (Exception ex)
             {
