@@ -841,15 +841,15 @@ namespace LANTAVO.Desktop.Components.Core
                     StringBuilder s = new StringBuilder("");
                     // The message lists the supported browsers with their minimum versions, for
                     // example "Chrome:49.0、Edge:42.0", joined with the Chinese enumeration comma.
-                    foreach (var browserInfo1 in dicBrowser.Values)
+                    foreach (var supportedBrowser in dicBrowser.Values)
                     {
                         if (!string.IsNullOrWhiteSpace(s.ToString()))
                         {
                             s.Append("、");
                         }
-                        s.Append(browserInfo1.DisplayName);
+                        s.Append(supportedBrowser.DisplayName);
                         s.Append(":");
-                        s.Append(browserInfo1.Version.ToString());
+                        s.Append(supportedBrowser.Version.ToString());
                     }
                     browserInfo = s.ToString();
                     return false;

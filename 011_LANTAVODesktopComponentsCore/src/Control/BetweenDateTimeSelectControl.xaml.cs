@@ -308,9 +308,9 @@ namespace LANTAVO.Desktop.Components.Core.Control
       }
       else
       {
-        DateTime dt2 = dt.Value;
-        dateValue = dt2;
-        textBox.Text = dt2.ToString(DATE_FORMAT);
+        DateTime selectedDate = dt.Value;
+        dateValue = selectedDate;
+        textBox.Text = selectedDate.ToString(DATE_FORMAT);
       }
     }
 

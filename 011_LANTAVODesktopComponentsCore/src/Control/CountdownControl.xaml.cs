@@ -71,8 +71,8 @@ namespace LANTAVO.Desktop.Components.Core.Control
                         ParentWindowClosed(ss, ee);
                     }
                 };
-            string countdownMsg2 = this.TryFindResource("CountdownMsg2") as string;
-            string countdownMsg3 = this.TryFindResource("CountdownMsg3") as string;
+            string minuteUnit = this.TryFindResource("CountdownMsg2") as string;
+            string secondUnit = this.TryFindResource("CountdownMsg3") as string;
             using (BackgroundWorker worker = new BackgroundWorker() { WorkerReportsProgress = true })
             {
                 worker.DoWork += new DoWorkEventHandler((ss, ee) =>
@@ -88,9 +88,9 @@ namespace LANTAVO.Desktop.Components.Core.Control
                         }
 
                         strb.Append(timer.Minutes);
-                        strb.Append(countdownMsg2);
+                        strb.Append(minuteUnit);
                         strb.Append(timer.Seconds);
-                        strb.Append(countdownMsg3);
+                        strb.Append(secondUnit);
                         worker.ReportProgress(10, strb.ToString());
                         strb.Clear();
                         if (timer.TotalSeconds == 0)
