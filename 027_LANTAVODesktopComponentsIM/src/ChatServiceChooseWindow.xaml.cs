@@ -34,10 +34,10 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 foreach (IssueAttributes attr in listAttributes)
                 {
-                    var item1 = new ComboBoxItem();
-                    item1.Content = attr.IssueClassificationDesc;
-                    item1.Tag = attr.IssueClassification;
-                    cmbIssueAttributes.Items.Add(item1);
+                    var classificationItem = new ComboBoxItem();
+                    classificationItem.Content = attr.IssueClassificationDesc;
+                    classificationItem.Tag = attr.IssueClassification;
+                    cmbIssueAttributes.Items.Add(classificationItem);
                 }
             }
             // This must run after the combo is filled. Checking the radio raises Radio_Checked,

@@ -501,7 +501,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
 
             UserSession session = ChatConst.CurrentUser;
-            string param1 = HttpUtility.UrlEncode(JsonHelper.SerializeObject(new Dictionary<string, string>
+            string webToolArgs = HttpUtility.UrlEncode(JsonHelper.SerializeObject(new Dictionary<string, string>
             {
                 { "token", session.AccessToken },
                 { "area", session.ServiceRegion },
@@ -512,7 +512,7 @@ namespace LANTAVO.Desktop.Components.IM
             }, true, false), Encoding.UTF8);
             // UrlEncode writes a space as '+' and a literal '+' as %2B, so this replace only
             // touches spaces. For example, "a b" becomes "a+b" and then "a%20b".
-            param1 = param1.Replace("+", "%20");
+            webToolArgs = webToolArgs.Replace("+", "%20");
 
             var currPath = System.AppDomain.CurrentDomain.BaseDirectory;
             // The web tool lives in a Web folder beside the application folder, one level up from
@@ -559,7 +559,7 @@ namespace LANTAVO.Desktop.Components.IM
                 // argument, Base64 encoded again.
                 sbParam.Append(Base64Helper.EncodeBase64(Path.Combine(webPath, QRYISSUE_EXE))); //执行程序
                 sbParam.Append(" -sp ");
-                sbParam.Append(Base64Helper.EncodeBase64(param1));
+                sbParam.Append(Base64Helper.EncodeBase64(webToolArgs));
                 sbParam.Append(" -lg ");
                 // Gives "StaffIssue$Open", the same name and operation the direct launch records
                 // in the operation log.
@@ -583,7 +583,7 @@ namespace LANTAVO.Desktop.Components.IM
                     if (File.Exists(Path.Combine(webPath, QRYISSUE_EXE)))
                     {
                         string errorMessage;
-                        if (!SubProcessSrv.OpenWithParamsNoPid(Path.Combine(webPath, QRYISSUE_EXE), param1, webPath, out errorMessage))
+                        if (!SubProcessSrv.OpenWithParamsNoPid(Path.Combine(webPath, QRYISSUE_EXE), webToolArgs, webPath, out errorMessage))
                         {
                             ScpMessageBox.Show(errorMessage, MessageBoxImage.Error);
                         }

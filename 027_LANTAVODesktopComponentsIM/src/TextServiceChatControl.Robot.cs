@@ -297,8 +297,8 @@ namespace LANTAVO.Desktop.Components.IM
                 content = "";
             }
 
-            System.Text.RegularExpressions.Regex r1 = new System.Text.RegularExpressions.Regex(@patrn, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            return r1.Replace(content, strRep);
+            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@patrn, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return regex.Replace(content, strRep);
         }
 
         private void SendImageMessage(List<Image> imgList)

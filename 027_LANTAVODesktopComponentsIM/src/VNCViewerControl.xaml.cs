@@ -358,10 +358,10 @@ namespace LANTAVO.Desktop.Components.IM
             // above 5, so a fifth is still fetched.
             if (ids != null && (ids.Count + 1) > GETIDCOUNTLIMIT)
             {
-                string tip1 = TryFindResource("VNCGetIdLimit1") as string;
-                string tip2 = TryFindResource("VNCGetIdLimit2") as string;
+                string limitTipPrefix = TryFindResource("VNCGetIdLimit1") as string;
+                string limitTipSuffix = TryFindResource("VNCGetIdLimit2") as string;
                 ScpMessageBox.Show(
-                    tip1 + GETIDCOUNTLIMIT.ToString() + tip2,
+                    limitTipPrefix + GETIDCOUNTLIMIT.ToString() + limitTipSuffix,
                     MessageBoxImage.Asterisk);
                 return;
             }
@@ -462,12 +462,12 @@ namespace LANTAVO.Desktop.Components.IM
                         // it and ends the retries with an error message.
                         if (_currentRetryGetIdCount + 1 > CONNECTCOUNTLIMIT)
                         {
-                            string tiptext1 = TryFindResource("VNCGetIdTryLimit") as string;
+                            string tryLimitTip = TryFindResource("VNCGetIdTryLimit") as string;
 
-                            LogHelper.ExceptionLog("VNCViewerControl", tiptext1 + _currentRetryGetIdCount.ToString(), fex);
+                            LogHelper.ExceptionLog("VNCViewerControl", tryLimitTip + _currentRetryGetIdCount.ToString(), fex);
 
                             _currentRetryGetIdCount = 0;
-                            throw new Exception(tiptext1);
+                            throw new Exception(tryLimitTip);
                         }
                         else
                         {

@@ -745,15 +745,15 @@ namespace LANTAVO.Desktop.Components.IM
                         IssueInfo.submitNote = res.Issue.submitNote;
                         IssueInfo.submitUserName = res.Issue.submitUserName;
                         //处理人
-                        String handlerName1 = TryFindResource("HandlerName1") as string;
+                        String handlerTitle = TryFindResource("HandlerName1") as string;
                         String productTitle = TryFindResource("ProductTitle") as string;
                         String supportStaffTitle = TryFindResource("SupportStaffTitle") as string;
 
-                        handlerName1 = handlerName1 + IssueInfo.serviceStaff;
+                        handlerTitle = handlerTitle + IssueInfo.serviceStaff;
                         productTitle = productTitle + IssueInfo.ProductCode + "-" + IssueInfo.productCategory;
                         supportStaffTitle = supportStaffTitle + IssueInfo.supportStaff;
                         LogHelper.OperationLog("Chat", "productCode :" + productTitle);
-                        processUser.Text = handlerName1;
+                        processUser.Text = handlerTitle;
                         //产品
                         productCode.Text = productTitle;
                         //提单人
@@ -1780,10 +1780,10 @@ namespace LANTAVO.Desktop.Components.IM
         public CustomerBasicInfo getCustomerBasicInfo(string token, string userId, string productCode = "")
         {
             CustomerBasicInfo customerBasicInfo = null;
-            AsyncRequestExecuter<CustomerInfoGetResponse> httpExecuter1 = new AsyncRequestExecuter<CustomerInfoGetResponse>();
-            httpExecuter1.ConfigureRequest(this.CustomerSrv.GetCustomerInfoByUserId(token, userId, productCode, ApplicationContext.Current.Language));
+            AsyncRequestExecuter<CustomerInfoGetResponse> httpExecuter = new AsyncRequestExecuter<CustomerInfoGetResponse>();
+            httpExecuter.ConfigureRequest(this.CustomerSrv.GetCustomerInfoByUserId(token, userId, productCode, ApplicationContext.Current.Language));
 
-            httpExecuter1.UseResponseHander(res =>
+            httpExecuter.UseResponseHander(res =>
             {
                 if (res == null)
                 {
@@ -1812,7 +1812,7 @@ namespace LANTAVO.Desktop.Components.IM
                 }
                 LogHelper.ExceptionLog("Chat", erroMsg, strBld.ToString());
             });
-            httpExecuter1.ExecuteSynch(true);
+            httpExecuter.ExecuteSynch(true);
 
             return customerBasicInfo;
         }
