@@ -190,7 +190,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 							paragraph.Inlines.Add(run);
 						}
 						this.txtIssueProcessDesc.Document.Blocks.Add(paragraph);
-						Paragraph paragraph2 = new Paragraph();
+						Paragraph messageParagraph = new Paragraph();
 						if (!string.IsNullOrEmpty(record.message))
 						{
 							record.message = HtmlConverterHelper.NoHTML(record.message).Replace("/r/n", Environment.NewLine);
@@ -199,10 +199,10 @@ namespace LANTAVO.Desktop.Client.IssueView
 						{
 							record.message = string.Empty;
 						}
-						Run inline2 = new Run(record.message);
-						paragraph2.Inlines.Add(inline2);
-						paragraph2.Margin = new Thickness(15.0, 5.0, 0.0, 15.0);
-						this.txtIssueProcessDesc.Document.Blocks.Add(paragraph2);
+						Run messageRun = new Run(record.message);
+						messageParagraph.Inlines.Add(messageRun);
+						messageParagraph.Margin = new Thickness(15.0, 5.0, 0.0, 15.0);
+						this.txtIssueProcessDesc.Document.Blocks.Add(messageParagraph);
 					}
 				}
 				else
@@ -227,7 +227,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 								paragraph.Inlines.Add(run);
 							}
 							this.txtIssueProcessDesc.Document.Blocks.Add(paragraph);
-							Paragraph paragraph2 = new Paragraph();
+							Paragraph descriptionParagraph = new Paragraph();
 							if (!string.IsNullOrEmpty(progress.description))
 							{
 								progress.description = HtmlConverterHelper.NoHTML(progress.description).Replace("/r/n", Environment.NewLine);
@@ -236,10 +236,10 @@ namespace LANTAVO.Desktop.Client.IssueView
 							{
 								progress.description = string.Empty;
 							}
-							Run inline2 = new Run(progress.description);
-							paragraph2.Inlines.Add(inline2);
-							paragraph2.Margin = new Thickness(15.0, 5.0, 0.0, 15.0);
-							this.txtIssueProcessDesc.Document.Blocks.Add(paragraph2);
+							Run descriptionRun = new Run(progress.description);
+							descriptionParagraph.Inlines.Add(descriptionRun);
+							descriptionParagraph.Margin = new Thickness(15.0, 5.0, 0.0, 15.0);
+							this.txtIssueProcessDesc.Document.Blocks.Add(descriptionParagraph);
 						}
 					}
 				}
@@ -266,7 +266,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 							paragraph.Inlines.Add(run);
 						}
 						this.txtIssueProcessDesc.Document.Blocks.Add(paragraph);
-						Paragraph paragraph2 = new Paragraph();
+						Paragraph descriptionParagraph = new Paragraph();
 						if (!string.IsNullOrEmpty(progress.description))
 						{
 							progress.description = HtmlConverterHelper.NoHTML(progress.description).Replace("/r/n", Environment.NewLine);
@@ -275,10 +275,10 @@ namespace LANTAVO.Desktop.Client.IssueView
 						{
 							progress.description = string.Empty;
 						}
-						Run inline2 = new Run(progress.description);
-						paragraph2.Inlines.Add(inline2);
-						paragraph2.Margin = new Thickness(15.0, 5.0, 0.0, 15.0);
-						this.txtIssueProcessDesc.Document.Blocks.Add(paragraph2);
+						Run descriptionRun = new Run(progress.description);
+						descriptionParagraph.Inlines.Add(descriptionRun);
+						descriptionParagraph.Margin = new Thickness(15.0, 5.0, 0.0, 15.0);
+						this.txtIssueProcessDesc.Document.Blocks.Add(descriptionParagraph);
 					}
 				}
 			}
@@ -293,16 +293,16 @@ namespace LANTAVO.Desktop.Client.IssueView
 						Paragraph paragraph = new Paragraph();
 						Run inline = new Run("● ");
 						paragraph.Inlines.Add(inline);
-						Run inline3 = new Run(explanation.submitTime);
-						inline3.Foreground = Brushes.Blue;
-						paragraph.Inlines.Add(inline3);
+						Run timeRun = new Run(explanation.submitTime);
+						timeRun.Foreground = Brushes.Blue;
+						paragraph.Inlines.Add(timeRun);
 						this.txtIssueAdditionalExplanationDesc.Document.Blocks.Add(paragraph);
-						Paragraph paragraph2 = new Paragraph();
+						Paragraph descriptionParagraph = new Paragraph();
 						explanation.description = explanation.description.Replace("/r/n", Environment.NewLine);
-						Run inline4 = new Run(explanation.description);
-						paragraph2.Inlines.Add(inline4);
-						paragraph2.Margin = new Thickness(15.0, 5.0, 0.0, 0.0);
-						this.txtIssueAdditionalExplanationDesc.Document.Blocks.Add(paragraph2);
+						Run descriptionRun = new Run(explanation.description);
+						descriptionParagraph.Inlines.Add(descriptionRun);
+						descriptionParagraph.Margin = new Thickness(15.0, 5.0, 0.0, 0.0);
+						this.txtIssueAdditionalExplanationDesc.Document.Blocks.Add(descriptionParagraph);
 					}
 				}
 				else

@@ -51,19 +51,19 @@ namespace LANTAVO.Desktop.Client.IssueView
             this.txtIssueProcessDesc.Document.Blocks.Clear();
             foreach (Model.IssueProgress ipr in this._issue.issueProgresses ?? new List<Model.IssueProgress>())
             {
-                Paragraph paragraph1 = new Paragraph();
+                Paragraph timeParagraph = new Paragraph();
                 // Each progress entry becomes two paragraphs: a bulleted timestamp, then its
                 // description indented 15 units.
                 Run timeRun = new Run("● " + ipr.progressDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
-                paragraph1.Inlines.Add(timeRun);
-                this.txtIssueProcessDesc.Document.Blocks.Add(paragraph1);
+                timeParagraph.Inlines.Add(timeRun);
+                this.txtIssueProcessDesc.Document.Blocks.Add(timeParagraph);
 
 
-                Paragraph paragraph2 = new Paragraph();
+                Paragraph descriptionParagraph = new Paragraph();
                 Run descriptionRun = new Run(ipr.description);
-                paragraph2.Inlines.Add(descriptionRun);
-                paragraph2.Margin = new System.Windows.Thickness(15, 5, 0, 10);
-                this.txtIssueProcessDesc.Document.Blocks.Add(paragraph2);
+                descriptionParagraph.Inlines.Add(descriptionRun);
+                descriptionParagraph.Margin = new System.Windows.Thickness(15, 5, 0, 10);
+                this.txtIssueProcessDesc.Document.Blocks.Add(descriptionParagraph);
 
             }
             // The width follows the window width less 20, matching the 10-unit margin on each side

@@ -489,25 +489,25 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     foreach (var item in issueProgress.response)
                     {
-                        Paragraph p1 = new Paragraph();
+                        Paragraph headerParagraph = new Paragraph();
                         Run run_symbol = new Run("● ");
-                        p1.Inlines.Add(run_symbol);
+                        headerParagraph.Inlines.Add(run_symbol);
                         // Entries of types B, R, E, C and M show the processor line in green. All
                         // other types show it in blue.
                         if (item.type.Equals("B") || item.type.Equals("R") || item.type.Equals("E") || item.type.Equals("C") || item.type.Equals("M"))
                         {
                             Run run_processor = new Run(item.processorName + " " + item.time);
                             run_processor.Foreground = Brushes.Green;
-                            p1.Inlines.Add(run_processor);
+                            headerParagraph.Inlines.Add(run_processor);
                         }
                         else
                         {
                             Run run_processor = new Run(item.processorName + " " + item.time);
                             run_processor.Foreground = Brushes.Blue;
-                            p1.Inlines.Add(run_processor);
+                            headerParagraph.Inlines.Add(run_processor);
                         }
-                        txtIssueProcessDesc.Document.Blocks.Add(p1);
-                        Paragraph p2 = new Paragraph();
+                        txtIssueProcessDesc.Document.Blocks.Add(headerParagraph);
+                        Paragraph descriptionParagraph = new Paragraph();
                         if (!String.IsNullOrEmpty(item.message))
                         {
                             // This strips HTML and then replaces the four-character text "/r/n".
@@ -519,11 +519,11 @@ namespace LANTAVO.Desktop.Client.IssueView
                             item.message = string.Empty;
                         }
                         Run run_description = new Run(item.message);
-                        p2.Inlines.Add(run_description);
+                        descriptionParagraph.Inlines.Add(run_description);
                         // The left margin of 15 indents the body text under its header paragraph,
                         // and the bottom margin of 15 separates entries.
-                        p2.Margin = new Thickness(15, 5, 0, 15);
-                        txtIssueProcessDesc.Document.Blocks.Add(p2);
+                        descriptionParagraph.Margin = new Thickness(15, 5, 0, 15);
+                        txtIssueProcessDesc.Document.Blocks.Add(descriptionParagraph);
                     }
                 }
                 else
@@ -534,9 +534,9 @@ namespace LANTAVO.Desktop.Client.IssueView
                         // skipped, so the customer never sees them.
                         if (checkIssueProgressIsOpenToSubmit(issueProcess.processType))
                         {
-                            Paragraph p1 = new Paragraph();
+                            Paragraph headerParagraph = new Paragraph();
                             Run run_symbol = new Run("● ");
-                            p1.Inlines.Add(run_symbol);
+                            headerParagraph.Inlines.Add(run_symbol);
                             // Only Process-type or Close entries with a reply type get the
                             // question or answer label. A replyType of "Q" is labelled with
                             // "MyQuestion" in blue; any other reply type is labelled with
@@ -545,16 +545,16 @@ namespace LANTAVO.Desktop.Client.IssueView
                             {
                                 Run run_time = new Run((issueProcess.replyType.Trim().Equals("Q") ? (TryFindResource("MyQuestion") as string) + " " : (TryFindResource("ServiceAnwser") as string) + " ") + issueProcess.processTime);
                                 run_time.Foreground = issueProcess.replyType.Trim().Equals("Q") ? Brushes.Blue : Brushes.Green;
-                                p1.Inlines.Add(run_time);
+                                headerParagraph.Inlines.Add(run_time);
                             }
                             else
                             {
                                 Run run_processor = new Run(issueProcess.processTime);
                                 run_processor.Foreground = Brushes.Blue;
-                                p1.Inlines.Add(run_processor);
+                                headerParagraph.Inlines.Add(run_processor);
                             }
-                            txtIssueProcessDesc.Document.Blocks.Add(p1);
-                            Paragraph p2 = new Paragraph();
+                            txtIssueProcessDesc.Document.Blocks.Add(headerParagraph);
+                            Paragraph descriptionParagraph = new Paragraph();
                             if (!String.IsNullOrEmpty(issueProcess.description))
                             {
                                 // The cleaned text overwrites the description on _issue, so the
@@ -566,9 +566,9 @@ namespace LANTAVO.Desktop.Client.IssueView
                                 issueProcess.description = string.Empty;
                             }
                             Run run_description = new Run(issueProcess.description);
-                            p2.Inlines.Add(run_description);
-                            p2.Margin = new Thickness(15, 5, 0, 15);
-                            txtIssueProcessDesc.Document.Blocks.Add(p2);
+                            descriptionParagraph.Inlines.Add(run_description);
+                            descriptionParagraph.Margin = new Thickness(15, 5, 0, 15);
+                            txtIssueProcessDesc.Document.Blocks.Add(descriptionParagraph);
                         }
                     }
                 }
@@ -581,24 +581,24 @@ namespace LANTAVO.Desktop.Client.IssueView
                 {
                     if (checkIssueProgressIsOpenToSubmit(issueProcess.processType))
                     {
-                        Paragraph p1 = new Paragraph();
+                        Paragraph headerParagraph = new Paragraph();
                         Run run_symbol = new Run("● ");
-                        p1.Inlines.Add(run_symbol);
+                        headerParagraph.Inlines.Add(run_symbol);
                         if (!String.IsNullOrWhiteSpace(issueProcess.replyType) && (issueProcess.processType.Contains("Process") || issueProcess.processType.Equals("Close")))
                         {
                             Run run_time = new Run((issueProcess.replyType.Trim().Equals("Q") ? (TryFindResource("MyQuestion") as string) + " " : (TryFindResource("ServiceAnwser") as string) + " ") + issueProcess.processTime);
                             run_time.Foreground = issueProcess.replyType.Trim().Equals("Q") ? Brushes.Blue : Brushes.Green;
-                            p1.Inlines.Add(run_time);
+                            headerParagraph.Inlines.Add(run_time);
                         }
                         else
                         {
                             Run run_processor = new Run(issueProcess.processTime);
                             run_processor.Foreground = Brushes.Blue;
-                            p1.Inlines.Add(run_processor);
+                            headerParagraph.Inlines.Add(run_processor);
                         }
 
-                        txtIssueProcessDesc.Document.Blocks.Add(p1);
-                        Paragraph p2 = new Paragraph();
+                        txtIssueProcessDesc.Document.Blocks.Add(headerParagraph);
+                        Paragraph descriptionParagraph = new Paragraph();
                         if (!String.IsNullOrEmpty(issueProcess.description))
                         {
                             issueProcess.description = HtmlConverterHelper.NoHTML(issueProcess.description).Replace("/r/n", Environment.NewLine);
@@ -608,9 +608,9 @@ namespace LANTAVO.Desktop.Client.IssueView
                             issueProcess.description = string.Empty;
                         }
                         Run run_description = new Run(issueProcess.description);
-                        p2.Inlines.Add(run_description);
-                        p2.Margin = new Thickness(15, 5, 0, 15);
-                        txtIssueProcessDesc.Document.Blocks.Add(p2);
+                        descriptionParagraph.Inlines.Add(run_description);
+                        descriptionParagraph.Margin = new Thickness(15, 5, 0, 15);
+                        txtIssueProcessDesc.Document.Blocks.Add(descriptionParagraph);
                     }
                 }
             }
