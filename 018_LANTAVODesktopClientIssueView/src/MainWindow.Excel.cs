@@ -133,8 +133,8 @@ namespace LANTAVO.Desktop.Client.IssueView
             string serviceCode = "";
             string serviceShortName = "";
             string statusText = "";
-            string createTime1 = "";
-            string createTime2 = "";
+            string earliestSubmitDate = "";
+            string latestSubmitDate = "";
             string agent = _agent;
 
             _backgroundWorker.ReportProgress(10);
@@ -279,26 +279,26 @@ namespace LANTAVO.Desktop.Client.IssueView
                     serviceCode = _customerServiceInfo.CustomerServiceCode;
                 }
 
-                // createTime1 and createTime2 track the earliest and latest submit dates among the
+                // earliestSubmitDate and latestSubmitDate track the earliest and latest submit dates among the
                 // exported issues. They are used in the title when the search gave no start or end
                 // date.
-                if (createTime1 == "")
+                if (earliestSubmitDate == "")
                 {
-                    createTime1 = issue.submitTime.Substring(0, 10);
-                    createTime2 = issue.submitTime.Substring(0, 10);
+                    earliestSubmitDate = issue.submitTime.Substring(0, 10);
+                    latestSubmitDate = issue.submitTime.Substring(0, 10);
                 }
                 else
                 {
                     // The dates are compared as strings. This orders them correctly only because
                     // the first ten characters are year, month, day with fixed width, e.g.
                     // "2016/01/19" sorts before "2016/02/03".
-                    if (createTime1.CompareTo(issue.submitTime.Substring(0, 10)) > 0)
+                    if (earliestSubmitDate.CompareTo(issue.submitTime.Substring(0, 10)) > 0)
                     {
-                        createTime1 = issue.submitTime.Substring(0, 10);
+                        earliestSubmitDate = issue.submitTime.Substring(0, 10);
                     }
-                    if (createTime2.CompareTo(issue.submitTime.Substring(0, 10)) < 0)
+                    if (latestSubmitDate.CompareTo(issue.submitTime.Substring(0, 10)) < 0)
                     {
-                        createTime2 = issue.submitTime.Substring(0, 10);
+                        latestSubmitDate = issue.submitTime.Substring(0, 10);
                     }
                 }
                 //寫入第一行資料
@@ -355,12 +355,12 @@ namespace LANTAVO.Desktop.Client.IssueView
             }
             else
             {
-                sbDateRange.Append(createTime1.Replace('/', '-'));
+                sbDateRange.Append(earliestSubmitDate.Replace('/', '-'));
             }
             sbDateRange.Append(TryFindResource("SubmitDateRange"));            
             if (string.IsNullOrWhiteSpace(EndDate))
             {
-                sbDateRange.Append(createTime2.Replace('/', '-'));
+                sbDateRange.Append(latestSubmitDate.Replace('/', '-'));
             }
             else
             {
