@@ -94,10 +94,10 @@ namespace LANTAVO.Desktop.Client.Issue
                     // and its inner ScrollViewer can be found.
                     thinktxtContext.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        var scrollViewer2 = FindVisualChild<ScrollViewer>(thinktxtContext);
-                        if (scrollViewer2 != null)
+                        var thinkScrollViewer = FindVisualChild<ScrollViewer>(thinktxtContext);
+                        if (thinkScrollViewer != null)
                         {
-                            scrollViewer2.ScrollToHome();
+                            thinkScrollViewer.ScrollToHome();
                         }
                     }));
                     borLoading.Visibility = Visibility.Collapsed;
@@ -133,11 +133,11 @@ namespace LANTAVO.Desktop.Client.Issue
             {
                 var converted = Markdig.Markdown.ToHtml(text);
                 object xaml = XamlReader.Parse(HtmlToXamlConverter.ConvertHtmlToXaml(converted,true));
-                var doc1 = xaml as FlowDocument;
-                doc1.LineStackingStrategy = LineStackingStrategy.MaxHeight;
-                doc1.PagePadding = new Thickness(10, 10, 10, 10);
-                ProcessContent(doc1);
-                chatfiletxtContext.Document = doc1;
+                var answerDocument = xaml as FlowDocument;
+                answerDocument.LineStackingStrategy = LineStackingStrategy.MaxHeight;
+                answerDocument.PagePadding = new Thickness(10, 10, 10, 10);
+                ProcessContent(answerDocument);
+                chatfiletxtContext.Document = answerDocument;
                 chatfiletxtContext.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     var scrollViewer = FindVisualChild<ScrollViewer>(chatfiletxtContext);
@@ -150,11 +150,11 @@ namespace LANTAVO.Desktop.Client.Issue
             catch (Exception)
             {
                 object xaml = XamlReader.Parse(HtmlToXamlConverter.ConvertHtmlToXaml(_streamingContent.ToString(), true));
-                var doc1 = xaml as FlowDocument;
-                doc1.LineStackingStrategy = LineStackingStrategy.MaxHeight;
-                doc1.PagePadding = new Thickness(10, 10, 10, 10);
-                ProcessContent(doc1);
-                chatfiletxtContext.Document = doc1;
+                var answerDocument = xaml as FlowDocument;
+                answerDocument.LineStackingStrategy = LineStackingStrategy.MaxHeight;
+                answerDocument.PagePadding = new Thickness(10, 10, 10, 10);
+                ProcessContent(answerDocument);
+                chatfiletxtContext.Document = answerDocument;
                 chatfiletxtContext.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     var scrollViewer = FindVisualChild<ScrollViewer>(chatfiletxtContext);
@@ -199,11 +199,11 @@ namespace LANTAVO.Desktop.Client.Issue
 
             }
             _streamingThinkContent.Append(content);
-            object xaml2 = XamlReader.Parse(HtmlToXamlConverter.ConvertHtmlToXaml(_streamingThinkContent.ToString(),true));
-            var doc2 = xaml2 as FlowDocument;
-            doc2.LineStackingStrategy = LineStackingStrategy.BlockLineHeight;
-            doc2.PagePadding = new Thickness(10, 0, 10, 0);
-            thinktxtContext.Document = doc2;
+            object thinkXaml = XamlReader.Parse(HtmlToXamlConverter.ConvertHtmlToXaml(_streamingThinkContent.ToString(),true));
+            var thinkDocument = thinkXaml as FlowDocument;
+            thinkDocument.LineStackingStrategy = LineStackingStrategy.BlockLineHeight;
+            thinkDocument.PagePadding = new Thickness(10, 0, 10, 0);
+            thinktxtContext.Document = thinkDocument;
             thinktxtContext.Dispatcher.BeginInvoke(new Action(() =>
             {
                 var scrollViewer = FindVisualChild<ScrollViewer>(thinktxtContext);
@@ -598,12 +598,12 @@ namespace LANTAVO.Desktop.Client.Issue
                 }
                 // Unlike the streaming path, there is no fallback here. A conversion failure
                 // throws to the caller.
-                object xaml1 = XamlReader.Parse(HtmlToXamlConverter.ConvertHtmlToXaml(Markdig.Markdown.ToHtml(_chatfileInfo.answer),true));
-                var doc1 = xaml1 as FlowDocument;
-                doc1.PagePadding = new Thickness(10, 10, 10, 10);
-                doc1.LineHeight = 20;
-                ProcessContent(doc1);
-                chatfiletxtContext.Document = doc1;
+                object answerXaml = XamlReader.Parse(HtmlToXamlConverter.ConvertHtmlToXaml(Markdig.Markdown.ToHtml(_chatfileInfo.answer),true));
+                var answerDocument = answerXaml as FlowDocument;
+                answerDocument.PagePadding = new Thickness(10, 10, 10, 10);
+                answerDocument.LineHeight = 20;
+                ProcessContent(answerDocument);
+                chatfiletxtContext.Document = answerDocument;
                 //暫時設定會造成一行空行
                 chatfiletxtContext.Document.LineHeight = 20;
                 // References found in knowledgeList choose the two-step buttons. With no
