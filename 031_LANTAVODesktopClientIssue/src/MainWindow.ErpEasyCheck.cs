@@ -124,13 +124,13 @@ namespace LANTAVO.Desktop.Client.Issue
                 // Takes the first four characters when the input has four or more, otherwise all
                 // three. Example: "ABCDE" gives "ABCD" and "ABC" gives "ABC". Tags are trimmed the
                 // same way before they are compared.
-                string sub5Str = inputText.Length >= 4 ? inputText.Substring(0, 4)  : inputText.Substring(0, 3);
+                string sub4Str = inputText.Length >= 4 ? inputText.Substring(0, 4)  : inputText.Substring(0, 3);
 
-                ComboBoxItem selected5Item = this.systemCodeComboBox.Items
+                ComboBoxItem selected4Item = this.systemCodeComboBox.Items
                     .OfType<ComboBoxItem>()
-                    .FirstOrDefault(x => x.Tag != null && x.Tag.ToString().Length >= 3 && (x.Tag.ToString().Length >= 4 ? x.Tag.ToString().Substring(0, 4) : x.Tag.ToString().Substring(0, 3)).ToUpper().Equals(sub5Str.ToUpper(), StringComparison.InvariantCultureIgnoreCase));
+                    .FirstOrDefault(x => x.Tag != null && x.Tag.ToString().Length >= 3 && (x.Tag.ToString().Length >= 4 ? x.Tag.ToString().Substring(0, 4) : x.Tag.ToString().Substring(0, 3)).ToUpper().Equals(sub4Str.ToUpper(), StringComparison.InvariantCultureIgnoreCase));
 
-                int selected5ItemIndex = systemCodeComboBox.Items.IndexOf(selected5Item);
+                int selected4ItemIndex = systemCodeComboBox.Items.IndexOf(selected4Item);
 
                 // Shortens the input to three characters for the fallback match, so "ABCDE"
                 // becomes "ABC". Any four-character match found above has already been stored as
@@ -143,9 +143,9 @@ namespace LANTAVO.Desktop.Client.Issue
 
                 int selected3ItemIndex = systemCodeComboBox.Items.IndexOf(selected3Item);
 
-                if (selected5ItemIndex != -1)
+                if (selected4ItemIndex != -1)
                 {
-                    this.systemCodeComboBox.SelectedIndex = selected5ItemIndex;
+                    this.systemCodeComboBox.SelectedIndex = selected4ItemIndex;
                     return;
                 }
 

@@ -586,14 +586,14 @@ namespace LANTAVO.Desktop.Client.Issue
                             issue.issueKbshare.invalidChatFileAnswer = true;
                             invalidChatFileKnowledgeNo = true;
                             issue.issueKbshare.invalidChatFileKnowledgeNo = true;
-                            StringBuilder sbContent1 = new StringBuilder();
-                            sbContent1.Append(TryFindResource("chatfileAnswer4") as string);
-                            sbContent1.Append(chatfileInfo.original_answer);
-                            sbContent1.Append("\r\n," + TryFindResource("chatfileAnswer3"));
-                            sbContent1.Append(getKbShareUrl(_topKbInfo.id) + "\r\n");
-                            sbContent1.Append("Q:" + _topKbInfo.title + "\r\n");
-                            sbContent1.Append("A:" + _topKbInfo.contentNoHtml);
-                            issue.issueKbshare.chatFileContent = sbContent1.ToString();
+                            StringBuilder sbInvalidAnswerContent = new StringBuilder();
+                            sbInvalidAnswerContent.Append(TryFindResource("chatfileAnswer4") as string);
+                            sbInvalidAnswerContent.Append(chatfileInfo.original_answer);
+                            sbInvalidAnswerContent.Append("\r\n," + TryFindResource("chatfileAnswer3"));
+                            sbInvalidAnswerContent.Append(getKbShareUrl(_topKbInfo.id) + "\r\n");
+                            sbInvalidAnswerContent.Append("Q:" + _topKbInfo.title + "\r\n");
+                            sbInvalidAnswerContent.Append("A:" + _topKbInfo.contentNoHtml);
+                            issue.issueKbshare.chatFileContent = sbInvalidAnswerContent.ToString();
                         }
                         else if (checkInvalidKnowledgeNo && hasChatfileKnowledge == true)
                         {

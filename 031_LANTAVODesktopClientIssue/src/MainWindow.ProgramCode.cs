@@ -62,14 +62,14 @@ namespace LANTAVO.Desktop.Client.Issue
                               this.labcanva1.Text = _horseRaceLampAdList[n_index].AdTitle;
                               this.canva1.ToolTip = _horseRaceLampAdList[n_index].AdTitle;
                               this.labcanva1.Tag = _horseRaceLampAdList[n_index];
-                              Storyboard.SetTarget(_daukf_img1, this.spcanva1);
-                              Storyboard.SetTargetProperty(_daukf_img1, new PropertyPath("(Canvas.Left)"));
+                              Storyboard.SetTarget(_horseRaceLampAnimation, this.spcanva1);
+                              Storyboard.SetTargetProperty(_horseRaceLampAnimation, new PropertyPath("(Canvas.Left)"));
                               // Slides the title from Canvas.Left 800 to 0 over 10 seconds.
-                              LinearDoubleKeyFrame line1 = new LinearDoubleKeyFrame(800, KeyTime.FromTimeSpan(new TimeSpan(0, 0, 0)));
-                              LinearDoubleKeyFrame line2 = new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(new TimeSpan(0, 0, 10)));
-                              _daukf_img1.KeyFrames.Add(line1);
-                              _daukf_img1.KeyFrames.Add(line2);
-                              _storyboard_imgs.Children.Add(_daukf_img1);
+                              LinearDoubleKeyFrame startFrame = new LinearDoubleKeyFrame(800, KeyTime.FromTimeSpan(new TimeSpan(0, 0, 0)));
+                              LinearDoubleKeyFrame endFrame = new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(new TimeSpan(0, 0, 10)));
+                              _horseRaceLampAnimation.KeyFrames.Add(startFrame);
+                              _horseRaceLampAnimation.KeyFrames.Add(endFrame);
+                              _storyboard_imgs.Children.Add(_horseRaceLampAnimation);
                               _storyboard_imgs.FillBehavior = FillBehavior.HoldEnd;
                               // The storyboard runs 15 s while the keyframes end at 10 s, so with
                               // HoldEnd the title rests at the left edge for about 5 s before
@@ -369,9 +369,9 @@ namespace LANTAVO.Desktop.Client.Issue
                     // Every IssueEnvironment member must carry a DescriptionAttribute, because
                     // indexing [0] throws if one is missing. The description becomes the caption
                     // and the member name becomes the tag.
-                    DescriptionAttribute da1 = (DescriptionAttribute)((IssueEnvironment)cate).GetType().GetField(name).GetCustomAttributes(typeof(DescriptionAttribute), false)[0];
+                    DescriptionAttribute descriptionAttribute = (DescriptionAttribute)((IssueEnvironment)cate).GetType().GetField(name).GetCustomAttributes(typeof(DescriptionAttribute), false)[0];
                     ComboBoxItem cbi = new ComboBoxItem { Style = FindResource("StyleComboBoxItem") as Style };
-                    cbi.Content = da1.Description;
+                    cbi.Content = descriptionAttribute.Description;
                     cbi.Tag = (cate as IssueEnvironment?)?.ToString();
                     cmbEnvironment.Items.Add(cbi);
                 }
@@ -474,22 +474,22 @@ namespace LANTAVO.Desktop.Client.Issue
                 {
                     // With exactly 3 characters both lookups use the same prefix.
                     string sub4Str = programCode.Length >= 4 ? programCode.Substring(0, 4) : programCode.Substring(0, 3);
-                    ComboBoxItem sp4 = systemCodeComboBox.Items.OfType<ComboBoxItem>().FirstOrDefault(
+                    ComboBoxItem selected4Item = systemCodeComboBox.Items.OfType<ComboBoxItem>().FirstOrDefault(
                            x => x.Tag != null
                                && x.Tag.ToString().ToUpper().Equals(sub4Str.ToUpper(), StringComparison.InvariantCultureIgnoreCase));
-                    int index4 = systemCodeComboBox.Items.IndexOf(sp4);
+                    int selected4ItemIndex = systemCodeComboBox.Items.IndexOf(selected4Item);
                     programCode = programCode.Substring(0, 3);
-                    ComboBoxItem sp3 = systemCodeComboBox.Items.OfType<ComboBoxItem>().FirstOrDefault(
+                    ComboBoxItem selected3Item = systemCodeComboBox.Items.OfType<ComboBoxItem>().FirstOrDefault(
                            x => x.Tag != null
                                && x.Tag.ToString().ToUpper().Equals(programCode.ToUpper(), StringComparison.InvariantCultureIgnoreCase));
-                    int index3 = systemCodeComboBox.Items.IndexOf(sp3);
-                    if (index4 != -1)
+                    int selected3ItemIndex = systemCodeComboBox.Items.IndexOf(selected3Item);
+                    if (selected4ItemIndex != -1)
                     {
-                        systemCodeComboBox.SelectedIndex = index4;
+                        systemCodeComboBox.SelectedIndex = selected4ItemIndex;
                     }
-                    else if (index3 != -1)
+                    else if (selected3ItemIndex != -1)
                     {
-                        systemCodeComboBox.SelectedIndex = index3;
+                        systemCodeComboBox.SelectedIndex = selected3ItemIndex;
                     }
                     else
                     {
@@ -514,22 +514,22 @@ namespace LANTAVO.Desktop.Client.Issue
                 if (!string.IsNullOrEmpty(programCode) && programCode.Length >= 3)
                 {
                     string sub4Str = programCode.Length >= 4 ? programCode.Substring(0, 4) : programCode.Substring(0, 3);
-                    ComboBoxItem sp4 = systemCodeComboBox.Items.OfType<ComboBoxItem>().FirstOrDefault(
+                    ComboBoxItem selected4Item = systemCodeComboBox.Items.OfType<ComboBoxItem>().FirstOrDefault(
                            x => x.Tag != null
                                && x.Tag.ToString().ToUpper().Equals(sub4Str.ToUpper(), StringComparison.InvariantCultureIgnoreCase));
-                    int index4 = systemCodeComboBox.Items.IndexOf(sp4);
+                    int selected4ItemIndex = systemCodeComboBox.Items.IndexOf(selected4Item);
                     programCode = programCode.Substring(0, 3);
-                    ComboBoxItem sp3 = systemCodeComboBox.Items.OfType<ComboBoxItem>().FirstOrDefault(
+                    ComboBoxItem selected3Item = systemCodeComboBox.Items.OfType<ComboBoxItem>().FirstOrDefault(
                            x => x.Tag != null
                                && x.Tag.ToString().ToUpper().Equals(programCode.ToUpper(), StringComparison.InvariantCultureIgnoreCase));
-                    int index3 = systemCodeComboBox.Items.IndexOf(sp3);
-                    if (index4 != -1)
+                    int selected3ItemIndex = systemCodeComboBox.Items.IndexOf(selected3Item);
+                    if (selected4ItemIndex != -1)
                     {
-                        systemCodeComboBox.SelectedIndex = index4;
+                        systemCodeComboBox.SelectedIndex = selected4ItemIndex;
                     }
-                    else if (index3 != -1)
+                    else if (selected3ItemIndex != -1)
                     {
-                        systemCodeComboBox.SelectedIndex = index3;
+                        systemCodeComboBox.SelectedIndex = selected3ItemIndex;
                     }
                     else
                     {

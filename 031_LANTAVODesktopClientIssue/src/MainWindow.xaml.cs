@@ -279,7 +279,7 @@ namespace LANTAVO.Desktop.Client.Issue
         private List<ErpProgramData> resultErpProgramData;//所有交易程式數據
 
         System.Windows.Media.Animation.Storyboard _storyboard_imgs = new System.Windows.Media.Animation.Storyboard();
-        System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames _daukf_img1 = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames();
+        System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames _horseRaceLampAnimation = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames();
 
         /// <summary>
         /// 跑馬燈內容列表
