@@ -165,15 +165,15 @@ namespace LANTAVO.Desktop.Module.Profile
                             this.canva1.ToolTip = _horseRaceLampAnnList[n_index].Title;
                             labcanva1.Tag = _horseRaceLampAnnList[n_index].Id;
 
-                            Storyboard.SetTarget(_daukf_img1, spcanva1);
-                            Storyboard.SetTargetProperty(_daukf_img1, new PropertyPath("(Canvas.Left)"));
+                            Storyboard.SetTarget(_horseRaceLampAnimation, spcanva1);
+                            Storyboard.SetTargetProperty(_horseRaceLampAnimation, new PropertyPath("(Canvas.Left)"));
 
-                            _daukf_img1.KeyFrames.Clear();
-                            _daukf_img1.KeyFrames.Add(_k1_img1);
-                            _daukf_img1.KeyFrames.Add(_k2_img1);
+                            _horseRaceLampAnimation.KeyFrames.Clear();
+                            _horseRaceLampAnimation.KeyFrames.Add(_k1_img1);
+                            _horseRaceLampAnimation.KeyFrames.Add(_k2_img1);
 
-                            _storyboard_imgs.Children.Remove(_daukf_img1);
-                            _storyboard_imgs.Children.Add(_daukf_img1);
+                            _storyboard_imgs.Children.Remove(_horseRaceLampAnimation);
+                            _storyboard_imgs.Children.Add(_horseRaceLampAnimation);
                             // HoldEnd keeps the title at its end position until Completed swaps in
                             // the next title and restarts the animation.
                             _storyboard_imgs.FillBehavior = FillBehavior.HoldEnd;
@@ -470,9 +470,9 @@ namespace LANTAVO.Desktop.Module.Profile
                     // the shown ads stay packed from column 0.
                     if (!String.IsNullOrEmpty(adList[start].AdImgUrl))
                     {
-                        var c1 = new ColumnDefinition();
-                        c1.Width = new GridLength(80);
-                        gridAd.ColumnDefinitions.Add(c1);
+                        var adColumn = new ColumnDefinition();
+                        adColumn.Width = new GridLength(80);
+                        gridAd.ColumnDefinitions.Add(adColumn);
                         CubeTransition tr = null;
                         if (!isCloseAdTransition)
                         {

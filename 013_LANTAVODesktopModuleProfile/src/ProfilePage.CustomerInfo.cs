@@ -642,12 +642,12 @@ namespace LANTAVO.Desktop.Module.Profile
             }));
         }
 
-        private void SetZeroCount(string suffix, string suffix1)
+        private void SetZeroCount(string suffix, string scoreCountSuffix)
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
                 this.txtIssueCount.Text = "0 " + suffix;
-                this.txtIssueScoreCount.Text = "0 " + suffix1;
+                this.txtIssueScoreCount.Text = "0 " + scoreCountSuffix;
                 var piece = this.TryFindResource("Piece") as string;
                 this.txtLeaveMessageCount.Text = "0 " + piece;
                 this.txtUpdateSystemFileCount.Text = "0 " + piece;

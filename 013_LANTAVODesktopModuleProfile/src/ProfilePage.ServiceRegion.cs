@@ -563,12 +563,12 @@ namespace LANTAVO.Desktop.Module.Profile
 			txtOutOfMessage.Text = _horseRaceLampOutMessageList[o_index];
 			canvaMessage.ToolTip = _horseRaceLampOutMessageList[o_index];
 			txtOutOfMessage.Tag = _horseRaceLampOutMessageList[o_index];
-			Storyboard.SetTarget(this._daukf_img2, this.spcanva3);
+			Storyboard.SetTarget(this._outMessageAnimation, this.spcanva3);
 			//这个动画只是相对横坐标做动画，所以将动画target改成横坐标
-			Storyboard.SetTargetProperty(this._daukf_img2, new PropertyPath("(Canvas.Left)"));
-			_daukf_img2.KeyFrames.Add(_k1_img1);
-			_daukf_img2.KeyFrames.Add(_k2_img1);
-			_outboard_imgs.Children.Add(_daukf_img2);
+			Storyboard.SetTargetProperty(this._outMessageAnimation, new PropertyPath("(Canvas.Left)"));
+			_outMessageAnimation.KeyFrames.Add(_k1_img1);
+			_outMessageAnimation.KeyFrames.Add(_k2_img1);
+			_outboard_imgs.Children.Add(_outMessageAnimation);
 			// HoldEnd keeps the text at its last position until Completed moves to the next
 			// message and restarts the animation.
 			_outboard_imgs.FillBehavior = System.Windows.Media.Animation.FillBehavior.HoldEnd;    //停在动画最后一帧

@@ -54,11 +54,11 @@ namespace LANTAVO.Desktop.Module.Profile
         KnowledgeSearchCore knowledgeSearchCore = new KnowledgeSearchCore();
         UserInfoParameter userInfoParameter = new UserInfoParameter();
         private Storyboard _storyboard_imgs = new Storyboard();
-        private DoubleAnimationUsingKeyFrames _daukf_img1 = new DoubleAnimationUsingKeyFrames();
+        private DoubleAnimationUsingKeyFrames _horseRaceLampAnimation = new DoubleAnimationUsingKeyFrames();
         private List<AnnouncementInfo> _horseRaceLampAnnList = new List<AnnouncementInfo>();
         private List<string> _horseRaceLampOutMessageList = new List<string>();
         private Storyboard _outboard_imgs = new Storyboard();
-        private DoubleAnimationUsingKeyFrames _daukf_img2 = new DoubleAnimationUsingKeyFrames();
+        private DoubleAnimationUsingKeyFrames _outMessageAnimation = new DoubleAnimationUsingKeyFrames();
         private List<Ad> adList = new List<Ad>();
         private double _adGroupSize = 3;
         private int _adGroupIndex = -1;

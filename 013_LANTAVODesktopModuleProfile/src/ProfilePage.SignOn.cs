@@ -609,7 +609,7 @@ namespace LANTAVO.Desktop.Module.Profile
 
         private void imgDigiKnow_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            string marketURL2 = ApplicationParameter.ZentelixKnowURL;
+            string knowURL = ApplicationParameter.ZentelixKnowURL;
             string errorMsg = ApplicationContext.Current.CheckCustomerState(false);
             if (string.IsNullOrWhiteSpace(errorMsg) == false)
             {
@@ -619,11 +619,11 @@ namespace LANTAVO.Desktop.Module.Profile
 
             // Appended with "&", so the configured URL is expected to already carry a query
             // string.
-            marketURL2 += "&utm_source=es_ZentelixCloudMain&hmsr=es_ZentelixCloudMain&utm_medium=referral&hmpl=referral";
+            knowURL += "&utm_source=es_ZentelixCloudMain&hmsr=es_ZentelixCloudMain&utm_medium=referral&hmpl=referral";
 
             var optSys = "Profile";
 
-            Process.Start(marketURL2);
+            Process.Start(knowURL);
 
             RecordLogWriteHelper.AddOperationLog(optSys, OperateType.AccessZentelixKnow.ToString(), LOG_NAME);
         }
