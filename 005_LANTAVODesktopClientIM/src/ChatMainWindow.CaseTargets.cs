@@ -155,19 +155,19 @@ namespace LANTAVO.Desktop.Client.IM {
             //动画控件
             //动画控件滚动距离
             //Top 设置为 height  结束时为 0
-            Storyboard.SetTarget(_daukf_img1, spcanva1);
+            Storyboard.SetTarget(_horseRaceLampAnimation, spcanva1);
             // The text's Canvas.Top slides from the canvas height to 0 over 2 seconds; with a
             // 10-second storyboard it stays in place about 8 seconds before Completed moves to the
             // next entry.
-            Storyboard.SetTargetProperty(_daukf_img1, new PropertyPath("(Canvas.Top)"));
+            Storyboard.SetTargetProperty(_horseRaceLampAnimation, new PropertyPath("(Canvas.Top)"));
             //初始 lenth
             LinearDoubleKeyFrame keyFrame0 = new LinearDoubleKeyFrame(n_height, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(00)));
             //滚动到 0
             LinearDoubleKeyFrame keyFrame1 = new LinearDoubleKeyFrame(0, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(2)));
 
-            _daukf_img1.KeyFrames.Add(keyFrame0);
-            _daukf_img1.KeyFrames.Add(keyFrame1);
-            _storyboard_imgs.Children.Add(_daukf_img1);
+            _horseRaceLampAnimation.KeyFrames.Add(keyFrame0);
+            _horseRaceLampAnimation.KeyFrames.Add(keyFrame1);
+            _storyboard_imgs.Children.Add(_horseRaceLampAnimation);
             _storyboard_imgs.FillBehavior = FillBehavior.HoldEnd;
             //改变 滚动时间
             _storyboard_imgs.Duration = new TimeSpan(00, 00, 10);

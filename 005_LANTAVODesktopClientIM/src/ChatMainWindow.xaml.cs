@@ -118,7 +118,7 @@ namespace LANTAVO.Desktop.Client.IM
         DispatcherTimer _updateTimer;
 
         Storyboard _storyboard_imgs = new Storyboard();
-        DoubleAnimationUsingKeyFrames _daukf_img1 = new DoubleAnimationUsingKeyFrames();
+        DoubleAnimationUsingKeyFrames _horseRaceLampAnimation = new DoubleAnimationUsingKeyFrames();
         List<string> _caseTargetList = new List<string>();
         #endregion
 
