@@ -164,7 +164,7 @@ namespace LANTAVO.Desktop.Module.Operation
 
             // The end sits 0.1 degree past the start, because an arc whose ends coincide draws
             // nothing.
-            Point p1 = this.GetPointByAngel(new Point(60,60), 50, 0.1);
+            Point endPoint = this.GetPointByAngel(new Point(60,60), 50, 0.1);
             bool islarge = false;
             // An i of 1 or less draws the 0.1-degree clockwise sliver. Above 1, the large
             // counterclockwise arc covers the other 359.9 degrees.
@@ -172,7 +172,7 @@ namespace LANTAVO.Desktop.Module.Operation
             if (i > 1) { sweepDirection = SweepDirection.Counterclockwise; }
 
             // With equal radii the 360-degree rotation has no visible effect.
-            ArcSegment myArcSegment = new ArcSegment(p1, s, rotationAngle, islarge, sweepDirection, true);
+            ArcSegment myArcSegment = new ArcSegment(endPoint, s, rotationAngle, islarge, sweepDirection, true);
             {
                 PathSegmentCollection myPathSegmentCollection = new PathSegmentCollection();
 
