@@ -458,7 +458,7 @@ namespace LANTAVO.Desktop.Client.IssueView
         {
             try
             {
-                // Both operands are cast to float before dividing so the quotient keeps its
+                // totalCount is cast to float, so the division is done in float and the quotient keeps its
                 // fraction and Math.Ceiling can round it up; integer division would drop the last
                 // partial page. For example, with 45 issues and a page size of 20, 45/20 gives
                 // 2.25, which rounds up to 3 pages. Zero issues gives 0 pages.
