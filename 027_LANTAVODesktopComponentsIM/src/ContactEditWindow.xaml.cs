@@ -364,17 +364,26 @@ namespace LANTAVO.Desktop.Components.IM
                 _contactInfo.ContactName = _contactContext.Name;
                 _contactInfo.Email = _contactContext.Email;
                 // Phone and extension are merged for sending. The context's Phone is overwritten
-                // with the merged value only after a successful update, so the public Phone
-                // property and txtPhone through its binding then show the merged value.
+                // with the merged value only after a successful update, or at once when there is
+                // no issue to update, so the public Phone property and txtPhone through its
+                // binding then show the merged value.
                 var mergedPhone = PhoneSplitHelper.MergePhone( _contactContext.Phone, _contactContext.PhoneExt);
                 _contactInfo.Telphone = mergedPhone;
                 _contactInfo.QQ = _contactContext.QQ;
                 _contactInfo.Cellphone = _contactContext.CellPhone;
 
-                // Saving reads _issueInfo for the contact id and issue id, and only the IssueInfo
-                // constructor sets it. phone03 carries the cellphone only outside the mainland,
-                // where its field is shown. qq is sent in every region; outside the mainland it
-                // keeps whatever value the dialog was given.
+                // Only the IssueInfo constructor sets _issueInfo. Without it there is no issue to
+                // update: the edited values stay in _contactInfo and the context, and OK closes.
+                if ( _issueInfo == null )
+                {
+                    _contactContext.Phone = mergedPhone;
+                    this.DialogResult = true;
+                    return;
+                }
+
+                // Saving reads _issueInfo for the contact id and issue id. phone03 carries the
+                // cellphone only outside the mainland, where its field is shown. qq is sent in
+                // every region; outside the mainland it keeps whatever value the dialog was given.
                 var userContact = new UserContact()
                 {
                     id = _issueInfo.UserContactId,
