@@ -12,6 +12,7 @@ using LANTAVO.Common;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.Control;
 using LANTAVO.Desktop.Core;
+using LANTAVO.Desktop.Core.Services.Folder;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Domain.Model;
 using LANTAVO.Desktop.RestfulService.KnowledgeBase.Model;
@@ -132,7 +133,7 @@ namespace LANTAVO.Desktop.Components.IM
             }
             // The cache name is "preImg_" plus the URL's last file-name segment, so ".../a/p1.png"
             // becomes preImg_p1.png. Two URLs ending in the same file name share one cached file.
-            var imgName = GetFileName(Path.Combine("this.FolderService.GetDataFolder()", "preImg_" + Path.GetFileName(fileUrlName)));
+            var imgName = GetFileName(Path.Combine(new FolderService().GetDataFolder(), "preImg_" + Path.GetFileName(fileUrlName)));
             if (!File.Exists(imgName))
             {
                 // The download is asynchronous, so Initial does not wait for it. The returned path

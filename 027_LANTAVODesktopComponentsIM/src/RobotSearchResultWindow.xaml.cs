@@ -13,6 +13,7 @@ using LANTAVO.Desktop.WPF.Utility;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Domain;
 using LANTAVO.Desktop.Core.Services;
+using LANTAVO.Desktop.Core.Services.Folder;
 using LANTAVO.Desktop.Core.Services.Process;
 using LANTAVO.Desktop.Components.Core;
 using LANTAVO.Desktop.Components.Core.KnowledgeSearch;
@@ -171,7 +172,7 @@ namespace LANTAVO.Desktop.Components.IM
         {
             if (string.IsNullOrWhiteSpace(fileUrlName)) return string.Empty;
 
-            string imgName = GetFileName(Path.Combine("this.FolderService.GetDataFolder()", "preImg_" + Path.GetFileName(fileUrlName)));
+            string imgName = GetFileName(Path.Combine(new FolderService().GetDataFolder(), "preImg_" + Path.GetFileName(fileUrlName)));
             if (!File.Exists(imgName))
             {
                 WebClient webClient = new WebClient();
