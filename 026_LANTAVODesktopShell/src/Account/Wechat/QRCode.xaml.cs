@@ -31,6 +31,8 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
         /// </summary>
         private Timer _serviceTimer;
 
+        private readonly object _timerLock = new object();
+
         private volatile bool _isUnloaded;
 
         private IWechatAuthorizeService _wechatAuthorizeService;
@@ -127,7 +129,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
             // The periodic timer is disposed before the slow call so that ticks cannot overlap;
             // every path that keeps polling must start a new timer, and an exception path never
             // does.
-            _serviceTimer.Dispose();
+            _serviceTimer?.Dispose();
             _serviceTimer = null;
             try
             {
@@ -147,7 +149,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                 }
                 if (responseTask.Status != System.Threading.Tasks.TaskStatus.RanToCompletion)
                 {
-                    _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeed, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+                    RestartServiceTimer(tokenSeed);
                     return;
                 }
 
@@ -155,7 +157,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                 // No response yet: poll again a second later with the same seed.
                 if (restResponse == null)
                 {
-                    _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeed, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+                    RestartServiceTimer(tokenSeed);
                     return;
                 }
 
@@ -186,13 +188,13 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                     }
                     else
                     {
-                        _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeed, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+                        RestartServiceTimer(tokenSeed);
                         return;
                     }
                 }
                 else
                 {
-                    _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeed, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+                    RestartServiceTimer(tokenSeed);
                 }
             }
             catch (Exception exception)
@@ -234,10 +236,24 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
                 _timer = null;
             }
 
-            if (_serviceTimer != null)
+            lock (_timerLock)
             {
-                _serviceTimer.Dispose();
-                _serviceTimer = null;
+                if (_serviceTimer != null)
+                {
+                    _serviceTimer.Dispose();
+                    _serviceTimer = null;
+                }
+            }
+        }
+
+        private void RestartServiceTimer(string tokenSeed)
+        {
+            lock (_timerLock)
+            {
+                if (!_isUnloaded)
+                {
+                    _serviceTimer = new Timer(ServiceTimer_Tick, tokenSeed, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+                }
             }
         }
     }

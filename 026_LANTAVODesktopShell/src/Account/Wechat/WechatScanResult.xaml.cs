@@ -145,7 +145,7 @@ namespace LANTAVO.Desktop.Shell.Account.Wechat
             if (string.IsNullOrEmpty(tokenSeed))
                 return;
 
-            _serviceTimer.Dispose();
+            _serviceTimer?.Dispose();
             _serviceTimer = null;
             try
             {
