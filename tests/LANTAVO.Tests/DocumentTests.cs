@@ -94,6 +94,24 @@ namespace LANTAVO.Tests
             Assert.Equal(File.ReadAllBytes(file.LocalPath), File.ReadAllBytes(record.LocalPath));
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void DownloadWhoseRecordedSizeExceedsTheStoredBytes_FailsInsteadOfSpinning(bool segmented)
+        {
+            var file = NewFile("short.bin", 3000);
+            Upload(file, false);
+            var listed = _manager.ListDocument(_user.UserId, 10, 1).Single();
+
+            var record = new FileDownloadRecord { CloudFileId = listed.Id, FileId = listed.FileId, FileName = listed.Name, LocalPath = Path.Combine(_folder, "short-back.bin"), MD5 = listed.Md5 };
+            record.TransmissionStatus.TotalBytes = listed.Length + 100;
+            var downloader = _manager.GetDocumentDownloader(record);
+            var failed = false;
+            downloader.Failed += (s, e) => failed = true;
+            Run(downloader, segmented ? (Action)downloader.AsynMultiPartDownload : downloader.AsynDownload);
+            Assert.True(failed);
+        }
+
         [Fact]
         public void SameContentAgain_IsRegisteredWithoutSendingItsBytes()
         {

@@ -135,10 +135,10 @@ namespace LANTAVO.Desktop.Document.Implement
                     {
                         Thread.Sleep(_networkOptions.RetryInterval * 1000);
                         // Each retry resets CompletedBytes to 0 and then asks for the whole file
-                        // again, so the next attempt begins its count from zero. The stream
-                        // position is not moved back, so bytes from the failed attempt stay in the
-                        // file.
+                        // again, so the next attempt begins its count from zero. The local file is
+                        // emptied first, so no bytes from the failed attempt stay in it.
                         Reset();
+                        _downloadStream.SetLength(0);
                         index++;
                         downloadSuccess = DownloadCore(_fileDownloadRecord.TransmissionStatus.CompletedBytes, _fileDownloadRecord.TransmissionStatus.TotalBytes);
                     }
@@ -208,11 +208,11 @@ namespace LANTAVO.Desktop.Document.Implement
                 byte[] readBytes = new byte[_networkOptions.PackageSize];
                 long tempSpeed = 0;
                 // The loop ends only after exactly count bytes have been read. If the response
-                // ends early, Read returns 0 and the loop keeps going, so TotalBytes must match
-                // the size the server sends.
+                // ends early, Read returns 0 and the attempt fails, so the retries follow.
                 while (totalBytesReaded < totalStreamSize)
                 {
                     var bytesReaded = responseStream.Read(readBytes, 0, _networkOptions.PackageSize);
+                    if (bytesReaded == 0) throw new EndOfStreamException();
                     localFileStream.Write(readBytes, 0, bytesReaded);
                     totalBytesReaded += bytesReaded;
                     tempSpeed += bytesReaded;
@@ -393,8 +393,8 @@ namespace LANTAVO.Desktop.Document.Implement
         }
         /// <summary>
         /// Each chunk gets one try plus up to RetryTimes retries, waiting RetryInterval seconds
-        /// between them. A retry asks again for the same offset, but the local stream is not moved
-        /// back, so a partly written failed try is followed by the full chunk.
+        /// between them. A retry asks again for the same offset and moves the local stream back to
+        /// it, so a partly written failed try is overwritten by the full chunk.
         /// </summary>
         private bool DownloadPart(long bytesReaded, long size)
         {
@@ -407,6 +407,7 @@ namespace LANTAVO.Desktop.Document.Implement
                 {
                     Thread.Sleep(_networkOptions.RetryInterval * 1000);
                     index++;
+                    _downloadStream.Position = bytesReaded;
                     downloaded = TryPartDownloadCore(bytesReaded, size, ref exception);
                 }
             }
@@ -468,6 +469,8 @@ namespace LANTAVO.Desktop.Document.Implement
                         // A null stream ends the try as a failure, which starts the retries.
                         if (localFileStream == null) return false;
                         var bytesReaded = responseStream.Read(readBytes, 0, (int)bufferSize);
+                        // A response that ends before count bytes fails the try.
+                        if (bytesReaded == 0) throw new EndOfStreamException();
                         localFileStream.Write(readBytes, 0, bytesReaded);
                         totalBytesReaded += bytesReaded;
                     }
