@@ -128,13 +128,11 @@ namespace LANTAVO.Desktop.Components.Core
                     this.Dispatcher.Invoke(new Action(() =>
                     {
                         ScpMessageBox.Show(errorMsg, MessageBoxImage.Error);
+                        tblSend.Text = TryFindResource("SendVerifyCode") as string;
+                        bdSendVerifyCode.IsEnabled = true;
+                        tblSend.IsEnabled = true;
+                        bdSendVerifyCode.Background = (Brush)new BrushConverter().ConvertFromString("#e87028");
                     }));
-                    // These control updates run directly on the error callback's thread rather
-                    // than through the Dispatcher as the other paths do.
-                    tblSend.Text = TryFindResource("SendVerifyCode") as string;
-                    bdSendVerifyCode.IsEnabled = true;
-                    tblSend.IsEnabled = true;
-                    bdSendVerifyCode.Background = (Brush)new BrushConverter().ConvertFromString("#e87028");
                 }
               ).Execute();
         }
