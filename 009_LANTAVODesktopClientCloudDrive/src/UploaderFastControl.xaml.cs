@@ -48,7 +48,7 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
             fileName.Text = _localFile.CloudFileMetadata.Name;
             totalBytes.Text = DocumentUtils.GetSizeText(_localFile.CloudFileMetadata.Length, _localFile.CloudFileMetadata.Length);
             completedBytes.Text = DocumentUtils.GetSizeText(_localFile.CompletedBytes, _localFile.CloudFileMetadata.Length);
-            progressBar.Value = _localFile.CloudFileMetadata.Length > 0 ? (double)(_localFile.CompletedBytes / _localFile.CloudFileMetadata.Length) : 0;
+            progressBar.Value = _localFile.CloudFileMetadata.Length > 0 ? (double)_localFile.CompletedBytes / _localFile.CloudFileMetadata.Length * 100 : 0;
         }
 
         public void Upload() {
@@ -66,6 +66,8 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
         }
 
         void _bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
+            // A failed upload has already shown its error in DoWork and is not marked completed.
+            if (e.Error != null) return;
             this.Dispatcher.Invoke(new Action(() => {
                 completedBytes.Text = DocumentUtils.GetSizeText(_localFile.CloudFileMetadata.Length, _localFile.CloudFileMetadata.Length);
                 speedText.Text = this.TryFindResource("UploadCompleted1") as string;
@@ -81,17 +83,21 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
         void _bgWorker_DoWork(object sender, DoWorkEventArgs e) {
             this.Dispatcher.Invoke(new Action(() => {
                 speedText.Text = this.TryFindResource("Uploading") as string;
-                var bgworker = sender as System.ComponentModel.BackgroundWorker;
-                // Exceptions from UploadFileFast are handled here and not rethrown, so
-                // RunWorkerCompleted still follows.
-                try {
-                    _docManager.UploadFileFast(bgworker, _localFile);
-                }
-                catch (Exception ex) {
+            }));
+            var bgworker = sender as System.ComponentModel.BackgroundWorker;
+            // The upload runs on the worker thread; only the controls are updated through the
+            // Dispatcher. An exception from UploadFileFast is shown here and rethrown, so
+            // RunWorkerCompleted sees it in e.Error.
+            try {
+                _docManager.UploadFileFast(bgworker, _localFile);
+            }
+            catch (Exception ex) {
+                this.Dispatcher.Invoke(new Action(() => {
                     speedText.Text = this.TryFindResource("UploadFailed") as string;
                     ScpMessageBox.Show(Window.GetWindow(this), (this.TryFindResource("UploadERROR") as string)+ ex.Message, MessageBoxImage.Error);
-                }
-            }));
+                }));
+                throw;
+            }
         }
 
         private void cancelButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
