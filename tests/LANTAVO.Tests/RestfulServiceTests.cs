@@ -8,11 +8,13 @@ using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Announcement;
 using LANTAVO.Desktop.RestfulService.Authentication;
 using LANTAVO.Desktop.RestfulService.Issue;
+using LANTAVO.Desktop.RestfulService.Issue.Model;
 using LANTAVO.Desktop.RestfulService.Language;
 using LANTAVO.Desktop.RestfulService.Record;
 using LANTAVO.Desktop.RestfulService.ServiceRegion;
 using LANTAVO.Desktop.WPF.Utility;
 using Newtonsoft.Json.Linq;
+using RestSharp;
 using Xunit;
 using IssueEntity = LANTAVO.Desktop.RestfulService.Issue.Issue;
 using static LANTAVO.Tests.TestRuns;
@@ -95,6 +97,19 @@ namespace LANTAVO.Tests
             Assert.Equal("P300", detail.productCode);
             Assert.Equal(user.UserId, detail.userId);
             Assert.Equal("I", detail.issueStatus);
+        }
+
+        [Fact]
+        public void IssueSearch_SendsTheAccessTokenInTheBodysTokenField()
+        {
+            var user = _backend.Store.AddUser("search.user", "pw", "SC310");
+            var token = SignIn("search.user", "pw");
+
+            var response = new IssueService().GetIssuesbydescription(user.UserId, "", 1, 10, token, "", "", new SearchByItem[0], new OrderByItem[0], "", "", "SC310", "").Result;
+
+            Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
+            var body = (IssuesGetRequest)response.Request.Parameters.Single(p => p.Type == ParameterType.RequestBody).Value;
+            Assert.Equal(token, body.Token);
         }
 
         [Fact]

@@ -90,9 +90,9 @@ namespace LANTAVO.Desktop.RestfulService.Issue
             request.Status = status;
             request.Page = page;
             request.Size = size;
-            // This is the value the method assigns to the body's Token field. The access token
-            // itself is sent only in the URL further down.
-            request.Token = userId;
+            // The body's Token field carries the access token, as in the count call; the URL
+            // further down carries it too.
+            request.Token = accessToken;
             request.Product = product;
             request.IssueType = issueType;
             request.SearchByItems = searchByItems;
@@ -194,8 +194,7 @@ namespace LANTAVO.Desktop.RestfulService.Issue
             // This builds the same kind of request body as the search list, but without paging or
             // sorting, because only the total is wanted.
             var request = new IssuesGetRequest();
-            // The count body carries the access token, while the list body carries the user ID in
-            // this field.
+            // The count body carries the access token in this field, as the list body does.
             request.Token = accessToken;
             request.Product = product;
             request.IssueType = issueType;
