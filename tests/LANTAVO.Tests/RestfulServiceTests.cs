@@ -7,6 +7,7 @@ using LANTAVO.Desktop.RestfulService.Account;
 using LANTAVO.Desktop.RestfulService.Account.Implement;
 using LANTAVO.Desktop.RestfulService.Announcement;
 using LANTAVO.Desktop.RestfulService.Authentication;
+using LANTAVO.Desktop.RestfulService.CloudDrive;
 using LANTAVO.Desktop.RestfulService.Issue;
 using LANTAVO.Desktop.RestfulService.Issue.Model;
 using LANTAVO.Desktop.RestfulService.Language;
@@ -110,6 +111,19 @@ namespace LANTAVO.Tests
             Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
             var body = (IssuesGetRequest)response.Request.Parameters.Single(p => p.Type == ParameterType.RequestBody).Value;
             Assert.Equal(token, body.Token);
+        }
+
+        [Fact]
+        public void FileMetadata_RoundTripsThroughItsDictionary_WithTheDirectoryId()
+        {
+            var metadata = new FileMetadata { FileId = "f1", Name = "report.pdf", DisplayName = "Report", Length = 42, DirectoryId = "d7" };
+
+            FileMetadata read;
+            Assert.True(FileMetadata.TryCreateByValues(metadata.ToDictionary(), out read));
+
+            Assert.Equal("d7", read.DirectoryId);
+            Assert.Equal("f1", read.FileId);
+            Assert.Empty(read.ExtensionProperties);
         }
 
         [Fact]

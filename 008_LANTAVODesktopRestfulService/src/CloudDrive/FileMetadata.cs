@@ -78,10 +78,12 @@ namespace LANTAVO.Desktop.RestfulService.CloudDrive
 
             foreach (var mt in values)
             {
-                // Key matching is exact and case sensitive; unknown keys, including DirectoryId,
-                // go into ExtensionProperties.
+                // Key matching is exact and case sensitive; unknown keys go into
+                // ExtensionProperties.
                 if (mt.Key == "FileId")
                     metadata.FileId = mt.Value;
+                else if (mt.Key == "DirectoryId")
+                    metadata.DirectoryId = mt.Value;
                 else if (mt.Key == "Name")
                     metadata.Name = mt.Value;
                 else if (mt.Key == "DisplayName")
