@@ -1,12 +1,15 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using LANTAVO.Common;
 using LANTAVO.Desktop.Core;
 using LANTAVO.Desktop.Core.Communication.SharedMemory;
 using LANTAVO.Desktop.Core.Configuration;
 using LANTAVO.Desktop.Core.Configuration.ServiceLanguage;
+using LANTAVO.Desktop.Core.Serializer;
 using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.Domain.Model;
+using RestSharp;
 using Xunit;
 
 namespace LANTAVO.Tests
@@ -140,6 +143,19 @@ namespace LANTAVO.Tests
 
             File.WriteAllText(Path.Combine(_root, "Config", "u4", "contactInfo.xml"), "not xml");
             Assert.Equal("0", new ContactInfoConfigService("u4").Read().ChatTransmission);
+        }
+
+        [Fact]
+        public void ZentelixJsonSerializer_WithDerivedTypes_ReadsBackTheSuitesTypes_AndRefusesAnyOtherNamedType()
+        {
+            var serializer = ZentelixJsonSerializer.CreateInstance(true);
+            var info = new ServiceLanguageInfo { ServiceRegion = "CN" };
+            info.SelectedProductLanguageList.Add(new SelectedProductLanguageInfo { ProductCode = "P1", Language = "zh-CN" });
+
+            var read = Assert.IsType<ServiceLanguageInfo>(serializer.Deserialize<object>(new RestResponse { Content = serializer.Serialize(info) }));
+            Assert.Equal("zh-CN", Assert.Single(read.SelectedProductLanguageList).Language);
+
+            Assert.Throws<SerializationException>(() => serializer.Deserialize<object>(new RestResponse { Content = "{\"$type\":\"System.Version, mscorlib\"}" }));
         }
 
         [Fact]

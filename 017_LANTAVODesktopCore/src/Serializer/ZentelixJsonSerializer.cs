@@ -3,7 +3,9 @@ using Newtonsoft.Json.Serialization;
 using RestSharp.Deserializers;
 using RestSharp.Serializers;
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 
@@ -138,6 +140,7 @@ namespace LANTAVO.Desktop.Core.Serializer
             if(hasDerivedType)
             {
                 serializer.TypeNameHandling = TypeNameHandling.All;
+                serializer.SerializationBinder = new DerivedTypeBinder();
             }
 
             if(isCamelCase)
@@ -145,6 +148,41 @@ namespace LANTAVO.Desktop.Core.Serializer
                 serializer.ContractResolver = new CamelCasePropertyNamesContractResolver();
             }
             return serializer;
+        }
+
+        /// <summary>
+        /// A "$type" read from a response may name only the suite's own types, strings and the
+        /// framework's value types, arrays of them and the generic collections that hold them; any
+        /// other .NET type is refused, so a response cannot choose what is created. Type names
+        /// are written as before.
+        /// </summary>
+        private class DerivedTypeBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = base.BindToType(assemblyName, typeName);
+                if(!IsAllowed(type))
+                {
+                    throw new JsonSerializationException("Type not allowed in JSON: " + type.FullName);
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if(type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if(type.IsGenericType && !type.GetGenericArguments().All(IsAllowed))
+                {
+                    return false;
+                }
+                return type == typeof(string) || type == typeof(object)
+                    || (type.IsValueType && type.Assembly == typeof(object).Assembly)
+                    || type.Assembly.GetName().Name.StartsWith("LANTAVO.")
+                    || (type.Namespace == "System.Collections.Generic" && typeof(IEnumerable).IsAssignableFrom(type));
+            }
         }
     }
 }
