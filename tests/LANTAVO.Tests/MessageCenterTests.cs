@@ -248,6 +248,17 @@ namespace LANTAVO.Tests
         }
 
         [Fact]
+        public void CheckUserOnLine_IsTrueForAnAvailableUser_AndFalseForAnUnavailableOne()
+        {
+            string available = "mc-g-" + _id + "@" + XmppFixture.Domain;
+            _backend.Server.Get("/openfireapi/plugins/presence/status", r => BackendStandIn.BackendResponse.Text(r.Q("jid") == available ? "Available" : "Unavailable"));
+            var service = new UserChatStatusService();
+
+            Assert.True(service.CheckUserOnLine(available));
+            Assert.False(service.CheckUserOnLine("mc-h-" + _id + "@" + XmppFixture.Domain));
+        }
+
+        [Fact]
         public void LoginLogoutRecords_ReachTheUserService_AndTheOpenLoginIsKeptUntilLogout()
         {
             var user = "mc-d-" + _id;

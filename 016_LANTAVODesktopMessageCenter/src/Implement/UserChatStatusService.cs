@@ -33,8 +33,8 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
         }
 
         /// <summary>
-        /// Returns true when the presence plugin reports the user as offline and false for every
-        /// other status, so the result is the opposite of what the name suggests.
+        /// Returns true when the presence plugin reports the user as online and false for every
+        /// other status.
         /// </summary>
         public bool CheckUserOnLine(string jid)
         {
@@ -42,7 +42,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
             // OpenfireApiSrv.
             var restclient = new OpenfireApiClient(ApplicationParameter.OpenfireHttp, "/plugins/presence/");
             var userStatus = restclient.GetUserStatus(jid);
-            if (userStatus == UserStatus.offline)
+            if (userStatus == UserStatus.online)
             {
                 return true;
             }
