@@ -248,6 +248,31 @@ namespace LANTAVO.Tests
         }
 
         [Fact]
+        public void ChatMessageSayingConflict_LeavesTheReconnectionOn()
+        {
+            UseChatServer(_xmpp.Port, _xmpp.Port);
+            string user = "mc-e-" + _id, peer = "mc-f-" + _id;
+            _xmpp.CreateUser(peer);
+            Func<int> online;
+            var centre = Centre(user, "devE", out online);
+            var sender = Centre(peer, "devF", out _);
+            int shown = 0;
+            centre.MessageDisplayed += (s, e) => Interlocked.Increment(ref shown);
+
+            Assert.True(sender.SendMessage(new MessageBase("s5")
+            {
+                Content = "No conflict with Friday's meeting",
+                FromUserJid = peer + "@" + XmppFixture.Domain + "/devF",
+                ToUserJid = user + "@" + XmppFixture.Domain + "/devE"
+            }, ESMessageType.Chat, RequestType.None));
+            WaitFor(() => shown == 1);
+
+            _xmpp.Kick(user);
+            WaitFor(() => online() == 2);
+            Assert.True(centre.IsOnline);
+        }
+
+        [Fact]
         public void CheckUserOnLine_IsTrueForAnAvailableUser_AndFalseForAnUnavailableOne()
         {
             string available = "mc-g-" + _id + "@" + XmppFixture.Domain;

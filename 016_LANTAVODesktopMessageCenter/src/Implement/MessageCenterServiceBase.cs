@@ -192,10 +192,10 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
 
         private void _xmppConnectionManage_OnSocketDataReceived(object sender, byte[] data, int count)
         {
-            // A "conflict" in the raw stream marks this login as replaced by another session.
-            // DoReconnection then stops retrying, so two clients do not keep kicking each other
-            // off. Only a later login clears the flag.
-            if (Encoding.Default.GetString(data, 0, count).Contains("conflict"))
+            // A <conflict> element in the raw stream (the server's stream error) marks this login
+            // as replaced by another session. DoReconnection then stops retrying, so two clients do
+            // not keep kicking each other off. Only a later login clears the flag.
+            if (Encoding.Default.GetString(data, 0, count).Contains("<conflict"))
             {
                 _conflict = true;
                 var user = _userInfo;
