@@ -11,14 +11,28 @@ namespace LANTAVO.Desktop.MessageCenter
 {
     public class ZentelixTlsClient : DefaultTlsClient
     {
+        private readonly string _host;
+
+        public ZentelixTlsClient(string host)
+        {
+            _host = host;
+        }
+
         public override TlsAuthentication GetAuthentication()
         {
-            return new ZentelixTlsAuthentication();
+            return new ZentelixTlsAuthentication(_host);
         }
     }
 
     class ZentelixTlsAuthentication : TlsAuthentication
     {
+        private readonly string _host;
+
+        public ZentelixTlsAuthentication(string host)
+        {
+            _host = host;
+        }
+
         public TlsCredentials GetClientCredentials(CertificateRequest certificateRequest)
         {
             return null;
@@ -40,10 +54,30 @@ namespace LANTAVO.Desktop.MessageCenter
             }
 
             var serverCert = new System.Security.Cryptography.X509Certificates.X509Certificate2(certificates[0].GetEncoded());
-            if (!chain.Build(serverCert))
+            if (!chain.Build(serverCert) || !NamesHost(certificates[0]))
             {
                 throw new TlsFatalAlert(AlertDescription.bad_certificate);
             }
+        }
+
+        /// <summary>
+        /// True when a DNS name of the certificate is the host, or a wildcard (*.example.com) that
+        /// stands for the host's first label.
+        /// </summary>
+        private bool NamesHost(Org.BouncyCastle.Asn1.X509.X509CertificateStructure certificate)
+        {
+            System.Collections.ICollection names = new Org.BouncyCastle.X509.X509Certificate(certificate).GetSubjectAlternativeNames();
+            int dot = _host.IndexOf('.');
+            foreach (System.Collections.IList name in names ?? new object[0])
+            {
+                string dnsName = (int)name[0] == Org.BouncyCastle.Asn1.X509.GeneralName.DnsName ? (string)name[1] : "";
+                if (string.Equals(dnsName, _host, StringComparison.OrdinalIgnoreCase)
+                    || (dnsName.StartsWith("*.") && dot > 0 && string.Equals(dnsName.Substring(1), _host.Substring(dot), StringComparison.OrdinalIgnoreCase)))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
     }
 
@@ -67,7 +101,7 @@ namespace LANTAVO.Desktop.MessageCenter
                 Uri uri = new Uri(url);
                 TcpClient socket = new TcpClient(uri.Host, port);
                 TlsClientProtocol protocol = new TlsClientProtocol(socket.GetStream(), new Org.BouncyCastle.Security.SecureRandom());
-                ZentelixTlsClient client = new ZentelixTlsClient();
+                ZentelixTlsClient client = new ZentelixTlsClient(uri.Host);
                 protocol.Connect(client);
 
                 var data = System.Text.Encoding.UTF8.GetBytes(postdata);

@@ -284,6 +284,16 @@ namespace LANTAVO.Tests
         }
 
         [Fact]
+        public void RobotTlsCertificate_IsTakenForAHostItNames_AndRefusedForAnother()
+        {
+            var structure = Org.BouncyCastle.Security.DotNetUtilities.FromX509Certificate(_backend.Server.Certificate).CertificateStructure;
+            var certificate = new Org.BouncyCastle.Crypto.Tls.Certificate(new[] { structure });
+
+            new ZentelixTlsClient("robot.partner-bot.example").GetAuthentication().NotifyServerCertificate(certificate);
+            Assert.Throws<Org.BouncyCastle.Crypto.Tls.TlsFatalAlert>(() => new ZentelixTlsClient("127.0.0.1").GetAuthentication().NotifyServerCertificate(certificate));
+        }
+
+        [Fact]
         public void LoginLogoutRecords_ReachTheUserService_AndTheOpenLoginIsKeptUntilLogout()
         {
             var user = "mc-d-" + _id;
