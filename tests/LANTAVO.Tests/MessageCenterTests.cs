@@ -48,6 +48,10 @@ namespace LANTAVO.Tests
         public void Dispose()
         {
             foreach (var centre in _centres) centre.DisConnect();
+            // The logout records are posted after DisConnect returns: wait for them here, so that they
+            // do not land in the next test's store.
+            var until = DateTime.Now.AddSeconds(5);
+            while (Table("chatConnectLogs").All().Count(r => (string)r["kind"] == "logout") < _centres.Count && DateTime.Now < until) Thread.Sleep(50);
             _session.Dispose();
             ApplicationParameter.ProfilePath = _savedProfilePath;
             if (Directory.Exists(_root)) Directory.Delete(_root, true);
