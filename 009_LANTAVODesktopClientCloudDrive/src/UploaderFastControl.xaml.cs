@@ -66,8 +66,9 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
         }
 
         void _bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-            // A failed upload has already shown its error in DoWork and is not marked completed.
-            if (e.Error != null) return;
+            // A failed upload has already shown its error in DoWork, and a cancelled one has raised
+            // Cancel; neither is marked completed.
+            if (e.Error != null || e.Cancelled) return;
             this.Dispatcher.Invoke(new Action(() => {
                 completedBytes.Text = DocumentUtils.GetSizeText(_localFile.CloudFileMetadata.Length, _localFile.CloudFileMetadata.Length);
                 speedText.Text = this.TryFindResource("UploadCompleted1") as string;
@@ -98,6 +99,8 @@ namespace LANTAVO.Desktop.Client.CloudDrive {
                 }));
                 throw;
             }
+            // A cancel clicked during the upload makes RunWorkerCompleted see e.Cancelled.
+            e.Cancel = bgworker.CancellationPending;
         }
 
         private void cancelButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
