@@ -146,6 +146,13 @@ namespace LANTAVO.Desktop.Components.IM
         /// </summary>
         void _bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A failed upload has already shown its error in DoWork, and a cancelled one has
+            // raised Cancel; neither is marked completed.
+            if (e.Error != null || e.Cancelled)
+            {
+                this._isUpdateLoading = false;
+                return;
+            }
             this.Dispatcher.Invoke(new Action(() =>
                 {
                     // Completion is shown as the full length over the full length.
@@ -181,22 +188,32 @@ namespace LANTAVO.Desktop.Components.IM
                     this.speedText.ToolTip = this.speedText.Text = this.TryFindResource("Uploading") as string;//管理附件资源页
                     StatusKey = "Uploading";
                     ModifyFileNameMaxWidth(this.ActualWidth);
-                    BackgroundWorker backgroundWorker = sender as BackgroundWorker;
-                    try
-                    {
-                        // The worker is passed in so the upload can report progress and see
-                        // cancellation through it.
-                        _docManager.UploadFileFast(backgroundWorker, _localFile);
-                    }
-                    catch (Exception ex)
+                }
+                ));
+            BackgroundWorker backgroundWorker = sender as BackgroundWorker;
+            // The upload runs on the worker thread; only the controls are updated through the
+            // Dispatcher. An exception is shown here and rethrown, so RunWorkerCompleted sees it
+            // in e.Error.
+            try
+            {
+                // The worker is passed in so the upload can report progress and see
+                // cancellation through it.
+                _docManager.UploadFileFast(backgroundWorker, _localFile);
+            }
+            catch (Exception ex)
+            {
+                this.Dispatcher.Invoke(new Action(() =>
                     {
                         this.speedText.ToolTip = this.speedText.Text = this.TryFindResource("UploadFailed") as string;//管理附件资源页
                         StatusKey = "UploadFailed";
                         ModifyFileNameMaxWidth(this.ActualWidth);
                         ScpMessageBox.Show(this.TryFindResource("UploadERROR") as string + ex.Message, System.Windows.MessageBoxImage.Error);
                     }
-                }
-                ));
+                    ));
+                throw;
+            }
+            // A cancel made during the upload makes RunWorkerCompleted see e.Cancelled.
+            e.Cancel = backgroundWorker.CancellationPending;
         }
 
         /// <summary>
