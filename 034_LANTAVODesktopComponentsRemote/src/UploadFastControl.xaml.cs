@@ -94,11 +94,12 @@ namespace LANTAVO.Desktop.Components.Remote
         }
 
         /// <summary>
-        /// This runs after every finish, including a cancel or a failure. Completed is raised each
-        /// time, because e.Cancelled and e.Error are not checked.
+        /// This runs after every finish, including a cancel or a failure. A failure has already
+        /// been shown in DoWork and a cancel has raised Cancel, so neither is marked completed.
         /// </summary>
         void _bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled) return;
             this.Dispatcher.Invoke(new Action(() =>
                 {
                     completedBytes.Text = DocumentUtils.GetSizeText(_localFile.CloudFileMetadata.Length, _localFile.CloudFileMetadata.Length);
@@ -118,21 +119,28 @@ namespace LANTAVO.Desktop.Components.Remote
             this.Dispatcher.Invoke(new Action(() =>
                 {
                     speedText.Text = TryFindResource(LanguageRes.Resource.Uploading.ToString()) as String;
-                    BackgroundWorker worker = sender as BackgroundWorker;
-                    // Upload errors are caught here and shown to the user, so RunWorkerCompleted
-                    // receives no error.
-                    try
-                    {
-                        // The worker is handed over so the upload can report progress and read
-                        // CancellationPending.
-                        _docManager.UploadFileFast(worker, _localFile);
-                    }
-                    catch (Exception ex)
+                }));
+            BackgroundWorker worker = sender as BackgroundWorker;
+            // The upload runs on the worker thread; only the controls are updated through the
+            // Dispatcher. Upload errors are shown to the user here and rethrown, so
+            // RunWorkerCompleted receives them in e.Error.
+            try
+            {
+                // The worker is handed over so the upload can report progress and read
+                // CancellationPending.
+                _docManager.UploadFileFast(worker, _localFile);
+            }
+            catch (Exception ex)
+            {
+                this.Dispatcher.Invoke(new Action(() =>
                     {
                         speedText.Text = TryFindResource(LanguageRes.Resource.UploadFailed.ToString()) as String;
                         ScpMessageBox.Show(TryFindResource(LanguageRes.Resource.UploadERRORMSG.ToString()) as String + ex.Message, MessageBoxImage.Error);
-                    }
-                }));
+                    }));
+                throw;
+            }
+            // A cancel clicked during the upload makes RunWorkerCompleted see e.Cancelled.
+            e.Cancel = worker.CancellationPending;
         }
 
         private void cancelButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
