@@ -335,12 +335,13 @@ namespace LANTAVO.Desktop.Components.IM
             }
 
             for (int i = contentBeginList.Count - 1; i >= 0; i--) {
-                if (contentEndList.Count - 1 >= i) {
-                    // Walks backwards so removing a later image leaves earlier indices valid. The
-                    // i-th "<img>:" is paired with the i-th ".gif" by position; a start marker
-                    // without a matching end is left in the text. Example: "a<img>:x.gif b" has
-                    // its start at 1 and end at 8, so 8 - 1 + 4 = 11 characters go, leaving "a b".
-                    str = str.Remove(contentBeginList[i], contentEndList[i] - contentBeginList[i] + endLabel.Length);
+                int contentEnd = str.IndexOf(endLabel, contentBeginList[i] + beginLabel.Length);
+                if (contentEnd != -1) {
+                    // Walks backwards so removing a later image leaves earlier indices valid. Each
+                    // "<img>:" is paired with the first ".gif" after it; a start marker without
+                    // one is left in the text. Example: "a<img>:x.gif b" has its start at 1 and
+                    // end at 8, so 8 - 1 + 4 = 11 characters go, leaving "a b".
+                    str = str.Remove(contentBeginList[i], contentEnd - contentBeginList[i] + endLabel.Length);
                 }
             }
 

@@ -284,12 +284,13 @@ namespace LANTAVO.Desktop.Components.IM
                 end += endTag.Length;
             }
             // Removal runs from the last marker backwards so that cutting one span never shifts
-            // the indexes still waiting to be used. The j-th "<img>:" is paired with the j-th
-            // ".gif"; a marker without a counterpart at or after it is left in place.
+            // the indexes still waiting to be used. Each "<img>:" is paired with the first
+            // ".gif" after it; a marker without a counterpart after it is left in place.
             for (int j = starts.Count - 1; j >= 0; j--)
             {
-                if (ends.Count - 1 >= j && ends[j] >= starts[j])
-                    str = str.Remove(starts[j], ends[j] - starts[j] + endTag.Length);
+                int faceEnd = str.IndexOf(endTag, starts[j] + startTag.Length);
+                if (faceEnd != -1)
+                    str = str.Remove(starts[j], faceEnd - starts[j] + endTag.Length);
             }
             str = str.Replace("[br]", "");
             return str;

@@ -241,14 +241,15 @@ namespace LANTAVO.Desktop.Components.IM
                 indexEnd = indexEnd + end.Length;
             }
             // Spans are removed from the last marker backwards so the recorded indexes of earlier
-            // markers stay valid after each removal. The i-th "<img>:" is paired with the i-th
-            // ".gif", and a start with no matching end is left in place. For example,
+            // markers stay valid after each removal. Each "<img>:" is paired with the first
+            // ".gif" after it, and a start with no matching end is left in place. For example,
             // "a<img>:x.gif[br]b" becomes "ab".
             for (int i = listStart.Count - 1; i >= 0; i--)
             {
-                if (listEnd.Count - 1 >= i)
+                int faceEnd = str.IndexOf(end, listStart[i] + start.Length);
+                if (faceEnd != -1)
                 {
-                    str = str.Remove(listStart[i], listEnd[i] - listStart[i] + end.Length);
+                    str = str.Remove(listStart[i], faceEnd - listStart[i] + end.Length);
                 }
             }
             str = str.Replace("[br]", "");

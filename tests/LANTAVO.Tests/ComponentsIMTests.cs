@@ -107,5 +107,18 @@ namespace LANTAVO.Tests
             // The title click has no link to open and returns.
             typeof(SharedMessageControl).GetMethod("txbTitle_MouseLeftButtonDown", flags).Invoke(card, new object[] { null, null });
         }
+
+        [Fact]
+        public void TextBubbles_AGifNameBeforeAFace_OnlyTheFaceIsStripped()
+        {
+            // Both bubbles strip faces (no WPF member runs) to tell an emoticon-only message, and
+            // the history export strips them from the text it writes.
+            foreach (var type in new[] { typeof(TextMessageControlR), typeof(TextMessageControlL), typeof(SelectDateRange) })
+            {
+                var bubble = FormatterServices.GetUninitializedObject(type);
+                var strip = type.GetMethod("RemoveFaceImage", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.Equal("see cat.gif", strip.Invoke(bubble, new object[] { "see cat.gif[br]<img>:1.gif" }));
+            }
+        }
     }
 }
