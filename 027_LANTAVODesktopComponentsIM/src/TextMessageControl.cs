@@ -135,7 +135,7 @@ namespace LANTAVO.Desktop.Components.IM
                     foreach (string s in list)
                     {
                         // A part containing "<img>:" is a built-in face, and the rest of the part
-                        // is a file name that must exist under the sysface resource folder.
+                        // is a file name looked up under the sysface resource folder.
                         if (s.ToString().Contains("<img>:"))
                         {
                             //图片
@@ -144,8 +144,17 @@ namespace LANTAVO.Desktop.Components.IM
                             image.Stretch = System.Windows.Media.Stretch.None;
                             image.Visibility = System.Windows.Visibility.Visible;
                             image.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
-                            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(Application.GetResourceStream(
-                                new Uri("/LANTAVO.Desktop.Components.IM;component/sysface/" + name, UriKind.Relative)).Stream);
+                            System.Drawing.Bitmap bitmap;
+                            try
+                            {
+                                bitmap = new System.Drawing.Bitmap(Application.GetResourceStream(
+                                    new Uri("/LANTAVO.Desktop.Components.IM;component/sysface/" + name, UriKind.Relative)).Stream);
+                            }
+                            catch (IOException)
+                            {
+                                // A face this assembly does not carry is left out of the record.
+                                continue;
+                            }
                             image.Image = bitmap;
                             image.Location = "/LANTAVO.Desktop.Components.IM;component/sysface/" + name;
                             this.wrapPanel.Children.Add(image);

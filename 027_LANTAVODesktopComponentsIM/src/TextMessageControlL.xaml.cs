@@ -342,8 +342,16 @@ namespace LANTAVO.Desktop.Components.IM
                      ie.Visibility = Visibility.Visible;
                      ie.VerticalAlignment = VerticalAlignment.Bottom;
                      // The file name must match an emoticon resource embedded under sysface in
-                     // this assembly.
-                     Bitmap bitmap = new Bitmap(Application.GetResourceStream(new Uri("/LANTAVO.Desktop.Components.IM;component/sysface/" + path, UriKind.Relative)).Stream);
+                     // this assembly; a name it does not carry is left out of the bubble.
+                     Bitmap bitmap;
+                     try
+                     {
+                         bitmap = new Bitmap(Application.GetResourceStream(new Uri("/LANTAVO.Desktop.Components.IM;component/sysface/" + path, UriKind.Relative)).Stream);
+                     }
+                     catch (IOException)
+                     {
+                         continue;
+                     }
                      ie.Image = bitmap;
                      ie.Location = "/LANTAVO.Desktop.Components.IM;component/sysface/" + path;
                      children.Add(ie);

@@ -300,10 +300,19 @@ namespace LANTAVO.Desktop.Components.IM
                     imgCtrl.Stretch = Stretch.None;
                     imgCtrl.Visibility = System.Windows.Visibility.Visible;
                     imgCtrl.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
-                    Bitmap faceImage = new Bitmap(
+                    Bitmap faceImage;
+                    try
+                    {
+                        faceImage = new Bitmap(
                                     Application.GetResourceStream
                                         (new Uri("/LANTAVO.Desktop.Components.IM;component/sysface/" + faceName
                                             , UriKind.Relative)).Stream);
+                    }
+                    catch (IOException)
+                    {
+                        // A face this assembly does not carry is left out of the bubble.
+                        continue;
+                    }
                     imgCtrl.Image = faceImage;
                     imgCtrl.Location = "/LANTAVO.Desktop.Components.IM;component/sysface/" + faceName;
                     wpcchildren.Add(imgCtrl);
