@@ -71,8 +71,8 @@ namespace LANTAVO.Desktop.Components.IM
             }
             else
             {
-                // Without send data the display time falls back to the current service time.
-                // InitData still reads SendData.
+                // Without send data the display time falls back to the current service time, and
+                // InitData neither follows nor shows a status.
                 _sendTime = EsCloudDateTimeService.Instence().Now;
             }
             _isShowAiSearch = isShowAiSearch;
@@ -82,7 +82,8 @@ namespace LANTAVO.Desktop.Components.IM
 
         private void InitData(UserChatRecord userChat)
         {
-            _messageEntity.SendData.MessageStatusChanged += new EventHandler(_esMessageEntity_MessageStatusChanged);
+            if (_messageEntity.SendData != null)
+                _messageEntity.SendData.MessageStatusChanged += new EventHandler(_esMessageEntity_MessageStatusChanged);
             string content = _messageEntity.Content;
 
             // The order matters: share codes are tested first, links only outside the CN area,
@@ -158,7 +159,8 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 IsOnlyFaceImage = false;
             }
-            statusRight.Text = GetStatusDisplay(_messageEntity.SendData.MessageStatus);
+            if (_messageEntity.SendData != null)
+                statusRight.Text = GetStatusDisplay(_messageEntity.SendData.MessageStatus);
 
             if (ChatConst.CurrentUserIsStaff)
             {
