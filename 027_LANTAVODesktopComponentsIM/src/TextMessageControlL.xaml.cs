@@ -122,7 +122,8 @@ namespace LANTAVO.Desktop.Components.IM
 
         private void InitData(UserChatRecord userChat)
         {
-            _messageEntity.SendData.MessageStatusChanged += new EventHandler(_esMessageEntity_MessageStatusChanged);
+            if (_messageEntity.SendData != null)
+                _messageEntity.SendData.MessageStatusChanged += new EventHandler(_esMessageEntity_MessageStatusChanged);
             var content = _messageEntity.Content;
 
             if (SharedMessageControl.IsShareCode(content))
