@@ -5,6 +5,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Security;
 using System.Text;
+using System.Text.RegularExpressions;
 using Org.BouncyCastle.Crypto.Tls;
 
 namespace LANTAVO.Desktop.MessageCenter
@@ -123,10 +124,22 @@ namespace LANTAVO.Desktop.MessageCenter
                 int readCount = 0;
                 try
                 {
-                    readCount = protocol.Stream.Read(buffer, 0, 1024000);
-                    if (readCount > 0)
+                    // Reads until the response is complete: Content-Length bytes after the
+                    // headers, the last chunk of a chunked body, or the server closing.
+                    while ((readCount = protocol.Stream.Read(buffer, 0, 1024000)) > 0)
                     {
                         memoryStream.Write(buffer, 0, readCount);
+                        string received = Encoding.ASCII.GetString(memoryStream.ToArray());
+                        int headerEnd = received.IndexOf("\r\n\r\n");
+                        if (headerEnd < 0)
+                        {
+                            continue;
+                        }
+                        Match contentLength = Regex.Match(received.Substring(0, headerEnd), @"\r\nContent-Length:\s*(\d+)", RegexOptions.IgnoreCase);
+                        if (contentLength.Success ? received.Length >= headerEnd + 4 + long.Parse(contentLength.Groups[1].Value) : received.EndsWith("\r\n0\r\n\r\n"))
+                        {
+                            break;
+                        }
                     }
                 }
                 catch
