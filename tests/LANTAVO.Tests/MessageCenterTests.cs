@@ -277,6 +277,39 @@ namespace LANTAVO.Tests
         }
 
         [Fact]
+        public void MessageWhoseSubjectIsANumberNamingNoType_IsDroppedWithoutAnError()
+        {
+            UseChatServer(_xmpp.Port, _xmpp.Port);
+            string user = "mc-i-" + _id, peer = "mc-j-" + _id;
+            _xmpp.CreateUser(peer);
+            var centre = Centre(user, "devI", out _);
+            var sender = Centre(peer, "devJ", out _);
+            int shown = 0;
+            centre.MessageDisplayed += (s, e) => Interlocked.Increment(ref shown);
+            var log = new StringWriter();
+            var listener = new System.Diagnostics.TextWriterTraceListener(log);
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            try
+            {
+                foreach (var type in new[] { (ESMessageType)42, ESMessageType.Chat })
+                {
+                    Assert.True(sender.SendMessage(new MessageBase("s6")
+                    {
+                        Content = "hello",
+                        FromUserJid = peer + "@" + XmppFixture.Domain + "/devJ",
+                        ToUserJid = user + "@" + XmppFixture.Domain + "/devI"
+                    }, type, RequestType.None));
+                }
+                WaitFor(() => shown == 1);
+            }
+            finally
+            {
+                System.Diagnostics.Trace.Listeners.Remove(listener);
+            }
+            Assert.DoesNotContain("please add message handle", log.ToString());
+        }
+
+        [Fact]
         public void CheckUserOnLine_IsTrueForAnAvailableUser_AndFalseForAnUnavailableOne()
         {
             string available = "mc-g-" + _id + "@" + XmppFixture.Domain;

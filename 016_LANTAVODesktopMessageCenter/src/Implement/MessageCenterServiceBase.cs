@@ -267,10 +267,9 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                     else
                     {
                         ESMessageType esMessageType;
-                        // Subject must name an ESMessageType. Unknown subjects are dropped
-                        // silently, but a known type without a handler case makes GetMessageHandle
-                        // throw.
-                        if (!Enum.TryParse(msg.Subject, out esMessageType))
+                        // Subject must name an ESMessageType. Unknown subjects, and numbers that
+                        // name no member, are dropped silently.
+                        if (!Enum.TryParse(msg.Subject, out esMessageType) || !Enum.IsDefined(typeof(ESMessageType), esMessageType))
                         {
                             return;
                         }
@@ -281,7 +280,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                 else
                 {
                     ESMessageType esMessageType;
-                    if (!Enum.TryParse(msg.Subject, out esMessageType))
+                    if (!Enum.TryParse(msg.Subject, out esMessageType) || !Enum.IsDefined(typeof(ESMessageType), esMessageType))
                     {
                         return;
                     }
@@ -997,8 +996,8 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
                         break;
                     }
                 default:
-                    // Unknown types throw here. The message callback calls this and lets the
-                    // exception escape.
+                    // Values without a case throw here. The message callback drops values that
+                    // name no member before it calls this.
                     throw new NotImplementedException("please add message handle:" + eSMessageType.ToString());
             }
             if (msgHandle != null)
