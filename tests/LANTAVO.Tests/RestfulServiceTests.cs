@@ -114,6 +114,17 @@ namespace LANTAVO.Tests
         }
 
         [Fact]
+        public void CustomerAllUserInfo_SendsTheSearchConditionToTheServer()
+        {
+            var user = _backend.Store.AddUser("users.user", "pw", "SC320");
+
+            var users = Run(new CustomerService().GetCustomerAllUserInfo("SC320", "manager", SignIn("users.user", "pw")));
+
+            Assert.Equal(user.UserId, Assert.Single(users).UserId);
+            Assert.Contains(_backend.Server.RequestLog, l => l.Contains("/es/user/customer/service/code/SC320?") && l.Contains("condition=manager"));
+        }
+
+        [Fact]
         public void FileMetadata_RoundTripsThroughItsDictionary_WithTheDirectoryId()
         {
             var metadata = new FileMetadata { FileId = "f1", Name = "report.pdf", DisplayName = "Report", Length = 42, DirectoryId = "d7" };

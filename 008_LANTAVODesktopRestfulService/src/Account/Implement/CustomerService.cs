@@ -92,13 +92,14 @@ namespace LANTAVO.Desktop.RestfulService.Account.Implement
         }
         
         /// <summary>
-        /// condition is accepted but never added to the request, so it has no effect on the result.
+        /// condition is sent as the query value condition, beside the token.
         /// </summary>
         public Task<IRestResponse<List<CustomerUserInfo>>> GetCustomerAllUserInfo(string serviceCode, string condition, string accessToken)
         {
             // serviceCode goes into the path unescaped; a slash in it changes the route.
             string path = ApplicationParameter.AuthencationServiceApi + "/es/user/customer/service/code/" + serviceCode;
             Dictionary<string, string> querys = new Dictionary<string, string>();
+            querys.Add("condition", condition);
             querys.Add("accessToken", accessToken);
             var executer = new RestAsyncExecuter<List<CustomerUserInfo>>(path);
             return executer.ExecuteGetQueryParamTask(querys);
