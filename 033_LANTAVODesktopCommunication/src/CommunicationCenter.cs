@@ -24,8 +24,8 @@ namespace LANTAVO.Desktop.Communication
         private static readonly object lockHelper = new object();
 
         /// <summary>
-        /// Per-user topics are this prefix plus a user id; every prefix here has the same length,
-        /// which the userId header extraction relies on.
+        /// Per-user topics are this prefix plus a user id; the userId header is what follows the
+        /// prefix's closing slash.
         /// </summary>
         private string destinationTopic = "/rcmessages/";
         private string announcementTopic = "/acmessages/";
@@ -287,9 +287,9 @@ namespace LANTAVO.Desktop.Communication
                         Dictionary<string, string> headers = new Dictionary<string, string>();
                         if ((kv.Key.Contains("rcmessages") || kv.Key.Contains("acmessages") || kv.Key.Contains("ccmessages") || kv.Key.Contains("docmessages")))
                         {
-                            // Strips the prefix length, e.g. "/rcmessages/42" yields "42"; correct
-                            // for all four prefixes only because each is 12 characters long.
-                            headers.Add("userId", kv.Key.Substring(destinationTopic.Length));
+                            // Strips the prefix up to its closing slash, e.g. "/rcmessages/42" and
+                            // "/docmessages/42" both yield "42".
+                            headers.Add("userId", kv.Key.Substring(kv.Key.IndexOf('/', 1) + 1));
                         }
                         // The lambda looks the processor up at delivery time, so a later Subscribe
                         // replacing it takes effect without resubscribing.

@@ -109,6 +109,17 @@ namespace LANTAVO.Tests
             Assert.Equal("Back", received[0].Title);
         }
 
+        [Fact]
+        public void DocumentTopic_IsSubscribedWithTheUserIdThatFollowsItsPrefix()
+        {
+            var center = CommunicationCenter.Instance;
+            center.Subscribe(center.GetPersonalDocumentTopic("u7"), new DocMessageProcessor(new RemoteControl(null), null, _context));
+
+            var subscribe = _broker.WaitForFrame("SUBSCRIBE", r => r.Header("destination") == "/docmessages/u7", Wait);
+            Assert.NotNull(subscribe);
+            Assert.Equal("u7", subscribe.Header("userId"));
+        }
+
         private static StompFrame Frame(string sourceId, string content, Dictionary<string, string> headers)
         {
             return new StompFrame(EnumStatusCode.MESSAGE, "{\"sourceId\":\"" + sourceId + "\",\"content\":\"" + content + "\"}", headers);
