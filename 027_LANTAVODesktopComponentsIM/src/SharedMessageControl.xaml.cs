@@ -521,8 +521,8 @@ namespace LANTAVO.Desktop.Components.IM
                 else
                 {
                     // Older form: group 1 is the text between "#kb" and the next '#', and its
-                    // Base64 decoding must parse as a long. A decode that throws is caught below
-                    // and also gives -1.
+                    // Base64 decoding must parse as a long. Text that is not Base64 is parsed as
+                    // it stands.
                     if (!long.TryParse(Base64Helper.DecodeBase64(match.Result("$1")), out shareId))
                     {
                         return -1;

@@ -34,9 +34,9 @@ namespace LANTAVO.Common
         public static string DecodeBase64(Encoding encode, string result)
         {
             string decode = "";
-            var bytes = Convert.FromBase64String(result);
             try
             {
+                var bytes = Convert.FromBase64String(result);
                 decode = encode.GetString(bytes);
             }
             catch

@@ -228,6 +228,12 @@ namespace LANTAVO.Tests
         }
 
         [Fact]
+        public void Base64Helper_DecodeBase64_GivesTheTextBackForTextThatIsNotBase64()
+        {
+            Assert.Equal("plain text!", Base64Helper.DecodeBase64("plain text!"));
+        }
+
+        [Fact]
         public void TimeZoneHelper_ConvertsAUtcDateTimeAndATextWithAnOffsetByTheirOwnOffset()
         {
             DateTime converted;
