@@ -146,8 +146,16 @@ namespace LANTAVO.Common
         /// <param name="encodingName">编码的名称</param>
         public static bool TryGetEncoding(out Encoding big5Encoding, string encodingName = "Big5")
         {
-            // The name defaults to "Big5", so callers that pass no name get the Big5 encoder.
-            big5Encoding = Encoding.GetEncoding(encodingName);
+            // The name defaults to "Big5", so callers that pass no name get the Big5 encoder. A name
+            // the runtime does not know or support gives null.
+            try
+            {
+                big5Encoding = Encoding.GetEncoding(encodingName);
+            }
+            catch (System.Exception ex) when (ex is System.ArgumentException || ex is System.NotSupportedException)
+            {
+                big5Encoding = null;
+            }
             if (big5Encoding == null)
             {
                 LogHelper.OperationLog("Big5TextHelper", string.Format(CultureInfo.InvariantCulture, "Unable to get {0} encoding.", encodingName));

@@ -234,6 +234,14 @@ namespace LANTAVO.Tests
         }
 
         [Fact]
+        public void TextLengthHelper_TryGetEncoding_IsFalseForAnEncodingTheRuntimeLacks()
+        {
+            Encoding encoding;
+            Assert.False(TextLengthHelper.TryGetEncoding(out encoding, "x-no-such-encoding"));
+            Assert.Null(encoding);
+        }
+
+        [Fact]
         public void TimeZoneHelper_ConvertsAUtcDateTimeAndATextWithAnOffsetByTheirOwnOffset()
         {
             DateTime converted;
