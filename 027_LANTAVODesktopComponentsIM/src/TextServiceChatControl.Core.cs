@@ -441,7 +441,7 @@ namespace LANTAVO.Desktop.Components.IM
                 msg.MessageStatus = writeStatus;
                 msg.ChangedUser = ChatConst.CurrentUser.UserId;
                 msg.ChangedTime = EsCloudDateTimeService.Instence().Now;
-                if (!this.MessageCenterService.SendStatusReceipt(msg))
+                if (this.MessageCenterService.SendStatusReceipt(msg))
                 {
                     sendData.MessageStatus = writeStatus;
                 }

@@ -1379,12 +1379,12 @@ namespace LANTAVO.Desktop.Components.IM
             }
 
             // The receipt is sent on a pool thread. The cached message's local status is changed
-            // only when SendStatusReceipt returns false. A failure in either step reaches the
+            // only when SendStatusReceipt returns true. A failure in either step reaches the
             // OnlyOnFaulted continuation and is logged, not rethrown.
             Task.Factory.StartNew(() =>
             {
                 bool retValue = this.SendMessageStatus(sendData.MessageId, writeStatus);
-                if (retValue)
+                if (!retValue)
                 {
                     return;
                 }

@@ -1,7 +1,9 @@
 using System;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
 using LANTAVO.Desktop.Components.IM;
+using LANTAVO.Desktop.Core.Session;
 using LANTAVO.Desktop.MessageCenter;
 using LANTAVO.Desktop.RestfulService.Announcement;
 using Newtonsoft.Json.Linq;
@@ -106,6 +108,57 @@ namespace LANTAVO.Tests
 
             // The title click has no link to open and returns.
             typeof(SharedMessageControl).GetMethod("txbTitle_MouseLeftButtonDown", flags).Invoke(card, new object[] { null, null });
+        }
+
+        [Fact]
+        public void ChatControls_MessageIsMarkedArrivedWhenItsReceiptIsSent()
+        {
+            UserSession saved = ChatConst.CurrentUser;
+            ChatConst.CurrentUser = new UserSession { UserId = "staff1" };
+            try
+            {
+                // A control whose constructor never runs: WriteMessageStatus sends the receipt on a
+                // pool thread and touches no WPF member when the send succeeds.
+                foreach (var type in new[] { typeof(WebServiceChatControl), typeof(TextServiceChatControl) })
+                {
+                    var control = FormatterServices.GetUninitializedObject(type);
+                    const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                    type.GetField("_messageCenterService", flags).SetValue(control, new ReceiptCentre());
+                    type.GetField("_textChatRecord", flags).SetValue(control, new TextChatRecord("customer1", "staff1", true));
+                    var message = new MessageBase("apply1") { IsNeedReceipt = true };
+                    type.GetMethod("WriteMessageStatus", flags).Invoke(control, new object[] { message, MessageStatus.Arrived, false });
+
+                    Assert.True(SpinWait.SpinUntil(() => message.MessageStatus == MessageStatus.Arrived, 10000), type.Name);
+                }
+            }
+            finally
+            {
+                ChatConst.CurrentUser = saved;
+            }
+        }
+
+        /// <summary>A message centre that accepts every status receipt.</summary>
+        private class ReceiptCentre : IMessageCenterService
+        {
+            public event EventHandler<ConfirmRequestEventArgs> RemoteConfirmRequest, AudioConfirmRequest;
+            public event EventHandler<BeforeHandleEventArgs> BeforeHandle;
+            public event EventHandler<MessageDisplayedEventArgs> TextServiceMessageDisplayed, MessageDisplayed, ReceiptMessageDisplayed, AnnouncementMessageDisplayed, IssuePushMessageDisplayed, DmpPlanMessageDisplayed;
+            public event EventHandler<StatusMessageEventArgs> StatusMessageReceived;
+            public event EventHandler<SpecialEventArgs> SpecialHandle;
+            public event EventHandler StatusOnLine, StatusOffLine, StatusAutoReconnect, ConnectionLimit;
+            public bool IsReConnect { get; set; }
+            public DateTime ConnectionTime { get; set; }
+            public bool IsOnline => true;
+            public void Restart() { }
+            public bool Connect(UserSession session, string resourceKey, int priority, ChatLogInfo logInfo = null) => true;
+            public void AsyncConnect(UserSession session, string resourceKey, int priority, ChatLogInfo logInfo = null) { }
+            public void DisConnect() { }
+            public bool IsExistRemoteWindow(string id = null) => false;
+            public void RemoteDisConnect(string id = null) { }
+            public void CheckAndCreateUser(UserEntity entity) { }
+            public bool SendMessage(MessageBase msg, ESMessageType type, RequestType requestType, bool needReconnection = true, bool isBroadcast = false) => true;
+            public bool SendStatusReceipt(StatusMessage messageData) => true;
+            public void HandleMessageRecord(string content, ESMessageType eSMessageType) { }
         }
 
         [Fact]
