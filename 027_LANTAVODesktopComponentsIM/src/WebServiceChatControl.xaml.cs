@@ -1026,9 +1026,9 @@ namespace LANTAVO.Desktop.Components.IM
             }
             else
             {
-                LogHelper.ExceptionLog("Chat", "Error getting customer information", task.Result.Content);
-                LogHelper.ExceptionLog("Chat", "Error getting customer information", task.Result.ErrorException);
-                ScpMessageBox.Show(task.Result.ErrorMessage, MessageBoxImage.Asterisk);
+                LogHelper.ExceptionLog("Chat", "Error getting customer information", task.Result?.Content);
+                LogHelper.ExceptionLog("Chat", "Error getting customer information", task.Result?.ErrorException);
+                ScpMessageBox.Show(task.Result?.ErrorMessage, MessageBoxImage.Asterisk);
             }
             return customer;
         }

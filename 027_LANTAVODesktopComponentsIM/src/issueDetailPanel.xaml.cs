@@ -1738,8 +1738,8 @@ namespace LANTAVO.Desktop.Components.IM
             }
             else
             {
-                LogHelper.ExceptionLog("Chat", "can't get userInfo", task.Result.Content);
-                LogHelper.ExceptionLog("Chat", "can't get userInfo", task.Result.ErrorException);
+                LogHelper.ExceptionLog("Chat", "can't get userInfo", task.Result?.Content);
+                LogHelper.ExceptionLog("Chat", "can't get userInfo", task.Result?.ErrorException);
             }
             return userInfo;
         }
