@@ -84,6 +84,7 @@ namespace LANTAVO.Desktop.Components.IM
             set
             {
                 _issueInfo = value;
+                _closeIssueProgress = null;
                 InitData();
             }
         }
@@ -2058,7 +2059,13 @@ namespace LANTAVO.Desktop.Components.IM
         private void cancelClose_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // Reopens a closed ticket by removing the Close row that GetIssueDetail found last.
-            // Success needs Code "0" and Data "true".
+            // Success needs Code "0" and Data "true". Before that row is loaded there is nothing
+            // to remove, and the cancel fails.
+            if (this._closeIssueProgress == null)
+            {
+                ScpMessageBox.Show(TryFindResource("CancelIssueFailed") as string, MessageBoxImage.Asterisk);
+                return;
+            }
             if (ScpMessageBox.Show(TryFindResource("CancelIssueQuestion") as string, TryFindResource("wraning") as string,
              ScpMessageButtonType.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
             {
