@@ -53,8 +53,8 @@ namespace LANTAVO.Desktop.Client.IssueView
         public IssueLeaveMessageListWindow(Issue issue, string accessToken)
             : this()
         {
-            // The caller's issue is kept only until line 112 replaces it with the server copy.
-            // Until then it supplies the id and status used below.
+            // The caller's issue supplies the id and status used below, and stays in place until
+            // the server copy replaces it.
             _issue = issue;
             _serviceRegion = current.ServiceRegion;
             _issueStatus = _issue.issueStatus;
@@ -67,11 +67,10 @@ namespace LANTAVO.Desktop.Client.IssueView
             // does not wait for the calls below.
             GetIssueLeaveMessage(_issueId);
             // This blocks the UI thread until the progress request finishes. If the request fails,
-            // the result is a blank Issue, and every later step reads that blank object instead of
-            // the caller's issue.
+            // the caller's issue is kept, and every later step reads it.
             _issue = GetIssueProgress(_issueId);
-            // This must run after line 112, because the title and description come from the issue
-            // returned by the server.
+            // This must run after GetIssueProgress, because the title and description come from
+            // the issue it returns.
             InitialView();
             LoadIssueProgress();
             // Set Isv Read Flag
@@ -438,7 +437,7 @@ namespace LANTAVO.Desktop.Client.IssueView
 
         private Issue GetIssueProgress(string issueId)
         {
-            Issue issue = new Issue();
+            Issue issue = _issue;
             try
             {
                 Task<RestSharp.IRestResponse<IssueProgressGetResponse>> task = _issueService.GetIssueProgress(issueId, _userId, _accessToken);
@@ -449,8 +448,7 @@ namespace LANTAVO.Desktop.Client.IssueView
                 if (task.Result.ErrorException != null)
                 {
                     LogHelper.ExceptionLog(LOG_NAME, (TryFindResource("GetIssueProgressERROR") as string), task.Result.ErrorException);
-                    // On a transport error a blank Issue is returned instead of null, so callers
-                    // never receive null from this method.
+                    // On a transport error the caller's issue is returned, not a blank one.
                     return issue;
                 }
                 else if (task.Result.Data != null && task.Result.Data.Issue != null)

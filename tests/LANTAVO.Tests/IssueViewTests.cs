@@ -32,9 +32,10 @@ namespace LANTAVO.Tests
     /// 018's windows are WPF. Their own methods run on windows whose constructors never run (no WPF
     /// member is touched): the main window's CalculateSumPage, GetIssueProgress and
     /// CustomerServiceInfo, the detail window's GetIssueProgress, checkIssueProgressIsOpenToSubmit
-    /// and GetProcessRecordForCustomer. The list, its counts and the export's list are the calls the
-    /// main window makes, with its arguments and the session user ("scp_session"), against the
-    /// stand-in; the export's sheet is written by 022 as PrintExcel2 fills it and read back.
+    /// and GetProcessRecordForCustomer, and the leave-message list's GetIssueProgress. The list, its
+    /// counts and the export's list are the calls the main window makes, with its arguments and the
+    /// session user ("scp_session"), against the stand-in; the export's sheet is written by 022 as
+    /// PrintExcel2 fills it and read back.
     /// </summary>
     [Collection(BackendFixture.Collection)]
     public class IssueViewTests : IDisposable
@@ -181,6 +182,19 @@ namespace LANTAVO.Tests
             var issue = (HistoryIssue)Call(window, "GetIssueProgress", "999999");
             Assert.NotNull(issue);
             Assert.Null(issue.crmId);
+        }
+
+        [Fact]
+        public void LeaveMessageList_WhoseProgressReadGivesNoIssue_KeepsTheCallersIssue()
+        {
+            // The stand-in answers no issue for an unknown id; the window then goes on with the
+            // issue its caller handed over, not a blank one.
+            var caller = new IssueEntity { issueId = 999999, crmId = "C404", issueDescription = "Posting fails" };
+            var window = Window<IssueLeaveMessageListWindow>(new Dictionary<string, object>
+            {
+                ["_issueService"] = _service, ["_userId"] = _user.UserId, ["_accessToken"] = _token, ["_issue"] = caller
+            });
+            Assert.Same(caller, Call(window, "GetIssueProgress", "999999"));
         }
 
         /// <summary>An issue of the session's company (product P018, type P) with progress records of type Process.</summary>
