@@ -162,14 +162,12 @@ namespace LANTAVO.Desktop.Module.Operation
             SweepDirection sweepDirection = SweepDirection.Clockwise;//环绕顺序
 
 
-            // The end sits 0.1 degree past the start, because an arc whose ends coincide draws
-            // nothing.
-            Point endPoint = this.GetPointByAngel(new Point(60,60), 50, 0.1);
+            // The end sits i percent of the way round. A full ring stops 0.1 degree short of the
+            // start, because an arc whose ends coincide draws nothing; so does an i of 0.
+            Point endPoint = this.GetPointByAngel(new Point(60,60), 50, Math.Min(i * 3.6, 359.9));
             bool islarge = false;
-            // An i of 1 or less draws the 0.1-degree clockwise sliver. Above 1, the large
-            // counterclockwise arc covers the other 359.9 degrees.
-            if (i > 1) { islarge = true; }
-            if (i > 1) { sweepDirection = SweepDirection.Counterclockwise; }
+            // Past half the ring, the clockwise arc is the large one.
+            if (i > 50) { islarge = true; }
 
             // With equal radii the 360-degree rotation has no visible effect.
             ArcSegment myArcSegment = new ArcSegment(endPoint, s, rotationAngle, islarge, sweepDirection, true);
@@ -223,14 +221,14 @@ namespace LANTAVO.Desktop.Module.Operation
             }
            
             //获取当前进度所占用的路径对象
-            Remainingprogress.Data = GetGeometry(1);
+            Remainingprogress.Data = GetGeometry(0);
 
 
             //填充路径所经过的点, 即进度展现的地方
             Remainingprogress.Stroke = new SolidColorBrush(Colors.Yellow);
 
             // 当前进度的圆
-            Currentprogress.Data = GetGeometry(2);
+            Currentprogress.Data = GetGeometry(_remark);
             Currentprogress.Stroke = new SolidColorBrush(myColor);
         }
     }
