@@ -661,6 +661,7 @@ namespace LANTAVO.Desktop.Shell
                 }
 
             };
+            ctxMenu.MenuItems.Add(mi);
         }
 
         /// <summary>
