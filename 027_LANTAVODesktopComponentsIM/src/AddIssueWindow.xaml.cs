@@ -517,20 +517,12 @@ namespace LANTAVO.Desktop.Components.IM
             const string startTag = "<img>:";
             const string endTag = ".gif";
             List<int> starts = new List<int>();
-            List<int> ends = new List<int>();
 
             int position = str.IndexOf(startTag, 0);
             while (position != -1)
             {
                 starts.Add(position);
                 position = str.IndexOf(startTag, position + startTag.Length);
-            }
-
-            position = str.IndexOf(endTag, 0);
-            while (position != -1)
-            {
-                ends.Add(position);
-                position = str.IndexOf(endTag, position + endTag.Length);
             }
 
             // Each "<img>:" is paired with the first ".gif" after it. Removal runs from the last pair

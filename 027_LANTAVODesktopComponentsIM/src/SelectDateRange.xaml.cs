@@ -307,7 +307,6 @@ namespace LANTAVO.Desktop.Components.IM
         private string RemoveFaceImage(string str)
         {
             List<int> contentBeginList = new List<int>();
-            List<int> contentEndList = new List<int>();
 
             string beginLabel = "<img>:";
             string endLabel = ".gif";
@@ -320,17 +319,6 @@ namespace LANTAVO.Desktop.Components.IM
                 } else {
                     contentBeginList.Add(k);
                     k += beginLabel.Length;
-                }
-            }
-
-            int j = 0;
-            while (true) {
-                j = str.IndexOf(endLabel, j);
-                if (j == -1) {
-                    break;
-                } else {
-                    contentEndList.Add(j);
-                    j += endLabel.Length;
                 }
             }
 

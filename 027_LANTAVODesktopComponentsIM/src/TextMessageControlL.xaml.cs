@@ -259,7 +259,6 @@ namespace LANTAVO.Desktop.Components.IM
             // are cut and "[br]" is dropped, giving "hi". A blank result means the message holds
             // only emoticons.
             List<int> starts = new List<int>();
-            List<int> ends = new List<int>();
             string startTag = "<img>:";
             string endTag = ".gif";
             int start = 0;
@@ -272,17 +271,6 @@ namespace LANTAVO.Desktop.Components.IM
                 }
                 starts.Add(start);
                 start += startTag.Length;
-            }
-            int end = 0;
-            while (true)
-            {
-                end = str.IndexOf(endTag, end);
-                if (end == -1)
-                {
-                    break;
-                }
-                ends.Add(end);
-                end += endTag.Length;
             }
             // Removal runs from the last marker backwards so that cutting one span never shifts
             // the indexes still waiting to be used. Each "<img>:" is paired with the first

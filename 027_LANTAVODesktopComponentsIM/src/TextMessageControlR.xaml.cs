@@ -215,7 +215,6 @@ namespace LANTAVO.Desktop.Components.IM
         private string RemoveFaceImage(string str)
         {
             List<int> listStart = new List<int>();
-            List<int> listEnd = new List<int>();
             string start = "<img>:";
             string end = ".gif";
             int indexStart = 0;
@@ -229,18 +228,6 @@ namespace LANTAVO.Desktop.Components.IM
                 }
                 listStart.Add(indexStart);
                 indexStart = indexStart + start.Length;
-            }
-
-            int indexEnd = 0;
-            while (true)
-            {
-                indexEnd = str.IndexOf(end, indexEnd);
-                if (indexEnd == -1)
-                {
-                    break;
-                }
-                listEnd.Add(indexEnd);
-                indexEnd = indexEnd + end.Length;
             }
             // Spans are removed from the last marker backwards so the recorded indexes of earlier
             // markers stay valid after each removal. Each "<img>:" is paired with the first
