@@ -113,6 +113,21 @@ namespace LANTAVO.Tests
         }
 
         [Fact]
+        public void WholeFileDownloadOverAPartialLocalFile_GivesExactlyTheStoredBytes()
+        {
+            var file = NewFile("whole.bin", 3000);
+            Upload(file, false);
+            var listed = _manager.ListDocument(_user.UserId, 10, 1).Single();
+
+            var record = new FileDownloadRecord { CloudFileId = listed.Id, FileId = listed.FileId, FileName = listed.Name, LocalPath = Path.Combine(_folder, "whole-back.bin"), MD5 = listed.Md5 };
+            record.TransmissionStatus.TotalBytes = listed.Length;
+            File.WriteAllBytes(record.LocalPath, File.ReadAllBytes(file.LocalPath).Take(1000).ToArray());
+            var downloader = _manager.GetDocumentDownloader(record);
+            Run(downloader, downloader.AsynDownload);
+            Assert.Equal(File.ReadAllBytes(file.LocalPath), File.ReadAllBytes(record.LocalPath));
+        }
+
+        [Fact]
         public void SameContentAgain_IsRegisteredWithoutSendingItsBytes()
         {
             var first = NewFile("first.txt", 3000);

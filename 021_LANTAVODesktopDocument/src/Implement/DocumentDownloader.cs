@@ -46,8 +46,8 @@ namespace LANTAVO.Desktop.Document.Implement
                 // int limits this count to files under 2 GB.
                 _fileDownloadRecord.TransmissionStatus.CompletedBytes = (int)_downloadStream.Length;
                 // File.OpenWrite starts at position 0, so seeking by Length from the current
-                // position lands at the end of the existing bytes; new data is appended after what
-                // is already on disk.
+                // position lands at the end of the existing bytes; the chunked download resumes
+                // after what is already on disk. The whole-file download empties the file first.
                 _downloadStream.Seek(_downloadStream.Length, SeekOrigin.Current);
             }
             else
@@ -126,7 +126,9 @@ namespace LANTAVO.Desktop.Document.Implement
             {
                 _state = ProcessState.Processing;
                 // The whole-file request sends no range in the URL, so the begin argument goes
-                // unused; count only sets how many bytes the read loop waits for.
+                // unused; count only sets how many bytes the read loop waits for. The local file is
+                // emptied first, so bytes left by an earlier partial download are not kept before it.
+                _downloadStream.SetLength(0);
                 bool downloadSuccess = DownloadCore(_fileDownloadRecord.TransmissionStatus.CompletedBytes, _fileDownloadRecord.TransmissionStatus.TotalBytes);
                 if (!downloadSuccess)
                 {
@@ -238,8 +240,8 @@ namespace LANTAVO.Desktop.Document.Implement
                             SpeedChanged(this, args);
                         }
                     }
-                    // CompletedBytes here counts only this attempt, so on a resumed file it leaves
-                    // out the bytes that were already on disk.
+                    // CompletedBytes here counts only this attempt, which starts on an emptied
+                    // file.
                     _fileDownloadRecord.TransmissionStatus.CompletedBytes = totalBytesReaded;
                     if (ProgressChanged != null)
                         ProgressChanged(this, new ProgressEventArgs
