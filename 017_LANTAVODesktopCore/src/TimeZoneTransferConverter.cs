@@ -99,11 +99,11 @@ namespace LANTAVO.Desktop.Core
                 return null;
             }
 
-            // UserSession.Current must be populated before any read or write. BaseUtcOffset
-            // excludes daylight saving, so the client offset is the same all year.
+            // UserSession.Current must be populated before any read or write. The client offset
+            // is the one in force now, daylight saving included, and is used for every value.
             var session = UserSession.Current;
             var serverTimeZone = session.ServerTimeZone;
-            var clientTimeZone = session.TimeZone.BaseUtcOffset;
+            var clientTimeZone = session.TimeZone.GetUtcOffset(DateTime.UtcNow);
 
             // The reader has already parsed this token, so no time zone shift is applied. A
             // DateTimeOffset target gets the client offset only when the value has none.
@@ -306,7 +306,7 @@ namespace LANTAVO.Desktop.Core
             }
             var session = UserSession.Current;
             var serverTimeZone = session.ServerTimeZone;
-            var clientTimeZone = session.TimeZone.BaseUtcOffset;
+            var clientTimeZone = session.TimeZone.GetUtcOffset(DateTime.UtcNow);
 
             string dateTimeFormat = DateTimeFormat;
 

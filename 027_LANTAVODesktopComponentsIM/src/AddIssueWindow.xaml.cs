@@ -607,7 +607,7 @@ namespace LANTAVO.Desktop.Components.IM
                         List<RecordIncomingTimeRange> ranges = new List<RecordIncomingTimeRange>();
                         DateTime localNow = _esCloudDateTimeService.LocalNow;
                         TimeSpan serverTimeZone = currentUser.ServerTimeZone;
-                        TimeSpan localTimeZone = currentUser.TimeZone.BaseUtcOffset;
+                        TimeSpan localTimeZone = currentUser.TimeZone.GetUtcOffset(DateTime.UtcNow);
                         // Each row is positional: 0 incoming id, 1 start, 2 end, 3 filing flag
                         // ("Y" means filed), 4 issue id, 5 CRM id, 6 issue status, 7 related issue
                         // id, 8 related CRM id. Rows shorter than 9 cells are dropped.

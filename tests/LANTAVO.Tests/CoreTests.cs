@@ -120,6 +120,23 @@ namespace LANTAVO.Tests
         }
 
         [Fact]
+        public void TimeZoneTransferConverter_ClientInDaylightSaving_ReadsAtTheSummerOffset()
+        {
+            // A client at +01:00 whose daylight saving (+1 hour) is in force all year, so now too.
+            var rule = TimeZoneInfo.AdjustmentRule.CreateAdjustmentRule(DateTime.MinValue.Date, DateTime.MaxValue.Date, TimeSpan.FromHours(1),
+                TimeZoneInfo.TransitionTime.CreateFixedDateRule(new DateTime(1, 1, 1, 0, 0, 0), 1, 1),
+                TimeZoneInfo.TransitionTime.CreateFixedDateRule(new DateTime(1, 1, 1, 23, 59, 59, 999), 12, 31));
+            var zone = TimeZoneInfo.CreateCustomTimeZone("summer", TimeSpan.FromHours(1), "summer", "winter", "summer", new[] { rule });
+            using (MappedFileServer.CreateMappedFile(UserSession.SessionKey))
+            {
+                BackendFixture.WriteSession(new UserSession { TimeZone = zone });
+                var read = Newtonsoft.Json.JsonConvert.DeserializeObject<Dated>("{\"When\":\"2020-01-15 10:00:00\"}");
+
+                Assert.Equal(new DateTime(2020, 1, 15, 4, 0, 0), read.When);
+            }
+        }
+
+        [Fact]
         public void ContactInfoConfigService_KeepsEachUsersFile_AndMovesTheOldNamedFileIntoPlace()
         {
             var defaults = new ContactInfoConfigService("u2").Read();
