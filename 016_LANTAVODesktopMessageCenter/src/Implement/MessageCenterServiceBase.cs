@@ -303,7 +303,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
 
         /// <summary>
         /// Every close starts reconnection. DoReconnection itself skips this after a conflict or an
-        /// explicit DisConnect.
+        /// explicit DisConnect, and no retry is started once more than 30 attempts are counted.
         /// </summary>
         void _xmppConnectionManage_OnClose(object sender, ConnectSessionArgs e)
         {
@@ -783,9 +783,14 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
 
             if (timer == null)
             {
-                // The first call creates the timer and always starts it at 1 s, whatever _times
-                // is. AutoReset is false, so each retry must be rearmed through DoReconnection or
-                // the connection check.
+                // The first call creates the timer and starts it at 1 s, unless more than 30
+                // attempts are counted: after the limit a later close event or check starts no
+                // retry until Restart resets the count. AutoReset is false, so each retry must be
+                // rearmed through DoReconnection or the connection check.
+                if (_times > 30)
+                {
+                    return;
+                }
                 timer = new Timer(1000) { AutoReset = false };
                 timer.Elapsed += AutoReconnectionTimer_Elapsed;
                 _reconnectionIntervalTimer = timer;
@@ -1138,7 +1143,7 @@ namespace LANTAVO.Desktop.MessageCenter.Implement
 
         /// <summary>
         /// The field is cleared before disposal, so the next StartReconnectionIntervalTimer builds
-        /// a fresh timer with a 1-second first interval.
+        /// a fresh timer with a 1-second first interval, unless more than 30 attempts are counted.
         /// </summary>
         private void DisposeReconnectIntervalTimer()
         {
