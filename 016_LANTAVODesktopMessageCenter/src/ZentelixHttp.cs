@@ -180,23 +180,23 @@ namespace LANTAVO.Desktop.MessageCenter
                     responseInfo.HTTPStatusCode = "400";
                 }
                 string body = encoding.GetString(Encoding.UTF8.GetBytes(response.Substring(headerIndex + 4)));
-                int index = body.IndexOf("\r\n") + 2;
-                if (index > 2)
+                if (Regex.IsMatch(response.Substring(0, headerIndex), @"\r\nTransfer-Encoding:\s*chunked", RegexOptions.IgnoreCase))
                 {
-                    int lastChunkIndex = body.LastIndexOf("\r\n0\r\n\r\n");
-                    if (lastChunkIndex >= 0)
+                    // A chunked body is joined from its chunks. Each size line gives the chunk's
+                    // length in bytes, in hex, so the chunks are cut from the bytes (their ASCII
+                    // text keeps one character per byte); a size of 0 ends the body.
+                    string received = Encoding.ASCII.GetString(responseDatas);
+                    MemoryStream chunks = new MemoryStream();
+                    int position = received.IndexOf("\r\n\r\n") + 4;
+                    int sizeEnd, size;
+                    while ((sizeEnd = received.IndexOf("\r\n", position)) >= 0 && (size = Convert.ToInt32(received.Substring(position, sizeEnd - position).Split(';')[0], 16)) > 0)
                     {
-                        responseInfo.HTTPResponseText = body.Substring(index, lastChunkIndex - index);
+                        chunks.Write(responseDatas, sizeEnd + 2, size);
+                        position = sizeEnd + 2 + size + 2;
                     }
-                    else
-                    {
-                        responseInfo.HTTPResponseText = body.Substring(index);
-                    }
+                    body = encoding.GetString(chunks.ToArray());
                 }
-                else
-                {
-                    responseInfo.HTTPResponseText = body;
-                }
+                responseInfo.HTTPResponseText = body;
                 return responseInfo;
             }
             catch (Exception ex)
