@@ -1,6 +1,7 @@
 namespace LANTAVO.Desktop.Communication
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Timers;
 
@@ -36,7 +37,7 @@ namespace LANTAVO.Desktop.Communication
 
         private StompClient _stompClient;
         private Timer _taskTimer;
-        private Dictionary<string, IMessageProcesser> processorDic;
+        private ConcurrentDictionary<string, IMessageProcesser> processorDic;
         private int _times;
         private bool _isClosed;
 		#endregion
@@ -119,7 +120,7 @@ namespace LANTAVO.Desktop.Communication
         {
             // Must run before Listen, Subscribe, StopListen or Close, which all use this
             // dictionary and throw on null.
-            processorDic = new Dictionary<string, IMessageProcesser>();
+            processorDic = new ConcurrentDictionary<string, IMessageProcesser>();
             _taskTimer.Start();
         }
 
@@ -177,11 +178,11 @@ namespace LANTAVO.Desktop.Communication
             // Replaces any earlier processor for the topic, so each topic has at most one handler.
             if (processorDic.ContainsKey(topic))
             {
-                processorDic.Remove(topic);
+                processorDic.TryRemove(topic, out _);
             }
             // Only records the pairing; the actual STOMP subscription is made later by the timer
             // handler started in Init.
-            processorDic.Add(topic, processor);
+            processorDic[topic] = processor;
         }
 
         #endregion
@@ -292,10 +293,15 @@ namespace LANTAVO.Desktop.Communication
                             headers.Add("userId", kv.Key.Substring(kv.Key.IndexOf('/', 1) + 1));
                         }
                         // The lambda looks the processor up at delivery time, so a later Subscribe
-                        // replacing it takes effect without resubscribing.
+                        // replacing it takes effect without resubscribing, and a frame for a topic
+                        // that StopListen or Close has dropped is ignored.
                         _stompClient.Subscribe(kv.Key, headers, (frame) =>
                         {
-                            processorDic[kv.Key].Handle(frame);
+                            IMessageProcesser processor;
+                            if (processorDic.TryGetValue(kv.Key, out processor))
+                            {
+                                processor.Handle(frame);
+                            }
                         });
                     }
                 }
