@@ -62,6 +62,7 @@ namespace LANTAVO.Desktop.Components.IM
         IUserChatStatusService _userChatStatusSrv = null;
         string processButton = "";
         string processStatus = "";
+        bool issueProgressUpdated = false;
         private List<ErpSystemCodeData> _erpSystemCodeList = new List<ErpSystemCodeData>();
         private List<ProductCoefficientInfo> _productCoefficientInfoList = new List<ProductCoefficientInfo>();
         private bool showIssueDifficultyLevel = false;
@@ -1002,9 +1003,11 @@ namespace LANTAVO.Desktop.Components.IM
             if (ScpMessageBox.Show(TryFindResource("ClosingQuestion") as string, TryFindResource("ClosingCase") as string,
                ScpMessageButtonType.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
             {
-                // Remembers the state before the change. issueSummaryResponseHandler compares it
-                // with IssueInfo.State to choose between raising IssueChanged and a local refresh.
+                // Remembers the state before the change, which a failed request puts back.
+                // issueSummaryResponseHandler compares it with IssueInfo.State to choose between
+                // raising IssueChanged and a local refresh.
                 processStatus = IssueInfo.State.ToString();
+                issueProgressUpdated = false;
                 IssueInfo.State = IssueStatus.Y;
 
                 // Reuses the last Close row found by GetIssueDetail, so closing a ticket that was
@@ -1055,6 +1058,7 @@ namespace LANTAVO.Desktop.Components.IM
                 ScpMessageButtonType.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
             {
                 processStatus = IssueInfo.State.ToString();
+                issueProgressUpdated = false;
                 // Accepting moves the ticket to Observed and adds a reply row with zero hours.
                 IssueInfo.State = IssueStatus.N;
 
@@ -1110,6 +1114,7 @@ namespace LANTAVO.Desktop.Components.IM
             // Resolving asks for no confirmation and also sets Observed. The button is shown only
             // for Observed tickets, so the state stays the same and the panel refreshes in place.
             processStatus = IssueInfo.State.ToString();
+            issueProgressUpdated = false;
             IssueInfo.State = IssueStatus.N;
 
             IssueProgress issueProgress = new IssueProgress();
@@ -1153,9 +1158,10 @@ namespace LANTAVO.Desktop.Components.IM
 
         /// <summary>
         /// Finishes the close, accept and resolve requests. Only Code "200" counts as success. Any
-        /// other response shows the failure text chosen by processButton and stops here, so the
-        /// issue summary is written only after the progress update went through. Each of the three
-        /// buttons sets processButton before its request, so a failure text is always found.
+        /// other response puts back the state from before the click, shows the failure text chosen
+        /// by processButton and stops here, so the issue summary is written only after the progress
+        /// update went through. Each of the three buttons sets processButton before its request,
+        /// so a failure text is always found.
         /// </summary>
         private void ResponseHandler(SimpleResponse response)
         {
@@ -1166,9 +1172,11 @@ namespace LANTAVO.Desktop.Components.IM
             {
                 isError = false;
                 isUpdateIssueSummary = true;
+                issueProgressUpdated = true;
             }
             else
             {
+                IssueInfo.State = (IssueStatus)Enum.Parse(typeof(IssueStatus), processStatus);
                 switch (processButton)
                 {
                     case "resolved":
@@ -1274,6 +1282,12 @@ namespace LANTAVO.Desktop.Components.IM
 
         private void RequestErrorHandler(IRestResponse<SimpleResponse> response)
         {
+            // The summary save also ends here, after the progress update went through. Only a
+            // failed progress update puts back the state from before the click.
+            if (!issueProgressUpdated)
+            {
+                IssueInfo.State = (IssueStatus)Enum.Parse(typeof(IssueStatus), processStatus);
+            }
             if (response.ErrorException != null)
             {
                 LogHelper.ExceptionLog("Chat", "update issueprogress " + processButton + " error", response.ErrorException);
