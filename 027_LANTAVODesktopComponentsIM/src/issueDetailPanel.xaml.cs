@@ -1919,8 +1919,8 @@ namespace LANTAVO.Desktop.Components.IM
                         programCode.Visibility = Visibility.Visible;
                         systemCode.Visibility = Visibility.Visible;
                         environment.Visibility = Visibility.Visible;
-                        ERPProgramCode += IssueInfo.IssueCasedetail.ProgramCode;
-                        ERPSystemCode += IssueInfo.IssueCasedetail.ErpSystemCode;
+                        ERPProgramCode += IssueInfo.IssueCasedetail?.ProgramCode;
+                        ERPSystemCode += IssueInfo.IssueCasedetail?.ErpSystemCode;
                         Environment += IssueInfo.environment;
 
                         if (IssueInfo.ProductCode != "06" && IssueInfo.ProductCode != "164")
