@@ -349,13 +349,13 @@ namespace LANTAVO.Desktop.Components.IM
         /// <param name="status"></param>
         private void CheckButtonVisible(TextServiceStatus status)
         {
-            // Staff never get the remote request button back in Started. For customers it keeps
-            // the visibility set elsewhere.
+            // In Started, staff get the remote request button only in the CN area, as in InitData.
+            // For customers it keeps the visibility set elsewhere.
             if (status == TextServiceStatus.Takeover)
             {
                 if (ChatConst.CurrentUserIsStaff)
                 {
-                    requestButton.Visibility = Visibility.Collapsed;
+                    requestButton.Visibility = ChatConst.CurrentUser.IsCNArea ? Visibility.Visible : Visibility.Collapsed;
                 }
                 printScreenButton.Visibility = Visibility.Visible;
                 imageButton.Visibility = Visibility.Visible;
