@@ -856,6 +856,7 @@ namespace LANTAVO.Desktop.Components.IM
             IMSettingConfig config = IMSettingHelper.IMSettingConfig;
             if (config != null)
             {
+                mEnter = !config.IsCtrlEnter;
                 if (config.IsCtrlEnter)
                 {
                     this.menuItem1.IsChecked = false;
